@@ -1,0 +1,19 @@
+using System;
+using UnityEngine;
+
+public static partial class AssetLoader
+{
+	public static UnityEngine.Object Load(string path, Type type)
+	{
+		return (type != typeof(Texture2D)) ? Resources.Load(path, type) : Load<Texture2D>(path);
+	}
+	public static UnityEngine.Object Load(string path)
+	{
+		UnityEngine.Object obj = Resources.Load(path);
+		if (obj == null)
+		{
+			obj = Load<Texture2D>(path);
+		}
+		return obj;
+	}
+}

@@ -1,0 +1,7 @@
+public interface IRefreshable
+{
+	/// <summary>
+	/// One parameterless update call.
+	/// </summary>
+	void Update();
+}

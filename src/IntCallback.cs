@@ -1,0 +1,4 @@
+/// <summary>
+/// Delegate taking one int and returning nothing.
+/// </summary>
+public delegate void IntCallback(int p0);

@@ -1,0 +1,10 @@
+public class LabelSet
+{
+	public string firstLabel;
+
+	public string secondLabel;
+
+	public string thirdLabel;
+
+	public string fourthLabel;
+}
