@@ -1105,7 +1105,7 @@ public partial class ActionMenu : IActionHandler
 			actionMenu.Add(new MenuButton(Strings.imo(), this, 1030));
 			actionMenu.Add(new MenuButton(Strings.ija(), this, 1031));
 			actionMenu.Add(new MenuButton(Strings.iiz(), this, 1032, message));
-			if (!message.lia.Equals("ADMIN"))
+			if (!message.SenderName.Equals("ADMIN"))
 			{
 				actionMenu.Add(new MenuButton(Strings.ikb(), this, 1033, message));
 			}
@@ -1115,7 +1115,7 @@ public partial class ActionMenu : IActionHandler
 			actionMenu.Add(new MenuButton("Chat", this, 1035));
 		}
 		// The message is marked as read before its log is shown.
-		message.lic = true;
+		message.IsRead = true;
 		ShowLog(message);
 	}
 

@@ -331,7 +331,7 @@ public partial class ActionMenu : IActionHandler
 				return;
 			}
 			// Messages from "ADMIN" cannot be replied to.
-			if (message.Sender == "ADMIN")
+			if (message.SenderName == "ADMIN")
 			{
 				GameMain.ShowMessage("Không thể trả lời tin nhắn hệ thống.");
 				return;

@@ -768,7 +768,7 @@ public partial class ActionMenu : IActionHandler
     {
         GameMain.dce.gzs(Strings.iqx(), new MenuButton(Strings.iob(), this, 2006, GameMain.dce.gzk.ofd()), new MenuButton(Strings.inn(), this, 2005, null), ArtSprite.obs, false);
         GameMain.dce.gzk.obd = true;
-        GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+        GameMain.dce.SwitchToMe();
         if (GameMain.dbi)
         {
             if (GuiPainter.uiScale > 1)
@@ -782,7 +782,7 @@ public partial class ActionMenu : IActionHandler
     {
         GameMain.dce.gzs(Strings.iqt(), new MenuButton(Strings.iob(), this, 2004, null), new MenuButton(Strings.iki(), this, 2005, null), ArtSprite.obs, false);
         GameMain.dce.gzk.obd = true;
-        GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+        GameMain.dce.SwitchToMe();
         if (GameMain.dbi)
         {
             if (GuiPainter.uiScale > 1)
@@ -796,7 +796,7 @@ public partial class ActionMenu : IActionHandler
     {
         GameMain.dce.gzs(Strings.iqy(), new MenuButton(Strings.iob(), this, 2007, null), new MenuButton(Strings.inn(), this, 2005, null), ArtSprite.obs, false);
         GameMain.dce.gzk.obd = true;
-        GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+        GameMain.dce.SwitchToMe();
         if (GameMain.dbi)
         {
             if (GuiPainter.uiScale > 1)
@@ -809,7 +809,7 @@ public partial class ActionMenu : IActionHandler
     private void ConfirmReset()
     {
         GameMain.dce.gzs(Strings.iqn(), new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.obs, false);
-        GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+        GameMain.dce.SwitchToMe();
         if (GameMain.dbi)
         {
             if (GuiPainter.uiScale > 1)
@@ -1054,7 +1054,7 @@ public partial class ActionMenu : IActionHandler
 
     public void ShowLog(ChatMessage message)
     {
-        string text = "|0|1|" + message.lib;
+        string text = "|0|1|" + message.Text;
         ShowText(text, null);
     }
 

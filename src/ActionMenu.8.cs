@@ -659,7 +659,7 @@ public partial class ActionMenu : IActionHandler
         // pressed.
         GameMain.dce.gzs(Strings.hmn, new MenuButton(Strings.iob(), this, 7004, null), new MenuButton(Strings.iki(), this, 7005, null), ArtSprite.obt, false);
         GameMain.dce.gzk.obd = true;
-        GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+        GameMain.dce.SwitchToMe();
         if (GameMain.dbi && GuiPainter.uiScale > 1)
         {
             GameMain.dce.gzk.oeg(false);

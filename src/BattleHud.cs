@@ -1331,7 +1331,7 @@ public static class BattleHud
     GameMain.ResetTouchState();
     // Opens the guide line editor for the current player's weapon after clearing HUD and touch
     // state.
-    new BattleHud.TrajectoryEditor(PlayerManager.GetCurrentPlayer()).__nb58d45b122d2bbb4dcea0da6();
+    new BattleHud.TrajectoryEditor(PlayerManager.GetCurrentPlayer()).SwitchToMe();
   }
 
   private static string LayoutPrefsKey
@@ -1659,7 +1659,7 @@ public static class BattleHud
       EndMove(player);
     }
     GameMain.ResetTouchState();
-    new BattleHud.ButtonLayoutEditor().__nb58d45b122d2bbb4dcea0da6();
+    new BattleHud.ButtonLayoutEditor().SwitchToMe();
   }
 
   public static Rect WeaponPreviewRect
@@ -2164,7 +2164,7 @@ public static class BattleHud
       };
     }
 
-    public override void __nb58d45b122d2bbb4dcea0da6() => GameMain.dcm = this;
+    public override void SwitchToMe() => GameMain.dcm = this;
 
     private int activeSlider = -1;
 
@@ -2290,7 +2290,7 @@ public static class BattleHud
 
     private BattleHud.ButtonPlacement SelectedPlacement => BattleHud.Layout.buttons[this.selectedIndex];
 
-    public override void __nb58d45b122d2bbb4dcea0da6() => GameMain.dcm = this;
+    public override void SwitchToMe() => GameMain.dcm = this;
 
     private static int StepButtonIndex(int index, int step)
     {

@@ -2363,7 +2363,7 @@ public class BattleScene : Screen2, IActionHandler {
 		weaponListY = Screen2.ScreenHeight - 26 + ItemBarOffset + 4;
 	}
 
-	public override void Show() {
+	public override void SwitchToMe() {
 		mapWindow.MarkPending();
 		UpdateLoading();
 	}
@@ -2415,7 +2415,7 @@ public class BattleScene : Screen2, IActionHandler {
 		// either way.
 		chatDuration = ((!Screen2.HasHighFrameRate()) ? 80 : 160);
 		SpriteCache.ClearSlots();
-		base.Show();
+		base.SwitchToMe();
 		GameMain.ClearDialog();
 		// On reconnect the intro targets are skipped and the pending action applies at once.
 		if (MatchReconnectHandler.IsInActiveMatch) {

@@ -1,5 +1,5 @@
 /// <summary>
 /// Adds no members of its own; all behaviour comes from PixelHelper.
 /// </summary>
-public class BlockMixer: PixelHelper {
+public partial class BlockMixer: PixelHelper {
     }

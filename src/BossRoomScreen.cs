@@ -289,23 +289,23 @@ public class BossRoomScreen : Screen2, IActionHandler
 	{
 		GameMain.dce = new CardEntryDialog();
 		GameMain.dce.SetupSerialEntry(Strings.imi(), new MenuButton(string.Empty, this, 1020, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.obs, false);
-		GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+		GameMain.dce.SwitchToMe();
 	}
 
 	private void ShowPlayerNameDialog()
 	{
 		GameMain.dce.SetupSerialEntry(Strings.imf(), new MenuButton(string.Empty, this, 1021, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.obs, false);
-		GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+		GameMain.dce.SwitchToMe();
 		GameMain.dce.PrimaryField.oeg(false);
 	}
 
 	protected void StartMatch()
 	{
 		BossAutoController.ResetAll();
-		TipScreen.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+		TipScreen.GetInstance().SwitchToMe();
 		BossRoomScreen.IsLoadingRoom = true;
 		ServerMessenger.GetInstance().SendLeaveBoard();
-		MainMenu.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+		MainMenu.GetInstance().SwitchToMe();
 		MapManager.ImageCache.ClearAll();
 		MapManager.Territories.ClearAll();
 	}
@@ -494,7 +494,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				GameMain.dce = new CardEntryDialog();
 				GameMain.dce.SetupSerialEntry("Chat", new MenuButton(Strings.iob(), this, 1, null), new MenuButton(Strings.inn(), this, 2, null), ArtSprite.obs, false);
-				GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+				GameMain.dce.SwitchToMe();
 				if (GameMain.dbi && GuiPainter.uiScale > 1)
 				{
 					GameMain.dce.PrimaryField.oeg(false);
@@ -880,7 +880,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		BattleScene.gag.SelectMap((int)BossRoomScreen.MapIndex);
 	}
 
-	public override void __nb58d45b122d2bbb4dcea0da6()
+	public override void SwitchToMe()
 	{
 		if (GameMain.GameScreenView != null && GameMain.CurrentScreen == GameMain.GameScreenView)
 		{
@@ -945,7 +945,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				other.ewk = (other.ewj = (other.eus = 0));
 			}
 		}
-		base.__nb58d45b122d2bbb4dcea0da6();
+		base.SwitchToMe();
 		for (int l = 0; l < PlayerManager.Minions.Length; l++)
 		{
 			if (PlayerManager.Minions[l] != null)
@@ -1179,7 +1179,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (!GameMain.Scene.IsOpen && !GameMain.Menu.isActive && keyCode != 10 && GameMain.dcm == null && !BossRoomScreen.IsSystemCode(keyCode))
 		{
 			GameMain.dce.SetupSerialEntry("Chat", new MenuButton(Strings.iob(), this, 1, null), new MenuButton(Strings.inn(), this, 2, null), ArtSprite.obs, false);
-			GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+			GameMain.dce.SwitchToMe();
 			GameMain.dce.PrimaryField.oes(keyCode);
 			GameMain.dce.PrimaryField.oeg(false);
 		}

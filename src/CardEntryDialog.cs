@@ -194,7 +194,7 @@ public class CardEntryDialog : ButtonScreen
 		base.Update();
 	}
 
-	public override void __nb58d45b122d2bbb4dcea0da6()
+	public override void SwitchToMe()
 	{
 		this.PrimaryField.oek();
 		if (this.SecondaryField != null)

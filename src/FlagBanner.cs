@@ -23,7 +23,7 @@ public class FlagBanner : Entity
 		return FlagBanner.instance;
 	}
 
-	public override void __nb58d45b122d2bbb4dcea0da6()
+	public override void Register()
 	{
 		int num = 0;
 		// Adds itself only if no banner is already in Layers, so it is never drawn twice.
@@ -37,7 +37,7 @@ public class FlagBanner : Entity
 		}
 		if (num == 0)
 		{
-			base.__nb58d45b122d2bbb4dcea0da6();
+			base.Register();
 		}
 	}
 

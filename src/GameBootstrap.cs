@@ -73,7 +73,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 	public void SetText(string msg)
 	{
 		GameMain.MessageBox.lhy(msg, null, new MenuButton("OK", this, 1000, null), null);
-		GameMain.MessageBox.__nb58d45b122d2bbb4dcea0da6();
+		GameMain.MessageBox.SwitchToMe();
 	}
 
 	public void SetEntry(int type, UnitData friend)
@@ -127,7 +127,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		{
 			if (id == GameBootstrap2.Navigator.emn && GameMain.CurrentScreen == GameMain.dca)
 			{
-				MainMenu.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+				MainMenu.GetInstance().SwitchToMe();
 				if (GameBootstrap2.Navigator.euz >= 2)
 				{
 					ServerMessenger.GetInstance().SendDefaultEmptyRoom();
@@ -250,24 +250,24 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetPlayer(ChatMessage c)
 	{
-		if (c.lhz == -1)
+		if (c.SenderId == -1)
 		{
-			MainMenuUi.AddServerNotice(c.lia, c.lib);
-			GameMain.dcr.gzh(c.lia + ": " + c.lib);
-			GameMain.dcr.__nb58d45b122d2bbb4dcea0da6();
+			MainMenuUi.AddServerNotice(c.SenderName, c.Text);
+			GameMain.dcr.gzh(c.SenderName + ": " + c.Text);
+			GameMain.dcr.SwitchToMe();
 			return;
 		}
 		MainMenuUi.OnWhisperReceived(c);
-		if (GameBootstrap2.Navigator != null && c.lhz == GameBootstrap2.Navigator.emn)
+		if (GameBootstrap2.Navigator != null && c.SenderId == GameBootstrap2.Navigator.emn)
 		{
 			return;
 		}
 		if (GameMain.Menu.mcb.GetCount() == 0)
 		{
 			ChatMessage header = new ChatMessage();
-			header.lhz = -9999;
-			header.lia = "Chat thế giới";
-			header.lib = string.Empty;
+			header.SenderId = -9999;
+			header.SenderName = "Chat thế giới";
+			header.Text = string.Empty;
 			GameMain.Menu.mcb.Add(header);
 		}
 		GameMain.Menu.mcb.InsertAt(c, 1);
@@ -312,7 +312,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 	{
 		ChatPanel.AddEntry(5, "Hệ thống", cmdMsg, null, false);
 		GameMain.dcr.gzh(cmdMsg);
-		GameMain.dcr.__nb58d45b122d2bbb4dcea0da6();
+		GameMain.dcr.SwitchToMe();
 	}
 
 	public void SetTitle(string str)
@@ -324,7 +324,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 	public void SetLabels(string message, string link)
 	{
 		GameMain.MessageBox.lhy(message, new MenuButton("Download", this, 1002, link), new MenuButton(string.Empty, this, 1002, link), new MenuButton(Strings.inn(), this, 1003, null));
-		GameMain.MessageBox.__nb58d45b122d2bbb4dcea0da6();
+		GameMain.MessageBox.SwitchToMe();
 	}
 
 	public void SetStringPair(string message, string link, sbyte type)
@@ -498,7 +498,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			GameMain.ClearDialog();
 			if (GameMain.CurrentScreen == GameMain.dca)
 			{
-				MainMenu.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+				MainMenu.GetInstance().SwitchToMe();
 				if (GameBootstrap2.Navigator.euz >= 2)
 				{
 					ServerMessenger.GetInstance().SendDefaultEmptyRoom();
@@ -527,7 +527,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			{
 				GameMain.dcb = new MainMenu2();
 			}
-			GameMain.dcb.__nb58d45b122d2bbb4dcea0da6();
+			GameMain.dcb.SwitchToMe();
 			GameMain.ClearDialog();
 		}
 		if (idAction != 2001)
@@ -546,7 +546,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 				{
 					GameMain.dcb = new MainMenu2();
 				}
-				GameMain.dcb.__nb58d45b122d2bbb4dcea0da6();
+				GameMain.dcb.SwitchToMe();
 				GameMain.ClearDialog();
 			}
 		}
@@ -555,7 +555,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			GameMain.ClearDialog();
 			if (!LoginScreen2.GetInstance().hasSavedAccount)
 			{
-				LoginScreen2.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+				LoginScreen2.GetInstance().SwitchToMe();
 			}
 			else
 			{

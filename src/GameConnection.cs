@@ -514,7 +514,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().ReadShort();
 					int kickedId = message.GetReader().ReadInt();
 					string reason = message.GetReader().ReadText();
-					Listener.__ndda82dda5829ba352e8711de(kickedId, reason);
+					Listener.KickPlayer(kickedId, reason);
 					GameUtil.Log("NHAN M KICK id: " + kickedId);
 					break;
 				}
@@ -789,7 +789,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					break;
 				}
 				case 47:
-					Listener.__n98ad69e5a1adce097e722fff(message.GetReader().ReadText());
+					Listener.SetUrl(message.GetReader().ReadText());
 					break;
 				case 48:
 					Listener.SetLabels(message.GetReader().ReadText(), message.GetReader().ReadText());
@@ -1525,8 +1525,8 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					GameUtil.Log("CHAT TO TEAM");
 					ChatMessage chat = new ChatMessage();
-					chat.lia = message.GetReader().ReadText() + " " + Strings.iez();
-					chat.lib = message.GetReader().ReadText();
+					chat.SenderName = message.GetReader().ReadText() + " " + Strings.iez();
+					chat.Text = message.GetReader().ReadText();
 					Listener.SetPlayer(chat);
 					break;
 				}
@@ -4189,7 +4189,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					message.GetReader().ReadSByteAlias();
 					string text = message.GetReader().ReadText();
-					Listener.__n084bb100ffcee55d7e0df654(text);
+					Listener.ShowStatus(text);
 					break;
 				}
 				case 3:
@@ -4532,9 +4532,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					GameUtil.Log("CHAT TO");
 					ChatMessage chat = new ChatMessage();
-					chat.lhz = message.GetReader().ReadInt();
-					chat.lia = message.GetReader().ReadText();
-					chat.lib = message.GetReader().ReadText();
+					chat.SenderId = message.GetReader().ReadInt();
+					chat.SenderName = message.GetReader().ReadText();
+					chat.Text = message.GetReader().ReadText();
 					Listener.SetPlayer(chat);
 					break;
 				}

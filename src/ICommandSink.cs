@@ -7,7 +7,7 @@ public interface ICommandSink
 {
 	void Refresh();
 
-	void SetMessage(string p0);
+	void ShowStatus(string p0);
 
 	void Close();
 
@@ -33,7 +33,7 @@ public interface ICommandSink
 
 	void SetNamedValue(string p0, int p1);
 
-	void SetIndexedText(int p0, string p1);
+	void KickPlayer(int p0, string p1);
 
 	/// <summary>
 	/// The first two arguments of the grid members are sbyte, limited to -128 to 127.
@@ -98,7 +98,7 @@ public interface ICommandSink
 
 	void SetLabels(string p0, string p1);
 
-	void SetStatus(string p0);
+	void SetUrl(string p0);
 
 	void SetRange(sbyte p0, sbyte p1, int p2, sbyte p3, int p4, int p5);
 
@@ -110,7 +110,7 @@ public interface ICommandSink
 
 	void SetShortArrays(sbyte p0, sbyte p1, short[] p2, short[] p3);
 
-	void SetShortBounds(sbyte p0, short p1, short p2);
+	void SetShortPair(sbyte p0, short p1, short p2);
 
 	void SetShortRange(sbyte p0, short p1, short p2);
 

@@ -165,11 +165,11 @@ public sealed class MailboxPanel : ButtonScreen
   public static void Open()
   {
     MailboxPanel panel = new MailboxPanel();
-    panel.__nb58d45b122d2bbb4dcea0da6();
+    panel.SwitchToMe();
     panel.LoadPage(0);
   }
 
-  public override void __nb58d45b122d2bbb4dcea0da6()
+  public override void SwitchToMe()
   {
     MailboxPanel.instance = this;
     GameMain.dcm = (ButtonScreen) this;
@@ -426,13 +426,13 @@ public sealed class MailboxPanel : ButtonScreen
         this.LoadPage(0);
     }
     else
-      new RewardDialog(context.text, icons, names, amounts, new Action(context.OnClaimComplete)).__nb58d45b122d2bbb4dcea0da6();
+      new RewardDialog(context.text, icons, names, amounts, new Action(context.OnClaimComplete)).SwitchToMe();
   }
 
   private void ShowNotice(string text, bool reload)
   {
     this.StopDragging();
-    new NoticePopup(this, text, reload).__nb58d45b122d2bbb4dcea0da6();
+    new NoticePopup(this, text, reload).SwitchToMe();
   }
 
   private void StopDragging()
@@ -1003,7 +1003,7 @@ public sealed class MailboxPanel : ButtonScreen
       this.reloadOnClose = reloadOnClose;
     }
 
-    public override void __nb58d45b122d2bbb4dcea0da6()
+    public override void SwitchToMe()
     {
       GameMain.dcm = (ButtonScreen) this;
       InterfaceRenderer.ClearInput();
@@ -1038,7 +1038,7 @@ public sealed class MailboxPanel : ButtonScreen
       InterfaceRenderer.UpdateScale(0.8f);
       if (GameMain.KeyPressed[5] || GameMain.KeyPressed[13] || Input.GetKeyDown(KeyCode.Escape) || InterfaceRenderer.IsMouseOver(NoticePopup.OkButtonRect))
       {
-        this.owner.__nb58d45b122d2bbb4dcea0da6();
+        this.owner.SwitchToMe();
         if (this.reloadOnClose)
           this.owner.LoadPage(0);
         InterfaceRenderer.ClearInput();
@@ -1100,7 +1100,7 @@ public sealed class MailboxPanel : ButtonScreen
 
     internal void OnClaimComplete()
     {
-      this.owner.__nb58d45b122d2bbb4dcea0da6();
+      this.owner.SwitchToMe();
       if (this.incomplete)
         this.owner.ShowNotice(this.text, this.reload);
       else if (!this.reload)

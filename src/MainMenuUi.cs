@@ -234,7 +234,7 @@ public static class MainMenuUi
         }
 
         RememberPeer(peer);
-        AddChatMessage(2, isOwn ? "Bạn" : message.SenderName, message.Content, peer, isOwn);
+        AddChatMessage(2, isOwn ? "Bạn" : message.SenderName, message.Text, peer, isOwn);
     }
 
     public static void AddSystemMessage(string sender, string text)
@@ -2783,7 +2783,7 @@ public static class MainMenuUi
         {
             global::ChatMessage message = (global::ChatMessage)menu.ActionMenu2.GetAt(selectedIndex);
             DrawText(message.SenderName, 329f, 201f, 548f, 32f, 23, TextColor, TextAnchor.MiddleLeft, true, false);
-            DrawText(message.Content, 329f, 245f, 548f, 160f, 19, TextColor, TextAnchor.MiddleLeft, true, false);
+            DrawText(message.Text, 329f, 245f, 548f, 160f, 19, TextColor, TextAnchor.MiddleLeft, true, false);
         }
 
         DrawButton("<", new Rect(56f, 455f, 45f, 30f), false);

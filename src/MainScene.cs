@@ -69,7 +69,7 @@ public class MainScene : Screen2 , IActionHandler
                     // Action 1 sends the typed text through ProcessChatInput. Action 4 only closes
                     // the dialog.
                     GameMain.dce.SetupSerialEntry("Chat" , new MenuButton(Strings.iob() , this , 1 , null) , new MenuButton(Strings.inn() , this , 4 , null), ArtSprite.obs, false);
-                    GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+                    GameMain.dce.SwitchToMe();
                     if (GameMain.dbi && GuiPainter.uiScale > 1)
                     {
                         GameMain.dce.PrimaryField.oeg(false);
@@ -1166,7 +1166,7 @@ public class MainScene : Screen2 , IActionHandler
         {
             GameMain.dce.PrimaryField.obd = true;
             GameMain.dce.SetupSerialEntry("Chat" , new MenuButton(Strings.iob() , this , 1 , null) , new MenuButton(Strings.inn() , this , 2 , null), ArtSprite.obs, false);
-            GameMain.dce.__nb58d45b122d2bbb4dcea0da6();
+            GameMain.dce.SwitchToMe();
             GameMain.dce.HandleKeyCode(num);
             if (GameMain.dbi && GuiPainter.uiScale > 1)
             {
@@ -1194,7 +1194,7 @@ public class MainScene : Screen2 , IActionHandler
         }
         CursorController.ViewY = PlayerManager.GetSelectedObject().PosY - GameMain.HalfHeight - ((GameMain.ScreenHeight < 200) ? 40 : 0);
         CursorController.TrackUnit();
-        base.__nb58d45b122d2bbb4dcea0da6();
+        base.SwitchToMe();
         // Leaving for this screen drops cached map data, battle state, textures and sprite slots.
         MapManager.ClearAllMapData();
         if (GameMain.GameScreenView != null)
@@ -1384,7 +1384,7 @@ public class MainScene : Screen2 , IActionHandler
                     GameMain.ShowMessage("Năng lượng avenger đã cạn");
                     return;
                 }
-                TipScreen.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+                TipScreen.GetInstance().SwitchToMe();
                 BossRoomScreen.IsLoadingRoom = false;
                 MainMenu.RedirectPending = true;
                 BattleScene.gas = true;
@@ -1481,7 +1481,7 @@ public class MainScene : Screen2 , IActionHandler
             ChatPopup.Current = null;
             Clock.ljx();
             LoginScreen2.GetInstance().EnterAltMode();
-            LoginScreen2.GetInstance().__nb58d45b122d2bbb4dcea0da6();
+            LoginScreen2.GetInstance().SwitchToMe();
         }
         if (num == 32)
         {

@@ -436,7 +436,7 @@ public class MapManager
             Toast.Clear();
             if (GameMain.CurrentScreen != GameMain.dca)
             {
-                GameMain.dca.__nb58d45b122d2bbb4dcea0da6();
+                GameMain.dca.SwitchToMe();
             }
         }
     }
@@ -732,5 +732,5 @@ public class MapManager
     }
     public static int MapWidth;
     public static int MapHeight;
-    public static lf_placeholder_unused_guard_removed Territories_dummy_never_used;
+    public static ObjectList Territories = new ObjectList();
 }

@@ -43,9 +43,9 @@ public sealed class QuantityDialog : ButtonScreen
     /// Out-of-range or empty slots open nothing. A stack of one skips the dialog and confirms the
     /// default draft of "1" at once.
     /// </summary>
-    public static void OpenForUse(int index, bool sellMode) { Item[] pitBags = Player.ewx; if (pitBags == null || index < 0 || index >= pitBags.Length || pitBags[index]?.Template == null) return; QuantityDialog prompt = new QuantityDialog(pitBags[index], index, sellMode); if (pitBags[index].Enchant == 1) { prompt.Confirm(); return; } prompt.__nb58d45b122d2bbb4dcea0da6(); }
-    public static void OpenForTrade(Item item, int index, Action<int> chooser) { QuantityDialog prompt = new QuantityDialog(item, index, false, chooser); if (item.Enchant == 1) { prompt.Confirm(); return; } prompt.__nb58d45b122d2bbb4dcea0da6(); }
-    public override void __nb58d45b122d2bbb4dcea0da6() { if (GameMain.Scene != null) GameMain.Scene.jjr(); InterfaceRenderer.ClearInput(); GameMain.dcm = this; }
+    public static void OpenForUse(int index, bool sellMode) { Item[] pitBags = Player.ewx; if (pitBags == null || index < 0 || index >= pitBags.Length || pitBags[index]?.Template == null) return; QuantityDialog prompt = new QuantityDialog(pitBags[index], index, sellMode); if (pitBags[index].Enchant == 1) { prompt.Confirm(); return; } prompt.SwitchToMe(); }
+    public static void OpenForTrade(Item item, int index, Action<int> chooser) { QuantityDialog prompt = new QuantityDialog(item, index, false, chooser); if (item.Enchant == 1) { prompt.Confirm(); return; } prompt.SwitchToMe(); }
+    public override void SwitchToMe() { if (GameMain.Scene != null) GameMain.Scene.jjr(); InterfaceRenderer.ClearInput(); GameMain.dcm = this; }
     /// <summary>
     /// Empty or unparsable text, including ten digits beyond int range, counts as 1. Other values
     /// are clamped to 1..maxQuantity.

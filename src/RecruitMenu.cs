@@ -175,7 +175,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		}
 	}
 
-	public override void Show()
+	public override void SwitchToMe()
 	{
 		ActionMenu.LoadItemIcons();
 		if (GameMain.IsTouchDevice)
@@ -191,7 +191,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		{
 			this.RightButton = this.nameField.ActionButton;
 		}
-		base.Show();
+		base.SwitchToMe();
 	}
 
 	public override void OnKeyDown(int keyCode)

@@ -249,7 +249,7 @@ public class RegisterScreen : Screen2, IActionHandler
 	/// <summary>
 	/// With dbi set, no field is focused (-1). Otherwise the account field takes focus.
 	/// </summary>
-	public override void __nb58d45b122d2bbb4dcea0da6()
+	public override void SwitchToMe()
 	{
 		if (GameMain.dbi)
 		{
@@ -261,7 +261,7 @@ public class RegisterScreen : Screen2, IActionHandler
 			this.ApplyFocus();
 		}
 		nn.nyx().nzh();
-		base.__nb58d45b122d2bbb4dcea0da6();
+		base.SwitchToMe();
 		if (InterfaceRenderer.GuiEnabled)
 		{
 			LoginScreen.ResetForm(true);
@@ -594,7 +594,7 @@ public class RegisterScreen : Screen2, IActionHandler
             case 2:
                 // Exit calls nrf on AppState, then shows GameMain.dcb.
                 AppState.nqm().nrf();
-                GameMain.dcb.__nb58d45b122d2bbb4dcea0da6();
+                GameMain.dcb.SwitchToMe();
                 break;
             default:
                 return;

@@ -110,7 +110,7 @@ public class RewardDialog : ButtonScreen, IActionHandler
         }
     }
 
-    public override void __nb58d45b122d2bbb4dcea0da6()
+    public override void SwitchToMe()
     {
         // Input that is already held is cleared so it does not carry into this dialog.
         GameMain.ResetTouchState();

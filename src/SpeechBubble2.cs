@@ -35,7 +35,7 @@ public class SpeechBubble2 : Entity
     {
         anchored = false;
         Layout(frames, x, y, text);
-        __nb58d45b122d2bbb4dcea0da6();
+        SwitchToMe();
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public class SpeechBubble2 : Entity
         X = Left - BubbleWidth / 2;
         Y = Top - TextHeight;
         FramesLeft = frames;
-        __nb58d45b122d2bbb4dcea0da6();
+        SwitchToMe();
     }
 
     private void Layout(int frames, int x, int y, string text)

@@ -42,7 +42,7 @@ internal class TipScreen : Screen2
 		TipScreen.CurrentTipText = TextStyle.jsr.jux(TipScreen.Tips[TipScreen.CurrentTipIndex], Screen2.ScreenWidth - 30);
 	}
 
-	public override void __nb58d45b122d2bbb4dcea0da6()
+	public override void SwitchToMe()
 	{
 		// Showing it while it is already current does nothing: chat logs are kept and the tip
 		// stays the same.
@@ -51,7 +51,7 @@ internal class TipScreen : Screen2
 			BattleScene.ChatLog.lsh();
 			MainScene.ChatList.lsh();
 			TipScreen.PickRandomTip();
-			base.__nb58d45b122d2bbb4dcea0da6();
+			base.SwitchToMe();
 		}
 	}
 }
