@@ -112,8 +112,8 @@ public static class ActionHud
 		Player player = PlayerManager.GetSelectedObject();
 		if (player == null) return;
 		// The position is sent only if one of the flags was actually set.
-		bool changed = player.esh || player.esq || player.esw || player.esj;
-		player.esh = player.esq = player.esw = player.esj = false;
+		bool changed = player.esh || player.esq || player.ShowMoveMarker || player.esj;
+		player.esh = player.esq = player.ShowMoveMarker = player.esj = false;
 		if (changed)
 		{
 			player.State = 0;
@@ -130,7 +130,7 @@ public static class ActionHud
 		heldPadButton = -1;
 		Player player = PlayerManager.GetSelectedObject();
 		if (player == null) return;
-		player.esh = player.esq = player.esw = player.esj = false;
+		player.esh = player.esq = player.ShowMoveMarker = player.esj = false;
 		player.State = 0;
 		player.ChooseAimFrame();
 		ServerMessenger.GetInstance().SendTradeOffer((short)player.PosX, (short)player.PosY);
@@ -167,8 +167,8 @@ public static class ActionHud
 			InterfaceRenderer.FillRoundedRect(new Rect(firstToolbar.xMax - 6f, firstToolbar.y - 3f, 9f, 9f), new Color(1f, 0.12f, 0.12f), 4.5f);
 
 		// Two 104-wide pills sit left of slot 0, 6 units apart.
-		DrawCurrency(new Rect(firstToolbar.x - 220f, SafeTop + 16f, 104f, 34f), 0, player==null?0:player.exh);
-		DrawCurrency(new Rect(firstToolbar.x - 110f, SafeTop + 16f, 104f, 34f), 1, player==null?0:player.exi);
+		DrawCurrency(new Rect(firstToolbar.x - 220f, SafeTop + 16f, 104f, 34f), 0, player==null?0:player.Gold);
+		DrawCurrency(new Rect(firstToolbar.x - 110f, SafeTop + 16f, 104f, 34f), 1, player==null?0:player.Gems);
 
 		string[] glyphs = { "right", "up", "left", "down" };
 		for (int i = 0; i < 4; i++)
@@ -197,11 +197,11 @@ public static class ActionHud
 
 	public static bool DrawSpriteIcon(int index, Rect area, bool capScale = false)
 	{
-		if (GameMain.ddp == null || index < 0 || index >= GameMain.ddp.Length || GameMain.ddp[index] == null ||
-			GameMain.ddp[index].mpe == null || GameMain.ddp[index].mpe.Length == 0 || GameMain.ddp[index].mpe[0] == null)
+		if (GameMain.PartGroups == null || index < 0 || index >= GameMain.PartGroups.Length || GameMain.PartGroups[index] == null ||
+			GameMain.PartGroups[index].mpe == null || GameMain.PartGroups[index].mpe.Length == 0 || GameMain.PartGroups[index].mpe[0] == null)
 			return false;
 
-		int frame = GameMain.ddp[index].mpe[0].mpf;
+		int frame = GameMain.PartGroups[index].mpe[0].mpf;
 		Texture2D tex = null;
 		Rect uv = new Rect(0f, 0f, 1f, 1f);
 		float aspect = 1f;
@@ -210,9 +210,9 @@ public static class ActionHud
 		{
 			int[] rect = SpriteCache.Table[frame];
 			int texIndex = rect[0];
-			if (texIndex >= 0 && texIndex < SpriteCache.BigTextures.Length && SpriteCache.BigTextures[texIndex] != null && SpriteCache.BigTextures[texIndex].gwm != null)
+			if (texIndex >= 0 && texIndex < SpriteCache.BigTextures.Length && SpriteCache.BigTextures[texIndex] != null && SpriteCache.BigTextures[texIndex].Texture != null)
 			{
-				tex = SpriteCache.BigTextures[texIndex].gwm;
+				tex = SpriteCache.BigTextures[texIndex].Texture;
 				float cell = GuiPainter.uiScale;
 				// IMGUI texture coordinates start at the bottom left, so the atlas row is flipped:
 				// v = 1 - (y + h) * cell / texture height. Table entries are [texture index, x, y,
@@ -229,9 +229,9 @@ public static class ActionHud
 			SpriteSlot attached = SpriteCache.Slots[frame];
 			// A texture one pixel wide counts as not loaded. Loading is requested and nothing is
 			// drawn this call.
-			if (attached != null && attached.Texture != null && attached.Texture.gwm != null && attached.Texture.gwm.width > 1)
+			if (attached != null && attached.Texture != null && attached.Texture.Texture != null && attached.Texture.Texture.width > 1)
 			{
-				tex = attached.Texture.gwm;
+				tex = attached.Texture.Texture;
 				aspect = (float)tex.width / (float)tex.height;
 			}
 			else
@@ -254,7 +254,7 @@ public static class ActionHud
 
 	static void DrawTimers(GuiPainter painter, Player player)
 	{
-		if (player == null || MatchStatus.ActiveGroup != player.emn) return;
+		if (player == null || MatchStatus.ActiveGroup != player.Id) return;
 		int slots = 0;
 		Rect owner = ProfileRect;
 		// Copied so that the colour and clipping changes here leave the shared label style
@@ -296,9 +296,9 @@ public static class ActionHud
 	/// <summary>Returns true if the touch was handled by the HUD instead of on-screen tiles.</summary>
 	public static bool HandleInput()
 	{
-		MailboxPanel.nfa();
+		MailboxPanel.RefreshUnreadCount();
 		// While a menu, dialog or toast is open, the pad stays out of the way.
-		if (GameMain.Menu.lvx || GameMain.dcm != null || Toast.IsActive || GameMain.Scene.jhy)
+		if (GameMain.Menu.isActive || GameMain.ActiveDialog != null || Toast.IsActive || GameMain.Scene.IsOpen)
 		{
 			CancelPendingInput();
 			ChatPanel.UnfocusInput();
@@ -352,13 +352,13 @@ public static class ActionHud
 
 		Player player = PlayerManager.GetSelectedObject();
 		Vector2 point = InterfaceRenderer.VirtualMousePosition;
-		Vector2 orbPoint = new Vector2((GameMain.dez - InterfaceRenderer.GuiOffsetX) / InterfaceRenderer.GuiScale, (GameMain.dfa - InterfaceRenderer.GuiOffsetY) / InterfaceRenderer.GuiScale);
-		if ((GameMain.ddg || GameMain.ddi) && (ToolbarArea.Contains(point) || (GameMain.dfb && ToolbarArea.Contains(orbPoint))))
+		Vector2 orbPoint = new Vector2((GameMain.TouchOriginX - InterfaceRenderer.GuiOffsetX) / InterfaceRenderer.GuiScale, (GameMain.TouchOriginY - InterfaceRenderer.GuiOffsetY) / InterfaceRenderer.GuiScale);
+		if ((GameMain.IsPointerDown || GameMain.IsPointerReleased) && (ToolbarArea.Contains(point) || (GameMain.IsTracking && ToolbarArea.Contains(orbPoint))))
 		{
 			// Touches on the toolbar area never reach the map.
 			CancelPendingInput();
-			GameMain.ddj = false;
-			if (!GameMain.ddg) InterfaceRenderer.ClearInput();
+			GameMain.IsTouched = false;
+			if (!GameMain.IsPointerDown) InterfaceRenderer.ClearInput();
 			return true;
 		}
 		if (InterfaceRenderer.IsMouseOver(ProfileRect))
@@ -379,7 +379,7 @@ public static class ActionHud
 		// Four arrow buttons act as the movement d-pad.
 		if (player != null)
 		{
-			if (heldPadButton<0 && GameMain.ddj)
+			if (heldPadButton<0 && GameMain.IsTouched)
 			{
 				for (int i = 0; i < 4; i++)
 				{
@@ -391,7 +391,7 @@ public static class ActionHud
 							if (!player.IsAiControlled()) { InterfaceRenderer.ClearInput(); return true; }
 						}
 						heldPadButton = i;
-						player.esw = false;
+						player.ShowMoveMarker = false;
 						player.esj = false;
 						break;
 					}
@@ -399,12 +399,12 @@ public static class ActionHud
 			}
 			if (heldPadButton >= 0)
 			{
-				if (GameMain.ddg)
+				if (GameMain.IsPointerDown)
 				{
 					player.OnMoveInput(heldPadButton);
 					// Position goes out on one call in ten while the button stays held.
-					if(GameMain.dbr%10==0)ServerMessenger.GetInstance().SendTradeOffer((short)player.PosX,(short)player.PosY);
-					GameMain.ddj=false;
+					if(GameMain.FrameCount%10==0)ServerMessenger.GetInstance().SendTradeOffer((short)player.PosX,(short)player.PosY);
+					GameMain.IsTouched=false;
 					return true;
 				}
 				// The held button is released once ddg is false.
@@ -423,7 +423,7 @@ public static class ActionHud
 		}
 
 		// Keep desktop camera dragging/scroll behavior away from taps that landed on the HUD.
-		if (GameMain.ddg || GameMain.ddi)
+		if (GameMain.IsPointerDown || GameMain.IsPointerReleased)
 		{
 			// The top 100 HUD units also count as HUD.
 			bool hud = point.y < 100f || InteractButtonRect.Contains(point);

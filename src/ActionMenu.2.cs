@@ -14,7 +14,7 @@ public partial class ActionMenu : IActionHandler
         else if (SubMode == 1)
             RowCount = Player.SecondaryEntries.Length;
         else
-            RowCount = 7 + Player.InventoryItems.Length;
+            RowCount = 7 + Player.Inventory.Length;
         ResetScroll();
     }
     /// <summary>
@@ -25,7 +25,7 @@ public partial class ActionMenu : IActionHandler
         if (SubMode == 0)
             RowCount = 4;
         else
-            RowCount = 7 + Player.InventoryItems.Length;
+            RowCount = 7 + Player.Inventory.Length;
         ResetScroll();
     }
     public void LoadChatMessages()
@@ -130,7 +130,7 @@ public partial class ActionMenu : IActionHandler
         if (MathHelper.Abs(TargetIndex - CurrentIndex) < 10)
             CurrentIndex = TargetIndex;
         // A pending select sets the slide target to ContentWidth. Once both target and position
-        // are within 10 of it and mac is zero, the block below deactivates the panel.
+        // are within 10 of it and repeatCount is zero, the block below deactivates the panel.
         if (HasPendingSelect)
         {
             HasPendingSelect = false;
@@ -138,7 +138,7 @@ public partial class ActionMenu : IActionHandler
         }
         // Runs on every frame the condition holds, not only once. Mode 7 unloads its item icons
         // here.
-        if (TargetIndex >= ContentWidth - 10 && CurrentIndex >= ContentWidth - 10 && mac == 0)
+        if (TargetIndex >= ContentWidth - 10 && CurrentIndex >= ContentWidth - 10 && repeatCount == 0)
         {
             isActive = false;
             if (Mode == 7)
@@ -280,7 +280,7 @@ public partial class ActionMenu : IActionHandler
         // Acts only for an interactive subtab 0 and a player in a clan with ClanRole 0. The bubble
         // must be kind 2, have exactly two extras, and be the message at index - 2, so list rows
         // sit two ahead of message positions.
-        if (SubMode != 0 || !IsInteractive || Player.Me == null || Player.Me.Clan == null || Player.Me.ClanRole != 0 || bubble == null || bubble.Kind != 2 || bubble.Extra == null || bubble.Extra.Length != 2 || ChatBubble.Messages.GetAt(index - 2) != bubble)
+        if (SubMode != 0 || !IsInteractive || Player.Current == null || Player.Current.Clan == null || Player.Current.ClanRole != 0 || bubble == null || bubble.Kind != 2 || bubble.Extra == null || bubble.Extra.Length != 2 || ChatBubble.Messages.GetAt(index - 2) != bubble)
             return;
         selectedIndex = index;
         // accept picks the first option; otherwise the second is picked.
@@ -295,7 +295,7 @@ public partial class ActionMenu : IActionHandler
         {
             // Uses SecondaryList when the current partner has the same Index as the player's clan,
             // otherwise PrimaryList. A null player, clan or partner falls back to PrimaryList.
-            return Player.Me?.Clan != null && CurrentPartner?.Index == Player.Me.Clan.Index ? SecondaryList : PrimaryList;
+            return Player.Current?.Clan != null && CurrentPartner?.Index == Player.Current.Clan.Index ? SecondaryList : PrimaryList;
         }
     }
     internal void SetParty(ProfileRecord partner)
@@ -455,7 +455,7 @@ public partial class ActionMenu : IActionHandler
             return;
         // The clan shop refresh is sent before the same-tab check, so re-selecting tab 3 in mode
         // 21 refreshes as well. It is sent only when the player's clan Index is not -1.
-        if (Mode == 21 && tab == 3 && Player.Me.Clan != null && Player.Me.Clan.Index != -1)
+        if (Mode == 21 && tab == 3 && Player.Current.Clan != null && Player.Current.Clan.Index != -1)
             ServerMessenger.GetInstance().SendClanShopRefresh();
         if (tab == SubMode)
             return;
@@ -1026,35 +1026,35 @@ public partial class ActionMenu : IActionHandler
         if (DetailPage != 0)
             return;
         bool highlighted = false;
-        if (GameBootstrap2.Navigator.CurrentQuest != null)
+        if (GameBootstrap2.Navigator.Quest != null)
         {
-            for (int index = 0; index < GameBootstrap2.Navigator.CurrentQuest.TitleLines.Length; ++index)
+            for (int index = 0; index < GameBootstrap2.Navigator.Quest.TitleLines.Length; ++index)
             {
-                TextStyle.Normal.DrawString(painter, GameBootstrap2.Navigator.CurrentQuest.TitleLines[index], originX + ContentWidth / 2, CurrentLineY - 5 + index * 12, TextStyle.AlignCenter);
+                TextStyle.Normal.DrawString(painter, GameBootstrap2.Navigator.Quest.TitleLines[index], originX + ContentWidth / 2, CurrentLineY - 5 + index * 12, TextStyle.AlignCenter);
                 ++RenderedLineCount;
             }
             // The first title line shares the starting line, so only Length - 1 extra lines of 12
             // pixels are added.
-            CurrentLineY += (GameBootstrap2.Navigator.CurrentQuest.TitleLines.Length - 1) * 12;
+            CurrentLineY += (GameBootstrap2.Navigator.Quest.TitleLines.Length - 1) * 12;
             int lastStep = 0;
             string line = string.Empty;
-            for (int index = 0; index < GameBootstrap2.Navigator.CurrentQuest.Steps.Length; ++index)
+            for (int index = 0; index < GameBootstrap2.Navigator.Quest.Steps.Length; ++index)
             {
-                if (GameBootstrap2.Navigator.CurrentQuest.Steps[index] != null)
+                if (GameBootstrap2.Navigator.Quest.Steps[index] != null)
                 {
                     lastStep = index;
-                    line = "- " + GameBootstrap2.Navigator.CurrentQuest.Steps[index];
+                    line = "- " + GameBootstrap2.Navigator.Quest.Steps[index];
                     // A count of -1 means the step shows no counter. A count of 1 shows none
                     // either; only larger counts get "(done/total)".
-                    if (GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] != -1)
+                    if (GameBootstrap2.Navigator.Quest.StepCounts[index] != -1)
                     {
-                        if (GameBootstrap2.Navigator.CurrentQuest.CurrentStep == index)
+                        if (GameBootstrap2.Navigator.Quest.CurrentStep == index)
                         {
-                            if (GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] != 1)
-                                line = line + " (" + GameBootstrap2.Navigator.CurrentQuest.Progress + "/" + GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] + ")";
+                            if (GameBootstrap2.Navigator.Quest.StepCounts[index] != 1)
+                                line = line + " (" + GameBootstrap2.Navigator.Quest.Progress + "/" + GameBootstrap2.Navigator.Quest.StepCounts[index] + ")";
                             // The current step is drawn as completed once Progress reaches its
                             // count.
-                            if (GameBootstrap2.Navigator.CurrentQuest.Progress == GameBootstrap2.Navigator.CurrentQuest.StepCounts[index])
+                            if (GameBootstrap2.Navigator.Quest.Progress == GameBootstrap2.Navigator.Quest.StepCounts[index])
                             {
                                 TextStyle.Completed.DrawString(painter, line, StaticWidthA + 5, CurrentLineY += 12);
                             }
@@ -1076,18 +1076,18 @@ public partial class ActionMenu : IActionHandler
                                     style.DrawString(painter, "- ...", StaticWidthA + 5 + (style == TextStyle.Blinking && GameMain.FrameCount % 20 > 10 ? GameMain.FrameCount % 4 / 2 : 0), CurrentLineY += 12);
                             }
                         }
-                        else if (GameBootstrap2.Navigator.CurrentQuest.CurrentStep > index)
+                        else if (GameBootstrap2.Navigator.Quest.CurrentStep > index)
                         {
                             // Past steps show their count as both numbers, for example "(5/5)".
-                            if (GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] != 1)
-                                line = line + " (" + GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] + "/" + GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] + ")";
+                            if (GameBootstrap2.Navigator.Quest.StepCounts[index] != 1)
+                                line = line + " (" + GameBootstrap2.Navigator.Quest.StepCounts[index] + "/" + GameBootstrap2.Navigator.Quest.StepCounts[index] + ")";
                             TextStyle.Faded.DrawString(painter, line, StaticWidthA + 5, CurrentLineY += 12);
                         }
                         else
                         {
                             // Future steps get " 0/total", without parentheses.
-                            if (GameBootstrap2.Navigator.CurrentQuest.StepCounts[index] != 1)
-                                line += " 0/" + GameBootstrap2.Navigator.CurrentQuest.StepCounts[index];
+                            if (GameBootstrap2.Navigator.Quest.StepCounts[index] != 1)
+                                line += " 0/" + GameBootstrap2.Navigator.Quest.StepCounts[index];
                             TextStyle style = TextStyle.Normal;
                             if (!highlighted)
                             {
@@ -1099,7 +1099,7 @@ public partial class ActionMenu : IActionHandler
                                 style.DrawString(painter, "- ...", StaticWidthA + 5 + (style == TextStyle.Blinking && GameMain.FrameCount % 20 > 10 ? GameMain.FrameCount % 4 / 2 : 0), CurrentLineY += 12);
                         }
                     }
-                    else if (GameBootstrap2.Navigator.CurrentQuest.CurrentStep > index)
+                    else if (GameBootstrap2.Navigator.Quest.CurrentStep > index)
                     {
                         TextStyle.Faded.DrawString(painter, line, StaticWidthA + 5, CurrentLineY += 12);
                     }
@@ -1117,9 +1117,9 @@ public partial class ActionMenu : IActionHandler
                     }
                     ++RenderedLineCount;
                 }
-                else if (GameBootstrap2.Navigator.CurrentQuest.CurrentStep <= index)
+                else if (GameBootstrap2.Navigator.Quest.CurrentStep <= index)
                 {
-                    line = "- " + GameBootstrap2.Navigator.CurrentQuest.Steps[lastStep];
+                    line = "- " + GameBootstrap2.Navigator.Quest.Steps[lastStep];
                     TextStyle style = TextStyle.Normal;
                     if (!highlighted)
                     {
@@ -1131,9 +1131,9 @@ public partial class ActionMenu : IActionHandler
             }
             // A 5-pixel gap before the footer hints.
             CurrentLineY += 5;
-            for (int index = 0; index < GameBootstrap2.Navigator.CurrentQuest.FooterLines.Length; ++index)
+            for (int index = 0; index < GameBootstrap2.Navigator.Quest.FooterLines.Length; ++index)
             {
-                TextStyle.Hint.DrawString(painter, GameBootstrap2.Navigator.CurrentQuest.FooterLines[index], StaticWidthA + 5, CurrentLineY += 12);
+                TextStyle.Hint.DrawString(painter, GameBootstrap2.Navigator.Quest.FooterLines[index], StaticWidthA + 5, CurrentLineY += 12);
                 ++RenderedLineCount;
             }
         }
@@ -1182,8 +1182,8 @@ public partial class ActionMenu : IActionHandler
                     // Enchant above 1 shifts the icon 5 pixels left.
                     SpriteCache.DrawUnit(painter, BagItems[row], iconX + iconWidth / 2 - (BagItems[row].Enchant > 1 ? 5 : 0), iconY + iconHeight / 2, 0, 3, true);
                     // Type 5 items get their text indented by 7 pixels.
-                    int indent = BagItems[row].Template.Type == 5 ? 7 : 0;
-                    style.DrawString(painter, BagItems[row].Template.Name + (BagItems[row].Weight <= 0 ? string.Empty : " +" + BagItems[row].Weight + string.Empty), textX + indent, textY);
+                    int indent = BagItems[row].Template.Category == 5 ? 7 : 0;
+                    style.DrawString(painter, BagItems[row].Template.Title + (BagItems[row].Weight <= 0 ? string.Empty : " +" + BagItems[row].Weight + string.Empty), textX + indent, textY);
                     if (BagItems[row].Parts != null)
                     {
                         TextStyle partStyle = TextStyle.Blinking;
@@ -1214,13 +1214,13 @@ public partial class ActionMenu : IActionHandler
         // Page hints use the same thresholds as the paging in UpdateAnimation. Up to 50 pixels of
         // overscroll shows the previous- or next-page text; beyond 50 shows the cursor. They are
         // drawn before the scroll offset is applied, so they stay fixed in the view.
-        if (MaxLevel > 1 && GameMain.ShowPageHints)
+        if (MaxLevel > 1 && GameMain.IsTouchDevice)
         {
             if (ScrollOffset < -50)
                 GameMain.DrawCursor(originX + ContentWidth / 2, originY + 30, painter);
             else if (ScrollOffset < 0)
             {
-                TextStyle.Normal.DrawString(painter, Strings.PrevPageHint(), originX + ContentWidth / 2, originY + 15, 2);
+                TextStyle.Normal.DrawString(painter, Strings.PreviousPageHint(), originX + ContentWidth / 2, originY + 15, 2);
             }
             else if (maxScroll >= 0)
             {
@@ -1272,8 +1272,8 @@ public partial class ActionMenu : IActionHandler
                     if (item != null && item.Template != null)
                     {
                         SpriteCache.DrawUnit(painter, item, iconX + iconWidth / 2 - (item.Enchant > 1 ? 8 : 0), iconY + iconHeight / 2, 0, 3, true);
-                        int indent = item.Template.Type == 5 ? 7 : 0;
-                        style.DrawString(painter, SlotItems[row].Template.Name + (SlotItems[row].Weight <= 0 ? string.Empty : " +" + SlotItems[row].Weight + string.Empty), textX + indent, textY);
+                        int indent = item.Template.Category == 5 ? 7 : 0;
+                        style.DrawString(painter, SlotItems[row].Template.Title + (SlotItems[row].Weight <= 0 ? string.Empty : " +" + SlotItems[row].Weight + string.Empty), textX + indent, textY);
                         if (SlotItems[row].Parts != null)
                         {
                             TextStyle partStyle = TextStyle.Blinking;
@@ -1362,9 +1362,9 @@ public partial class ActionMenu : IActionHandler
                     }
                     // Outside partner mode, the player's own clan row gets its own colour and the
                     // first three rows another. Partner mode overrides this with the plain
-                    // two-colour scheme. PartyMembers[row] and Player.Me are read here whenever
-                    // Player.Me.Clan is set.
-                    int rowColor = row == selectedIndex ? 24725 : Player.Me.Clan == null || PartyMembers[row].Index != Player.Me.Clan.Index ? (row >= 3 ? 11657202 : 16759377) : 5373951;
+                    // two-colour scheme. PartyMembers[row] and Player.Current are read here whenever
+                    // Player.Current.Clan is set.
+                    int rowColor = row == selectedIndex ? 24725 : Player.Current.Clan == null || PartyMembers[row].Index != Player.Current.Clan.Index ? (row >= 3 ? 11657202 : 16759377) : 5373951;
                     if (HasPartner)
                         rowColor = row != selectedIndex ? 11657202 : 24725;
                     painter.SetColor(rowColor);

@@ -214,7 +214,7 @@ public partial class ActionMenu : IActionHandler
 		painter.SetClip(this.originX, this.originY, this.ContentWidth, this.ContentHeight);
 		painter.AddOffset(0, -this.ScrollOffset);
 		painter.SetColor(0);
-		for (int i = 0; i < Player.Equipment.Length; i++)
+		for (int i = 0; i < Player.Equipped.Length; i++)
 		{
 			int cellX = this.originX;
 			int cellY = this.originY + i * this.RowHeight;
@@ -237,16 +237,16 @@ public partial class ActionMenu : IActionHandler
 			}
 			painter.SetColor((i != this.selectedIndex) ? 11657202 : 24725);
 			painter.FillRect(2 + this.OffsetX, rowY, ActionMenu.ItemCellWidth, rowHeight, true);
-			Item item = Player.Equipment[i];
+			Item item = Player.Equipped[i];
 			if (item != null)
 			{
 				SpriteCache.DrawUnit(painter, item, cellX + iconSize / 2, cellY + cellHeight / 2, 0, 3, true);
 				// Category 5 names are shifted 7 px right.
 				int nameShift = (item.Template.Category != 5) ? 0 : 7;
-				style.Draw(painter, item.Template.Name + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + nameShift, rowY + 3, 0);
+				style.Draw(painter, item.Template.Title + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + nameShift, rowY + 3, 0);
 				if (item.Enchant > 1)
 				{
-					this.DrawCount(painter, item.Enchant, cellX + 21, cellY + 10);
+					ActionMenu.DrawCount(painter, item.Enchant, cellX + 21, cellY + 10);
 				}
 				string text = string.Empty;
 				if (!Equals(item.Parts, null))
@@ -641,7 +641,7 @@ public partial class ActionMenu : IActionHandler
 				MapInfo map = (MapInfo)MapManager.MapFiles.GetAt((BossRoomScreen.BossType != 4) ? this.selectedIndex : (MapManager.MapFiles.GetCount() - bossCount + this.selectedIndex));
 				// The 100x50 preview frame is centred on the panel. The clip is inset 2 px so the
 				// sprite cannot cover the frame border.
-				this.DrawFrame(painter, x + (this.PanelWidth >> 1) - 50, y, 100, 50, 16777215, false);
+				ActionMenu.DrawFrame(painter, x + (this.PanelWidth >> 1) - 50, y, 100, 50, 16777215, false);
 				painter.SetClip(x + (this.PanelWidth >> 1) - 48, y + 2, 96, 46);
 				SpriteCache.DrawSprite(painter, (int)map.StartFlags, x + (this.PanelWidth >> 1), y + 25, 0, 3, false);
 				painter.SetClip(this.originX, this.originY + this.ScrollOffset, this.ContentWidth, this.ContentHeight);
@@ -661,7 +661,7 @@ public partial class ActionMenu : IActionHandler
 		painter.SetClip(this.originX, this.originY, this.ContentWidth, this.ContentHeight);
 		// Scroll hints are drawn before the scroll offset is applied, so they stay fixed while the
 		// list moves.
-		if (Equals(GameMain.Menu) && ActionMenu.MaxLevels[this.SubMode] > 1 && GameMain.ShowScrollHints)
+		if (Equals(GameMain.Menu) && ActionMenu.MaxLevels[this.SubMode] > 1 && GameMain.IsTouchDevice)
 		{
 			// Pulling more than 50 px past the top shows the cursor. A smaller pull shows the
 			// pull-down text, and the bottom edge works the same way past maxScroll.
@@ -671,7 +671,7 @@ public partial class ActionMenu : IActionHandler
 			}
 			else if (this.ScrollOffset < 0)
 			{
-				TextStyle.Normal.Draw(painter, Strings.GetPullDownHint(), this.originX + this.ContentWidth / 2, this.originY + 15, 2);
+				TextStyle.Normal.Draw(painter, Strings.PreviousPageHint(), this.originX + this.ContentWidth / 2, this.originY + 15, 2);
 			}
 			else if (this.maxScroll >= 0)
 			{
@@ -681,7 +681,7 @@ public partial class ActionMenu : IActionHandler
 				}
 				else if (this.ScrollOffset > this.maxScroll)
 				{
-					TextStyle.Normal.Draw(painter, Strings.GetPullUpHint(), this.originX + this.ContentWidth / 2, this.originY + this.ContentHeight - 25, 2);
+					TextStyle.Normal.Draw(painter, Strings.NextPageHint(), this.originX + this.ContentWidth / 2, this.originY + this.ContentHeight - 25, 2);
 				}
 			}
 		}
@@ -725,10 +725,10 @@ public partial class ActionMenu : IActionHandler
 					// Category 5 icons move 5 px right, and their names move 12 px in total.
 					SpriteCache.DrawUnit(painter, item, cellX + iconSize / 2 + ((item.Template.Category != 5) ? 0 : 5), cellY + cellHeight / 2, 0, 3, true);
 					int nameShift = (item.Template.Category != 5) ? 0 : 7;
-					style.Draw(painter, item.Template.Name, textX + 5 + nameShift + ((item.Template.Category != 5) ? 0 : 5), rowY + 3, 0);
+					style.Draw(painter, item.Template.Title, textX + 5 + nameShift + ((item.Template.Category != 5) ? 0 : 5), rowY + 3, 0);
 					if (item.Enchant > 0)
 					{
-						this.DrawCount(painter, item.Enchant, cellX + 23, cellY + 10);
+						ActionMenu.DrawCount(painter, item.Enchant, cellX + 23, cellY + 10);
 					}
 					// A positive Ammo shows Prefix with the money icon, and the Suffix badge
 					// appears only on the selected row. Without Ammo, Suffix is shown in cyan on
@@ -879,7 +879,7 @@ public partial class ActionMenu : IActionHandler
 			if (item != null && item.Template != null)
 			{
 				int nameShift = (item.Template.Category != 5) ? 0 : 7;
-				style.Draw(painter, item.Template.Name + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + nameShift + ((item.Template.Category != 5) ? 0 : 5), rowY + 3, 0);
+				style.Draw(painter, item.Template.Title + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + nameShift + ((item.Template.Category != 5) ? 0 : 5), rowY + 3, 0);
 				string text = string.Empty;
 				if (!Equals(item.Parts, null))
 				{
@@ -911,7 +911,7 @@ public partial class ActionMenu : IActionHandler
 				// 1.
 				if (item.Enchant > 1)
 				{
-					this.DrawCount(painter, item.Enchant, cellX + 23, cellY + 10);
+					ActionMenu.DrawCount(painter, item.Enchant, cellX + 23, cellY + 10);
 				}
 				// Each 20 points of Variant steps one 15 px frame row up the texture, and frame 5
 				// is clamped to 4. Example: Variant 0 and 25 both give 4, Variant 45 gives 3, and

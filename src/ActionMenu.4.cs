@@ -65,7 +65,7 @@ public partial class ActionMenu : IActionHandler
                 // the normal icon, note and title path even at Level -1.
                 if (room.Level == -1 && i != 0)
                 {
-                    TextStyle.jso.jus(painter, room.Title, originX + 5, rowY + 5, 0);
+                    TextStyle.jso.DrawString(painter, room.Title, originX + 5, rowY + 5, 0);
                 }
                 else
                 {
@@ -83,13 +83,13 @@ public partial class ActionMenu : IActionHandler
                         Texture2 icon = IconApp;
                         painter.DrawIcon(icon, 0, 0, 12, 14, 0, rowX + 10, rowTop + 11, 3, true);
                     }
-                    TextStyle.jtc.jus(painter, room.Note, rowX + 21, rowY + 5, 0);
-                    textStyle.jus(painter, room.Title, textX + 8, rowY + 5, 0);
+                    TextStyle.jtc.DrawString(painter, room.Note, rowX + 21, rowY + 5, 0);
+                    textStyle.DrawString(painter, room.Title, textX + 8, rowY + 5, 0);
                     if (room.Level != -1)
                     {
                         // The count is right-anchored (1) at the panel's right edge minus 5 px.
                         // Appending string.Empty turns nil into text.
-                        TextStyle.jsz.jus(painter, room.nil + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.jta);
+                        TextStyle.jsz.DrawString(painter, room.nil + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.jta);
                     }
                 }
                 if (i == selectedIndex)
@@ -125,10 +125,10 @@ public partial class ActionMenu : IActionHandler
         painter.SetClip(originX, originY, ContentWidth, ContentHeight);
         painter.AddOffset(0, -ScrollOffset);
         // Every member of the current SubMode group is drawn, not just the visible range. SubMode
-        // must index Player.eww.
-        for (int i = 0; i < Player.eww[SubMode].Length; i++)
+        // must index Player.Rankings.
+        for (int i = 0; i < Player.Rankings[SubMode].Length; i++)
         {
-            Player member = Player.eww[SubMode][i];
+            Player member = Player.Rankings[SubMode][i];
             int rowX = originX;
             int rowTop = originY + i * RowHeight;
             int iconWidth = 32;
@@ -151,7 +151,7 @@ public partial class ActionMenu : IActionHandler
             }
             // Colour priority: the selected row first, then the row whose emn matches the
             // navigator's, then the first three rows, then all other rows.
-            int color = ((i == selectedIndex) ? 24725 : ((member.emn != GameBootstrap2.Navigator.emn) ? ((i < 3) ? 16759377 : 11657202) : 5373951));
+            int color = ((i == selectedIndex) ? 24725 : ((member.Id != GameBootstrap2.Navigator.Id) ? ((i < 3) ? 16759377 : 11657202) : 5373951));
             painter.SetColor(color);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth, rowHeight, true);
             if (i != selectedIndex)
@@ -163,24 +163,24 @@ public partial class ActionMenu : IActionHandler
                 // Only the selected row in edit mode shows the full player sprite. enl is zeroed
                 // before drawing, and the sprite sits lower (rowTop + 35) because the selected row
                 // is taller.
-                member.enl = 0;
+                member.Direction = 0;
                 member.DrawPlayerSprite(painter, rowX + 15, rowTop + 35);
             }
             else
             {
                 member.DrawLevelBadge(painter, rowX + 15, rowTop + 11);
             }
-            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).jus(painter, member.emp.ToString() + ". " + member.NameText, textX + 15, rowY + 1, 0);
+            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).DrawString(painter, member.Rank.ToString() + ". " + member.NameText, textX + 15, rowY + 1, 0);
             // The right-aligned text moves left from 25 to 40 px when an elb badge is drawn at
             // ContentWidth - 28. This is the same condition as the badge below, so the two do not
             // overlap.
             int rightMargin = 25;
-            if (member.elb != null && member.elb.Kind != 0)
+            if (member.Clan != null && member.Clan.Kind != 0)
             {
                 rightMargin = 40;
             }
-            textStyle.jus(painter, member.ejo, textX + textWidth - rightMargin, rowY + 12, 1);
-            textStyle.jus(painter, member.GetLevelName(), textX + 5, rowY + 12, 0);
+            textStyle.DrawString(painter, member.ejo, textX + textWidth - rightMargin, rowY + 12, 1);
+            textStyle.DrawString(painter, member.GetLevelName(), textX + 5, rowY + 12, 0);
             // eup selects an arrow frame in a 7 px strip: 0 uses y 0, 1 uses y 14 and 2 uses y 7.
             // Any other value draws no arrow.
             if (member.eup == 0)
@@ -196,7 +196,7 @@ public partial class ActionMenu : IActionHandler
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
             SpriteCache.DrawSprite(painter, (int)member.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
-            if (member.elb != null && member.elb.Kind != 0)
+            if (member.Clan != null && member.Clan.Kind != 0)
             {
                 member.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
@@ -221,8 +221,8 @@ public partial class ActionMenu : IActionHandler
         // applied on return, as they are when rows are drawn.
         if (FriendList.GetCount() == 0)
         {
-            TextStyle.jta.jus(painter, "Bạn có thể kết bạn bằng cách chọn", originX + ContentWidth / 2, originY + ContentHeight / 2 - 10, 2);
-            TextStyle.jta.jus(painter, "menu Kết bạn trong phòng chờ", originX + ContentWidth / 2, originY + ContentHeight / 2 + 10, 2);
+            TextStyle.jta.DrawString(painter, "Bạn có thể kết bạn bằng cách chọn", originX + ContentWidth / 2, originY + ContentHeight / 2 - 10, 2);
+            TextStyle.jta.DrawString(painter, "menu Kết bạn trong phòng chờ", originX + ContentWidth / 2, originY + ContentHeight / 2 + 10, 2);
             return;
         }
         // Rows run to RowCount, not to FriendList.GetCount(). RowCount must not exceed the list
@@ -258,15 +258,15 @@ public partial class ActionMenu : IActionHandler
             }
             else if (IsEditing)
             {
-                friend.enl = 0;
+                friend.Direction = 0;
                 friend.DrawPlayerSprite(painter, rowX + 15, rowTop + 35);
             }
             else
             {
                 friend.DrawLevelBadge(painter, rowX + 15, rowTop + 11);
             }
-            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).jus(painter, friend.NameText, textX + 15, rowY + 1, 0);
-            textStyle.jus(painter, friend.GetLevelName(), textX + 5, rowY + 12, 0);
+            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).DrawString(painter, friend.NameText, textX + 15, rowY + 1, 0);
+            textStyle.DrawString(painter, friend.GetLevelName(), textX + 5, rowY + 12, 0);
             if (friend.eup == 0)
             {
                 painter.DrawIcon(ArrowSprite, 0, 0, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
@@ -280,7 +280,7 @@ public partial class ActionMenu : IActionHandler
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
             SpriteCache.DrawSprite(painter, (int)friend.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
-            if (friend.elb != null && friend.elb.Kind != 0)
+            if (friend.Clan != null && friend.Clan.Kind != 0)
             {
                 friend.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
@@ -313,18 +313,18 @@ public partial class ActionMenu : IActionHandler
         painter.SetColor(11657202);
         painter.FillRect(2 + OffsetX, rowY, ItemCellWidth - 4, ListBottom - rowY, true);
         // enl and enm are set before the sprite and status draws that follow.
-        partner.enl = 0;
+        partner.Direction = 0;
         partner.enm = -1;
         SpriteCache.DrawSprite(painter, (int)partner.euw, left + 5, top + 75, 0, 0, false);
         MainMenu.DrawHealthBar(painter, left + 25, top + 85);
         partner.fdh(painter, left + 45, top + 75);
         // Substring(1) drops the first character of the name and of the level name. Each string
         // needs at least one character, or Substring throws.
-        TextStyle.jso.jus(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);
-        textStyle.jus(painter, partner.GetLevelName().Substring(1), textX, rowY + 31, 0);
+        TextStyle.jso.DrawString(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);
+        textStyle.DrawString(painter, partner.GetLevelName().Substring(1), textX, rowY + 31, 0);
         painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, left + iconWidth - 13, rowY + 23, 0, true);
         SpriteCache.DrawSprite(painter, (int)partner.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
-        if (partner.elb != null && partner.elb.Kind != 0)
+        if (partner.Clan != null && partner.Clan.Kind != 0)
         {
             partner.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
         }
@@ -348,14 +348,14 @@ public partial class ActionMenu : IActionHandler
             TextStyle textStyle = TextStyle.jta;
             painter.SetColor(11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth - 4, ListBottom - rowY, true);
-            player.enl = 0;
+            player.Direction = 0;
             player.DrawPlayerSprite(painter, left + 15, top + 45);
-            TextStyle.jsq.jus(painter, player.NameText, textX + 25, rowY + 1, 0);
-            textStyle.jus(painter, player.GetLevelName(), textX + 15, rowY + 12, 0);
+            TextStyle.jsq.DrawString(painter, player.NameText, textX + 25, rowY + 1, 0);
+            textStyle.DrawString(painter, player.GetLevelName(), textX + 15, rowY + 12, 0);
             // A negative egp means the value is hidden. Otherwise it uses vi-VN grouping, so
             // 1234567 shows as "1.234.567".
-            string text = ((player.egp < 0) ? "Lực chiến: Ẩn" : ("Lực chiến: " + player.egp.ToString("N0", CultureInfo.GetCultureInfo("vi-VN"))));
-            textStyle.jus(painter, text, textX + 15, rowY + 26, 0);
+            string text = ((player.Power < 0) ? "Lực chiến: Ẩn" : ("Lực chiến: " + player.Power.ToString("N0", CultureInfo.GetCultureInfo("vi-VN"))));
+            textStyle.DrawString(painter, text, textX + 15, rowY + 26, 0);
             if (player.eup == 0)
             {
                 painter.DrawIcon(ArrowSprite, 0, 0, 7, 7, 0, left + iconWidth + 5, rowY + 3, 0, true);
@@ -369,7 +369,7 @@ public partial class ActionMenu : IActionHandler
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, left + iconWidth + 5, rowY + 3, 0, true);
             }
             SpriteCache.DrawSprite(painter, (int)player.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
-            if (player.elb != null && player.elb.Kind != 0)
+            if (player.Clan != null && player.Clan.Kind != 0)
             {
                 player.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
@@ -431,13 +431,13 @@ public partial class ActionMenu : IActionHandler
                 // The icon shifts by item type: hhv 5 moves it 5 px right, and hhv 10 or 12 moves
                 // it 5 px left. With rowX 0 and iconWidth 32, the centre is 16, 21 for hhv 5, or
                 // 11 for hhv 10 or 12.
-                int iconX = rowX + iconWidth / 2 + ((item.Template.hhv == 5) ? 5 : 0) + ((item.Template.hhv == 10 || item.Template.hhv == 12) ? (-5) : 0);
+                int iconX = rowX + iconWidth / 2 + ((item.Template.Category == 5) ? 5 : 0) + ((item.Template.Category == 10 || item.Template.Category == 12) ? (-5) : 0);
                 int iconY = rowTop + rowInner / 2;
                 SpriteCache.DrawUnit(painter, item, iconX, iconY, 0, 3, true);
                 // hhv 5 items indent their text by 7 px plus another 5 px, 12 px in total. The "
                 // +N" suffix appears only for a positive Weight.
-                int indent = ((item.Template.hhv != 5) ? 0 : 7);
-                textStyle.jus(painter, item.Template.hhx + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent + ((item.Template.hhv == 5) ? 5 : 0), rowY + 3, 0);
+                int indent = ((item.Template.Category != 5) ? 0 : 7);
+                textStyle.DrawString(painter, item.Template.Title + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent + ((item.Template.Category == 5) ? 5 : 0), rowY + 3, 0);
                 string text = string.Empty;
                 if (item.Parts != null)
                 {
@@ -448,11 +448,11 @@ public partial class ActionMenu : IActionHandler
                     }
                     TextStyle partsStyle = TextStyle.jtc;
                     // A negative RegistryId switches to the jtb style, except for hhv 5 items.
-                    if (item.RegistryId < 0 && item.Template.hhv != 5)
+                    if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
                         partsStyle = TextStyle.jtb;
                     }
-                    if (item.Parts.Length > 1 && item.Template.hhv != 5)
+                    if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
                         // The loop runs only for j = 1, so at most the first two parts appear,
                         // separated by a comma. hhv 5 items show only part 0.
@@ -468,7 +468,7 @@ public partial class ActionMenu : IActionHandler
                     // for the gem slots drawn by DrawSlotExtras.
                     if (i != selectedIndex)
                     {
-                        partsStyle.jus(painter, text, textX + 5 + indent + ((Player.ewy[i].Template.hhv == 5) ? 5 : 0), rowY + 13, TextStyle.jrs);
+                        partsStyle.DrawString(painter, text, textX + 5 + indent + ((Player.ewy[i].Template.Category == 5) ? 5 : 0), rowY + 13, TextStyle.AlignLeft);
                     }
                 }
                 // A count badge is drawn only for Enchant above 1.
@@ -520,7 +520,7 @@ public partial class ActionMenu : IActionHandler
             painter.SetColor((i == selectedIndex) ? 24725 : 11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth, rowHeight, true);
             // Labels are centred (anchor 2) on the content width.
-            textStyle.jus(painter, Labels[i], originX + (ContentWidth >> 1), rowY + 5, 2);
+            textStyle.DrawString(painter, Labels[i], originX + (ContentWidth >> 1), rowY + 5, 2);
             if (i == selectedIndex)
             {
                 DrawHeaderBar(painter, 2 + OffsetX, rowY + RowHeight - 1);
@@ -540,10 +540,10 @@ public partial class ActionMenu : IActionHandler
         painter.AddOffset(0, -ScrollOffset);
         painter.SetColor(0);
         // An empty backpack array shows a fixed message instead of rows. RowCount must not exceed
-        // Player.exa.Length.
-        if (Player.exa.Length == 0)
+        // Player.Items.Length.
+        if (Player.Items.Length == 0)
         {
-            TextStyle.jta.jus(painter, "Balô bị hỏng", originX + 5, originY + 5, 0);
+            TextStyle.jta.DrawString(painter, "Balô bị hỏng", originX + 5, originY + 5, 0);
             return;
         }
         for (int i = 0; i < RowCount; i++)
@@ -570,14 +570,14 @@ public partial class ActionMenu : IActionHandler
             }
             painter.SetColor((i == selectedIndex) ? 24725 : 11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth, rowHeight, true);
-            Item item = Player.exa[i];
+            Item item = Player.Items[i];
             if (item != null)
             {
-                int iconX = rowX + iconWidth / 2 + ((item.Template.hhv == 5) ? 5 : 0) + ((item.Template.hhv == 10 || item.Template.hhv == 12) ? (-5) : 0);
+                int iconX = rowX + iconWidth / 2 + ((item.Template.Category == 5) ? 5 : 0) + ((item.Template.Category == 10 || item.Template.Category == 12) ? (-5) : 0);
                 int iconY = rowTop + rowInner / 2;
                 SpriteCache.DrawUnit(painter, item, iconX, iconY, 0, 3, true);
-                int indent = ((item.Template.hhv != 5) ? 0 : 7);
-                textStyle.jus(painter, item.Template.hhx + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent + ((item.Template.hhv == 5) ? 5 : 0), rowY + 3, 0);
+                int indent = ((item.Template.Category != 5) ? 0 : 7);
+                textStyle.DrawString(painter, item.Template.Title + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent + ((item.Template.Category == 5) ? 5 : 0), rowY + 3, 0);
                 // Here the count badge is drawn before the subtitle, whereas the equipment list
                 // draws it after.
                 if (item.Enchant > 1)
@@ -592,11 +592,11 @@ public partial class ActionMenu : IActionHandler
                         text += item.Parts[0].hhn();
                     }
                     TextStyle partsStyle = TextStyle.jtc;
-                    if (item.RegistryId < 0 && item.Template.hhv != 5)
+                    if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
                         partsStyle = TextStyle.jtb;
                     }
-                    if (item.Parts.Length > 1 && item.Template.hhv != 5)
+                    if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
                         for (int j = 1; j < 2; j++)
                         {
@@ -608,13 +608,13 @@ public partial class ActionMenu : IActionHandler
                     }
                     if (i != selectedIndex)
                     {
-                        partsStyle.jus(painter, text, textX + 5 + indent + ((item.Template.hhv == 5) ? 5 : 0), rowY + 13, TextStyle.jrs);
+                        partsStyle.DrawString(painter, text, textX + 5 + indent + ((item.Template.Category == 5) ? 5 : 0), rowY + 13, TextStyle.AlignLeft);
                     }
                 }
             }
             if (i == selectedIndex)
             {
-                DrawSlotExtras(painter, rowY, Player.exa[i]);
+                DrawSlotExtras(painter, rowY, Player.Items[i]);
             }
         }
     }
@@ -654,8 +654,8 @@ public partial class ActionMenu : IActionHandler
             if (item != null)
             {
                 SpriteCache.DrawUnit(painter, item, rowX + iconWidth / 2, rowTop + rowInner / 2, 0, 3, true);
-                int indent = ((item.Template.hhv != 5) ? 0 : 7);
-                textStyle.jus(painter, item.Template.hhx + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent, rowY + 3, 0);
+                int indent = ((item.Template.Category != 5) ? 0 : 7);
+                textStyle.DrawString(painter, item.Template.Title + ((item.Weight <= 0) ? string.Empty : (" +" + item.Weight)), textX + 5 + indent, rowY + 3, 0);
                 string text = string.Empty;
                 if (item.Parts != null)
                 {
@@ -664,11 +664,11 @@ public partial class ActionMenu : IActionHandler
                         text += item.Parts[0].hhn();
                     }
                     TextStyle partsStyle = TextStyle.jtc;
-                    if (item.RegistryId < 0 && item.Template.hhv != 5)
+                    if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
                         partsStyle = TextStyle.jtb;
                     }
-                    if (item.Parts.Length > 1 && item.Template.hhv != 5)
+                    if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
                         for (int j = 1; j < 2; j++)
                         {
@@ -680,7 +680,7 @@ public partial class ActionMenu : IActionHandler
                     }
                     if (i != selectedIndex)
                     {
-                        partsStyle.jus(painter, text, textX + 5 + indent, rowY + 13, TextStyle.jrs);
+                        partsStyle.DrawString(painter, text, textX + 5 + indent, rowY + 13, TextStyle.AlignLeft);
                     }
                 }
             }
@@ -761,9 +761,9 @@ public partial class ActionMenu : IActionHandler
             return;
         }
         // Without a partner profile, only the centred message is shown.
-        if (Player.ela.elb == null)
+        if (Player.Current.Clan == null)
         {
-            TextStyle.jsp.jus(painter, Strings.iqv(), ContentWidth / 2, 36, TextStyle.jru);
+            TextStyle.jsp.DrawString(painter, Strings.iqv(), ContentWidth / 2, 36, TextStyle.AlignCenter);
             return;
         }
         // When the panel is not interactive, it shows either a name and scrolling-text summary or
@@ -773,21 +773,21 @@ public partial class ActionMenu : IActionHandler
         {
             if (!ShowDetail)
             {
-                ProfileRecord profile = Player.ela.elb;
+                ProfileRecord profile = Player.Current.Clan;
                 if (profile != null)
                 {
-                    TextStyle.jsp.jus(painter, profile.Name, PanelWidth / 2, 32, TextStyle.jru);
+                    TextStyle.jsp.DrawString(painter, profile.Name, PanelWidth / 2, 32, TextStyle.AlignCenter);
                     ScrollingText.DrawScrollingText(painter, profile.Icon, 0, 44, ContentWidth - 5, RowHeight, TextStyle.jte);
                     return;
                 }
             }
             else
             {
-                ProfileRecord profile = ((CurrentPartner != null) ? CurrentPartner : Player.ela.elb);
-                TextStyle.jsp.jus(painter, profile.Name, 5, 32, TextStyle.jrs);
-                TextStyle.jte.jus(painter, Strings.iqe() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.jrt);
-                TextStyle.jte.jus(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.jrs);
-                TextStyle.jsz.jus(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.jrt);
+                ProfileRecord profile = ((CurrentPartner != null) ? CurrentPartner : Player.Current.Clan);
+                TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
+                TextStyle.jte.DrawString(painter, Strings.iqe() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.AlignRight);
+                TextStyle.jte.DrawString(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+                TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
                 return;
             }
         }
@@ -817,11 +817,11 @@ public partial class ActionMenu : IActionHandler
                 {
                     // SubMode 4 shows the skill label with MainScene.LastSkillIndex. SubMode 0
                     // shows the quest title.
-                    TextStyle.jte.jus(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 if (SubMode == 0)
                 {
-                    TextStyle.jte.jus(painter, "Nhiệm Vụ", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, "Nhiệm Vụ", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 24:
@@ -849,11 +849,11 @@ public partial class ActionMenu : IActionHandler
             case 16:
                 if (SubMode == 0)
                 {
-                    TextStyle.jte.jus(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 if (SubMode == 1)
                 {
-                    TextStyle.jte.jus(painter, Strings.inq() + " " + GameMain.dca.mxa + "-" + GameMain.dca.mwz, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, Strings.inq() + " " + GameMain.BossRoom.WinCount + "-" + GameMain.BossRoom.LossCount, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 0:
@@ -861,8 +861,8 @@ public partial class ActionMenu : IActionHandler
                 // Within the item groups, the title shows paging only when there is more than one
                 // page. CurrentLevels is 0-based, so CurrentLevels 1 with MaxLevels 3 reads
                 // "(Trang 2/3)". MaxLevels and CurrentLevels must be at least as long as
-                // Player.ewv. A SubMode past the last group shows the equipment title.
-                if (SubMode <= Player.ewv.Length - 1)
+                // Player.ShopTabs. A SubMode past the last group shows the equipment title.
+                if (SubMode <= Player.ShopTabs.Length - 1)
                 {
                     string title = "Chọn một vật phẩm";
                     if (MaxLevels[SubMode] > 1)
@@ -870,77 +870,77 @@ public partial class ActionMenu : IActionHandler
                         string text = title;
                         title = text + " (Trang " + (CurrentLevels[SubMode] + 1) + "/" + MaxLevels[SubMode] + ")";
                     }
-                    TextStyle.jte.jus(painter, title, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, title, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 else
                 {
-                    TextStyle.jte.jus(painter, "Trang bị", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, "Trang bị", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 7:
-                TextStyle.jte.jus(painter, "Chọn tiềm năng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn tiềm năng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 2:
             case 4:
             case 5:
-                TextStyle.jte.jus(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 8:
-                TextStyle.jte.jus(painter, "Chọn phòng để chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn phòng để chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 9:
                 if (FriendList.GetCount() == 0)
                 {
-                    TextStyle.jte.jus(painter, "Chưa có bạn bè", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, "Chưa có bạn bè", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 else
                 {
-                    TextStyle.jte.jus(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 28:
                 if (PreviewPlayer != null)
                 {
-                    TextStyle.jte.jus(painter, PreviewPlayer.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, PreviewPlayer.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 29:
-                TextStyle.jte.jus(painter, GameBootstrap2.Navigator.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, GameBootstrap2.Navigator.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 30:
                 // Like the partner detail view, this drops the first character of the partner's
                 // name. The name must be non-empty.
-                TextStyle.jte.jus(painter, GameBootstrap2.Navigator.ejx.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, GameBootstrap2.Navigator.ejx.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 10:
-                TextStyle.jte.jus(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 12:
-                TextStyle.jte.jus(painter, "Chọn đội", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn đội", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 13:
                 // This title is centred on PanelWidth alone, without the OffsetX shift that the
                 // other titles use.
-                TextStyle.jte.jus(painter, "Chọn thành viên", PanelWidth >> 1, 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn thành viên", PanelWidth >> 1, 38, 2);
                 return;
             case 11:
-                TextStyle.jte.jus(painter, "Chọn nhiệm vụ", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn nhiệm vụ", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 14:
-                TextStyle.jte.jus(painter, "Chọn mệnh giá", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn mệnh giá", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 17:
             case 26:
-                TextStyle.jte.jus(painter, "Chọn bản đồ chiến đấu", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn bản đồ chiến đấu", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 27:
-                TextStyle.jte.jus(painter, "Chọn tiền cược", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Chọn tiền cược", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 18:
-                TextStyle.jte.jus(painter, "Bảng xếp hạng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Bảng xếp hạng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 22:
-                TextStyle.jte.jus(painter, "Hoàn thành nhiệm vụ để nhận thưởng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.jte.DrawString(painter, "Hoàn thành nhiệm vụ để nhận thưởng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 25:
                 break;
@@ -948,7 +948,7 @@ public partial class ActionMenu : IActionHandler
         // This is reached only from mode 25.
         if (SubMode == 0)
         {
-            TextStyle.jte.jus(painter, "Chọn khu vực", OffsetX + (PanelWidth >> 1), 38, 2);
+            TextStyle.jte.DrawString(painter, "Chọn khu vực", OffsetX + (PanelWidth >> 1), 38, 2);
         }
     }
     
@@ -958,24 +958,24 @@ public partial class ActionMenu : IActionHandler
         // centred title.
         if (BagItems == null)
         {
-            TextStyle.jsp.jus(painter, "Vật phẩm hỗ trợ đội", 5, 32, TextStyle.jrs);
-            TextStyle.jte.jus(painter, "Vui lòng mua tại cửa hàng", 5, 44, TextStyle.jrs);
+            TextStyle.jsp.DrawString(painter, "Vật phẩm hỗ trợ đội", 5, 32, TextStyle.AlignLeft);
+            TextStyle.jte.DrawString(painter, "Vui lòng mua tại cửa hàng", 5, 44, TextStyle.AlignLeft);
         }
         else
         {
-            TextStyle.jsp.jus(painter, "Vật phẩm hỗ trợ đang dùng", PanelWidth / 2, 35, TextStyle.jru);
+            TextStyle.jsp.DrawString(painter, "Vật phẩm hỗ trợ đang dùng", PanelWidth / 2, 35, TextStyle.AlignCenter);
         }
     }
     
     /// <summary>
-    /// Player.ela.elb must be non-null here. The page is shown 1-based as CurrentIndex2 + 1 out of
+    /// Player.Current.Clan must be non-null here. The page is shown 1-based as CurrentIndex2 + 1 out of
     /// MaxLevel.
     /// </summary>
     private void DrawPartnerStats(GuiPainter painter)
     {
-        TextStyle.jsp.jus(painter, Player.ela.elb.Name, 5, 32, TextStyle.jrs);
-        TextStyle.jte.jus(painter, Strings.iqe() + ": " + Player.ela.elb.Slot, 5, 44, TextStyle.jrs);
-        TextStyle.jsz.jus(painter, Strings.irc() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.jrt);
+        TextStyle.jsp.DrawString(painter, Player.Current.Clan.Name, 5, 32, TextStyle.AlignLeft);
+        TextStyle.jte.DrawString(painter, Strings.iqe() + ": " + Player.Current.Clan.Slot, 5, 44, TextStyle.AlignLeft);
+        TextStyle.jsz.DrawString(painter, Strings.irc() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
     private void DrawPartnerInfo(GuiPainter painter)
@@ -984,13 +984,13 @@ public partial class ActionMenu : IActionHandler
         // non-null.
         if (!HasPartner)
         {
-            TextStyle.jsp.jus(painter, Strings.iep(), PanelWidth / 2, 37, TextStyle.jru);
+            TextStyle.jsp.DrawString(painter, Strings.iep(), PanelWidth / 2, 37, TextStyle.AlignCenter);
             return;
         }
         ProfileRecord profile = CurrentPartner;
-        TextStyle.jsp.jus(painter, profile.Name, 5, 32, TextStyle.jrs);
-        TextStyle.jte.jus(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.jrs);
-        TextStyle.jsz.jus(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.jrt);
+        TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
+        TextStyle.jte.DrawString(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+        TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
     private void DrawTabs(GuiPainter painter)
@@ -1039,7 +1039,7 @@ public partial class ActionMenu : IActionHandler
                         // The selected tab blinks. Its highlighted icon shows when dbr % 8 is 2
                         // through 7, which is 6 of every 8 counts. More than four tabs switch to
                         // the IconSlot7/IconSlot6 pair.
-                        if (j == SubMode && GameMain.dbr % 8 > 1)
+                        if (j == SubMode && GameMain.FrameCount % 8 > 1)
                         {
                             if (TabLabels.Length > 4)
                             {
@@ -1063,68 +1063,68 @@ public partial class ActionMenu : IActionHandler
                         // 15. Otherwise its first line is centred at y 10.
                         if (!TabLabels[j][1].Equals(string.Empty))
                         {
-                            tabStyle.jus(painter, TabLabels[j][0], tabLeft + ItemSpacing / 2, 4, TextStyle.jru);
-                            tabStyle.jus(painter, TabLabels[j][1], tabLeft + ItemSpacing / 2, 15, TextStyle.jru);
+                            tabStyle.DrawString(painter, TabLabels[j][0], tabLeft + ItemSpacing / 2, 4, TextStyle.AlignCenter);
+                            tabStyle.DrawString(painter, TabLabels[j][1], tabLeft + ItemSpacing / 2, 15, TextStyle.AlignCenter);
                         }
                         else
                         {
-                            tabStyle.jus(painter, TabLabels[j][0], tabLeft + ItemSpacing / 2, 10, TextStyle.jru);
+                            tabStyle.DrawString(painter, TabLabels[j][0], tabLeft + ItemSpacing / 2, 10, TextStyle.AlignCenter);
                         }
                         tabLeft = tabLeft + TabGap + ItemSpacing;
                     }
                     return;
                 }
             case 4:
-                TextStyle.jsv.jus(painter, "Hành trang", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Hành trang", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 6:
-                TextStyle.jsv.jus(painter, Strings.inz(), OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, Strings.LabelClan(), OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 7:
-                TextStyle.jsv.jus(painter, "Tiềm năng: " + AvailablePoints + " điểm", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Tiềm năng: " + AvailablePoints + " điểm", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 8:
-                TextStyle.jsv.jus(painter, "Danh sách phòng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Danh sách phòng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 9:
-                TextStyle.jsv.jus(painter, "Bạn bè", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Bạn bè", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 28:
             case 29:
-                TextStyle.jsv.jus(painter, "Thông tin cá nhân", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Thông tin cá nhân", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 30:
-                TextStyle.jsv.jus(painter, "Thông tin cộng sự", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Thông tin cộng sự", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 10:
-                TextStyle.jsv.jus(painter, "Bảng xếp hạng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Bảng xếp hạng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 11:
-                TextStyle.jsv.jus(painter, "Nhiệm vụ", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Nhiệm vụ", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 14:
-                TextStyle.jsv.jus(painter, "Nạp tiền", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Nạp tiền", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 17:
-                TextStyle.jsv.jus(painter, "Chọn map", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Chọn map", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 26:
-                TextStyle.jsv.jus(painter, "Chọn chiến trường", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Chọn chiến trường", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 27:
-                TextStyle.jsv.jus(painter, "Tiền cược", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Tiền cược", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 15:
-                TextStyle.jsv.jus(painter, "Biệt đội", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Biệt đội", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 22:
-                TextStyle.jsv.jus(painter, "Thành tích", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+                TextStyle.jsv.DrawString(painter, "Thành tích", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 25:
                 break;
         }
         // This is reached only from mode 25, which shows the skill label with
         // MainScene.LastSkillIndex.
-        TextStyle.jsv.jus(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.jru);
+        TextStyle.jsv.DrawString(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
     }
 }

@@ -66,17 +66,17 @@ public partial class ActionMenu : IActionHandler
 			painter.FillRect(OffsetX + 1, ListBottom - 20, PanelWidth - 2, 19, false);
 			painter.DrawIconAt(IconMoney, OffsetX + 21, ListBottom - 10, 3, false);
 			painter.DrawIconAt(BadgeTexture, OffsetX + 110, ListBottom - 11, 3, false);
-			TextStyle.jtv.jus(painter, GameBootstrap2.Navigator.exj, OffsetX + 34, ListBottom - TextStyle.jtv.jvc() / 2 - Clock.liu, TextStyle.jrs);
-			TextStyle.jtv.jus(painter, GameBootstrap2.Navigator.exk, OffsetX + 123, ListBottom - TextStyle.jtv.jvc() / 2 - Clock.liu, TextStyle.jrs);
+			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.MoneyText, OffsetX + 34, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
+			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.exk, OffsetX + 123, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
 		}
 	}
 
 	private void DrawInfoPanel(GuiPainter painter)
 	{
-		TextStyle.jsp.jus(painter, "Chức năng", 60, 4, TextStyle.jrs, TextStyle.jsr);
-		TextStyle.jsz.jus(painter, "Ngọc rồng online", 60, 16, TextStyle.jrs, TextStyle.jta);
-		TextStyle.jsz.jus(painter, "Phiên bản: 1.2.0", 60, 27, TextStyle.jrs, TextStyle.jta);
-		TextStyle.jsz.jus(painter, "Tài khoản: player_demo", 60, 38, TextStyle.jrs, TextStyle.jta);
+		TextStyle.jsp.DrawString(painter, "Chức năng", 60, 4, TextStyle.AlignLeft, TextStyle.jsr);
+		TextStyle.jsz.DrawString(painter, "Ngọc rồng online", 60, 16, TextStyle.AlignLeft, TextStyle.jta);
+		TextStyle.jsz.DrawString(painter, "Phiên bản: 1.2.0", 60, 27, TextStyle.AlignLeft, TextStyle.jta);
+		TextStyle.jsz.DrawString(painter, "Tài khoản: player_demo", 60, 38, TextStyle.AlignLeft, TextStyle.jta);
 	}
 
 	private void DrawPlayerCard(GuiPainter painter)
@@ -84,7 +84,7 @@ public partial class ActionMenu : IActionHandler
 		int left = originX + 42;
 		Player player = GameBootstrap2.Navigator;
 		int top = originY - 30;
-		TextStyle.jte.jus(painter, player.euy, left + 50, top + 40, 2);
+		TextStyle.jte.DrawString(painter, player.euy, left + 50, top + 40, 2);
 		SpriteCache.DrawSprite(painter, (int)player.euw, left + 5, top + 45, 0, 0, false);
 		MainMenu.DrawHealthBar(painter, left + 25, top + 55);
 		painter.DrawIconAt(MainMenu.AvengerIcon, left + 4, top + 61, 0, false);
@@ -93,19 +93,19 @@ public partial class ActionMenu : IActionHandler
 		TextStyle outline = TextStyle.jta;
 		int lineY = top + 81;
 		painter.DrawIcon(MainMenu.ItemIcon, 0, 0, 16, 16, 0, left + 6, lineY, 0, false);
-		style.jus(painter, player.eya + string.Empty, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, player.eya + string.Empty, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(MainMenu.KillAssistIcon, left + 6, lineY, 0, false);
-		style.jus(painter, player.eth + string.Empty, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, player.eth + string.Empty, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(IconMoney, left + 6, lineY, 0, false);
-		style.jus(painter, GameBootstrap2.Navigator.exj, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, GameBootstrap2.Navigator.MoneyText, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(BadgeTexture, left + 6, lineY, 0, false);
-		style.jus(painter, GameBootstrap2.Navigator.exk, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, GameBootstrap2.Navigator.exk, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(IconScroll, left + 6, lineY, 0, false);
-		style.jus(painter, Player.eju + "/" + Player.ejv, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, Player.eju + "/" + Player.ejv, left + 27, lineY + 2, 0, outline);
 	}
 
 	private void DrawEmpty(GuiPainter painter)
@@ -142,14 +142,14 @@ public partial class ActionMenu : IActionHandler
 			// RenderedLineCount.
 			if (i == 0)
 			{
-				style.jus(painter, line, x, y, anchor);
+				style.DrawString(painter, line, x, y, anchor);
 				continue;
 			}
 			// Only lines within 30 of NoSelection are drawn. The rest still advance y, so visible
 			// lines keep their positions.
 			if (i < NoSelection + 30 && i > NoSelection - 30)
 			{
-				style.jus(painter, line, x, y += 12, anchor);
+				style.DrawString(painter, line, x, y += 12, anchor);
 			}
 			else
 			{
@@ -162,21 +162,21 @@ public partial class ActionMenu : IActionHandler
 
 	public void DrawTextLines(GuiPainter painter, TextStyle style, string text, int x, int y, int anchor)
 	{
-		// The wider margin applies only when GameMain.dbi is set and the screen is at least 320
+		// The wider margin applies only when GameMain.IsTouchDevice is set and the screen is at least 320
 		// wide.
-		int margin = ((!GameMain.dbi || GameMain.ScreenWidth < 320) ? 10 : 20);
-		string[] lines = style.jux(text, StaticCapF - margin);
+		int margin = ((!GameMain.IsTouchDevice || GameMain.ScreenWidth < 320) ? 10 : 20);
+		string[] lines = style.SplitLines(text, StaticCapF - margin);
 		for (int i = 0; i < lines.Length; i++)
 		{
 			if (i == 0)
 			{
-				style.jus(painter, lines[i], x, y, anchor);
+				style.DrawString(painter, lines[i], x, y, anchor);
 				continue;
 			}
 			// Same windowing as the array overload, but with a range of 15.
 			if (i < NoSelection + 15 && i > NoSelection - 15)
 			{
-				style.jus(painter, lines[i], x, y += 12, anchor);
+				style.DrawString(painter, lines[i], x, y += 12, anchor);
 			}
 			else
 			{
@@ -189,41 +189,41 @@ public partial class ActionMenu : IActionHandler
 
 	public void SetStatusLine(int current, int total)
 	{
-		// Overwrites the last entry of Tooltip.div, so the array must not be empty.
-		Tooltip.div[Tooltip.div.Length - 1] = Strings.iqm() + " " + current + "/" + total;
+		// Overwrites the last entry of Tooltip.Lines, so the array must not be empty.
+		Tooltip.Lines[Tooltip.Lines.Length - 1] = Strings.iqm() + " " + current + "/" + total;
 	}
 
 	public void CloseMenu()
 	{
 		if (this == GameMain.Menu)
 		{
-			Haptics.lnh(Haptics.lld, 10f);
+			Haptics.Play(Haptics.lld, 10f);
 		}
 		if (GameMain.CurrentScreen is BossRoomScreen)
 		{
-			GameMain.dca.IsListMode = false;
+			GameMain.BossRoom.IsListMode = false;
 		}
-		if (this == GameMain.dcp)
+		if (this == GameMain.SubMenu)
 		{
-			GameMain.dcp = null;
+			GameMain.SubMenu = null;
 		}
-		isPointerDown = false;
+		GameMain.IsPointerDown = false;
 		HasPendingSelect = true;
 		GameMain.ResetTouchState();
 		dragFrames = (dragOriginY = 0);
 		isActive2 = false;
 		// Closing the partner detail in mode 21, sub-tab 1, goes back to the lent list with scroll
-		// reset instead of closing. The row becomes -1 when GameMain.dbi is set, else 0.
+		// reset instead of closing. The row becomes -1 when GameMain.IsTouchDevice is set, else 0.
 		if (Mode == 21 && SubMode == 1 && HasPartner)
 		{
 			HasPartner = false;
 			ShowLentList2();
 			ScrollOffset = (scrollOffset = 0);
-			selectedIndex = ((!GameMain.dbi) ? 0 : (-1));
+			selectedIndex = ((!GameMain.IsTouchDevice) ? 0 : (-1));
 		}
 		else
 		{
-			isPointerDown = false;
+			GameMain.IsPointerDown = false;
 			HasPendingSelect = true;
 		}
 	}
@@ -240,7 +240,7 @@ public partial class ActionMenu : IActionHandler
 		}
 		if (TradeWindow.IsTradeActive(this) && !HasPendingSelect)
 		{
-			GameMain.dcp = null;
+			GameMain.SubMenu = null;
 			fireDelay = 0;
 			IsEditing = false;
 			return;
@@ -249,7 +249,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (!HasPendingSelect)
 			{
-				GameMain.dcp = null;
+				GameMain.SubMenu = null;
 				fireDelay = 0;
 				IsEditing = false;
 				return;
@@ -276,7 +276,7 @@ public partial class ActionMenu : IActionHandler
 			DragOffset += hoverSub >> 4;
 			hoverSub &= 0xF;
 		}
-		if (GameMain.dbi)
+		if (GameMain.IsTouchDevice)
 		{
 			// The cursor stays shown until cursorTimer runs out, then cursorState -1 hides it.
 			if (cursorTimer > 0)
@@ -347,8 +347,8 @@ public partial class ActionMenu : IActionHandler
 			case 0:
 			case 1:
 				// A SubMode one past the last shop tab is the equipment tab. Any other value
-				// indexes Player.ewv in DoFireShopBuy.
-				if (SubMode == Player.ewv.Length)
+				// indexes Player.ShopTabs in DoFireShopBuy.
+				if (SubMode == Player.ShopTabs.Length)
 				{
 					DoFireEquip();
 				}
@@ -515,12 +515,12 @@ public partial class ActionMenu : IActionHandler
 		selectedItem = BagItems[selectedIndex];
 		if (selectedItem != null)
 		{
-			actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, selectedItem));
+			actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, selectedItem));
 		}
 		BuildItemTooltip(selectedItem);
-		// Without GameMain.dbi the cursor starts on the first button; with it, no button is
+		// Without GameMain.IsTouchDevice the cursor starts on the first button; with it, no button is
 		// focused.
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			cursorState = 0;
 		}
@@ -542,7 +542,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (selectedItem.Ammo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifl(), this, 6000, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 6000, selectedItem));
 			}
 			if (selectedItem.MaxAmmo > 0)
 			{
@@ -553,7 +553,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			BuildItemTooltip(selectedItem);
 		}
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			cursorState = 0;
 		}
@@ -578,12 +578,12 @@ public partial class ActionMenu : IActionHandler
 			{
 				actionMenu = new ObjectList(string.Empty);
 				actionMenu.Add(new MenuButton(Strings.iqb(), this, 4001, CurrentPartner));
-				// Command 4004 is offered only when Player.ela.elb is null or its Index is -1.
-				if (Player.ela.elb == null || Player.ela.elb.Index == -1)
+				// Command 4004 is offered only when Player.Current.Clan is null or its Index is -1.
+				if (Player.Current.Clan == null || Player.Current.Clan.Index == -1)
 				{
 					actionMenu.Add(new MenuButton(Strings.ipf(), this, 4004, CurrentPartner));
 				}
-				actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, null));
+				actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, null));
 				ShowMemberDetail(CurrentPartner);
 			}
 			return;
@@ -595,7 +595,7 @@ public partial class ActionMenu : IActionHandler
 			return;
 		}
 		Player player = new Player();
-		player.emn = craftResult.Id;
+		player.Id = craftResult.Id;
 		player.NameText = craftResult.Title;
 		ShowPlayerActions(player);
 		ShowEntryDetail(craftResult);
@@ -617,7 +617,7 @@ public partial class ActionMenu : IActionHandler
 		if (selectedIndex != -1)
 		{
 			actionMenu = new ObjectList("cmd do fire map");
-			actionMenu.Add(new MenuButton(Strings.iob(), this, 1092));
+			actionMenu.Add(new MenuButton(Strings.Ok(), this, 1092));
 			ActionLabels = null;
 			BuildMenuTexts();
 			// Height of the expanded row: 54, plus 33 when there are buttons, plus one row. With
@@ -697,7 +697,7 @@ public partial class ActionMenu : IActionHandler
 			actionMenu.Add(new MenuButton("Tăng", this, 1060));
 			actionMenu.Add(new MenuButton("Tăng nhiều", this, 1061, selectedIndex));
 		}
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			cursorState = 0;
 		}
@@ -715,7 +715,7 @@ public partial class ActionMenu : IActionHandler
 	{
 		// Editing and scroll are reset before the selection check, so this also runs when nothing
 		// is selected.
-		BattleScene.gas = false;
+		BattleScene.IsTrainingMode = false;
 		IsEditing = false;
 		if (scrollOffset > maxScroll)
 		{
@@ -788,7 +788,7 @@ public partial class ActionMenu : IActionHandler
 
 	private void DoFireRanking()
 	{
-		Player[][] ranking = Player.eww;
+		Player[][] ranking = Player.Rankings;
 		if (ranking != null && SubMode >= 0 && SubMode < ranking.Length && ranking[SubMode] != null && selectedIndex >= 0 && selectedIndex < ranking[SubMode].Length)
 		{
 			ShowPlayerActions(ranking[SubMode][selectedIndex]);
@@ -816,7 +816,7 @@ public partial class ActionMenu : IActionHandler
 
 	private void DoFireBag()
 	{
-		if (selectedIndex != -1 && selectedIndex < RowCount && Player.exa[selectedIndex] != null)
+		if (selectedIndex != -1 && selectedIndex < RowCount && Player.Items[selectedIndex] != null)
 		{
 			actionMenu = new ObjectList("cmd do fire balo");
 			if (GameMain.CurrentScreen is BattleScene)
@@ -827,7 +827,7 @@ public partial class ActionMenu : IActionHandler
 			{
 				actionMenu.Add(new MenuButton("Xóa", this, 1056));
 			}
-			ShowItemDetail(Player.exa[selectedIndex]);
+			ShowItemDetail(Player.Items[selectedIndex]);
 		}
 	}
 
@@ -862,7 +862,7 @@ public partial class ActionMenu : IActionHandler
 			ServerMessenger.GetInstance().SendCancelRequest();
 			break;
 		case 3:
-			BattleScene.gdh = !BattleScene.gdh;
+			BattleScene.IsDebugVisible = !BattleScene.IsDebugVisible;
 			IsEditing = false;
 			if (scrollOffset > maxScroll)
 			{
@@ -876,24 +876,24 @@ public partial class ActionMenu : IActionHandler
 			break;
 		case 5:
 		{
-			bool highGraphics = Storage.nhm("graphic") == 1;
+			bool highGraphics = Storage.LoadInt("graphic") == 1;
 			ObjectList menu = new ObjectList("menu rpg");
 			menu.Add(new MenuButton(highGraphics ? "Đồ họa cao" : "Đồ họa thấp", GameMain.SplashScreen, 28));
-			// The sound toggle is listed only when Clock.lim differs from Clock.lif.
-			if (Clock.lim != Clock.lif)
+			// The sound toggle is listed only when Clock.CurrentLevel differs from Clock.LevelLow.
+			if (Clock.CurrentLevel != Clock.LevelLow)
 			{
-				menu.Add(new MenuButton(Clock.lis ? "Tắt âm thanh" : "Bật âm thanh", GameMain.SplashScreen, 27));
+				menu.Add(new MenuButton(Clock.SoundDisabled ? "Tắt âm thanh" : "Bật âm thanh", GameMain.SplashScreen, 27));
 			}
 			menu.Add(new MenuButton("GiftCode", this, 12000));
 			menu.Add(new MenuButton("Diễn đàn", GameMain.SplashScreen, 26));
-			GameMain.Scene.jjm(menu);
+			GameMain.Scene.Initialize(menu, 0);
 			Cancel();
 			break;
 		}
 		case 6:
-			BattleScene.gfw = !BattleScene.gfw;
+			BattleScene.ShowChat = !BattleScene.ShowChat;
 			// The stored value is inverted: 0 when chat drawing is on, 1 when it is off.
-			GameUtil.SaveInt("drawchat", BattleScene.gfw ? 0 : 1);
+			GameUtil.SaveInt("drawchat", BattleScene.ShowChat ? 0 : 1);
 			Cancel();
 			CloseMenu();
 			break;
@@ -905,7 +905,7 @@ public partial class ActionMenu : IActionHandler
 
 	private void OpenSettingsPanel()
 	{
-		Clock.ljx();
+		FormatUtils.ResetSession();
 	}
 
 	private static string GetDamageModeText()
@@ -1004,8 +1004,8 @@ public partial class ActionMenu : IActionHandler
 				CloseMenu();
 				break;
 			case 2:
-				BattleScene.gfw = !BattleScene.gfw;
-				GameUtil.SaveInt("drawchat", BattleScene.gfw ? 0 : 1);
+				BattleScene.ShowChat = !BattleScene.ShowChat;
+				GameUtil.SaveInt("drawchat", BattleScene.ShowChat ? 0 : 1);
 				Cancel();
 				CloseMenu();
 				break;
@@ -1072,8 +1072,8 @@ public partial class ActionMenu : IActionHandler
 			CloseMenu();
 			break;
 		case 3:
-			BattleScene.gfw = !BattleScene.gfw;
-			GameUtil.SaveInt("drawchat", BattleScene.gfw ? 0 : 1);
+			BattleScene.ShowChat = !BattleScene.ShowChat;
+			GameUtil.SaveInt("drawchat", BattleScene.ShowChat ? 0 : 1);
 			Cancel();
 			CloseMenu();
 			break;
@@ -1126,7 +1126,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			MenuButton button = (MenuButton)actionMenu.GetAt(i);
 			// entryLabels stays parallel to actionMenu, with each label wrapped to width 36.
-			entryLabels[i] = TextStyle.jsw.jux(button.Label, 36);
+			entryLabels[i] = TextStyle.jsw.SplitLines(button.Label, 36);
 		}
 	}
 
@@ -1137,14 +1137,14 @@ public partial class ActionMenu : IActionHandler
 			return;
 		}
 		actionMenu = new ObjectList("cmd do fire shop");
-		selectedItem = Player.ewv[SubMode][selectedIndex];
+		selectedItem = Player.ShopTabs[SubMode][selectedIndex];
 		// entryKind 1 offers quantities 1, 10 and 50, and entryKind 0 a single buy. Items with
 		// both ammo values get the two ammo buys instead.
 		if (entryKind == 1 && selectedItem != null)
 		{
 			if (selectedItem.Ammo > 0 && selectedItem.MaxAmmo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifl(), this, 1101, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
 				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifm(), this, 1102, selectedItem));
 			}
 			else
@@ -1158,7 +1158,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (selectedItem.Ammo > 0 && selectedItem.MaxAmmo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifl(), this, 1101, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
 				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifm(), this, 1102, selectedItem));
 			}
 			else
@@ -1179,7 +1179,7 @@ public partial class ActionMenu : IActionHandler
 			}
 		}
 		BuildItemTooltip(selectedItem);
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			cursorState = 0;
 		}
@@ -1215,29 +1215,29 @@ public partial class ActionMenu : IActionHandler
 		{
 			return;
 		}
-		// Rows 0–6 map to worn slots in Player.ewz. Later rows map to Player.ewx shifted by 7, so
+		// Rows 0–6 map to worn slots in Player.Equipped. Later rows map to Player.Inventory shifted by 7, so
 		// row 9 reads ewx[2].
 		if (selectedIndex < 7)
 		{
-			if (Player.ewz[selectedIndex] != null)
+			if (Player.Equipped[selectedIndex] != null)
 			{
 				actionMenu = new ObjectList("cmd o fire my equip");
 				actionMenu.Add(new MenuButton("Tháo ra", this, 1050));
 				actionMenu.Add(new MenuButton("Sử dụng", this, 1093));
-				ShowItemBrief(Player.ewz[selectedIndex]);
+				ShowItemBrief(Player.Equipped[selectedIndex]);
 				return;
 			}
 		}
 		else
 		{
-			if (Player.ewx[selectedIndex - 7] == null)
+			if (Player.Inventory[selectedIndex - 7] == null)
 			{
 				return;
 			}
 			actionMenu = new ObjectList("cmd do fire my equip");
 			if (GameMain.Menu != null && (GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20))
 			{
-				Item gemItem = Player.ewx[selectedIndex - 7];
+				Item gemItem = Player.Inventory[selectedIndex - 7];
 				if (!gemItem.hex)
 				{
 					if (gemItem.Template.Category != 12)
@@ -1279,17 +1279,17 @@ public partial class ActionMenu : IActionHandler
 					}
 					else if (gemItem.Damage - gemItem.Gems.GetCount() > 0 || gemItem.Template.Category == 12)
 					{
-						actionMenu.Add(new MenuButton("Đính ngọc", this, 1097, Player.ewx[selectedIndex - 7]));
+						actionMenu.Add(new MenuButton("Đính ngọc", this, 1097, Player.Inventory[selectedIndex - 7]));
 					}
 				}
 			}
 			else if (GameMain.Menu != null && GameMain.Menu.Mode == 24)
 			{
-				actionMenu.Add(new MenuButton(Strings.hmu, this, 7000, Player.ewx[selectedIndex - 7]));
+				actionMenu.Add(new MenuButton(Strings.hmu, this, 7000, Player.Inventory[selectedIndex - 7]));
 			}
 			else
 			{
-				Item item = Player.ewx[selectedIndex - 7];
+				Item item = Player.Inventory[selectedIndex - 7];
 				if (item.Template.Category == 10)
 				{
 					// Moving to the backpack needs a non-ranged item or template 220/221, and
@@ -1322,13 +1322,13 @@ public partial class ActionMenu : IActionHandler
 					actionMenu.Add(new MenuButton("Sử dụng", this, 1059));
 				}
 			}
-			ShowItemDetail(Player.ewx[selectedIndex - 7]);
+			ShowItemDetail(Player.Inventory[selectedIndex - 7]);
 		}
 	}
 
 	public void SelectEquipSlot(int slot, bool showActions)
 	{
-		Item[] items = ((slot < 7) ? Player.ewz : Player.ewx);
+		Item[] items = ((slot < 7) ? Player.Equipped : Player.Inventory);
 		int index = ((slot < 7) ? slot : (slot - 7));
 		if (items != null && index >= 0 && index < items.Length && items[index] != null)
 		{
@@ -1338,7 +1338,7 @@ public partial class ActionMenu : IActionHandler
 				IsEditing = true;
 				// RowCount must cover 7 worn slots plus the bag, or DoFireEquip's bounds check
 				// would reject the slot.
-				RowCount = 7 + ((Player.ewx != null) ? Player.ewx.Length : 0);
+				RowCount = 7 + ((Player.Inventory != null) ? Player.Inventory.Length : 0);
 				DoFireEquip();
 			}
 			else
@@ -1365,7 +1365,7 @@ public partial class ActionMenu : IActionHandler
 		}
 		Mode = 5;
 		LastSubTabs[Mode] = 0;
-		Open(openedTab);
+		Open(layoutSide);
 	}
 
 	public void OpenMainMenu()
@@ -1394,7 +1394,7 @@ public partial class ActionMenu : IActionHandler
 	/// </summary>
 	public string[] MenuItems => new string[8]
 	{
-		"Tin nhắn", "Thông tin", "Cộng sự", BattleScene.gdh ? "Tắt icon" : "Bật icon", "Đổi khu vực", "Cài đặt", BattleScene.gfw ? "Tắt tán gẫu" : "Bật tán gẫu", "Đổi tài khoản"
+		"Tin nhắn", "Thông tin", "Cộng sự", BattleScene.IsDebugVisible ? "Tắt icon" : "Bật icon", "Đổi khu vực", "Cài đặt", BattleScene.ShowChat ? "Tắt tán gẫu" : "Bật tán gẫu", "Đổi tài khoản"
 	};
 
 	public void OpenMenuByIndex(int index)

@@ -23,12 +23,12 @@ public partial class ActionMenu : IActionHandler
 			}
 			else
 			{
-				items = Player.InventoryItems;
+				items = Player.Inventory;
 			}
 		}
 		else
 		{
-			items = Player.EquippedItems;
+			items = Player.Equipped;
 		}
 		if (items == null || index < 0 || index >= items.Length || items[index] == null || items[index].Template == null)
 		{
@@ -39,7 +39,7 @@ public partial class ActionMenu : IActionHandler
 		this.selectedIndex = ((source == 1) ? (index + 7) : index);
 		// Equipped and inventory share one list: with 20 inventory slots there are 7 + 20 = 27
 		// rows. Bag and storage count only their own slots.
-		this.RowCount = ((source >= 2) ? items.Length : (7 + ((Player.InventoryItems == null) ? 0 : Player.InventoryItems.Length)));
+		this.RowCount = ((source >= 2) ? items.Length : (7 + ((Player.Inventory == null) ? 0 : Player.Inventory.Length)));
 		this.actionMenu = new ObjectList("modern item actions");
 		if (source < 2)
 		{
@@ -73,7 +73,7 @@ public partial class ActionMenu : IActionHandler
 		Item item = items[index];
 		// Split is offered only for inventory or storage items with Enchant above 1. It is
 		// inserted at position 0, so it is listed first.
-		if ((source == 1 || source == 3) && !item.Template.NoSplit && item.Enchant > 1 && !item.IsHidden)
+		if ((source == 1 || source == 3) && !item.Template.IsWearable && item.Enchant > 1 && !item.IsHidden)
 		{
 			this.actionMenu.InsertAt(new MenuButton("Tách", this, 12114, new ValueTuple<int, int, Item, int>(source, index, item, item.Enchant)), 0);
 		}
@@ -279,12 +279,12 @@ public partial class ActionMenu : IActionHandler
 			}
 			else
 			{
-				items = Player.InventoryItems;
+				items = Player.Inventory;
 			}
 		}
 		else
 		{
-			items = Player.EquippedItems;
+			items = Player.Equipped;
 		}
 		Item[] list = items;
 		// This stops the action if the slot now holds a different item from the one the player
@@ -354,11 +354,11 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (Player.BagItems[i] != null)
 			{
-				if (Player.BagItems[i].Template.Type == 220)
+				if (Player.BagItems[i].Template.Id == 220)
 				{
 					count220++;
 				}
-				if (Player.BagItems[i].Template.Type == 221)
+				if (Player.BagItems[i].Template.Id == 221)
 				{
 					count221++;
 				}
@@ -392,7 +392,7 @@ public partial class ActionMenu : IActionHandler
 		this.actionMenu = new ObjectList("cmd do  fire item");
 		this.actionMenu.Add(new MenuButton(Strings.UseLabel(), this, 1001, null));
 		this.ShowText(string.Empty, null);
-		GameMain.Current.IsMenuOpen = false;
+		GameMain.Scene.IsOpen = false;
 		this.perform(1000, null);
 	}
 
@@ -459,7 +459,7 @@ public partial class ActionMenu : IActionHandler
 				}
 			}
 		}
-		text = text + "\n|0|0|Cấp độ yêu cầu: " + item.Template.RequiredLevel.ToString();
+		text = text + "\n|0|0|Cấp độ yêu cầu: " + item.Template.Stack.ToString();
 		text += "\n--";
 		text = text + "\n|3|" + item.Template.Description;
 		this.ShowText(text, item);

@@ -9,11 +9,11 @@ public partial class ActionMenu : IActionHandler
         }
 
         RowCount = PrimaryList.GetCount();
-        // When CurrentPartner is null, Player.ela.elb must be non-null for the header.
-        headerText = Strings.ipj() + " " + ((CurrentPartner == null ? Player.ela.elb.Name : CurrentPartner.Name));
+        // When CurrentPartner is null, Player.Current.Clan must be non-null for the header.
+        headerText = Strings.ipj() + " " + ((CurrentPartner == null ? Player.Current.Clan.Name : CurrentPartner.Name));
         ScrollOffset = scrollOffset = 0;
-        // On GameMain.dbi the list opens with no row selected; otherwise row 0 is selected.
-        selectedIndex = GameMain.dbi ? -1 : 0;
+        // On GameMain.IsTouchDevice the list opens with no row selected; otherwise row 0 is selected.
+        selectedIndex = GameMain.IsTouchDevice ? -1 : 0;
         ResetScroll();
     }
 
@@ -33,11 +33,11 @@ public partial class ActionMenu : IActionHandler
     {
         if (item.Ammo > 0)
         {
-            ServerMessenger.GetInstance().SendBuyItem(0, item.Template.hhu, (sbyte)amount);
+            ServerMessenger.GetInstance().SendBuyItem(0, item.Template.Id, (sbyte)amount);
         }
         else if (item.MaxAmmo > 0)
         {
-            ServerMessenger.GetInstance().SendBuyItem(1, item.Template.hhu, (sbyte)amount);
+            ServerMessenger.GetInstance().SendBuyItem(1, item.Template.Id, (sbyte)amount);
         }
 
         GameMain.ClearDialog();
@@ -89,7 +89,7 @@ public partial class ActionMenu : IActionHandler
     private void ShowTopList()
     {
         RowHeight = 24;
-        // With no tabs, rows and all scroll values go to 0, so Player.eww is not indexed.
+        // With no tabs, rows and all scroll values go to 0, so Player.Rankings is not indexed.
         if (TabLabels.Length == 0)
         {
             RowCount = 0;
@@ -97,7 +97,7 @@ public partial class ActionMenu : IActionHandler
             return;
         }
 
-        RowCount = Player.eww[SubMode].Length;
+        RowCount = Player.Rankings[SubMode].Length;
         GameUtil.Log(">>>> n top " + SubMode.ToString() + " = " + RowCount.ToString());
         ResetScroll();
     }
@@ -126,11 +126,11 @@ public partial class ActionMenu : IActionHandler
             Player.exc[i] = null;
         }
 
-        for (int j = 0; j < Player.ewx.Length; j++)
+        for (int j = 0; j < Player.Inventory.Length; j++)
         {
-            if (Player.ewx[j] != null)
+            if (Player.Inventory[j] != null)
             {
-                Player.ewx[j].hex = false;
+                Player.Inventory[j].hex = false;
             }
         }
     }
@@ -145,11 +145,11 @@ public partial class ActionMenu : IActionHandler
             Player.exc[i] = null;
         }
 
-        for (int j = 0; j < Player.ewx.Length; j++)
+        for (int j = 0; j < Player.Inventory.Length; j++)
         {
-            if (Player.ewx[j] != null)
+            if (Player.Inventory[j] != null)
             {
-                Player.ewx[j].hex = false;
+                Player.Inventory[j].hex = false;
             }
         }
     }
@@ -191,23 +191,23 @@ public partial class ActionMenu : IActionHandler
         // The order of this chain makes dialogOpen win.
         if (dialogOpen)
         {
-            Labels = new string[] { "Giả dạng", ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
+            Labels = new string[] { "Giả dạng", ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
         }
         else if (confirmPending)
         {
-            Labels = new string[] { "Chọn mục tiêu", ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
+            Labels = new string[] { "Chọn mục tiêu", ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
         }
         else if (cancelPending)
         {
-            Labels = new string[] { "Nhân bản", ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
+            Labels = new string[] { "Nhân bản", ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
         }
         else if (closeRequested)
         {
-            Labels = new string[] { "Sấm sét", ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
+            Labels = new string[] { "Sấm sét", ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
         }
         else
         {
-            Labels = new string[] { ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
+            Labels = new string[] { ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Căn góc: " + (AimGuide.modernAimStyle ? "Mới" : "Cũ — tia xanh to"), ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Thoát" };
         }
 
         // Five fixed rows always come first, followed by the mode rows. That gives 10 labels with
@@ -222,10 +222,10 @@ public partial class ActionMenu : IActionHandler
         Labels = labels;
         Mode = 16;
         Open(0);
-        // SubMode 0 lists Player.exa rather than these labels, so RowCount follows that array.
+        // SubMode 0 lists Player.Items rather than these labels, so RowCount follows that array.
         if (SubMode == 0)
         {
-            RowCount = Player.exa.Length;
+            RowCount = Player.Items.Length;
         }
         else
         {
@@ -237,18 +237,18 @@ public partial class ActionMenu : IActionHandler
 
     public void ShowSettingsTab()
     {
-        Labels = new string[] { "Tin nhắn", "Thông tin", "Cộng sự", ((!BattleScene.gdh ? "Bật" : "Tắt")) + " icon", "Đổi khu vực", "Chức năng", ((BattleScene.gfw ? "Tắt" : "Bật")) + " tán gẫu", "Đổi tài khoản" };
+        Labels = new string[] { "Tin nhắn", "Thông tin", "Cộng sự", ((!BattleScene.IsDebugVisible ? "Bật" : "Tắt")) + " icon", "Đổi khu vực", "Chức năng", ((BattleScene.ShowChat ? "Tắt" : "Bật")) + " tán gẫu", "Đổi tài khoản" };
         Mode = 23;
         Open(0);
         if (SubMode == 1)
         {
-            Item[] items = Player.ewx;
-            // Sub tab 1 shows 7 fixed rows plus one per item in Player.ewx.
+            Item[] items = Player.Inventory;
+            // Sub tab 1 shows 7 fixed rows plus one per item in Player.Inventory.
             RowCount = 7 + items.Length;
         }
         else if (SubMode == 2)
         {
-            RowCount = Player.exa.Length;
+            RowCount = Player.Items.Length;
         }
         else
         {
@@ -372,7 +372,7 @@ public partial class ActionMenu : IActionHandler
         ServerMessenger.GetInstance().SendRequestFriends();
         // Clan shop requests are sent only when elb exists with an Index other than -1. The
         // friends request is always sent.
-        if (Player.ela.elb != null && Player.ela.elb.Index != -1)
+        if (Player.Current.Clan != null && Player.Current.Clan.Index != -1)
         {
             ServerMessenger.GetInstance().SendClanShopRefresh();
             ServerMessenger.GetInstance().SendClanShopPage(0);
@@ -511,7 +511,7 @@ public partial class ActionMenu : IActionHandler
     {
         pendingIds = null;
         itemIndex = null;
-        if (Player.ela.elb == null)
+        if (Player.Current.Clan == null)
         {
             if (selectedIndex == 0)
             {
@@ -561,7 +561,7 @@ public partial class ActionMenu : IActionHandler
                     if (craftResult != null)
                     {
                         actionMenu = new ObjectList(string.Empty);
-                        actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, (object)CurrentPartner));
+                        actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)CurrentPartner));
                         ShowEntryDetail(craftResult);
                     }
                 }
@@ -616,9 +616,9 @@ public partial class ActionMenu : IActionHandler
                 {
                     // Only when eun > 0 or the team has more than one member does the player get a
                     // yes/no prompt first. Otherwise the leave confirmation shows directly.
-                    if (Player.ela.eun > 0 || SecondaryList.GetCount() > 1)
+                    if (Player.Current.eun > 0 || SecondaryList.GetCount() > 1)
                     {
-                        GameMain.dgt("Bạn có muốn rời đội không?", new MenuButton(Strings.ikj(), this, 1202, (object)null), new MenuButton(Strings.iki(), this, 1026, (object)null));
+                        GameMain.ShowConfirm("Bạn có muốn rời đội không?", new MenuButton(Strings.Yes(), this, 1202, (object)null), new MenuButton(Strings.No(), this, 1026, (object)null));
                     }
                     else
                     {
@@ -672,27 +672,27 @@ public partial class ActionMenu : IActionHandler
                 GameUtil.Log("TOI DAY 2");
                 if (PrimaryList != null)
                 {
-                    actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, (object)null));
+                    actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)null));
                     GameUtil.Log("TOI DAY 3");
                 }
                 else if (SecondaryList != null)
                 {
                     GameUtil.Log("TOI DAY 4");
-                    GameUtil.Log("my role= "+Player.ela.eun);
+                    GameUtil.Log("my role= "+Player.Current.eun);
                     // Rule for building buttons: your own entry, or any entry when eun is 2, gets
                     // action 8000.
-                    if (Player.ela.emn == craftResult.Id || Player.ela.eun == 2)
+                    if (Player.Current.Id == craftResult.Id || Player.Current.eun == 2)
                     {
-                        actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, (object)craftResult));
+                        actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)craftResult));
                     }
 
                     // Below eun 2 and on someone else's entry, the buttons depend on the entry
                     // Type. Types 0 and 1 get 8000, and type 2 gets 5002.
-                    if (Player.ela.eun < 2 && Player.ela.emn != craftResult.Id)
+                    if (Player.Current.eun < 2 && Player.Current.Id != craftResult.Id)
                     {
                         if (craftResult.Type == 0 || craftResult.Type == 1)
                         {
-                            actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, (object)craftResult));
+                            actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)craftResult));
                         }
 
                         if (craftResult.Type == 2) {
@@ -701,7 +701,7 @@ public partial class ActionMenu : IActionHandler
                         }
 
                         // Only eun 0 adds 5001, plus 5003 for Type 1 entries.
-                        if (Player.ela.eun == 0)
+                        if (Player.Current.eun == 0)
                         {
                             actionMenu.Add(new MenuButton(Strings.iqz(), this, 5001, (object)craftResult));
                             if (craftResult.Type == 1)
@@ -712,7 +712,7 @@ public partial class ActionMenu : IActionHandler
                     }
 
                     // 5004 is offered whenever eun is below the entry's Type.
-                    if (Player.ela.eun < craftResult.Type)
+                    if (Player.Current.eun < craftResult.Type)
                     {
                         actionMenu.Add(new MenuButton(Strings.iqk(), this, 5004, (object)craftResult));
                     }
@@ -730,7 +730,7 @@ public partial class ActionMenu : IActionHandler
                 if (currentMessage.Kind == 0)
                 {
                     actionMenu = new ObjectList(string.Empty);
-                    actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, (object)currentMessage));
+                    actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)currentMessage));
                     if (currentMessage.Extra == null)
                     {
                         ShowMessageDetail(currentMessage);
@@ -766,62 +766,62 @@ public partial class ActionMenu : IActionHandler
 
     private void ConfirmDisband()
     {
-        GameMain.dce.gzs(Strings.iqx(), new MenuButton(Strings.iob(), this, 2006, GameMain.dce.gzk.ofd()), new MenuButton(Strings.inn(), this, 2005, null), ArtSprite.obs, false);
-        GameMain.dce.gzk.obd = true;
-        GameMain.dce.SwitchToMe();
-        if (GameMain.dbi)
+        GameMain.CardEntry.SetupSerialEntry(Strings.iqx(), new MenuButton(Strings.Ok(), this, 2006, GameMain.CardEntry.PrimaryField.GetText()), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
+        if (GameMain.IsTouchDevice)
         {
             if (GuiPainter.uiScale > 1)
             {
-                GameMain.dce.gzk.oeg(false);
+                GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
             }
         }
     }
 
     private void ConfirmLeaveTeam()
     {
-        GameMain.dce.gzs(Strings.iqt(), new MenuButton(Strings.iob(), this, 2004, null), new MenuButton(Strings.iki(), this, 2005, null), ArtSprite.obs, false);
-        GameMain.dce.gzk.obd = true;
-        GameMain.dce.SwitchToMe();
-        if (GameMain.dbi)
+        GameMain.CardEntry.SetupSerialEntry(Strings.iqt(), new MenuButton(Strings.Ok(), this, 2004, null), new MenuButton(Strings.No(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
+        if (GameMain.IsTouchDevice)
         {
             if (GuiPainter.uiScale > 1)
             {
-                GameMain.dce.gzk.oeg(false);
+                GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
             }
         }
     }
 
     private void ConfirmKick()
     {
-        GameMain.dce.gzs(Strings.iqy(), new MenuButton(Strings.iob(), this, 2007, null), new MenuButton(Strings.inn(), this, 2005, null), ArtSprite.obs, false);
-        GameMain.dce.gzk.obd = true;
-        GameMain.dce.SwitchToMe();
-        if (GameMain.dbi)
+        GameMain.CardEntry.SetupSerialEntry(Strings.iqy(), new MenuButton(Strings.Ok(), this, 2007, null), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
+        if (GameMain.IsTouchDevice)
         {
             if (GuiPainter.uiScale > 1)
             {
-                GameMain.dce.gzk.oeg(false);
+                GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
             }
         }
     }
 
     private void ConfirmReset()
     {
-        GameMain.dce.gzs(Strings.iqn(), new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.obs, false);
-        GameMain.dce.SwitchToMe();
-        if (GameMain.dbi)
+        GameMain.CardEntry.SetupSerialEntry(Strings.iqn(), new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.SwitchToMe();
+        if (GameMain.IsTouchDevice)
         {
             if (GuiPainter.uiScale > 1)
             {
-                GameMain.dce.gzk.oeg(false);
+                GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
             }
         }
     }
 
     public void ShowLentList2()
     {
-        map = false;
+        HasPartner = false;
         RowCount = 0;
         if (PartyMembers != null)
         {
@@ -832,7 +832,7 @@ public partial class ActionMenu : IActionHandler
 
     public void ShowLentItems()
     {
-        map = false;
+        HasPartner = false;
         RowCount = 0;
         if (BagItems != null)
         {
@@ -856,10 +856,10 @@ public partial class ActionMenu : IActionHandler
     /// </summary>
     public void ResetToHome()
     {
-        BattleScene.gft = false;
+        BattleScene.HasClanNotice = false;
         RowHeight = 24;
         RowCount = 2;
-        if (Player.ela.elb != null)
+        if (Player.Current.Clan != null)
         {
             IsInteractive = true;
             ShowDetail = false;
@@ -872,14 +872,14 @@ public partial class ActionMenu : IActionHandler
             allowMulti = true;
         }
 
-        if (Player.ela.elb != null)
+        if (Player.Current.Clan != null)
         {
             RowCount = ChatBubble.Messages.GetCount() + 2;
         }
 
         UpdateTabs();
         FocusIndex = -1;
-        if (Player.ela.elb == null)
+        if (Player.Current.Clan == null)
         {
             StatusText = Strings.iph();
             ServerMessenger.GetInstance().SendSearchClan(string.Empty);
@@ -911,13 +911,13 @@ public partial class ActionMenu : IActionHandler
             StatusText = string.Empty;
         }
 
-        if (Player.ela.elb == null)
+        if (Player.Current.Clan == null)
         {
             DetailLines = new string[][] { Strings.ipl(), Strings.ipm() };
         }
         else if (!ShowDetail)
         {
-            // When Player.ela.elb is non-null, SecondaryList must be non-null here.
+            // When Player.Current.Clan is non-null, SecondaryList must be non-null here.
             if (SecondaryList.GetCount() > 1)
             {
                 DetailLines = new string[][] { Strings.ipn(), Strings.ipo() };
@@ -927,7 +927,7 @@ public partial class ActionMenu : IActionHandler
                 DetailLines = new string[][] { Strings.ipo() };
             }
         }
-        else if (Player.ela.eun > 0)
+        else if (Player.Current.eun > 0)
         {
             DetailLines = new string[][] { Strings.ipp(), Strings.ipq() };
         }
@@ -974,11 +974,11 @@ public partial class ActionMenu : IActionHandler
         RowCount = PrimaryList != null ? PrimaryList.GetCount() + 2 : 2;
         headerText = Strings.ipj();
 
-        if (Player.ela.elb == null)
+        if (Player.Current.Clan == null)
         {
             DetailLines = new string[][] { Strings.ipg() };
         }
-        else if (Player.ela.eun > 0)
+        else if (Player.Current.eun > 0)
         {
             DetailLines = new string[][] { Strings.ipp(), Strings.ipq() };
         }
@@ -992,7 +992,7 @@ public partial class ActionMenu : IActionHandler
         }
 
         ScrollOffset = scrollOffset = 0;
-        selectedIndex = GameMain.dbi ? -1 : 0;
+        selectedIndex = GameMain.IsTouchDevice ? -1 : 0;
         ResetScroll();
     }
 
@@ -1060,11 +1060,11 @@ public partial class ActionMenu : IActionHandler
 
     private bool TryMergeItemStats(Item item)
     {
-        for (int i = 0; i < Player.ewz.Length; i++)
+        for (int i = 0; i < Player.Equipped.Length; i++)
         {
-            if (Player.ewz[i] != null && Player.ewz[i].Template.hhv == item.Template.hhv && item.Parts != null && Player.ewz[i].Parts != null)
+            if (Player.Equipped[i] != null && Player.Equipped[i].Template.Category == item.Template.Category && item.Parts != null && Player.Equipped[i].Parts != null)
             {
-                item.Parts = MergeStatLists(item.Parts, Player.ewz[i].Parts);
+                item.Parts = MergeStatLists(item.Parts, Player.Equipped[i].Parts);
                 return true;
             }
         }
@@ -1236,7 +1236,7 @@ public partial class ActionMenu : IActionHandler
             }
 
             item.Parts = CloneStats(slots);
-            // merged is false when no owned item in Player.ewz shares this template's hhv. In that
+            // merged is false when no owned item in Player.Equipped shares this template's hhv. In that
             // case plain labels are shown with no modifiers.
             bool merged = TryMergeItemStats(item);
             for (int j = 0; j < item.Parts.Length; j++)
@@ -1279,9 +1279,9 @@ public partial class ActionMenu : IActionHandler
             }
         }
 
-        text = text + "\n|0|0| Cấp độ yêu cầu: " + item.Template.hig.ToString();
+        text = text + "\n|0|0| Cấp độ yêu cầu: " + item.Template.Stack.ToString();
         text += "\n--";
-        text = text + "\n|3|" + item.Template.hhz;
+        text = text + "\n|3|" + item.Template.Description;
         ShowText(text, item);
     }
 
@@ -1304,16 +1304,16 @@ public partial class ActionMenu : IActionHandler
             }
         }
 
-        text = text + "\n|0|0| Cấp độ yêu cầu: " + item.Template.hig.ToString();
+        text = text + "\n|0|0| Cấp độ yêu cầu: " + item.Template.Stack.ToString();
         text += "\n--";
-        text = text + "\n|3|" + item.Template.hhz;
+        text = text + "\n|3|" + item.Template.Description;
         ShowText(text, item);
     }
 
     public void ShowMemberDetail(ProfileRecord member)
     {
         string text = "|0|" + member.Name;
-        string[] lines = TextStyle.jtd.jux(member.Icon, ContentWidth - 60);
+        string[] lines = TextStyle.jtd.SplitLines(member.Icon, ContentWidth - 60);
         for (int i = 0; i < lines.Length; i++)
         {
             text = text + "\n|1|" + lines[i];
@@ -1338,7 +1338,7 @@ public partial class ActionMenu : IActionHandler
         clipTarget = item;
         clipRect = default (UnityEngine.Rect);
         // The wrap width leaves 36 pixels when the item has a skill slot and 10 otherwise.
-        ActionLabels = TextStyle.jsw.jux(text, menuWidth - ((SkillHud.GetSkillSlot(item) >= 0 ? 36 : 10)));
+        ActionLabels = TextStyle.jsw.SplitLines(text, menuWidth - ((SkillHud.GetSkillSlot(item) >= 0 ? 36 : 10)));
         if (actionMenu.GetCount() > 0)
         {
             // The expanded row height is 12 per wrapped line plus the base row, with 33 more for
@@ -1525,8 +1525,8 @@ public partial class ActionMenu : IActionHandler
         int remainder = width % 15;
         if (remainder > 0)
         {
-            // When middle is BattleScene.gbj, this odd-width tile is drawn 8 high instead of 7.
-            if ((object)middle == (object)BattleScene.gbj)
+            // When middle is BattleScene.LineBack1, this odd-width tile is drawn 8 high instead of 7.
+            if ((object)middle == (object)BattleScene.LineBack1)
             {
                 offset = width - 15 - remainder;
                 if (offset < fill)
@@ -1568,7 +1568,7 @@ public partial class ActionMenu : IActionHandler
     /// </summary>
     public void DrawProgress(GuiPainter painter, int x, int y, int value)
     {
-        BattleScene.DrawBorderBar(BattleScene.gbi, BattleScene.gbj, BattleScene.gbk, (float)x, (float)y, 100, painter);
-        DrawBar(BattleScene.gaz, BattleScene.gba, BattleScene.gbb, (float)x, (float)y, 100, value, painter);
+        BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)x, (float)y, 100, painter);
+        DrawBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, (float)x, (float)y, 100, value, painter);
     }
 }

@@ -479,17 +479,17 @@ public partial class ActionMenu : IActionHandler
             {
                 painter.DrawIcon(ActionMenu.IconApp, 0, 14, 12, 14, 0, x + 9 + j * 10, iconY + 10, 3, true);
             }
-            ((i == this.selectedIndex) ? TextStyle.jsq : TextStyle.jss).jus(painter, task.Name, this.originX + ActionMenu.NameColumnWidth, rowY + 1, 2);
+            ((i == this.selectedIndex) ? TextStyle.jsq : TextStyle.jss).DrawString(painter, task.Name, this.originX + ActionMenu.NameColumnWidth, rowY + 1, 2);
             this.DrawProgress(painter, this.originX + ActionMenu.NameColumnWidth - 50, rowY + 14, task.Reward);
             // Shows progress as "current/goal", centred on the content area (ContentWidth >> 1 is
             // half the width).
-            TextStyle.jte.jus(painter, task.Progress.ToString() + "/" + task.Goal.ToString(), this.originX + (this.ContentWidth >> 1), rowY + 12, 2);
-            style.jus(painter, task.Cost.ToString() + string.Empty, textX + textWidth - 17, rowY + 5, 1);
+            TextStyle.jte.DrawString(painter, task.Progress.ToString() + "/" + task.Goal.ToString(), this.originX + (this.ContentWidth >> 1), rowY + 12, 2);
+            style.DrawString(painter, task.Cost.ToString() + string.Empty, textX + textWidth - 17, rowY + 5, 1);
             painter.DrawIconAt(ActionMenu.BadgeTexture, textX + textWidth - 16, rowY + 1, 0, true);
             // Reward lines stack 12 pixels apart, starting 24 pixels below the row top.
             for (int k = 0; k < task.Rewards.Length; k++)
             {
-                style.jus(painter, task.Rewards[k], this.originX + ActionMenu.NameColumnWidth, rowY + 24 + k * 12, 2);
+                style.DrawString(painter, task.Rewards[k], this.originX + ActionMenu.NameColumnWidth, rowY + 24 + k * 12, 2);
             }
             if (i == this.selectedIndex)
             {
@@ -516,7 +516,7 @@ public partial class ActionMenu : IActionHandler
         {
             this.activeDialog = new PagedItemPanel();
         }
-        this.activeDialog.selectedText = GameMain.dce.gzk.ofd();
+        this.activeDialog.selectedText = GameMain.CardEntry.PrimaryField.GetText();
         this.activeDialog.Open(false);
     }
     /// <summary>
@@ -529,7 +529,7 @@ public partial class ActionMenu : IActionHandler
         {
             if (ActionMenu.SlotIds[this.selectedIndex] != MainScene.LastSkillIndex)
             {
-                GameMain.dgu(Strings.imu());
+                GameMain.ShowStatus(Strings.PleaseWait());
                 ServerMessenger.GetInstance().SendTradeGold(this.selectedIndex, -1);
             }
             GameMain.Menu.CloseMenu();
@@ -584,13 +584,13 @@ public partial class ActionMenu : IActionHandler
                     // Type 1 slots draw their id in a different text style.
                     if (ActionMenu.SlotTypes[i] != 1)
                     {
-                        TextStyle.jsz.jus(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.jru);
+                        TextStyle.jsz.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
                     }
                     else
                     {
-                        TextStyle.jta.jus(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.jru);
+                        TextStyle.jta.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
                     }
-                    TextStyle.jsy.jus(painter, ActionMenu.SlotCurrentValues[i].ToString() + "/" + ActionMenu.SlotMaxValues[i].ToString(), textX + 5, rowY + 6, 0);
+                    TextStyle.jsy.DrawString(painter, ActionMenu.SlotCurrentValues[i].ToString() + "/" + ActionMenu.SlotMaxValues[i].ToString(), textX + 5, rowY + 6, 0);
                 }
                 if (i == this.selectedIndex)
                 {
@@ -613,8 +613,8 @@ public partial class ActionMenu : IActionHandler
     public void SetListMode(bool backpack)
     {
         this.RowCount = (backpack ? (this.BackpackItems.GetCount() + 3) : (this.ChestItems.GetCount() + 3));
-        // Starts on the first row, or with nothing selected (-1) when GameMain.dbi is set.
-        this.selectedIndex = ((!GameMain.dbi) ? 0 : -1);
+        // Starts on the first row, or with nothing selected (-1) when GameMain.IsTouchDevice is set.
+        this.selectedIndex = ((!GameMain.IsTouchDevice) ? 0 : -1);
         this.ResetScroll();
     }
     public void OpenScreen(Player player)
@@ -657,12 +657,12 @@ public partial class ActionMenu : IActionHandler
     {
         // 7004 and 7005 are the action ids passed back to this handler when the two buttons are
         // pressed.
-        GameMain.dce.gzs(Strings.hmn, new MenuButton(Strings.iob(), this, 7004, null), new MenuButton(Strings.iki(), this, 7005, null), ArtSprite.obt, false);
-        GameMain.dce.gzk.obd = true;
-        GameMain.dce.SwitchToMe();
-        if (GameMain.dbi && GuiPainter.uiScale > 1)
+        GameMain.CardEntry.SetupSerialEntry(Strings.hmn, new MenuButton(Strings.Ok(), this, 7004, null), new MenuButton(Strings.No(), this, 7005, null), ArtSprite.NumberInput, false);
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
+        if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)
         {
-            GameMain.dce.gzk.oeg(false);
+            GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
         }
     }
     public void ResetChestIndex()
@@ -671,7 +671,7 @@ public partial class ActionMenu : IActionHandler
     }
     /// <summary>
     /// Routes a selection by sub-mode and by which shared instance this is. The order of the checks
-    /// matters, because SubMode 0 is handled differently for GameMain.Menu and GameMain.dcp.
+    /// matters, because SubMode 0 is handled differently for GameMain.Menu and GameMain.SubMenu.
     /// </summary>
     private void HandleSelect()
     {
@@ -680,20 +680,20 @@ public partial class ActionMenu : IActionHandler
             this.DoFireEquip();
             return;
         }
-        if ((this.SubMode == 0 && this.Equals(GameMain.dcp)) || this.SubMode == 2)
+        if ((this.SubMode == 0 && this.Equals(GameMain.SubMenu)) || this.SubMode == 2)
         {
-            if (this.Equals(GameMain.dcp))
+            if (this.Equals(GameMain.SubMenu))
             {
                 // The chest list is read from the shared instance rather than this one, so
                 // selectedIndex has to fit that list.
-                this.selectedItem = (Item)GameMain.dcp.ChestItems.GetAt(this.selectedIndex);
+                this.selectedItem = (Item)GameMain.SubMenu.ChestItems.GetAt(this.selectedIndex);
             }
             else
             {
                 this.selectedItem = (Item)GameMain.Menu.ChestItems.GetAt(this.selectedIndex);
             }
             this.actionMenu = new ObjectList(string.Empty);
-            this.actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, this.selectedItem));
+            this.actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, this.selectedItem));
             // When GetAt gives null, the tooltip is cleared instead of showing details.
             if (this.selectedItem != null)
             {
@@ -747,7 +747,7 @@ public partial class ActionMenu : IActionHandler
                     // is clear and IsReady is set; otherwise the press does nothing.
                     if (this.IsLocked && !this.IsLocked2 && this.IsReady)
                     {
-                        GameMain.dgt(Strings.hmi, new MenuButton(Strings.ikj(), this, 7002, null), new MenuButton(Strings.iki(), this, 4005, null));
+                        GameMain.ShowConfirm(Strings.hmi, new MenuButton(Strings.Yes(), this, 7002, null), new MenuButton(Strings.No(), this, 4005, null));
                         return;
                     }
                 }
@@ -757,7 +757,7 @@ public partial class ActionMenu : IActionHandler
                     // GameMain.Menu's backpack list.
                     this.selectedItem = (Item)GameMain.Menu.BackpackItems.GetAt(this.selectedIndex);
                     this.actionMenu = new ObjectList(string.Empty);
-                    this.actionMenu.Add(new MenuButton(Strings.inn(), this, 8000, this.selectedItem));
+                    this.actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, this.selectedItem));
                     if (this.selectedItem != null)
                     {
                         this.ShowItemDetail(this.selectedItem);
@@ -816,11 +816,11 @@ public partial class ActionMenu : IActionHandler
                         {
                             if (!this.IsReady)
                             {
-                                TextStyle.jta.jus(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.jru);
+                                TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                             else
                             {
-                                TextStyle.jta.jus(painter, Strings.hmd + Strings.hlu, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.jru);
+                                TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hlu, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                         }
                         else if (this.IsReady)
@@ -828,12 +828,12 @@ public partial class ActionMenu : IActionHandler
                             painter.SetColor(11657202);
                             painter.FillRect(2 + this.OffsetX, rowY, ActionMenu.ItemCellWidth, rowHeight, true);
                             painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                            ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).jus(painter, Strings.hlz, this.originX + contentWidth - 22, rowY + 7, 2);
-                            TextStyle.jta.jus(painter, Strings.hmd + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.jrs);
+                            ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.hlz, this.originX + contentWidth - 22, rowY + 7, 2);
+                            TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                         }
                         else
                         {
-                            TextStyle.jta.jus(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.jru);
+                            TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                         }
                     }
                 }
@@ -851,24 +851,24 @@ public partial class ActionMenu : IActionHandler
                             if (!this.IsLocked)
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).jus(painter, Strings.hme, this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.jus(painter, Strings.hmf + Strings.hls, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.jrs);
+                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.hme, this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.jta.DrawString(painter, Strings.hmf + Strings.hls, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                             else
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).jus(painter, Strings.ioc(), this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.jus(painter, Strings.hmf + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.jrs);
+                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.ioc(), this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.jta.DrawString(painter, Strings.hmf + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                         }
                     }
                     else if (!this.IsReady)
                     {
-                        TextStyle.jsr.jus(painter, Strings.hlt, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.jru);
+                        TextStyle.jsr.DrawString(painter, Strings.hlt, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                     else
                     {
-                        TextStyle.jsr.jus(painter, Strings.hlv, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.jru);
+                        TextStyle.jsr.DrawString(painter, Strings.hlv, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                 }
                 else if (i == this.RowCount - 3)
@@ -894,8 +894,8 @@ public partial class ActionMenu : IActionHandler
                     }
                     painter.FillRect(x, iconY, width, height, true);
                     painter.DrawIconAt(ActionMenu.IconMoney, x + width / 2, iconY + height / 2, 3, false);
-                    TextStyle.jsy.jus(painter, FormatUtils.FormatMilliseconds(backpack ? this.ChestIndex : this.BackpackIndex) + " " + Strings.ifl(), textX + 5, rowY + 11, 0);
-                    TextStyle.jsz.jus(painter, Strings.hmg, textX + 5, rowY, 0);
+                    TextStyle.jsy.DrawString(painter, FormatUtils.FormatMilliseconds(backpack ? this.ChestIndex : this.BackpackIndex) + " " + Strings.CurrencyLabel(), textX + 5, rowY + 11, 0);
+                    TextStyle.jsz.DrawString(painter, Strings.hmg, textX + 5, rowY, 0);
                 }
                 else
                 {
@@ -935,7 +935,7 @@ public partial class ActionMenu : IActionHandler
                         rowY += this.DragOffset;
                     }
                     // Row tint priority is selection first, then the first seven rows, then
-                    // Player.ewx entries offset by 7. A null entry keeps the default tint, and the
+                    // Player.Inventory entries offset by 7. A null entry keeps the default tint, and the
                     // second special tint applies only when GameMain.Menu is in mode 19 or 20.
                     int rowColor = 11657202;
                     if (i == this.selectedIndex)
@@ -946,13 +946,13 @@ public partial class ActionMenu : IActionHandler
                     {
                         rowColor = 14281983;
                     }
-                    else if (Player.ewx[i - 7] != null)
+                    else if (Player.Inventory[i - 7] != null)
                     {
-                        if (Player.ewx[i - 7].IsRanged)
+                        if (Player.Inventory[i - 7].IsRanged)
                         {
                             rowColor = 16755251;
                         }
-                        else if (GameMain.Menu != null && ((GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20) && Player.ewx[i - 7].hex))
+                        else if (GameMain.Menu != null && ((GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20) && Player.Inventory[i - 7].hex))
                         {
                             rowColor = 8967679;
                         }
@@ -963,7 +963,7 @@ public partial class ActionMenu : IActionHandler
                     {
                         // The sprite is nudged 5 pixels right for hhv 5 and 5 pixels left for hhv
                         // 10 or 12; otherwise it is centred in the 32-pixel icon cell.
-                        int spriteX = x + width / 2 + ((item.Template.hhv == 5) ? 5 : 0) + ((item.Template.hhv == 10 || item.Template.hhv == 12) ? -5 : 0);
+                        int spriteX = x + width / 2 + ((item.Template.Category == 5) ? 5 : 0) + ((item.Template.Category == 10 || item.Template.Category == 12) ? -5 : 0);
                         int spriteY = iconY + height / 2;
                         SpriteCache.DrawUnit(painter, item, (float)spriteX, (float)spriteY, 0, 3, true);
                         this.DrawPlaceholder(spriteX, spriteY, 20, 20, item.Weight, painter);
@@ -974,25 +974,25 @@ public partial class ActionMenu : IActionHandler
                             this.DrawCursor(painter, this.OffsetX + this.ContentWidth - 13, iconY + 2);
                             if (i == this.selectedIndex)
                             {
-                                TextStyle.jte.jus(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
+                                TextStyle.jte.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
                             }
                             else
                             {
-                                TextStyle.jta.jus(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
+                                TextStyle.jta.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
                             }
                         }
                     }
                     if (item != null && item.Template != null)
                     {
-                        int nameShift = (item.Template.hhv == 5) ? 7 : 0;
+                        int nameShift = (item.Template.Category == 5) ? 7 : 0;
                         // The name gains " +Weight" only when Weight is positive. For hhv 5 the
                         // name shifts 12 pixels right in total (7 + 5).
-                        nameStyle.jus(painter, item.Template.hhx + ((item.Weight > 0) ? (" +" + item.Weight.ToString()) : string.Empty), textX + 5 + nameShift + ((item.Template.hhv == 5) ? 5 : 0), rowY + 5, 0);
+                        nameStyle.DrawString(painter, item.Template.Title + ((item.Weight > 0) ? (" +" + item.Weight.ToString()) : string.Empty), textX + 5 + nameShift + ((item.Template.Category == 5) ? 5 : 0), rowY + 5, 0);
                         // The count is drawn only when it is above 1, so a single item shows no
                         // number.
                         if (item.Enchant > 1)
                         {
-                            this.DrawCount(painter, item.Enchant, x + 23, iconY + 10);
+                            ActionMenu.DrawCount(painter, item.Enchant, x + 23, iconY + 10);
                         }
                         // Picks the frame row from Variant in steps of 20, folding the top value
                         // into row 4. Example: Variant 45 gives 5 - 2 = 3, source y 45; Variant 10
@@ -1018,7 +1018,7 @@ public partial class ActionMenu : IActionHandler
     {
         // Draws two help lines centred on the item cell (ItemCellWidth >> 1 = 88) at y 32 and y
         // 43.
-        TextStyle.jsz.jus(painter, Strings.hms + ", " + Strings.hlw, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.jta);
-        TextStyle.jsz.jus(painter, Strings.hlx + ", " + Strings.hly, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, Strings.hms + ", " + Strings.hlw, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, Strings.hlx + ", " + Strings.hly, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.jta);
     }
 }

@@ -519,7 +519,7 @@ public partial class ActionMenu : IActionHandler
     public static void LoadCurrencyIcons()
     {
         // Once both textures and their gwm are present, nothing reloads.
-        if (IconMoney != null && IconMoney.gwm != null && BadgeTexture != null && BadgeTexture.gwm != null)
+        if (IconMoney != null && IconMoney.Texture != null && BadgeTexture != null && BadgeTexture.Texture != null)
         {
             return;
         }
@@ -530,11 +530,11 @@ public partial class ActionMenu : IActionHandler
             return;
         }
         nextIconRefresh = Time.realtimeSinceStartup + 0.5f;
-        if (IconMoney == null || IconMoney.gwm == null)
+        if (IconMoney == null || IconMoney.Texture == null)
         {
             IconMoney = GameMain.LoadImage("/imgMoney.png");
         }
-        if (BadgeTexture == null || BadgeTexture.gwm == null)
+        if (BadgeTexture == null || BadgeTexture.Texture == null)
         {
             BadgeTexture = GameMain.LoadImage("/imgDiamond.png");
         }
@@ -658,8 +658,8 @@ public partial class ActionMenu : IActionHandler
         SavedScrollOffsets = new int[TabLabels.Length];
         for (int i = 0; i < TabLabels.Length; i++)
         {
-            // With GameMain.dbi no row starts selected. Otherwise each tab starts on row 0.
-            SavedSelections[i] = ((!GameMain.dbi) ? 0 : (-1));
+            // With GameMain.IsTouchDevice no row starts selected. Otherwise each tab starts on row 0.
+            SavedSelections[i] = ((!GameMain.IsTouchDevice) ? 0 : (-1));
         }
         // Outside Modes 19 and 20, every filled exb slot first clears hex on the ewx entry its
         // Cost indexes, then is emptied. Cost has to be read before the slot is set to null.
@@ -667,22 +667,22 @@ public partial class ActionMenu : IActionHandler
         {
             if (Player.exb[0] != null)
             {
-                Player.ewx[Player.exb[0].Cost].hex = false;
+                Player.Inventory[Player.exb[0].Cost].hex = false;
                 Player.exb[0] = null;
             }
             if (Player.exb[1] != null)
             {
-                Player.ewx[Player.exb[1].Cost].hex = false;
+                Player.Inventory[Player.exb[1].Cost].hex = false;
                 Player.exb[1] = null;
             }
             if (Player.exb[2] != null)
             {
-                Player.ewx[Player.exb[2].Cost].hex = false;
+                Player.Inventory[Player.exb[2].Cost].hex = false;
                 Player.exb[2] = null;
             }
             if (Player.exb[3] != null)
             {
-                Player.ewx[Player.exb[3].Cost].hex = false;
+                Player.Inventory[Player.exb[3].Cost].hex = false;
                 Player.exb[3] = null;
             }
         }
@@ -705,9 +705,9 @@ public partial class ActionMenu : IActionHandler
         cursorState = -1;
         Quantity = 1;
         lastSelected = -1;
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
-            // With GameMain.dbi the overlay sits at (156,3). Otherwise it sits 19 px in from the
+            // With GameMain.IsTouchDevice the overlay sits at (156,3). Otherwise it sits 19 px in from the
             // bottom-right corner.
             HighlightOverlay.PosX = 156;
             HighlightOverlay.PosY = 3;
@@ -722,7 +722,7 @@ public partial class ActionMenu : IActionHandler
         // Only the main menu triggers the haptic.
         if (this == GameMain.Menu)
         {
-            Haptics.lnh(Haptics.lld, 10f);
+            Haptics.Play(Haptics.lld, 10f);
         }
     }
 
@@ -740,11 +740,11 @@ public partial class ActionMenu : IActionHandler
             case 0:
                 // Only tab 0 uses items. A positive Amount runs action 1003, otherwise a positive
                 // Capacity runs 1004, and neither runs nothing.
-                if (Player.ewv[SubMode][selectedIndex].Amount > 0)
+                if (Player.ShopTabs[SubMode][selectedIndex].Amount > 0)
                 {
                     perform(1003, null);
                 }
-                else if (Player.ewv[SubMode][selectedIndex].Capacity > 0)
+                else if (Player.ShopTabs[SubMode][selectedIndex].Capacity > 0)
                 {
                     perform(1004, null);
                 }
@@ -757,10 +757,10 @@ public partial class ActionMenu : IActionHandler
     public void HandleScrollInput()
     {
         scrolledThisFrame = false;
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
             // cursorState marks the last pressed button: 0 is plus and 1 is minus. With
-            // GameMain.dbi it shows for 5 frames, then returns to -1.
+            // GameMain.IsTouchDevice it shows for 5 frames, then returns to -1.
             if (cursorTimer > 0)
             {
                 cursorTimer--;
@@ -775,7 +775,7 @@ public partial class ActionMenu : IActionHandler
         {
             return;
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             holdFrames = 0;
             holdThreshold = 4;
@@ -809,7 +809,7 @@ public partial class ActionMenu : IActionHandler
                 }
             }
         }
-        else if (GameMain.ddg)
+        else if (GameMain.IsPointerDown)
         {
             // Holding auto-repeats and speeds up. The first repeat comes after 5 frames, the next
             // ones after 4, 3, 2 and 1 frames, then one per frame. Enter and the touch-down branch
@@ -854,7 +854,7 @@ public partial class ActionMenu : IActionHandler
         // Counts of 0 or 1 draw nothing.
         if (count > 1)
         {
-            TextStyle.jsw.jus(painter, count.ToString(), x, y, 0);
+            TextStyle.jsw.DrawString(painter, count.ToString(), x, y, 0);
         }
     }
 
@@ -935,9 +935,9 @@ public partial class ActionMenu : IActionHandler
                 GameMain.ClearKeyState();
             }
         }
-        // This is the same as GameMain.dbi || !hasSubFocus. Without dbi, left and right move
+        // This is the same as GameMain.IsTouchDevice || !hasSubFocus. Without dbi, left and right move
         // between sub-columns instead of tabs while a sub-column has focus.
-        if ((!GameMain.dbi && !hasSubFocus) || GameMain.dbi)
+        if ((!GameMain.IsTouchDevice && !hasSubFocus) || GameMain.IsTouchDevice)
         {
             HandleTabInput();
         }
@@ -995,7 +995,7 @@ public partial class ActionMenu : IActionHandler
             touchDeltaY += 2;
             contentX = touchDeltaY - ContentWidth / 2;
         }
-        if (GameMain.ddg)
+        if (GameMain.IsPointerDown)
         {
             isActive2 = true;
             if (!dragCaptured)
@@ -1005,18 +1005,18 @@ public partial class ActionMenu : IActionHandler
                 dragCaptured = true;
             }
             // The drag offset is measured from where the content stood when the finger went down.
-            contentX = dragBaseX + (GameMain.ddc - GameMain.dcy);
-            contentY = dragBaseY + (GameMain.ddd - GameMain.dcz);
+            contentX = dragBaseX + (GameMain.TouchDownX - GameMain.TouchX);
+            contentY = dragBaseY + (GameMain.TouchDownY - GameMain.TouchY);
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             dragCaptured = false;
             // On release the touch start is set to the current point so a stale delta is not
             // applied again.
-            GameMain.ddc = GameMain.dcy;
-            GameMain.ddd = GameMain.dcz;
+            GameMain.TouchDownX = GameMain.TouchX;
+            GameMain.TouchDownY = GameMain.TouchY;
         }
-        if (GameMain.ddh)
+        if (GameMain.IsPointerStill)
         {
             isActive2 = false;
         }
@@ -1073,7 +1073,7 @@ public partial class ActionMenu : IActionHandler
             }
             ((MenuButton) actionMenu.GetAt(activeSlot)).Execute();
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             int buttonCount = actionMenu.GetCount();
             // Action buttons sit in one row, 42x24 each, separated by entryGap and starting
@@ -1092,7 +1092,7 @@ public partial class ActionMenu : IActionHandler
                 if (GameMain.IsTouchInArea(buttonX, buttonY, 42, 24))
                 {
                     ((MenuButton) actionMenu.GetAt(i)).Execute();
-                    GameMain.ddi = false;
+                    GameMain.IsPointerReleased = false;
                     GameMain.ClearKeyHold();
                     GameMain.ClearKeyState();
                     GameMain.ResetTouchState();
@@ -1112,14 +1112,14 @@ public partial class ActionMenu : IActionHandler
                 selectedIndex = -1;
                 DragOffset = (ScrollPosition = 0);
                 isActive2 = false;
-                GameMain.ddi = false;
+                GameMain.IsPointerReleased = false;
                 GameMain.ClearKeyHold();
                 GameMain.ClearKeyState();
                 GameMain.ResetTouchState();
             }
         }
         // While the finger is held, the focus follows whichever button is under it.
-        if (!GameMain.ddg)
+        if (!GameMain.IsPointerDown)
         {
             return;
         }
@@ -1202,7 +1202,7 @@ public partial class ActionMenu : IActionHandler
         if (selectedIndex == 0)
         {
             left = originX + ContentWidth / 2 - DetailLines.Length * ItemSpacing / 2;
-            FocusIndex = (GameMain.dcy - left) / ItemSpacing;
+            FocusIndex = (GameMain.TouchX - left) / ItemSpacing;
         }
         else
         {
@@ -1214,7 +1214,7 @@ public partial class ActionMenu : IActionHandler
                     // On message rows, the Extra buttons are 40 px wide and right-aligned, ending
                     // 2 px inside the content edge.
                     left = originX + ContentWidth - 2 - currentMessage.Extra.Length * 40;
-                    FocusIndex = (GameMain.dcy - left) / 40;
+                    FocusIndex = (GameMain.TouchX - left) / 40;
                 }
                 if (currentMessage.Kind == 2)
                 {
@@ -1224,7 +1224,7 @@ public partial class ActionMenu : IActionHandler
         }
         // A touch left of the first column gives no focus. Integer division alone would round it
         // to column 0.
-        if (GameMain.dcy < left)
+        if (GameMain.TouchX < left)
         {
             FocusIndex = -1;
         }
@@ -1241,11 +1241,11 @@ public partial class ActionMenu : IActionHandler
         // In Modes 28 and 29, cancelling closes the whole menu instead of only the action buttons.
         if (Mode == 28 || Mode == 29)
         {
-            GameMain.ddi = false;
+            GameMain.IsPointerReleased = false;
             CloseMenu();
             return;
         }
-        GameMain.ddi = false;
+        GameMain.IsPointerReleased = false;
         IsEditing = false;
         if (scrollOffset > maxScroll)
         {
@@ -1292,8 +1292,8 @@ public partial class ActionMenu : IActionHandler
     public void ScrollBy(int delta)
     {
         bool changed = false;
-        // Scroll requests are ignored when GameMain.dde exceeds the content width.
-        if (GameMain.dde > ContentWidth)
+        // Scroll requests are ignored when GameMain.PointerX exceeds the content width.
+        if (GameMain.PointerX > ContentWidth)
         {
             return;
         }
@@ -1354,7 +1354,7 @@ public partial class ActionMenu : IActionHandler
                     // Moving up past row 0 in Mode 0 asks the server for the previous page when
                     // this tab has more than one. From page 0 it wraps to the last page, MaxLevels
                     // - 1. The ids and pages are sent as sbyte, so they must fit in -128..127.
-                    if (SubMode < Player.ewv.Length && this == GameMain.Menu && MaxLevels[SubMode] > 1)
+                    if (SubMode < Player.ShopTabs.Length && this == GameMain.Menu && MaxLevels[SubMode] > 1)
                     {
                         if (CurrentLevels[SubMode] <= 0)
                         {
@@ -1436,7 +1436,7 @@ public partial class ActionMenu : IActionHandler
                 {
                     // Moving down past the last row in Mode 0 requests the next page, wrapping
                     // from the last page to 0. It returns before the selection is saved.
-                    if (SubMode < Player.ewv.Length && this == GameMain.Menu && MaxLevels[SubMode] > 1)
+                    if (SubMode < Player.ShopTabs.Length && this == GameMain.Menu && MaxLevels[SubMode] > 1)
                     {
                         if (CurrentLevels[SubMode] >= MaxLevels[SubMode] - 1)
                         {
@@ -1514,7 +1514,7 @@ public partial class ActionMenu : IActionHandler
             }
         }
         // Navigation is blocked while a finger is down and released again when it lifts.
-        if (GameMain.ddg)
+        if (GameMain.IsPointerDown)
         {
             CanNavigate = false;
             if (!isActive2 && GameMain.IsTouchInArea(originX, originY, ContentWidth, ContentHeight))
@@ -1523,9 +1523,9 @@ public partial class ActionMenu : IActionHandler
                 // the later flick sum start at zero instead of using stale positions.
                 for (int i = 0; i < dragHistory.Length; i++)
                 {
-                    dragHistory[i] = GameMain.dcz;
+                    dragHistory[i] = GameMain.TouchY;
                 }
-                dragOriginY = GameMain.dcz;
+                dragOriginY = GameMain.TouchY;
                 isActive2 = true;
                 // A touch that lands while momentum is still running stops the fling. dragFlick
                 // remembers this, so the same touch cannot also select a row by holding or
@@ -1538,11 +1538,11 @@ public partial class ActionMenu : IActionHandler
                 dragFrames++;
                 // A finger held still for more than 5 frames selects the row under it. Any
                 // movement since touch-down, or a touch that stopped a fling, skips this.
-                if (dragFrames > 5 && dragOriginY == GameMain.dcz && !dragFlick)
+                if (dragFrames > 5 && dragOriginY == GameMain.TouchY && !dragFlick)
                 {
                     // Row under the finger is (scrollOffset + touch y - originY) / RowHeight. For
                     // example, (48 + 90 - 60) / 24 = 3. A point below the last row gives -1.
-                    selectedIndex = (scrollOffset + GameMain.dcz - originY) / RowHeight;
+                    selectedIndex = (scrollOffset + GameMain.TouchY - originY) / RowHeight;
                     if (selectedIndex >= RowCount)
                     {
                         selectedIndex = -1;
@@ -1561,7 +1561,7 @@ public partial class ActionMenu : IActionHandler
                 }
                 // Any vertical movement since the last frame cancels the current selection, so a
                 // drag never leaves a row highlighted.
-                int delta = GameMain.dcz - dragHistory[0];
+                int delta = GameMain.TouchY - dragHistory[0];
                 if (delta != 0 && selectedIndex != -1)
                 {
                     selectedIndex = -1;
@@ -1573,7 +1573,7 @@ public partial class ActionMenu : IActionHandler
                 {
                     dragHistory[j] = dragHistory[j - 1];
                 }
-                dragHistory[0] = GameMain.dcz;
+                dragHistory[0] = GameMain.TouchY;
                 scrollOffset -= delta;
                 if (scrollOffset < 0)
                 {
@@ -1603,16 +1603,16 @@ public partial class ActionMenu : IActionHandler
                 }
             }
         }
-        if (GameMain.ddi && isActive2)
+        if (GameMain.IsPointerReleased && isActive2)
         {
             CanNavigate = true;
-            int delta = GameMain.dcz - dragHistory[0];
+            int delta = GameMain.TouchY - dragHistory[0];
             // The release is consumed here, so later handlers in the same frame do not see it.
-            GameMain.ddi = false;
+            GameMain.IsPointerReleased = false;
             // A release counts as a tap only when the finger moved less than 20 px both since the
             // last frame and since touch-down. A quantity button pressed this frame also rules it
             // out, so that press does not select a row as well.
-            if (GameUtil.Abs(delta) < 20 && GameUtil.Abs(GameMain.dcz - dragOriginY) < 20 && !scrolledThisFrame)
+            if (GameUtil.Abs(delta) < 20 && GameUtil.Abs(GameMain.TouchY - dragOriginY) < 20 && !scrolledThisFrame)
             {
                 ScrollMomentum = 0;
                 scrollOffset = ScrollOffset;
@@ -1623,7 +1623,7 @@ public partial class ActionMenu : IActionHandler
                 {
                     // A tap on an unselected list picks the row under the finger and opens its
                     // action buttons at once. A tap below the last row undoes this just below.
-                    selectedIndex = (scrollOffset + GameMain.dcz - originY) / RowHeight;
+                    selectedIndex = (scrollOffset + GameMain.TouchY - originY) / RowHeight;
                     IsEditing = true;
                     isSelecting = true;
                     if (selectedIndex >= RowCount)
@@ -1658,13 +1658,13 @@ public partial class ActionMenu : IActionHandler
                                 if (GameMain.IsTouchInArea(buttonX, entryTopY - scrollOffset, 42, 24))
                                 {
                                     ((MenuButton) actionMenu.GetAt(i)).Execute();
-                                    GameMain.ddi = false;
+                                    GameMain.IsPointerReleased = false;
                                     GameMain.ClearKeyHold();
                                     GameMain.ClearKeyState();
                                     GameMain.ResetTouchState();
                                     isActive2 = false;
                                     dragFrames = 0;
-                                    GameMain.ddi = false;
+                                    GameMain.IsPointerReleased = false;
                                     return;
                                 }
                                 buttonX += entryGap + 42;
@@ -1680,13 +1680,13 @@ public partial class ActionMenu : IActionHandler
                             if (GameMain.IsTouchInArea(buttonX, entryTopY - scrollOffset, 42, 24))
                             {
                                 ((MenuButton) actionMenu.GetAt(i)).Execute();
-                                GameMain.ddi = false;
+                                GameMain.IsPointerReleased = false;
                                 GameMain.ClearKeyHold();
                                 GameMain.ClearKeyState();
                                 GameMain.ResetTouchState();
                                 isActive2 = false;
                                 dragFrames = 0;
-                                GameMain.ddi = false;
+                                GameMain.IsPointerReleased = false;
                                 return;
                             }
                             buttonX += entryGap + 42;
@@ -1727,7 +1727,7 @@ public partial class ActionMenu : IActionHandler
                     // Flick speed is the sum of the last three per-frame moves: the current y
                     // against dragHistory[0], then [0] against [1], then [1] against [2]. For
                     // example, moves of 6, 5 and 4 give 15.
-                    int flick = GameMain.dcz - dragHistory[0] + (dragHistory[0] - dragHistory[1]) + (dragHistory[1] - dragHistory[2]);
+                    int flick = GameMain.TouchY - dragHistory[0] + (dragHistory[0] - dragHistory[1]) + (dragHistory[1] - dragHistory[2]);
                     // Only a fast flick carries momentum, and always at one fixed size. A sum
                     // above 10 becomes 10, below -10 becomes -10, and anything in between becomes
                     // 0. So 15 gives 10, and 7 gives 0.
@@ -1740,7 +1740,7 @@ public partial class ActionMenu : IActionHandler
             // The drag state always ends on release, whichever branch ran.
             isActive2 = false;
             dragFrames = 0;
-            GameMain.ddi = false;
+            GameMain.IsPointerReleased = false;
         }
     }
 
@@ -1755,17 +1755,17 @@ public partial class ActionMenu : IActionHandler
         if (!IsEditing)
         {
             // Without open action buttons, right steps to the next tab. Past the last tab, it
-            // stays there and sets GameMain.ddv when GameMain.dcp is set. Otherwise it wraps to
+            // stays there and sets GameMain.IsSubMenuFocused when GameMain.SubMenu is set. Otherwise it wraps to
             // tab 0.
             if (GameMain.KeyPressed[6])
             {
                 SubMode++;
                 if (SubMode >= TabLabels.Length)
                 {
-                    if (GameMain.dcp != null)
+                    if (GameMain.SubMenu != null)
                     {
                         SubMode = TabLabels.Length - 1;
-                        GameMain.ddv = true;
+                        GameMain.IsSubMenuFocused = true;
                     }
                     else
                     {
@@ -1783,18 +1783,18 @@ public partial class ActionMenu : IActionHandler
                 {
                     SubMode = TabLabels.Length - 1;
                 }
-                // Stepping left always clears GameMain.ddv, the flag set when right was pressed on
+                // Stepping left always clears GameMain.IsSubMenuFocused, the flag set when right was pressed on
                 // the last tab.
-                if (GameMain.ddv)
+                if (GameMain.IsSubMenuFocused)
                 {
-                    GameMain.ddv = false;
+                    GameMain.IsSubMenuFocused = false;
                 }
                 selectedIndex = SavedSelections[SubMode];
                 LastSubTabs[Mode] = SubMode;
                 GameMain.KeyPressed[4] = false;
             }
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             // Tab hit boxes are ItemSpacing wide, 25 high and at y 2, with TabGap before each. For
             // example, PanelWidth 200 with 4 tabs of 42 gives TabGap (200 - 168) / 5 = 6, so the
@@ -1807,7 +1807,7 @@ public partial class ActionMenu : IActionHandler
                 {
                     SubMode = i;
                     LastSubTabs[Mode] = i;
-                    GameMain.ddi = false;
+                    GameMain.IsPointerReleased = false;
                     selectedIndex = SavedSelections[SubMode];
                     break;
                 }
@@ -1864,7 +1864,7 @@ public partial class ActionMenu : IActionHandler
                 }
                 else
                 {
-                    RowCount = Player.exa.Length;
+                    RowCount = Player.Items.Length;
                     ResetScroll();
                 }
                 break;
@@ -1874,7 +1874,7 @@ public partial class ActionMenu : IActionHandler
             case 16:
                 if (SubMode == 0)
                 {
-                    RowCount = Player.exa.Length;
+                    RowCount = Player.Items.Length;
                 }
                 else
                 {
@@ -1915,7 +1915,7 @@ public partial class ActionMenu : IActionHandler
                 }
                 else if (SubMode == 2)
                 {
-                    RowCount = Player.exa.Length;
+                    RowCount = Player.Items.Length;
                 }
                 else if (SubMode == 3)
                 {
@@ -1934,7 +1934,7 @@ public partial class ActionMenu : IActionHandler
                     {
                         ShowEquipmentList();
                     }
-                    else if (this == GameMain.dcp)
+                    else if (this == GameMain.SubMenu)
                     {
                         SetListMode(false);
                     }
@@ -1979,9 +1979,9 @@ public partial class ActionMenu : IActionHandler
         {
             RowCount = SlotItems.Length;
             GameUtil.Log("currListLent= " + SlotItems.Length);
-            selectedIndex = (GameMain.dbi ? (-1) : 0);
+            selectedIndex = (GameMain.IsTouchDevice ? (-1) : 0);
         }
-        selectedIndex = (GameMain.dbi ? (-1) : 0);
+        selectedIndex = (GameMain.IsTouchDevice ? (-1) : 0);
         ResetScroll();
     }
 
@@ -2004,7 +2004,7 @@ public partial class ActionMenu : IActionHandler
         {
             ScrollOffset = (scrollOffset = maxScroll);
         }
-        selectedIndex = (GameMain.dbi ? (-1) : 0);
+        selectedIndex = (GameMain.IsTouchDevice ? (-1) : 0);
         IsEditing = false;
         DragOffset = (ScrollPosition = 0);
         if (scrollOffset > maxScroll)
@@ -2017,21 +2017,21 @@ public partial class ActionMenu : IActionHandler
     {
         hasSubFocus = false;
         RowHeight = 24;
-        // Without GameMain.dcp, the last tab is the equipment list: 7 fixed rows plus one per ewx
+        // Without GameMain.SubMenu, the last tab is the equipment list: 7 fixed rows plus one per ewx
         // item. Other tabs are clamped into the ewv range and list that tab's items.
-        if (SubMode == TabLabels.Length - 1 && GameMain.dcp == null)
+        if (SubMode == TabLabels.Length - 1 && GameMain.SubMenu == null)
         {
-            RowCount = Player.ewx.Length + 7;
+            RowCount = Player.Inventory.Length + 7;
         }
         else
         {
-            if (SubMode > Player.ewv.Length - 1)
+            if (SubMode > Player.ShopTabs.Length - 1)
             {
-                SubMode = Player.ewv.Length - 1;
+                SubMode = Player.ShopTabs.Length - 1;
             }
-            RowCount = Player.ewv[SubMode].Length;
+            RowCount = Player.ShopTabs[SubMode].Length;
         }
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
             selectedIndex = -1;
         }
@@ -2052,7 +2052,7 @@ public partial class ActionMenu : IActionHandler
 
     private void ShowEquipmentList()
     {
-        Item[] items = Player.ewx;
+        Item[] items = Player.Inventory;
         // The list has 7 fixed rows ahead of the items.
         RowCount = 7 + items.Length;
         ResetScroll();
@@ -2072,7 +2072,7 @@ public partial class ActionMenu : IActionHandler
         }
         else
         {
-            RowCount = Player.exa.Length;
+            RowCount = Player.Items.Length;
         }
         ResetScroll();
     }

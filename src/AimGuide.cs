@@ -34,11 +34,11 @@ public static class AimGuide {
     /// </summary>
     private static int ThemeIndex => BattleHud.IsDefaultTheme ? 1 : 0;
     private static int ReadForce(string a) {
-        int b = Storage.GetInt(a);
+        int b = Storage.LoadInt(a);
         // Any stored force outside 1..30, including 0, falls back to 30.
         return b < 1 || b > 30 ? 30 : b;
     }
-    public static void ToggleModernAim() { modernAimStyle = !modernAimStyle; Storage.SetInt("modernAimStyle", modernAimStyle ? 1 : 0); }
+    public static void ToggleModernAim() { modernAimStyle = !modernAimStyle; Storage.SaveInt("modernAimStyle", modernAimStyle ? 1 : 0); }
     public static bool LineGuideEnabled { get => lineGuideFlags[ThemeIndex]; set => lineGuideFlags[ThemeIndex] = value; }
     public static bool ForceLimitEnabled { get => forceLimitFlags[ThemeIndex]; set => forceLimitFlags[ThemeIndex] = value; }
     public static int ForceLowerBound { get => lowerBounds[ThemeIndex]; set => lowerBounds[ThemeIndex] = value; }
@@ -52,10 +52,10 @@ public static class AimGuide {
         int a = ThemeIndex;
         // This is stored as an "off" flag, and the loader treats anything but 1 as on, so the
         // guide starts enabled.
-        Storage.SetInt("shotLineOff" + a, LineGuideEnabled ? 0 : 1);
-        Storage.SetInt("shotLimitOn" + a, ForceLimitEnabled ? 1 : 0);
-        Storage.SetInt("shotForce1" + a, ForceLowerBound);
-        Storage.SetInt("shotForce2" + a, ForceUpperBound);
+        Storage.SaveInt("shotLineOff" + a, LineGuideEnabled ? 0 : 1);
+        Storage.SaveInt("shotLimitOn" + a, ForceLimitEnabled ? 1 : 0);
+        Storage.SaveInt("shotForce1" + a, ForceLowerBound);
+        Storage.SaveInt("shotForce2" + a, ForceUpperBound);
     }
     public static void ShowShotMenu() {
         ObjectList a = new ObjectList();
@@ -63,14 +63,14 @@ public static class AimGuide {
         a.Add(new MenuButton(ForceLimitEnabled ? "Tắt giới hạn lực" : "Bật giới hạn lực", ShotSettingsDialog.Instance, 4, null));
         a.Add(new MenuButton("Cài lực", ShotSettingsDialog.Instance, 5, null));
         a.Add(new MenuButton("Độ dài, độ dày và màu đường kẻ", ShotSettingsDialog.Instance, 10, null));
-        GameMain.Scene.OpenMenu(a, 0);
+        GameMain.Scene.Initialize(a, 0);
     }
     private static readonly System.Collections.Generic.Dictionary<string, GuideAppearance> appearanceCache = new System.Collections.Generic.Dictionary<string, GuideAppearance>();
-    private static bool[] lineGuideFlags = { Storage.GetInt("shotLineOff0") != 1, Storage.GetInt("shotLineOff1") != 1 };
-    private static bool[] forceLimitFlags = { Storage.GetInt("shotLimitOn0") == 1, Storage.GetInt("shotLimitOn1") == 1 };
+    private static bool[] lineGuideFlags = { Storage.LoadInt("shotLineOff0") != 1, Storage.LoadInt("shotLineOff1") != 1 };
+    private static bool[] forceLimitFlags = { Storage.LoadInt("shotLimitOn0") == 1, Storage.LoadInt("shotLimitOn1") == 1 };
     private static int[] lowerBounds = { ReadForce("shotForce10"), ReadForce("shotForce11") };
     private static int[] upperBounds = { ReadForce("shotForce20"), ReadForce("shotForce21") };
-    public static bool modernAimStyle = Storage.GetInt("modernAimStyle") == 1;
+    public static bool modernAimStyle = Storage.LoadInt("modernAimStyle") == 1;
     [System.Serializable] internal sealed class GuideAppearance {
         /// <summary>
         /// The byte casts wrap values outside 0..255, which is why LoadAppearance clamps them

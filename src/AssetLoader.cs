@@ -16,4 +16,8 @@ public static partial class AssetLoader
 		}
 		return obj;
 	}
+	public static T Load<T>(string path) where T : UnityEngine.Object
+	{
+		return (typeof(T) != typeof(Texture2D)) ? Load(path, typeof(T)) as T : (RemoteContent.LoadTexture(path) ?? Resources.Load<Texture2D>(path)) as T;
+	}
 }

@@ -44,7 +44,7 @@ public static class AvatarManager {
 		if (saveDeadline > 0f && Time.realtimeSinceStartup >= saveDeadline) { saveDeadline = 0f; StatusMessage = "Chưa nhận xác nhận. Vui lòng thử lưu lại."; }
 		return saveDeadline > 0f;
 	} }
-	public static bool IsLocalAvatarLoaded { get { return GameBootstrap2.Navigator != null && selections.ContainsKey(GameBootstrap2.Navigator.emn); } }
+	public static bool IsLocalAvatarLoaded { get { return GameBootstrap2.Navigator != null && selections.ContainsKey(GameBootstrap2.Navigator.Id); } }
 
 	/// <summary>
 	/// Loaded textures and frame animations are kept across a reset.
@@ -59,11 +59,11 @@ public static class AvatarManager {
 	/// The local player's level comes from Navigator. Other players use the last recorded level,
 	/// and -1 means no badge.
 	/// </summary>
-	private static int GetLevel(int playerId) { return GameBootstrap2.Navigator != null && playerId == GameBootstrap2.Navigator.emn ? GameBootstrap2.Navigator.euz : (playerLevels.TryGetValue(playerId, out int v) ? v : -1); }
+	private static int GetLevel(int playerId) { return GameBootstrap2.Navigator != null && playerId == GameBootstrap2.Navigator.Id ? GameBootstrap2.Navigator.Level : (playerLevels.TryGetValue(playerId, out int v) ? v : -1); }
 	public static int LocalAvatarId { get { return GetSelectionForPlayer(GameBootstrap2.Navigator).AvatarId; } }
 	public static int LocalFrameId { get { return GetSelectionForPlayer(GameBootstrap2.Navigator).FrameId; } }
-	public static bool IsLocalPlayer(Player player) { return player != null && GameBootstrap2.Navigator != null && player.emn == GameBootstrap2.Navigator.emn; }
-	private static CachedSelection GetSelectionForPlayer(Player player) { return GetSelectionById(player == null ? 0 : player.emn); }
+	public static bool IsLocalPlayer(Player player) { return player != null && GameBootstrap2.Navigator != null && player.Id == GameBootstrap2.Navigator.Id; }
+	private static CachedSelection GetSelectionForPlayer(Player player) { return GetSelectionById(player == null ? 0 : player.Id); }
 	private static CachedSelection GetSelectionById(int playerId) {
 		// Ids of zero or below get the default selection without any server request.
 		if (playerId <= 0) return new CachedSelection { AvatarId = 0, FrameId = 1 };
@@ -87,8 +87,8 @@ public static class AvatarManager {
 		if (ServerMessenger.GetInstance().Link == null) return;
 		ColorBlock message = new ColorBlock(-94);
 		try {
-			message.GetWriter().lsr(action); message.GetWriter().lsw(id); if (action == 1) message.GetWriter().lsw(extra);
-			ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(message);
+			message.GetWriter().WriteSByteValue(action); message.GetWriter().WriteInt(id); if (action == 1) message.GetWriter().WriteInt(extra);
+			ServerMessenger.GetInstance().Link.SendMessage(message);
 		}
 		catch (Exception e) { Debug.LogException(e); }
 		finally { message.Flush(); }
@@ -107,7 +107,7 @@ public static class AvatarManager {
 		selections[player] = new CachedSelection { AvatarId = avatar, FrameId = version, ExpiresAt = Time.realtimeSinceStartup + 120f };
 		// Lets the next lookup for this player request again without waiting for the 8 second gap.
 		nextRequestTimes.Remove(player);
-		if (GameBootstrap2.Navigator != null && player == GameBootstrap2.Navigator.emn) { saveDeadline = 0f; StatusMessage = "Đã đồng bộ với server"; }
+		if (GameBootstrap2.Navigator != null && player == GameBootstrap2.Navigator.Id) { saveDeadline = 0f; StatusMessage = "Đã đồng bộ với server"; }
 	}
 	private static Texture2D LoadTexture(string path) {
 		bool isChoice = path.Contains("/avatars/");
@@ -156,7 +156,7 @@ public static class AvatarManager {
 	public static Texture2D GetAvatarTexture(Player player) { CachedSelection profile = GetSelectionForPlayer(player); return LoadTexture("res/gui/identity/avatars/" + (profile.AvatarId > 0 ? profile.AvatarId : 1)); }
 	public static void DrawSlot(GuiPainter painter, int playerId, int headSlot, float x, float y, float size, int level = -1) { RecordSlot(playerId, level); float ratio = GuiPainter.uiScale; DrawAvatarById(playerId, headSlot, new Rect((x + painter.GetOffsetX()) * ratio, (y + painter.GetOffsetY()) * ratio, size * ratio, size * ratio)); }
 	public static void DrawAvatarById(int playerId, int headSlot, Rect rect) { CachedSelection profile = GetSelectionById(playerId); DrawAvatarWithFrame(headSlot, rect, profile.AvatarId, profile.FrameId, GetLevel(playerId)); }
-	public static void DrawPlayer(Player player, Rect rect) { if (player == null) return; RecordSlot(player.emn, player.euz); CachedSelection profile = GetSelectionForPlayer(player); DrawAvatarWithFrame(player.HeadSlot, rect, profile.AvatarId, profile.FrameId, player.euz); }
+	public static void DrawPlayer(Player player, Rect rect) { if (player == null) return; RecordSlot(player.Id, player.Level); CachedSelection profile = GetSelectionForPlayer(player); DrawAvatarWithFrame(player.HeadSlot, rect, profile.AvatarId, profile.FrameId, player.Level); }
 	/// <summary>
 	/// Negative ids mean the local player's selection. The portrait is inset 9% per side inside the
 	/// frame. For example, a 100 pixel square leaves an 82 pixel portrait at offset 9.

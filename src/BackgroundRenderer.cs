@@ -103,10 +103,10 @@ public class BackgroundRenderer {
     public static int FlashTimer;
     /// <summary>
     /// Loads each fog image only when it is first needed and drops it when its effect is off. The
-    /// two equality checks on ku fields and IsDisabled release both images.
+    /// two Clock level checks and IsDisabled release both images.
     /// </summary>
     public static void UpdateFogTextures() {
-        if (ku.lim == ku.lif || ku.lim == ku.lik) {
+        if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest) {
             FogFront = null;
             FogBack = null;
             return;
@@ -121,7 +121,7 @@ public class BackgroundRenderer {
                 FogFront = GameMain.LoadImage("/gui/fog1.png");
                 // FogWidth is measured only when the image is loaded. MoveClouds uses it so a
                 // cloud wraps only after it is fully past the left edge.
-                FogWidth = FogFront.gxq();
+                FogWidth = FogFront.GetFrameWidth();
             }
         } else {
             FogFront = null;
@@ -141,7 +141,7 @@ public class BackgroundRenderer {
     /// -200.
     /// </summary>
     public static void MoveClouds() {
-        if (ku.lim == ku.lif || ku.lim == ku.lik || IsDisabled || ActiveLayerCount <= 0) {
+        if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest || IsDisabled || ActiveLayerCount <= 0) {
             return;
         }
         // The respawn point is 100 px past the right edge of the area in use: the view by default,
@@ -169,7 +169,7 @@ public class BackgroundRenderer {
     /// strip spacing used in DrawFogStrips.
     /// </summary>
     public static void MoveSunRays() {
-        if (ku.lim == ku.lif || ku.lim == ku.lik || IsDisabled || !HasSunRays) {
+        if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest || IsDisabled || !HasSunRays) {
             return;
         }
         SunRayOffset--;
@@ -182,7 +182,7 @@ public class BackgroundRenderer {
     /// Offsets are in world space. Callers shift the painter by the negated view position first.
     /// </summary>
     public static void DrawClouds(GuiPainter painter) {
-        if (ku.lim == ku.lif || ku.lim == ku.lik || IsDisabled || ActiveLayerCount == 0 || FogFront == null) {
+        if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest || IsDisabled || ActiveLayerCount == 0 || FogFront == null) {
             return;
         }
         for (int i = 0; i < ActiveLayerCount; i++) {
@@ -196,7 +196,7 @@ public class BackgroundRenderer {
     /// drawn.
     /// </summary>
     public static void DrawFogStrips(GuiPainter painter) {
-        if (ku.lim == ku.lif || ku.lim == ku.lik || IsDisabled || !HasSunRays || FogBack == null) {
+        if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest || IsDisabled || !HasSunRays || FogBack == null) {
             return;
         }
         for (int x = SunRayOffset; x < MapManager.MapWidth; x += TileSize) {
@@ -264,9 +264,9 @@ public class BackgroundRenderer {
         CloudImage = null;
         SunImage = null;
         LastCameraY = -1;
-        EffectManager.effects.lsh();
-        BattleScene.gei = null;
-        BattleScene.gej = null;
+        EffectManager.effects.ClearAll();
+        BattleScene.BackParticles = null;
+        BattleScene.FrontParticles = null;
         // These are cleared before the switch so that ReadEventFlags and the cases start from no
         // fog.
         HasSunRays = false;
@@ -275,8 +275,8 @@ public class BackgroundRenderer {
             case 0:
                 ReadEventFlags();
                 if (!IsDisabled) {
-                    BattleScene.gei = new ParticleField(1, true, 5, 0);
-                    BattleScene.gej = new ParticleField(1, true, 5, 0);
+                    BattleScene.BackParticles = new ParticleField(1, true, 5, 0);
+                    BattleScene.FrontParticles = new ParticleField(1, true, 5, 0);
                 }
                 BattleEffect.ClearLog("eff", "12.0.300.137.-1.1");
                 BattleEffect.ClearLog("eff", "12.0.800.200.-1.1");
@@ -295,8 +295,8 @@ public class BackgroundRenderer {
                 break;
             case 1:
                 if (!IsDisabled) {
-                    BattleScene.gei = new ParticleField(1, true, 5, 0);
-                    BattleScene.gej = new ParticleField(1, true, 5, 0);
+                    BattleScene.BackParticles = new ParticleField(1, true, 5, 0);
+                    BattleScene.FrontParticles = new ParticleField(1, true, 5, 0);
                 }
                 BattleEffect.ClearLog("eff", "11.0.300.137.-1.1");
                 BattleEffect.ClearLog("eff", "11.0.800.200.-1.1");
@@ -316,8 +316,8 @@ public class BackgroundRenderer {
             case 6:
                 ReadEventFlags();
                 if (!IsDisabled) {
-                    BattleScene.gei = new ParticleField(3, true, 40, 0);
-                    BattleScene.gej = new ParticleField(3, true, 20, 0);
+                    BattleScene.BackParticles = new ParticleField(3, true, 40, 0);
+                    BattleScene.FrontParticles = new ParticleField(3, true, 20, 0);
                 }
                 BattleEffect.ClearLog("eff", "4.0.180.260.-1.50.3");
                 BattleEffect.ClearLog("eff", "4.0.830.250.-1.70.3");
@@ -328,8 +328,8 @@ public class BackgroundRenderer {
             case 7:
                 ReadEventFlags();
                 if (!IsDisabled) {
-                    BattleScene.gei = new ParticleField(1, true, 5, 0);
-                    BattleScene.gej = new ParticleField(1, true, 5, 0);
+                    BattleScene.BackParticles = new ParticleField(1, true, 5, 0);
+                    BattleScene.FrontParticles = new ParticleField(1, true, 5, 0);
                 }
                 BattleEffect.ClearLog("eff", "15.0.340.300.-1.100.3");
                 BattleEffect.ClearLog("eff", "15.0.900.280.-1.120.3");
@@ -406,10 +406,10 @@ public class BackgroundRenderer {
                         // bottom row. DrawBackground passes these as DrawLayer's fill colours, so
                         // the bands above and below a layer continue its edge colour.
                         int[] topPixel = new int[1];
-                        LayerTextures[layer].gxw(ref topPixel, 0, 1, GuiPainter.GetTextureWidth(LayerTextures[layer]) / 2, 0, 1, 1);
+                        LayerTextures[layer].GetRGB(ref topPixel, 0, 1, GuiPainter.GetTextureWidth(LayerTextures[layer]) / 2, 0, 1, 1);
                         LayerTopEdges[layer] = topPixel[0];
                         int[] bottomPixel = new int[1];
-                        LayerTextures[layer].gxw(ref bottomPixel, 0, 1, GuiPainter.GetTextureWidth(LayerTextures[layer]) / 2, GuiPainter.GetTextureHeight(LayerTextures[layer]) - 1, 1, 1);
+                        LayerTextures[layer].GetRGB(ref bottomPixel, 0, 1, GuiPainter.GetTextureWidth(LayerTextures[layer]) / 2, GuiPainter.GetTextureHeight(LayerTextures[layer]) - 1, 1, 1);
                         LayerBottomEdges[layer] = bottomPixel[0];
                         LayerTileWidths[layer] = GuiPainter.GetIconWidth(LayerTextures[layer]);
                         LayerTileHeights[layer] = GuiPainter.GetIconHeight(LayerTextures[layer]);
@@ -524,9 +524,9 @@ public class BackgroundRenderer {
                 painter.SetClip(0, 0, Screen2.ScreenWidth, Screen2.ScreenHeight);
             }
             if (CursorController.ShakeMode == 4) {
-                // Shake mode 4 alternates white and black every two counts of GameMain.dbr and
+                // Shake mode 4 alternates white and black every two counts of GameMain.FrameCount and
                 // shows only the clouds on top.
-                painter.SetColor(GameMain.dbr % 4 <= 1 ? 16777215 : 0);
+                painter.SetColor(GameMain.FrameCount % 4 <= 1 ? 16777215 : 0);
                 painter.FillRect(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight, false);
                 if (!IsDisabled) {
                     painter.AddOffset(-CursorController.ViewX, -CursorController.ViewY);
@@ -663,7 +663,7 @@ public class BackgroundRenderer {
     }
 
     /// <summary>
-    /// Once triggered at GameMain.dbr % 200 == 0, a flash runs for ten calls. The timer reaches
+    /// Once triggered at GameMain.FrameCount % 200 == 0, a flash runs for ten calls. The timer reaches
     /// 1..9 and then wraps to 0, so the screen goes white at 2, 4, 6, 8 and 0: five flashes.
     /// </summary>
     public static void DrawSun(GuiPainter painter) {
@@ -673,7 +673,7 @@ public class BackgroundRenderer {
         if (!IsFlashing) {
             return;
         }
-        if (GameMain.dbr % 200 == 0) {
+        if (GameMain.FrameCount % 200 == 0) {
             FlashActive = true;
         }
         if (FlashActive) {

@@ -161,7 +161,7 @@ public static class BattleActionButtons
     /// <summary>
     /// Any owner that is not a Player, including null, gives 0.
     /// </summary>
-    public static void SetEnergyFromOwner(object owner) { energy = (owner is Player player) ? player.eog : 0; }
+    public static void SetEnergyFromOwner(object owner) { energy = (owner is Player player) ? player.SkillEnergy : 0; }
     public static bool IsEnergyFull(int energy) => energy >= 100;
     public static Rect GetButtonRect(int action)
     {

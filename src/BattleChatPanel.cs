@@ -223,7 +223,7 @@ public static class BattleChatPanel {
     }
 
     private static bool HasClan() {
-        return GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.elb != null;
+        return GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.Clan != null;
     }
 
     private static string GetOwnName() {

@@ -53,7 +53,7 @@ public static class BattleHud
   /// Static initializers run in textual order, so this field must stay below ThemeNames. A stored
   /// value outside 0–1 is clamped into range, not rejected.
   /// </summary>
-  private static int themeIndex = Mathf.Clamp(Storage.nhm(ThemePrefsKey), 0, ThemeNames.Length - 1);
+  private static int themeIndex = Mathf.Clamp(Storage.LoadInt(ThemePrefsKey), 0, ThemeNames.Length - 1);
   private static readonly Rect[] DefaultButtonRects = new Rect[16]
   {
     new Rect(13f, 8f, 32f, 32f),
@@ -269,7 +269,7 @@ public static class BattleHud
     BattleHud.ThemeOption handler = new();
     for (int index = 0; index < ThemeNames.Length; ++index)
       menu.Add(new MenuButton((index == themeIndex ? "✓ " : "") + ThemeNames[index], handler, index + 1, null));
-    GameMain.Scene.jjm(menu, themeIndex);
+    GameMain.Scene.Initialize(menu, themeIndex);
   }
 
   private static Rect ZoomButtonRect => GetPlacedButtonRect(2);
@@ -436,16 +436,16 @@ public static class BattleHud
 
   private static void ConsumeInput()
   {
-    GameMain.ddh = false;
-    GameMain.ddj = false;
-    GameMain.ddi = false;
+    GameMain.IsPointerStill = false;
+    GameMain.IsTouched = false;
+    GameMain.IsPointerReleased = false;
   }
 
   private static bool IsModalOpen
   {
     get
     {
-      return GameMain.dcm != null || (GameMain.Scene != null && GameMain.Scene.jhy) || GameMain.Menu != null && GameMain.Menu.lvx;
+      return GameMain.ActiveDialog != null || (GameMain.Scene != null && GameMain.Scene.IsOpen) || GameMain.Menu != null && GameMain.Menu.isActive;
     }
   }
 
@@ -515,12 +515,12 @@ public static class BattleHud
 
   private static bool CanAct(Player player)
   {
-    return CanUseControls(player) && !Player.etf && GameMain.GameScreenView != null && !GameMain.GameScreenView.gcm;
+    return CanUseControls(player) && !Player.etf && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying;
   }
 
   internal static bool CanUseAdvancedControls(Player player)
   {
-    return CanAct(player) && !IsModalOpen && !GameMain.GameScreenView.gcd && !Player.els;
+    return CanAct(player) && !IsModalOpen && !GameMain.GameScreenView.IsWeaponListOpen && !Player.els;
   }
 
   internal static void DrawAutoStatus()
@@ -592,7 +592,7 @@ public static class BattleHud
   /// Power, skip, items and the power knobs are usable only while emx and emy are both exactly zero
   /// and esf is false.
   /// </summary>
-  private static bool CanAdjustPower(Player player) => CanAct(player) && !player.esf && player.emx == 0f && player.emy == 0f;
+  private static bool CanAdjustPower(Player player) => CanAct(player) && !player.esf && player.ShotPower == 0f && player.SecondShotPower == 0f;
 
   private static bool CanUseItem(Player player) => CanAdjustPower(player) && !player.ItemUsed;
 
@@ -603,7 +603,7 @@ public static class BattleHud
     Gun gun = Gun.FindById(player.GunSlot);
     // When no gun matches GunSlot, Bullet.cxd on eoe decides. Otherwise only gun levels 6 and 8
     // get a second power slot.
-    return gun == null ? Bullet.cxd(player.eoe) : gun.Level == 6 || gun.Level == 8;
+    return gun == null ? Bullet.UsesSecondForce(player.eoe) : gun.Level == 6 || gun.Level == 8;
   }
 
   public static void ChangeWeaponByStep(Player player, bool up)
@@ -612,7 +612,7 @@ public static class BattleHud
       return;
     // The step is reversed when enl is 2, the case SetAimAngle treats as facing left, so "up"
     // raises elevation on both sides.
-    player.Angle += (up ? 1 : -1) * (player.enl == 2 ? -1 : 1);
+    player.Angle += (up ? 1 : -1) * (player.Direction == 2 ? -1 : 1);
     player.NormalizeAngle();
     player.ChooseAimFrame();
   }
@@ -704,9 +704,9 @@ public static class BattleHud
     UpdateScale();
     // A fresh press outside the open zoom panel and its button closes the panel before the button
     // check below.
-    if (GameMain.ddj && zoomOpen && !zoomDragging && !IsPointerIn(ZoomPanelRect) && !IsButtonHit(2, ZoomButtonRect, PointerPosition))
+    if (GameMain.IsTouched && zoomOpen && !zoomDragging && !IsPointerIn(ZoomPanelRect) && !IsButtonHit(2, ZoomButtonRect, PointerPosition))
       zoomOpen = zoomActive = false;
-    if (GameMain.ddj && IsButtonHit(2, ZoomButtonRect, PointerPosition))
+    if (GameMain.IsTouched && IsButtonHit(2, ZoomButtonRect, PointerPosition))
     {
       // If the zoom panel is hidden in the layout, the button still captures input but never opens
       // it.
@@ -714,14 +714,14 @@ public static class BattleHud
         zoomOpen = !zoomOpen;
       zoomActive = true;
     }
-    else if (GameMain.ddj && zoomOpen && !IsButtonHidden(30) && IsPointerIn(ZoomPanelRect))
+    else if (GameMain.IsTouched && zoomOpen && !IsButtonHidden(30) && IsPointerIn(ZoomPanelRect))
       zoomActive = zoomDragging = true;
     if (!zoomActive)
       return false;
     if (zoomDragging)
       MapZoom.SetZoom(Mathf.InverseLerp(ZoomPanelRect.x + 14f * GetPlacementScale(30), ZoomPanelRect.xMax - 14f * GetPlacementScale(30), PointerPosition.x));
     // Input stays captured until release, so the map never receives the zoom drag.
-    if (!GameMain.ddg || GameMain.ddi)
+    if (!GameMain.IsPointerDown || GameMain.IsPointerReleased)
       zoomActive = zoomDragging = false;
     ConsumeInput();
     return true;
@@ -734,13 +734,13 @@ public static class BattleHud
     Player player = PlayerManager.GetCurrentPlayer();
     if (draggingAim)
     {
-      // An aim drag ends on release, on loss of control, or when GameMain.ddg clears. esg is
+      // An aim drag ends on release, on loss of control, or when GameMain.IsPointerDown clears. esg is
       // cleared with it.
-      if (player == null || !CanAct(player) || !GameMain.ddg || GameMain.ddi)
+      if (player == null || !CanAct(player) || !GameMain.IsPointerDown || GameMain.IsPointerReleased)
       {
         draggingAim = false;
         if (player != null)
-          player.esg = false;
+          player.IsDraggingAim = false;
         ConsumeInput();
         return true;
       }
@@ -750,10 +750,10 @@ public static class BattleHud
     }
     // A new aim drag starts only on a press over the player's icon, and not while a button or
     // power drag owns the pointer.
-    if (player == null || !CanAct(player) || activeButton >= 0 || dragTracker.IsActive || IsModalOpen || !GameMain.ddj || !player.IsPointOverIcon(GameMain.dcy + CursorController.ViewX, GameMain.dcz + CursorController.ViewY))
+    if (player == null || !CanAct(player) || activeButton >= 0 || dragTracker.IsActive || IsModalOpen || !GameMain.IsTouched || !player.IsPointOverIcon(GameMain.TouchX + CursorController.ViewX, GameMain.TouchY + CursorController.ViewY))
       return false;
     draggingAim = true;
-    player.esg = true;
+    player.IsDraggingAim = true;
     ResetTouchState();
     ConsumeInput();
     return true;
@@ -1012,7 +1012,7 @@ public static class BattleHud
     UpdateScale();
     // Recorded on every press, before the early returns, so skip fires on release only if the
     // press started on the skip button.
-    if (GameMain.ddj)
+    if (GameMain.IsTouched)
       skipPressed = IsButtonHit(8, GetPlacedButtonRect(8), PointerPosition);
     if (LauncherButton.IsInteractingThisFrame || BattleChatPanel.ShouldShow() || VolumeOverlay.IsMouseOver() || HandleSkillButton())
       return true;
@@ -1022,12 +1022,12 @@ public static class BattleHud
     Player player = PlayerManager.GetCurrentPlayer();
     if (!HasSecondaryWeapon(player))
       selectedPowerSlot = 0;
-    bool released = GameMain.ddi;
+    bool released = GameMain.IsPointerReleased;
     // A change of turn closes the item tray.
-    if (lastTurn != PlayerManager.msg)
+    if (lastTurn != PlayerManager.ActiveSlot)
     {
       itemsOpen = false;
-      lastTurn = PlayerManager.msg;
+      lastTurn = PlayerManager.ActiveSlot;
     }
     // Losing control ends any charge, move or power drag.
     if (!IsBattleControlActive(player))
@@ -1063,7 +1063,7 @@ public static class BattleHud
     // A pointer-owned power drag (no finger id) keeps capturing input until release.
     if (dragTracker.IsActive && dragFingerId < 0)
     {
-      if (!CanAdjustPower(player) | released || !GameMain.ddg)
+      if (!CanAdjustPower(player) | released || !GameMain.IsPointerDown)
       {
         dragTracker.End();
         AimGuide.SaveShotSettings();
@@ -1076,7 +1076,7 @@ public static class BattleHud
     // With Player.elr set, touch state is cleared and the frame passes on in two cases: Player.els
     // is set, or a press lands in a 25x25 box beside the player (offset by enl) and misses every
     // control.
-    if (Player.elr && player != null && (Player.els || GameMain.ddj && GameMain.IsTouchInArea(player.PosX - CursorController.ViewX + (player.enl != 0 ? 18 : -42), player.PosY - 15 - CursorController.ViewY, 25, 25) && !IsAnyControlHit()))
+    if (Player.elr && player != null && (Player.els || GameMain.IsTouched && GameMain.IsTouchInArea(player.PosX - CursorController.ViewX + (player.Direction != 0 ? 18 : -42), player.PosY - 15 - CursorController.ViewY, 25, 25) && !IsAnyControlHit()))
     {
       ResetTouchState();
       return false;
@@ -1085,7 +1085,7 @@ public static class BattleHud
     {
       // Releasing fire while esf is set shoots only if control is still held. A held move ends on
       // release.
-      if (released || !GameMain.ddg || !CanAct(player))
+      if (released || !GameMain.IsPointerDown || !CanAct(player))
       {
         int button = activeButton;
         activeButton = -1;
@@ -1129,7 +1129,7 @@ public static class BattleHud
         {
           // Move and fire act on press and capture the pointer. Peak power resets when a new
           // charge begins.
-          if (button >= 3 && button <= 7 && CanAct(player) && GameMain.ddj)
+          if (button >= 3 && button <= 7 && CanAct(player) && GameMain.IsTouched)
           {
             activeButton = button;
             ResetTouchState();
@@ -1138,13 +1138,13 @@ public static class BattleHud
             if (button == 7)
             {
               peakPower1 = peakPower2 = 0.0f;
-              peakTurn = PlayerManager.msg;
+              peakTurn = PlayerManager.ActiveSlot;
               player.ChargeShot();
             }
             ConsumeInput();
             return true;
           }
-          if (button >= 10 && CanAct(player) && (button < 12 || CanAdjustPower(player)) && GameMain.ddj)
+          if (button >= 10 && CanAct(player) && (button < 12 || CanAdjustPower(player)) && GameMain.IsTouched)
           {
             activeButton = button;
             nextRepeatTime = Time.unscaledTime + 0.32f;
@@ -1161,8 +1161,8 @@ public static class BattleHud
           {
             if (button == 0 && BattleScene.MatchModel != null)
             {
-              GameMain.Menu.mmm();
-              GameMain.Menu.mga();
+              GameMain.Menu.ShowMenuTab();
+              GameMain.Menu.Enter();
             }
             else if (button == 1)
             {
@@ -1174,13 +1174,13 @@ public static class BattleHud
               zoomOpen = !zoomOpen;
             else if (button == 8 && skipPressed && CanAdjustPower(player))
               GameMain.GameScreenView.perform(1004, null);
-            else if (button == 9 && CanUseItem(player) && player.eog == 100f)
+            else if (button == 9 && CanUseItem(player) && player.SkillEnergy == 100f)
               GameMain.GameScreenView.perform(1002, null);
             ConsumeInput();
             return true;
           }
           // A press or hold over any button is swallowed so it does not reach the map.
-          if (GameMain.ddg || GameMain.ddj)
+          if (GameMain.IsPointerDown || GameMain.IsTouched)
           {
             ConsumeInput();
             return true;
@@ -1188,7 +1188,7 @@ public static class BattleHud
         }
       }
     }
-    if (CanUseControls(player) && IsButtonHit(17, ItemsToggleRect, PointerPosition) && (GameMain.ddg | released))
+    if (CanUseControls(player) && IsButtonHit(17, ItemsToggleRect, PointerPosition) && (GameMain.IsPointerDown | released))
     {
       if (released)
         itemsOpen = !itemsOpen;
@@ -1201,7 +1201,7 @@ public static class BattleHud
       // swallowed.
       if (IsButtonHit(19 + slot, GetItemSlotRect(slot), PointerPosition) & released)
       {
-        if (CanUseItem(player) && Player.exa != null && slot < Player.exa.Length && Player.exa[slot] != null)
+        if (CanUseItem(player) && Player.Items != null && slot < Player.Items.Length && Player.Items[slot] != null)
           ServerMessenger.GetInstance().TryUseItem((sbyte) slot);
         ConsumeInput();
         return true;
@@ -1214,9 +1214,9 @@ public static class BattleHud
         if (IsPointerIn(GetPowerSlotRect(slot)))
         {
           // A press on a slot label selects that slot, and holding there is swallowed.
-          if (GameMain.ddj)
+          if (GameMain.IsTouched)
             selectedPowerSlot = slot;
-          if (GameMain.ddg | released)
+          if (GameMain.IsPointerDown | released)
           {
             ConsumeInput();
             return true;
@@ -1224,7 +1224,7 @@ public static class BattleHud
         }
       }
       int hitSlot;
-      if ((hitSlot = HitTestPowerHandle(PointerPosition, player)) >= 0 && GameMain.ddj)
+      if ((hitSlot = HitTestPowerHandle(PointerPosition, player)) >= 0 && GameMain.IsTouched)
       {
         BeginPowerDrag(hitSlot, PointerPosition);
         ConsumeInput();
@@ -1232,7 +1232,7 @@ public static class BattleHud
       }
     }
     // Presses on the power panel's background are swallowed too.
-    if (IsBattleControlActive(player) && !IsButtonHidden(27) && (PowerPanelRect.Contains(PointerPosition) && (GameMain.ddg | released)))
+    if (IsBattleControlActive(player) && !IsButtonHidden(27) && (PowerPanelRect.Contains(PointerPosition) && (GameMain.IsPointerDown | released)))
     {
       ConsumeInput();
       return true;
@@ -1242,11 +1242,11 @@ public static class BattleHud
       pressStarted = false;
       return false;
     }
-    if (GameMain.ddj)
+    if (GameMain.IsTouched)
       pressStarted = true;
-    // A press held down without GameMain.ddh turns holdActive on. IsHudEnabled reports this in
+    // A press held down without GameMain.IsPointerStill turns holdActive on. IsHudEnabled reports this in
     // theme 1, and it lets HandleTouches read the first touch.
-    if (pressStarted && GameMain.ddg && !GameMain.ddh)
+    if (pressStarted && GameMain.IsPointerDown && !GameMain.IsPointerStill)
       holdActive = true;
     return false;
   }
@@ -1257,9 +1257,9 @@ public static class BattleHud
     // turn are not shown.
     if (player.State != 3)
       return;
-    peakPower1 = Mathf.Max(peakPower1, player.emx);
-    peakPower2 = Mathf.Max(peakPower2, player.emy);
-    peakTurn = PlayerManager.msg;
+    peakPower1 = Mathf.Max(peakPower1, player.ShotPower);
+    peakPower2 = Mathf.Max(peakPower2, player.SecondShotPower);
+    peakTurn = PlayerManager.ActiveSlot;
   }
 
   public static Vector2 GetBarPosition(int x, int y, int maxX, int maxY)
@@ -1273,14 +1273,14 @@ public static class BattleHud
   {
     // Requires the player to be alive with State not 5. When eoj is false, any non-null other
     // player counts. Otherwise only the same player or one with an equal epi counts.
-    return player != null && other != null && player.Hp > 0 && player.State != 5 && (!player.eoj || player == other || player.epi == other.epi);
+    return player != null && other != null && player.Hp > 0 && player.State != 5 && (!player.eoj || player == other || player.Team == other.Team);
   }
 
   internal static void AimAtTarget(Player player)
   {
-    int dx = GameMain.dcy + CursorController.ViewX - player.PosX;
+    int dx = GameMain.TouchX + CursorController.ViewX - player.PosX;
     // dy is measured upward from a point 11 units above PosY.
-    int dy = player.PosY - 11 - GameMain.dcz - CursorController.ViewY;
+    int dy = player.PosY - 11 - GameMain.TouchY - CursorController.ViewY;
     SetAimAngle(player, GameUtil.Atan2Degrees(dx, dy) + 180);
   }
 
@@ -1292,7 +1292,7 @@ public static class BattleHud
     }
     else
     {
-      bool facingLeft = player.enl == 2;
+      bool facingLeft = player.Direction == 2;
       float delta = facingLeft ? Mathf.DeltaAngle((float) angle, 180f) : Mathf.DeltaAngle(0.0f, (float) angle);
       // A target behind the player snaps to the nearer limit. With GunAngleLimit 20 the midpoint
       // is 54.5, so a current elevation of 60 snaps to 89 and 40 snaps to 20.
@@ -1315,7 +1315,7 @@ public static class BattleHud
     int[] percents = new int[SizeGroupNames.Length];
     for (int index = 0; index < percents.Length; ++index)
     {
-      int value = Storage.nhm($"battleButtonSize{index}");
+      int value = Storage.LoadInt($"battleButtonSize{index}");
       // Stored values outside 50–200 fall back to 100.
       percents[index] = value >= 50 && value <= 200 ? value : 100;
     }
@@ -1327,7 +1327,7 @@ public static class BattleHud
     if (PlayerManager.Players == null || PlayerManager.GetCurrentPlayer() == null)
       return;
     ResetHudState();
-    GameMain.Scene.jjr();
+    GameMain.Scene.Close();
     GameMain.ResetTouchState();
     // Opens the guide line editor for the current player's weapon after clearing HUD and touch
     // state.
@@ -1388,7 +1388,7 @@ public static class BattleHud
     PlayerPrefs.Save();
   }
 
-  internal static bool IsEditingLayout => GameMain.dcm is BattleHud.ButtonLayoutEditor;
+  internal static bool IsEditingLayout => GameMain.ActiveDialog is BattleHud.ButtonLayoutEditor;
 
   internal static bool IsButtonHidden(int index) => Layout.buttons[index].hidden;
 
@@ -1634,14 +1634,14 @@ public static class BattleHud
       return false;
     UpdateScale();
     // The press must both start and end on the button to open the editor.
-    if (GameMain.ddj)
+    if (GameMain.IsTouched)
       layoutButtonPressed = IsPointerIn(LayoutButtonRect);
     if (!layoutButtonPressed)
       return false;
-    if (GameMain.ddi || !GameMain.ddg)
+    if (GameMain.IsPointerReleased || !GameMain.IsPointerDown)
     {
       layoutButtonPressed = false;
-      if (GameMain.ddi && IsPointerIn(LayoutButtonRect))
+      if (GameMain.IsPointerReleased && IsPointerIn(LayoutButtonRect))
         OpenLayoutEditor();
     }
     ConsumeInput();
@@ -1655,7 +1655,7 @@ public static class BattleHud
     if (player != null)
     {
       // Any charge, aim drag or move is ended so nothing stays held while editing.
-      player.esf = player.esg = false;
+      player.esf = player.IsDraggingAim = false;
       EndMove(player);
     }
     GameMain.ResetTouchState();
@@ -1703,9 +1703,9 @@ public static class BattleHud
     UpdateScale();
     // Any press, hold or release over the skill icon is captured, but the action runs only on
     // release.
-    if (!IsButtonHit(16, WeaponPreviewRect, PointerPosition) || !GameMain.ddg && !GameMain.ddj && !GameMain.ddi)
+    if (!IsButtonHit(16, WeaponPreviewRect, PointerPosition) || !GameMain.IsPointerDown && !GameMain.IsTouched && !GameMain.IsPointerReleased)
       return false;
-    if (GameMain.ddi && CanAdjustPower(player) && UnitActionStatus.IsReady(player))
+    if (GameMain.IsPointerReleased && CanAdjustPower(player) && UnitActionStatus.IsReady(player))
     {
       int kind = UnitActionStatus.GetActionKind(player);
       int code = GetActionCode(kind);
@@ -1794,23 +1794,23 @@ public static class BattleHud
     Rect rect = new(487f, top, 50f, 50f);
     DrawSprite("clock", rect);
     // The dot sits 20 units from the clock centre along atan2(gap, gao).
-    float angle = Mathf.Atan2((float) BattleScene.gap, (float) BattleScene.gao);
+    float angle = Mathf.Atan2((float) BattleScene.WindY, (float) BattleScene.WindX);
     DrawSprite("cyan", new Rect(rect.center.x + Mathf.Cos(angle) * 20f - 2f, rect.center.y + Mathf.Sin(angle) * 20f - 2f, 4f, 4f));
-    DrawLabel((BattleScene.CameraTarget == null ? 0 : BattleScene.CameraTarget.flg).ToString("00"), new Rect(rect.x + 5f, rect.y + 10f, 40f, 30f), 22);
+    DrawLabel((BattleScene.CameraTarget == null ? 0 : BattleScene.CameraTarget.Seconds).ToString("00"), new Rect(rect.x + 5f, rect.y + 10f, 40f, 30f), 22);
   }
 
   private static void DrawTeamScores()
   {
-    if (BattleScene.geg == null || BattleScene.geh == null || PlayerManager.Players == null)
+    if (BattleScene.ScoreIds == null || BattleScene.ScoreValues == null || PlayerManager.Players == null)
       return;
-    for (int index = 0; index < Mathf.Min(4, BattleScene.geg.Length); ++index)
+    for (int index = 0; index < Mathf.Min(4, BattleScene.ScoreIds.Length); ++index)
     {
-      int playerIndex = BattleScene.geg[index];
-      if (playerIndex >= 0 && playerIndex < PlayerManager.Players.Length && CharacterDisplay.IsNamed(PlayerManager.Players[playerIndex]) && index < BattleScene.geh.Length)
+      int playerIndex = BattleScene.ScoreIds[index];
+      if (playerIndex >= 0 && playerIndex < PlayerManager.Players.Length && CharacterDisplay.IsNamed(PlayerManager.Players[playerIndex]) && index < BattleScene.ScoreValues.Length)
       {
         Color nameColor = index == 0 ? GoldColor : Color.white;
         DrawLabel(CharacterDisplay.GetDisplayName(PlayerManager.Players[playerIndex]), new Rect(835f, (float) (43 + index * 21), 120f, 23f), 14, new Color?(nameColor), TextAnchor.MiddleLeft);
-        DrawLabel(CharacterDisplay.FormatPercent(playerIndex, BattleScene.geh[index]), new Rect(955f, (float) (43 + index * 21), 57f, 23f), 15, new Color?(index == 0 ? GoldColor : CyanColor), TextAnchor.MiddleRight);
+        DrawLabel(CharacterDisplay.FormatPercent(playerIndex, BattleScene.ScoreValues[index]), new Rect(955f, (float) (43 + index * 21), 57f, 23f), 15, new Color?(index == 0 ? GoldColor : CyanColor), TextAnchor.MiddleRight);
       }
     }
   }
@@ -1888,8 +1888,8 @@ public static class BattleHud
       TrackPeakPower(player);
     // While charging, the live values are shown. While a shot is in flight, this turn's peaks are
     // shown. Otherwise the bar is empty.
-    float firstPower = charging ? player.emx : (shooting && peakTurn == PlayerManager.msg ? peakPower1 : 0.0f);
-    float secondPower = charging ? player.emy : (shooting && peakTurn == PlayerManager.msg ? peakPower2 : 0.0f);
+    float firstPower = charging ? player.ShotPower : (shooting && peakTurn == PlayerManager.ActiveSlot ? peakPower1 : 0.0f);
+    float secondPower = charging ? player.SecondShotPower : (shooting && peakTurn == PlayerManager.ActiveSlot ? peakPower2 : 0.0f);
     DrawFill("fill-gold", PowerRail, firstPower / 30f);
     if (hasSecond)
       DrawFill("fill-violet", new Rect(PowerRail.x, PowerRail.y + 2f * placementScale, PowerRail.width, PowerRail.height - 4f * placementScale), secondPower / 30f);
@@ -1907,7 +1907,7 @@ public static class BattleHud
     }
     GUI.color = color;
     // The guard makes env of zero or less draw an empty bar.
-    float wind = player.env <= 0 ? 0.0f : 1f - player.emm / player.env;
+    float wind = player.MaxStamina <= 0 ? 0.0f : 1f - player.StaminaUsed / player.MaxStamina;
     DrawSprite("rail", WindRail);
     DrawFill("fill-cyan", WindRail, wind);
   }
@@ -1947,7 +1947,7 @@ public static class BattleHud
 
   internal static Item GetItemAt(int slot)
   {
-    Item[] items = Player.exa;
+    Item[] items = Player.Items;
     return items != null && slot >= 0 && slot < items.Length ? items[slot] : null;
   }
 
@@ -1959,7 +1959,7 @@ public static class BattleHud
     int level = LevelStyle.GetBadgeLevel(item);
     LevelStyle.DrawGlowOutline(ToScreen(rect), level);
     Rect iconRect = new(rect.x + rect.width * 0.19f, rect.y + rect.height * 0.1f, rect.width * 0.62f, rect.height * 0.62f);
-    SpriteCache.DrawSpriteFrame(item.Template.hib, ToScreen(iconRect));
+    SpriteCache.DrawSpriteFrame(item.Template.Width, ToScreen(iconRect));
     if (item.Enchant > 1)
       DrawLabel("x" + item.Enchant.ToString(), new Rect(rect.x, rect.y + rect.height * 0.61f, rect.width, rect.height * 0.39f), Mathf.RoundToInt(rect.height * 0.27f), new Color?(GoldColor));
     LevelStyle.DrawSparkles(ToScreen(rect), level);
@@ -2059,13 +2059,13 @@ public static class BattleHud
           DrawButton(8, GetPlacedButtonRect(8), CanAdjustPower(player));
           if (!IsButtonHidden(9))
           {
-            bool ready = CanUseItem(player) && player.eog == 100f;
+            bool ready = CanUseItem(player) && player.SkillEnergy == 100f;
             Color color2 = TintButton(9);
             Rect powRect = GetPlacedButtonRect(9);
             if (ready)
               DrawFlames(powRect);
             DrawSpriteButton("pow", powRect, ready);
-            DrawLabel(Mathf.Clamp((int) player.eog, 0, 100).ToString() + "%", new Rect(powRect.x - 6f, powRect.yMax + 1f, powRect.width + 12f, 21f), 14, new Color?(player.eog >= 100f ? GoldColor : Color.white));
+            DrawLabel(Mathf.Clamp((int) player.SkillEnergy, 0, 100).ToString() + "%", new Rect(powRect.x - 6f, powRect.yMax + 1f, powRect.width + 12f, 21f), 14, new Color?(player.SkillEnergy >= 100f ? GoldColor : Color.white));
             GUI.color = color2;
           }
           DrawButton(17, ItemsToggleRect, CanAdjustPower(player));
@@ -2106,7 +2106,7 @@ public static class BattleHud
       BattleHud.ResetHudState();
       BattleOverlay.ResetState();
       BattleHud.themeIndex = index;
-      Storage.nhn(BattleHud.ThemePrefsKey, index);
+      Storage.SaveInt(BattleHud.ThemePrefsKey, index);
     }
   }
 
@@ -2164,14 +2164,14 @@ public static class BattleHud
       };
     }
 
-    public override void SwitchToMe() => GameMain.dcm = this;
+    public override void SwitchToMe() => GameMain.ActiveDialog = this;
 
     private int activeSlider = -1;
 
     public override void Update()
     {
       BattleHud.UpdateScale();
-      if (GameMain.ddj)
+      if (GameMain.IsTouched)
       {
         for (int index = 0; index < FieldNames.Length; ++index)
         {
@@ -2182,7 +2182,7 @@ public static class BattleHud
           }
         }
       }
-      bool released = GameMain.ddi;
+      bool released = GameMain.IsPointerReleased;
       if (this.activeSlider >= 0)
       {
         Rect rect = GetSliderRect(this.activeSlider);
@@ -2197,7 +2197,7 @@ public static class BattleHud
         // Moving any colour slider turns the custom colour on.
         if (this.activeSlider >= 2)
           this.appearance.CustomColor = true;
-        if (released || !GameMain.ddg)
+        if (released || !GameMain.IsPointerDown)
         {
           this.activeSlider = -1;
           AimGuide.SaveAppearance(this.prefsKey, this.appearance);
@@ -2290,7 +2290,7 @@ public static class BattleHud
 
     private BattleHud.ButtonPlacement SelectedPlacement => BattleHud.Layout.buttons[this.selectedIndex];
 
-    public override void SwitchToMe() => GameMain.dcm = this;
+    public override void SwitchToMe() => GameMain.ActiveDialog = this;
 
     private static int StepButtonIndex(int index, int step)
     {
@@ -2310,7 +2310,7 @@ public static class BattleHud
     public override void Update()
     {
       BattleHud.UpdateScale();
-      if (GameMain.ddj)
+      if (GameMain.IsTouched)
       {
         this.pressedOnPanel = BattleHud.IsPointerIn(this.PanelRect);
         if (BattleHud.IsPointerIn(this.SizeSliderRect))
@@ -2330,7 +2330,7 @@ public static class BattleHud
           }
         }
       }
-      bool released = GameMain.ddi;
+      bool released = GameMain.IsPointerReleased;
       if (this.activeSlider != 0)
       {
         Rect rect = this.activeSlider == 1 ? this.SizeSliderRect : this.OpacitySliderRect;
@@ -2340,7 +2340,7 @@ public static class BattleHud
           this.SelectedPlacement.size = value;
         else
           this.SelectedPlacement.opacity = value;
-        if (released || !GameMain.ddg)
+        if (released || !GameMain.IsPointerDown)
         {
           this.activeSlider = 0;
           BattleHud.SaveLayout();
@@ -2356,7 +2356,7 @@ public static class BattleHud
           this.SelectedPlacement.center = center;
           this.SelectedPlacement.moved = true;
         }
-        if (released || !GameMain.ddg)
+        if (released || !GameMain.IsPointerDown)
         {
           // On release, the stored centre is replaced by the clamped rect's centre, so it always
           // lies inside the canvas.
@@ -2478,7 +2478,7 @@ public static class BattleHud
           UnitRenderer.DrawUnits(BattleHud.ToScreen(rect), player);
           break;
         case 25:
-          FrameArrowRenderer.DrawWindBadge(BattleHud.ToScreen(rect), BattleScene.gao, BattleScene.gap, BattleScene.WindSpeed);
+          FrameArrowRenderer.DrawWindBadge(BattleHud.ToScreen(rect), BattleScene.WindX, BattleScene.WindY, BattleScene.WindSpeed);
           break;
         case 26:
           BattleChatPanel.DrawRecentLines(BattleHud.ToScreen(rect));

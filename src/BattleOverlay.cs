@@ -123,7 +123,7 @@ static class BattleOverlay
 
     static Rect ChatBoxRect => new Rect(8f, IsIPhone ? 64 : 47, chatExpanded ? 390 : 276, (float) (chatExpanded ? IsIPhone ? 316 : 310 : IsIPhone ? 36 : 30));
 
-    static bool IsOnBattleScreen => GameMain.GameScreenView != null && GameMain.CurrentScreen == GameMain.GameScreenView && BattleScene.gfw;
+    static bool IsOnBattleScreen => GameMain.GameScreenView != null && GameMain.CurrentScreen == GameMain.GameScreenView && BattleScene.ShowChat;
 
     public static void ResetState()
     {
@@ -170,7 +170,7 @@ static class BattleOverlay
     {
         // Needs a living unit that is not in state 5. Units with eoj are shown only to themselves
         // and to viewers with the same epi.
-        return unit != null && viewer != null && unit.Hp > 0 && unit.State != 5 && (!unit.eoj || unit == viewer || unit.epi == viewer.epi);
+        return unit != null && viewer != null && unit.Hp > 0 && unit.State != 5 && (!unit.eoj || unit == viewer || unit.Team == viewer.Team);
     }
 
     static bool ProcessMinimapInput(Player player)
@@ -182,15 +182,15 @@ static class BattleOverlay
         }
         // The press latches when ddj is set inside the frame. The action runs only on ddi, and the
         // latch drops once ddg is no longer set.
-        if (GameMain.ddj && IsPointerIn(MinimapFrameRect))
+        if (GameMain.IsTouched && IsPointerIn(MinimapFrameRect))
             minimapPressed = true;
         if (!minimapPressed)
             return false;
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             if (IsPointerIn(HomeButtonRect))
             {
-                BattleScene.ActorCommands.SelectUnit(BattleScene.gcf);
+                BattleScene.ActorCommands.SelectUnit(BattleScene.LocalSlot);
             }
             else if (IsPointerIn(MinimapRect) && PlayerManager.Players != null)
             {
@@ -200,7 +200,7 @@ static class BattleOverlay
                 float best = 324f;
                 foreach (Player other in PlayerManager.Players)
                 {
-                    if (IsValidTargetFor(other, player) && other != player && other.epi != player.epi)
+                    if (IsValidTargetFor(other, player) && other != player && other.Team != player.Team)
                     {
                         float distance = (ToMinimapPoint(other.PosX, other.PosY, MapManager.MapWidth, MapManager.MapHeight) - PointerPosition).sqrMagnitude;
                         if (distance < best)
@@ -215,7 +215,7 @@ static class BattleOverlay
             }
             minimapPressed = false;
         }
-        else if (!GameMain.ddg)
+        else if (!GameMain.IsPointerDown)
         {
             minimapPressed = false;
         }
@@ -249,7 +249,7 @@ static class BattleOverlay
             if (IsValidTargetFor(unit, player))
             {
                 Vector2 p = ToMinimapPoint(unit.PosX, unit.PosY, MapManager.MapWidth, MapManager.MapHeight);
-                Color color = unit == player ? Color.yellow : unit.epi == player.epi ? Color.cyan : new Color(1f, 0.25f, 0.2f);
+                Color color = unit == player ? Color.yellow : unit.Team == player.Team ? Color.cyan : new Color(1f, 0.25f, 0.2f);
                 FillRect(new Rect(p.x - 3f, p.y - 3f, 6f, 6f), color);
             }
         }
@@ -371,7 +371,7 @@ static class BattleOverlay
             zoomSliderOpen = off;
             return false;
         }
-        if (BattleChatPanel.ShouldShow() || GameMain.dcm != null || GameMain.Scene.jhy || GameMain.Menu.lvx)
+        if (BattleChatPanel.ShouldShow() || GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || GameMain.Menu.isActive)
         {
             zoomInteracting = zoomDragging = false;
             return false;
@@ -379,13 +379,13 @@ static class BattleOverlay
         UpdateLayout();
         // A press outside both the slider and its button closes the slider before anything else is
         // checked.
-        if (GameMain.ddj && zoomSliderOpen && !zoomDragging && !IsPointerIn(ZoomSliderRect) && !IsHit(2, ZoomButtonRect, PointerPosition))
+        if (GameMain.IsTouched && zoomSliderOpen && !zoomDragging && !IsPointerIn(ZoomSliderRect) && !IsHit(2, ZoomButtonRect, PointerPosition))
             zoomSliderOpen = zoomInteracting = false;
         Player player = PlayerManager.GetCurrentPlayer();
         // Zoom gives way to held buttons, unit dragging and long presses.
-        if (heldButton >= 0 || draggingUnit || longPressActive || Player.els || player != null && (player.esf || player.esg))
+        if (heldButton >= 0 || draggingUnit || longPressActive || Player.els || player != null && (player.esf || player.IsDraggingAim))
             return false;
-        if (GameMain.ddj)
+        if (GameMain.IsTouched)
         {
             if (IsHit(2, ZoomButtonRect, PointerPosition) || zoomSliderOpen && !BattleHud.IsButtonHidden(30) && IsPointerIn(ZoomSliderRect))
             {
@@ -412,7 +412,7 @@ static class BattleOverlay
         // that span. With width 200 at x 0, a pointer at 87 gives (87 − 36) / (138 − 36) = 0.5.
         if (zoomDragging)
             MapZoom.SetZoom(Mathf.InverseLerp(ZoomSliderRect.x + ZoomSliderRect.width * 0.18f, ZoomSliderRect.x + ZoomSliderRect.width * 0.69f, PointerPosition.x));
-        if (!GameMain.ddg || GameMain.ddi)
+        if (!GameMain.IsPointerDown || GameMain.IsPointerReleased)
             zoomInteracting = zoomDragging = false;
         ConsumeInput();
         return true;
@@ -472,9 +472,9 @@ static class BattleOverlay
 
     static void ConsumeInput()
     {
-        GameMain.ddh = false;
-        GameMain.ddj = false;
-        GameMain.ddi = false;
+        GameMain.IsPointerStill = false;
+        GameMain.IsTouched = false;
+        GameMain.IsPointerReleased = false;
     }
 
     static bool IsHovered(Rect r)
@@ -482,7 +482,7 @@ static class BattleOverlay
         Vector2 p = Input.mousePosition;
         // Input.mousePosition counts from the bottom, hence the flip. A pointer held with ddg
         // inside the rect also counts.
-        return ToScreenRect(r).Contains(new Vector2(p.x, Screen.height - p.y)) || GameMain.ddg && IsPointerIn(r);
+        return ToScreenRect(r).Contains(new Vector2(p.x, Screen.height - p.y)) || GameMain.IsPointerDown && IsPointerIn(r);
     }
 
     static void DrawAtlasRegion(Texture2D texture, Rect section, Rect target)
@@ -593,19 +593,19 @@ static class BattleOverlay
 
     static bool CanAct(Player u)
     {
-        return u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && CursorController.CurrentMode != 0 && GameMain.GameScreenView != null && !GameMain.GameScreenView.gcm && u.enw && u.State != 5 && !Player.ejc && !ShootingController.IsActive && !Player.etf;
+        return u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && CursorController.CurrentMode != 0 && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying && u.enw && u.State != 5 && !Player.ejc && !ShootingController.IsActive && !Player.etf;
     }
 
     static bool CanUseItem(Player u)
     {
         // Also requires that the item is unused and that emx and emy are both zero.
-        return CanAct(u) && !u.ItemUsed && u.emx == 0f && u.emy == 0f;
+        return CanAct(u) && !u.ItemUsed && u.ShotPower == 0f && u.SecondShotPower == 0f;
     }
 
     static bool CanAdjustForce(Player u)
     {
         // Also requires that esf is cleared and that emx and emy are both zero.
-        return CanControlUnit(u) && !u.esf && u.emx == 0f && u.emy == 0f;
+        return CanControlUnit(u) && !u.esf && u.ShotPower == 0f && u.SecondShotPower == 0f;
     }
 
     public static void ResetAll()
@@ -700,7 +700,7 @@ static class BattleOverlay
             return false;
         Gun gun = Gun.FindById(u.GunSlot);
         if (gun == null)
-            return Bullet.cxd(u.eoe);
+            return Bullet.UsesSecondForce(u.eoe);
         return gun.Level == 6 || gun.Level == 8;
     }
 
@@ -709,7 +709,7 @@ static class BattleOverlay
         if (u == null || u.State == 1)
             return;
         // enl == 2 reverses the rotation direction, and state-1 units don't turn at all.
-        u.Angle += (increase ? 1 : -1) * (u.enl == 2 ? -1 : 1);
+        u.Angle += (increase ? 1 : -1) * (u.Direction == 2 ? -1 : 1);
         u.NormalizeAngle();
         u.ChooseAimFrame();
     }
@@ -739,11 +739,11 @@ static class BattleOverlay
         if (draggingUnit)
         {
             // Ending the drag clears esg too, so that flag never outlives draggingUnit.
-            if (mainUnit == null || !CanAct(mainUnit) || !GameMain.ddg || GameMain.ddi)
+            if (mainUnit == null || !CanAct(mainUnit) || !GameMain.IsPointerDown || GameMain.IsPointerReleased)
             {
                 draggingUnit = false;
                 if (mainUnit != null)
-                    mainUnit.esg = false;
+                    mainUnit.IsDraggingAim = false;
                 ConsumeInput();
                 return true;
             }
@@ -751,14 +751,14 @@ static class BattleOverlay
             ConsumeInput();
             return true;
         }
-        if (mainUnit == null || !CanAct(mainUnit) || heldButton >= 0 || GameMain.dcm != null || GameMain.Scene.jhy || GameMain.Menu != null && GameMain.Menu.lvx || !GameMain.ddj)
+        if (mainUnit == null || !CanAct(mainUnit) || heldButton >= 0 || GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || GameMain.Menu != null && GameMain.Menu.isActive || !GameMain.IsTouched)
             return false;
         // A drag starts only when the press lands on the unit icon, tested in world coordinates
         // (screen point plus view origin).
-        if (!mainUnit.IsPointOverIcon(GameMain.dcy + CursorController.ViewX, GameMain.dcz + CursorController.ViewY))
+        if (!mainUnit.IsPointOverIcon(GameMain.TouchX + CursorController.ViewX, GameMain.TouchY + CursorController.ViewY))
             return false;
         draggingUnit = true;
-        mainUnit.esg = true;
+        mainUnit.IsDraggingAim = true;
         // Starting a drag cancels any pending long press.
         pressStarted = longPressActive = false;
         ConsumeInput();
@@ -770,29 +770,29 @@ static class BattleOverlay
         UpdateLayout();
         // Records whether the press started on button 8, so a tap that ends on it after starting
         // elsewhere does nothing.
-        if (GameMain.ddj)
+        if (GameMain.IsTouched)
             specialPressed = IsHit(8, GetButtonRect(8), PointerPosition);
         if (!IsSupported || CursorController.CurrentMode == 0 || !string.IsNullOrEmpty(BattleScene.ResultText))
             return false;
         UpdateLayout();
         Player mainUnit = PlayerManager.GetCurrentPlayer();
-        // The item panel closes whenever PlayerManager.msg changes.
-        if (lastPlayerId != PlayerManager.msg)
+        // The item panel closes whenever PlayerManager.ActiveSlot changes.
+        if (lastPlayerId != PlayerManager.ActiveSlot)
         {
             itemPanelOpen = false;
-            lastPlayerId = PlayerManager.msg;
+            lastPlayerId = PlayerManager.ActiveSlot;
         }
-        if (GameMain.dcm != null || GameMain.Scene.jhy || GameMain.Menu.lvx)
+        if (GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || GameMain.Menu.isActive)
         {
             heldButton = -1;
             return false;
         }
-        bool tap = GameMain.ddi;
+        bool tap = GameMain.IsPointerReleased;
         if (Player.elr && mainUnit != null)
         {
             // If Player.els is set, or a press lands on the 25×25 area beside the unit (side
             // chosen by enl) and not on a control, press tracking resets and input passes on.
-            if (Player.els || GameMain.ddj && (GameMain.IsTouchInArea(mainUnit.PosX - CursorController.ViewX + (mainUnit.enl != 0 ? 18 : -42), mainUnit.PosY - 15 - CursorController.ViewY, 25, 25) && !BattleHud.IsAnyControlHit()))
+            if (Player.els || GameMain.IsTouched && (GameMain.IsTouchInArea(mainUnit.PosX - CursorController.ViewX + (mainUnit.Direction != 0 ? 18 : -42), mainUnit.PosY - 15 - CursorController.ViewY, 25, 25) && !BattleHud.IsAnyControlHit()))
             {
                 pressStarted = longPressActive = false;
                 return false;
@@ -802,7 +802,7 @@ static class BattleOverlay
         // the unit can no longer act.
         if (heldButton >= 0)
         {
-            if (tap || !GameMain.ddg || !CanAct(mainUnit))
+            if (tap || !GameMain.IsPointerDown || !CanAct(mainUnit))
             {
                 int button = heldButton;
                 heldButton = -1;
@@ -864,7 +864,7 @@ static class BattleOverlay
                 {
                     // Buttons 3–7 become held buttons only when the press starts on them. Rotate
                     // and move take their first step immediately.
-                    if (i >= 3 && i <= 7 && CanAct(mainUnit) && GameMain.ddj)
+                    if (i >= 3 && i <= 7 && CanAct(mainUnit) && GameMain.IsTouched)
                     {
                         heldButton = i;
                         if (i == 3 || i == 6)
@@ -883,19 +883,19 @@ static class BattleOverlay
                     {
                         if (i == 0)
                         {
-                            GameMain.Menu.mmm();
-                            GameMain.Menu.mga();
+                            GameMain.Menu.ShowMenuTab();
+                            GameMain.Menu.Enter();
                         }
                         else if (i == 1)
                         {
                             BattleChatPanel.Toggle();
                         }
-                        else if (i == 8 && specialPressed && CanAct(mainUnit) && mainUnit.emx == 0f && mainUnit.emy == 0f)
+                        else if (i == 8 && specialPressed && CanAct(mainUnit) && mainUnit.ShotPower == 0f && mainUnit.SecondShotPower == 0f)
                         {
                             // Fires only when emx and emy are both zero.
                             GameMain.GameScreenView.perform(1004, null);
                         }
-                        else if (i == 9 && CanUseItem(mainUnit) && mainUnit.eog == 100)
+                        else if (i == 9 && CanUseItem(mainUnit) && mainUnit.SkillEnergy == 100)
                         {
                             // Button 9 needs eog to be exactly 100, in addition to the item rules.
                             GameMain.GameScreenView.perform(1002, null);
@@ -911,7 +911,7 @@ static class BattleOverlay
                         ConsumeInput();
                         return true;
                     }
-                    if (GameMain.ddg || GameMain.ddj)
+                    if (GameMain.IsPointerDown || GameMain.IsTouched)
                     {
                         ConsumeInput();
                         return true;
@@ -919,12 +919,12 @@ static class BattleOverlay
                 }
             }
         }
-        if (IsPointOnForceInput(PointerPosition, mainUnit) && (GameMain.ddg || tap))
+        if (IsPointOnForceInput(PointerPosition, mainUnit) && (GameMain.IsPointerDown || tap))
         {
             ConsumeInput();
             return true;
         }
-        if (CanControlUnit(mainUnit) && IsHit(17, ForceToggleRect, PointerPosition) && (GameMain.ddg || tap))
+        if (CanControlUnit(mainUnit) && IsHit(17, ForceToggleRect, PointerPosition) && (GameMain.IsPointerDown || tap))
         {
             if (tap)
                 itemPanelOpen = !itemPanelOpen;
@@ -935,9 +935,9 @@ static class BattleOverlay
         {
             if (IsHit(19 + i, GetForceSlotRect(i), PointerPosition) && tap)
             {
-                // The slot index is bounds-checked against Player.exa and sent as an sbyte. Slots
+                // The slot index is bounds-checked against Player.Items and sent as an sbyte. Slots
                 // 0–4 fit.
-                if (tap && CanUseItem(mainUnit) && Player.exa != null && i < Player.exa.Length && Player.exa[i] != null)
+                if (tap && CanUseItem(mainUnit) && Player.Items != null && i < Player.Items.Length && Player.Items[i] != null)
                 {
                     ServerMessenger.GetInstance().TryUseItem((sbyte) i);
                 }
@@ -952,9 +952,9 @@ static class BattleOverlay
         }
         // Whatever is left falls through here. ddj arms pressStarted, holding ddg without ddh
         // turns it into a long press, and a tap clears it.
-        if (GameMain.ddj)
+        if (GameMain.IsTouched)
             pressStarted = true;
-        if (pressStarted && GameMain.ddg && !GameMain.ddh)
+        if (pressStarted && GameMain.IsPointerDown && !GameMain.IsPointerStill)
             longPressActive = true;
         return false;
     }
@@ -1011,15 +1011,15 @@ static class BattleOverlay
                     GUI.color = tray;
                 }
                 for (int i = 3; i < 12; i++)
-                    DrawButton(i, GetButtonRect(i), i == 9 ? CanUseItem(mainUnit) && mainUnit.eog == 100 : CanAct(mainUnit), false);
+                    DrawButton(i, GetButtonRect(i), i == 9 ? CanUseItem(mainUnit) && mainUnit.SkillEnergy == 100 : CanAct(mainUnit), false);
                 if (!BattleHud.IsButtonHidden(9))
                 {
                     Color end = BattleHud.TintButton(9);
                     Rect r = GetButtonRect(9);
                     // The percentage text is clamped to 0–100, while the colour switches at 100 or
                     // more.
-                    int pct = Mathf.Clamp((int) mainUnit.eog, 0, 100);
-                    DrawLabel(pct.ToString() + "%", new Rect(r.x - 6f, r.yMax + 1f, r.width + 12f, 21f), 14, mainUnit.eog >= 100 ? Color.yellow : Color.white);
+                    int pct = Mathf.Clamp((int) mainUnit.SkillEnergy, 0, 100);
+                    DrawLabel(pct.ToString() + "%", new Rect(r.x - 6f, r.yMax + 1f, r.width + 12f, 21f), 14, mainUnit.SkillEnergy >= 100 ? Color.yellow : Color.white);
                     GUI.color = end;
                 }
                 for (int row = 0; row < (HasTwoForceSlots(mainUnit) ? 2 : 1); row++)
@@ -1077,10 +1077,10 @@ static class BattleOverlay
         Color saved = GUI.color;
         GUI.color = Color.white;
         GUI.DrawTexture(ToScreenRect(d), compassRing);
-        float angle = Mathf.Atan2((float) BattleScene.gap, (float) BattleScene.gao);
+        float angle = Mathf.Atan2((float) BattleScene.WindY, (float) BattleScene.WindX);
         // The dot sits 22 units from the centre, in the direction of atan2(gap, gao).
         GUI.DrawTexture(ToScreenRect(new Rect(d.center.x + Mathf.Cos(angle) * 22f - 2.5f, d.center.y + Mathf.Sin(angle) * 22f - 2.5f, 5f, 5f)), compassDot);
-        DrawLabel((BattleScene.CameraTarget == null ? 0 : BattleScene.CameraTarget.flg).ToString("00"), new Rect(490f, top + 12f, 44f, 32f), 24, Color.white);
+        DrawLabel((BattleScene.CameraTarget == null ? 0 : BattleScene.CameraTarget.Seconds).ToString("00"), new Rect(490f, top + 12f, 44f, 32f), 24, Color.white);
         GUI.color = saved;
     }
 
@@ -1164,15 +1164,15 @@ static class BattleOverlay
         // on the non-phone dial, x = 376 + 2 + 0.5×235 = 495.5.
         DrawAtlasRegion(angleTexture, new Rect(975f, 433f, 222f, 222f), ToPanelRect(new Rect(dial.x + 2f + deg / 90f * (dial.width - 26f), 473f, 21f, 21f)));
         bool pair = HasTwoForceSlots(u);
-        DrawForceMeter("Lực 1", u.emx, pair ? 497 : 503);
+        DrawForceMeter("Lực 1", u.ShotPower, pair ? 497 : 503);
         if (pair)
-            DrawForceMeter("Lực 2", u.emy, 519);
+            DrawForceMeter("Lực 2", u.SecondShotPower, 519);
         int rows = pair ? 541 : 532;
         // Remaining movement is 1 − emm/env. When env ≤ 0 the bar shows empty instead of dividing
         // by zero.
-        DrawPanelMeter(new Rect(320, rows, 270, 16), 1, u.env <= 0 ? 0f : 1f - u.emm / u.env);
+        DrawPanelMeter(new Rect(320, rows, 270, 16), 1, u.MaxStamina <= 0 ? 0f : 1f - u.StaminaUsed / u.MaxStamina);
         DrawPanelLabel("Di chuyển", new Rect(239f, (float) (rows - 4), 80f, 25f), 16, Color.yellow);
-        DrawPanelLabel(Mathf.RoundToInt((u.env <= 0 ? 0f : 1f - u.emm / u.env) * 100f).ToString() + "%", new Rect(590f, (float) (rows - 4), 58f, 25f), 18, Color.cyan);
+        DrawPanelLabel(Mathf.RoundToInt((u.MaxStamina <= 0 ? 0f : 1f - u.StaminaUsed / u.MaxStamina) * 100f).ToString() + "%", new Rect(590f, (float) (rows - 4), 58f, 25f), 18, Color.cyan);
     }
 
     static void DrawForceMeter(string label, float force, int y)

@@ -24,7 +24,7 @@ public class BattleScene : Screen2, IActionHandler {
 	/// load the move, shot and function icons, while other screens load only the menu button.
 	/// </summary>
 	public static void LoadTextures() {
-		if (GameMain.IsTouchScreen) {
+		if (GameMain.IsTouchDevice) {
 			if (MoveIcon == null) {
 				MoveIcon = GameMain.LoadImage("/gui/move.png");
 			}
@@ -264,7 +264,7 @@ public class BattleScene : Screen2, IActionHandler {
 		// Slots 0..7 are player slots. Only entries with PlayerId -1 are removed, and real players
 		// are kept for the next match.
 		for (int i = 0; i < System.Math.Min(8, PlayerManager.Players.Length); i++) {
-			if (PlayerManager.Players[i] != null && PlayerManager.Players[i].PlayerId == -1) {
+			if (PlayerManager.Players[i] != null && PlayerManager.Players[i].Id == -1) {
 				PlayerManager.Players[i] = null;
 			}
 		}
@@ -282,6 +282,7 @@ public class BattleScene : Screen2, IActionHandler {
 	/// Ready only when a map object exists and the loading window agrees with the current map id,
 	/// the map's ready flag and the active gun count.
 	/// </summary>
+	public static bool IsSpectating { get { return PlayerManager.Players[LocalSlot] == null; } }
 	public bool IsMapReady { get { return (Map != null) && mapWindow.Matches(Map.CurrentMapId, Map.IsReady, Gun.ActiveCount); } }
 
 	public void UpdateLoading() {
@@ -400,13 +401,13 @@ public class BattleScene : Screen2, IActionHandler {
 			CursorController.VelX = (CursorController.VelY = 0);
 			return;
 		}
-		if (GameMain.IsPointerPressed) {
-			GameMain.IsPointerPressed = false;
+		if (GameMain.IsTouched) {
+			GameMain.IsTouched = false;
 			dragCount = 0;
 			touchX = (touchStartX = GameMain.PointerX);
 			touchY = (touchStartY = GameMain.PointerY);
 		}
-		if (GameMain.IsPointerHeld && PlayerManager.GetCurrentPlayer() != null && !PlayerManager.GetCurrentPlayer().IsPowerHolding) {
+		if (GameMain.IsPointerDown && PlayerManager.GetCurrentPlayer() != null && !PlayerManager.GetCurrentPlayer().IsPowerHolding) {
 			int deltaX = GameMain.PointerX - touchX;
 			int deltaY = GameMain.PointerY - touchY;
 			IdleFrames = 0;
@@ -421,11 +422,11 @@ public class BattleScene : Screen2, IActionHandler {
 		}
 		// Mode 9 marks a manual drag. After more than 25 frames without a held pointer, the camera
 		// snaps back to the current unit.
-		if (CursorController.CurrentMode == 9 && !GameMain.IsPointerHeld) {
+		if (CursorController.CurrentMode == 9 && !GameMain.IsPointerDown) {
 			IdleFrames++;
 			if (IdleFrames > 25) {
 				IdleFrames = 0;
-				ActorCommands.SelectUnit(PlayerManager.CurrentIndex);
+				ActorCommands.SelectUnit(PlayerManager.ActiveSlot);
 			}
 		}
 	}
@@ -458,14 +459,14 @@ public class BattleScene : Screen2, IActionHandler {
 					// reuse mouse-style state without changing what later handlers see.
 					int savedX = GameMain.PointerX;
 					int savedY = GameMain.PointerY;
-					bool savedHeld = GameMain.IsPointerHeld;
+					bool savedHeld = GameMain.IsPointerDown;
 					GameMain.PointerX = (int)point.x;
 					GameMain.PointerY = (int)point.y;
-					GameMain.IsPointerHeld = true;
+					GameMain.IsPointerDown = true;
 					UpdateDragScroll();
 					GameMain.PointerX = savedX;
 					GameMain.PointerY = savedY;
-					GameMain.IsPointerHeld = savedHeld;
+					GameMain.IsPointerDown = savedHeld;
 					break;
 				}
 			}
@@ -477,7 +478,7 @@ public class BattleScene : Screen2, IActionHandler {
 			}
 		} else {
 			UpdateDragScroll();
-			if (GameMain.IsPointerReleased || !GameMain.IsPointerHeld) {
+			if (GameMain.IsPointerReleased || !GameMain.IsPointerDown) {
 				BattleHud.ResetTouchState();
 			}
 		}
@@ -485,8 +486,8 @@ public class BattleScene : Screen2, IActionHandler {
 		BattleHud.HandleTouches();
 		// Click, press and release are consumed here so later handlers in the same frame do not
 		// act on the same touch again.
-		GameMain.IsPointerClicked = false;
-		GameMain.IsPointerPressed = false;
+		GameMain.IsPointerStill = false;
+		GameMain.IsTouched = false;
 		GameMain.IsPointerReleased = false;
 	}
 
@@ -540,7 +541,7 @@ public class BattleScene : Screen2, IActionHandler {
 			if (BattleHud.IsMenuOpen()) {
 				return;
 			}
-			if (!GameMain.IsPointerPressed || !BattleHud.IsAnyControlHit()) {
+			if (!GameMain.IsTouched || !BattleHud.IsAnyControlHit()) {
 				if (BattleHud.HandleDragInput()) {
 					return;
 				}
@@ -557,19 +558,19 @@ public class BattleScene : Screen2, IActionHandler {
 		}
 		HandleItemChoice();
 		if (GameMain.KeyPressed[10]) {
-			if (GameMain.CurrentPopup == null) {
-				GameMain.InputDialog = new CardEntryDialog();
-				GameMain.InputDialog.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.MaxLength, false);
-				GameMain.InputDialog.Show();
-				if (GameMain.IsTouchScreen && GuiPainter.uiScale > 1) {
-					GameMain.InputDialog.PrimaryField.SetNumericMode(false);
+			if (GameMain.ActiveDialog == null) {
+				GameMain.CardEntry = new CardEntryDialog();
+				GameMain.CardEntry.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.MaxLength, false);
+				GameMain.CardEntry.SwitchToMe();
+				if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1) {
+					GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 				}
 				AimState = 1;
 			}
 			GameMain.KeyPressed[10] = false;
 			return;
 		}
-		if (GameMain.IsTouchScreen) {
+		if (GameMain.IsTouchDevice) {
 			// Once a result is shown, touch input only reaches the continue button, and only after
 			// GameBootstrap2.IsReady.
 			if (!ResultText.Equals(string.Empty) && ResultText != null) {
@@ -578,13 +579,13 @@ public class BattleScene : Screen2, IActionHandler {
 				}
 				return;
 			}
-			if (GameMain.InputDialog.PrimaryField.IsSubmitted) {
-				GameMain.InputDialog.PrimaryField.IsSubmitted = false;
+			if (GameMain.CardEntry.PrimaryField.IsSubmitted) {
+				GameMain.CardEntry.PrimaryField.IsSubmitted = false;
 				HandleChatResult();
 			}
 			// With no pointer held in aim mode, the aim point rests 30 px ahead of the player on
 			// the side given by Direction: +30 when Direction is nonzero, -30 when it is zero.
-			if (!GameMain.IsPointerHeld && Player.IsAimMode) {
+			if (!GameMain.IsPointerDown && Player.IsAimMode) {
 				Player.AimX = PlayerManager.GetCurrentPlayer().PosX + ((PlayerManager.GetCurrentPlayer().Direction != 0) ? 30 : -30);
 				Player.AimY = PlayerManager.GetCurrentPlayer().PosY;
 			}
@@ -601,7 +602,7 @@ public class BattleScene : Screen2, IActionHandler {
 					AimState = -1;
 				}
 			}
-			if (GameMain.IsPointerHeld && CursorController.CurrentMode != 0 && MatchModel.IsActivePlayerLocal() && PlayerManager.GetActivePlayer() != null) {
+			if (GameMain.IsPointerDown && CursorController.CurrentMode != 0 && MatchModel.IsActivePlayerLocal() && PlayerManager.GetActivePlayer() != null) {
 				if (Player.IsAimMode) {
 					if (Player.IsAiming) {
 						Player.AimX = GameMain.PointerX + CursorController.ViewX;
@@ -614,7 +615,7 @@ public class BattleScene : Screen2, IActionHandler {
 						PlayerManager.GetCurrentPlayer().IsDraggingAim = false;
 						PlayerManager.GetCurrentPlayer().State = 2;
 					}
-					if (GameMain.IsPointerPressed) {
+					if (GameMain.IsTouched) {
 						// Aim dragging starts only if the press lands on a 25x25 box beside the
 						// player, 15 px above its feet. Its x offset is +18 when Direction is
 						// nonzero and -42 when it is zero, in screen space, so the view offset is
@@ -644,7 +645,7 @@ public class BattleScene : Screen2, IActionHandler {
 		}
 		// These skip and skill hit boxes are 21x21 and must stay in step with the positions
 		// DrawHud uses for the same mode. Both actions also need no power charged on either bar.
-		if (GameMain.IsPointerClicked && MatchModel.IsActivePlayerLocal()) {
+		if (GameMain.IsPointerStill && MatchModel.IsActivePlayerLocal()) {
 			PlayerManager.GetCurrentPlayer().HandleArrowButtons();
 			int skipX;
 			int skipY;
@@ -656,13 +657,13 @@ public class BattleScene : Screen2, IActionHandler {
 				skipY = Screen2.ScreenHeight - 63;
 			}
 			if (SafeAreaGui.HitTestSafeArea(skipX, skipY, 21, 21)) {
-				GameMain.IsPointerClicked = false;
+				GameMain.IsPointerStill = false;
 				// Skipping also needs no shot in flight and CanAct on the current player.
 				if (MatchModel.IsActivePlayerLocal() && !ShootingController.IsActive && PlayerManager.GetCurrentPlayer().CanAct && PlayerManager.GetActivePlayer().ShotPower == 0f && PlayerManager.GetActivePlayer().SecondShotPower == 0f) {
 					new MenuButton(Strings.SkipTurn(), this, 1004, null).Execute();
 					AimState = 8;
-					GameMain.IsPointerClicked = false;
-					GameMain.IsPointerHeld = false;
+					GameMain.IsPointerStill = false;
+					GameMain.IsPointerDown = false;
 					return;
 				}
 			}
@@ -677,13 +678,13 @@ public class BattleScene : Screen2, IActionHandler {
 					skillY = Screen2.ScreenHeight - 50;
 				}
 				if (SafeAreaGui.HitTestSafeArea(skillX, skillY, 21, 21)) {
-					GameMain.IsPointerClicked = false;
+					GameMain.IsPointerStill = false;
 					GameUtil.Log("trong khu vuc nay isUseItme=" + PlayerManager.GetActivePlayer().ItemUsed.ToString());
 					if (PlayerManager.GetActivePlayer().CanUseItem && !PlayerManager.GetActivePlayer().ItemUsed && PlayerManager.GetActivePlayer().ShotPower == 0f && PlayerManager.GetActivePlayer().SecondShotPower == 0f) {
 						new MenuButton(Strings.UseSkill(), this, 1002, null).Execute();
 						AimState = 9;
-						GameMain.IsPointerClicked = false;
-						GameMain.IsPointerHeld = false;
+						GameMain.IsPointerStill = false;
+						GameMain.IsPointerDown = false;
 						return;
 					}
 				}
@@ -695,19 +696,19 @@ public class BattleScene : Screen2, IActionHandler {
 			if (SafeAreaGui.HitTestSafeArea(0, 0, 26, 66) && !GameMain.Menu.isActive) {
 				OpenMenu();
 				AimState = 3;
-				GameMain.IsPointerClicked = false;
-				GameMain.IsPointerHeld = false;
+				GameMain.IsPointerStill = false;
+				GameMain.IsPointerDown = false;
 				return;
 			}
 			if (SafeAreaGui.HitTestSafeArea(Screen2.ScreenWidth - 35, 0, 35, 20)) {
-				if (GameMain.CurrentPopup == null) {
-					GameMain.InputDialog = new CardEntryDialog();
-					GameMain.InputDialog.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.MaxLength, false);
-					GameMain.InputDialog.Show();
-					GameMain.InputDialog.PrimaryField.SetNumericMode(false);
+				if (GameMain.ActiveDialog == null) {
+					GameMain.CardEntry = new CardEntryDialog();
+					GameMain.CardEntry.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.MaxLength, false);
+					GameMain.CardEntry.SwitchToMe();
+					GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 					if (Platform.isWindowsPhone) {
-						GameMain.InputDialog.PrimaryField.SetNativeInput(true);
-						GameMain.InputDialog.PrimaryField.DoneButton = new MenuButton(Strings.Ok(), this, 1, null);
+						GameMain.CardEntry.PrimaryField.SetNativeInput(true);
+						GameMain.CardEntry.PrimaryField.DoneButton = new MenuButton(Strings.Ok(), this, 1, null);
 					}
 					AimState = 1;
 				}
@@ -755,7 +756,7 @@ public class BattleScene : Screen2, IActionHandler {
 				if (ShootingController.IsActive && ProjectileList.Bullets.GetCount() > 0) {
 					ActorCommands.FocusTarget((Bullet)ProjectileList.Bullets.GetAt(0), false);
 				} else {
-					ActorCommands.SelectUnit(PlayerManager.CurrentIndex);
+					ActorCommands.SelectUnit(PlayerManager.ActiveSlot);
 				}
 				Screen2.ClearInputState();
 			}
@@ -780,7 +781,7 @@ public class BattleScene : Screen2, IActionHandler {
 			int itemCount = Player.Items.Length;
 			if (GameMain.KeyPressed[2] || Screen2.LeftKeyDown) {
 				WeaponSelection -= 2;
-				if (GameMain.IsTouchScreen) {
+				if (GameMain.IsTouchDevice) {
 					if (WeaponSelection < 0) {
 						WeaponSelection = 0;
 					}
@@ -833,13 +834,13 @@ public class BattleScene : Screen2, IActionHandler {
 		MatchModel.ActCurrentPlayer();
 		// Tap-to-move runs only on touch screens, outside AimState 4, 5 and 6, and while the
 		// current player is neither dragging aim nor holding power.
-		if (AimState == 5 || AimState == 6 || AimState == 4 || !GameMain.IsTouchScreen || PlayerManager.GetCurrentPlayer().IsDraggingAim || PlayerManager.GetCurrentPlayer().IsPowerHolding) {
+		if (AimState == 5 || AimState == 6 || AimState == 4 || !GameMain.IsTouchDevice || PlayerManager.GetCurrentPlayer().IsDraggingAim || PlayerManager.GetCurrentPlayer().IsPowerHolding) {
 			return;
 		}
 		UpdateDragScroll();
 		// A move needs IsAiControlled() on the current player plus a release and a click reported
 		// in the same frame.
-		if (!PlayerManager.GetCurrentPlayer().IsAiControlled() || !GameMain.IsPointerReleased || !GameMain.IsPointerClicked) {
+		if (!PlayerManager.GetCurrentPlayer().IsAiControlled() || !GameMain.IsPointerReleased || !GameMain.IsPointerStill) {
 			return;
 		}
 		if (MatchModel.IsActivePlayerLocal() && (PlayerManager.GetCurrentPlayer().StaminaUsed < PlayerManager.GetCurrentPlayer().MaxStamina) && !PlayerManager.GetCurrentPlayer().IsControlLocked) {
@@ -870,7 +871,7 @@ public class BattleScene : Screen2, IActionHandler {
 	/// Empty text is not sent. The exact text "dis" also disconnects after it is sent.
 	/// </summary>
 	public void HandleChatResult() {
-		string text = GameMain.InputDialog.PrimaryField.GetText();
+		string text = GameMain.CardEntry.PrimaryField.GetText();
 		if (!text.Equals(string.Empty)) {
 			ServerMessenger.GetInstance().SendChatText(text);
 		}
@@ -911,7 +912,7 @@ public class BattleScene : Screen2, IActionHandler {
 			if (MatchModel.IsActivePlayerLocal() && !ShootingController.IsActive && PlayerManager.GetCurrentPlayer().CanAct && PlayerManager.GetActivePlayer().ShotPower == 0f && (PlayerManager.GetActivePlayer().SecondShotPower == 0f)) {
 				menu.Add(new MenuButton(Strings.SkipTurn(), this, 1004, null));
 			}
-			GameMain.Scene.ShowPopupMenu(menu, 3);
+			GameMain.Scene.Initialize(menu, 3);
 		} else {
 			perform(1016, null);
 		}
@@ -945,18 +946,18 @@ public class BattleScene : Screen2, IActionHandler {
 	/// Keeps redrawing for 20 frames. RequestLongRedraw uses 1000.
 	/// </summary>
 	public static void RequestRedraw() {
-		GameMain.RedrawFrames = 20;
-		GameMain.RedrawCounter = 0;
-		GameMain.NeedsRedraw = true;
+		GameMain.CountdownLimit = 20;
+		GameMain.CountdownTicks = 0;
+		GameMain.IsCountingDown = true;
 		if (GameMain.CurrentScreen == GameMain.GameScreenView) {
 			Clock.Wake();
 		}
 	}
 
 	public static void RequestLongRedraw() {
-		GameMain.RedrawFrames = 1000;
-		GameMain.RedrawCounter = 0;
-		GameMain.NeedsRedraw = true;
+		GameMain.CountdownLimit = 1000;
+		GameMain.CountdownTicks = 0;
+		GameMain.IsCountingDown = true;
 		if (GameMain.CurrentScreen == GameMain.GameScreenView) {
 			Clock.Wake();
 		}
@@ -964,11 +965,11 @@ public class BattleScene : Screen2, IActionHandler {
 
 	public void ReloadScene() {
 		if (GameBootstrap2.IsReady) {
-			TipScreen.GetInstance().Show();
+			TipScreen.GetInstance().SwitchToMe();
 			ServerMessenger.GetInstance().SendLeaveBoard();
 			ReleaseTextures();
 			ResetBattle();
-			MainMenu.GetInstance().Show();
+			MainMenu.GetInstance().SwitchToMe();
 		}
 	}
 
@@ -978,14 +979,14 @@ public class BattleScene : Screen2, IActionHandler {
 			ReleaseTextures();
 			ResetBattle();
 			if (IsTrainingMode) {
-				TipScreen.GetInstance().Show();
+				TipScreen.GetInstance().SwitchToMe();
 				ServerMessenger.GetInstance().SendLeaveBoard();
 				IsTrainingMode = false;
 				MainMenu.GetInstance().SetMenu(0, 0);
-				MainMenu.GetInstance().Show();
+				MainMenu.GetInstance().SwitchToMe();
 			} else {
 				GameMain.BossRoom.ResetMapSelection();
-				GameMain.BossRoom.Show();
+				GameMain.BossRoom.SwitchToMe();
 			}
 			Clock.Resume();
 		}
@@ -1010,7 +1011,7 @@ public class BattleScene : Screen2, IActionHandler {
 		ReleaseTextures();
 		ResetBattle();
 		MainMenu.GetInstance().SetMenu(0, 0);
-		MainMenu.GetInstance().Show();
+		MainMenu.GetInstance().SwitchToMe();
 		Clock.Resume();
 	}
 
@@ -1188,8 +1189,8 @@ public class BattleScene : Screen2, IActionHandler {
 		// Only on the frame the queue runs dry after a reveal (hadActor), and only in camera mode
 		// 4, does the camera go back to the current unit. Other modes keep whatever view the
 		// player chose.
-		if (hadActor && CursorController.CurrentMode == 4 && PlayerManager.Players != null && (PlayerManager.CurrentIndex >= 0) && (PlayerManager.CurrentIndex < PlayerManager.Players.Length) && (PlayerManager.Players[PlayerManager.CurrentIndex] != null)) {
-			ActorCommands.SelectUnit(PlayerManager.CurrentIndex);
+		if (hadActor && CursorController.CurrentMode == 4 && PlayerManager.Players != null && (PlayerManager.ActiveSlot >= 0) && (PlayerManager.ActiveSlot < PlayerManager.Players.Length) && (PlayerManager.Players[PlayerManager.ActiveSlot] != null)) {
+			ActorCommands.SelectUnit(PlayerManager.ActiveSlot);
 		}
 	}
 
@@ -1439,7 +1440,7 @@ public class BattleScene : Screen2, IActionHandler {
 			GameMain.Menu.CloseMenu();
 		}
 		if (GameMain.Scene != null) {
-			GameMain.Scene.ClosePopup();
+			GameMain.Scene.Close();
 		}
 		GameMain.ClearDialog();
 		BattleHud.ResetHudState();
@@ -1470,23 +1471,23 @@ public class BattleScene : Screen2, IActionHandler {
 		if (result == 2) {
 			ResultText = Strings.DrawText();
 			MatchModel.ClearTurnFlags();
-			Haptics.Vibrate(Haptics.LosePattern, 10f);
+			Haptics.Play(Haptics.LosePattern, 10f);
 		} else if (PlayerManager.Players[(int)LocalSlot] != null) {
 			bool winner = false;
 			if (result == 1) {
 				ResultText = Strings.Win();
 				winner = ((PlayerManager.Players[(int)LocalSlot].Side != Player.SideA) ? Player.SideB : Player.SideA);
-				Haptics.Vibrate(Haptics.WinPattern, 10f);
+				Haptics.Play(Haptics.WinPattern, 10f);
 			} else {
 				ResultText = Strings.Lose();
 				winner = ((PlayerManager.Players[(int)LocalSlot].Side != Player.SideA) ? Player.SideA : Player.SideB);
-				Haptics.Vibrate(Haptics.LosePattern, 10f);
+				Haptics.Play(Haptics.LosePattern, 10f);
 			}
 			if (winner == PlayerManager.Players[(int)LocalSlot].Side) {
 				MatchModel.ResolveWinners(winner);
 			}
 		}
-		if (!GameMain.IsTouchScreen) {
+		if (!GameMain.IsTouchDevice) {
 			continueButton.IsHovered = true;
 		}
 		tutorial.Disabled = true;
@@ -1607,25 +1608,25 @@ public class BattleScene : Screen2, IActionHandler {
 			if (Player.IsAimMode) {
 				SafeAreaGui.DrawSprite(g, SkipImage, Screen2.ScreenWidth - 25, Screen2.ScreenHeight - 42, 0, true);
 				SafeAreaGui.DrawSprite(g, SkillImage, Screen2.ScreenWidth - 50, Screen2.ScreenHeight - 40, 0, true);
-				if ((PlayerManager.GetCurrentPlayer().SkillPercent == 100)) {
+				if ((PlayerManager.GetCurrentPlayer().SkillEnergy == 100)) {
 					if (GameMain.FrameCount % 10 > 2) {
 						SafeAreaGui.DrawSprite(g, SkillFillImage, Screen2.ScreenWidth - 50, Screen2.ScreenHeight - 40, 0, true);
 					}
 				} else {
 					// The fill is 13 px at most. 50% gives 6 px. At 100% the full icon blinks,
 					// shown on 7 of every 10 frames.
-					int fill = PlayerManager.GetCurrentPlayer().SkillPercent * 13 / 100;
+					int fill = PlayerManager.GetCurrentPlayer().SkillEnergy * 13 / 100;
 					SafeAreaGui.DrawSpriteRegion(g, SkillFillImage, 0, 0, 21, fill, 0, Screen2.ScreenWidth - 50, Screen2.ScreenHeight - 40, 0, false);
 				}
 			} else {
 				SafeAreaGui.DrawSprite(g, SkipImage, Screen2.ScreenWidth - 30, Screen2.ScreenHeight - 63, 0, true);
 				SafeAreaGui.DrawSprite(g, SkillImage, Screen2.ScreenWidth - 60, Screen2.ScreenHeight - 50, 0, true);
-				if ((PlayerManager.GetCurrentPlayer().SkillPercent == 100)) {
+				if ((PlayerManager.GetCurrentPlayer().SkillEnergy == 100)) {
 					if (GameMain.FrameCount % 10 > 2) {
 						SafeAreaGui.DrawSprite(g, SkillFillImage, Screen2.ScreenWidth - 60, Screen2.ScreenHeight - 50, 0, true);
 					}
 				} else {
-					int fill2 = PlayerManager.GetCurrentPlayer().SkillPercent * 13 / 100;
+					int fill2 = PlayerManager.GetCurrentPlayer().SkillEnergy * 13 / 100;
 					SafeAreaGui.DrawSpriteRegion(g, SkillFillImage, 0, 0, 21, fill2, 0, Screen2.ScreenWidth - 60, Screen2.ScreenHeight - 50, 0, false);
 				}
 			}
@@ -1680,7 +1681,7 @@ public class BattleScene : Screen2, IActionHandler {
 		if (!IsItemChoiceVisible || itemChoiceCount == 0) {
 			return;
 		}
-		if (!GameMain.IsTouchScreen) {
+		if (!GameMain.IsTouchDevice) {
 			if (GameMain.KeyPressed[1]) {
 				if (itemChoices[0] != -1) {
 					ServerMessenger.GetInstance().TryUseItem((sbyte)itemChoices[0]);
@@ -1750,7 +1751,7 @@ public class BattleScene : Screen2, IActionHandler {
 				} else {
 					SpriteCache.DrawUnit(g, Player.Items[itemChoices[i]], (float)(x + i * 30), (float)(GameMain.ScreenHeight - 70), 0, 0, true);
 				}
-				if (!GameMain.IsTouchScreen) {
+				if (!GameMain.IsTouchDevice) {
 					g.SetColor(16744448);
 					g.FillRect(x + i * 30 + 1, GameMain.ScreenHeight - 70 + 23, 18, 12, false);
 					TextStyle.TeamRed.DrawString(g, itemKeys[i], x + i * 30 + 10, GameMain.ScreenHeight - 70 + 24, 2);
@@ -1936,7 +1937,7 @@ public class BattleScene : Screen2, IActionHandler {
 			}
 		}
 		DrawWater(g);
-		if (!GameMain.Scene.IsPopupVisible && PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().IsAiControlled() && MatchModel.IsActivePlayerLocal() && !GameMain.IsTouchScreen) {
+		if (!GameMain.Scene.IsOpen && PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().IsAiControlled() && MatchModel.IsActivePlayerLocal() && !GameMain.IsTouchDevice) {
 			if (PlayerManager.GetCurrentPlayer().IsMoving) {
 				if (GameMain.FrameCount % 5 > 2) {
 					TextStyle.Yellow.DrawString(g, "Bấm phím bắn để canh góc", CursorController.ViewX + GameMain.HalfWidth, CursorController.ViewY + GameMain.ScreenHeight - 32, 2);
@@ -2034,16 +2035,16 @@ public class BattleScene : Screen2, IActionHandler {
 		CameraTarget.Draw(g);
 		DrawWind(g);
 		MatchModel.DrawTargetMarkers(g);
-		if (!GameMain.Scene.IsPopupVisible && GameMain.CurrentPopup == null && !IsWeaponListOpen) {
+		if (!GameMain.Scene.IsOpen && GameMain.ActiveDialog == null && !IsWeaponListOpen) {
 			DrawZoomHint(g);
 		}
 		if (ResultText.Equals(string.Empty) || ResultText == null) {
-			if (CursorController.CurrentMode != 0 && !GameMain.Scene.IsPopupVisible) {
+			if (CursorController.CurrentMode != 0 && !GameMain.Scene.IsOpen) {
 				if (MatchModel.IsActivePlayerLocal() && PlayerManager.GetActivePlayer() != null) {
 					DrawGround(g);
 					float barX;
 					float barWidth;
-					if (GameMain.IsTouchScreen) {
+					if (GameMain.IsTouchDevice) {
 						// Touch layout example, 480 px wide: bar centre at view + 70 + 185, width
 						// 155. Non-touch: centre at view + 240, width 165. The width never drops
 						// below 30.
@@ -2064,19 +2065,19 @@ public class BattleScene : Screen2, IActionHandler {
 				}
 				g.AddOffset(-g.GetOffsetX(), -g.GetOffsetY());
 				if (!IsIntroPlaying) {
-					if (GameMain.IsTouchScreen) {
+					if (GameMain.IsTouchDevice) {
 						DrawHud(g, (Screen2.ScreenWidth >> 1) + 70, Screen2.ScreenHeight - 25);
 					} else {
 						g.DrawIconAt(MenuButtonImage, Screen2.ScreenWidth - 35, Screen2.ScreenHeight - 20, 0, false);
 						if (MatchModel.IsActivePlayerLocal()) {
 							g.DrawIcon(ListImage, 0, 0, 35, 20, 1, 0, Screen2.ScreenHeight - 20, 0, false);
 							g.DrawIconAt(SkillImage, Screen2.ScreenWidth - 25, Screen2.ScreenHeight - 50, 0, false);
-							if (PlayerManager.GetCurrentPlayer().SkillPercent == 100) {
+							if (PlayerManager.GetCurrentPlayer().SkillEnergy == 100) {
 								if (GameMain.FrameCount % 10 > 2) {
 									g.DrawIconAt(SkillFillImage, Screen2.ScreenWidth - 25, Screen2.ScreenHeight - 50, 0, false);
 								}
 							} else {
-								int fill = PlayerManager.GetCurrentPlayer().SkillPercent * 13 / 100;
+								int fill = PlayerManager.GetCurrentPlayer().SkillEnergy * 13 / 100;
 								g.DrawIcon(SkillFillImage, 0, 0, 21, fill, 0, Screen2.ScreenWidth - 60, Screen2.ScreenHeight - 50, 0, false);
 							}
 						}
@@ -2124,8 +2125,8 @@ public class BattleScene : Screen2, IActionHandler {
 			DrawKeyHints(g);
 		}
 		TextStyle.TeamBlue.DrawString(g, "ID Súng:  " + PlayerManager.GetCurrentPlayer().GunId.ToString(), 5, Screen2.ScreenHeight - 250, TextStyle.LeftAlign, TextStyle.Outline);
-		if (GameMain.ShowAgeWarning && (GameMain.Menu == null || (GameMain.Menu != null && !GameMain.Menu.isActive))) {
-			g.DrawIconAt(GameMain.AgeRatingImage, 2, Screen2.ScreenHeight - 70, 0, false);
+		if (GameMain.ShowAgeRating && (GameMain.Menu == null || (GameMain.Menu != null && !GameMain.Menu.isActive))) {
+			g.DrawIconAt(GameMain.AgeRatingIcon, 2, Screen2.ScreenHeight - 70, 0, false);
 			TextStyle.SmallWhite.DrawString(g, "Dành cho người chơi trên 12 tuổi.", 23, Screen2.ScreenHeight - 70, 0);
 			TextStyle.SmallWhite.DrawString(g, "Chơi quá 180 phút mỗi ngày ", 23, Screen2.ScreenHeight - 60, 0);
 			TextStyle.SmallWhite.DrawString(g, "sẽ hại sức khỏe.", 23, Screen2.ScreenHeight - 50, 0);
@@ -2135,7 +2136,7 @@ public class BattleScene : Screen2, IActionHandler {
 		if (WeaponSelection == -1) {
 			g.DrawIconAt(FocusImage, 29, Screen2.ScreenHeight - weaponListHeight - 9, 3, false);
 		}
-		if (GameMain.IsTouchScreen && AimState != -1 && CursorController.CurrentMode != 0) {
+		if (GameMain.IsTouchDevice && AimState != -1 && CursorController.CurrentMode != 0) {
 			if (AimState == 12) {
 				if (MatchModel.IsActivePlayerLocal() && PlayerManager.GetActivePlayer() != null) {
 					g.DrawIconAt(FocusImage, GameMain.HalfWidth - 30 + 16, GameMain.ScreenHeight - 46 + 16, 3, false);
@@ -2188,8 +2189,8 @@ public class BattleScene : Screen2, IActionHandler {
 		}
 		g.AddOffset(-g.GetOffsetX(), -g.GetOffsetY());
 		g.SetClip(0, 0, Screen2.ScreenWidth, Screen2.ScreenHeight);
-		if (CursorController.CurrentMode == 0 && GameMain.CurrentPopup == null && !GameMain.Scene.IsPopupVisible) {
-			GameMain.ButtonBar.DrawButtons(g, LeftButton, CenterButton, RightButton);
+		if (CursorController.CurrentMode == 0 && GameMain.ActiveDialog == null && !GameMain.Scene.IsOpen) {
+			GameMain.Hud.DrawButtons(g, LeftButton, CenterButton, RightButton);
 		}
 	}
 
@@ -2197,7 +2198,7 @@ public class BattleScene : Screen2, IActionHandler {
 	}
 
 	private void DrawZoomHint(GuiPainter g) {
-		if (CursorController.CurrentMode == 0 && !GameMain.IsTouchScreen && GameMain.FrameCount % 10 > 3) {
+		if (CursorController.CurrentMode == 0 && !GameMain.IsTouchDevice && GameMain.FrameCount % 10 > 3) {
 			TextStyle.Default.DrawString(g, Strings.ZoomHint(), CursorController.ViewX + Screen2.ScreenWidth - 5, CursorController.ViewY + 6, 1);
 		}
 	}
@@ -2241,7 +2242,7 @@ public class BattleScene : Screen2, IActionHandler {
 		}
 	}
 
-	public void OnWindChanged(int x, int y) {
+	public void OnMoneyChanged(int xu, int luong) {
 	}
 
 	/// <summary>
@@ -2353,7 +2354,7 @@ public class BattleScene : Screen2, IActionHandler {
 		IsWeaponListOpen = false;
 		// 25 px per row of two items, plus 30. Example: 7 items make 4 rows, so the height is 130.
 		weaponListHeight = 25 * (Player.Items.Length / 2 + Player.Items.Length % 2) + 30;
-		if (GameMain.IsTouchScreen) {
+		if (GameMain.IsTouchDevice) {
 			weaponListOffset = 0;
 			weaponListY = -ItemBarOffset + 22;
 			return;
@@ -2373,7 +2374,7 @@ public class BattleScene : Screen2, IActionHandler {
 	/// slots 0), and SkillMonster entries always face 0.
 	/// </summary>
 	private void OnMapLoaded() {
-		GameMain.InputDialog.PrimaryField.IsSubmitted = false;
+		GameMain.CardEntry.PrimaryField.IsSubmitted = false;
 		if (Player.IsAimMode) {
 			Player.AimX = PlayerManager.GetCurrentPlayer().PosX + ((PlayerManager.GetCurrentPlayer().Direction != 0) ? 30 : -30);
 			Player.AimY = PlayerManager.GetCurrentPlayer().PosY + 10;
@@ -2389,7 +2390,7 @@ public class BattleScene : Screen2, IActionHandler {
 		PlayerManager.Players[(int)LocalSlot].RefreshGunType();
 		for (int i = 0; i < PlayerManager.Players.Length; i++) {
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.PlayerId != -1) {
+			if (player != null && player.Id != -1) {
 				player.IsControlLocked = false;
 				player.IsStunned = false;
 				if (player.GetType() == typeof(SkillMonster)) {
@@ -2404,7 +2405,7 @@ public class BattleScene : Screen2, IActionHandler {
 				if (i == LocalSlot) {
 					player.SyncGunSlot();
 				}
-				player.HurtFrames = (player.EffectFrames = (player.IdleFrames = 0));
+				player.HurtFrames = (player.EffectFrames = (player.IdleTicks = 0));
 			}
 		}
 		GameUtil.Log("! training success= " + GameBootstrap2.IsReady.ToString() + " ---------------------------------------------");
@@ -2683,12 +2684,12 @@ public class BattleScene : Screen2, IActionHandler {
 		for (int i = 0; i < System.Math.Min(3, ChatLog.GetCount()); i++) {
 			string text = (string)ChatLog.GetAt(ChatLog.GetCount() - 1 - i);
 			int margin = 3;
-			if (GameMain.ShowAgeWarning) {
+			if (GameMain.ShowAgeRating) {
 				for (int j = margin; j < TextStyle.Default.MeasureWidth(text); j += 24) {
-					g.DrawIcon(ShadeImage, 0, 0, 24, 15, 0, j, GameMain.ScreenHeight - (((!GameMain.IsTouchScreen) ? 40 : 60)) - i * 15, 0, false);
+					g.DrawIcon(ShadeImage, 0, 0, 24, 15, 0, j, GameMain.ScreenHeight - (((!GameMain.IsTouchDevice) ? 40 : 60)) - i * 15, 0, false);
 				}
 			}
-			TextStyle.Default.DrawString(g, text, 3 + margin, GameMain.ScreenHeight - (((!GameMain.IsTouchScreen) ? 40 : 60)) - i * 15, 0);
+			TextStyle.Default.DrawString(g, text, 3 + margin, GameMain.ScreenHeight - (((!GameMain.IsTouchDevice) ? 40 : 60)) - i * 15, 0);
 		}
 	}
 
@@ -2729,7 +2730,7 @@ public class BattleScene : Screen2, IActionHandler {
 			}
 			PlayerManager.GetActivePlayer().ItemUsed = true;
 			PlayerManager.GetActivePlayer().PendingItem = 100;
-			PlayerManager.GetActivePlayer().SkillPercent = 0;
+			PlayerManager.GetActivePlayer().SkillEnergy = 0;
 			PlayerManager.GetActivePlayer().SkillEnergy = 0;
 			PlayerManager.GetActivePlayer().IsSkillQueued = true;
 		}
@@ -2782,7 +2783,7 @@ public class BattleScene : Screen2, IActionHandler {
 			TutorialStep = 0;
 			IsTrainingMode = false;
 			GameMain.ClearDialog();
-			MainMenu.GetInstance().Show();
+			MainMenu.GetInstance().SwitchToMe();
 		}
 		// Toggles between camera modes 1 and 0. The Close button appears only in mode 0.
 		if (status == 1016) {
@@ -2795,13 +2796,13 @@ public class BattleScene : Screen2, IActionHandler {
 			}
 		}
 		if (status == 1017) {
-			GameMain.InputDialog.SetupSerialEntry("Background id", new MenuButton(string.Empty, this, 1018, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.MaxLength, false);
-			GameMain.InputDialog.Show();
-			GameMain.InputDialog.PrimaryField.SetNumericMode(false);
+			GameMain.CardEntry.SetupSerialEntry("Background id", new MenuButton(string.Empty, this, 1018, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.MaxLength, false);
+			GameMain.CardEntry.SwitchToMe();
+			GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 		}
 		if (status == 1018) {
 			// The field must hold an integer, because int.Parse throws on anything else.
-			BackgroundRenderer.LoadBackground(int.Parse(GameMain.InputDialog.PrimaryField.GetText()));
+			BackgroundRenderer.LoadBackground(int.Parse(GameMain.CardEntry.PrimaryField.GetText()));
 			GameMain.ClearDialog();
 		}
 		if (status == 1019) {
@@ -2860,10 +2861,10 @@ public class BattleScene : Screen2, IActionHandler {
 			ServerMessenger.GetInstance().SendTraining();
 		}
 		if (status == 1000) {
-			TipScreen.GetInstance().Show();
+			TipScreen.GetInstance().SwitchToMe();
 			GameBootstrap2.IsReady = true;
 			GameMain.ClearDialog();
-			MainMenu.GetInstance().Show();
+			MainMenu.GetInstance().SwitchToMe();
 			ReleaseTextures();
 			ResetBattle();
 		}
@@ -2874,15 +2875,15 @@ public class BattleScene : Screen2, IActionHandler {
 					Player source = (Player)data;
 					// Lists opponents that are still present, visible and alive and have PlayerId
 					// ≥ -1000000. The chosen one returns through code 15001.
-					if (PlayerManager.Players[i].PlayerId != source.PlayerId && PlayerManager.Players[i].PlayerId >= -1000000 && PlayerManager.Players[i].LeaveState == 0 && !PlayerManager.Players[i].IsConcealed && PlayerManager.Players[i].Hp > 0 && PlayerManager.Players[i].Team != source.Team) {
+					if (PlayerManager.Players[i].Id != source.Id && PlayerManager.Players[i].Id >= -1000000 && PlayerManager.Players[i].LeaveState == 0 && !PlayerManager.Players[i].IsConcealed && PlayerManager.Players[i].Hp > 0 && PlayerManager.Players[i].Team != source.Team) {
 						menu.Add(new MenuButton(PlayerManager.Players[i].NameText, (IActionHandler)GameMain.GameScreenView, 15001, PlayerManager.Players[i]));
 					}
 				}
 			}
-			GameMain.Scene.ShowPopupMenu(menu, 0);
+			GameMain.Scene.Initialize(menu, 0);
 		}
 		if (status == 15001) {
-			int slot = PlayerManager.FindPlayerSlot(((Player)data).PlayerId);
+			int slot = PlayerManager.FindPlayerSlot(((Player)data).Id);
 			ServerMessenger.GetInstance().SendClanPair(0, (sbyte)slot);
 			Toast.ShowStatus();
 		}
@@ -2891,28 +2892,28 @@ public class BattleScene : Screen2, IActionHandler {
 			for (int j = 0; j < PlayerManager.Players.Length; j++) {
 				if (PlayerManager.Players[j] != null) {
 					Player source2 = (Player)data;
-					if (PlayerManager.Players[j].PlayerId != source2.PlayerId && PlayerManager.Players[j].Hp > 0 && PlayerManager.Players[j].Team != source2.Team && PlayerManager.Players[j].LeaveState != 2) {
+					if (PlayerManager.Players[j].Id != source2.Id && PlayerManager.Players[j].Hp > 0 && PlayerManager.Players[j].Team != source2.Team && PlayerManager.Players[j].LeaveState != 2) {
 						menu2.Add(new MenuButton(PlayerManager.Players[j].NameText, (IActionHandler)GameMain.GameScreenView, 15003, PlayerManager.Players[j]));
 					}
 				}
 			}
-			GameMain.Scene.ShowPopupMenu(menu2, 0);
+			GameMain.Scene.Initialize(menu2, 0);
 		}
 		// The request is sent only if the player is still found in a slot.
 		if (status == 15003) {
-			int slot2 = PlayerManager.FindPlayerSlot(((Player)data).PlayerId);
+			int slot2 = PlayerManager.FindPlayerSlot(((Player)data).Id);
 			if (slot2 != -1) {
 				ServerMessenger.GetInstance().SendClanPair(1, (sbyte)slot2);
 			}
 			Toast.ShowStatus();
 		}
 		if (status == 15004) {
-			int slot3 = PlayerManager.FindPlayerSlot(((Player)data).PlayerId);
+			int slot3 = PlayerManager.FindPlayerSlot(((Player)data).Id);
 			ServerMessenger.GetInstance().SendClanPair(2, (sbyte)slot3);
 			Toast.ShowStatus();
 		}
 		if (status == 15005) {
-			int slot4 = PlayerManager.FindPlayerSlot(((Player)data).PlayerId);
+			int slot4 = PlayerManager.FindPlayerSlot(((Player)data).Id);
 			ServerMessenger.GetInstance().SendClanPair(3, (sbyte)slot4);
 			Toast.ShowStatus();
 		}
@@ -3168,17 +3169,17 @@ public class BattleScene : Screen2, IActionHandler {
 	private int[] powerButtonX;
 	private short[] resultItems;
 	private TrainingTutorial tutorial;
-	public static int ReservedValue1;
-	public static int ReservedValue2;
-	public static int ReservedValue3;
-	public static int ReservedValue4;
-	public static int ReservedValue5;
-	public static int ReservedValue6;
+	public static int ServerDataVersion;
+	public static int DataVersion;
+	public static int ItemVersion;
+	public static int ServerItemVersion;
+	public static int ServerMapVersion;
+	public static int MapVersion;
 	public static sbyte ReservedByte1;
 	public static int ReservedValue7;
-	public static int ReservedValue8;
-	public static sbyte ReservedByte2;
-	public static bool ReservedFlag2;
+	public static int BigImageVersion;
+	public static sbyte ServerBigImageVersion;
+	public static bool HasClanNotice;
 	public static bool ShowChat;
 	public sbyte ReservedSbyte2;
 	public int ReservedC;

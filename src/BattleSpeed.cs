@@ -14,19 +14,19 @@ public static class BattleSpeed {
     /// <summary>
     /// Unset or out-of-range values fall back to 3, which is a 1.0 multiplier.
     /// </summary>
-    private static int LoadSpeed() { int a = Storage.GetInt("battleSpeed"); return a < 1 || a > 10 ? 3 : a; }
+    private static int LoadSpeed() { int a = Storage.LoadInt("battleSpeed"); return a < 1 || a > 10 ? 3 : a; }
     public static bool TrySetSpeed(string a) {
         if (!int.TryParse(a, out int b) || b < 1 || b > 10) return false;
         speed = b;
-        Storage.SetInt("battleSpeed", b);
+        Storage.SaveInt("battleSpeed", b);
         return true;
     }
     public static void ShowSpeedDialog() {
-        GameMain.Scene.CloseMenu();
-        GameMain.ActiveDialog = new CardEntryDialog();
-        GameMain.ActiveDialog.SetupSerialEntry("Speed game: nhập từ 1–10", new MenuButton("OK", ShotSettingsDialog.Instance, 7, null), new MenuButton("Hủy", ShotSettingsDialog.Instance, 8, null), ArtSprite.InputIcon, false);
-        GameMain.ActiveDialog.PrimaryField.SetInputMode(2);
-        GameMain.ActiveDialog.PrimaryField.SetText(speed.ToString());
-        GameMain.ActiveDialog.Show();
+        GameMain.Scene.Close();
+        GameMain.CardEntry = new CardEntryDialog();
+        GameMain.CardEntry.SetupSerialEntry("Speed game: nhập từ 1–10", new MenuButton("OK", ShotSettingsDialog.Instance, 7, null), new MenuButton("Hủy", ShotSettingsDialog.Instance, 8, null), ArtSprite.InputIcon, false);
+        GameMain.CardEntry.PrimaryField.SetInputMode(2);
+        GameMain.CardEntry.PrimaryField.SetText(speed.ToString());
+        GameMain.CardEntry.SwitchToMe();
     }
 }

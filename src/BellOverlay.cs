@@ -84,7 +84,7 @@ public static class BellOverlay
 	public static bool IsDisplayable(BellOverlay.BellEntry entry)
 	{
 		// A bell is hidden from the player whose emn equals its OwnerId.
-		return entry != null && !entry.IsSent && !entry.IsDismissed && BellOverlay.Now < entry.ExpiresAt && BellOverlay.CanShowBell && (GameBootstrap2.Navigator == null || GameBootstrap2.Navigator.emn != entry.OwnerId);
+		return entry != null && !entry.IsSent && !entry.IsDismissed && BellOverlay.Now < entry.ExpiresAt && BellOverlay.CanShowBell && (GameBootstrap2.Navigator == null || GameBootstrap2.Navigator.Id != entry.OwnerId);
 	}
 
 	public static float GetRemainingFraction(BellOverlay.BellEntry entry)
@@ -110,9 +110,9 @@ public static class BellOverlay
 		ColorBlock message = new ColorBlock(-128);
 		try
 		{
-			message.GetWriter().lsr(9);
-			message.GetWriter().lsw(entry.BellId);
-			ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(message);
+			message.GetWriter().WriteSByteValue(9);
+			message.GetWriter().WriteInt(entry.BellId);
+			ServerMessenger.GetInstance().Link.SendMessage(message);
 			entry.IsSent = true;
 		}
 		finally
@@ -256,7 +256,7 @@ public static class BellOverlay
 	{
 		get
 		{
-			return GameMain.CurrentScreen != null && GameMain.CurrentScreen != GameMain.GameScreenView && GameMain.CurrentScreen != GameMain.dca && GameMain.CurrentScreen != GameMain.dcb && GameMain.CurrentScreen != GameMain.Loader && GameMain.CurrentScreen != GameMain.dcc && !(GameMain.CurrentScreen is LoginScreen2) && GameBootstrap2.Navigator != null;
+			return GameMain.CurrentScreen != null && GameMain.CurrentScreen != GameMain.GameScreenView && GameMain.CurrentScreen != GameMain.BossRoom && GameMain.CurrentScreen != GameMain.MainMenuView && GameMain.CurrentScreen != GameMain.Loader && GameMain.CurrentScreen != GameMain.RecruitView && !(GameMain.CurrentScreen is LoginScreen2) && GameBootstrap2.Navigator != null;
 		}
 	}
 

@@ -139,7 +139,7 @@ internal static class BossAutoRental {
         try {
             p.GetWriter().WriteString(JsonUtility.ToJson(new Request {
                 request = pending, operation = op }));
-            ServerMessenger.GetInstance().Link.Send(p);
+            ServerMessenger.GetInstance().Link.SendMessage(p);
         } catch (Exception) { Fail("Không gửi được yêu cầu thuê. Kiểm tra kết nối."); }
         finally { p.Flush(); }
     }
@@ -202,7 +202,7 @@ internal static class BossAutoRental {
             string.IsNullOrEmpty(BattleScene.ResultText)) Send("authorize");
         if (Visible && (!BossAutoController.IsBossMode ||
             (object)GameMain.CurrentScreen != (object)GameMain.GameScreenView &&
-            (object)GameMain.CurrentScreen != (object)GameMain.RoomScreenView)) Visible = false;
+            (object)GameMain.CurrentScreen != (object)GameMain.BossRoom)) Visible = false;
     }
 
     internal static bool CanFight { get {
@@ -316,16 +316,16 @@ internal static class BossAutoRental {
     internal static bool Draw(bool paintLauncher = false) {
         if (!Visible && BossAutoController.IsBossMode &&
             (object)GameMain.CurrentScreen == (object)GameMain.GameScreenView &&
-            GameMain.ModalScreen == null && !ServerFormsClient.Visible) {
+            GameMain.ActiveDialog == null && !ServerFormsClient.Visible) {
             LauncherButton.DrawButton(paintLauncher);
             return false;
         }
         LauncherButton.ResetPress();
         if (paintLauncher && Visible) return false;
-        if (!Visible && (object)GameMain.CurrentScreen == (object)GameMain.RoomScreenView) return false;
-        if (!BossAutoController.IsBossMode || (object)GameMain.CurrentScreen != (object)GameMain.RoomScreenView &&
+        if (!Visible && (object)GameMain.CurrentScreen == (object)GameMain.BossRoom) return false;
+        if (!BossAutoController.IsBossMode || (object)GameMain.CurrentScreen != (object)GameMain.BossRoom &&
             (object)GameMain.CurrentScreen != (object)GameMain.GameScreenView) return false;
-        if (!Visible && (GameMain.ModalScreen != null || ServerFormsClient.Visible)) {
+        if (!Visible && (GameMain.ActiveDialog != null || ServerFormsClient.Visible)) {
             // Another modal screen owns the view.
             return false;
         }

@@ -23,7 +23,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		get
 		{
 			// This is false while no Navigator exists.
-			return GameBootstrap2.Navigator != null && this.ownerId == GameBootstrap2.Navigator.emn;
+			return GameBootstrap2.Navigator != null && this.ownerId == GameBootstrap2.Navigator.Id;
 		}
 	}
 
@@ -63,7 +63,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	public int GetSlotOwnerId(int slot)
 	{
 		// The slot must hold a player. An empty slot throws.
-		return PlayerManager.Players[slot].emn;
+		return PlayerManager.Players[slot].Id;
 	}
 
 	public void SetSlotPlayer(int slot, Player player)
@@ -77,7 +77,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn != GameBootstrap2.Navigator.emn && player.emn != -1)
+			if (player != null && player.Id != GameBootstrap2.Navigator.Id && player.Id != -1)
 			{
 				list.Add(new MenuButton(player.NameText, this, 1000, player));
 			}
@@ -147,16 +147,16 @@ public class BossRoomScreen : Screen2, IActionHandler
 		PlayerManager.Players[(int)slot] = value;
 		// Keeps epi in step with the new slot's parity, so the player's side follows the team of
 		// the seat.
-		PlayerManager.Players[(int)slot].epi = (sbyte)((slot % 2 != 0) ? 1 : 0);
+		PlayerManager.Players[(int)slot].Team = (sbyte)((slot % 2 != 0) ? 1 : 0);
 		PlayerManager.Players[current] = null;
 		// When the local player moves, the stored local slot index has to follow. Update and
 		// ToggleReady read that slot directly.
-		if (playerId == GameBootstrap2.Navigator.emn)
+		if (playerId == GameBootstrap2.Navigator.Id)
 		{
-			BattleScene.gcf = slot;
+			BattleScene.LocalSlot = slot;
 			GameBootstrap2.Navigator.OwnerSlot = slot;
 		}
-		GameUtil.Log("indexOfme= " + ((int)BattleScene.gcf).ToString());
+		GameUtil.Log("indexOfme= " + ((int)BattleScene.LocalSlot).ToString());
 	}
 
 	protected void ShowFriendMenu()
@@ -165,7 +165,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn != GameBootstrap2.Navigator.emn && player.emn != -1)
+			if (player != null && player.Id != GameBootstrap2.Navigator.Id && player.Id != -1)
 			{
 				list.Add(new MenuButton(player.NameText, this, 1016, player));
 			}
@@ -181,7 +181,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			// Only entries with a non-negative emn are offered for kicking, and the local player
 			// is never offered.
-			if (player != null && player.emn != GameBootstrap2.Navigator.emn && player.emn >= 0)
+			if (player != null && player.Id != GameBootstrap2.Navigator.Id && player.Id >= 0)
 			{
 				list.Add(new MenuButton(player.NameText, this, 1017, player));
 			}
@@ -197,7 +197,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 
 	protected void SubmitChat()
 	{
-		string text = GameMain.dce.PrimaryField.ofd();
+		string text = GameMain.CardEntry.PrimaryField.GetText();
 		// An empty line is not sent. The dialog is still closed and the ready cooldown still
 		// starts.
 		if (!text.Equals(string.Empty))
@@ -206,7 +206,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			// Outside the waiting room the sender's own bubble is shown locally for 90 ticks.
 			if (!WaitingRoom.IsEnabled)
 			{
-				this.ShowMessage(GameBootstrap2.Navigator.emn, GameMain.dce.PrimaryField.ofd(), 90);
+				this.ShowMessage(GameBootstrap2.Navigator.Id, GameMain.CardEntry.PrimaryField.GetText(), 90);
 			}
 		}
 		this.readyCooldown = 30;
@@ -223,10 +223,10 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		// Toggles the local player's euo flag. The coin check applies only when it is being set,
 		// so clearing it is always allowed.
-		bool ready = !PlayerManager.Players[(int)BattleScene.gcf].euo;
+		bool ready = !PlayerManager.Players[(int)BattleScene.LocalSlot].euo;
 		if (ready)
 		{
-			if (GameBootstrap2.Navigator.exh < this.entryFee)
+			if (GameBootstrap2.Navigator.Gold < this.entryFee)
 			{
 				GameMain.ShowMessage(Strings.iiw());
 				return;
@@ -248,7 +248,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	private void SendFlagRequest()
 	{
 		ServerMessenger.GetInstance().SendFlagAndValue(true, -1);
-		GameMain.ShowMessage(Strings.imu());
+		GameMain.ShowMessage(Strings.PleaseWait());
 	}
 
 	protected void ShowBetMenu()
@@ -258,45 +258,45 @@ public class BossRoomScreen : Screen2, IActionHandler
 		// actions, 2009 to 2011. Other types get an empty list.
 		if (BossRoomScreen.BossType == 0)
 		{
-			list.Add(new MenuButton("100\n" + Strings.ifl(), this, 2001));
-			list.Add(new MenuButton("200\n" + Strings.ifl(), this, 2002));
-			list.Add(new MenuButton("500\n" + Strings.ifl(), this, 2003));
-			list.Add(new MenuButton("1000\n" + Strings.ifl(), this, 2004));
+			list.Add(new MenuButton("100\n" + Strings.CurrencyLabel(), this, 2001));
+			list.Add(new MenuButton("200\n" + Strings.CurrencyLabel(), this, 2002));
+			list.Add(new MenuButton("500\n" + Strings.CurrencyLabel(), this, 2003));
+			list.Add(new MenuButton("1000\n" + Strings.CurrencyLabel(), this, 2004));
 		}
 		if (BossRoomScreen.BossType == 1)
 		{
-			list.Add(new MenuButton("1000\n" + Strings.ifl(), this, 2005));
-			list.Add(new MenuButton("2000\n" + Strings.ifl(), this, 2006));
-			list.Add(new MenuButton("5000\n" + Strings.ifl(), this, 2007));
-			list.Add(new MenuButton("10000\n" + Strings.ifl(), this, 2008));
+			list.Add(new MenuButton("1000\n" + Strings.CurrencyLabel(), this, 2005));
+			list.Add(new MenuButton("2000\n" + Strings.CurrencyLabel(), this, 2006));
+			list.Add(new MenuButton("5000\n" + Strings.CurrencyLabel(), this, 2007));
+			list.Add(new MenuButton("10000\n" + Strings.CurrencyLabel(), this, 2008));
 		}
 		if (BossRoomScreen.BossType == 2)
 		{
-			list.Add(new MenuButton("10000\n" + Strings.ifl(), this, 2009));
-			list.Add(new MenuButton("20000\n" + Strings.ifl(), this, 2010));
-			list.Add(new MenuButton("50000\n" + Strings.ifl(), this, 2011));
+			list.Add(new MenuButton("10000\n" + Strings.CurrencyLabel(), this, 2009));
+			list.Add(new MenuButton("20000\n" + Strings.CurrencyLabel(), this, 2010));
+			list.Add(new MenuButton("50000\n" + Strings.CurrencyLabel(), this, 2011));
 		}
 		if (BossRoomScreen.BossType == 3)
 		{
-			list.Add(new MenuButton("10000\n" + Strings.ifl(), this, 2009));
-			list.Add(new MenuButton("20000\n" + Strings.ifl(), this, 2010));
-			list.Add(new MenuButton("50000\n" + Strings.ifl(), this, 2011));
+			list.Add(new MenuButton("10000\n" + Strings.CurrencyLabel(), this, 2009));
+			list.Add(new MenuButton("20000\n" + Strings.CurrencyLabel(), this, 2010));
+			list.Add(new MenuButton("50000\n" + Strings.CurrencyLabel(), this, 2011));
 		}
 		GameMain.Scene.Initialize(list, 0);
 	}
 
 	private void ShowRoomNameDialog()
 	{
-		GameMain.dce = new CardEntryDialog();
-		GameMain.dce.SetupSerialEntry(Strings.imi(), new MenuButton(string.Empty, this, 1020, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.obs, false);
-		GameMain.dce.SwitchToMe();
+		GameMain.CardEntry = new CardEntryDialog();
+		GameMain.CardEntry.SetupSerialEntry(Strings.imi(), new MenuButton(string.Empty, this, 1020, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
+		GameMain.CardEntry.SwitchToMe();
 	}
 
 	private void ShowPlayerNameDialog()
 	{
-		GameMain.dce.SetupSerialEntry(Strings.imf(), new MenuButton(string.Empty, this, 1021, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.obs, false);
-		GameMain.dce.SwitchToMe();
-		GameMain.dce.PrimaryField.oeg(false);
+		GameMain.CardEntry.SetupSerialEntry(Strings.imf(), new MenuButton(string.Empty, this, 1021, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
+		GameMain.CardEntry.SwitchToMe();
+		GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 	}
 
 	protected void StartMatch()
@@ -323,18 +323,18 @@ public class BossRoomScreen : Screen2, IActionHandler
 	private void ShowRoomMenu()
 	{
 		ObjectList list = new ObjectList();
-		if (this.ownerId == GameBootstrap2.Navigator.emn)
+		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			list.Add(this.bossTabButton);
 		}
-		MenuButton settingsButton = new MenuButton(Strings.igz(), this, 1027, null);
+		MenuButton settingsButton = new MenuButton(Strings.LabelSettings(), this, 1027, null);
 		MenuButton kickButton = new MenuButton("Kick..", this, 1031, null);
 		// Leave is offered when the local player's euo flag is clear, or to the owner.
-		if (!PlayerManager.Players[(int)BattleScene.gcf].euo || this.ownerId == GameBootstrap2.Navigator.emn)
+		if (!PlayerManager.Players[(int)BattleScene.LocalSlot].euo || this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			list.Add(this.leaveButton);
 		}
-		if (this.ownerId == GameBootstrap2.Navigator.emn)
+		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			list.Add(settingsButton);
 		}
@@ -342,7 +342,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn != GameBootstrap2.Navigator.emn && player.emn != -1)
+			if (player != null && player.Id != GameBootstrap2.Navigator.Id && player.Id != -1)
 			{
 				hasOthers = true;
 				break;
@@ -352,15 +352,15 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			list.Add(this.friendButton);
 		}
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
-			list.Add(new MenuButton(Strings.inz(), this, 2000, null));
+			list.Add(new MenuButton(Strings.LabelClan(), this, 2000, null));
 		}
-		if (hasOthers && this.ownerId == GameBootstrap2.Navigator.emn)
+		if (hasOthers && this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			list.Add(kickButton);
 		}
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			list.Add(this.InviteButton);
 		}
@@ -390,7 +390,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == playerId)
+			if (player != null && player.Id == playerId)
 			{
 				return i;
 			}
@@ -409,13 +409,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			return;
 		}
-		if (GameMain.ddi)
+		if (GameMain.IsPointerReleased)
 		{
-			if (GameMain.IsTouchInArea(this.equipBarX - 15, this.equipBarY - 15, Player.exa.Length * 30, 30))
+			if (GameMain.IsTouchInArea(this.equipBarX - 15, this.equipBarY - 15, Player.Items.Length * 30, 30))
 			{
 				this.bagButton.Execute();
 			}
-			if (this.ownerId == GameBootstrap2.Navigator.emn && GameMain.dbi && GameMain.IsTouchInArea(GameMain.HalfWidth - 50, 10, 100, 90) && GameMain.dbi)
+			if (this.ownerId == GameBootstrap2.Navigator.Id && GameMain.IsTouchDevice && GameMain.IsTouchInArea(GameMain.HalfWidth - 50, 10, 100, 90) && GameMain.IsTouchDevice)
 			{
 				this.bossTabButton.Execute();
 			}
@@ -487,29 +487,29 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		// Clearing ddi consumes the touch, so the later touch checks in this pass ignore it. The
 		// chat dialog opens only when no dcm dialog is up.
-		if (GameMain.ddi && GameMain.IsTouchInArea(0, 0, 50, 50))
+		if (GameMain.IsPointerReleased && GameMain.IsTouchInArea(0, 0, 50, 50))
 		{
-			GameMain.ddi = false;
-			if (GameMain.dcm == null)
+			GameMain.IsPointerReleased = false;
+			if (GameMain.ActiveDialog == null)
 			{
-				GameMain.dce = new CardEntryDialog();
-				GameMain.dce.SetupSerialEntry("Chat", new MenuButton(Strings.iob(), this, 1, null), new MenuButton(Strings.inn(), this, 2, null), ArtSprite.obs, false);
-				GameMain.dce.SwitchToMe();
-				if (GameMain.dbi && GuiPainter.uiScale > 1)
+				GameMain.CardEntry = new CardEntryDialog();
+				GameMain.CardEntry.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.AnyText, false);
+				GameMain.CardEntry.SwitchToMe();
+				if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)
 				{
-					GameMain.dce.PrimaryField.oeg(false);
+					GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 				}
 			}
 		}
 		// The flag is cleared before submitting, so a single confirm sends only one line.
-		if (GameMain.dce.PrimaryField.obj && !GameMain.Menu.IsEnteringRoom)
+		if (GameMain.CardEntry.PrimaryField.IsSubmitted && !GameMain.Menu.IsEnteringRoom)
 		{
-			GameMain.dce.PrimaryField.obj = false;
+			GameMain.CardEntry.PrimaryField.IsSubmitted = false;
 			this.SubmitChat();
 		}
-		if (GameMain.dbi && GameMain.Menu.ActionMenu2.GetCount() >= 2 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 40, 30, 30) && GameMain.ddi)
+		if (GameMain.IsTouchDevice && GameMain.Menu.ActionMenu2.GetCount() >= 2 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 40, 30, 30) && GameMain.IsPointerReleased)
 		{
-			GameMain.ddi = false;
+			GameMain.IsPointerReleased = false;
 			GameMain.Menu.ShowClanTab();
 			GameMain.Menu.Enter();
 		}
@@ -531,7 +531,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	{
 		// Nothing updates until the local slot holds a player, because the code below reads that
 		// slot directly.
-		if (PlayerManager.Players[(int)BattleScene.gcf] == null)
+		if (PlayerManager.Players[(int)BattleScene.LocalSlot] == null)
 		{
 			return;
 		}
@@ -539,7 +539,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < 8; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn != -1)
+			if (player != null && player.Id != -1)
 			{
 				player.UpdateAiState();
 			}
@@ -554,19 +554,19 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		// Centres the equip bar on the slot count at 30 pixels each. With a width of 320 and 6
 		// items: 160 - 90 + 15 = 85.
-		this.equipBarX = GameMain.ScreenWidth / 2 - Player.exa.Length * 30 / 2 + 15;
-		if (GameMain.dbi)
+		this.equipBarX = GameMain.ScreenWidth / 2 - Player.Items.Length * 30 / 2 + 15;
+		if (GameMain.IsTouchDevice)
 		{
-			Screen2.CenterButton = this.InviteButton;
+			this.CenterButton = this.InviteButton;
 		}
 		else
 		{
-			Screen2.CenterButton = null;
+			this.CenterButton = null;
 		}
-		Screen2.LeftButton = this.menuButton;
-		if (this.ownerId == GameBootstrap2.Navigator.emn)
+		this.LeftButton = this.menuButton;
+		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
-			Screen2.RightButton = this.startButton;
+			this.RightButton = this.startButton;
 			this.startButton.Label = Strings.igy();
 		}
 		else
@@ -575,11 +575,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 			// button as well.
 			if (BossRoomScreen.BossType != 7)
 			{
-				Screen2.RightButton = this.readyButton;
+				this.RightButton = this.readyButton;
 			}
 			else
 			{
-				Screen2.RightButton = this.startButton;
+				this.RightButton = this.startButton;
 			}
 			this.readyButton.Label = Strings.iiu();
 			// Shows the alternate ready label for the local player when their euo flag is set. The
@@ -587,16 +587,16 @@ public class BossRoomScreen : Screen2, IActionHandler
 			for (int j = 0; j < PlayerManager.Players.Length; j++)
 			{
 				Player other = PlayerManager.Players[j];
-				if (other != null && other.emn == GameBootstrap2.Navigator.emn && other.euo)
+				if (other != null && other.Id == GameBootstrap2.Navigator.Id && other.euo)
 				{
 					this.readyButton.Label = Strings.igm();
 					if (this.startCooldown == 0)
 					{
-						Screen2.CenterButton = this.readyButton;
+						this.CenterButton = this.readyButton;
 					}
 					else
 					{
-						Screen2.CenterButton = null;
+						this.CenterButton = null;
 					}
 				}
 			}
@@ -604,26 +604,26 @@ public class BossRoomScreen : Screen2, IActionHandler
 		// This block runs after the ready logic above and overrides the centre button set there.
 		// For the owner it is the bag when dbi is false. For a non-owner whose euo flag is set it
 		// is cleared. Otherwise it is the bag when dbi is false.
-		if (this.ownerId == GameBootstrap2.Navigator.emn)
+		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
-			if (!GameMain.dbi)
+			if (!GameMain.IsTouchDevice)
 			{
-				Screen2.CenterButton = this.bagButton;
+				this.CenterButton = this.bagButton;
 			}
 		}
-		else if (PlayerManager.Players[(int)BattleScene.gcf].euo)
+		else if (PlayerManager.Players[(int)BattleScene.LocalSlot].euo)
 		{
-			Screen2.CenterButton = null;
+			this.CenterButton = null;
 		}
-		else if (!GameMain.dbi)
+		else if (!GameMain.IsTouchDevice)
 		{
-			Screen2.CenterButton = this.bagButton;
+			this.CenterButton = this.bagButton;
 		}
 		// While an item is being picked, both soft keys are removed so they cannot fire over the
 		// picker.
 		if (this.isPickingItem)
 		{
-			Screen2.LeftButton = (Screen2.RightButton = null);
+			this.LeftButton = (this.RightButton = null);
 		}
 	}
 
@@ -655,14 +655,14 @@ public class BossRoomScreen : Screen2, IActionHandler
 		painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
 		painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
 		BattleScene.DrawChatLog(painter);
-		if (GameMain.dbi)
+		if (GameMain.IsTouchDevice)
 		{
 			painter.DrawIconAt(BossRoomScreen.ChatIcon, 10, 10, 0, false);
 		}
 		if (GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive)
 		{
 			painter.DrawIconAt(BossRoomScreen.ChatIcon, GameMain.ScreenWidth - 5, 45, GuiPainter.AlignMiddle | GuiPainter.AlignRight, false);
-			TextStyle.jsp.jus(painter, GameMain.Menu.ChatStartIndex.ToString() + string.Empty, GameMain.ScreenWidth - 28, 47, 1, TextStyle.jsr);
+			TextStyle.jsp.DrawString(painter, GameMain.Menu.ChatStartIndex.ToString() + string.Empty, GameMain.ScreenWidth - 28, 47, 1, TextStyle.jsr);
 		}
 		base.Draw(painter);
 	}
@@ -686,31 +686,31 @@ public class BossRoomScreen : Screen2, IActionHandler
 			// sprite is loaded. Otherwise it stays at 10.
 			if (SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg] != null && SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg].nsv != null)
 			{
-				top = 10 + SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg].nsv.gxr();
+				top = 10 + SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg].nsv.GetFrameHeight();
 			}
 			try
 			{
 				SpriteCache.DrawSprite(painter, (int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg, (float)GameMain.HalfWidth, 10f, 0, GuiPainter.AlignCenterX | GuiPainter.AlignMiddle, false);
-				TextStyle.jsp.jus(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).jgz, GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
+				TextStyle.jsp.DrawString(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).jgz, GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
 			}
 			catch (Exception)
 			{
 				painter.DrawIconAt(BossRoomScreen.RandomMapImage, GameMain.HalfWidth, 36, GuiPainter.AlignCenterY | GuiPainter.AlignCenterX, false);
-				TextStyle.jsp.jus(painter, "Unknown", GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
+				TextStyle.jsp.DrawString(painter, "Unknown", GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
 			}
 		}
-		TextStyle.jsp.jus(painter, Strings.inq() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.jsr);
+		TextStyle.jsp.DrawString(painter, Strings.inq() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.jsr);
 		if (this.entryFee != 0)
 		{
 			painter.DrawIconAt(ActionMenu.IconMoney, GameMain.HalfWidth - 26, top + 37, 0, false);
-			TextStyle.jsq.jus(painter, this.entryFee.ToString() + string.Empty, GameMain.HalfWidth - 8, top + 40, 0, TextStyle.jsr);
+			TextStyle.jsq.DrawString(painter, this.entryFee.ToString() + string.Empty, GameMain.HalfWidth - 8, top + 40, 0, TextStyle.jsr);
 		}
-		BattleScene.DrawBorderBar(BattleScene.gbc, BattleScene.gbd, BattleScene.gbe, (float)(GameMain.HalfWidth - 25), (float)(top + 55), 50, painter);
+		BattleScene.DrawBorderBar(BattleScene.LineColor00, BattleScene.LineColor01, BattleScene.LineColor02, (float)(GameMain.HalfWidth - 25), (float)(top + 55), 50, painter);
 		// The bar is 50 pixels wide, so halving the 0..100 share maps it onto the bar. A share of
 		// 75 fills 37 pixels.
-		BattleScene.DrawClippedBar(BattleScene.gaz, BattleScene.gba, BattleScene.gbb, GameMain.HalfWidth - 25, top + 55, 50, BossRoomScreen.teamOnePercent >> 1, painter);
-		TextStyle.jsz.jus(painter, BossRoomScreen.teamOnePercent.ToString() + string.Empty, GameMain.HalfWidth - 27, top + 52, 1, TextStyle.jsw);
-		TextStyle.jte.jus(painter, BossRoomScreen.teamTwoPercent.ToString() + string.Empty, GameMain.HalfWidth + 27, top + 52, 0, TextStyle.jsw);
+		BattleScene.DrawClippedBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, GameMain.HalfWidth - 25, top + 55, 50, BossRoomScreen.teamOnePercent >> 1, painter);
+		TextStyle.jsz.DrawString(painter, BossRoomScreen.teamOnePercent.ToString() + string.Empty, GameMain.HalfWidth - 27, top + 52, 1, TextStyle.jsw);
+		TextStyle.jte.DrawString(painter, BossRoomScreen.teamTwoPercent.ToString() + string.Empty, GameMain.HalfWidth + 27, top + 52, 0, TextStyle.jsw);
 	}
 
 	public static void ComputeTeamPercents()
@@ -727,7 +727,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			if (player != null)
 			{
-				if (player == null || player.emn != -1)
+				if (player == null || player.Id != -1)
 				{
 					BossRoomScreen.totalStrength += player.eya;
 				}
@@ -743,7 +743,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player other = PlayerManager.Players[j];
 			if (other != null)
 			{
-				if (other == null || other.emn != -1)
+				if (other == null || other.Id != -1)
 				{
 					// Slot parity decides the team, matching the left/right seat layout: even
 					// slots count for team one, odd slots for team two.
@@ -771,7 +771,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < 8; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn != -1)
+			if (player != null && player.Id != -1)
 			{
 				if (i % 2 == 0)
 				{
@@ -790,18 +790,18 @@ public class BossRoomScreen : Screen2, IActionHandler
 				{
 					bubbleSide = 2;
 				}
-				int facing = player.enl = ((i % 2 != 0) ? 2 : 0);
+				int facing = player.Direction = ((i % 2 != 0) ? 2 : 0);
 				player.enm = -1;
 				player.fdh(painter, this.seatX[i], this.seatY[i]);
 				player.fdb(painter, this.seatX[i] + ((bubbleSide != 2) ? -14 : 15), this.seatY[i] - 27);
 				player.DrawStatusIcon(painter, this.seatX[i] + ((facing != 2) ? -5 : 25), this.seatY[i] - 53);
-				if (player.euo && player.emn != this.ownerId)
+				if (player.euo && player.Id != this.ownerId)
 				{
-					TextStyle.jsp.jus(painter, "ok", this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
+					TextStyle.jsp.DrawString(painter, "ok", this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
 				}
-				if (player.emn == this.ownerId)
+				if (player.Id == this.ownerId)
 				{
-					TextStyle.jsp.jus(painter, Strings.iku(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
+					TextStyle.jsp.DrawString(painter, Strings.iku(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
 				}
 				TextStyle nameStyle;
 				if (i % 2 == 0)
@@ -823,13 +823,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 				}
 				// Alternates on a 60-frame cycle. The name shows when the counter mod 60 is 31..59
 				// (29 frames). Otherwise the SM value shows, or nothing when it is 0.
-				if (GameMain.dbr % 60 > 30)
+				if (GameMain.FrameCount % 60 > 30)
 				{
-					nameStyle.jus(painter, player.NameText, (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
+					nameStyle.DrawString(painter, player.NameText, (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
 				}
 				else if (player.eya != 0)
 				{
-					nameStyle.jus(painter, "SM: " + player.eya.ToString(), (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
+					nameStyle.DrawString(painter, "SM: " + player.eya.ToString(), (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
 				}
 			}
 		}
@@ -843,7 +843,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 					// map. With MapOrder of length 5, MapCount 10 and MapIndex 8, the index is 5 -
 					// 2 = 3. Any exception, such as an index out of range, only skips the effect.
 					int frameIndex = BossRoomScreen.MapOrder.Length - (MapManager.MapCount - (int)BossRoomScreen.MapIndex);
-					Player.DrawItemFx((int)BossRoomScreen.MapFrames[frameIndex], GameMain.ScreenWidth / 2, GameMain.ScreenHeight - 95 - ((!GameMain.dbi) ? 0 : 4), painter);
+					Player.DrawItemFx((int)BossRoomScreen.MapFrames[frameIndex], GameMain.ScreenWidth / 2, GameMain.ScreenHeight - 95 - ((!GameMain.IsTouchDevice) ? 0 : 4), painter);
 				}
 			}
 			catch (Exception)
@@ -858,7 +858,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	public void DrawHeader(int left, int top, GuiPainter painter)
 	{
 		int y = (GameMain.ScreenHeight - Screen2.ButtonHeight) / 2 - 80;
-		Screen2.DrawTitledPanel(painter, y, (!GameMain.dbi) ? 3 : 4, (!GameMain.dbi) ? 118 : 138, Strings.idd());
+		Screen2.DrawTitledPanel(painter, y, (!GameMain.IsTouchDevice) ? 3 : 4, (!GameMain.IsTouchDevice) ? 118 : 138, Strings.idd());
 	}
 
 	public void SyncPlayerIcons()
@@ -877,7 +877,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	{
 		MapManager.ImageCache.ClearAll();
 		MapManager.Territories.ClearAll();
-		BattleScene.gag.SelectMap((int)BossRoomScreen.MapIndex);
+		BattleScene.Map.SelectMap((int)BossRoomScreen.MapIndex);
 	}
 
 	public override void SwitchToMe()
@@ -897,11 +897,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 				GameMain.Layers.RemoveAt(i);
 			}
 		}
-		Haptics.loa(Haptics.lkp);
+		Haptics.Play(Haptics.lkp);
 		CursorController.ViewY = 0;
 		CursorController.ViewX = 0;
 		MainMenu.Instance = null;
-		BattleScene.gas = false;
+		BattleScene.IsTrainingMode = false;
 		if (GameMain.CurrentScreen == MainMenu.GetInstance())
 		{
 			BattleScene.ChatLog.ClearAll();
@@ -930,7 +930,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			for (int j = 0; j < 8; j++)
 			{
 				Player player = PlayerManager.Players[j];
-				if (player != null && player.emn != -1)
+				if (player != null && player.Id != -1)
 				{
 					player.eoi = false;
 				}
@@ -940,7 +940,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int k = 0; k < 8; k++)
 		{
 			Player other = PlayerManager.Players[k];
-			if (other != null && other.emn != -1)
+			if (other != null && other.Id != -1)
 			{
 				other.ewk = (other.ewj = (other.eus = 0));
 			}
@@ -972,23 +972,23 @@ public class BossRoomScreen : Screen2, IActionHandler
 
 	public void DrawEquipSlots(GuiPainter painter, int x, int y)
 	{
-		for (int i = 0; i < Player.exa.Length; i++)
+		for (int i = 0; i < Player.Items.Length; i++)
 		{
-			painter.DrawIconAt(BattleScene.fyn, x + i * 30, y, 3, false);
-			if (Player.exa[i] != null)
+			painter.DrawIconAt(BattleScene.FrameBox, x + i * 30, y, 3, false);
+			if (Player.Items[i] != null)
 			{
 				// Each item is clipped to a 22 by 22 box around its slot centre. Slots are 30
 				// pixels apart. The clip is restored to the full screen after each item.
 				painter.SetClip(x + i * 30 - 11, y - 11, 22, 22);
 				// Items whose template hhv is 5 are drawn right-aligned, 11 pixels right of the
 				// slot centre. All other items are drawn centred.
-				if (Player.exa[i].Template.hhv == 5)
+				if (Player.Items[i].Template.Category == 5)
 				{
-					SpriteCache.DrawUnit(painter, Player.exd[i], (float)(x + i * 30 + 11), (float)y, 0, GuiPainter.AlignCenterY | GuiPainter.AlignRight, true);
+					SpriteCache.DrawUnit(painter, Player.Items[i], (float)(x + i * 30 + 11), (float)y, 0, GuiPainter.AlignCenterY | GuiPainter.AlignRight, true);
 				}
 				else
 				{
-					SpriteCache.DrawUnit(painter, Player.exd[i], (float)(x + i * 30), (float)y, 0, 3, true);
+					SpriteCache.DrawUnit(painter, Player.Items[i], (float)(x + i * 30), (float)y, 0, 3, true);
 				}
 				painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
 			}
@@ -997,14 +997,14 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			// The highlight alternates between the two colours, showing the first for 6 of every
 			// 10 frames.
-			painter.SetColor((GameMain.dbr % 10 <= 5) ? 16711680 : 16776960);
+			painter.SetColor((GameMain.FrameCount % 10 <= 5) ? 16711680 : 16776960);
 			painter.FillRect(x + Item.Columns * 18 - 1, y + 9, 26, 18, false);
 		}
 	}
 
 	public static void DrawNumber(int value, int x, int y, GuiPainter painter)
 	{
-		TextStyle.jtv.jus(painter, value.ToString() + string.Empty, x, y, 2);
+		TextStyle.jtv.DrawString(painter, value.ToString() + string.Empty, x, y, 2);
 	}
 
 	public string GetPlayerName(int playerId)
@@ -1012,7 +1012,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == playerId)
+			if (player != null && player.Id == playerId)
 			{
 				return player.NameText;
 			}
@@ -1025,7 +1025,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == playerId)
+			if (player != null && player.Id == playerId)
 			{
 				return player;
 			}
@@ -1041,9 +1041,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			// The local slot becomes the local player's position in the server's unit list. If the
 			// player is not in the list, the previous slot index is kept.
-			if (((UnitData)units.GetAt(i)).Owner == GameBootstrap2.Navigator.emn)
+			if (((UnitData)units.GetAt(i)).Owner == GameBootstrap2.Navigator.Id)
 			{
-				BattleScene.gcf = (sbyte)i;
+				BattleScene.LocalSlot = (sbyte)i;
 				return;
 			}
 		}
@@ -1057,7 +1057,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == this.ownerId)
+			if (player != null && player.Id == this.ownerId)
 			{
 				player.euo = true;
 			}
@@ -1094,14 +1094,14 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == playerId)
+			if (player != null && player.Id == playerId)
 			{
 				// In the game screen the player object stays in its slot and is blanked with emn
 				// -1. Loops elsewhere skip entries with emn -1. Outside the game screen the slot
 				// is simply emptied.
 				if (GameMain.CurrentScreen == GameMain.GameScreenView)
 				{
-					player.emn = -1;
+					player.Id = -1;
 					player.NameText = string.Empty;
 					player.euo = false;
 					player.Hp = 0;
@@ -1123,7 +1123,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			if (player != null)
 			{
-				if (player.emn == this.ownerId)
+				if (player.Id == this.ownerId)
 				{
 					player.euo = true;
 				}
@@ -1140,7 +1140,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
 		{
 			Player player = PlayerManager.Players[i];
-			if (player != null && player.emn == playerId)
+			if (player != null && player.Id == playerId)
 			{
 				player.euo = ready;
 			}
@@ -1176,12 +1176,12 @@ public class BossRoomScreen : Screen2, IActionHandler
 			WaitingRoom.HandleKeyCommand(this, keyCode);
 			return;
 		}
-		if (!GameMain.Scene.IsOpen && !GameMain.Menu.isActive && keyCode != 10 && GameMain.dcm == null && !BossRoomScreen.IsSystemCode(keyCode))
+		if (!GameMain.Scene.IsOpen && !GameMain.Menu.isActive && keyCode != 10 && GameMain.ActiveDialog == null && !BossRoomScreen.IsSystemCode(keyCode))
 		{
-			GameMain.dce.SetupSerialEntry("Chat", new MenuButton(Strings.iob(), this, 1, null), new MenuButton(Strings.inn(), this, 2, null), ArtSprite.obs, false);
-			GameMain.dce.SwitchToMe();
-			GameMain.dce.PrimaryField.oes(keyCode);
-			GameMain.dce.PrimaryField.oeg(false);
+			GameMain.CardEntry.SetupSerialEntry("Chat", new MenuButton(Strings.Ok(), this, 1, null), new MenuButton(Strings.Close(), this, 2, null), ArtSprite.AnyText, false);
+			GameMain.CardEntry.SwitchToMe();
+			GameMain.CardEntry.PrimaryField.OnKey(keyCode);
+			GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 		}
 		base.OnKeyDown(keyCode);
 	}
@@ -1235,7 +1235,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				for (int i = 0; i < PlayerManager.Players.Length; i++)
 				{
-					if (PlayerManager.Players[i] != null && PlayerManager.Players[i].emn == GameBootstrap2.Navigator.emn)
+					if (PlayerManager.Players[i] != null && PlayerManager.Players[i].Id == GameBootstrap2.Navigator.Id)
 					{
 						self = PlayerManager.Players[i];
 						break;
@@ -1244,7 +1244,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			}
 			// A player whose euo flag is set and who is not the owner may not leave for the match
 			// screen from here.
-			if (self != null && self.euo && self.emn != this.ownerId)
+			if (self != null && self.euo && self.Id != this.ownerId)
 			{
 				GameMain.ShowMessage(Strings.igx());
 				return;
@@ -1270,9 +1270,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				GameMain.Menu.ShowMailTab();
 				GameMain.Menu.Enter();
-				GameMain.dcp = new ActionMenu();
-				GameMain.dcp.ShowGuildTab();
-				GameMain.dcp.Enter();
+				GameMain.SubMenu = new ActionMenu();
+				GameMain.SubMenu.ShowGuildTab();
+				GameMain.SubMenu.Enter();
 			}
 			else
 			{
@@ -1316,7 +1316,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (actionId == 1016)
 		{
 			Player target = (Player)data;
-			ServerMessenger.GetInstance().SendFriendAction(1, target.emn);
+			ServerMessenger.GetInstance().SendFriendAction(1, target.Id);
 			Toast.ShowStatus();
 		}
 		if (actionId == 1017)
@@ -1329,7 +1329,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				GameMain.ShowMessage(Strings.iix());
 				return;
 			}
-			ServerMessenger.GetInstance().SendKickPlayer(kicked.emn);
+			ServerMessenger.GetInstance().SendKickPlayer(kicked.Id);
 		}
 		if (actionId == 1018)
 		{
@@ -1337,15 +1337,15 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				// Non-numeric input throws, and the catch leaves the dialog open. A negative
 				// amount also returns with the dialog still open.
-				int amount = int.Parse(GameMain.dce.PrimaryField.ofd());
+				int amount = int.Parse(GameMain.CardEntry.PrimaryField.GetText());
 				if (amount < 0)
 				{
 					return;
 				}
 				GameMain.ClearDialog();
-				if (amount > GameBootstrap2.Navigator.exh)
+				if (amount > GameBootstrap2.Navigator.Gold)
 				{
-					GameMain.ShowMessage(Strings.iis() + GameBootstrap2.Navigator.exh.ToString());
+					GameMain.ShowMessage(Strings.iis() + GameBootstrap2.Navigator.Gold.ToString());
 					return;
 				}
 				ServerMessenger.GetInstance().SendSetMoney(amount);
@@ -1369,16 +1369,16 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		if (actionId == 1020)
 		{
-			ServerMessenger.GetInstance().SendRoomName(GameMain.dce.PrimaryField.ofd());
+			ServerMessenger.GetInstance().SendRoomName(GameMain.CardEntry.PrimaryField.GetText());
 			GameMain.ShowMessage(Strings.iir());
 		}
 		if (actionId == 1021)
 		{
-			if (GameMain.dce.PrimaryField.ofd().Equals(string.Empty))
+			if (GameMain.CardEntry.PrimaryField.GetText().Equals(string.Empty))
 			{
 				return;
 			}
-			string text = GameMain.dce.PrimaryField.ofd();
+			string text = GameMain.CardEntry.PrimaryField.GetText();
 			ServerMessenger.GetInstance().SendPlayerName(text);
 			ActionMenu.ScreenTitle = text;
 			GameMain.ShowMessage(Strings.iiq());
@@ -1698,25 +1698,25 @@ public class BossRoomScreen : Screen2, IActionHandler
 		this.menuButton = new MenuButton("Menu", this, 1001);
 		this.ChatButton = new MenuButton("Chat", this, 1002);
 		this.leaveButton = new MenuButton(Strings.inx(), this, 1003);
-		this.friendButton = new MenuButton(Strings.ilu(), this, 1004);
-		this.bossTabButton = new MenuButton(Strings.inv(), this, 1005);
+		this.friendButton = new MenuButton(Strings.LabelFriends(), this, 1004);
+		this.bossTabButton = new MenuButton(Strings.MenuShop(), this, 1005);
 		this.flagButton = new MenuButton(Strings.inw(), this, 1006);
 		this.readyButton = new MenuButton(Strings.iiu(), this, 1007);
 		this.startButton = new MenuButton(Strings.igy(), this, 1008);
 		this.InviteButton = new MenuButton(Strings.ioa(), this, 1009);
-		this.cancelStartButton = new MenuButton(Strings.inm(), this, 1010);
-		this.cancelFriendButton = new MenuButton(Strings.iny(), this, 1011);
-		this.clanButton = new MenuButton(Strings.inz(), this, 1012);
+		this.cancelStartButton = new MenuButton(Strings.Cancel(), this, 1010);
+		this.cancelFriendButton = new MenuButton(Strings.Cancel(), this, 1011);
+		this.clanButton = new MenuButton(Strings.LabelClan(), this, 1012);
 		this.bagButton = new MenuButton("Balô", this, 1013);
 		this.mapLeftButton = new MenuButton("Left", this, 1014);
-		this.mapRightButton = new MenuButton(Strings.inm(), this, 1015);
+		this.mapRightButton = new MenuButton(Strings.Cancel(), this, 1015);
 
-		Screen2.LeftButton = this.menuButton;
-		Screen2.RightButton = this.InviteButton;
+		this.LeftButton = this.menuButton;
+		this.RightButton = this.InviteButton;
 
 		// When dbi is set, the invite button becomes a small fixed button near the top-right
 		// corner.
-		if (GameMain.dbi)
+		if (GameMain.IsTouchDevice)
 		{
 			this.InviteButton.IsLeftAligned = true;
 			this.InviteButton.Width = 34;

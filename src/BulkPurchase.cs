@@ -26,7 +26,7 @@ public static class BulkPurchase {
             GameMain.ShowMessage("Chưa kết nối với máy chủ.");
             return;
         }
-        if (item.Template.Type < 0 || item.Template.Type == 16) {
+        if (item.Template.Category < 0 || item.Template.Category == 16) {
             GameMain.ShowMessage("Vật phẩm này không hỗ trợ lượt mua nhiều.");
             return;
         }
@@ -41,7 +41,7 @@ public static class BulkPurchase {
         }
         // The cast to long keeps price times quantity from overflowing int, e.g. 50000 * 100000 =
         // 5,000,000,000.
-        if (GameBootstrap2.Navigator == null || (long)price * quantity > (currency == 0 ? GameBootstrap2.Navigator.Gold : GameBootstrap2.Navigator.Diamond)) {
+        if (GameBootstrap2.Navigator == null || (long)price * quantity > (currency == 0 ? GameBootstrap2.Navigator.Gold : GameBootstrap2.Navigator.Gems)) {
             GameMain.ShowMessage(currency == 0 ? "Không đủ vàng để mua toàn bộ số lượng đã nhập." : "Không đủ kim cương để mua toàn bộ số lượng đã nhập.");
             return;
         }
@@ -51,7 +51,7 @@ public static class BulkPurchase {
             if (slot == null) freeSlots++;
             else if (existing == null && slot.Template != null && slot.Template.Id == item.Template.Id) existing = slot;
         }
-        bool isNonStackable = item.Template.IsNonStackable;
+        bool isNonStackable = item.Template.IsWearable;
         // Non-stackable items need one free slot per unit. A stackable item needs one only when no
         // stack exists yet.
         int neededSlots = isNonStackable ? quantity : (existing == null ? 1 : 0);
@@ -65,7 +65,7 @@ public static class BulkPurchase {
             return;
         }
         itemId = item.Template.Id;
-        itemName = item.Template.Name;
+        itemName = item.Template.Title;
         currencyType = currency;
         totalQuantity = quantity;
         boughtQuantity = batchQuantity = 0;

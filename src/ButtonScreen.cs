@@ -11,7 +11,7 @@ public abstract class ButtonScreen {
     public virtual void Draw(GuiPainter graphics) {
         graphics.AddOffset(-graphics.GetOffsetX(), -graphics.GetOffsetY());
         graphics.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
-        GameMain.CommandBar.DrawButtons(graphics, LeftButton, CenterButton, RightButton);
+        GameMain.Hud.DrawButtons(graphics, LeftButton, CenterButton, RightButton);
     }
 
     /// <summary>

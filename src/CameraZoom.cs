@@ -110,19 +110,19 @@ public static class CameraZoom
     /// </summary>
     public static void RunWithScaledScreen(Action fn)
     {
-        int dcy = GameMain.dcy;
-        int dcz = GameMain.dcz;
+        int dcy = GameMain.TouchX;
+        int dcz = GameMain.TouchY;
         Vector2 vector = UnscalePoint(new Vector2(dcy, dcz));
         try
         {
-            GameMain.dcy = Mathf.RoundToInt(vector.x);
-            GameMain.dcz = Mathf.RoundToInt(vector.y);
+            GameMain.TouchX = Mathf.RoundToInt(vector.x);
+            GameMain.TouchY = Mathf.RoundToInt(vector.y);
             fn();
         }
         finally
         {
-            GameMain.dcy = dcy;
-            GameMain.dcz = dcz;
+            GameMain.TouchX = dcy;
+            GameMain.TouchY = dcz;
         }
     }
 }

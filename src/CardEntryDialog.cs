@@ -5,24 +5,24 @@ public class CardEntryDialog : ButtonScreen
 {
 	public CardEntryDialog()
 	{
-		this.bottomMargin = ((!ei.dbi) ? 0 : 15);
+		this.bottomMargin = ((!GameMain.IsTouchDevice) ? 0 : 15);
 		this.PrimaryField = new ArtSprite();
 		// Field width is ScreenWidth - 70 capped at 300, then centred, since the shift applies
 		// after the subtraction. For example, width 320 gives a 250 px field at x 35.
-		this.PrimaryField.obg = GameMain.ScreenWidth - 70;
-		if (this.PrimaryField.obg > 300)
+		this.PrimaryField.Width = GameMain.ScreenWidth - 70;
+		if (this.PrimaryField.Width > 300)
 		{
-			this.PrimaryField.obg = 300;
+			this.PrimaryField.Width = 300;
 		}
-		this.PrimaryField.obe = GameMain.ScreenWidth - this.PrimaryField.obg >> 1;
-		this.PrimaryField.obf = GameMain.ScreenHeight - Screen2.ScreenDensity - 58 - this.bottomMargin;
-		this.PrimaryField.obh = Screen2.ScreenDensity + 2;
-		this.PrimaryField.obd = true;
-		this.PrimaryField.odj.PosX = GameMain.ScreenWidth / 2 + 5;
-		this.PrimaryField.odj.PosY = this.PrimaryField.obf + 40;
-		if (!ei.dbi)
+		this.PrimaryField.X = GameMain.ScreenWidth - this.PrimaryField.Width >> 1;
+		this.PrimaryField.Y = GameMain.ScreenHeight - Screen2.ScreenDensity - 58 - this.bottomMargin;
+		this.PrimaryField.Height = Screen2.ScreenDensity + 2;
+		this.PrimaryField.IsFocused = true;
+		this.PrimaryField.ActionButton.PosX = GameMain.ScreenWidth / 2 + 5;
+		this.PrimaryField.ActionButton.PosY = this.PrimaryField.Y + 40;
+		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.PrimaryField.odj;
+			this.RightButton2 = this.PrimaryField.ActionButton;
 		}
 	}
 
@@ -31,61 +31,61 @@ public class CardEntryDialog : ButtonScreen
 	/// </summary>
 	public void Reset()
 	{
-		this.bottomMargin = ((!ei.dbi) ? 0 : 15);
+		this.bottomMargin = ((!GameMain.IsTouchDevice) ? 0 : 15);
 		this.PrimaryField = new ArtSprite();
-		this.PrimaryField.obg = GameMain.ScreenWidth - 70;
-		if (this.PrimaryField.obg > 300)
+		this.PrimaryField.Width = GameMain.ScreenWidth - 70;
+		if (this.PrimaryField.Width > 300)
 		{
-			this.PrimaryField.obg = 300;
+			this.PrimaryField.Width = 300;
 		}
-		this.PrimaryField.obe = GameMain.ScreenWidth - this.PrimaryField.obg >> 1;
-		this.PrimaryField.obf = GameMain.ScreenHeight - Screen2.ScreenDensity - 58 - this.bottomMargin;
-		this.PrimaryField.obh = Screen2.ScreenDensity + 2;
-		this.PrimaryField.obd = true;
-		this.PrimaryField.odj.PosX = GameMain.ScreenWidth / 2 + 5;
-		this.PrimaryField.odj.PosY = this.PrimaryField.obf + 40;
-		if (!ei.dbi)
+		this.PrimaryField.X = GameMain.ScreenWidth - this.PrimaryField.Width >> 1;
+		this.PrimaryField.Y = GameMain.ScreenHeight - Screen2.ScreenDensity - 58 - this.bottomMargin;
+		this.PrimaryField.Height = Screen2.ScreenDensity + 2;
+		this.PrimaryField.IsFocused = true;
+		this.PrimaryField.ActionButton.PosX = GameMain.ScreenWidth / 2 + 5;
+		this.PrimaryField.ActionButton.PosY = this.PrimaryField.Y + 40;
+		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.PrimaryField.odj;
+			this.RightButton2 = this.PrimaryField.ActionButton;
 		}
 	}
 
 	public void SetupCardEntry(string text, MenuButton okButton, MenuButton cancelButton)
 	{
 		this.alwaysShowCancel = false;
-		this.PrimaryField.ofi(500);
-		this.PrimaryField.odf = "Mã thẻ";
-		this.PrimaryField.off(string.Empty);
-		this.PrimaryField.ofk(ArtSprite.obt);
+		this.PrimaryField.SetMaxLength(500);
+		this.PrimaryField.Title = "Mã thẻ";
+		this.PrimaryField.SetText(string.Empty);
+		this.PrimaryField.SetInputType(ArtSprite.NumberInput);
 		// In two-field mode the second field sits 30 px above the first and takes focus first.
 		// Update swaps focus between them.
 		this.SecondaryField = new ArtSprite();
-		this.SecondaryField.odf = "Số seri";
-		this.SecondaryField.ofk(ArtSprite.obv);
-		this.SecondaryField.obg = this.PrimaryField.obg;
-		this.SecondaryField.obh = this.PrimaryField.obh;
-		this.SecondaryField.obe = this.PrimaryField.obe;
-		this.SecondaryField.obf = this.PrimaryField.obf - 30;
-		this.SecondaryField.obd = true;
-		this.PrimaryField.obd = false;
-		this.SecondaryField.odj.PosX = GameMain.ScreenWidth / 2 + 5;
-		this.SecondaryField.odj.PosY = this.PrimaryField.obf + 40;
-		this.PrimaryField.odh = "Mã thẻ";
-		this.SecondaryField.odh = "Số seri";
-		if (!ei.dbi)
+		this.SecondaryField.Title = "Số seri";
+		this.SecondaryField.SetInputType(ArtSprite.obv);
+		this.SecondaryField.Width = this.PrimaryField.Width;
+		this.SecondaryField.Height = this.PrimaryField.Height;
+		this.SecondaryField.X = this.PrimaryField.X;
+		this.SecondaryField.Y = this.PrimaryField.Y - 30;
+		this.SecondaryField.IsFocused = true;
+		this.PrimaryField.IsFocused = false;
+		this.SecondaryField.ActionButton.PosX = GameMain.ScreenWidth / 2 + 5;
+		this.SecondaryField.ActionButton.PosY = this.PrimaryField.Y + 40;
+		this.PrimaryField.Hint = "Mã thẻ";
+		this.SecondaryField.Hint = "Số seri";
+		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.SecondaryField.odj;
+			this.RightButton2 = this.SecondaryField.ActionButton;
 		}
 		if (cancelButton.Label.Equals(string.Empty))
 		{
-			cancelButton.Label = Strings.inn();
+			cancelButton.Label = Strings.Close();
 		}
-		this.cardLines = TextStyle.jtu.jux(text, GameMain.ScreenWidth - 40);
-		// With ei.dbi set, OK and cancel sit side by side 40 px below the first field.
-		if (ei.dbi)
+		this.cardLines = TextStyle.jtu.SplitLines(text, GameMain.ScreenWidth - 40);
+		// With GameMain.IsTouchDevice set, OK and cancel sit side by side 40 px below the first field.
+		if (GameMain.IsTouchDevice)
 		{
 			okButton.PosX = GameMain.ScreenWidth / 2 - 80;
-			okButton.PosY = this.PrimaryField.obf + 40;
+			okButton.PosY = this.PrimaryField.Y + 40;
 			cancelButton.PosX = GameMain.ScreenWidth / 2 + 5;
 			cancelButton.PosY = okButton.PosY;
 		}
@@ -99,19 +99,19 @@ public class CardEntryDialog : ButtonScreen
 		this.alwaysShowCancel = alwaysCancel;
 		// A null SecondaryField puts Draw, HandleKeyCode and Update into single-field mode.
 		this.SecondaryField = null;
-		this.PrimaryField.ofi(500);
-		this.PrimaryField.odf = string.Empty;
-		this.PrimaryField.off(string.Empty);
-		this.PrimaryField.ofk(inputType);
+		this.PrimaryField.SetMaxLength(500);
+		this.PrimaryField.Title = string.Empty;
+		this.PrimaryField.SetText(string.Empty);
+		this.PrimaryField.SetInputType(inputType);
 		if (cancelButton.Label.Equals(string.Empty))
 		{
-			cancelButton.Label = Strings.inn();
+			cancelButton.Label = Strings.Close();
 		}
-		this.cardLines = TextStyle.jtu.jux(text, GameMain.ScreenWidth - 40);
-		if (ei.dbi)
+		this.cardLines = TextStyle.jtu.SplitLines(text, GameMain.ScreenWidth - 40);
+		if (GameMain.IsTouchDevice)
 		{
 			okButton.PosX = GameMain.ScreenWidth / 2 - 80;
-			okButton.PosY = this.PrimaryField.obf + 40;
+			okButton.PosY = this.PrimaryField.Y + 40;
 			cancelButton.PosX = GameMain.ScreenWidth / 2 + 5;
 			cancelButton.PosY = okButton.PosY;
 		}
@@ -122,36 +122,36 @@ public class CardEntryDialog : ButtonScreen
 
 	public override void Draw(GuiPainter painter)
 	{
-		Screen2.DrawAltFramedPanel(painter, this.PrimaryField.obe - 10, GameMain.ScreenHeight - 105 - this.bottomMargin - ((this.SecondaryField == null) ? 0 : 30), this.PrimaryField.obg + 20, ((!ei.dbi) ? 65 : 85) + ((this.SecondaryField == null) ? 0 : 30));
+		Screen2.DrawAltFramedPanel(painter, this.PrimaryField.X - 10, GameMain.ScreenHeight - 105 - this.bottomMargin - ((this.SecondaryField == null) ? 0 : 30), this.PrimaryField.Width + 20, ((!GameMain.IsTouchDevice) ? 65 : 85) + ((this.SecondaryField == null) ? 0 : 30));
 		// The text block is centred on ScreenHeight - 95. For example, 4 lines of height 12 start
 		// 24 px above it, and 30 px higher again with two fields.
-		int num = GameMain.ScreenHeight - 45 - 50 - (this.cardLines.Length >> 1) * TextStyle.jtu.jvc() - ((this.SecondaryField == null) ? 0 : 30);
+		int num = GameMain.ScreenHeight - 45 - 50 - (this.cardLines.Length >> 1) * TextStyle.jtu.GetHeight() - ((this.SecondaryField == null) ? 0 : 30);
 		int i = 0;
 		int num2 = num;
 		while (i < this.cardLines.Length)
 		{
-			TextStyle.jsr.jus(painter, this.cardLines[i], GameMain.HalfWidth, num2 - this.bottomMargin, 2);
+			TextStyle.jsr.DrawString(painter, this.cardLines[i], GameMain.HalfWidth, num2 - this.bottomMargin, 2);
 			i++;
-			num2 += TextStyle.jtu.jvc();
+			num2 += TextStyle.jtu.GetHeight();
 		}
 		if (this.SecondaryField != null)
 		{
-			this.SecondaryField.oev(painter);
+			this.SecondaryField.Paint(painter);
 		}
-		this.PrimaryField.oev(painter);
+		this.PrimaryField.Paint(painter);
 		base.Draw(painter);
 	}
 
 	public override void HandleKeyCode(int keyCode)
 	{
 		// A key goes to every field whose obd is set.
-		if (this.PrimaryField.obd)
+		if (this.PrimaryField.IsFocused)
 		{
-			this.PrimaryField.oes(keyCode);
+			this.PrimaryField.OnKey(keyCode);
 		}
-		if (this.SecondaryField != null && this.SecondaryField.obd)
+		if (this.SecondaryField != null && this.SecondaryField.IsFocused)
 		{
-			this.SecondaryField.oes(keyCode);
+			this.SecondaryField.OnKey(keyCode);
 		}
 		base.HandleKeyCode(keyCode);
 	}
@@ -164,15 +164,15 @@ public class CardEntryDialog : ButtonScreen
 		}
 		// The right button is cancel while the first field is empty or alwaysShowCancel is set,
 		// and the field's own button otherwise.
-		if (this.alwaysShowCancel || this.PrimaryField.ofd().Equals(string.Empty))
+		if (this.alwaysShowCancel || this.PrimaryField.GetText().Equals(string.Empty))
 		{
 			this.RightButton2 = this.cancelButton;
 		}
 		else
 		{
-			this.RightButton2 = this.PrimaryField.odj;
+			this.RightButton2 = this.PrimaryField.ActionButton;
 		}
-		this.PrimaryField.oez();
+		this.PrimaryField.Update();
 		if (this.SecondaryField != null)
 		{
 			if (GameMain.KeyPressed[2])
@@ -180,29 +180,29 @@ public class CardEntryDialog : ButtonScreen
 				// The key is consumed here so base.Update does not act on it too. Flipping both
 				// flags swaps focus when exactly one is set.
 				GameMain.KeyPressed[2] = false;
-				this.PrimaryField.obd = !this.PrimaryField.obd;
-				this.SecondaryField.obd = !this.SecondaryField.obd;
+				this.PrimaryField.IsFocused = !this.PrimaryField.IsFocused;
+				this.SecondaryField.IsFocused = !this.SecondaryField.IsFocused;
 			}
 			else if (GameMain.KeyPressed[8])
 			{
 				GameMain.KeyPressed[8] = false;
-				this.PrimaryField.obd = !this.PrimaryField.obd;
-				this.SecondaryField.obd = !this.SecondaryField.obd;
+				this.PrimaryField.IsFocused = !this.PrimaryField.IsFocused;
+				this.SecondaryField.IsFocused = !this.SecondaryField.IsFocused;
 			}
-			this.SecondaryField.oez();
+			this.SecondaryField.Update();
 		}
 		base.Update();
 	}
 
 	public override void SwitchToMe()
 	{
-		this.PrimaryField.oek();
+		this.PrimaryField.Refresh();
 		if (this.SecondaryField != null)
 		{
-			this.SecondaryField.oek();
+			this.SecondaryField.Refresh();
 		}
-		// While ei.dcm is set, Toast.Draw shows nothing.
-		ei.dcm = this;
+		// While GameMain.ActiveDialog is set, Toast.Draw shows nothing.
+		GameMain.ActiveDialog = this;
 	}
 
 	public string[] cardLines;

@@ -27,11 +27,11 @@ public class ChatPopup : EffectBase, IActionHandler
 
     private string[] extraLines;
 
-    public fb PrimaryDialog;
+    public MenuButton PrimaryDialog;
 
-    public fb SecondaryDialog;
+    public MenuButton SecondaryDialog;
 
-    public fb TertiaryDialog;
+    public MenuButton TertiaryDialog;
 
     public static ChatPopup Current;
 
@@ -70,7 +70,7 @@ public class ChatPopup : EffectBase, IActionHandler
         Session = null;
         // Width steps override in order: screen minus margin and side panel, capped at 320; 60 for
         // texts under 10 characters; then exactly 128 on a 128-wide screen.
-        popup.Width = GameMain.ScreenWidth - 30 - (GameMain.Scene.jhy ? GameMain.Scene.jib : 0);
+        popup.Width = GameMain.ScreenWidth - 30 - (GameMain.Scene.IsOpen ? GameMain.Scene.StartX : 0);
         if (popup.Width > 320)
         {
             popup.Width = 320;
@@ -84,11 +84,11 @@ public class ChatPopup : EffectBase, IActionHandler
             popup.Width = 128;
         }
         // Wraps 10 px narrower than the box.
-        popup.Lines = TextStyle.jsn.jux(text, popup.Width - 10);
+        popup.Lines = TextStyle.jsn.SplitLines(text, popup.Width - 10);
         popup.Lifetime = lifetime;
         // 12 px per line plus fixed padding. With Offset 0, 3 lines give 61.
         popup.Height = 15 - popup.Offset + popup.Lines.Length * 12 + 10;
-        EffectBase.PendingEffects.lry(popup);
+        EffectBase.PendingEffects.Add(popup);
         // Set after queueing, so the icon overload must assign IconIndex after this call.
         IconIndex = -1;
     }
@@ -139,11 +139,11 @@ public class ChatPopup : EffectBase, IActionHandler
         {
             Session.Step();
         }
-        else if (GameMain.Scene.jhy)
+        else if (GameMain.Scene.IsOpen)
         {
             ButtonOffset = 0;
             PosX = GameMain.ScreenWidth / 2 - Width / 2 - 1;
-            PosY = GameMain.Scene.jic - Height;
+            PosY = GameMain.Scene.BaseY - Height;
         }
         else
         {
@@ -293,12 +293,12 @@ public class ChatPopup : EffectBase, IActionHandler
                 // draws nothing.
                 if (align == 2)
                 {
-                    style.jus(painter, text, x + Width / 2, PosY + Offset + i * 12 - ButtonOffset + 12, align);
+                    style.DrawString(painter, text, x + Width / 2, PosY + Offset + i * 12 - ButtonOffset + 12, align);
                 }
 
                 if (align == 1)
                 {
-                    style.jus(painter, text, x + Width - 5, PosY + Offset + i * 12 - ButtonOffset + 12, align);
+                    style.DrawString(painter, text, x + Width - 5, PosY + Offset + i * 12 - ButtonOffset + 12, align);
                 }
             }
         }
@@ -308,7 +308,7 @@ public class ChatPopup : EffectBase, IActionHandler
     {
         if (Session != null)
         {
-            if (GameMain.dbi)
+            if (GameMain.IsTouchDevice)
             {
                 Session.Update();
             }
@@ -362,8 +362,8 @@ public class ChatPopup : EffectBase, IActionHandler
             {
                 GameMain.KeyPressed[12] = false;
                 GameMain.KeyPressed[5] = false;
-                GameMain.ddh = false;
-                GameMain.ddi = false;
+                GameMain.IsPointerStill = false;
+                GameMain.IsPointerReleased = false;
                 SecondaryDialog.Execute();
                 Screen2.HoveredButton = -1;
             }
@@ -371,8 +371,8 @@ public class ChatPopup : EffectBase, IActionHandler
             if (TertiaryDialog != null && (GameMain.KeyPressed[13] || Screen2.IsHovered(TertiaryDialog)))
             {
                 GameMain.KeyPressed[13] = false;
-                GameMain.ddh = false;
-                GameMain.ddi = false;
+                GameMain.IsPointerStill = false;
+                GameMain.IsPointerReleased = false;
                 TertiaryDialog.Execute();
                 Screen2.HoveredButton = -1;
             }
@@ -386,12 +386,12 @@ public class ChatPopup : EffectBase, IActionHandler
         painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
         if (PrimaryDialog != null)
         {
-            GameMain.dct.luh(painter, null, PrimaryDialog, null);
+            GameMain.Hud.luh(painter, null, PrimaryDialog, null);
         }
 
         if (SecondaryDialog != null)
         {
-            GameMain.dct.luh(painter, SecondaryDialog, null, TertiaryDialog);
+            GameMain.Hud.luh(painter, SecondaryDialog, null, TertiaryDialog);
         }
     }
 

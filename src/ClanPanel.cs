@@ -177,7 +177,7 @@ internal static class ClanPanel
             ClearSelection(menu);
         }
         // The tooltip is cleared on every sync, from both Draw and HandleInput.
-        GameMain.HoveredTooltip = null;
+        GameMain.SubMenu = null;
     }
 
     private static void SelectEntry(ActionMenu menu, int index)
@@ -374,7 +374,7 @@ internal static class ClanPanel
 
     private static string GetItemName(Item item)
     {
-        return item.Template.Name + (item.Weight > 0 ? " +" + item.Weight.ToString() : "");
+        return item.Template.Title + (item.Weight > 0 ? " +" + item.Weight.ToString() : "");
     }
 
     private static string GetTabTitle()
@@ -457,7 +457,7 @@ internal static class ClanPanel
             Item item = (Item)entry;
             ItemRenderer.DrawItem(painter, item, iconRect, false, true);
             title = GetItemName(item);
-            subtitle = "Yêu cầu cấp " + item.Template.RequiredLevel.ToString();
+            subtitle = "Yêu cầu cấp " + item.Template.Stack.ToString();
             if (currentTab == ClanTab.Shop)
             {
                 if (item.Ammo > 0)
@@ -961,13 +961,13 @@ internal static class ClanPanel
         // dialog or toast.
         if (menu.activeDialog?.isScrolling ?? false)
         {
-            if (GameMain.ModalDialog == null && !Toast.IsActive)
+            if (GameMain.ActiveDialog == null && !Toast.IsActive)
                 HandleEmblemInput(menu.activeDialog);
             return;
         }
         // Under a modal, a toast or a scene load, drags are cancelled and momentum stopped so
         // nothing coasts behind the overlay.
-        if (GameMain.ModalDialog != null || Toast.IsActive || (GameMain.Scene?.IsLoading ?? false))
+        if (GameMain.ActiveDialog != null || Toast.IsActive || (GameMain.Scene?.IsOpen ?? false))
         {
             draggingList = draggingDetail = false;
             listScroll.ClearMotion();
@@ -1018,7 +1018,7 @@ internal static class ClanPanel
         {
             lastInputFrame = Time.frameCount;
             // No animation while a finger is down. The finger owns the offset until release.
-            if (!GameMain.IsTouching && !GameMain.TouchReleased)
+            if (!GameMain.IsPointerDown && !GameMain.IsPointerReleased)
             {
                 listScroll.Animate(deltaTime, maxListScroll);
                 detailScroll.Animate(deltaTime, detailMaxScroll);
@@ -1036,7 +1036,7 @@ internal static class ClanPanel
 
         // Snapshots what was under the press: the row, the detail lines and the selection. A
         // release then only acts if it lands on what was pressed.
-        if (GameMain.TouchStarted)
+        if (GameMain.IsTouched)
         {
             listScroll.ClearMotion();
             detailScroll.ClearMotion();
@@ -1044,19 +1044,19 @@ internal static class ClanPanel
             pressedSelection = selectedEntry;
             // Touch start coordinates are in screen space, so they are mapped into the panel's
             // virtual space the same way the renderer maps rects.
-            Vector2 start = new Vector2((GameMain.TouchStartX - InterfaceRenderer.GuiOffsetX) / InterfaceRenderer.GuiScale,
-                (GameMain.TouchStartY - InterfaceRenderer.GuiOffsetY) / InterfaceRenderer.GuiScale);
+            Vector2 start = new Vector2((GameMain.TouchOriginX - InterfaceRenderer.GuiOffsetX) / InterfaceRenderer.GuiScale,
+                (GameMain.TouchOriginY - InterfaceRenderer.GuiOffsetY) / InterfaceRenderer.GuiScale);
             pressedEntry = HitTestRow(listRect, start, out _);
             draggingList = listRect.Contains(start);
             draggingDetail = textRect.Contains(start);
             lastDragY = start.y;
             lastDragTime = Time.unscaledTime;
-            GameMain.TouchStarted = false;
+            GameMain.IsTouched = false;
         }
 
-        if (GameMain.IsTouching || GameMain.TouchReleased)
+        if (GameMain.IsPointerDown || GameMain.IsPointerReleased)
         {
-            if (GameMain.IsDragging)
+            if (GameMain.HasDragged)
             {
                 // Positive when the finger moves up, which increases the offset and shows later
                 // rows.
@@ -1080,7 +1080,7 @@ internal static class ClanPanel
             }
         }
 
-        if (GameMain.TouchReleased && !GameMain.IsDragging)
+        if (GameMain.IsPointerReleased && !GameMain.HasDragged)
         {
             int rowIndex;
             object released = HitTestRow(listRect, pointer, out rowIndex);
@@ -1153,7 +1153,7 @@ internal static class ClanPanel
         // Key state is cleared every call. Touch state is only reset once the finger is up, so an
         // ongoing drag survives to the next call.
         GameMain.ClearKeyState();
-        if (!GameMain.IsTouching)
+        if (!GameMain.IsPointerDown)
         {
             draggingList = draggingDetail = false;
             GameMain.ResetTouchState();

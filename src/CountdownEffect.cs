@@ -43,7 +43,7 @@ public class CountdownEffect
 		Seconds = seconds % 60;
 		Total = seconds;
 		Remaining = seconds;
-		currentTime = (lastTickTime = Clock.ljh());
+		currentTime = (lastTickTime = Clock.CurrentTimeMillis());
 		showsProgressBar = id == 14;
 	}
 
@@ -68,7 +68,7 @@ public class CountdownEffect
 		Total = seconds;
 		Remaining = seconds;
 		label = text;
-		currentTime = (lastTickTime = Clock.ljh());
+		currentTime = (lastTickTime = Clock.CurrentTimeMillis());
 		showsProgressBar = Id == 14;
 	}
 
@@ -127,7 +127,7 @@ public class CountdownEffect
 		Minutes = seconds / 60;
 		Seconds = seconds % 60;
 		Remaining = seconds;
-		currentTime = (lastTickTime = Clock.ljh());
+		currentTime = (lastTickTime = Clock.CurrentTimeMillis());
 	}
 
 	/// <summary>
@@ -142,7 +142,7 @@ public class CountdownEffect
 		{
 			text = Seconds + "s";
 		}
-		TextStyle.jsp.jus(painter, text, x, y + 15, 2, TextStyle.jsr);
+		TextStyle.jsp.DrawString(painter, text, x, y + 15, 2, TextStyle.jsr);
 	}
 
 	public void DrawStatus(GuiPainter painter, int x, int y)
@@ -178,7 +178,7 @@ public class CountdownEffect
 		{
 			text = string.Empty;
 		}
-		TextStyle.jsp.jus(painter, label + " " + text, x, y, 0, TextStyle.jsr);
+		TextStyle.jsp.DrawString(painter, label + " " + text, x, y, 0, TextStyle.jsr);
 	}
 
 	/// <summary>
@@ -188,10 +188,10 @@ public class CountdownEffect
 	/// </summary>
 	public void Tick()
 	{
-		currentTime = Clock.ljh();
+		currentTime = Clock.CurrentTimeMillis();
 		if (currentTime - lastTickTime >= 1000)
 		{
-			lastTickTime = Clock.ljh();
+			lastTickTime = Clock.CurrentTimeMillis();
 			Seconds--;
 			Remaining--;
 			if (Seconds <= 0)

@@ -133,7 +133,7 @@ public static class CraftingService {
         var message = new ColorBlock(-87);
         try {
             write(message.GetWriter());
-            ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(message);
+            ServerMessenger.GetInstance().Link.SendMessage(message);
             return true;
         } catch (System.Exception) {
             if (reportFailure) {

@@ -216,7 +216,7 @@ public class CursorController {
         }
         // | binds tighter than ||, so this reads (IsActive | force) || gcm || mode != 9; locked
         // mode yields only to one of these.
-        if (ShootingController.IsActive | force || GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (ShootingController.IsActive | force || GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 2;
             VelX = VelY = 0;
             target = bullet;
@@ -226,7 +226,7 @@ public class CursorController {
         if (ShootingController.IsActive && ShootingController.IsCharged) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 7;
             target = bullet;
         }
@@ -236,13 +236,13 @@ public class CursorController {
         if (ShootingController.IsActive && ShootingController.IsCharged) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) { CurrentMode = 3; }
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) { CurrentMode = 3; }
     }
     public void FollowTarget(Bullet bullet) {
         if (ShootingController.IsActive && ShootingController.IsCharged) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 6;
             target = bullet;
         }
@@ -251,7 +251,7 @@ public class CursorController {
         if (ShootingController.IsActive && ShootingController.IsCharged) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 8;
             target = bullet;
         }
@@ -288,7 +288,7 @@ public class CursorController {
         if (IsFollowingTarget && target.ctf != 49) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 4;//показать позицию
             pointX = x - Screen2.ScreenWidth/2;
             pointY = y - Screen2.ScreenHeight/2;
@@ -302,7 +302,7 @@ public class CursorController {
         if (IsFollowingTarget) {
             return;
         }
-        if (GameMain.GameScreenView.gcm || CurrentMode != 9) {
+        if (GameMain.GameScreenView.IsIntroPlaying || CurrentMode != 9) {
             CurrentMode = 5;
             pointX = x - Screen2.ScreenWidth/2;
             pointY = y - Screen2.ScreenHeight/2;
@@ -428,7 +428,7 @@ public class CursorController {
                 else if (ShakeMode == 3 || ShakeMode == 4) {
                     // Down one frame in three, up the other two, with the amplitude losing 1 every
                     // second tick down to 0.
-                    if (GameMain.dbr % 3 == 0) {
+                    if (GameMain.FrameCount % 3 == 0) {
                         ViewY += shakeAmplitude;
                     } else {
                         ViewY -= shakeAmplitude;

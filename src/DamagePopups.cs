@@ -26,7 +26,7 @@ internal static class DamagePopups
     private const float NormalDuration = 4.1f;
     private const float CriticalDuration = 4.4f;
 
-    private static bool enabled = Storage.nhm("groupBattleDamage") == 1;
+    private static bool enabled = Storage.LoadInt("groupBattleDamage") == 1;
     private static readonly HashSet<Player> tracked = new HashSet<Player>();
     private static readonly List<DamagePopup> popups = new List<DamagePopup>();
     private static readonly Vector2[] outlineOffsets = { new Vector2(-1,0), new Vector2(1,0), new Vector2(0,-1), new Vector2(0,1) };
@@ -42,7 +42,7 @@ internal static class DamagePopups
     public static void ToggleEnabled()
     {
         IsEnabled = !IsEnabled;
-        Storage.nhn("groupBattleDamage", IsEnabled ? 1 : 0);
+        Storage.SaveInt("groupBattleDamage", IsEnabled ? 1 : 0);
     }
 
     public static void ClearAll() { popups.Clear(); ClearTracked(); }

@@ -33,7 +33,7 @@ public class DropItem
     public void Draw(GuiPainter g)
     {
         int type;
-        if (GameMain.dbr % 3 == 0)
+        if (GameMain.FrameCount % 3 == 0)
         {
             type = 0;
         }
@@ -45,13 +45,13 @@ public class DropItem
         // The frame alternates between rows 0 and 1 of the icon, each 15 px tall. Row 0 shows on
         // one tick in three.
         g.DrawIcon(DropItem.Icon, 0, frame * 15, 28, 15, 0, this.PosX, this.PosY, GuiPainter.AlignCenterX | GuiPainter.AlignBottom, false);
-        if (GameMain.dbr % 10 > 5)
+        if (GameMain.FrameCount % 10 > 5)
         {
-            TextStyle.jsp.jus(g, (string.Empty + this.Amount).ToString(), this.PosX - 18, this.PosY - 10, 1, TextStyle.jsr);
+            TextStyle.jsp.DrawString(g, (string.Empty + this.Amount).ToString(), this.PosX - 18, this.PosY - 10, 1, TextStyle.jsr);
         }
         if (this.Progress != 0)
         {
-            if (GameMain.dbr % 10 > 5)
+            if (GameMain.FrameCount % 10 > 5)
             {
                 SpriteCache.DrawSprite(g, 1698, (float)this.PosX, (float)(this.PosY + 18), 0, 3, false);
             }
@@ -84,8 +84,8 @@ public class DropItem
             }
             // Collection does not return, so the blocked check and the fall below still run on
             // this tick.
-            Clock.ljq();
-            BattleScene.TimeBombs.lsg(this);
+            Clock.ljo();
+            BattleScene.TimeBombs.RemoveItem(this);
         }
         if (this.CheckBlocked)
         {
@@ -94,7 +94,7 @@ public class DropItem
             // the drop is resting.
             for (int j = 0; j < 14; j++)
             {
-                if (BattleScene.gag.HitTest(this.PosX - 7 + j, this.PosY))
+                if (BattleScene.Map.HitTest(this.PosX - 7 + j, this.PosY))
                 {
                     this.IsFalling = false;
                     this.fallSpeed = 0;
@@ -115,7 +115,7 @@ public class DropItem
         this.PosY += this.fallSpeed;
         for (int j = 0; j < 14; j++)
         {
-            if (BattleScene.gag.HitTest(this.PosX - 7 + j, this.PosY))
+            if (BattleScene.Map.HitTest(this.PosX - 7 + j, this.PosY))
             {
                 this.IsFalling = false;
                 this.fallSpeed = 0;

@@ -335,7 +335,7 @@ public class Effect2
                     this.particleCount = GameUtil.RandomRange(maxCount / 2, (int)maxCount);
                     // Integer division means gao values under 12 in magnitude give no drift.
                     // Negative vy makes the group rise.
-                    this.vx = (float)(BattleScene.gao / 12);
+                    this.vx = (float)(BattleScene.WindX / 12);
                     this.vy = (float)GameUtil.RandomRange(-3, -1);
                     this.alpha = 25;
                     this.particleX = new int[this.particleCount];
@@ -656,7 +656,7 @@ public class Effect2
         this.smokeCounter++;
         if (this.smokeCounter > 2)
         {
-            BattleScene.BombList.nyf(this.x, this.y, kind);
+            BattleScene.BombList.AddTrail(this.x, this.y, kind);
             this.smokeCounter = 0;
         }
     }
@@ -790,14 +790,14 @@ public class Effect2
                     }
                     // Waits 4 dbr frames at high frame rate and 2 otherwise, keeping the animation
                     // speed the same in time.
-                    if (GameMain.dbr % (Screen2.HasHighFrameRate() ? 4 : 2) != 0)
+                    if (GameMain.FrameCount % (Screen2.HasHighFrameRate() ? 4 : 2) != 0)
                     {
                         return;
                     }
                     this.frame++;
                     return;
                 }
-                if (GameMain.dbr % (Screen2.HasHighFrameRate() ? 4 : 2) != 0)
+                if (GameMain.FrameCount % (Screen2.HasHighFrameRate() ? 4 : 2) != 0)
                 {
                     return;
                 }
@@ -862,7 +862,7 @@ public class Effect2
                     }
                     // Lands only while falling faster than 1, so a rising rock passes through
                     // terrain.
-                    if (BattleScene.gag.HitTest((int)this.x, (int)this.y) && this.vy > 1f)
+                    if (BattleScene.Map.HitTest((int)this.x, (int)this.y) && this.vy > 1f)
                     {
                         this.landed = true;
                     }
@@ -925,7 +925,7 @@ public class Effect2
                 // rising, frame is held at 0.
                 if (this.vy > 0f)
                 {
-                    this.vx = BattleScene.gao / 20;
+                    this.vx = BattleScene.WindX / 20;
                     if (this.frame > 3)
                     {
                         this.frame = 0;

@@ -35,15 +35,15 @@ public static class EnemyHealthBars
     {
         // Fields are read in the message's fixed order. Reordering these reads would misparse
         // every field after the change.
-        int type = message.GetReader().lrd();
-        int id = message.GetReader().lrd();
-        int playerId = message.GetReader().lrd();
-        int x = message.GetReader().lrh();
-        int y = message.GetReader().lrh();
-        int state = message.GetReader().lrh();
-        int maxState = message.GetReader().lrh();
-        int hp = message.GetReader().lrj();
-        int maxHp = message.GetReader().lrj();
+        int type = message.GetReader().ReadSByte();
+        int id = message.GetReader().ReadSByte();
+        int playerId = message.GetReader().ReadSByte();
+        int x = message.GetReader().ReadShort();
+        int y = message.GetReader().ReadShort();
+        int state = message.GetReader().ReadShort();
+        int maxState = message.GetReader().ReadShort();
+        int hp = message.GetReader().ReadInt();
+        int maxHp = message.GetReader().ReadInt();
         // Type 5 removes the craft with an effect at its hover height. Types 3 and 5 are handled
         // before validation, so they act on any id.
         if (type == 5)
@@ -92,7 +92,7 @@ public static class EnemyHealthBars
             Player o = (pair.Key < PlayerManager.Players.Length) ? PlayerManager.Players[pair.Key] : null;
             // Skips bars with no charge, bars with no player at the key's index, and bars whose
             // owner shares epi with the given player.
-            if (e.Charge <= 0 || o == null || o.epi == player.epi) continue;
+            if (e.Charge <= 0 || o == null || o.Team == player.Team) continue;
             Player n = (e.TargetIndex >= 0 && e.TargetIndex < PlayerManager.Players.Length) ? PlayerManager.Players[e.TargetIndex] : null;
             int px = (n != null && n.Hp > 0) ? n.PosX : e.TargetX;
             int py = (n != null && n.Hp > 0) ? n.PosY : e.TargetY;

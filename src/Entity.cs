@@ -13,7 +13,7 @@ public abstract class Entity
     /// </summary>
     public virtual void Register()
     {
-        GameMain.Layers.lry(this);
+        GameMain.Layers.Add(this);
     }
 
     /// <summary>
@@ -21,9 +21,9 @@ public abstract class Entity
     /// </summary>
     public virtual void RefreshRegistration()
     {
-        if (GameMain.Layers.lrz(this))
+        if (GameMain.Layers.Contains(this))
         {
-            GameMain.Layers.lsg(this);
+            GameMain.Layers.RemoveItem(this);
         }
         Register();
     }
@@ -33,9 +33,9 @@ public abstract class Entity
     /// </summary>
     public void Deregister()
     {
-        if (GameMain.Layers.lrz(this))
+        if (GameMain.Layers.Contains(this))
         {
-            GameMain.Layers.lsg(this);
+            GameMain.Layers.RemoveItem(this);
         }
     }
 }

@@ -103,7 +103,7 @@ public static class EquipmentUpgradeView
     /// <summary>
     /// Any index outside the bag, including -1 for an empty selection, yields null.
     /// </summary>
-    private static Item GetBagItem(int i) => Player.ewx is { } a && i >= 0 && i < a.Length ? a[i] : null;
+    private static Item GetBagItem(int i) => Player.Inventory is { } a && i >= 0 && i < a.Length ? a[i] : null;
     private static bool IsUpgradable(Item e) => e != null && GetItemTier(e.Template) > 0 && e.Enchant == 1;
     /// <summary>
     /// The pair must share a category and special-weapon status and differ in tier or level. An
@@ -165,7 +165,7 @@ public static class EquipmentUpgradeView
     {
         materialScroll = Vector2.zero;
         Item a = GetBagItem(firstSlot), b = GetBagItem(secondSlot);
-        firstPreview = IsEligible(a, Player.ewx) ? CloneItem(a) : null;
+        firstPreview = IsEligible(a, Player.Inventory) ? CloneItem(a) : null;
         // Mode 2 also previews a lone second item when the first slot is empty.
         secondPreview = mode == 2 && (CanConvert(a, b) || (firstSlot < 0 && IsUpgradable(b))) ? CloneItem(b) : null;
         // An incomplete selection clears the server recipe. With the first item alone in mode 2,
@@ -193,7 +193,7 @@ public static class EquipmentUpgradeView
         mode = newMode;
         ResetPresentation();
         // A first selection that is still eligible in the new mode survives the switch.
-        if (!IsEligible(GetBagItem(firstSlot), Player.ewx))
+        if (!IsEligible(GetBagItem(firstSlot), Player.Inventory))
         {
             firstSlot = -1;
         }
@@ -219,7 +219,7 @@ public static class EquipmentUpgradeView
         // be removed through the detail view.
         if (firstSlot < 0)
         {
-            if (!IsEligible(GetBagItem(bag), Player.ewx) || (secondSlot >= 0 && (bag == secondSlot || !CanConvert(GetBagItem(bag), GetBagItem(secondSlot)))))
+            if (!IsEligible(GetBagItem(bag), Player.Inventory) || (secondSlot >= 0 && (bag == secondSlot || !CanConvert(GetBagItem(bag), GetBagItem(secondSlot)))))
             { return; }
             firstSlot = bag;
         }
@@ -258,9 +258,9 @@ public static class EquipmentUpgradeView
     private static int CountProtectionChips ()
     {
         long total = 0;
-        if (Player.ewx != null)
+        if (Player.Inventory != null)
         {
-            foreach (Item e in Player.ewx)
+            foreach (Item e in Player.Inventory)
             {
                 if (e?.Template != null && e.Template.Id == ProtectionChipId)
                 {
@@ -299,7 +299,7 @@ public static class EquipmentUpgradeView
             outcomeSuccess = reply.success;
             // If the item can still be upgraded, the next level's recipe is fetched. Otherwise the
             // preview is frozen on the final item and the recipe is cleared.
-            if (IsEligible(GetBagItem(firstSlot), Player.ewx))
+            if (IsEligible(GetBagItem(firstSlot), Player.Inventory))
             {
                 RefreshRecipe();
             }
@@ -408,7 +408,7 @@ public static class EquipmentUpgradeView
         for (int i = 0; i < CategoryLabels.Length; i++)
         { if (DrawButton(CategoryLabels[i], MakeRect(605 + i * 104, 157, 98, 32), categoryFilter == i, true)) { categoryFilter = i; bagScroll = Vector2.zero; } }
         visibleSlots.Clear();
-        Item[] bag = Player.ewx;
+        Item[] bag = Player.Inventory;
         if (bag != null)
             for (int i = 0; i < bag.Length; i++)
                 if (IsBagSlotVisible(i, bag)) visibleSlots.Add(i);
@@ -741,8 +741,8 @@ public static class EquipmentUpgradeView
             if (DrawButton(busy ? "Đang xử lý…" : presentation != null ? "Tiếp tục" : ModeLabels[mode], MakeRect(309, 510, 244, 32), true, !CraftingService.Pending)) OnActionClicked(presentation, pending);
             DrawPanel(MakeRect(68f, 558, 210, 34)); DrawPanel(MakeRect(285f, 558, 210, 34));
             CurrencyUi.DrawIcon("coin", MakeRect(75, 563, 25, 25), false); CurrencyUi.DrawIcon("gem", MakeRect(292f, 563, 25, 25), false);
-            DrawText(FormatNumber(GameBootstrap2.Navigator?.exh ?? 0), MakeRect(106f, 558, 163f, 34), 16, GoldColor, TextAnchor.MiddleRight);
-            DrawText(FormatNumber(GameBootstrap2.Navigator?.exi ?? 0), MakeRect(323f, 558f, 163f, 34), 16, AccentColor, TextAnchor.MiddleRight);
+            DrawText(FormatNumber(GameBootstrap2.Navigator?.Gold ?? 0), MakeRect(106f, 558, 163f, 34), 16, GoldColor, TextAnchor.MiddleRight);
+            DrawText(FormatNumber(GameBootstrap2.Navigator?.Gems ?? 0), MakeRect(323f, 558f, 163f, 34), 16, AccentColor, TextAnchor.MiddleRight);
             if (!IsPresenting && !CraftingService.HasResult) DrawText(CraftingService.StatusMessage, MakeRect(505, 554, 526, 42), 14, TextColor);
             if (mode == 0 && pending != null) DrawText(useProtection ? "Nếu thất bại: giữ nguyên cấp" : pending.protection ? "Không dùng Chip Bảo Hộ" : "Nếu thất bại: +" + pending.failureLevel, MakeRect(100, 596, 450, 20), 12, MutedColor);
             DrawOutcomeEffect();
@@ -780,7 +780,7 @@ public static class EquipmentUpgradeView
         if (reply == null) return CraftingService.StatusMessage;
         if (reply.materials != null) foreach (CraftingService.Material m in reply.materials)
                 if (m != null && m.have < m.need) return "Chưa đủ nguyên liệu.";
-        if (reply.gold > (GameBootstrap2.Navigator?.exh ?? 0)) return "Chưa đủ vàng.";
+        if (reply.gold > (GameBootstrap2.Navigator?.Gold ?? 0)) return "Chưa đủ vàng.";
         // A reply that is not enough shows its own message when it has one. An enough reply
         // without a nonce cannot be executed.
         return !reply.enough ? (!string.IsNullOrWhiteSpace(reply.message) ? reply.message : CraftingService.StatusMessage) : string.IsNullOrEmpty(reply.nonce) ? "Công thức chưa có mã xác nhận. Hãy chọn lại trang bị." : null;
@@ -804,7 +804,7 @@ public static class EquipmentUpgradeView
             // level, or when it is no longer eligible. An upgrade-mode item that has just become
             // ineligible but still matches its preview is kept, so it stays shown after it reaches
             // the maximum level.
-            if (firstSlot >= 0 && (!IsEligible(left, Player.ewx) && !current || !SameItem(left, firstPreview))) { firstSlot = secondSlot = -1; pickingSecond = false; RefreshRecipe(); }
+            if (firstSlot >= 0 && (!IsEligible(left, Player.Inventory) && !current || !SameItem(left, firstPreview))) { firstSlot = secondSlot = -1; pickingSecond = false; RefreshRecipe(); }
             // Clears the second slot when the pair can no longer be converted or the item changed.
             // The exception is mode 2 with only the second slot filled by an upgradable item.
             if (secondSlot >= 0 && ((!CanConvert(left, right) && (mode != 2 || firstSlot >= 0 || !IsUpgradable(right))) || !SameItem(right, secondPreview))) { secondSlot = -1; RefreshRecipe(); }

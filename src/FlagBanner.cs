@@ -49,12 +49,12 @@ public class FlagBanner : Entity
 		if (this.messages.GetCount() == 1)
 		{
 			this.posX = GameMain.ScreenWidth;
-			this.endX = -TextStyle.jsw.juz(text) - 148;
-			this.textWidth = TextStyle.jsw.juz((string)this.messages.GetAt(0)) - 20;
+			this.endX = -TextStyle.jsw.MeasureWidth(text) - 148;
+			this.textWidth = TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 20;
 			// For example, text 220 px wide gives textWidth 200 and tileCount 5, and Render draws
 			// 6 tiles of 40 px clipped to 200.
 			this.tileCount = this.textWidth / 40;
-			Haptics.lnh(Haptics.llb, 10f);
+			Haptics.Play(Haptics.llb, 10f);
 		}
 		if (text.Equals(Strings.ica()))
 		{
@@ -89,9 +89,9 @@ public class FlagBanner : Entity
 				GameMain.Layers.RemoveItem(this);
 				return;
 			}
-			Haptics.lnh(Haptics.llb, 10f);
-			this.endX = -TextStyle.jsw.juz((string)this.messages.GetAt(0)) - 148;
-			this.textWidth = TextStyle.jsw.juz((string)this.messages.GetAt(0)) - 20;
+			Haptics.Play(Haptics.llb, 10f);
+			this.endX = -TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 148;
+			this.textWidth = TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 20;
 			this.tileCount = this.textWidth / 40;
 		}
 	}
@@ -104,11 +104,11 @@ public class FlagBanner : Entity
 		{
 			num = 20;
 		}
-		if (GameMain.Menu.lvx || GameMain.CurrentScreen == ei.dca)
+		if (GameMain.Menu.isActive || GameMain.CurrentScreen == GameMain.BossRoom)
 		{
 			num = 27;
 		}
-		else if (InterfaceRenderer.GuiEnabled && GameMain.CurrentScreen == GameMain.SplashScreen && !GameMain.SplashScreen.oyd)
+		else if (InterfaceRenderer.GuiEnabled && GameMain.CurrentScreen == GameMain.SplashScreen && !GameMain.SplashScreen.IsInMenu)
 		{
 			num = ActionHud.ComputeRequiredHeight() + 6;
 		}
@@ -124,7 +124,7 @@ public class FlagBanner : Entity
 		}
 		painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
 		// Alternates the end frame every 4 frames.
-		if (ei.dbr % 8 < 4)
+		if (GameMain.FrameCount % 8 < 4)
 		{
 			painter.DrawIconAt(FlagBanner.flagFrames[2], this.posX + 100 + this.textWidth, num + 1, 0, false);
 		}
@@ -141,11 +141,11 @@ public class FlagBanner : Entity
 			int num4 = this.posX + 88 + num3 * j;
 			if (GameMain.CurrentScreen != GameMain.GameScreenView)
 			{
-				TextStyle.jsw.jus(painter, text2, num4, num + 9, 0);
+				TextStyle.jsw.DrawString(painter, text2, num4, num + 9, 0);
 			}
 			else
 			{
-				TextStyle.jsw.jus(painter, text2, num4, num + 9, 0);
+				TextStyle.jsw.DrawString(painter, text2, num4, num + 9, 0);
 			}
 		}
 	}

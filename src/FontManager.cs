@@ -19,7 +19,7 @@ public static class FontManager
     /// Read from storage once, while the -1 sentinel is still set, then clamped to 0..4 so a
     /// missing or out-of-range saved value still names a real font.
     /// </summary>
-    public static int SelectedFontIndex { get { if (selectedFont < 0) { selectedFont = Mathf.Clamp(Storage.nhm(FontChoiceKey), 0, FontFiles.Length - 1); } return selectedFont; } }
+    public static int SelectedFontIndex { get { if (selectedFont < 0) { selectedFont = Mathf.Clamp(Storage.LoadInt(FontChoiceKey), 0, FontFiles.Length - 1); } return selectedFont; } }
     public static int FontRevision { get { return fontRevision; } private set { fontRevision = value; } }
 
     /// <summary>
@@ -43,7 +43,7 @@ public static class FontManager
         // always names a font that loaded.
         if (index < 0 || index >= FontLabels.Length || LoadFont(index) == null) return false;
         selectedFont = index;
-        Storage.nhn(FontChoiceKey, index);
+        Storage.SaveInt(FontChoiceKey, index);
         // The revision changes on every accepted selection, even a reselection of the same font,
         // and the dirty flag makes the next ApplyFont do a full sweep.
         FontRevision++;

@@ -11,7 +11,7 @@ public class FormatUtils
 
 	public void SendPlayerInfo()
 	{
-		GameMain.ShowInfo(Strings.GetPlayerInfoText());
+		GameMain.ShowMessage(Strings.GetPlayerInfoText());
 	}
 
 	public static int RandomInt(int n)

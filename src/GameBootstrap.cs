@@ -35,7 +35,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void Refresh()
 	{
-		AppState.nqm().nqf();
+		AppState.GetInstance().nqf();
 		BattleBackgroundRenderer.EnsureBackgroundLoaded();
 		VisualEffect.LoadTextures(0);
 		VisualEffect.LoadTextures(8);
@@ -44,8 +44,8 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		ChatPanel.Reset();
 		if (LoginScreen2.initialStage == 1)
 		{
-			GameUtil.SaveStringPair("ptdcUser", LoginScreen2.GetInstance().UserNameInput.ofd());
-			GameUtil.SaveStringPair("ptdcPass", LoginScreen2.GetInstance().PasswordInput.ofd());
+			GameUtil.SaveStringPair("ptdcUser", LoginScreen2.GetInstance().UserNameInput.GetText());
+			GameUtil.SaveStringPair("ptdcPass", LoginScreen2.GetInstance().PasswordInput.GetText());
 		}
 		else
 		{
@@ -54,7 +54,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		}
 		if (GameBootstrap2.IsReady)
 		{
-			GameMain.dgx(Strings.imu());
+			GameMain.ShowDialog(Strings.PleaseWait());
 		}
 	}
 
@@ -72,7 +72,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetText(string msg)
 	{
-		GameMain.MessageBox.lhy(msg, null, new MenuButton("OK", this, 1000, null), null);
+		GameMain.MessageBox.Setup(msg, null, new MenuButton("OK", this, 1000, null), null);
 		GameMain.MessageBox.SwitchToMe();
 	}
 
@@ -86,11 +86,11 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetFlag(int id, bool moreThanOne)
 	{
-		if (id == GameBootstrap2.Navigator.emn)
+		if (id == GameBootstrap2.Navigator.Id)
 		{
 			Toast.Clear();
 		}
-		GameMain.dca.SetReadyState(id, moreThanOne);
+		GameMain.BossRoom.SetReadyState(id, moreThanOne);
 	}
 
 	public void SetIndex(int id)
@@ -99,36 +99,36 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetNamedValue(string chat, int id)
 	{
-		if (GameMain.dca.IsActiveScreen())
+		if (GameMain.BossRoom.IsActiveScreen())
 		{
 			if (BossRoomScreen.BossType != 7)
 			{
-				GameMain.dca.ShowMessage(id, chat, 90);
+				GameMain.BossRoom.ShowMessage(id, chat, 90);
 				return;
 			}
 		}
 		else if (GameMain.GameScreenView.IsActiveScreen())
 		{
-			GameMain.GameScreenView.gjp(id, chat);
+			GameMain.GameScreenView.ShowFloatText(id, chat);
 		}
 	}
 
 	public void KickPlayer(int id, string chat)
 	{
-		GameMain.dca.RemovePlayer(id);
+		GameMain.BossRoom.RemovePlayer(id);
 		if (BossRoomScreen.BossType != 7)
 		{
-			if (id == GameBootstrap2.Navigator.emn)
+			if (id == GameBootstrap2.Navigator.Id)
 			{
 				GameMain.ShowMessage(chat, new MenuButton("OK", GameBootstrap.Instance, 1005, null));
 			}
 		}
 		else
 		{
-			if (id == GameBootstrap2.Navigator.emn && GameMain.CurrentScreen == GameMain.dca)
+			if (id == GameBootstrap2.Navigator.Id && GameMain.CurrentScreen == GameMain.BossRoom)
 			{
 				MainMenu.GetInstance().SwitchToMe();
-				if (GameBootstrap2.Navigator.euz >= 2)
+				if (GameBootstrap2.Navigator.Level >= 2)
 				{
 					ServerMessenger.GetInstance().SendDefaultEmptyRoom();
 				}
@@ -178,8 +178,8 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetListWithText(sbyte type, sbyte index, ObjectList datacmd, string text)
 	{
-		GameMain.Menu.mmz();
-		GameMain.Menu.mga();
+		GameMain.Menu.OnEmpty2();
+		GameMain.Menu.Enter();
 	}
 
 	public void ShowDialog(string url, bool onOff, string textbox, string collect)
@@ -205,8 +205,8 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			return;
 		}
 		GameMain.ClearDialog();
-		GameMain.Menu.mmv(cmd);
-		GameMain.Menu.mga();
+		GameMain.Menu.SetFriendList(cmd);
+		GameMain.Menu.Enter();
 	}
 
 	public void RefreshList(ObjectList cmd)
@@ -220,9 +220,9 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			for (int i = 0; i < cmd.GetCount(); i++)
 			{
 				UnitData unit = (UnitData)cmd.GetAt(i);
-				if (unit.Name.Equals(GameMain.dce.gzk.ofd().Trim(), StringComparison.OrdinalIgnoreCase))
+				if (unit.Name.Equals(GameMain.CardEntry.PrimaryField.GetText().Trim(), StringComparison.OrdinalIgnoreCase))
 				{
-					GameMain.dgu(Strings.ihx() + " " + unit.Name + " " + Strings.ihy());
+					GameMain.ShowStatus(Strings.ihx() + " " + unit.Name + " " + Strings.ihy());
 					ServerMessenger.GetInstance().SendFriendAdd(unit.Owner);
 				}
 			}
@@ -253,32 +253,32 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		if (c.SenderId == -1)
 		{
 			MainMenuUi.AddServerNotice(c.SenderName, c.Text);
-			GameMain.dcr.gzh(c.SenderName + ": " + c.Text);
-			GameMain.dcr.SwitchToMe();
+			GameMain.Banner.SetMessage(c.SenderName + ": " + c.Text);
+			GameMain.Banner.Register();
 			return;
 		}
 		MainMenuUi.OnWhisperReceived(c);
-		if (GameBootstrap2.Navigator != null && c.SenderId == GameBootstrap2.Navigator.emn)
+		if (GameBootstrap2.Navigator != null && c.SenderId == GameBootstrap2.Navigator.Id)
 		{
 			return;
 		}
-		if (GameMain.Menu.mcb.GetCount() == 0)
+		if (GameMain.Menu.ActionMenu2.GetCount() == 0)
 		{
 			ChatMessage header = new ChatMessage();
 			header.SenderId = -9999;
 			header.SenderName = "Chat thế giới";
 			header.Text = string.Empty;
-			GameMain.Menu.mcb.Add(header);
+			GameMain.Menu.ActionMenu2.Add(header);
 		}
-		GameMain.Menu.mcb.InsertAt(c, 1);
-		if (GameMain.Menu.mcb.GetCount() > 20)
+		GameMain.Menu.ActionMenu2.InsertAt(c, 1);
+		if (GameMain.Menu.ActionMenu2.GetCount() > 20)
 		{
-			GameMain.Menu.mcb.RemoveAt(GameMain.Menu.mcb.GetCount() - 1);
+			GameMain.Menu.ActionMenu2.RemoveAt(GameMain.Menu.ActionMenu2.GetCount() - 1);
 		}
-		GameMain.Menu.mbo++;
-		if (GameMain.Menu.lvx && GameMain.Menu.lxa == 6)
+		GameMain.Menu.ChatStartIndex++;
+		if (GameMain.Menu.isActive && GameMain.Menu.Mode == 6)
 		{
-			GameMain.Menu.mhb();
+			GameMain.Menu.LoadChatMessages();
 		}
 	}
 
@@ -304,15 +304,15 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetOverlayList(ObjectList recipe)
 	{
-		GameMain.Menu.mmq();
-		GameMain.Menu.mga();
+		GameMain.Menu.OnEmpty1();
+		GameMain.Menu.Enter();
 	}
 
 	public void SetSubtitle(string cmdMsg)
 	{
 		ChatPanel.AddEntry(5, "Hệ thống", cmdMsg, null, false);
-		GameMain.dcr.gzh(cmdMsg);
-		GameMain.dcr.SwitchToMe();
+		GameMain.Banner.SetMessage(cmdMsg);
+		GameMain.Banner.Register();
 	}
 
 	public void SetTitle(string str)
@@ -323,7 +323,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetLabels(string message, string link)
 	{
-		GameMain.MessageBox.lhy(message, new MenuButton("Download", this, 1002, link), new MenuButton(string.Empty, this, 1002, link), new MenuButton(Strings.inn(), this, 1003, null));
+		GameMain.MessageBox.Setup(message, new MenuButton("Download", this, 1002, link), new MenuButton(string.Empty, this, 1002, link), new MenuButton(Strings.Close(), this, 1003, null));
 		GameMain.MessageBox.SwitchToMe();
 	}
 
@@ -336,20 +336,20 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		switch (type)
 		{
 		case 0:
-			if (GameMain.dci)
+			if (GameMain.StateFlag6)
 			{
-				GameMain.MessageBox.lhy(message, null, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(Strings.iki(), GameBootstrap.Instance, 1003, null));
+				GameMain.MessageBox.Setup(message, null, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			}
 			else
 			{
-				GameMain.MessageBox.lhy(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.iki(), GameBootstrap.Instance, 1003, null));
+				GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			}
 			break;
 		case 1:
-			GameMain.MessageBox.lhy(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.iki(), GameBootstrap.Instance, 1003, null));
+			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			break;
 		case 2:
-			GameMain.MessageBox.lhy(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.iki(), GameBootstrap.Instance, 1003, null));
+			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			GameMain.ClearDialog();
 			break;
 		}
@@ -417,13 +417,13 @@ public class GameBootstrap : IActionHandler, ICommandSink
 	{
 		Toast.Clear();
 		GameMain.ClearDialog();
-		GameMain.dca.ChangeMapIndex(type);
+		GameMain.BossRoom.ChangeMapIndex(type);
 	}
 
 	public void SetSlotIndex(int index, sbyte isNV)
 	{
 		Toast.Clear();
-		GameMain.dca.MovePlayerToSlot(index, isNV);
+		GameMain.BossRoom.MovePlayerToSlot(index, isNV);
 	}
 
 	public void SetTriple(int index, int x, int y)
@@ -436,9 +436,9 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetShortWithSource(short index, Texture2 img)
 	{
-		if (GameMain.CurrentScreen == GameMain.dca)
+		if (GameMain.CurrentScreen == GameMain.BossRoom)
 		{
-			GameMain.dca.OnTextureLoaded(index, img);
+			GameMain.BossRoom.OnTextureLoaded(index, img);
 		}
 	}
 
@@ -496,10 +496,10 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		if (idAction == 1005)
 		{
 			GameMain.ClearDialog();
-			if (GameMain.CurrentScreen == GameMain.dca)
+			if (GameMain.CurrentScreen == GameMain.BossRoom)
 			{
 				MainMenu.GetInstance().SwitchToMe();
-				if (GameBootstrap2.Navigator.euz >= 2)
+				if (GameBootstrap2.Navigator.Level >= 2)
 				{
 					ServerMessenger.GetInstance().SendDefaultEmptyRoom();
 				}
@@ -508,8 +508,8 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			{
 				if (GameMain.CurrentScreen == GameMain.GameScreenView)
 				{
-					GameMain.GameScreenView.ghn();
-					if (GameBootstrap2.Navigator.euz >= 2)
+					GameMain.GameScreenView.ReloadScene();
+					if (GameBootstrap2.Navigator.Level >= 2)
 					{
 						ServerMessenger.GetInstance().SendDefaultEmptyRoom();
 					}
@@ -523,11 +523,11 @@ public class GameBootstrap : IActionHandler, ICommandSink
 				GameBootstrap2.Instance.QuitGame();
 				return;
 			}
-			if (GameMain.dcb == null)
+			if (GameMain.MainMenuView == null)
 			{
-				GameMain.dcb = new MainMenu2();
+				GameMain.MainMenuView = new MainMenu2();
 			}
-			GameMain.dcb.SwitchToMe();
+			GameMain.MainMenuView.SwitchToMe();
 			GameMain.ClearDialog();
 		}
 		if (idAction != 2001)
@@ -542,11 +542,11 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			}
 			else
 			{
-				if (GameMain.dcb == null)
+				if (GameMain.MainMenuView == null)
 				{
-					GameMain.dcb = new MainMenu2();
+					GameMain.MainMenuView = new MainMenu2();
 				}
-				GameMain.dcb.SwitchToMe();
+				GameMain.MainMenuView.SwitchToMe();
 				GameMain.ClearDialog();
 			}
 		}
@@ -561,13 +561,13 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			{
 				GameBootstrap2.Instance.QuitGame();
 			}
-			if (GameMain.Menu.lvx)
+			if (GameMain.Menu.isActive)
 			{
-				GameMain.Menu.mju();
+				GameMain.Menu.CloseMenu();
 			}
-			if (GameMain.dcp != null && GameMain.dcp.lvx)
+			if (GameMain.SubMenu != null && GameMain.SubMenu.isActive)
 			{
-				GameMain.dcp.mju();
+				GameMain.SubMenu.CloseMenu();
 			}
 		}
 	}

@@ -82,7 +82,7 @@ public class GameBootstrap2
 	{
 		if (Session != null)
 		{
-			Session.Destroy();
+			Session.StopGame();
 			Session = null;
 		}
 		this.ExitApp();

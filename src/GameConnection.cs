@@ -50,7 +50,7 @@ public class GameConnection : IActionHandler, IConfirmable
 		Listener.Close();
 		ServerMessenger messenger = ServerMessenger.GetInstance();
 		ColorBlock message = new ColorBlock((sbyte)-102);
-		messenger.Link.__ncd494200b00134dffe679dc8(message);
+		messenger.Link.SendMessage(message);
 		message.Flush();
 		Connected = true;
 	}
@@ -70,16 +70,16 @@ public class GameConnection : IActionHandler, IConfirmable
 
 	private void ReadItemTemplates(ByteReader reader)
 	{
-		BattleScene.gfl = reader.ReadSByteAlias();
-		Storage.nhn("vcItem", BattleScene.gfl);
+		BattleScene.ItemVersion = reader.ReadSByteAlias();
+		Storage.SaveInt("vcItem", BattleScene.ItemVersion);
 		ItemRegistry.Store.lol();
-		BattleScene.fxu = new ItemKind[reader.ReadSByteAlias()];
-		for (int i = 0; i < BattleScene.fxu.Length; i++)
+		BattleScene.ItemKinds = new ItemKind[reader.ReadSByteAlias()];
+		for (int i = 0; i < BattleScene.ItemKinds.Length; i++)
 		{
-			BattleScene.fxu[i] = new ItemKind();
-			BattleScene.fxu[i].Id = i;
-			BattleScene.fxu[i].Name = reader.ReadText();
-			BattleScene.fxu[i].Value = reader.ReadSByteAlias();
+			BattleScene.ItemKinds[i] = new ItemKind();
+			BattleScene.ItemKinds[i].Id = i;
+			BattleScene.ItemKinds[i].Name = reader.ReadText();
+			BattleScene.ItemKinds[i].Value = reader.ReadSByteAlias();
 		}
 		int templateCount = reader.ReadShort();
 		GameUtil.Log("nItem template= " + templateCount);
@@ -101,17 +101,17 @@ public class GameConnection : IActionHandler, IConfirmable
 			bubble.Tone = message.GetReader().ReadSByteAlias();
 			bubble.Timestamp = message.GetReader().ReadInt() + 1000000000;
 			bool isNotMine = false;
-			BattleScene.gft = false;
+			BattleScene.HasClanNotice = false;
 			switch (kind)
 			{
 			case 0:
 			{
 				string text = message.GetReader().ReadText();
 				GameUtil.Log("str chat " + text);
-				BattleScene.gft = true;
-				if (TextStyle.jsw.juz(text) > ActionMenu.ItemCellWidth - 60)
+				BattleScene.HasClanNotice = true;
+				if (TextStyle.jsw.MeasureWidth(text) > ActionMenu.ItemCellWidth - 60)
 				{
-					bubble.Lines = TextStyle.jsw.jux(text, ActionMenu.ItemCellWidth - 10);
+					bubble.Lines = TextStyle.jsw.SplitLines(text, ActionMenu.ItemCellWidth - 10);
 				}
 				else
 				{
@@ -129,9 +129,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				isNotMine = message.GetReader().ReadSByteAlias() == 1;
 				if (isNotMine)
 				{
-					BattleScene.gft = true;
+					BattleScene.HasClanNotice = true;
 				}
-				if (bubble.Time != Player.ela.emn)
+				if (bubble.Time != Player.Current.Id)
 				{
 					if (bubble.ReadCount < bubble.MaxReads)
 					{
@@ -151,9 +151,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				break;
 			case 2:
-				if (Player.ela.eun == 0)
+				if (Player.Current.eun == 0)
 				{
-					BattleScene.gft = true;
+					BattleScene.HasClanNotice = true;
 					bubble.Extra = new string[2]
 					{
 						Strings.ioc(),
@@ -164,11 +164,11 @@ public class GameConnection : IActionHandler, IConfirmable
 			}
 			if ((object)GameMain.CurrentScreen != (object)BattleScene.Instance)
 			{
-				BattleScene.gft = false;
+				BattleScene.HasClanNotice = false;
 			}
 			else if (GameMain.Menu.isActive && GameMain.Menu.Mode == 21)
 			{
-				BattleScene.gft = false;
+				BattleScene.HasClanNotice = false;
 			}
 			ChatBubble.Push(bubble, slot, isNotMine);
 			if (bubble.Kind == 0)
@@ -215,7 +215,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					CraftingService.HandleReply(message.GetReader().ReadText());
 					break;
 				case -89:
-					GameMain.dbe = (message.GetReader().ReadSByteAlias() == 1);
+					GameMain.ShowAgeRating = (message.GetReader().ReadSByteAlias() == 1);
 					break;
 				case -122:
 				{
@@ -230,7 +230,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							LoginScreen.SetCaptchaImage(image);
 						}
 					}
-					else if (captchaAction == 1 && GameMain.dbf != null)
+					else if (captchaAction == 1 && GameMain.RegisterView != null)
 					{
 						LoginScreen.CompleteRegistration();
 					}
@@ -240,11 +240,11 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					GameMain.ClearDialog();
 					sbyte screenType = message.GetReader().ReadSByteAlias();
-					if (GameMain.dbf == null)
+					if (GameMain.RegisterView == null)
 					{
-						GameMain.dbf = new RegisterScreen(screenType);
+						GameMain.RegisterView = new RegisterScreen(screenType);
 					}
-					GameMain.dbf.onEnter();
+					GameMain.RegisterView.SwitchToMe();
 					break;
 				}
 				case -68:
@@ -262,7 +262,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							((SkillMonster)PlayerManager.Players[bossIndex]).Restart();
 							BattleScene.ActorCommands.SelectUnit(bossIndex);
 						}
-						Clock.ljs();
+						BattleScene.RequestRedraw();
 						sbyte hitCount = message.GetReader().ReadSByteAlias();
 						GameUtil.Log("n=" + hitCount);
 						for (int i = 0; i < hitCount; i++)
@@ -297,10 +297,10 @@ public class GameConnection : IActionHandler, IConfirmable
 								short newY = message.GetReader().ReadShort();
 								if (PlayerManager.Players[movedIndex] != null)
 								{
-									PlayerManager.Players[movedIndex].ert = newX;
+									PlayerManager.Players[movedIndex].TargetX = newX;
 									PlayerManager.Players[movedIndex].PreciseX = newX;
 									PlayerManager.Players[movedIndex].PosX = newX;
-									PlayerManager.Players[movedIndex].eru = newY;
+									PlayerManager.Players[movedIndex].TargetY = newY;
 									PlayerManager.Players[movedIndex].PosY = newY;
 								}
 							}
@@ -327,8 +327,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							GameUtil.Log("!!!!!!!!!!! " + targetX + " " + PlayerManager.Players[targetIndex].PosX + " " + targetY + " " + PlayerManager.Players[targetIndex].PosY);
 							((SkillMonster)PlayerManager.Players[bossIndex]).Angle2 = GameUtil.Atan2Degrees(targetX - PlayerManager.Players[targetIndex].PosX, targetY - PlayerManager.Players[targetIndex].PosY);
 							PlayerManager.Players[bossIndex].FaceSide(PlayerManager.Players[targetIndex].PosX);
-							PlayerManager.Players[bossIndex].ert = PlayerManager.Players[targetIndex].PosX;
-							PlayerManager.Players[bossIndex].eru = PlayerManager.Players[targetIndex].PosY;
+							PlayerManager.Players[bossIndex].TargetX = PlayerManager.Players[targetIndex].PosX;
+							PlayerManager.Players[bossIndex].TargetY = PlayerManager.Players[targetIndex].PosY;
 							PlayerManager.Players[bossIndex].State = 22;
 							((SkillMonster)PlayerManager.Players[bossIndex]).ReturnX = returnX;
 							((SkillMonster)PlayerManager.Players[bossIndex]).ReturnY = returnY;
@@ -338,13 +338,13 @@ public class GameConnection : IActionHandler, IConfirmable
 						break;
 					}
 					case 3:
-						BattleScene.gdy = message.GetReader().ReadShort();
+						BattleScene.TargetWaterLevel = message.GetReader().ReadShort();
 						break;
 					}
 					break;
 				}
 				case -67:
-					GameMain.GameScreenView.onEnter();
+					GameMain.GameScreenView.SwitchToMe();
 					GameMain.Menu.CloseMenu();
 					Toast.Clear();
 					break;
@@ -366,10 +366,10 @@ public class GameConnection : IActionHandler, IConfirmable
 					}));
 					if (PlayerManager.Players[index].GetType() == typeof(SkillMonster) && PlayerManager.Players[index].eja == 2)
 					{
-						if (PlayerManager.Players[index].ert != x || PlayerManager.Players[index].eru != y)
+						if (PlayerManager.Players[index].TargetX != x || PlayerManager.Players[index].TargetY != y)
 						{
-							PlayerManager.Players[index].ert = x;
-							PlayerManager.Players[index].eru = y;
+							PlayerManager.Players[index].TargetX = x;
+							PlayerManager.Players[index].TargetY = y;
 							PlayerManager.Players[index].State = 1;
 							BattleScene.RequestLongRedraw();
 						}
@@ -382,11 +382,11 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						if (index != GameBootstrap2.Navigator.OwnerSlot)
 						{
-							if (PlayerManager.Players[index].ert != x || PlayerManager.Players[index].eru != y)
+							if (PlayerManager.Players[index].TargetX != x || PlayerManager.Players[index].TargetY != y)
 							{
 								PlayerManager.Players[index].State = 1;
-								PlayerManager.Players[index].ert = x;
-								PlayerManager.Players[index].eru = y;
+								PlayerManager.Players[index].TargetX = x;
+								PlayerManager.Players[index].TargetY = y;
 							}
 						}
 					}
@@ -395,9 +395,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						if (PlayerManager.Players[index].Mode == 0 || PlayerManager.Players[index].Mode == 9)
 						{
-							if (PlayerManager.Players[index].ert != x || PlayerManager.Players[index].eru != y)
+							if (PlayerManager.Players[index].TargetX != x || PlayerManager.Players[index].TargetY != y)
 							{
-								Clock.ljs();
+								BattleScene.RequestRedraw();
 							}
 						}
 					}
@@ -416,9 +416,9 @@ public class GameConnection : IActionHandler, IConfirmable
 							BattleScene.MatchModel.SetPlayerTarget(index, targetX, targetY);
 							if (player.PosX != targetX || player.PosY != targetY)
 							{
-								if (index != BattleScene.gcf && !player.eop && !player.IsDefaultLook)
+								if (index != BattleScene.LocalSlot && !player.eop && !player.IsDefaultLook)
 								{
-									Clock.ljs();
+									BattleScene.RequestRedraw();
 								}
 							}
 						}
@@ -441,7 +441,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if (!player.IsDefaultLook)
 								{
-									Clock.ljs();
+									BattleScene.RequestRedraw();
 								}
 							}
 						}
@@ -466,10 +466,10 @@ public class GameConnection : IActionHandler, IConfirmable
 					GameUtil.Log(bonusPlayerId + " whoBonus");
 					int bonusMoney = message.GetReader().ReadInt();
 					int totalMoney = message.GetReader().ReadInt();
-					if (bonusPlayerId == GameBootstrap2.Navigator.emn)
+					if (bonusPlayerId == GameBootstrap2.Navigator.Id)
 					{
-						GameBootstrap2.Navigator.exh = totalMoney;
-						GameBootstrap2.Navigator.exj = FormatUtils.FormatMilliseconds(totalMoney);
+						GameBootstrap2.Navigator.Gold = totalMoney;
+						GameBootstrap2.Navigator.MoneyText = FormatUtils.FormatMilliseconds(totalMoney);
 					}
 					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 					{
@@ -523,9 +523,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					int leaverId = message.GetReader().ReadInt();
 					GameUtil.Log("ID leave" + leaverId);
 					int ownerId = message.GetReader().ReadInt();
-					GameMain.dca.RemovePlayer(leaverId);
-					GameMain.dca.SetOwner(ownerId);
-					if (leaverId == GameBootstrap2.Navigator.emn)
+					GameMain.BossRoom.RemovePlayer(leaverId);
+					GameMain.BossRoom.SetOwner(ownerId);
+					if (leaverId == GameBootstrap2.Navigator.Id)
 					{
 						for (int i = 0; i < PlayerManager.Players.Length; i++)
 						{
@@ -539,7 +539,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							for (int i = 0; i < PlayerManager.Players.Length; i++)
 							{
 								Player player = PlayerManager.Players[i];
-								if (player != null && leaverId == player.emn)
+								if (player != null && leaverId == player.Id)
 								{
 									if (BossRoomScreen.BossType != 7)
 									{
@@ -555,11 +555,11 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if (BossRoomScreen.BossType != 7 && (object)GameMain.CurrentScreen == (object)BattleScene.Instance && !BattleScene.MatchModel.IsActivePlayerLocal())
 						{
-							BattleScene.ActorCommands.SelectUnit(PlayerManager.msg);
+							BattleScene.ActorCommands.SelectUnit(PlayerManager.ActiveSlot);
 						}
 					}
 					BossRoomScreen.ComputeTeamPercents();
-					Clock.ljr();
+					BattleScene.RequestLongRedraw();
 					GameUtil.Log("<< LeaveBoard ID : " + leaverId);
 					break;
 				}
@@ -575,13 +575,13 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().ReadShort();
 					int entryFee = message.GetReader().ReadInt();
 					BossRoomScreen.BossType = message.GetReader().ReadSByteAlias();
-					GameMain.dca.SetEntryFee(entryFee);
+					GameMain.BossRoom.SetEntryFee(entryFee);
 					GameUtil.Log("NHAN M - DAT TIEN CUOC: " + entryFee);
 					break;
 				}
 				case 20:
 				{
-					if (AppState.nqm().pvr)
+					if (AppState.GetInstance().pvr)
 					{
 						MatchReconnectHandler.IsInMatchScene = true;
 					}
@@ -636,7 +636,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						GameMain.GameScreenView = new BattleScene();
 					}
 					GameMain.GameScreenView.StartBattle(mapId, turnTime, xs, ys, hps, maxHps, extras, 0, startIndex);
-					GameMain.Scene.jhy = false;
+					GameMain.Scene.IsOpen = false;
 					ShootingController.ClearEffects();
 					PendingTurnStart = true;
 					break;
@@ -652,35 +652,35 @@ public class GameConnection : IActionHandler, IConfirmable
 					Player.ejc = false;
 					if (PlayerManager.GetCurrentPlayer() != null)
 					{
-						PlayerManager.GetCurrentPlayer().emx = 0f;
-						PlayerManager.GetCurrentPlayer().emy = 0f;
+						PlayerManager.GetCurrentPlayer().ShotPower = 0f;
+						PlayerManager.GetCurrentPlayer().SecondShotPower = 0f;
 						GameMain.ResetTouchState();
 						GameMain.ClearKeyHold();
 						GameMain.ClearKeyState();
 					}
-					Haptics.lnh(Haptics.lkw, 2f);
+					Haptics.Play(Haptics.lkw, 2f);
 					BattleScene.MatchModel.SwitchToPlayer(turnIndex, windX, windY);
 					sbyte itemCount = message.GetReader().ReadSByteAlias();
-					BattleScene.geg = new int[itemCount];
-					BattleScene.geh = new int[itemCount];
+					BattleScene.ScoreIds = new int[itemCount];
+					BattleScene.ScoreValues = new int[itemCount];
 					for (int i = 0; i < itemCount; i++)
 					{
-						BattleScene.geg[i] = message.GetReader().ReadSByteAlias();
-						BattleScene.geh[i] = message.GetReader().ReadShort();
+						BattleScene.ScoreIds[i] = message.GetReader().ReadSByteAlias();
+						BattleScene.ScoreValues[i] = message.GetReader().ReadShort();
 					}
 					int cameraIndex = message.GetReader().ReadSByteAlias();
-					BattleScene.CameraTarget.flm(cameraIndex);
+					BattleScene.CameraTarget.SetSeconds(cameraIndex);
 					CharacterDisplay.LoadLevels(message.GetReader());
 					int pendingKey = -1;
 					if (message.GetReader().Remaining() >= 6 && message.GetReader().ReadUShort() == 21586)
 					{
 						int key = message.GetReader().ReadInt();
-						if (turnIndex == BattleScene.gcf)
+						if (turnIndex == BattleScene.LocalSlot)
 						{
 							pendingKey = key;
 						}
 					}
-					if (GameMain.GameScreenView.gcm)
+					if (GameMain.GameScreenView.IsIntroPlaying)
 					{
 						GameMain.GameScreenView.SetPendingAction(turnIndex, cameraIndex, pendingKey);
 					}
@@ -698,7 +698,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							GameMain.ClearDialog();
 						}
 					}
-					if (BattleScene.gas)
+					if (BattleScene.IsTrainingMode)
 					{
 						TrainingTutorial.CanProceed = true;
 					}
@@ -734,7 +734,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					for (int i = 0; i < count; i++)
 					{
 						Player player = new Player();
-						player.emn = message.GetReader().ReadInt();
+						player.Id = message.GetReader().ReadInt();
 						player.NameText = message.GetReader().ReadText();
 						player.HeadSlot = message.GetReader().ReadShort();
 						player.HatSlot = message.GetReader().ReadShort();
@@ -742,11 +742,11 @@ public class GameConnection : IActionHandler, IConfirmable
 						player.BodySlot = message.GetReader().ReadShort();
 						player.BackSlot = message.GetReader().ReadShort();
 						player.GunSlot = message.GetReader().ReadShort();
-						player.evv = message.GetReader().ReadInt();
+						player.Experience = message.GetReader().ReadInt();
 						player.RecalcLevel();
 						player.eup = message.GetReader().ReadSByteAlias();
-						player.elb = new ProfileRecord();
-						player.elb.Kind = message.GetReader().ReadShort();
+						player.Clan = new ProfileRecord();
+						player.Clan.Kind = message.GetReader().ReadShort();
 						players.Add(player);
 					}
 					Listener.UpdateList(players);
@@ -802,7 +802,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					break;
 				case 50:
 				{
-					if (AppState.nqm().pvr)
+					if (AppState.GetInstance().pvr)
 					{
 						MatchReconnectHandler.RequestLeave();
 					}
@@ -827,8 +827,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							expBonus = message.GetReader().ReadInt();
 						}
 						GameMain.GameScreenView.FinishMatch(winningTeam, expBonus, moneyBonus, cupBonus, rewards);
-						GameMain.dca.RefreshOwnerFlags();
-						GameMain.dca.startCooldown = 5;
+						GameMain.BossRoom.RefreshOwnerFlags();
+						GameMain.BossRoom.startCooldown = 5;
 						GameUtil.Log(string.Concat(new object[]
 						{
 							"<< team Win ",
@@ -836,7 +836,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							" moneyBonus ",
 							moneyBonus
 						}));
-						Clock.ljr();
+						BattleScene.RequestLongRedraw();
 					}
 					break;
 				}
@@ -872,27 +872,27 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				case 75:
 				{
-					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView && !BattleScene.gas)
+					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView && !BattleScene.IsTrainingMode)
 					{
 						break;
 					}
 					sbyte mapId = message.GetReader().ReadSByteAlias();
 					GameUtil.Log("Map ID = " + mapId);
-					bool isOwnerInScene = (object)GameMain.CurrentScreen == (object)GameMain.SplashScreen && BattleScene.gcf >= 0 && BattleScene.gcf < PlayerManager.Players.Length && PlayerManager.Players[BattleScene.gcf] != null && PlayerManager.Players[BattleScene.gcf].emn == GameBootstrap2.Navigator.emn;
+					bool isOwnerInScene = (object)GameMain.CurrentScreen == (object)GameMain.SplashScreen && BattleScene.LocalSlot >= 0 && BattleScene.LocalSlot < PlayerManager.Players.Length && PlayerManager.Players[BattleScene.LocalSlot] != null && PlayerManager.Players[BattleScene.LocalSlot].Id == GameBootstrap2.Navigator.Id;
 					if (isOwnerInScene)
 					{
 						MainMenu.RedirectPending = false;
-						BattleScene.gas = false;
+						BattleScene.IsTrainingMode = false;
 						BellOverlay.ClearBell();
 					}
 					Listener.SetSlot(mapId);
 					MapManager.ImageCache.ClearAll();
 					MapManager.Territories.ClearAll();
 					Clock.ljo();
-					BattleScene.gag.SelectMap(mapId);
+					BattleScene.Map.SelectMap(mapId);
 					if (isOwnerInScene && BossRoomScreen.BossType != 5 && (object)GameMain.CurrentScreen == (object)GameMain.SplashScreen)
 					{
-						GameMain.dca.onEnter();
+						GameMain.BossRoom.SwitchToMe();
 					}
 					break;
 				}
@@ -943,7 +943,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					cell.X = roomX;
 					cell.Y = roomY;
 					cell.Label = roomLabel;
-					GameMain.dgt(inviteText, new MenuButton(Strings.ikj(), this, 1002, cell), new MenuButton(Strings.iki(), this, 1001, null));
+					GameMain.ShowConfirm(inviteText, new MenuButton(Strings.Yes(), this, 1002, cell), new MenuButton(Strings.No(), this, 1001, null));
 					break;
 				}
 				case 86:
@@ -974,7 +974,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							task.Tier = message.GetReader().ReadSByteAlias();
 							task.Name = message.GetReader().ReadText();
 							task.Description = message.GetReader().ReadText();
-							task.Rewards = TextStyle.jta.jux(task.Description, ActionMenu.ItemCellWidth - 10);
+							task.Rewards = TextStyle.jta.SplitLines(task.Description, ActionMenu.ItemCellWidth - 10);
 							task.Kind = message.GetReader().ReadSByteAlias();
 							task.Progress = message.GetReader().ReadInt();
 							task.Goal = message.GetReader().ReadInt();
@@ -1016,9 +1016,9 @@ public class GameConnection : IActionHandler, IConfirmable
 						"------------------------- index= ",
 						gift.OwnerSlot
 					}));
-					bool isRemote = GameBootstrap2.Navigator.emn != gift.emn;
-					gift.Initialize(gift.PosX, gift.PosY, isRemote, gift.enl, gift.MaxHp, 1000);
-					gift.eiz = true;
+					bool isRemote = GameBootstrap2.Navigator.Id != gift.Id;
+					gift.Initialize(gift.PosX, gift.PosY, isRemote, gift.Direction, gift.MaxHp, 1000);
+					gift.IsConcealed = true;
 					PlayerManager.Players[gift.OwnerSlot] = gift;
 					if (giftType == 5)
 					{
@@ -1048,7 +1048,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					PlayerManager.Players[index].StartRocketLaunch(rocketType);
 					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 					{
-						Clock.ljs();
+						BattleScene.RequestRedraw();
 					}
 					break;
 				}
@@ -1061,19 +1061,19 @@ public class GameConnection : IActionHandler, IConfirmable
 					PlayerManager.Players[sourceIndex].enu = Player.ent;
 					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 					{
-						Clock.ljs();
+						BattleScene.RequestRedraw();
 					}
 					break;
 				}
 				case 97:
 				{
 					int expAdd = message.GetReader().ReadShort();
-					GameBootstrap2.Navigator.evv = message.GetReader().ReadInt();
+					GameBootstrap2.Navigator.Experience = message.GetReader().ReadInt();
 					GameBootstrap2.Navigator.RecalcLevel();
 					Player selected = PlayerManager.GetSelectedObject();
-					if (selected != null && (object)selected != (object)GameBootstrap2.Navigator && selected.emn == GameBootstrap2.Navigator.emn)
+					if (selected != null && (object)selected != (object)GameBootstrap2.Navigator && selected.Id == GameBootstrap2.Navigator.Id)
 					{
-						selected.evv = GameBootstrap2.Navigator.evv;
+						selected.Experience = GameBootstrap2.Navigator.Experience;
 						selected.RecalcLevel();
 					}
 					GameUtil.Log("expAdd= " + expAdd);
@@ -1082,9 +1082,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						expAdd = message.GetReader().ReadInt();
 					}
-					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView && expAdd != 0 && PlayerManager.Players[BattleScene.gcf] != null)
+					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView && expAdd != 0 && PlayerManager.Players[BattleScene.LocalSlot] != null)
 					{
-						PlayerManager.Players[BattleScene.gcf].ShowExpGain(expAdd);
+						PlayerManager.Players[BattleScene.LocalSlot].ShowExpGain(expAdd);
 					}
 					break;
 				}
@@ -1123,7 +1123,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					int tabCount = message.GetReader().ReadByte();
 					GameUtil.Log("num TS= " + tabCount);
-					Player.ewv = new Item[tabCount][];
+					Player.ShopTabs = new Item[tabCount][];
 					ActionMenu.CategoryNames = new string[tabCount + ((!isWideScreen) ? 1 : 0)][];
 					for (int i = 0; i < ActionMenu.CategoryNames.Length; i++)
 					{
@@ -1161,33 +1161,33 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						int itemCount = hasLargeCounts ? message.GetReader().ReadUShort() : message.GetReader().ReadByte();
 						GameUtil.Log("so luong item= " + itemCount);
-						Player.ewv[i] = new Item[itemCount];
+						Player.ShopTabs[i] = new Item[itemCount];
 						for (int j = 0; j < itemCount; j++)
 						{
 							short templateId = message.GetReader().ReadShort();
 							GameUtil.Log("shop template id= " + templateId);
 							if (templateId != -1)
 							{
-								Player.ewv[i][j] = new Item();
-								Player.ewv[i][j].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.ewv[i][j].Ammo = message.GetReader().ReadInt();
-								Player.ewv[i][j].MaxAmmo = message.GetReader().ReadInt();
-								Player.ewv[i][j].Prefix = FormatUtils.FormatMilliseconds(Player.ewv[i][j].Ammo);
-								Player.ewv[i][j].Suffix = FormatUtils.FormatMilliseconds(Player.ewv[i][j].MaxAmmo);
+								Player.ShopTabs[i][j] = new Item();
+								Player.ShopTabs[i][j].Template = ItemRegistry.Find(templateId + string.Empty);
+								Player.ShopTabs[i][j].Ammo = message.GetReader().ReadInt();
+								Player.ShopTabs[i][j].MaxAmmo = message.GetReader().ReadInt();
+								Player.ShopTabs[i][j].Prefix = FormatUtils.FormatMilliseconds(Player.ShopTabs[i][j].Ammo);
+								Player.ShopTabs[i][j].Suffix = FormatUtils.FormatMilliseconds(Player.ShopTabs[i][j].MaxAmmo);
 							}
 							sbyte optionCount = message.GetReader().ReadSByteAlias();
 							GameUtil.Log("option size= " + optionCount);
 							if (optionCount != 0)
 							{
-								Player.ewv[i][j].Parts = new ItemSlot[(int)optionCount];
-								for (int k = 0; k < Player.ewv[i][j].Parts.Length; k++)
+								Player.ShopTabs[i][j].Parts = new ItemSlot[(int)optionCount];
+								for (int k = 0; k < Player.ShopTabs[i][j].Parts.Length; k++)
 								{
 									sbyte optionId = message.GetReader().ReadSByteAlias();
 									int optionValue = message.GetReader().ReadUShort();
 									if (optionId != -1)
 									{
-										Player.ewv[i][j].Parts[k] = new ItemSlot(optionId, optionValue);
-										Player.ewv[i][j].RegistryId = GameMain.Menu.GetItemValue(Player.ewv[i][j]);
+										Player.ShopTabs[i][j].Parts[k] = new ItemSlot(optionId, optionValue);
+										Player.ShopTabs[i][j].RegistryId = GameMain.Menu.GetItemValue(Player.ShopTabs[i][j]);
 									}
 								}
 							}
@@ -1195,16 +1195,16 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					if (isWideScreen)
 					{
-						GameMain.dcp = new ActionMenu();
-						GameMain.dcp.ModeLabels[7] = new string[][]
+						GameMain.SubMenu = new ActionMenu();
+						GameMain.SubMenu.ModeLabels[7] = new string[][]
 						{
 							new string[]
 							{
 								string.Empty
 							}
 						};
-						GameMain.dcp.ShowGuildTab();
-						GameMain.dcp.Enter();
+						GameMain.SubMenu.ShowGuildTab();
+						GameMain.SubMenu.Enter();
 					}
 					GameMain.Menu.ModeLabels[0] = (GameMain.Menu.ModeLabels[1] = ActionMenu.CategoryNames);
 					GameMain.Menu.SetSortMode(sortMode);
@@ -1218,11 +1218,11 @@ public class GameConnection : IActionHandler, IConfirmable
 					GameUtil.Log("xu= " + xu + " luong= " + luong);
 					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 					{
-						GameMain.GameScreenView.gix(xu, luong);
+						GameMain.GameScreenView.OnMoneyChanged(xu, luong);
 					}
-					GameBootstrap2.Navigator.exh = xu;
-					GameBootstrap2.Navigator.exi = luong;
-					GameBootstrap2.Navigator.exj = FormatUtils.FormatMilliseconds(xu);
+					GameBootstrap2.Navigator.Gold = xu;
+					GameBootstrap2.Navigator.Gems = luong;
+					GameBootstrap2.Navigator.MoneyText = FormatUtils.FormatMilliseconds(xu);
 					GameBootstrap2.Navigator.exk = FormatUtils.FormatMilliseconds(luong);
 					Player.eju = message.GetReader().ReadSByteAlias();
 					Player.ejv = message.GetReader().ReadSByteAlias();
@@ -1284,7 +1284,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 						}
 						BattleScene.ActorCommands.SlideTo(bombX, bombY);
-						Clock.ljs();
+						BattleScene.RequestRedraw();
 						break;
 					}
 					case 2:
@@ -1368,13 +1368,13 @@ public class GameConnection : IActionHandler, IConfirmable
 						GameMain.Menu.isActive = false;
 						GameMain.Menu.IsEditing = false;
 					}
-					if (GameMain.dcp != null)
+					if (GameMain.SubMenu != null)
 					{
-						GameMain.dcp.CloseMenu();
+						GameMain.SubMenu.CloseMenu();
 					}
-					GameMain.dcp = null;
+					GameMain.SubMenu = null;
 					MainMenuUi.ResetMenuState();
-					GameMain.Scene.jhy = false;
+					GameMain.Scene.IsOpen = false;
 					GameMain.ClearDialog();
 					GameMain.ResetTouchState();
 					GameMain.ClearKeyHold();
@@ -1538,7 +1538,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					PlayerManager.Players[index].FaceOpponentLeft(PlayerManager.Players[opponentIndex].PosX, PlayerManager.Players[index].PosX);
 					if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 					{
-						Clock.ljs();
+						BattleScene.RequestRedraw();
 					}
 					break;
 				}
@@ -1552,15 +1552,15 @@ public class GameConnection : IActionHandler, IConfirmable
 						short length = message.GetReader().ReadShort();
 						if (iconId >= 256)
 						{
-							BattleScene.gag.ReceiveMapChunk(iconId - 256, length, message.GetReader());
+							BattleScene.Map.ReceiveMapChunk(iconId - 256, length, message.GetReader());
 						}
 						else
 						{
 							GameUtil.Log("Get material Icon " + iconId + " lent= " + length);
 							sbyte[] data = new sbyte[length];
 							message.GetReader().ReadBytesRange(ref data, 0, (int)length);
-							Texture2 image = Texture2.gxb(data, 0, (int)length);
-							BattleScene.gag.SetLandImage(iconId, image);
+							Texture2 image = Texture2.CreateImage(data, 0, (int)length);
+							BattleScene.Map.SetLandImage(iconId, image);
 						}
 					}
 					break;
@@ -1576,13 +1576,13 @@ public class GameConnection : IActionHandler, IConfirmable
 						GameUtil.Log("RANDOM MAP");
 						sbyte mapId = message.GetReader().ReadSByteAlias();
 						GameUtil.Log("tMID= " + mapId);
-						GameMain.ShowDialog(Strings.imu());
+						GameMain.ShowDialog(Strings.PleaseWait());
 						MapManager.Territories.ClearAll();
 						if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 						{
-							GameMain.CurrentScreen = GameMain.dca;
+							GameMain.CurrentScreen = GameMain.BossRoom;
 						}
-						BattleScene.gag.SelectMap(mapId);
+						BattleScene.Map.SelectMap(mapId);
 						Clock.ljo();
 					}
 					break;
@@ -1618,8 +1618,8 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				case -99:
 					GameMain.ClearDialog();
-					GameMain.dcc = new RecruitMenu();
-					GameMain.dcc.onEnter();
+					GameMain.RecruitView = new RecruitMenu();
+					GameMain.RecruitView.SwitchToMe();
 					break;
 				case -100:
 				{
@@ -1645,7 +1645,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					else if (resultType == 1)
 					{
-						new RewardDialog(code, rewardIds, rewardNames, rewardAmounts, null).onEnter();
+						new RewardDialog(code, rewardIds, rewardNames, rewardAmounts, null).SwitchToMe();
 					}
 					else
 					{
@@ -1656,7 +1656,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				case -126:
 				{
 					Player profile = new Player();
-					profile.emn = message.GetReader().ReadInt();
+					profile.Id = message.GetReader().ReadInt();
 					profile.NameText = message.GetReader().ReadText();
 					profile.HeadSlot = message.GetReader().ReadShort();
 					profile.HatSlot = message.GetReader().ReadShort();
@@ -1664,14 +1664,14 @@ public class GameConnection : IActionHandler, IConfirmable
 					profile.BodySlot = message.GetReader().ReadShort();
 					profile.BackSlot = message.GetReader().ReadShort();
 					profile.GunSlot = message.GetReader().ReadShort();
-					profile.evv = message.GetReader().ReadInt();
+					profile.Experience = message.GetReader().ReadInt();
 					profile.RecalcLevel();
 					profile.eup = message.GetReader().ReadSByteAlias();
-					profile.elb = new ProfileRecord();
-					profile.elb.Kind = message.GetReader().ReadShort();
+					profile.Clan = new ProfileRecord();
+					profile.Clan.Kind = message.GetReader().ReadShort();
 					if (message.GetReader().Remaining() >= 10 && message.GetReader().ReadUShort() == 17232)
 					{
-						profile.egp = message.GetReader().ReadLong();
+						profile.Power = message.GetReader().ReadLong();
 					}
 					GameMain.Menu.SetRoom(profile);
 					GameMain.Menu.Enter();
@@ -1687,9 +1687,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					break;
 				}
 				case 83:
-					MainMenu.GetInstance().onEnter();
+					MainMenu.GetInstance().SwitchToMe();
 					GameMain.GameScreenView.ResetBattle();
-					Clock.ljq();
+					Clock.ljo();
 					break;
 				case -107:
 				{
@@ -1763,16 +1763,16 @@ public class GameConnection : IActionHandler, IConfirmable
 							GameUtil.Log(string.Concat(new object[]
 							{
 								"my ID= ",
-								Player.ela.emn,
+								Player.Current.Id,
 								" memID= ",
 								updated.Id
 							}));
 							if (existing.Id == updated.Id)
 							{
-								if (Player.ela.emn == updated.Id)
+								if (Player.Current.Id == updated.Id)
 								{
-									Player.ela.eun = updated.Type;
-									GameUtil.Log("server tra ve role= " + Player.ela.eun);
+									Player.Current.eun = updated.Type;
+									GameUtil.Log("server tra ve role= " + Player.Current.eun);
 								}
 								GameMain.Menu.SecondaryList.RemoveItem(existing);
 								GameMain.Menu.SecondaryList.InsertAt(updated, i);
@@ -1786,7 +1786,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					Toast.Clear();
 					int clanId = message.GetReader().ReadInt();
-					if (Player.ela.elb == null || Player.ela.elb.Index != clanId)
+					if (Player.Current.Clan == null || Player.Current.Clan.Index != clanId)
 					{
 						GameMain.Menu.PrimaryList = new ObjectList(".panel.member");
 					}
@@ -1810,7 +1810,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						member.Points = message.GetReader().ReadInt();
 						member.Cost = message.GetReader().ReadInt();
 						member.Note = FormatUtils.FormatDate(message.GetReader().ReadInt());
-						if (Player.ela.elb != null && Player.ela.elb.Index == clanId)
+						if (Player.Current.Clan != null && Player.Current.Clan.Index == clanId)
 						{
 							GameMain.Menu.SecondaryList.Add(member);
 						}
@@ -1819,7 +1819,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							GameMain.Menu.PrimaryList.Add(member);
 						}
 					}
-					if (Player.ela.elb == null || Player.ela.elb.Index != clanId)
+					if (Player.Current.Clan == null || Player.Current.Clan.Index != clanId)
 					{
 						if (GameMain.Menu.SubMode == 0)
 						{
@@ -1895,7 +1895,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							if (GameMain.Menu.PartyMembers[i].Icon != null && !GameMain.Menu.PartyMembers[i].Icon.Equals(string.Empty) && GameMain.Menu.PartyMembers[i].Icon.Length >= 80)
 							{
 								GameUtil.Log("vo day");
-								GameMain.Menu.PartyMembers[i].Tooltip = TextStyle.jsw.jux(GameMain.Menu.PartyMembers[i].Icon, 80)[0];
+								GameMain.Menu.PartyMembers[i].Tooltip = TextStyle.jsw.SplitLines(GameMain.Menu.PartyMembers[i].Icon, 80)[0];
 							}
 							GameMain.Menu.PartyMembers[i].Kind = message.GetReader().ReadShort();
 							GameMain.Menu.PartyMembers[i].Cost = message.GetReader().ReadSByteAlias();
@@ -1949,16 +1949,16 @@ public class GameConnection : IActionHandler, IConfirmable
 							GameMain.Menu.activeDialog = new PagedItemPanel();
 						}
 						GameMain.Menu.activeDialog.Open(false);
-						if (Player.ela.elb != null)
+						if (Player.Current.Clan != null)
 						{
 							GameMain.Menu.ApplySettings();
 						}
 					}
 					if ((int)clanAction == 4)
 					{
-						Player.ela.elb.Kind = message.GetReader().ReadShort();
-						Player.ela.elb.Icon = message.GetReader().ReadText();
-						GameUtil.Log("change slogan " + Player.ela.elb.Icon);
+						Player.Current.Clan.Kind = message.GetReader().ReadShort();
+						Player.Current.Clan.Icon = message.GetReader().ReadText();
+						GameUtil.Log("change slogan " + Player.Current.Clan.Icon);
 					}
 					break;
 				}
@@ -1972,18 +1972,18 @@ public class GameConnection : IActionHandler, IConfirmable
 					short hatSlot = message.GetReader().ReadShort();
 					short backSlot = message.GetReader().ReadShort();
 					short gunSlot = message.GetReader().ReadShort();
-					Player.ela.HeadSlot = headSlot;
-					Player.ela.BodySlot = bodySlot;
-					Player.ela.ArmSlot = armSlot;
-					Player.ela.HatSlot = hatSlot;
-					Player.ela.BackSlot = backSlot;
-					Player.ela.GunSlot = gunSlot;
-					Player.ela.Mode = message.GetReader().ReadSByteAlias();
-					if (Player.ela.IsAiControlled())
+					Player.Current.HeadSlot = headSlot;
+					Player.Current.BodySlot = bodySlot;
+					Player.Current.ArmSlot = armSlot;
+					Player.Current.HatSlot = hatSlot;
+					Player.Current.BackSlot = backSlot;
+					Player.Current.GunSlot = gunSlot;
+					Player.Current.Mode = message.GetReader().ReadSByteAlias();
+					if (Player.Current.IsAiControlled())
 					{
-						Player.ela.MoveSpeed = 2;
+						Player.Current.MoveSpeed = 2;
 					}
-					if (PlayerManager.GetSelectedObject() != null && userId == PlayerManager.GetSelectedObject().emn)
+					if (PlayerManager.GetSelectedObject() != null && userId == PlayerManager.GetSelectedObject().Id)
 					{
 						PlayerManager.GetSelectedObject().HeadSlot = headSlot;
 						PlayerManager.GetSelectedObject().BodySlot = bodySlot;
@@ -1991,18 +1991,18 @@ public class GameConnection : IActionHandler, IConfirmable
 						PlayerManager.GetSelectedObject().HatSlot = hatSlot;
 						PlayerManager.GetSelectedObject().BackSlot = backSlot;
 						PlayerManager.GetSelectedObject().GunSlot = gunSlot;
-						PlayerManager.GetSelectedObject().Mode = Player.ela.Mode;
-						if (!Player.ela.IsAiControlled())
+						PlayerManager.GetSelectedObject().Mode = Player.Current.Mode;
+						if (!Player.Current.IsAiControlled())
 						{
-							Player.ela.emd = true;
+							Player.Current.emd = true;
 							PlayerManager.GetSelectedObject().emd = true;
 						}
 						else
 						{
-							Player.ela.emd = false;
+							Player.Current.emd = false;
 							PlayerManager.GetSelectedObject().emd = false;
-							PlayerManager.GetSelectedObject().epd = PlayerManager.GetSelectedObject().PosY;
-							PlayerManager.GetSelectedObject().eow = (short)PlayerManager.GetSelectedObject().PosY;
+							PlayerManager.GetSelectedObject().DestY = PlayerManager.GetSelectedObject().PosY;
+							PlayerManager.GetSelectedObject().MoveY = (short)PlayerManager.GetSelectedObject().PosY;
 						}
 					}
 					break;
@@ -2050,7 +2050,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						if (!GemAutoInserter.HandleConfirmDialog(title, buttons))
 						{
 							ChatPopup.Open(title, 100000, 35, 1);
-							GameMain.Scene.jjm(buttons, 0);
+							GameMain.Scene.Initialize(buttons, 0);
 							if (Toast.IsActive)
 							{
 								Toast.Clear();
@@ -2065,28 +2065,28 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				case -30:
 				{
-					BattleScene.gfk = Storage.nhm("vcData");
-					BattleScene.gfl = Storage.nhm("vcItem");
-					BattleScene.gfo = Storage.nhm("vcMap");
-					BattleScene.gfj = message.GetReader().ReadSByteAlias();
-					BattleScene.gfm = message.GetReader().ReadSByteAlias();
-					BattleScene.gfn = message.GetReader().ReadSByteAlias();
+					BattleScene.DataVersion = Storage.LoadInt("vcData");
+					BattleScene.ItemVersion = Storage.LoadInt("vcItem");
+					BattleScene.MapVersion = Storage.LoadInt("vcMap");
+					BattleScene.ServerDataVersion = message.GetReader().ReadSByteAlias();
+					BattleScene.ServerItemVersion = message.GetReader().ReadSByteAlias();
+					BattleScene.ServerMapVersion = message.GetReader().ReadSByteAlias();
 					GameUtil.Log(string.Concat(new object[]
 					{
 						"server load vMap= ",
-						BattleScene.gfn,
+						BattleScene.ServerMapVersion,
 						" vItem= ",
-						BattleScene.gfm,
+						BattleScene.ServerItemVersion,
 						" vData= ",
-						BattleScene.gfj
+						BattleScene.ServerDataVersion
 					}));
-					GameUtil.Log("***************************************: Server " + BattleScene.gfj);
-					if (AppState.nqm().pvq)
+					GameUtil.Log("***************************************: Server " + BattleScene.ServerDataVersion);
+					if (AppState.GetInstance().pvq)
 					{
 						MapManager.ImageCache.ClearAll();
 					}
 					ServerMessenger.GetInstance().SendRequestProfile();
-					if (BattleScene.gfj != BattleScene.gfk)
+					if (BattleScene.ServerDataVersion != BattleScene.DataVersion)
 					{
 						ServerMessenger.GetInstance().SendRequestData();
 					}
@@ -2095,35 +2095,35 @@ public class GameConnection : IActionHandler, IConfirmable
 						GameMain.LoadPartData(null);
 						SpriteCache.ParseTable(null);
 						GameMain.LoadLevelData(null);
-						BattleScene.gaa = true;
+						BattleScene.ReadyFlag1 = true;
 					}
-					if (BattleScene.gfm != BattleScene.gfl)
+					if (BattleScene.ServerItemVersion != BattleScene.ItemVersion)
 					{
 						ServerMessenger.GetInstance().SendRequestItemList();
 					}
 					else
 					{
-						AssetReader assetReader = new AssetReader(Storage.nhf("dataItem"));
+						AssetReader assetReader = new AssetReader(Storage.LoadData("dataItem"));
 						ReadItemTemplates(assetReader.Reader);
-						BattleScene.gab = true;
+						BattleScene.ReadyFlag2 = true;
 					}
 					break;
 				}
 				case -31:
 				{
 					GameUtil.Log("doc data");
-					Storage.nhn("vcData", message.GetReader().ReadSByteAlias());
+					Storage.SaveInt("vcData", message.GetReader().ReadSByteAlias());
 					sbyte[] imageData = FormatUtils.ReadByteArray(message.GetReader());
 					sbyte[] partData = FormatUtils.ReadByteArray(message.GetReader());
 					sbyte[] levelData = FormatUtils.ReadByteArray(message.GetReader());
 					GameUtil.Log("doc het");
-					Storage.nhe("dataImage", imageData);
-					Storage.nhe("dataPart", partData);
-					Storage.nhe("dataLevel", levelData);
+					Storage.SaveData("dataImage", imageData);
+					Storage.SaveData("dataPart", partData);
+					Storage.SaveData("dataLevel", levelData);
 					SpriteCache.ParseTable(imageData);
 					GameMain.LoadPartData(partData);
 					GameMain.LoadLevelData(levelData);
-					BattleScene.gaa = true;
+					BattleScene.ReadyFlag1 = true;
 					break;
 				}
 				case -32:
@@ -2133,27 +2133,27 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().Reset();
 					sbyte[] itemData = new sbyte[message.GetReader().Remaining()];
 					message.GetReader().ReadBlock(ref itemData);
-					Storage.nhe("dataItem", itemData);
-					BattleScene.gab = true;
+					Storage.SaveData("dataItem", itemData);
+					BattleScene.ReadyFlag2 = true;
 					break;
 				}
 				case -34:
 				{
 					sbyte bodyAction = message.GetReader().ReadSByteAlias();
 					GameUtil.Log("cAction= " + bodyAction);
-					if (Player.ela == null)
+					if (Player.Current == null)
 					{
-						Player.ela = new Player();
+						Player.Current = new Player();
 					}
-					Player.ela.Mode = 0;
-					Player.ela.eut = 0;
-					Player.ela.GunSlot = -1;
-					Player.ela.State = 0;
+					Player.Current.Mode = 0;
+					Player.Current.eut = 0;
+					Player.Current.GunSlot = -1;
+					Player.Current.State = 0;
 					if ((int)bodyAction == 0)
 					{
 						int bodyCount = (int)message.GetReader().ReadByte();
 						GameUtil.Log("num body = " + bodyCount);
-						Player.ewz = new Item[bodyCount];
+						Player.Equipped = new Item[bodyCount];
 						for (int i = 0; i < bodyCount; i++)
 						{
 							short templateId = message.GetReader().ReadShort();
@@ -2166,90 +2166,90 @@ public class GameConnection : IActionHandler, IConfirmable
 							}));
 							if (templateId != -1)
 							{
-								Player.ewz[i] = new Item();
-								Player.ewz[i].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.ewz[i].Enchant = message.GetReader().ReadInt();
-								Player.ewz[i].Variant = message.GetReader().ReadSByteAlias();
-								Player.ewz[i].Title = message.GetReader().ReadText();
-								Player.ewz[i].Description = message.GetReader().ReadText();
-								Player.ewz[i].Gems = new ObjectList(string.Empty);
-								Player.ewz[i].Damage = 0;
-								Player.ewz[i].IsHidden = false;
+								Player.Equipped[i] = new Item();
+								Player.Equipped[i].Template = ItemRegistry.Find(templateId + string.Empty);
+								Player.Equipped[i].Enchant = message.GetReader().ReadInt();
+								Player.Equipped[i].Variant = message.GetReader().ReadSByteAlias();
+								Player.Equipped[i].Title = message.GetReader().ReadText();
+								Player.Equipped[i].Description = message.GetReader().ReadText();
+								Player.Equipped[i].Gems = new ObjectList(string.Empty);
+								Player.Equipped[i].Damage = 0;
+								Player.Equipped[i].IsHidden = false;
 								sbyte optionCount = message.GetReader().ReadSByteAlias();
 								if ((int)optionCount != 0)
 								{
-									Player.ewz[i].Parts = new ItemSlot[(int)optionCount];
-									for (int j = 0; j < Player.ewz[i].Parts.Length; j++)
+									Player.Equipped[i].Parts = new ItemSlot[(int)optionCount];
+									for (int j = 0; j < Player.Equipped[i].Parts.Length; j++)
 									{
 										sbyte optionId = message.GetReader().ReadSByteAlias();
 										int optionValue = message.GetReader().ReadUShort();
 										if (optionId != -1)
 										{
-											Player.ewz[i].Parts[j] = new ItemSlot(optionId, optionValue);
+											Player.Equipped[i].Parts[j] = new ItemSlot(optionId, optionValue);
 										}
 										if (optionId == 16)
 										{
-											Player.ewz[i].Damage++;
+											Player.Equipped[i].Damage++;
 											if (optionValue != 0)
 											{
 												ItemInfo gem = ItemRegistry.Find(optionValue + string.Empty);
 												if (gem != null)
 												{
-													Player.ewz[i].Gems.Add(gem.Width + string.Empty);
+													Player.Equipped[i].Gems.Add(gem.Width + string.Empty);
 												}
 											}
 										}
 										if (optionId == 17)
 										{
-											Player.ewz[i].Weight = optionValue;
+											Player.Equipped[i].Weight = optionValue;
 										}
 									}
 								}
 								if (i == 0)
 								{
-									Player.ela.HeadSlot = Player.ewz[0].Template.Height;
+									Player.Current.HeadSlot = Player.Equipped[0].Template.Height;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
-										PlayerManager.GetSelectedObject().HeadSlot = Player.ela.HeadSlot;
+										PlayerManager.GetSelectedObject().HeadSlot = Player.Current.HeadSlot;
 									}
 								}
 								if (i == 1)
 								{
-									Player.ela.BodySlot = Player.ewz[1].Template.Height;
+									Player.Current.BodySlot = Player.Equipped[1].Template.Height;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
-										PlayerManager.GetSelectedObject().BodySlot = Player.ela.BodySlot;
+										PlayerManager.GetSelectedObject().BodySlot = Player.Current.BodySlot;
 									}
 								}
 								if (i == 2)
 								{
-									Player.ela.ArmSlot = Player.ewz[2].Template.Height;
+									Player.Current.ArmSlot = Player.Equipped[2].Template.Height;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
-										PlayerManager.GetSelectedObject().ArmSlot = Player.ela.ArmSlot;
+										PlayerManager.GetSelectedObject().ArmSlot = Player.Current.ArmSlot;
 									}
 								}
 								if (i == 3)
 								{
-									Player.ela.HatSlot = Player.ewz[3].Template.Height;
+									Player.Current.HatSlot = Player.Equipped[3].Template.Height;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
-										PlayerManager.GetSelectedObject().HatSlot = Player.ela.HatSlot;
+										PlayerManager.GetSelectedObject().HatSlot = Player.Current.HatSlot;
 									}
 								}
 								if (i == 4)
 								{
-									Player.ela.BackSlot = Player.ewz[4].Template.Height;
+									Player.Current.BackSlot = Player.Equipped[4].Template.Height;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
-										PlayerManager.GetSelectedObject().BackSlot = Player.ela.BackSlot;
+										PlayerManager.GetSelectedObject().BackSlot = Player.Current.BackSlot;
 									}
 								}
 								if (i == 5)
 								{
-									if (Player.ewz[5].Template.Id >= 391 && Player.ewz[5].Template.Id <= 397)
+									if (Player.Equipped[5].Template.Id >= 391 && Player.Equipped[5].Template.Id <= 397)
 									{
-										Player.ela.GunSlot = -1;
+										Player.Current.GunSlot = -1;
 										if (PlayerManager.GetSelectedObject() != null)
 										{
 											PlayerManager.GetSelectedObject().GunSlot = -1;
@@ -2257,10 +2257,10 @@ public class GameConnection : IActionHandler, IConfirmable
 									}
 									else
 									{
-										Player.ela.GunSlot = Player.ewz[5].Template.Height;
+										Player.Current.GunSlot = Player.Equipped[5].Template.Height;
 										if (PlayerManager.GetSelectedObject() != null)
 										{
-											PlayerManager.GetSelectedObject().GunSlot = Player.ela.GunSlot;
+											PlayerManager.GetSelectedObject().GunSlot = Player.Current.GunSlot;
 										}
 									}
 								}
@@ -2269,7 +2269,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if (i == 0)
 								{
-									Player.ela.HeadSlot = -1;
+									Player.Current.HeadSlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().HeadSlot = -1;
@@ -2277,7 +2277,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (i == 1)
 								{
-									Player.ela.BodySlot = -1;
+									Player.Current.BodySlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().BodySlot = -1;
@@ -2285,7 +2285,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (i == 2)
 								{
-									Player.ela.ArmSlot = -1;
+									Player.Current.ArmSlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().ArmSlot = -1;
@@ -2293,7 +2293,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (i == 3)
 								{
-									Player.ela.HatSlot = -1;
+									Player.Current.HatSlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().HatSlot = -1;
@@ -2301,7 +2301,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (i == 4)
 								{
-									Player.ela.BackSlot = -1;
+									Player.Current.BackSlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().BackSlot = -1;
@@ -2309,7 +2309,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (i == 5)
 								{
-									Player.ela.GunSlot = -1;
+									Player.Current.GunSlot = -1;
 									if (PlayerManager.GetSelectedObject() != null)
 									{
 										PlayerManager.GetSelectedObject().GunSlot = -1;
@@ -2336,29 +2336,29 @@ public class GameConnection : IActionHandler, IConfirmable
 					if ((int)bagAction == 0)
 					{
 						int bagCount = (int)message.GetReader().ReadByte();
-						Player.ewx = new Item[bagCount];
+						Player.Inventory = new Item[bagCount];
 						GameUtil.Log("numC=" + bagCount);
 						for (int i = 0; i < bagCount; i++)
 						{
 							short templateId = message.GetReader().ReadShort();
 							if (templateId != -1)
 							{
-								Player.ewx[i] = new Item();
-								Player.ewx[i].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.ewx[i].Enchant = message.GetReader().ReadInt();
-								GameUtil.Log("item quaitly= " + Player.ewx[i].Enchant);
-								Player.ewx[i].Variant = message.GetReader().ReadSByteAlias();
-								Player.ewx[i].Title = message.GetReader().ReadText();
-								Player.ewx[i].Description = message.GetReader().ReadText();
-								Player.ewx[i].Level = i;
-								Player.ewx[i].Gems = new ObjectList(string.Empty);
-								Player.ewx[i].Damage = 0;
-								Player.ewx[i].IsHidden = false;
+								Player.Inventory[i] = new Item();
+								Player.Inventory[i].Template = ItemRegistry.Find(templateId + string.Empty);
+								Player.Inventory[i].Enchant = message.GetReader().ReadInt();
+								GameUtil.Log("item quaitly= " + Player.Inventory[i].Enchant);
+								Player.Inventory[i].Variant = message.GetReader().ReadSByteAlias();
+								Player.Inventory[i].Title = message.GetReader().ReadText();
+								Player.Inventory[i].Description = message.GetReader().ReadText();
+								Player.Inventory[i].Level = i;
+								Player.Inventory[i].Gems = new ObjectList(string.Empty);
+								Player.Inventory[i].Damage = 0;
+								Player.Inventory[i].IsHidden = false;
 								sbyte optionCount = message.GetReader().ReadSByteAlias();
 								if ((int)optionCount != 0)
 								{
-									Player.ewx[i].Parts = new ItemSlot[(int)optionCount];
-									for (int j = 0; j < Player.ewx[i].Parts.Length; j++)
+									Player.Inventory[i].Parts = new ItemSlot[(int)optionCount];
+									for (int j = 0; j < Player.Inventory[i].Parts.Length; j++)
 									{
 										sbyte optionId = message.GetReader().ReadSByteAlias();
 										int optionValue = (int)message.GetReader().ReadUShort();
@@ -2368,54 +2368,54 @@ public class GameConnection : IActionHandler, IConfirmable
 										}
 										if (optionId != -1)
 										{
-											Player.ewx[i].Parts[j] = new ItemSlot(optionId, optionValue);
+											Player.Inventory[i].Parts[j] = new ItemSlot(optionId, optionValue);
 										}
 										if (optionId == 15)
 										{
-											Player.ewx[i].IsHidden = true;
-											Player.ewx[i].Defense = Math.Max(0, optionValue) / 24;
-											Player.ewx[i].Durability = Math.Max(0, optionValue) % 24;
-											DrillClock.StartTimer(Player.ewx[i], optionValue);
+											Player.Inventory[i].IsHidden = true;
+											Player.Inventory[i].Defense = Math.Max(0, optionValue) / 24;
+											Player.Inventory[i].Durability = Math.Max(0, optionValue) % 24;
+											DrillClock.StartTimer(Player.Inventory[i], optionValue);
 										}
 										if (optionId == 16)
 										{
-											Player.ewx[i].Damage++;
+											Player.Inventory[i].Damage++;
 											if (optionValue != 0)
 											{
 												ItemInfo gem = ItemRegistry.Find(optionValue + string.Empty);
 												if (gem != null)
 												{
-													Player.ewx[i].Gems.Add(gem.Width + string.Empty);
+													Player.Inventory[i].Gems.Add(gem.Width + string.Empty);
 												}
 											}
 										}
 										if (optionId == 17)
 										{
-											Player.ewx[i].Weight = optionValue;
+											Player.Inventory[i].Weight = optionValue;
 										}
 									}
-									Player.ewx[i].RegistryId = GameMain.Menu.GetItemValue(Player.ewx[i]);
+									Player.Inventory[i].RegistryId = GameMain.Menu.GetItemValue(Player.Inventory[i]);
 								}
 							}
 						}
-						for (int i = 0; i < Player.ewx.Length; i++)
+						for (int i = 0; i < Player.Inventory.Length; i++)
 						{
-							if (Player.ewx[i] != null)
+							if (Player.Inventory[i] != null)
 							{
-								Player.ewx[i].IsRanged = false;
+								Player.Inventory[i].IsRanged = false;
 							}
 						}
-						for (int i = 0; i < Player.exa.Length; i++)
+						for (int i = 0; i < Player.Items.Length; i++)
 						{
-							if (Player.exa[i] != null)
+							if (Player.Items[i] != null)
 							{
-								for (int j = 0; j < Player.ewx.Length; j++)
+								for (int j = 0; j < Player.Inventory.Length; j++)
 								{
-									if (Player.ewx[j] != null)
+									if (Player.Inventory[j] != null)
 									{
-										if ((int)Player.exa[i].TierTo == j)
+										if ((int)Player.Items[i].TierTo == j)
 										{
-											Player.ewx[j].IsRanged = true;
+											Player.Inventory[j].IsRanged = true;
 										}
 									}
 								}
@@ -2425,7 +2425,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							Player.exc[i] = null;
 						}
-						DrillClock.LoadClockState(message.GetReader(), Player.ewx);
+						DrillClock.LoadClockState(message.GetReader(), Player.Inventory);
 						MainMenuUi.ApplyExpansion(false, bagCount);
 						GemAutoInserter.RequestNextAttempt();
 						GemWorkshop.RefreshEnchant();
@@ -2435,10 +2435,10 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						sbyte itemIndex = message.GetReader().ReadSByteAlias();
 						int amount = message.GetReader().ReadInt();
-						Player.ewx[(int)itemIndex].Enchant = amount;
-						if (Player.ewx[(int)itemIndex].Enchant == 0)
+						Player.Inventory[(int)itemIndex].Enchant = amount;
+						if (Player.Inventory[(int)itemIndex].Enchant == 0)
 						{
-							Player.ewx[(int)itemIndex] = null;
+							Player.Inventory[(int)itemIndex] = null;
 						}
 						Toast.Clear();
 					}
@@ -2520,11 +2520,11 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				case -38:
 				{
-					Storage.nhn("vcMap", message.GetReader().ReadSByteAlias());
+					Storage.SaveInt("vcMap", message.GetReader().ReadSByteAlias());
 					sbyte[] mapData = FormatUtils.ReadByteArray(message.GetReader());
-					Storage.nhe("dataMap", mapData);
-					MapManager.ReadMapData(new AssetReader(Storage.nhf("dataMap")).Reader);
-					BattleScene.gac = true;
+					Storage.SaveData("dataMap", mapData);
+					MapManager.ReadMapData(new AssetReader(Storage.LoadData("dataMap")).Reader);
+					BattleScene.ReadyFlag3 = true;
 					break;
 				}
 				case -40:
@@ -2538,7 +2538,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					GameUtil.Log("lent image= " + imageLength);
 					sbyte[] imageData = new sbyte[imageLength];
 					message.GetReader().ReadBytesRange(ref imageData, 0, (int)imageLength);
-					Texture2 texture = Texture2.gxb(imageData, 0, (int)imageLength);
+					Texture2 texture = Texture2.CreateImage(imageData, 0, (int)imageLength);
 					Gun.Unregister(new Gun(gunId, texture, bulletType));
 					if (PlayerManager.Players != null && !Player.ejc)
 					{
@@ -2568,7 +2568,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						iconData = GameUtil.ReadByteArray(message);
 						if (iconData != null && GuiPainter.uiScale > 1)
 						{
-							Storage.nhe(GuiPainter.uiScale + "Small" + iconId, iconData);
+							Storage.SaveData(GuiPainter.uiScale + "Small" + iconId, iconData);
 						}
 						if (SpriteCache.Slots != null && SpriteCache.Slots[iconId] != null)
 						{
@@ -2579,7 +2579,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						if (SpriteCache.Slots != null && SpriteCache.Slots[iconId] != null)
 						{
-							SpriteCache.Slots[iconId].nsv = Texture2.gxg(new int[]
+							SpriteCache.Slots[iconId].nsv = Texture2.CreateRGBImage(new int[]
 							{
 								8912896
 							}, 1, 1, true);
@@ -2592,80 +2592,80 @@ public class GameConnection : IActionHandler, IConfirmable
 					if (message.GetReader().ReadSByteAlias() == 0)
 					{
 						int equipCount = (int)message.GetReader().ReadByte();
-						Player.exa = new Item[equipCount];
+						Player.Items = new Item[equipCount];
 						Player.exd = new int[equipCount];
 						for (int i = 0; i < equipCount; i++)
 						{
 							short templateId = message.GetReader().ReadShort();
 							if (templateId != -1)
 							{
-								Player.exa[i] = new Item();
-								Player.exa[i].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.exd[i] = Player.exa[i].Template.Width;
-								Player.exa[i].Enchant = message.GetReader().ReadInt();
-								Player.exa[i].Variant = message.GetReader().ReadSByteAlias();
-								Player.exa[i].Title = message.GetReader().ReadText();
-								Player.exa[i].Description = message.GetReader().ReadText();
-								Player.exa[i].Gems = new ObjectList(string.Empty);
-								Player.exa[i].Damage = 0;
-								Player.exa[i].IsHidden = false;
+								Player.Items[i] = new Item();
+								Player.Items[i].Template = ItemRegistry.Find(templateId + string.Empty);
+								Player.exd[i] = Player.Items[i].Template.Width;
+								Player.Items[i].Enchant = message.GetReader().ReadInt();
+								Player.Items[i].Variant = message.GetReader().ReadSByteAlias();
+								Player.Items[i].Title = message.GetReader().ReadText();
+								Player.Items[i].Description = message.GetReader().ReadText();
+								Player.Items[i].Gems = new ObjectList(string.Empty);
+								Player.Items[i].Damage = 0;
+								Player.Items[i].IsHidden = false;
 								sbyte optionCount = message.GetReader().ReadSByteAlias();
 								if ((int)optionCount != 0)
 								{
-									Player.exa[i].Parts = new ItemSlot[(int)optionCount];
-									for (int j = 0; j < Player.exa[i].Parts.Length; j++)
+									Player.Items[i].Parts = new ItemSlot[(int)optionCount];
+									for (int j = 0; j < Player.Items[i].Parts.Length; j++)
 									{
 										sbyte optionId = message.GetReader().ReadSByteAlias();
 										int optionValue = message.GetReader().ReadUShort();
 										if (optionId != -1)
 										{
-											Player.exa[i].Parts[j] = new ItemSlot(optionId, optionValue);
+											Player.Items[i].Parts[j] = new ItemSlot(optionId, optionValue);
 										}
 										if (optionId == 16)
 										{
-											Player.exa[i].Damage++;
+											Player.Items[i].Damage++;
 											if (optionValue != 0)
 											{
 												ItemInfo gem = ItemRegistry.Find(optionValue + string.Empty);
 												if (gem != null)
 												{
-													Player.exa[i].Gems.Add(gem.Width + string.Empty);
+													Player.Items[i].Gems.Add(gem.Width + string.Empty);
 												}
 											}
 										}
 										if (optionId == 17)
 										{
-											Player.exa[i].Weight = optionValue;
+											Player.Items[i].Weight = optionValue;
 										}
 									}
 								}
-								Player.exa[i].TierTo = message.GetReader().ReadSByteAlias();
+								Player.Items[i].TierTo = message.GetReader().ReadSByteAlias();
 							}
 						}
-						for (int i = 0; i < Player.ewx.Length; i++)
+						for (int i = 0; i < Player.Inventory.Length; i++)
 						{
-							if (Player.ewx[i] != null)
+							if (Player.Inventory[i] != null)
 							{
-								Player.ewx[i].IsRanged = false;
+								Player.Inventory[i].IsRanged = false;
 							}
 						}
-						for (int i = 0; i < Player.exa.Length; i++)
+						for (int i = 0; i < Player.Items.Length; i++)
 						{
-							if (Player.exa[i] != null)
+							if (Player.Items[i] != null)
 							{
-								for (int j = 0; j < Player.ewx.Length; j++)
+								for (int j = 0; j < Player.Inventory.Length; j++)
 								{
-									if (Player.ewx[j] != null)
+									if (Player.Inventory[j] != null)
 									{
-										if ((int)Player.exa[i].TierTo == j)
+										if ((int)Player.Items[i].TierTo == j)
 										{
-											Player.ewx[j].IsRanged = true;
+											Player.Inventory[j].IsRanged = true;
 										}
 									}
 								}
 							}
 						}
-						if ((object)GameMain.CurrentScreen == (object)MainMenu.GetInstance() && GameMain.Menu.isActive && GameMain.Menu.Mode != 8 || (object)GameMain.CurrentScreen == (object)GameMain.dca && GameMain.Menu.Mode != 8)
+						if ((object)GameMain.CurrentScreen == (object)MainMenu.GetInstance() && GameMain.Menu.isActive && GameMain.Menu.Mode != 8 || (object)GameMain.CurrentScreen == (object)GameMain.BossRoom && GameMain.Menu.Mode != 8)
 						{
 							Toast.Clear();
 						}
@@ -2694,31 +2694,31 @@ public class GameConnection : IActionHandler, IConfirmable
 						" item lent= ",
 						itemCount
 					}));
-					Player.ewv[(int)tabIndex] = new Item[itemCount];
+					Player.ShopTabs[(int)tabIndex] = new Item[itemCount];
 					for (int i = 0; i < itemCount; i++)
 					{
 						short templateId = message.GetReader().ReadShort();
-						Player.ewv[(int)tabIndex][i] = new Item();
+						Player.ShopTabs[(int)tabIndex][i] = new Item();
 						if (templateId != -1)
 						{
-							Player.ewv[(int)tabIndex][i] = new Item();
-							Player.ewv[(int)tabIndex][i].Template = ItemRegistry.Find(templateId + string.Empty);
-							Player.ewv[(int)tabIndex][i].Ammo = message.GetReader().ReadInt();
-							Player.ewv[(int)tabIndex][i].MaxAmmo = message.GetReader().ReadInt();
-							Player.ewv[(int)tabIndex][i].Prefix = FormatUtils.FormatMilliseconds(Player.ewv[(int)tabIndex][i].Ammo);
-							Player.ewv[(int)tabIndex][i].Suffix = FormatUtils.FormatMilliseconds(Player.ewv[(int)tabIndex][i].MaxAmmo);
+							Player.ShopTabs[(int)tabIndex][i] = new Item();
+							Player.ShopTabs[(int)tabIndex][i].Template = ItemRegistry.Find(templateId + string.Empty);
+							Player.ShopTabs[(int)tabIndex][i].Ammo = message.GetReader().ReadInt();
+							Player.ShopTabs[(int)tabIndex][i].MaxAmmo = message.GetReader().ReadInt();
+							Player.ShopTabs[(int)tabIndex][i].Prefix = FormatUtils.FormatMilliseconds(Player.ShopTabs[(int)tabIndex][i].Ammo);
+							Player.ShopTabs[(int)tabIndex][i].Suffix = FormatUtils.FormatMilliseconds(Player.ShopTabs[(int)tabIndex][i].MaxAmmo);
 							sbyte optionCount = message.GetReader().ReadSByteAlias();
 							if ((int)optionCount != -1)
 							{
-								Player.ewv[(int)tabIndex][i].Parts = new ItemSlot[(int)optionCount];
-								for (int j = 0; j < Player.ewv[(int)tabIndex][i].Parts.Length; j++)
+								Player.ShopTabs[(int)tabIndex][i].Parts = new ItemSlot[(int)optionCount];
+								for (int j = 0; j < Player.ShopTabs[(int)tabIndex][i].Parts.Length; j++)
 								{
 									sbyte optionId = message.GetReader().ReadSByteAlias();
 									int optionValue = message.GetReader().ReadUShort();
 									if (optionId != -1)
 									{
-										Player.ewv[(int)tabIndex][i].Parts[j] = new ItemSlot(optionId, optionValue);
-										Player.ewv[(int)tabIndex][i].RegistryId = GameMain.Menu.GetItemValue(Player.ewv[(int)tabIndex][i]);
+										Player.ShopTabs[(int)tabIndex][i].Parts[j] = new ItemSlot(optionId, optionValue);
+										Player.ShopTabs[(int)tabIndex][i].RegistryId = GameMain.Menu.GetItemValue(Player.ShopTabs[(int)tabIndex][i]);
 									}
 								}
 							}
@@ -2779,9 +2779,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					LoginScreen2.GetInstance().hasSavedAccount = true;
 					string savedUser = message.GetReader().ReadText();
-					Storage.nhi("userAo", savedUser);
+					Storage.SaveString("userAo", savedUser);
 					ServerMessenger.GetInstance().SendLogin(savedUser, string.Empty, "3.8.1", 1);
-					GameMain.ShowDialog(Strings.imu());
+					GameMain.ShowDialog(Strings.PleaseWait());
 					break;
 				}
 				case -59:
@@ -2826,23 +2826,23 @@ public class GameConnection : IActionHandler, IConfirmable
 					sbyte bigAction = message.GetReader().ReadSByteAlias();
 					if ((int)bigAction == 0)
 					{
-						BattleScene.gfs = message.GetReader().ReadSByteAlias();
+						BattleScene.ServerBigImageVersion = message.GetReader().ReadSByteAlias();
 						if (GameMain.LoadImage("/Big0.png") != null)
 						{
-							Storage.nhn("vcBig", BattleScene.gfs);
+							Storage.SaveInt("vcBig", BattleScene.ServerBigImageVersion);
 						}
-						GameMain.dcb.DataName = message.GetReader().ReadText();
-						BattleScene.gfr = Storage.nhm("vcBig");
+						GameMain.MainMenuView.DataName = message.GetReader().ReadText();
+						BattleScene.BigImageVersion = Storage.LoadInt("vcBig");
 						GameUtil.Log(string.Concat(new object[]
 						{
 							"vBig= ",
-							BattleScene.gfs,
+							BattleScene.ServerBigImageVersion,
 							" @@ ",
-							GameMain.dcb.DataName,
+							GameMain.MainMenuView.DataName,
 							" @@ vcBig=",
-							BattleScene.gfr
+							BattleScene.BigImageVersion
 						}));
-						if (BattleScene.gfs == BattleScene.gfr)
+						if (BattleScene.ServerBigImageVersion == BattleScene.BigImageVersion)
 						{
 							LoginScreen2.serverResponded = true;
 							SpriteCache.LoadBigSheets();
@@ -2853,7 +2853,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 							else if ((object)GameMain.CurrentScreen != (object)LoginScreen2.GetInstance())
 							{
-								GameMain.dcb.onEnter();
+								GameMain.MainMenuView.onEnter();
 							}
 						}
 						else
@@ -2861,13 +2861,13 @@ public class GameConnection : IActionHandler, IConfirmable
 							LoginScreen2.serverResponded = false;
 							GameMain.ClearDialog();
 							MainMenu2.IsInGame = false;
-							GameMain.dcb.StartMenu();
+							GameMain.MainMenuView.StartMenu();
 						}
 					}
 					if ((int)bigAction == 1)
 					{
 						MainMenu2.SessionId = Strings.ify();
-						BattleScene.gfr = message.GetReader().ReadSByteAlias();
+						BattleScene.BigImageVersion = message.GetReader().ReadSByteAlias();
 						MainMenu2.PendingCount = message.GetReader().ReadShort();
 					}
 					if ((int)bigAction == 2 && MainMenu2.IsLeaving)
@@ -2884,20 +2884,20 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						sbyte[] fileData = new sbyte[fileLength];
 						message.GetReader().ReadBytesRange(ref fileData, 0, fileLength);
-						Storage.nhe(fileName, fileData);
+						Storage.SaveData(fileName, fileData);
 						MainMenu2.PendingAction++;
 						MainMenu2.LoadProgress = MainMenu2.PendingAction * 100 / MainMenu2.PendingCount;
 						MainMenu2.ResetCounter = MainMenu2.LoadProgress;
 						if (MainMenu2.PendingAction == MainMenu2.PendingCount)
 						{
-							Storage.nhn("vcBig", BattleScene.gfr);
+							Storage.SaveInt("vcBig", BattleScene.BigImageVersion);
 							MainMenu2.IsConnecting = true;
 							LoginScreen2.serverResponded = true;
 							GameMain.ClearDialog();
 							SpriteCache.LoadBigSheets();
 							MainMenu2.IsInGame = true;
 							BackgroundRenderer.LoadBackground(0);
-							GameMain.dcb.onEnter();
+							GameMain.MainMenuView.onEnter();
 						}
 						GameUtil.Log("BIG IMAGE");
 					}
@@ -2948,7 +2948,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						Player boss = created;
 						boss.OwnerSlot = slot;
-						boss.emn = wildPetType;
+						boss.Id = wildPetType;
 						boss.NameText = message.GetReader().ReadText();
 						boss.HeadSlot = message.GetReader().ReadShort();
 						boss.BodySlot = message.GetReader().ReadShort();
@@ -2962,11 +2962,11 @@ public class GameConnection : IActionHandler, IConfirmable
 						sbyte bossType = message.GetReader().ReadSByteAlias();
 						GameUtil.Log("BOSS TYPE=================================" + bossType + " hp = " + boss.MaxHp);
 						bool isLeft = true;
-						boss.Initialize(boss.PosX, boss.PosY, isLeft, boss.enl, boss.MaxHp, 1000);
-						if (boss.emn < 0)
+						boss.Initialize(boss.PosX, boss.PosY, isLeft, boss.Direction, boss.MaxHp, 1000);
+						if (boss.Id < 0)
 						{
-							boss.eiz = true;
-							boss.epi = 2;
+							boss.IsConcealed = true;
+							boss.Team = 2;
 						}
 						else
 						{
@@ -2979,11 +2979,11 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								team = 1;
 							}
-							boss.epi = (sbyte)team;
+							boss.Team = (sbyte)team;
 						}
 						boss.UpdateFlashFlag();
 						PlayerManager.Players[boss.OwnerSlot] = boss;
-						if (bossType == 0 && boss.eiz)
+						if (bossType == 0 && boss.IsConcealed)
 						{
 							boss.StartFlashIfReady();
 							if (GameMain.GameScreenView == null)
@@ -3005,7 +3005,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								GameMain.GameScreenView = new BattleScene();
 							}
 							GameMain.GameScreenView.FloatingTexts.Add(block);
-							Haptics.lnh(Haptics.lla, 10f);
+							Haptics.Play(Haptics.lla, 10f);
 							boss.erw = boss.PosY;
 							boss.erv = true;
 							boss.SetPosition(boss.PosX, boss.PosY - 108);
@@ -3014,7 +3014,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								BattleScene.ActorCommands.SlideTo(boss.PosX, boss.PosY);
 								BattleScene.RequestRedraw();
 							}
-							GameMain.ddx = 100;
+							GameMain.CountdownLimit = 100;
 						}
 						if (bossType == 3)
 						{
@@ -3033,18 +3033,18 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if (PlayerManager.Players[(int)boss.epg].epn)
 								{
-									if (PlayerManager.GetCurrentPlayer().epi == PlayerManager.Players[(int)boss.epg].epi)
+									if (PlayerManager.GetCurrentPlayer().Team == PlayerManager.Players[(int)boss.epg].Team)
 									{
-										boss.epi = PlayerManager.Players[(int)boss.epg].epi;
+										boss.Team = PlayerManager.Players[(int)boss.epg].Team;
 									}
 									else
 									{
-										boss.epi = PlayerManager.Players[(int)boss.epg].PendingSource.epi;
+										boss.Team = PlayerManager.Players[(int)boss.epg].PendingSource.Team;
 									}
 								}
 								else
 								{
-									boss.epi = PlayerManager.Players[(int)boss.epg].epi;
+									boss.Team = PlayerManager.Players[(int)boss.epg].Team;
 								}
 								boss.MoveSpeed = 3;
 							}
@@ -3061,8 +3061,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					if ((int)buttonMode == 0)
 					{
 						ObjectList buttons = new ObjectList();
-						buttons.Add(new MenuButton(Strings.inn(), ChatPopup.Current, 1001, null));
-						GameMain.Scene.jjm(buttons, 0);
+						buttons.Add(new MenuButton(Strings.Close(), ChatPopup.Current, 1001, null));
+						GameMain.Scene.Initialize(buttons, 0);
 					}
 					if ((int)buttonMode == 1)
 					{
@@ -3070,8 +3070,8 @@ public class GameConnection : IActionHandler, IConfirmable
 						string caption = message.GetReader().ReadText();
 						ObjectList buttons = new ObjectList();
 						buttons.Add(new MenuButton(caption, ChatPopup.Current, 1000, link));
-						buttons.Add(new MenuButton(Strings.inn(), ChatPopup.Current, 1001, null));
-						GameMain.Scene.jjm(buttons, 0);
+						buttons.Add(new MenuButton(Strings.Close(), ChatPopup.Current, 1001, null));
+						GameMain.Scene.Initialize(buttons, 0);
 					}
 					break;
 				}
@@ -3085,8 +3085,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					else
 					{
-						AppState.nqm().nrf();
-						Storage.nhi("userAo", string.Empty);
+						AppState.GetInstance().nrf();
+						Storage.SaveString("userAo", string.Empty);
 						GameMain.ClearDialog();
 						LoginScreen2.GetInstance().TryLogin();
 					}
@@ -3104,7 +3104,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						int enabledFlag = (int)message.GetReader().ReadSByteAlias();
 						int rewardMoney = (int)message.GetReader().ReadSByteAlias();
 						int statusValue = message.GetReader().ReadInt();
-						UnitActionStatus.SetStatus(BattleScene.gcf, statusId, enabledFlag == 1, rewardMoney, statusValue);
+						UnitActionStatus.SetStatus(BattleScene.LocalSlot, statusId, enabledFlag == 1, rewardMoney, statusValue);
 						if (!silent && !string.IsNullOrEmpty(statusMessage))
 						{
 							GameMain.ShowMessage(statusMessage);
@@ -3119,14 +3119,14 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							PlayerManager.Players[(int)index].SetHealthValues(hp, maxHp);
 						}
-						if (index == BattleScene.gcf)
+						if (index == BattleScene.LocalSlot)
 						{
 							UnitActionStatus.ClearAll();
 						}
 					}
 					else if ((int)powerAction == 1 || (int)powerAction == 2 || (int)powerAction == 3 || (int)powerAction == 5)
 					{
-						UnitActionStatus.Assign(BattleScene.gcf, (int)powerAction);
+						UnitActionStatus.Assign(BattleScene.LocalSlot, (int)powerAction);
 						Player current = PlayerManager.GetCurrentPlayer();
 						if (current != null)
 						{
@@ -3157,13 +3157,13 @@ public class GameConnection : IActionHandler, IConfirmable
 								disguised.PendingSource.Mode = disguised.Mode;
 								disguised.PendingSource.MaxHp = disguised.MaxHp;
 								disguised.PendingSource.NameText = source.NameText;
-								if (PlayerManager.GetCurrentPlayer().epi == disguised.epi)
+								if (PlayerManager.GetCurrentPlayer().Team == disguised.Team)
 								{
-									disguised.PendingSource.epi = disguised.epi;
+									disguised.PendingSource.Team = disguised.Team;
 								}
 								else
 								{
-									disguised.PendingSource.epi = source.epi;
+									disguised.PendingSource.Team = source.Team;
 								}
 								disguised.HeadSlot = source.HeadSlot;
 								disguised.BodySlot = source.BodySlot;
@@ -3172,7 +3172,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								disguised.HatSlot = source.HatSlot;
 								disguised.BackSlot = source.BackSlot;
 								disguised.Mode = source.Mode;
-								if (disguisedIndex == BattleScene.gcf)
+								if (disguisedIndex == BattleScene.LocalSlot)
 								{
 									UnitActionStatus.ClearAll();
 								}
@@ -3184,27 +3184,27 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if ((int)powerAction == 1)
 						{
-							PlayerManager.Players[(int)BattleScene.gcf].elh = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].elh = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
-							buttons.Add(new MenuButton("Chọn mục tiêu", GameMain.GameScreenView, 15002, PlayerManager.Players[(int)BattleScene.gcf]));
-							GameMain.Scene.jjm(buttons, 0);
+							buttons.Add(new MenuButton("Chọn mục tiêu", GameMain.GameScreenView, 15002, PlayerManager.Players[(int)BattleScene.LocalSlot]));
+							GameMain.Scene.Initialize(buttons, 0);
 						}
 						if ((int)powerAction == 2)
 						{
-							PlayerManager.Players[(int)BattleScene.gcf].elj = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].elj = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
-							buttons.Add(new MenuButton("Nhân bản", GameMain.GameScreenView, 15004, PlayerManager.Players[(int)BattleScene.gcf]));
-							GameMain.Scene.jjm(buttons, 0);
+							buttons.Add(new MenuButton("Nhân bản", GameMain.GameScreenView, 15004, PlayerManager.Players[(int)BattleScene.LocalSlot]));
+							GameMain.Scene.Initialize(buttons, 0);
 						}
 						if ((int)powerAction == 3)
 						{
-							PlayerManager.Players[(int)BattleScene.gcf].eli = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].eli = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
-							buttons.Add(new MenuButton("Sấm sét", GameMain.GameScreenView, 15005, PlayerManager.Players[(int)BattleScene.gcf]));
-							GameMain.Scene.jjm(buttons, 0);
+							buttons.Add(new MenuButton("Sấm sét", GameMain.GameScreenView, 15005, PlayerManager.Players[(int)BattleScene.LocalSlot]));
+							GameMain.Scene.Initialize(buttons, 0);
 						}
 						if ((int)powerAction == 4)
 						{
@@ -3224,7 +3224,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								strikeY[i] = message.GetReader().ReadShort();
 								new VisualEffect((int)strikeX[i], CursorController.ViewY, (int)strikeX[i], (int)strikeY[i], 17);
 								new VisualEffect((int)strikeX[i], (int)strikeY[i], 9);
-								BattleScene.gag.MakeHole(strikeX[i], strikeY[i], holeSize);
+								BattleScene.Map.MakeHole(strikeX[i], strikeY[i], holeSize);
 								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(4 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -5 - spread / 3), 3);
 								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(3 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
 								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(2 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
@@ -3237,8 +3237,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if (PlayerManager.Players[i] != null)
 								{
-									Player self = PlayerManager.Players[(int)BattleScene.gcf];
-									if (PlayerManager.Players[i].emn != self.emn && PlayerManager.Players[i].emn >= -1000000 && PlayerManager.Players[i].epj == 0 && !PlayerManager.Players[i].eiz && PlayerManager.Players[i].Hp > 0 && PlayerManager.Players[i].epi != self.epi)
+									Player self = PlayerManager.Players[(int)BattleScene.LocalSlot];
+									if (PlayerManager.Players[i].Id != self.Id && PlayerManager.Players[i].Id >= -1000000 && PlayerManager.Players[i].LeaveState == 0 && !PlayerManager.Players[i].IsConcealed && PlayerManager.Players[i].Hp > 0 && PlayerManager.Players[i].Team != self.Team)
 									{
 										targetCount++;
 									}
@@ -3246,18 +3246,18 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 							if (targetCount != 0)
 							{
-								PlayerManager.Players[(int)BattleScene.gcf].elk = true;
+								PlayerManager.Players[(int)BattleScene.LocalSlot].elk = true;
 								ObjectList buttons = new ObjectList(string.Empty);
 								buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
-								buttons.Add(new MenuButton("Giả dạng", GameMain.GameScreenView, 15000, PlayerManager.Players[(int)BattleScene.gcf]));
-								GameMain.Scene.jjm(buttons, 0);
+								buttons.Add(new MenuButton("Giả dạng", GameMain.GameScreenView, 15000, PlayerManager.Players[(int)BattleScene.LocalSlot]));
+								GameMain.Scene.Initialize(buttons, 0);
 							}
 						}
 					}
 					break;
 				}
 				case -95:
-					MailboxPanel.nff(message);
+					MailboxPanel.HandleMessage(message);
 					break;
 				case -93:
 					EnemyHealthBars.ReadUpdate(message);
@@ -3275,11 +3275,11 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								GameUtil.Log("join index= " + slot);
 								Player joined = new Player();
-								joined.emn = message.GetReader().ReadInt();
+								joined.Id = message.GetReader().ReadInt();
 								ItemSlots.PlaceItem(PlayerManager.Minions, (int)slot, joined);
 								PlayerManager.Minions[(int)slot].NameText = message.GetReader().ReadText();
 								PlayerManager.Minions[(int)slot].ejt = message.GetReader().ReadShort();
-								PlayerManager.Minions[(int)slot].evv = message.GetReader().ReadInt();
+								PlayerManager.Minions[(int)slot].Experience = message.GetReader().ReadInt();
 								PlayerManager.Minions[(int)slot].RecalcLevel();
 								PlayerManager.Minions[(int)slot].HeadSlot = message.GetReader().ReadShort();
 								PlayerManager.Minions[(int)slot].BodySlot = message.GetReader().ReadShort();
@@ -3299,8 +3299,8 @@ public class GameConnection : IActionHandler, IConfirmable
 								{
 									PlayerManager.Minions[(int)slot].emd = true;
 								}
-								GameUtil.Log("joint id= " + PlayerManager.Minions[(int)slot].emn + ", name=" + PlayerManager.Minions[(int)slot].NameText + ", exp=" + PlayerManager.Minions[(int)slot].evv + " head= " + PlayerManager.Minions[(int)slot].HeadSlot + " leg= " + PlayerManager.Minions[(int)slot].BodySlot + " body=" + PlayerManager.Minions[(int)slot].ArmSlot + " hat= " + PlayerManager.Minions[(int)slot].HatSlot + " wp= " + PlayerManager.Minions[(int)slot].GunSlot + " ??? isAvenger " + PlayerManager.Minions[(int)slot].Mode);
-								if (PlayerManager.Minions[(int)slot].emn == GameBootstrap2.Navigator.emn)
+								GameUtil.Log("joint id= " + PlayerManager.Minions[(int)slot].Id + ", name=" + PlayerManager.Minions[(int)slot].NameText + ", exp=" + PlayerManager.Minions[(int)slot].Experience + " head= " + PlayerManager.Minions[(int)slot].HeadSlot + " leg= " + PlayerManager.Minions[(int)slot].BodySlot + " body=" + PlayerManager.Minions[(int)slot].ArmSlot + " hat= " + PlayerManager.Minions[(int)slot].HatSlot + " wp= " + PlayerManager.Minions[(int)slot].GunSlot + " ??? isAvenger " + PlayerManager.Minions[(int)slot].Mode);
+								if (PlayerManager.Minions[(int)slot].Id == GameBootstrap2.Navigator.Id)
 								{
 									SpriteCache.ClearSlots();
 									PlayerManager.Minions[(int)slot].ess = true;
@@ -3316,19 +3316,19 @@ public class GameConnection : IActionHandler, IConfirmable
 								int clanId = message.GetReader().ReadInt();
 								if (clanId != -1)
 								{
-									PlayerManager.Minions[(int)slot].elb = new ProfileRecord();
+									PlayerManager.Minions[(int)slot].Clan = new ProfileRecord();
 									PlayerManager.Minions[(int)slot].ejt = clanId;
-									PlayerManager.Minions[(int)slot].elb.Kind = message.GetReader().ReadShort();
+									PlayerManager.Minions[(int)slot].Clan.Kind = message.GetReader().ReadShort();
 								}
 								PlayerManager.Minions[(int)slot].ell = message.GetReader().ReadSByteAlias();
 								int spawnX = message.GetReader().ReadShort();
 								int spawnY = message.GetReader().ReadShort();
-								GameMain.dca.HandleChatLine(PlayerManager.Minions[(int)slot].NameText + " vừa vào bàn point = " + PlayerManager.Minions[(int)slot].ell);
+								GameMain.BossRoom.HandleChatLine(PlayerManager.Minions[(int)slot].NameText + " vừa vào bàn point = " + PlayerManager.Minions[(int)slot].ell);
 								if (PlayerManager.Minions[(int)slot].ess)
 								{
-									GameMain.SplashScreen.oyt();
+									GameMain.SplashScreen.CenterCameraOnPlayer();
 								}
-								PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.emn != PlayerManager.Minions[(int)slot].emn);
+								PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
 								if (PlayerManager.Minions[(int)slot].IsAiControlled())
 								{
 									PlayerManager.Minions[(int)slot].SetPosition(spawnX, spawnY);
@@ -3381,7 +3381,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if ((object)GameMain.CurrentScreen == (object)GameMain.SplashScreen)
 								{
-									TipScreen.GetInstance().onEnter();
+									TipScreen.GetInstance().SwitchToMe();
 								}
 								for (int i = 0; i < PlayerManager.Minions.Length; i++)
 								{
@@ -3418,8 +3418,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							Player minion = PlayerManager.Minions[(int)slot];
 							if (minion != null && !minion.ess)
 							{
-								minion.ert = targetX;
-								minion.eru = targetY;
+								minion.TargetX = targetX;
+								minion.TargetY = targetY;
 								if (minion.PosX != targetX || minion.PosY != targetY)
 								{
 									if (minion.IsAiControlled())
@@ -3517,14 +3517,14 @@ public class GameConnection : IActionHandler, IConfirmable
 						if ((int)tradeAction == 6)
 						{
 							GameMain.Menu.IsReady = true;
-							if (GameMain.dcp != null)
+							if (GameMain.SubMenu != null)
 							{
-								GameMain.dcp.IsReady = true;
+								GameMain.SubMenu.IsReady = true;
 							}
 							GameMain.Menu.ChestItems.ClearAll();
-							if (GameMain.dcp != null)
+							if (GameMain.SubMenu != null)
 							{
-								GameMain.dcp.ChestItems.ClearAll();
+								GameMain.SubMenu.ChestItems.ClearAll();
 							}
 							int backpackIndex = message.GetReader().ReadInt();
 							int chestCount = (int)message.GetReader().ReadByte();
@@ -3587,9 +3587,9 @@ public class GameConnection : IActionHandler, IConfirmable
 										}
 										chestItem.RegistryId = GameMain.Menu.GetItemValue(chestItem);
 									}
-									if (GameMain.dcp != null)
+									if (GameMain.SubMenu != null)
 									{
-										GameMain.dcp.ChestItems.Add(chestItem);
+										GameMain.SubMenu.ChestItems.Add(chestItem);
 									}
 									else
 									{
@@ -3597,11 +3597,11 @@ public class GameConnection : IActionHandler, IConfirmable
 									}
 								}
 							}
-							for (int i = 0; i < Player.ewx.Length; i++)
+							for (int i = 0; i < Player.Inventory.Length; i++)
 							{
-								if (Player.ewx[i] != null)
+								if (Player.Inventory[i] != null)
 								{
-									Player.ewx[i].IsRanged = false;
+									Player.Inventory[i].IsRanged = false;
 								}
 							}
 							for (int i = 0; i < Player.exc.Length; i++)
@@ -3609,10 +3609,10 @@ public class GameConnection : IActionHandler, IConfirmable
 								Player.exc[i] = null;
 							}
 							Toast.Clear();
-							if (GameMain.dcp != null)
+							if (GameMain.SubMenu != null)
 							{
-								GameMain.dcp.SetListMode(false);
-								GameMain.dcp.BackpackIndex = backpackIndex;
+								GameMain.SubMenu.SetListMode(false);
+								GameMain.SubMenu.BackpackIndex = backpackIndex;
 							}
 							else
 							{
@@ -3688,18 +3688,18 @@ public class GameConnection : IActionHandler, IConfirmable
 								{
 									menu.Add(new MenuButton(message.GetReader().ReadText(), GameMain.SplashScreen, 8, ((int)npcId == 2) ? ((object)j) : null));
 								}
-								if (GameMain.Scene.jhy)
+								if (GameMain.Scene.IsOpen)
 								{
 									break;
 								}
-								GameMain.Scene.jjm(menu, 0);
+								GameMain.Scene.Initialize(menu, 0);
 								ChatPopup.Open(npc, npcText, 100000, npc.PosX, npc.PosY - 50);
 								if (!Player.esr)
 								{
 									break;
 								}
 								Player.esr = false;
-								GameMain.Scene.jia = 0;
+								GameMain.Scene.SelectedIndex = 0;
 								break;
 							}
 						}
@@ -3776,10 +3776,10 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							PlayerManager.Minions[(int)slot] = new Player();
 						}
-						PlayerManager.Minions[(int)slot].emn = message.GetReader().ReadInt();
+						PlayerManager.Minions[(int)slot].Id = message.GetReader().ReadInt();
 						PlayerManager.Minions[(int)slot].NameText = message.GetReader().ReadText();
 						PlayerManager.Minions[(int)slot].ejt = message.GetReader().ReadShort();
-						PlayerManager.Minions[(int)slot].evv = message.GetReader().ReadInt();
+						PlayerManager.Minions[(int)slot].Experience = message.GetReader().ReadInt();
 						PlayerManager.Minions[(int)slot].RecalcLevel();
 						PlayerManager.Minions[(int)slot].HeadSlot = message.GetReader().ReadShort();
 						PlayerManager.Minions[(int)slot].BodySlot = message.GetReader().ReadShort();
@@ -3799,8 +3799,8 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							PlayerManager.Minions[(int)slot].emd = true;
 						}
-						GameUtil.Log("joint id= " + PlayerManager.Minions[(int)slot].emn + ", name=" + PlayerManager.Minions[(int)slot].NameText + ", exp=" + PlayerManager.Minions[(int)slot].evv + " head= " + PlayerManager.Minions[(int)slot].HeadSlot + " leg= " + PlayerManager.Minions[(int)slot].BodySlot + " body=" + PlayerManager.Minions[(int)slot].ArmSlot + " hat= " + PlayerManager.Minions[(int)slot].HatSlot + " wp= " + PlayerManager.Minions[(int)slot].GunSlot + " ??? isAvenger " + PlayerManager.Minions[(int)slot].Mode);
-						if (PlayerManager.Minions[(int)slot].emn == GameBootstrap2.Navigator.emn)
+						GameUtil.Log("joint id= " + PlayerManager.Minions[(int)slot].Id + ", name=" + PlayerManager.Minions[(int)slot].NameText + ", exp=" + PlayerManager.Minions[(int)slot].Experience + " head= " + PlayerManager.Minions[(int)slot].HeadSlot + " leg= " + PlayerManager.Minions[(int)slot].BodySlot + " body=" + PlayerManager.Minions[(int)slot].ArmSlot + " hat= " + PlayerManager.Minions[(int)slot].HatSlot + " wp= " + PlayerManager.Minions[(int)slot].GunSlot + " ??? isAvenger " + PlayerManager.Minions[(int)slot].Mode);
+						if (PlayerManager.Minions[(int)slot].Id == GameBootstrap2.Navigator.Id)
 						{
 							PlayerManager.Minions[(int)slot].ess = true;
 							MainScene.LastItemIndex = slot;
@@ -3809,11 +3809,11 @@ public class GameConnection : IActionHandler, IConfirmable
 							PlayerManager.GetSelectedObject().TargetIndex = GameMain.SplashScreen.SelectNearestTarget();
 						}
 						PlayerManager.Minions[(int)slot].ell = message.GetReader().ReadSByteAlias();
-						PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.emn != PlayerManager.Minions[(int)slot].emn);
+						PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
 						if (PlayerManager.Minions[(int)slot].IsAiControlled())
 						{
-							PlayerManager.GetSelectedObject().epd = PlayerManager.GetSelectedObject().PosY;
-							PlayerManager.GetSelectedObject().eow = (short)PlayerManager.GetSelectedObject().PosY;
+							PlayerManager.GetSelectedObject().DestY = PlayerManager.GetSelectedObject().PosY;
+							PlayerManager.GetSelectedObject().MoveY = (short)PlayerManager.GetSelectedObject().PosY;
 							PlayerManager.Minions[(int)slot].emd = false;
 						}
 						else
@@ -3857,7 +3857,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						};
 						GameMain.Menu.ModeLabels[21] = GameMain.Menu.tabRows;
 						leftClan = true;
-						Player.ela.elb = null;
+						Player.Current.Clan = null;
 						ChatBubble.Messages.ClearAll();
 						if (GameMain.Menu.PrimaryList != null)
 						{
@@ -3899,22 +3899,22 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 						};
 						GameMain.Menu.ModeLabels[21] = GameMain.Menu.tabRows;
-						if (Player.ela.elb == null)
+						if (Player.Current.Clan == null)
 						{
-							Player.ela.elb = new ProfileRecord();
+							Player.Current.Clan = new ProfileRecord();
 						}
-						Player.ela.elb.Index = clanId;
-						Player.ela.elb.Name = message.GetReader().ReadText();
-						Player.ela.elb.Icon = message.GetReader().ReadText();
-						Player.ela.elb.Kind = message.GetReader().ReadShort();
-						Player.ela.elb.Title = message.GetReader().ReadText();
-						Player.ela.elb.Description = message.GetReader().ReadText();
-						Player.ela.elb.Cost = message.GetReader().ReadByte();
-						GameUtil.Log("curr Member= " + Player.ela.elb.Cost + "--------------------");
-						Player.ela.elb.Weight = message.GetReader().ReadByte();
-						Player.ela.eun = message.GetReader().ReadSByteAlias();
+						Player.Current.Clan.Index = clanId;
+						Player.Current.Clan.Name = message.GetReader().ReadText();
+						Player.Current.Clan.Icon = message.GetReader().ReadText();
+						Player.Current.Clan.Kind = message.GetReader().ReadShort();
+						Player.Current.Clan.Title = message.GetReader().ReadText();
+						Player.Current.Clan.Description = message.GetReader().ReadText();
+						Player.Current.Clan.Cost = message.GetReader().ReadByte();
+						GameUtil.Log("curr Member= " + Player.Current.Clan.Cost + "--------------------");
+						Player.Current.Clan.Weight = message.GetReader().ReadByte();
+						Player.Current.eun = message.GetReader().ReadSByteAlias();
 						GameMain.Menu.SecondaryList = new ObjectList("GameCanvas.panel.myMember ");
-						for (int i = 0; i < (int)Player.ela.elb.Cost; i++)
+						for (int i = 0; i < (int)Player.Current.Clan.Cost; i++)
 						{
 							DialogText member = new DialogText();
 							member.Id = message.GetReader().ReadInt();
@@ -3935,7 +3935,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							ReadPlayerStatus(message, -1);
 						}
-						Player.ela.elb.Slot = message.GetReader().ReadSByteAlias();
+						Player.Current.Clan.Slot = message.GetReader().ReadSByteAlias();
 						if (GameMain.Menu.allowMulti || GameMain.Menu.ShowDetail || GameMain.Menu.IsInteractive)
 						{
 							GameMain.Menu.ResetToHome();
@@ -3956,27 +3956,27 @@ public class GameConnection : IActionHandler, IConfirmable
 					Player[] candidates = new Player[]
 					{
 						PlayerManager.FindPlayerById(playerId),
-						Player.ela,
+						Player.Current,
 						GameBootstrap2.Navigator
 					};
 					foreach (Player candidate in candidates)
 					{
-						if (candidate != null && candidate.emn == playerId)
+						if (candidate != null && candidate.Id == playerId)
 						{
 							candidate.ejt = clanId;
 							if (clanId < 0)
 							{
-								candidate.elb = null;
+								candidate.Clan = null;
 								candidate.eun = 2;
 							}
 							else
 							{
-								if (candidate.elb == null)
+								if (candidate.Clan == null)
 								{
-									candidate.elb = new ProfileRecord();
+									candidate.Clan = new ProfileRecord();
 								}
-								candidate.elb.Index = clanId;
-								candidate.elb.Kind = clanKind;
+								candidate.Clan.Index = clanId;
+								candidate.Clan.Kind = clanKind;
 							}
 						}
 					}
@@ -4026,9 +4026,9 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							GameMain.Menu.ShowMailTab();
 							GameMain.Menu.Enter();
-							GameMain.dcp = new ActionMenu();
-							GameMain.dcp.ShowGuildTab();
-							GameMain.dcp.Enter();
+							GameMain.SubMenu = new ActionMenu();
+							GameMain.SubMenu.ShowGuildTab();
+							GameMain.SubMenu.Enter();
 						}
 						else
 						{
@@ -4038,8 +4038,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					break;
 				case 2:
-					AppState.nqm().nrf();
-					AppState.nqm().nrk();
+					AppState.GetInstance().nrf();
+					AppState.GetInstance().nrk();
 					LoginScreen2.EnsureConnected();
 					break;
 				case -111:
@@ -4135,7 +4135,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					sbyte topCount = message.GetReader().ReadSByteAlias();
 					GameUtil.Log("nTop Name= " + topCount);
-					Player.eww = new Player[topCount][];
+					Player.Rankings = new Player[topCount][];
 					GameMain.Menu.ModeLabels[18] = new string[topCount][];
 					for (int i = 0; i < topCount; i++)
 					{
@@ -4147,25 +4147,25 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						sbyte entryCount = message.GetReader().ReadSByteAlias();
 						GameUtil.Log("i= " + i + " top size= " + entryCount);
-						Player.eww[i] = new Player[entryCount];
+						Player.Rankings[i] = new Player[entryCount];
 						for (int j = 0; j < entryCount; j++)
 						{
-							Player.eww[i][j] = new Player();
-							Player.eww[i][j].emp = message.GetReader().ReadInt();
-							Player.eww[i][j].emn = message.GetReader().ReadInt();
-							Player.eww[i][j].NameText = message.GetReader().ReadText();
-							Player.eww[i][j].HeadSlot = message.GetReader().ReadShort();
-							Player.eww[i][j].HatSlot = message.GetReader().ReadShort();
-							Player.eww[i][j].ArmSlot = message.GetReader().ReadShort();
-							Player.eww[i][j].BodySlot = message.GetReader().ReadShort();
-							Player.eww[i][j].BackSlot = message.GetReader().ReadShort();
-							Player.eww[i][j].GunSlot = message.GetReader().ReadShort();
-							Player.eww[i][j].evv = message.GetReader().ReadInt();
-							Player.eww[i][j].RecalcLevel();
-							Player.eww[i][j].eup = message.GetReader().ReadSByteAlias();
-							Player.eww[i][j].ejo = message.GetReader().ReadText();
-							Player.eww[i][j].elb = new ProfileRecord();
-							Player.eww[i][j].elb.Kind = message.GetReader().ReadShort();
+							Player.Rankings[i][j] = new Player();
+							Player.Rankings[i][j].Rank = message.GetReader().ReadInt();
+							Player.Rankings[i][j].Id = message.GetReader().ReadInt();
+							Player.Rankings[i][j].NameText = message.GetReader().ReadText();
+							Player.Rankings[i][j].HeadSlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].HatSlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].ArmSlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].BodySlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].BackSlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].GunSlot = message.GetReader().ReadShort();
+							Player.Rankings[i][j].Experience = message.GetReader().ReadInt();
+							Player.Rankings[i][j].RecalcLevel();
+							Player.Rankings[i][j].eup = message.GetReader().ReadSByteAlias();
+							Player.Rankings[i][j].ejo = message.GetReader().ReadText();
+							Player.Rankings[i][j].Clan = new ProfileRecord();
+							Player.Rankings[i][j].Clan.Kind = message.GetReader().ReadShort();
 						}
 					}
 					GameUtil.Log("doc het");
@@ -4182,7 +4182,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					EffectData effectData = Effect.FindCachedData(effectId);
 					effectData.Read(effectBytes);
 					sbyte[] imageBytes = GameUtil.ReadByteArray(message);
-					effectData.Texture = Texture2.gxb(imageBytes, 0, imageBytes.Length);
+					effectData.Texture = Texture2.CreateImage(imageBytes, 0, imageBytes.Length);
 					break;
 				}
 				case 4:
@@ -4196,27 +4196,27 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					ServerMessenger.GetInstance().SendPagedRequest(-1, -1);
 					GameUtil.Log("TOI DAY");
-					SessionStartTime = Clock.ljh();
+					SessionStartTime = Clock.CurrentTimeMillis();
 					GameBootstrap2.Navigator = new Player();
 					MatchStatus.PendingTimers = new MatchStatus.TimedEntry[0];
 					MatchStatus.ActiveGroup = -1;
 					Player me = GameBootstrap2.Navigator;
-					me.emn = message.GetReader().ReadInt();
+					me.Id = message.GetReader().ReadInt();
 					me.NameText = message.GetReader().ReadText();
-					Player.ela.NameText = me.NameText;
-					Player.ela.emn = me.emn;
-					GameUtil.Log("IDDB= " + me.emn);
-					me.exh = message.GetReader().ReadInt();
-					me.exi = message.GetReader().ReadInt();
-					me.evv = message.GetReader().ReadInt();
+					Player.Current.NameText = me.NameText;
+					Player.Current.Id = me.Id;
+					GameUtil.Log("IDDB= " + me.Id);
+					me.Gold = message.GetReader().ReadInt();
+					me.Gems = message.GetReader().ReadInt();
+					me.Experience = message.GetReader().ReadInt();
 					me.RecalcLevel();
 					me.evw = message.GetReader().ReadInt();
 					me.ejt = message.GetReader().ReadShort();
 					message.GetReader().ReadInt();
 					message.GetReader().ReadInt();
 					message.GetReader().ReadInt();
-					me.exj = FormatUtils.FormatMilliseconds(me.exh);
-					me.exk = FormatUtils.FormatMilliseconds(me.exi);
+					me.MoneyText = FormatUtils.FormatMilliseconds(me.Gold);
+					me.exk = FormatUtils.FormatMilliseconds(me.Gems);
 					MainMenu.BuildMenuStrings(0);
 					if (PlayerManager.Players == null)
 					{
@@ -4233,9 +4233,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					ObjectList rooms = new ObjectList("rommList2");
 					if (message.GetReader().ReadSByteAlias() == 1)
 					{
-						GameMain.dce.gzs("Nhập mật khẩu của phòng", new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.obs, false);
-						GameMain.dce.onEnter();
-						GameMain.dce.gzk.oeg(false);
+						GameMain.CardEntry.SetupSerialEntry("Nhập mật khẩu của phòng", new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.AnyText, false);
+						GameMain.CardEntry.SwitchToMe();
+						GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 					}
 					else
 					{
@@ -4303,11 +4303,11 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							team = 1;
 						}
-						joined.epi = (sbyte)team;
-						joined.emn = message.GetReader().ReadInt();
+						joined.Team = (sbyte)team;
+						joined.Id = message.GetReader().ReadInt();
 						joined.NameText = message.GetReader().ReadText();
 						joined.ejt = message.GetReader().ReadShort();
-						joined.evv = message.GetReader().ReadInt();
+						joined.Experience = message.GetReader().ReadInt();
 						joined.RecalcLevel();
 						joined.HeadSlot = message.GetReader().ReadShort();
 						joined.BodySlot = message.GetReader().ReadShort();
@@ -4320,27 +4320,27 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							joined.MoveSpeed = 2;
 						}
-						GameUtil.Log("joint id= " + joined.emn + ", name=" + joined.NameText + ", exp=" + joined.evv + " head= " + joined.HeadSlot + " leg= " + joined.BodySlot + " body=" + joined.ArmSlot + " hat= " + joined.HatSlot + " wp= " + joined.GunSlot);
-						if (joined.emn == GameBootstrap2.Navigator.emn)
+						GameUtil.Log("joint id= " + joined.Id + ", name=" + joined.NameText + ", exp=" + joined.Experience + " head= " + joined.HeadSlot + " leg= " + joined.BodySlot + " body=" + joined.ArmSlot + " hat= " + joined.HatSlot + " wp= " + joined.GunSlot);
+						if (joined.Id == GameBootstrap2.Navigator.Id)
 						{
 							SpriteCache.ClearSlots();
-							BattleScene.gcf = slot;
+							BattleScene.LocalSlot = slot;
 							GameBootstrap2.Navigator.OwnerSlot = slot;
 							joined.eya = GameBootstrap2.Navigator.eya;
 						}
-						GameMain.dca.SetOwner(message.GetReader().ReadInt());
-						GameMain.dca.WinCount = message.GetReader().ReadSByteAlias();
-						GameMain.dca.LossCount = message.GetReader().ReadSByteAlias();
+						GameMain.BossRoom.SetOwner(message.GetReader().ReadInt());
+						GameMain.BossRoom.WinCount = message.GetReader().ReadSByteAlias();
+						GameMain.BossRoom.LossCount = message.GetReader().ReadSByteAlias();
 						GameUtil.Log("UPDATE CLAND ID ");
 						int clanId = message.GetReader().ReadInt();
 						if (clanId != -1)
 						{
-							joined.elb = new ProfileRecord();
+							joined.Clan = new ProfileRecord();
 							joined.ejt = clanId;
-							joined.elb.Kind = message.GetReader().ReadShort();
+							joined.Clan.Kind = message.GetReader().ReadShort();
 						}
 						joined.ell = message.GetReader().ReadSByteAlias();
-						GameMain.dca.HandleChatLine(joined.NameText + " vừa vào bàn.");
+						GameMain.BossRoom.HandleChatLine(joined.NameText + " vừa vào bàn.");
 					}
 					catch (Exception ex)
 					{
@@ -4478,7 +4478,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							PlayerManager.Players[shooterIndex].fbt(critical, shooterIndex, startX, startY, bulletType, pathX, pathY, windFlag, extraFlag, power, hitX, hitY, superX, superY);
 							if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 							{
-								Clock.ljs();
+								BattleScene.RequestRedraw();
 							}
 						}
 					}
@@ -4501,15 +4501,15 @@ public class GameConnection : IActionHandler, IConfirmable
 							PlayerManager.Players[targetIndex].MaxHp = message.GetReader().ReadInt();
 						}
 						PlayerManager.Players[targetIndex].TakeDamage(nextHp, pixel);
-						if (PlayerManager.Players[targetIndex].epj == 2 && lifeState == 0)
+						if (PlayerManager.Players[targetIndex].LeaveState == 2 && lifeState == 0)
 						{
 							if (BossAutoController.IsBossMode && nextHp > 0)
 							{
-								NeighborSearch.RecordAttempt(PlayerManager.Players[targetIndex].emn);
+								NeighborSearch.RecordAttempt(PlayerManager.Players[targetIndex].Id);
 							}
 							MessageLog.Add(PlayerManager.Players[targetIndex].NameText, "Cám ơn đồng đội đã cứu mình!");
 						}
-						PlayerManager.Players[targetIndex].epj = lifeState;
+						PlayerManager.Players[targetIndex].LeaveState = lifeState;
 						switch (lifeState)
 						{
 						case 2:
@@ -4636,7 +4636,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					int clanId = message.GetReader().ReadInt();
 					string inviteText = message.GetReader().ReadText();
 					string clanIdText = clanId + string.Empty;
-					GameMain.dgt(inviteText, new MenuButton(Strings.ikj(), this, 1003, clanIdText), new MenuButton(Strings.iki(), this, 1001, null));
+					GameMain.ShowConfirm(inviteText, new MenuButton(Strings.Yes(), this, 1003, clanIdText), new MenuButton(Strings.No(), this, 1001, null));
 					break;
 				}
 				case -26:
@@ -4653,16 +4653,16 @@ public class GameConnection : IActionHandler, IConfirmable
 				case -62:
 				{
 					string paymentText = message.GetReader().ReadText();
-					GameMain.deq = 0;
-					GameMain.deu = TextStyle.jvi(paymentText, "\n");
-					GameMain.dew = message.GetReader().ReadText();
-					GameMain.det = TextStyle.jvi(message.GetReader().ReadText(), "\n");
-					GameMain.dev = message.GetReader().ReadText();
-					GameMain.des = true;
+					GameMain.GuidePage = 0;
+					GameMain.DiamondGuide = GameUtil.SplitString(paymentText, "\n", 0);
+					GameMain.DiamondCardHint = message.GetReader().ReadText();
+					GameMain.GoldGuide = GameUtil.SplitString(message.GetReader().ReadText(), "\n", 0);
+					GameMain.GoldCardHint = message.GetReader().ReadText();
+					GameMain.StateFlag10 = true;
 					MainMenu.MenuItems[(int)MainMenu.BaseMenuIndex] = new string[]
 					{
-						Strings.imx(),
-						Strings.iel(),
+						Strings.LabelShop(),
+						Strings.LabelEquipShop(),
 						"Nạp vàng",
 						"Nạp kim cương"
 					};
@@ -4675,11 +4675,11 @@ public class GameConnection : IActionHandler, IConfirmable
 					break;
 				case 122:
 				{
-					GameMain.ShowDialog(Strings.imu());
+					GameMain.ShowDialog(Strings.PleaseWait());
 					short retrySeconds = message.GetReader().ReadShort();
 					GameUtil.Log("second login = " + retrySeconds);
 					LoginScreen2.retryCountdown = retrySeconds;
-					LoginScreen2.currentTickMs = LoginScreen2.lastTickMs = Clock.ljh();
+					LoginScreen2.currentTickMs = LoginScreen2.lastTickMs = Clock.CurrentTimeMillis();
 					GameMain.ClearDialog();
 					break;
 				}
@@ -4724,7 +4724,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							Logger.LogInfo("Loi TASK_GET " + ex.ToString());
 						}
-						GameBootstrap2.Navigator.eug = new Inventory(taskId, taskIndex, taskName, taskDescription, subNames, subCounts, taskCount, subDescriptions);
+						GameBootstrap2.Navigator.Quest = new Inventory(taskId, taskIndex, taskName, taskDescription, subNames, subCounts, taskCount, subDescriptions);
 						if (GameBootstrap2.Navigator.elq != null)
 						{
 							Npc.ResetAll();
@@ -4732,12 +4732,12 @@ public class GameConnection : IActionHandler, IConfirmable
 						break;
 					}
 					case 1:
-						GameBootstrap2.Navigator.eug.nzy++;
-						GameBootstrap2.Navigator.eug.oag = 0;
+						GameBootstrap2.Navigator.Quest.CurrentStep++;
+						GameBootstrap2.Navigator.Quest.Progress = 0;
 						Npc.ResetAll();
 						break;
 					case 2:
-						GameBootstrap2.Navigator.eug.oag = message.GetReader().ReadShort();
+						GameBootstrap2.Navigator.Quest.Progress = message.GetReader().ReadShort();
 						if (GameBootstrap2.Navigator.elq != null)
 						{
 							Npc.ResetAll();
@@ -4806,7 +4806,7 @@ public class GameConnection : IActionHandler, IConfirmable
 	{
 		try
 		{
-			return Texture2.gxd(data, 0, data.Length);
+			return Texture2.CreateImage(data, 0, data.Length);
 		}
 		catch (Exception ex)
 		{
@@ -4850,9 +4850,9 @@ public class GameConnection : IActionHandler, IConfirmable
 		}
 		if (action == 1006)
 		{
-			ServerMessenger.GetInstance().SendStringAction(GameMain.dce.gzk.ofd().Trim());
+			ServerMessenger.GetInstance().SendStringAction(GameMain.CardEntry.PrimaryField.GetText().Trim());
 			GameMain.ClearDialog();
-			GameMain.ShowMessage(Strings.imu());
+			GameMain.ShowMessage(Strings.PleaseWait());
 		}
 		if (action == 1007)
 		{

@@ -250,9 +250,9 @@ public class GameMain : IActionHandler
 				for (int j = 0; j < GameMain.PartGroups[i].Slots.Length; j++)
 				{
 					GameMain.PartGroups[i].Slots[j] = new SlotData();
-					GameMain.PartGroups[i].Slots[j].Amount = (int)reader.ReadInt16();
-					GameMain.PartGroups[i].Slots[j].MinLevel = (int)reader.ReadSByte();
-					GameMain.PartGroups[i].Slots[j].Tier = (int)reader.ReadSByte();
+					GameMain.PartGroups[i].Slots[j].Amount = reader.ReadInt16();
+					GameMain.PartGroups[i].Slots[j].MinLevel = reader.ReadSByte();
+					GameMain.PartGroups[i].Slots[j].Tier = reader.ReadSByte();
 				}
 			}
 		}
@@ -295,7 +295,7 @@ public class GameMain : IActionHandler
 		GameMain.ScreenHeight = ScreenHost.Instance.GetScaledHeight();
 		GameMain.HalfWidth = GameMain.ScreenWidth / 2;
 		GameMain.HalfHeight = GameMain.ScreenHeight / 2;
-		GameMain.IsStarted = true;
+		GameMain.IsTouchDevice = true;
 		// The size flags overlap and are only ever set, never cleared. A width of 280 is medium
 		// and small, 320 is medium and large, and 200 is small only.
 		if (GameMain.ScreenWidth >= 240)
@@ -363,7 +363,7 @@ public class GameMain : IActionHandler
 			140,
 			80
 		};
-		Clock.IsMuted = (Storage.LoadInt("dissound") == 1);
+		Clock.SoundDisabled = (Storage.LoadInt("dissound") == 1);
 	}
 
 	/// <summary>
@@ -372,9 +372,9 @@ public class GameMain : IActionHandler
 	/// </summary>
 	private void LoadCommonImages()
 	{
-		if (BattleScene.BlackTexture == null)
+		if (BattleScene.ShadeImage == null)
 		{
-			BattleScene.BlackTexture = GameMain.LoadImage("/gui/black.png");
+			BattleScene.ShadeImage = GameMain.LoadImage("/gui/black.png");
 		}
 		if (GameMain.BusyIcons == null)
 		{
@@ -534,7 +534,7 @@ public class GameMain : IActionHandler
 		GameMain.HalfWidth = GameMain.ScreenWidth / 2;
 		GameMain.Loader = new LoaderScreen();
 		GameMain.SplashScreen = new MainScene();
-		GameMain.Loader.Show();
+		GameMain.Loader.SwitchToMe();
 	}
 
 	/// <summary>
@@ -553,7 +553,7 @@ public class GameMain : IActionHandler
 
 	public int GetValue(int value)
 	{
-		return this.GetValue(value);
+		return value;
 	}
 
 	/// <summary>
@@ -590,7 +590,7 @@ public class GameMain : IActionHandler
 	{
 		GuiPainter.baseYOffset = 0;
 		GameMain.KeyboardTicks = 0;
-		Platform.closeKeyBoard();
+		Platform.HideKeyboard();
 	}
 
 	public void MarkDirty()
@@ -1496,7 +1496,7 @@ public class GameMain : IActionHandler
 		{
 			GameMain.CardEntry = new CardEntryDialog();
 			GameMain.CardEntry.SetupCardEntry((GameMain.TopUpType != 0) ? GameMain.DiamondCardHint : GameMain.GoldCardHint, new MenuButton("Nạp " + ((GameMain.TopUpType != 0) ? "kim cương" : "vàng"), this, 9003, null), new MenuButton(Strings.Close(), this, 1000, null));
-			GameMain.CardEntry.Show();
+			GameMain.CardEntry.SwitchToMe();
 			ChatPopup.Current = null;
 		}
 		if (actionId == 9003)
@@ -1584,7 +1584,7 @@ public class GameMain : IActionHandler
 
 	public static bool DebugMode = false;
 
-	public static bool IsStarted = false;
+	public static bool IsTouchDevice = false;
 
 	public static int TouchHistoryIndex = 0;
 
@@ -1613,4 +1613,6 @@ public class GameMain : IActionHandler
 	public static bool AllowNumberKeys = true;
 
 	public static RandomSource RandomGen = new RandomSource();
+
+	public static bool LoggingOut;
 }

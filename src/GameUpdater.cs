@@ -144,7 +144,7 @@ public sealed class GameUpdater : IActionHandler
             return;
         }
         promptShown = true;
-        GameMain.ShowConfirmDialog("Đã có phiên bản " + pendingRelease.version + ". Hãy cập nhật để nhận thay đổi mới." + (string.IsNullOrWhiteSpace(pendingRelease.notes) ? "" : "\n" + pendingRelease.notes) + (IsMandatory ? "\nCần cập nhật trước khi đăng nhập." : ""), new MenuButton("Cập nhật", instance, 1, null), new MenuButton(IsMandatory ? "Thoát" : "Để sau", instance, 2, null));
+        GameMain.ShowConfirm("Đã có phiên bản " + pendingRelease.version + ". Hãy cập nhật để nhận thay đổi mới." + (string.IsNullOrWhiteSpace(pendingRelease.notes) ? "" : "\n" + pendingRelease.notes) + (IsMandatory ? "\nCần cập nhật trước khi đăng nhập." : ""), new MenuButton("Cập nhật", instance, 1, null), new MenuButton(IsMandatory ? "Thoát" : "Để sau", instance, 2, null));
     }
 
     public void perform(int action, object data)
@@ -196,7 +196,7 @@ public sealed class GameUpdater : IActionHandler
 
     private static void ShowProgress(string text, bool cancellable)
     {
-        GameMain.MessageBox.SetInfo(text, null, null, cancellable == true ? new MenuButton("Hủy", instance, 3, null) : null);
+        GameMain.MessageBox.Setup(text, null, null, cancellable == true ? new MenuButton("Hủy", instance, 3, null) : null);
         GameMain.ActiveDialog = GameMain.MessageBox;
     }
 

@@ -9,7 +9,7 @@ public class GameUtil
 			int length = block.GetReader().ReadInt();
 			GameUtil.Log("lent = " + length.ToString());
 			sbyte[] data = new sbyte[length];
-			block.GetReader().ReadFully(ref data);
+			block.GetReader().ReadBytesInto(ref data);
 			return data;
 		}
 		catch (Exception)
@@ -68,7 +68,7 @@ public class GameUtil
 
 	public static Texture2 LoadImageCached(string path)
 	{
-		path = Platform.ResourceRoot + "/x" + GuiPainter.uiScale.ToString() + path;
+		path = Platform.res + "/x" + GuiPainter.uiScale.ToString() + path;
 		path = GameMain.StripPngExtension(path);
 		Texture2 result = null;
 		try
@@ -80,7 +80,7 @@ public class GameUtil
 			try
 			{
 				string[] parts = GameUtil.SplitString(path, "/", 0);
-				sbyte[] data = Storage.LoadBytes("x" + GuiPainter.uiScale.ToString() + parts[parts.Length - 1]);
+				sbyte[] data = Storage.LoadData("x" + GuiPainter.uiScale.ToString() + parts[parts.Length - 1]);
 				if (data != null)
 				{
 					result = Texture2.Create(data, 0, data.Length);

@@ -28,8 +28,8 @@ public static class GemAutoInserter
         for (int i = 0; i < selectedIds.Length; i++)
         {
             Item item = ((items != null && i < items.Length) ? items[i] : null);
-            selectedIds[i] = ((item != null && item.Template != null) ? item.Template.hhu : (-1));
-            if (item != null && item.Template != null && item.Template.hhv == 12)
+            selectedIds[i] = ((item != null && item.Template != null) ? item.Template.Id : (-1));
+            if (item != null && item.Template != null && item.Template.Category == 12)
             {
                 if (hasGem)
                 {
@@ -51,7 +51,7 @@ public static class GemAutoInserter
 
     private static void ShowProgress()
     {
-        GameMain.dgr("Đang tự nhập ngọc đã chọn...\nĐã nhập " + attempts + " lần, thành công " + successes + " lần.", new MenuButton("Dừng", GameMain.Menu, 12121));
+        GameMain.ShowMessageWithButton("Đang tự nhập ngọc đã chọn...\nĐã nhập " + attempts + " lần, thành công " + successes + " lần.", new MenuButton("Dừng", GameMain.Menu, 12121));
     }
 
     private static void Stop(string message, bool showSummary)
@@ -78,7 +78,7 @@ public static class GemAutoInserter
         {
             return;
         }
-        if (!AppState.nqm().nqo())
+        if (!AppState.GetInstance().IsConnected())
         {
             Stop("", false);
             return;
@@ -108,12 +108,12 @@ public static class GemAutoInserter
             {
                 continue;
             }
-            if (Player.ewx != null)
+            if (Player.Inventory != null)
             {
-                Item[] inventory = Player.ewx;
+                Item[] inventory = Player.Inventory;
                 foreach (Item item in inventory)
                 {
-                    if (item != null && item.Template != null && item.Template.hhu == selectedIds[i] && item.Enchant > 0)
+                    if (item != null && item.Template != null && item.Template.Id == selectedIds[i] && item.Enchant > 0)
                     {
                         slots[i] = item;
                         break;
@@ -125,7 +125,7 @@ public static class GemAutoInserter
                 Stop("", true);
                 return;
             }
-            if (slots[i].Template.hhv == 12 && slots[i].Enchant < 5)
+            if (slots[i].Template.Category == 12 && slots[i].Enchant < 5)
             {
                 Stop("", true);
                 return;

@@ -154,7 +154,7 @@ public static class GemWorkshop
 		{
 			return;
 		}
-		if (!IsWorkshopOpen(activeMenu) || mode != 0 || !AppState.nqm().nqo() || Time.realtimeSinceStartup > socketDeadline)
+		if (!IsWorkshopOpen(activeMenu) || mode != 0 || !AppState.GetInstance().IsConnected() || Time.realtimeSinceStartup > socketDeadline)
 		{
 			socketPending = false;
 			Toast.Clear();
@@ -164,7 +164,7 @@ public static class GemWorkshop
 		{
 			return;
 		}
-		Item[] inventory = Player.ewx;
+		Item[] inventory = Player.Inventory;
 		Item target = ((inventory != null && socketTargetIndex >= 0 && socketTargetIndex < inventory.Length) ? inventory[socketTargetIndex] : null);
 		if (target == null || target.Template == null || target.Template.Id != socketTarget.Template.Id)
 		{
@@ -277,13 +277,13 @@ public static class GemWorkshop
 		{
 			return;
 		}
-		if (!IsWorkshopOpen(activeMenu) || mode != 3 || !AppState.nqm().nqo() || Time.realtimeSinceStartup > pendingDeadline)
+		if (!IsWorkshopOpen(activeMenu) || mode != 3 || !AppState.GetInstance().IsConnected() || Time.realtimeSinceStartup > pendingDeadline)
 		{
 			drillStage = 0;
 			awaitingDrill = false;
 			return;
 		}
-		Item item = ((Player.ewx != null && pendingIndex >= 0 && pendingIndex < Player.ewx.Length) ? Player.ewx[pendingIndex] : null);
+		Item item = ((Player.Inventory != null && pendingIndex >= 0 && pendingIndex < Player.Inventory.Length) ? Player.Inventory[pendingIndex] : null);
 		if (BuildSignature(item) != drillSignature)
 		{
 			drillStage = 0;
@@ -291,9 +291,9 @@ public static class GemWorkshop
 			return;
 		}
 		int count = ItemHelper.GetSlotIndices(item).Count;
-		if (GameMain.dcm is ks dialog && dialog.lhf != null)
+		if (GameMain.ActiveDialog is MessageDialog dialog && dialog.Lines != null)
 		{
-			string text = string.Join("", dialog.lhf);
+			string text = string.Join("", dialog.Lines);
 			if (text != "Đang tiến hành đục lỗ" && text != "Đục lỗ thành công")
 			{
 				drillStage = 0;
@@ -312,7 +312,7 @@ public static class GemWorkshop
 				// Stage 1 re-opens the item only once it is hidden and the in-progress dialog is
 				// showing. autoConfirm with stage 2 makes HandleDialog accept the completion or
 				// rush option instead of asking again.
-				if (!item.IsHidden || !(GameMain.dcm is ks progressDialog) || progressDialog.lhf == null || string.Join("", progressDialog.lhf) != "Đang tiến hành đục lỗ")
+				if (!item.IsHidden || !(GameMain.ActiveDialog is MessageDialog progressDialog) || progressDialog.Lines == null || string.Join("", progressDialog.Lines) != "Đang tiến hành đục lỗ")
 				{
 					return;
 				}
@@ -381,7 +381,7 @@ public static class GemWorkshop
 			{
 				GameMain.Menu = new ActionMenu();
 			}
-			GameMain.dcp = null;
+			GameMain.SubMenu = null;
 			GameMain.Menu.ShowStoreTab();
 			GameMain.Menu.Enter();
 			ResetState();
@@ -396,7 +396,7 @@ public static class GemWorkshop
 
 	private static int IndexOf(Item item)
 	{
-		return ItemHelper.IndexOfItem(Player.ewx, item);
+		return ItemHelper.IndexOfItem(Player.Inventory, item);
 	}
 
 	/// <summary>
@@ -408,7 +408,7 @@ public static class GemWorkshop
 	{
 		if (menu == GameMain.Menu)
 		{
-			GameMain.dcp = null;
+			GameMain.SubMenu = null;
 		}
 		if (activeMenu != menu)
 		{
@@ -433,20 +433,20 @@ public static class GemWorkshop
 			}
 		}
 		entries.Clear();
-		foreach (int index in ItemHelper.FindMatchingSlots(Player.ewx, mode))
+		foreach (int index in ItemHelper.FindMatchingSlots(Player.Inventory, mode))
 		{
-			if (MatchesFilter(Player.ewx[index]) && !IsSelected(Player.ewx[index]))
+			if (MatchesFilter(Player.Inventory[index]) && !IsSelected(Player.Inventory[index]))
 			{
 				entries.Add(new InventoryEntry
 				{
 					inventoryIndex = index,
-					item = Player.ewx[index]
+					item = Player.Inventory[index]
 				});
 			}
 		}
 		// The entry count may have shrunk, so the scroll is clamped again.
 		inventoryScroll = Mathf.Clamp(inventoryScroll, 0f, MaxInventoryScroll);
-		if ((awaitingUnsocket || awaitingDrill) && (!AppState.nqm().nqo() || Time.realtimeSinceStartup > pendingDeadline))
+		if ((awaitingUnsocket || awaitingDrill) && (!AppState.GetInstance().IsConnected() || Time.realtimeSinceStartup > pendingDeadline))
 		{
 			awaitingUnsocket = (awaitingDrill = false);
 		}
@@ -630,7 +630,7 @@ public static class GemWorkshop
 			socketTarget = selectedItem;
 			socketTargetIndex = index;
 			socketGemIndex = gemIndices[0];
-			socketGemId = Player.ewx[socketGemIndex].Template.Id;
+			socketGemId = Player.Inventory[socketGemIndex].Template.Id;
 			socketValuesBefore = GetSocketValues(selectedItem);
 			socketDeadline = Time.realtimeSinceStartup + 20f;
 			socketConfirmed = false;
@@ -714,7 +714,7 @@ public static class GemWorkshop
 					return false;
 				}
 				Toast.Clear();
-				GameMain.dgt("Bạn có muốn đục nhanh với giá " + fastDrillCost + " kim cương không?", new MenuButton("Đồng ý", new FastSocketAction(pendingItem, pendingIndex, pendingDeadline, first.Label == "Đục lỗ"), 1, null), new MenuButton(Strings.iki(), GameMain.Menu, 1027, null));
+				GameMain.ShowConfirm("Bạn có muốn đục nhanh với giá " + fastDrillCost + " kim cương không?", new MenuButton("Đồng ý", new FastSocketAction(pendingItem, pendingIndex, pendingDeadline, first.Label == "Đục lỗ"), 1, null), new MenuButton(Strings.No(), GameMain.Menu, 1027, null));
 				return true;
 			}
 			if (first.Label == "Đục lỗ" || first.Label == "Hoàn thành")
@@ -1101,9 +1101,9 @@ public static class GemWorkshop
 		DrawFrame(new Rect(274f, 498f, 244f, 26f), new Color(0.035f, 0.095f, 0.115f));
 		CurrencyUi.DrawIcon("coin", InterfaceRenderer.ToScreenRect(new Rect(36f, 501f, 22f, 20f)), false);
 		CurrencyUi.DrawIcon("gem", InterfaceRenderer.ToScreenRect(new Rect(282f, 501f, 22f, 20f)), false);
-		int amount = GameBootstrap2.Navigator?.exh ?? 0;
+		int amount = GameBootstrap2.Navigator?.Gold ?? 0;
 		DrawLabel(amount.ToString("N0", CultureInfo.GetCultureInfo("vi-VN")), new Rect(63f, 498f, 192f, 26f), 16, new Color(1f, 0.83f, 0.31f), TextAnchor.MiddleRight);
-		amount = GameBootstrap2.Navigator?.exi ?? 0;
+		amount = GameBootstrap2.Navigator?.Gems ?? 0;
 		DrawLabel(amount.ToString("N0", CultureInfo.GetCultureInfo("vi-VN")), new Rect(310f, 498f, 195f, 26f), 16, AccentColor, TextAnchor.MiddleRight);
 		string[] hints = new string[4] { "Chọn 1 viên ngọc để đính vào lỗ trống", "Nhập 5 viên thành 1 viên cấp tiếp theo", "Ngọc tháo ra được trả về hành trang", "Đục nhanh có xác nhận chi phí kim cương" };
 		DrawLabel(hints[mode], new Rect(534f, 498f, 396f, 25f), 15, MutedColor, TextAnchor.MiddleCenter);
@@ -1114,7 +1114,7 @@ public static class GemWorkshop
 		InterfaceRenderer.UpdateScale(MainMenuUi.PlatformUiScale);
 		Refresh(menu);
 		// No input is taken while a request is running or a dialog or toast is showing.
-		if (IsBusy || GameMain.dcm != null || Toast.IsActive)
+		if (IsBusy || GameMain.ActiveDialog != null || Toast.IsActive)
 		{
 			return;
 		}
@@ -1161,17 +1161,17 @@ public static class GemWorkshop
 				tooltipScroll = Mathf.Clamp(tooltipScroll - Input.mouseScrollDelta.y * 27f, 0f, GetMaxTooltipScroll());
 			}
 		}
-		if (GameMain.ddj && (InventoryRect.Contains(mouse) || (mode == 0 && TooltipRect.Contains(mouse))))
+		if (GameMain.IsTouched && (InventoryRect.Contains(mouse) || (mode == 0 && TooltipRect.Contains(mouse))))
 		{
 			dragging = true;
 			draggingTooltip = TooltipRect.Contains(mouse);
 			dragLastY = mouse.y;
 			dragDistance = 0f;
-			GameMain.ddj = false;
+			GameMain.IsTouched = false;
 		}
 		// The pointer delta is applied directly, so the content follows the finger. The total
 		// distance is kept to tell a drag from a tap.
-		if (dragging && GameMain.ddg)
+		if (dragging && GameMain.IsPointerDown)
 		{
 			float delta = dragLastY - mouse.y;
 			dragLastY = mouse.y;
@@ -1185,7 +1185,7 @@ public static class GemWorkshop
 				inventoryScroll = Mathf.Clamp(inventoryScroll + delta, 0f, MaxInventoryScroll);
 			}
 		}
-		if (dragging && GameMain.ddi)
+		if (dragging && GameMain.IsPointerReleased)
 		{
 			dragging = false;
 			// A release after more than 6 units of movement counts as a scroll and returns before
@@ -1271,7 +1271,7 @@ public static class GemWorkshop
 		// Key state is cleared every pass. Touch state is reset only once the pointer is no longer
 		// held.
 		GameMain.ClearKeyState();
-		if (!GameMain.ddg)
+		if (!GameMain.IsPointerDown)
 		{
 			GameMain.ResetTouchState();
 		}
@@ -1310,12 +1310,12 @@ public static class GemWorkshop
 		public void perform(int action, object data)
 		{
 			GameMain.ClearDialog();
-			if (IndexOf(item) != index || Time.realtimeSinceStartup > deadline || !AppState.nqm().nqo())
+			if (IndexOf(item) != index || Time.realtimeSinceStartup > deadline || !AppState.GetInstance().IsConnected())
 			{
 				GameMain.ShowMessage("Trang bị hoặc thao tác đã thay đổi. Hãy chọn lại.");
 				return;
 			}
-			if (!IsWorkshopOpen(activeMenu) || mode != 3 || GameBootstrap2.Navigator == null || GameBootstrap2.Navigator.exi < fastDrillCost)
+			if (!IsWorkshopOpen(activeMenu) || mode != 3 || GameBootstrap2.Navigator == null || GameBootstrap2.Navigator.Gems < fastDrillCost)
 			{
 				GameMain.ShowMessage("Không đủ kim cương hoặc giao diện đã thay đổi.");
 				return;

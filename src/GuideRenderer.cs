@@ -33,11 +33,11 @@ public class GuideRenderer
     /// </summary>
     public static void RebuildCache(Player a)
     {
-        if (a == null || a.OwnerSlot != BattleScene.gcf)
+        if (a == null || a.OwnerSlot != BattleScene.LocalSlot)
         {
             return;
         }
-        cachedGuides = ((!a.emj) ? BuildGuides(a.PendingItem, a.PosX, GetAimOriginY(a, a.PendingItem), a.Angle, Mathf.Clamp((int)a.emx, 1, 30), BattleScene.gao, BattleScene.gap) : null);
+        cachedGuides = ((!a.emj) ? BuildGuides(a.PendingItem, a.PosX, GetAimOriginY(a, a.PendingItem), a.Angle, Mathf.Clamp((int)a.ShotPower, 1, 30), BattleScene.WindX, BattleScene.WindY) : null);
         cachedShortCurve = ShouldUseShortCurve(a.Mode, a.PendingItem, a.emj);
         cachedLongCurve = ShouldUseLongCurve(a.Mode, a.PendingItem, a.emj);
     }
@@ -54,9 +54,9 @@ public class GuideRenderer
         {
             return;
         }
-        int num = ((p.esf || p.emv) && p.emx >= 1f) ? ((int)p.emx) : AimGuide.GetForceCap(false);
+        int num = ((p.esf || p.emv) && p.ShotPower >= 1f) ? ((int)p.ShotPower) : AimGuide.GetForceCap(false);
         // num2 is the second force value, used as the branch point index.
-        int num2 = (p.emv && p.emy >= 1f) ? ((int)p.emy) : AimGuide.GetForceCap(true);
+        int num2 = (p.emv && p.SecondShotPower >= 1f) ? ((int)p.SecondShotPower) : AimGuide.GetForceCap(true);
         Gun gun = Gun.FindById(p.GunSlot);
         // The guide kind is the gun level, or GunId when no gun is found. Mode 1 maps to kind 1
         // and higher modes to Mode + 10, so Mode 2 gives 12.
@@ -71,7 +71,7 @@ public class GuideRenderer
         }
         int num4 = p.emj ? -1 : p.PendingItem;
         int a2 = GetAimOriginY(p, num4);
-        List<Guide> list = (cachedGuides != null) ? cachedGuides : BuildGuides(num4, p.PosX, a2, p.Angle, num, BattleScene.gao, BattleScene.gap);
+        List<Guide> list = (cachedGuides != null) ? cachedGuides : BuildGuides(num4, p.PosX, a2, p.Angle, num, BattleScene.WindX, BattleScene.WindY);
         // BuildGuides returns null for items without their own guide. The kind-based set below is
         // then used, and the curve flags fall back to the unit's Mode.
         int a3 = (list == null) ? -1 : num4;
@@ -79,7 +79,7 @@ public class GuideRenderer
         bool flag2 = p.eom || ((cachedGuides != null) ? cachedShortCurve : ShouldUseShortCurve(p.Mode, a3, false));
         if (list == null)
         {
-            list = BuildGuideSet(num3, p.PosX, GetAimOriginY(p, -1), p.Angle, num, num2, BattleScene.gao, BattleScene.gap, p.eoi);
+            list = BuildGuideSet(num3, p.PosX, GetAimOriginY(p, -1), p.Angle, num, num2, BattleScene.WindX, BattleScene.WindY, p.eoi);
         }
         Rect rect = MapZoom.IsScalingActive ? MapZoom.ScaledViewRect : new Rect((float)CursorController.ViewX, (float)CursorController.ViewY, (float)GameMain.ScreenWidth, (float)GameMain.ScreenHeight);
         bool flag3 = true;
@@ -154,7 +154,7 @@ public class GuideRenderer
                     if (flag3 && current.IsRedirect && maxIndex == num2 && !SamePoint(list5[num2], current.Points[num2]))
                     {
                         list2 = new List<Guide>();
-                        AddRedirectGuides(list2, list5[num2], p.PosX, a2, p.Angle, num, BattleScene.gao, BattleScene.gap);
+                        AddRedirectGuides(list2, list5[num2], p.PosX, a2, p.Angle, num, BattleScene.WindX, BattleScene.WindY);
                     }
                 }
                 Color color = !AimGuide.modernAimStyle ? ((cachedGuides != null) ? Color.red : (current.IsExtra ? new Color(1f, 0.88f, 0.12f) : new Color(0.12f, 0.94f, 1f))) : new Color(1f, 0.77f, 0.12f);
@@ -196,7 +196,7 @@ public class GuideRenderer
                         if (step.X >= rect.xMin - 20f && step.X <= rect.xMax + 20f && step.Y >= rect.yMin - 20f && step.Y <= rect.yMax + 20f)
                         {
                             bool flag6 = m == num2;
-                            (flag6 ? TextStyle.jsq : TextStyle.jtb).jus(a, m.ToString(), step.X, step.Y + 5, 2);
+                            (flag6 ? TextStyle.jsq : TextStyle.jtb).DrawString(a, m.ToString(), step.X, step.Y + 5, 2);
                             if (flag6)
                             {
                                 a.SetColor(16776960);
@@ -214,7 +214,7 @@ public class GuideRenderer
     /// </summary>
     private static int GetAimOriginY(Player a, int b)
     {
-        int? num = ((Player.ewz != null && Player.ewz.Length > 5) ? ((Player.ewz[5] != null) ? Player.ewz[5].Template : null) : null)?.hhw;
+        int? num = ((Player.Equipped != null && Player.Equipped.Length > 5) ? ((Player.Equipped[5] != null) ? Player.Equipped[5].Template : null) : null)?.SubCategory;
         bool flag = num == 13;
         if (!flag || b == 23 || b == 24)
         {
@@ -511,7 +511,7 @@ public class GuideRenderer
                     // 11 and y from PosY - 24 to PosY - 1.
                     if (b >= other.PosX - num / 2 && b < other.PosX - num / 2 + num && c >= other.PosY - num2 && c < other.PosY)
                     {
-                        if (other.epi != a.epi)
+                        if (other.Team != a.Team)
                         {
                             return 2;
                         }
@@ -528,11 +528,11 @@ public class GuideRenderer
     internal static void GetUnitFootprint(Player a, out int b, out int c)
     {
         b = (c = 24);
-        if (!a.eiz)
+        if (!a.IsConcealed)
         {
             return;
         }
-        if (a.emn == -54 || a.emn == -55)
+        if (a.Id == -54 || a.Id == -55)
         {
             b = (c = 48);
             return;
@@ -543,7 +543,7 @@ public class GuideRenderer
             c = 60;
             return;
         }
-        if (a.emn == -58 && a.HeadSlot == -1 && a.BodySlot == 177)
+        if (a.Id == -58 && a.HeadSlot == -1 && a.BodySlot == 177)
         {
             b = (c = 17);
             return;
@@ -646,7 +646,7 @@ public class GuideRenderer
                 num6++;
                 for (int l = 0; l < num6; l++)
                 {
-                    if (BattleScene.gag != null && BattleScene.gag.HitTest(num4, num5))
+                    if (BattleScene.Map != null && BattleScene.Map.HitTest(num4, num5))
                     {
                         num6 = 0;
                         break;
@@ -657,7 +657,7 @@ public class GuideRenderer
                 num4 += ((e >= 89) ? 4 : -4);
                 // Terrain 5 above the new foot is a wall and undoes the step; otherwise the foot
                 // climbs onto ground up to 4 higher.
-                if (BattleScene.gag != null && BattleScene.gag.HitTest(num4, num5 - 5))
+                if (BattleScene.Map != null && BattleScene.Map.HitTest(num4, num5 - 5))
                 {
                     num4 = num7;
                 }
@@ -665,7 +665,7 @@ public class GuideRenderer
                 {
                     for (int step = 4; step >= 0; step--)
                     {
-                        if (BattleScene.gag != null && BattleScene.gag.HitTest(num4, num5 - step))
+                        if (BattleScene.Map != null && BattleScene.Map.HitTest(num4, num5 - step))
                         {
                             num5 -= step;
                             break;
@@ -863,9 +863,9 @@ public class GuideRenderer
             guide.Points.Add(new GuidePoint(a, b));
             if (ShootingController.HasSprites)
             {
-                for (int j = 0; j < ShootingController.Effects.lsa(); j++)
+                for (int j = 0; j < ShootingController.Effects.GetCount(); j++)
                 {
-                    SpinningSprite sprite = (SpinningSprite)ShootingController.Effects.lsb(j);
+                    SpinningSprite sprite = (SpinningSprite)ShootingController.Effects.GetAt(j);
                     // The first sprite whose X is within -5 to +10 of the shot subtracts 2 from
                     // both velocity parts for this step.
                     if (a >= sprite.X - 5 && a <= sprite.X + 10)
@@ -937,7 +937,7 @@ public class GuideRenderer
     }
     internal static bool IsBlockedCell(int a, int b)
     {
-        return BattleScene.gag != null && BattleScene.gag.HitTest(a, b);
+        return BattleScene.Map != null && BattleScene.Map.HitTest(a, b);
     }
     public struct GuidePoint
     {

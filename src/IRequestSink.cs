@@ -3,7 +3,7 @@
 /// </summary>
 public interface IRequestSink
 {
-	void Accept(IConfirmable p0);
+	void SetConnection(IConfirmable p0);
 
-	void ApplyColor(ColorBlock p0);
+	void SendMessage(ColorBlock p0);
 }

@@ -50,7 +50,7 @@ public static class InterfaceRenderer
         {
             if (paletteIndex < 0)
             {
-                int stored = Storage.nhm("interfacePalette");
+                int stored = Storage.LoadInt("interfacePalette");
                 paletteIndex = ((stored >= 0 && stored < PaletteNames.Length) ? stored : 0);
             }
             return paletteIndex;
@@ -63,7 +63,7 @@ public static class InterfaceRenderer
             return;
         }
         paletteIndex = index;
-        Storage.nhn("interfacePalette", index);
+        Storage.SaveInt("interfacePalette", index);
     }
     internal static Color TintColor(Color color, int palette)
     {
@@ -203,15 +203,15 @@ public static class InterfaceRenderer
         return new Rect((GuiOffsetX + rect.x * GuiScale) * uiScale, (GuiOffsetY + rect.y * GuiScale) * uiScale, rect.width * GuiScale * uiScale, rect.height * GuiScale * uiScale);
     }
 
-    public static Vector2 VirtualMousePosition => new Vector2(((float)GameMain.dcy - GuiOffsetX) / GuiScale, ((float)GameMain.dcz - GuiOffsetY) / GuiScale);
+    public static Vector2 VirtualMousePosition => new Vector2(((float)GameMain.TouchX - GuiOffsetX) / GuiScale, ((float)GameMain.TouchY - GuiOffsetY) / GuiScale);
 
     public static bool IsDraggingWithin(Rect rect)
     {
-        if (!GameMain.ddi || !GameMain.dfb || GameMain.dfc)
+        if (!GameMain.IsPointerReleased || !GameMain.IsTracking || GameMain.HasDragged)
         {
             return false;
         }
-        Vector2 start = new Vector2(((float)GameMain.dez - GuiOffsetX) / GuiScale, ((float)GameMain.dfa - GuiOffsetY) / GuiScale);
+        Vector2 start = new Vector2(((float)GameMain.TouchOriginX - GuiOffsetX) / GuiScale, ((float)GameMain.TouchOriginY - GuiOffsetY) / GuiScale);
         if (rect.Contains(start))
         {
             return rect.Contains(VirtualMousePosition);
@@ -221,7 +221,7 @@ public static class InterfaceRenderer
 
     public static bool IsMouseOver(Rect rect)
     {
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             return rect.Contains(VirtualMousePosition);
         }

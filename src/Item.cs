@@ -391,7 +391,7 @@ public class Item
 
 	public void Register()
 	{
-		RegistryId = GameMain.Menu.mog(this);
+		RegistryId = GameMain.Menu.GetItemValue(this);
 	}
 
 	/// <summary>
@@ -407,7 +407,7 @@ public class Item
 		}
 		if (Ammo > 0 && MaxAmmo <= 0)
 		{
-			result = Ammo + Strings.ifl();
+			result = Ammo + Strings.CurrencyLabel();
 		}
 		else if (MaxAmmo > 0 && Ammo <= 0)
 		{
@@ -415,7 +415,7 @@ public class Item
 		}
 		else if (Ammo > 0 && MaxAmmo > 0)
 		{
-			result = Ammo + Strings.ifl() + "/" + MaxAmmo + Strings.ifm();
+			result = Ammo + Strings.CurrencyLabel() + "/" + MaxAmmo + Strings.ifm();
 		}
 		return result;
 	}
@@ -573,7 +573,7 @@ public class Item
 			if (selectedIndex >= 0 && i == selectedIndex)
 			{
 				// Blinks by frame counter: remainder 0-2 draws red, 3-4 draws yellow.
-				painter.SetColor((GameMain.dbr % 5 <= 2) ? 16711680 : 16776960);
+				painter.SetColor((GameMain.FrameCount % 5 <= 2) ? 16711680 : 16776960);
 				painter.FillRect(cellX - spacing / 2, cellY - spacing / 2, 20 + spacing, 20 + spacing, false);
 			}
 			column++;
@@ -592,7 +592,7 @@ public class Item
 				// If labels is shorter than cells, the exception is swallowed and that cell gets
 				// no label.
 				string text = ((labels[j] == 100) ? string.Empty : (labels[j] + string.Empty));
-				TextStyle.jtv.jus(painter, text, labelX + 12, labelY + 12, 0);
+				TextStyle.jtv.DrawString(painter, text, labelX + 12, labelY + 12, 0);
 			}
 			catch (Exception)
 			{
@@ -623,11 +623,11 @@ public class Item
 			int cellY = ((GameMain.CurrentScreen != GameMain.GameScreenView) ? (startY + row * (20 + padding + gap)) : (startY + row * (20 + padding + gap)));
 			if (selectedIndex >= 0 && i == selectedIndex)
 			{
-				painter.DrawIconAt(BattleScene.fym, cellX + 10, cellY + 10, 3, false);
+				painter.DrawIconAt(BattleScene.FrameBoxSelected, cellX + 10, cellY + 10, 3, false);
 			}
 			else
 			{
-				painter.DrawIconAt(BattleScene.fyn, cellX + 10, cellY + 10, 3, false);
+				painter.DrawIconAt(BattleScene.FrameBox, cellX + 10, cellY + 10, 3, false);
 			}
 			column++;
 			if (column > columns - 1)
@@ -643,7 +643,7 @@ public class Item
 			try
 			{
 				string text = ((labels[j] == 100) ? string.Empty : (labels[j] + string.Empty));
-				TextStyle.jtv.jus(painter, text, labelX + 12, labelY + 12, 0);
+				TextStyle.jtv.DrawString(painter, text, labelX + 12, labelY + 12, 0);
 			}
 			catch (Exception)
 			{

@@ -21,8 +21,8 @@ public class ItemCarousel
 	public static int BaseOffset;
 	public static int MaxScroll;
 	public static int ScrollDecay;
-	private MenuButton selectButton = new MenuButton(Strings.SelectText(), 0);
-	private MenuButton closeButton = new MenuButton(Strings.CloseText(), 0, GameMain.ScreenWidth - 71, GameMain.ScreenHeight - Screen2.ButtonHeight + 1);
+	private MenuButton selectButton = new MenuButton(Strings.LabelSelect(), 0);
+	private MenuButton closeButton = new MenuButton(Strings.Close(), 0, GameMain.ScreenWidth - 71, GameMain.ScreenHeight - Screen2.ButtonHeight + 1);
 	private MenuButton focusedButton;
 	public static Texture2 IconNormal;
 	public static Texture2 IconSelected;
@@ -139,7 +139,7 @@ public class ItemCarousel
 			StartX = 1;
 		}
 		BaseY = GameMain.ScreenHeight - ItemHeight - (HudLayout.ButtonSpacing + 1) - 1;
-		if (GameMain.IsTouchScreen)
+		if (GameMain.IsTouchDevice)
 		{
 			BaseY -= 3;
 		}
@@ -166,7 +166,7 @@ public class ItemCarousel
 		{
 			ScrollLimit = GameMain.ScreenWidth - 2;
 		}
-		if (GameMain.IsTouchScreen)
+		if (GameMain.IsTouchDevice)
 		{
 			// On touch screens nothing is selected until the player taps a tile.
 			SelectedIndex = -1;
@@ -221,7 +221,7 @@ public class ItemCarousel
 				{
 					if (focusedButton.Action == GameMain.GameScreenView)
 					{
-						GameMain.GameScreenView.PerformAction(focusedButton.ActionId, focusedButton.Payload);
+						GameMain.GameScreenView.perform(focusedButton.ActionId, focusedButton.Payload);
 					}
 					else
 					{
@@ -286,7 +286,7 @@ public class ItemCarousel
 		}
 		// A release outside the strip, when no drag is in progress, closes the carousel as
 		// cancelled.
-		if (!isModal && GameMain.PointerReleased && !GameMain.IsTouchInArea(StartX, BaseY, ScrollLimit, ItemHeight) && !isDragging)
+		if (!isModal && GameMain.IsPointerReleased && !GameMain.IsTouchInArea(StartX, BaseY, ScrollLimit, ItemHeight) && !isDragging)
 		{
 			if (!IsSettling())
 			{
@@ -302,7 +302,7 @@ public class ItemCarousel
 			}
 			return;
 		}
-		if (GameMain.PointerPressed)
+		if (GameMain.IsTouched)
 		{
 			if (!isDragging && GameMain.IsTouchInArea(StartX, BaseY, ScrollLimit, ItemHeight))
 			{
@@ -370,10 +370,10 @@ public class ItemCarousel
 				}
 			}
 		}
-		if (GameMain.PointerReleased && isDragging)
+		if (GameMain.IsPointerReleased && isDragging)
 		{
 			int releaseDelta = GameMain.PointerX - dragHistory[0];
-			GameMain.PointerReleased = false;
+			GameMain.IsPointerReleased = false;
 			// A tap means the last step and the total travel are both under 20 px. The pick is
 			// then run 10 frames later.
 			if (GameUtil.Abs(releaseDelta) < 20 && GameUtil.Abs(GameMain.PointerX - dragStartX) < 20 && !hadMomentum)
@@ -412,7 +412,7 @@ public class ItemCarousel
 			}
 			isDragging = false;
 			dragTicks = 0;
-			GameMain.PointerReleased = false;
+			GameMain.IsPointerReleased = false;
 		}
 		// Key state is cleared every call so that a single press acts only once.
 		GameMain.ClearKeyState();
@@ -527,13 +527,13 @@ public class ItemCarousel
 	{
 		isClosing = false;
 		IsOpen = false;
-		if (GameMain.Menu.CurrentPopup != null)
+		if (GameMain.Menu.Tooltip != null)
 		{
-			GameMain.Menu.CurrentPopup = null;
+			GameMain.Menu.Tooltip = null;
 		}
-		if (GameMain.SecondaryMenu != null && GameMain.SecondaryMenu.CurrentPopup != null)
+		if (GameMain.SubMenu != null && GameMain.SubMenu.Tooltip != null)
 		{
-			GameMain.SecondaryMenu.CurrentPopup = null;
+			GameMain.SubMenu.Tooltip = null;
 		}
 		// Only a close started by a pick runs the button. A cancel never does.
 		if (cancelled || !activateOnClose || SelectedIndex < 0)

@@ -20,12 +20,12 @@ public class ItemSlot
 	}
 
 	/// <summary>
-	/// The kind is fetched from BattleScene.fxu, so slots share ItemKind objects.
+	/// The kind is fetched from BattleScene.ItemKinds, so slots share ItemKind objects.
 	/// </summary>
 	public ItemSlot(sbyte kindId, int amount)
 	{
 		Amount = amount;
-		Kind = BattleScene.fxu[kindId];
+		Kind = BattleScene.ItemKinds[kindId];
 	}
 
 	public string Label()

@@ -12,7 +12,7 @@ public static class LegacyArrowIcons
 			Texture2D texture = AssetLoader.Load<Texture2D>("res/gui/approved102/legacy-arrow-" + scale.ToString());
 			if (texture != null)
 			{
-				icons[scale] = Texture2.gxc(texture);
+				icons[scale] = Texture2.FromTexture(texture);
 			}
 		}
 		return icons[scale] ?? fallback;

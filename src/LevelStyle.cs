@@ -3,7 +3,7 @@ using UnityEngine;
 public static class LevelStyle {
 	public static int GetBadgeLevel(Item item) {
 		// A null item, or a template without pqq, counts as level 0.
-		return item?.Template != null && item.Template.pqq ? item.Weight : 0;
+		return item?.Template != null && item.Template.IsWearable ? item.Weight : 0;
 	}
 
 	/// <summary>

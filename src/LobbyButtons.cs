@@ -9,7 +9,7 @@ public static class LobbyButtons
 	{
 		// The volume panel always takes the highlight. Otherwise the current highlight is kept
 		// only while one of these three conditions holds.
-		bool busy = GameMain.dcm != null || GameMain.Scene.jhy || GameMain.Menu.lvx;
+		bool busy = GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || GameMain.Menu.isActive;
 		if (VolumeOverlay.IsPanelOpen)
 		{
 			highlightedButton = "volume";

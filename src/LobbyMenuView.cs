@@ -147,7 +147,7 @@ public static class LobbyMenuView {
 				listScroll = UnityEngine.Mathf.Clamp(firstClaimable * GetRowHeight(menu), 0f, GetMaxListScroll(menu));
 			}
 		}
-		GameMain.HoveredItem = null;
+		GameMain.SubMenu = null;
 	}
 
 	private static float GetMaxListScroll(ActionMenu menu)
@@ -524,7 +524,7 @@ public static class LobbyMenuView {
 		float deltaTime = ((lastFrame < 0) ? 0f : UnityEngine.Mathf.Clamp(now - lastFrameTime, 0f, 0.05f));
 		lastFrame = UnityEngine.Time.frameCount;
 		lastFrameTime = now;
-		if (GameMain.ActiveDialog != null || Toast.IsActive || GameMain.Scene.IsTransitioning) {
+		if (GameMain.ActiveDialog != null || Toast.IsActive || GameMain.Scene.IsOpen) {
 			isDragging = false;
 			detailVelocity = (listVelocity = 0f);
 			return;
@@ -564,16 +564,16 @@ public static class LobbyMenuView {
 				listVelocity = UnityEngine.Mathf.Clamp(listVelocity - UnityEngine.Input.mouseScrollDelta.y * 180f * InterfaceRenderer.GuiScale, -1800f, 1800f);
 			}
 		}
-		if (GameMain.PointerJustPressed && (listArea.Contains(pointer) || DetailRect.Contains(InterfaceRenderer.VirtualMousePosition))) {
+		if (GameMain.IsTouched && (listArea.Contains(pointer) || DetailRect.Contains(InterfaceRenderer.VirtualMousePosition))) {
 			isDragging = true;
 			isDraggingDetail = DetailRect.Contains(InterfaceRenderer.VirtualMousePosition);
 			lastPointerY = pointer.y;
 			dragDistance = 0f;
 			listVelocity = (detailVelocity = 0f);
 			lastDragTime = now;
-			GameMain.PointerJustPressed = false;
+			GameMain.IsTouched = false;
 		}
-		if (isDragging && (GameMain.PointerHeld || GameMain.PointerReleased)) {
+		if (isDragging && (GameMain.IsPointerDown || GameMain.IsPointerReleased)) {
 			float dragDelta = lastPointerY - pointer.y;
 			lastPointerY = pointer.y;
 			dragDistance += UnityEngine.Mathf.Abs(dragDelta);
@@ -583,7 +583,7 @@ public static class LobbyMenuView {
 				ApplyDrag(ref listScroll, ref listVelocity, dragDelta, GetMaxListScroll(menu), now);
 			}
 		}
-		if (isDragging && GameMain.PointerReleased) {
+		if (isDragging && GameMain.IsPointerReleased) {
 			isDragging = false;
 			if (dragDistance <= 6f || now - lastDragTime > 0.12f) {
 				listVelocity = (detailVelocity = 0f);
@@ -600,7 +600,7 @@ public static class LobbyMenuView {
 				return;
 			}
 		}
-		if (isDragging && !GameMain.PointerHeld && !GameMain.PointerReleased) {
+		if (isDragging && !GameMain.IsPointerDown && !GameMain.IsPointerReleased) {
 			isDragging = false;
 			detailVelocity = (listVelocity = 0f);
 		}
@@ -616,7 +616,7 @@ public static class LobbyMenuView {
 			TaskProgress task = ((menu.SelectedIndex >= 0 && menu.SelectedIndex < menu.VisibleItemCount) ? (menu.ItemList.GetAt(menu.SelectedIndex) as TaskProgress) : null);
 			if (task == null || !task.CanClaim || (!ItemRenderer.IsHovered(GetActionButtonRect(2)) && !GameMain.KeyPressed[5])) {
 				GameMain.ClearKeyState();
-				if (!GameMain.PointerHeld) {
+				if (!GameMain.IsPointerDown) {
 					GameMain.ResetTouchState();
 				}
 			}
@@ -647,7 +647,7 @@ public static class LobbyMenuView {
 				}
 			}
 			GameMain.ClearKeyState();
-			if (!GameMain.PointerHeld) {
+			if (!GameMain.IsPointerDown) {
 				GameMain.ResetTouchState();
 			}
 		}

@@ -39,7 +39,7 @@ public static class LoginScreen
     {
         if (!screen)
             return new ArtSprite[] { LoginScreen2.GetInstance().UserNameInput, LoginScreen2.GetInstance().PasswordInput };
-        RegisterScreen setupForm = GameMain.RegisterForm;
+        RegisterScreen setupForm = GameMain.RegisterView;
         if (_captchaField == null)
         {
             _captchaField = new ArtSprite();
@@ -229,7 +229,7 @@ public static class LoginScreen
 
     public static void HandleKey(bool screen, int id)
     {
-        if (GameMain.CurrentDialog != null || Toast.IsActive)
+        if (GameMain.ActiveDialog != null || Toast.IsActive)
             return;
         if (id == 9 || id == -26 || id == -1 || id == -2)
         {
@@ -261,7 +261,7 @@ public static class LoginScreen
         InterfaceRenderer.GuiOffsetX = (GameMain.ScreenWidth - 960f * InterfaceRenderer.GuiScale) / 2f;
         InterfaceRenderer.GuiOffsetY = (GameMain.ScreenHeight - 540f * InterfaceRenderer.GuiScale) / 2f;
         LayoutFields(screen);
-        if (GameMain.CurrentDialog != null || Toast.IsActive)
+        if (GameMain.ActiveDialog != null || Toast.IsActive)
             return;
         if (!screen && _serverListOpen)
         {
@@ -280,7 +280,7 @@ public static class LoginScreen
                     }
                 }
             }
-            if (GameMain.PointerReleased)
+            if (GameMain.IsPointerReleased)
             {
                 _serverListOpen = false;
                 InterfaceRenderer.ClearInput();
@@ -333,15 +333,15 @@ public static class LoginScreen
                 LoginScreen2.GetInstance().TryLogin();
             if (InterfaceRenderer.IsMouseOver(RegB))
             {
-                if (GameMain.RegisterForm == null)
-                    GameMain.RegisterForm = new RegisterScreen(0);
+                if (GameMain.RegisterView == null)
+                    GameMain.RegisterView = new RegisterScreen(0);
                 GameMain.ResetInputState();
-                GameMain.RegisterForm.Show();
+                GameMain.RegisterView.SwitchToMe();
             }
             if (InterfaceRenderer.IsMouseOver(ServB) && (MainMenu2.ServerNames?.Length ?? 0) > 0)
                 _serverListOpen = true;
         }
-        if (GameMain.PointerReleased)
+        if (GameMain.IsPointerReleased)
             GameMain.ResetInputState();
         InterfaceRenderer.ClearInput();
     }
@@ -450,7 +450,7 @@ public static class LoginScreen
 
     public static void CompleteRegistration()
     {
-        RegisterScreen f = GameMain.RegisterForm;
+        RegisterScreen f = GameMain.RegisterView;
         LoginScreen2 instance = LoginScreen2.GetInstance();
         instance.UserNameInput.SetText(f.AccountNameField.GetText().Trim());
         instance.PasswordInput.SetText("");

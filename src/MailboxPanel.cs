@@ -125,10 +125,10 @@ public sealed class MailboxPanel : ButtonScreen
   {
     if (GameBootstrap2.Navigator == null)
       return;
-    if (MailboxPanel.playerId != GameBootstrap2.Navigator.emn)
+    if (MailboxPanel.playerId != GameBootstrap2.Navigator.Id)
     {
       MailboxPanel.Reset();
-      MailboxPanel.playerId = GameBootstrap2.Navigator.emn;
+      MailboxPanel.playerId = GameBootstrap2.Navigator.Id;
     }
     if ((double) Time.realtimeSinceStartup - (double) MailboxPanel.lastCountRequestTime < 20.0)
       return;
@@ -141,20 +141,20 @@ public sealed class MailboxPanel : ButtonScreen
     ColorBlock message = new ColorBlock((sbyte) -95);
     try
     {
-      message.GetWriter().lsr(action);
+      message.GetWriter().WriteSByteValue(action);
       switch (action)
       {
         case 0:
-          message.GetWriter().lsw(page);
+          message.GetWriter().WriteInt(page);
           break;
         case 1:
         case 2:
         case 7:
         case 10:
-          message.GetWriter().lsx(letterId);
+          message.GetWriter().WriteLong(letterId);
           break;
       }
-      ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(message);
+      ServerMessenger.GetInstance().Link.SendMessage(message);
     }
     finally
     {
@@ -172,7 +172,7 @@ public sealed class MailboxPanel : ButtonScreen
   public override void SwitchToMe()
   {
     MailboxPanel.instance = this;
-    GameMain.dcm = (ButtonScreen) this;
+    GameMain.ActiveDialog = (ButtonScreen) this;
     InterfaceRenderer.ClearInput();
   }
 
@@ -204,35 +204,35 @@ public sealed class MailboxPanel : ButtonScreen
 
   public static void HandleMessage(ColorBlock message)
   {
-    int opcode = (int) message.GetReader().lrd();
+    int opcode = (int) message.GetReader().ReadSByte();
     MailboxPanel panel = MailboxPanel.instance;
     switch (opcode)
     {
       case 3:
-        MailboxPanel.UnclaimedMailCount = Math.Max(0, message.GetReader().lrj());
+        MailboxPanel.UnclaimedMailCount = Math.Max(0, message.GetReader().ReadInt());
         break;
       case 9:
-        int unreadTotal = message.GetReader().lrj();
-        int mailCount = message.GetReader().lrh();
+        int unreadTotal = message.GetReader().ReadInt();
+        int mailCount = message.GetReader().ReadShort();
         if (mailCount < 0 || mailCount > 100)
           throw new IOException("Invalid mailbox size");
         MailLetter[] mailbox = new MailLetter[mailCount];
         for (int index = 0; index < mailCount; ++index)
           mailbox[index] = new MailLetter()
           {
-            letterId = message.GetReader().lrk(),
-            subject = message.GetReader().lrp(),
-            sender = message.GetReader().lrp(),
-            rewardsClaimed = message.GetReader().lrm(),
-            isRead = message.GetReader().lrm()
+            letterId = message.GetReader().ReadLong(),
+            subject = message.GetReader().ReadText(),
+            sender = message.GetReader().ReadText(),
+            rewardsClaimed = message.GetReader().ReadBool(),
+            isRead = message.GetReader().ReadBool()
           };
-        if (message.GetReader().lrs() >= mailCount)
+        if (message.GetReader().Remaining() >= mailCount)
         {
           for (int index = 0; index < mailCount; ++index)
-            mailbox[index].hasRewards = message.GetReader().lrm();
+            mailbox[index].hasRewards = message.GetReader().ReadBool();
         }
         MailboxPanel.UnclaimedMailCount = unreadTotal;
-        if (panel == null || (object) GameMain.dcm != (object) panel)
+        if (panel == null || (object) GameMain.ActiveDialog != (object) panel)
           break;
         panel.awaitingList = false;
         panel.letters = mailbox;
@@ -244,8 +244,8 @@ public sealed class MailboxPanel : ButtonScreen
         panel.rewards = new MailReward[0];
         break;
       case 5:
-        string bulkResult = message.GetReader().lrp();
-        if (panel != null && (object) GameMain.dcm == (object) panel)
+        string bulkResult = message.GetReader().ReadText();
+        if (panel != null && (object) GameMain.ActiveDialog == (object) panel)
         {
           panel.busy = false;
           panel.pendingStatus = bulkResult;
@@ -254,27 +254,27 @@ public sealed class MailboxPanel : ButtonScreen
         }
         break;
       case 0:
-        int pageIndex = message.GetReader().lrj();
-        int unclaimed = message.GetReader().lrj();
-        bool hasMore = message.GetReader().lrm();
-        int letterCount = (int) message.GetReader().lrh();
+        int pageIndex = message.GetReader().ReadInt();
+        int unclaimed = message.GetReader().ReadInt();
+        bool hasMore = message.GetReader().ReadBool();
+        int letterCount = (int) message.GetReader().ReadShort();
         if (letterCount < 0 || letterCount > 6)
           throw new IOException("Invalid reward mail list");
         MailLetter[] pageLetters = new MailLetter[letterCount];
         for (int index = 0; index < letterCount; ++index)
           pageLetters[index] = new MailLetter()
           {
-            letterId = message.GetReader().lrk(),
-            subject = message.GetReader().lrp(),
-            sender = message.GetReader().lrp(),
-            rewardsClaimed = message.GetReader().lrd() == (byte) 1
+            letterId = message.GetReader().ReadLong(),
+            subject = message.GetReader().ReadText(),
+            sender = message.GetReader().ReadText(),
+            rewardsClaimed = message.GetReader().ReadSByte() == (byte) 1
           };
         MailboxPanel.UnclaimedMailCount = Math.Max(0, unclaimed);
-        if (panel == null || (object) GameMain.dcm != (object) panel || pageIndex != panel.page)
+        if (panel == null || (object) GameMain.ActiveDialog != (object) panel || pageIndex != panel.page)
           break;
         panel.awaitingList = false;
         foreach (MailLetter letter in pageLetters)
-          letter.isRead = Storage.nhm(MailboxPanel.ReadKey(letter.letterId)) == 1;
+          letter.isRead = Storage.LoadInt(MailboxPanel.ReadKey(letter.letterId)) == 1;
         if (panel.appendingPage)
         {
           List<MailLetter> letterList = new List<MailLetter>((IEnumerable<MailLetter>) panel.letters);
@@ -295,31 +295,31 @@ public sealed class MailboxPanel : ButtonScreen
         panel.statusText = panel.letters.Length == 0 ? "Chưa có thư quà." : "Chọn thư để xem quà và nhận.";
         break;
       case 1:
-        long letterId = message.GetReader().lrk();
-        string subject = message.GetReader().lrp();
-        string sender = message.GetReader().lrp();
-        bool claimed = message.GetReader().lrm();
-        int rewardCount = (int) message.GetReader().lrh();
+        long letterId = message.GetReader().ReadLong();
+        string subject = message.GetReader().ReadText();
+        string sender = message.GetReader().ReadText();
+        bool claimed = message.GetReader().ReadBool();
+        int rewardCount = (int) message.GetReader().ReadShort();
         if (rewardCount < 0 || rewardCount > 50)
           throw new IOException("Invalid reward mail contents");
         MailReward[] letterRewards = new MailReward[rewardCount];
         for (int index = 0; index < rewardCount; ++index)
           letterRewards[index] = new MailReward()
           {
-            rewardKind = (int) message.GetReader().lrd(),
-            iconIndex = (short) message.GetReader().lrh(),
-            itemName = message.GetReader().lrp(),
-            amount = message.GetReader().lrj()
+            rewardKind = (int) message.GetReader().ReadSByte(),
+            iconIndex = (short) message.GetReader().ReadShort(),
+            itemName = message.GetReader().ReadText(),
+            amount = message.GetReader().ReadInt()
           };
-        if (message.GetReader().lrs() >= 2)
+        if (message.GetReader().Remaining() >= 2)
         {
-          if ((int) message.GetReader().lrh() != rewardCount)
+          if ((int) message.GetReader().ReadShort() != rewardCount)
             throw new IOException("Invalid reward details");
           for (int index = 0; index < rewardCount; ++index)
           {
-            letterRewards[index].templateId = message.GetReader().lrj();
-            letterRewards[index].itemDescription = message.GetReader().lrp();
-            letterRewards[index].itemStats = message.GetReader().lrp();
+            letterRewards[index].templateId = message.GetReader().ReadInt();
+            letterRewards[index].itemDescription = message.GetReader().ReadText();
+            letterRewards[index].itemStats = message.GetReader().ReadText();
           }
         }
         foreach (MailReward reward in letterRewards)
@@ -327,11 +327,11 @@ public sealed class MailboxPanel : ButtonScreen
           if (reward.rewardKind == 2)
             reward.itemName = "Kim cương";
         }
-        if (panel == null || (object) GameMain.dcm != (object) panel || panel.selectedLetter == null || panel.selectedLetter.letterId != letterId)
+        if (panel == null || (object) GameMain.ActiveDialog != (object) panel || panel.selectedLetter == null || panel.selectedLetter.letterId != letterId)
           break;
         panel.selectedLetter.hasRewards = rewardCount > 0;
         panel.selectedLetter.isRead = true;
-        Storage.nhn(MailboxPanel.ReadKey(letterId), 1);
+        Storage.SaveInt(MailboxPanel.ReadKey(letterId), 1);
         if (!panel.legacyServer)
           MailboxPanel.Send(10, letterId, 0);
         panel.selectedLetter.subject = subject;
@@ -342,9 +342,9 @@ public sealed class MailboxPanel : ButtonScreen
         panel.statusText = claimed ? "Thư này đã nhận quà." : "Bấm Nhận quà để đưa quà vào túi.";
         break;
       case 2:
-        long claimedLetterId = message.GetReader().lrk();
-        string claimResult = message.GetReader().lrp();
-        if (panel != null && (object) GameMain.dcm == (object) panel)
+        long claimedLetterId = message.GetReader().ReadLong();
+        string claimResult = message.GetReader().ReadText();
+        if (panel != null && (object) GameMain.ActiveDialog == (object) panel)
         {
           panel.busy = false;
           panel.statusText = claimResult;
@@ -360,8 +360,8 @@ public sealed class MailboxPanel : ButtonScreen
         }
         break;
       case 4:
-        string errorText = message.GetReader().lrp();
-        if (panel != null && (object) GameMain.dcm == (object) panel)
+        string errorText = message.GetReader().ReadText();
+        if (panel != null && (object) GameMain.ActiveDialog == (object) panel)
         {
           if (panel.awaitingList && !panel.legacyServer)
           {
@@ -388,9 +388,9 @@ public sealed class MailboxPanel : ButtonScreen
     short[] icons;
     string[] names;
     int[] amounts;
-    if (message.GetReader().lrs() >= 2)
+    if (message.GetReader().Remaining() >= 2)
     {
-      int count = (int) message.GetReader().lrh();
+      int count = (int) message.GetReader().ReadShort();
       if (count < 0 || count > 5000)
         throw new IOException("Invalid claimed rewards");
       icons = new short[count];
@@ -398,9 +398,9 @@ public sealed class MailboxPanel : ButtonScreen
       amounts = new int[count];
       for (int index = 0; index < count; ++index)
       {
-        icons[index] = (short) message.GetReader().lrh();
-        names[index] = message.GetReader().lrp();
-        amounts[index] = message.GetReader().lrj();
+        icons[index] = (short) message.GetReader().ReadShort();
+        names[index] = message.GetReader().ReadText();
+        amounts[index] = message.GetReader().ReadInt();
       }
     }
     else
@@ -604,11 +604,11 @@ public sealed class MailboxPanel : ButtonScreen
       if (entry != null && entry[0] >= 0 && entry[0] < SpriteCache.BigTextures.Length)
       {
         texture = SpriteCache.BigTextures[entry[0]];
-        if (texture != null && (UnityEngine.Object) texture.gwm != (UnityEngine.Object) null)
+        if (texture != null && (UnityEngine.Object) texture.Texture != (UnityEngine.Object) null)
           rect = new Rect((float) ((double) entry[1] * (double) GuiPainter.uiScale), (float) ((double) entry[2] * (double) GuiPainter.uiScale), (float) ((double) entry[3] * (double) GuiPainter.uiScale), (float) ((double) entry[4] * (double) GuiPainter.uiScale));
       }
     }
-    if (texture == null || (UnityEngine.Object) texture.gwm == (UnityEngine.Object) null)
+    if (texture == null || (UnityEngine.Object) texture.Texture == (UnityEngine.Object) null)
     {
       SpriteSlot slot = SpriteCache.Slots[iconIndex];
       if (slot == null)
@@ -617,18 +617,18 @@ public sealed class MailboxPanel : ButtonScreen
         return;
       }
       texture = slot.Texture;
-      if (texture == null || (UnityEngine.Object) texture.gwm == (UnityEngine.Object) null)
+      if (texture == null || (UnityEngine.Object) texture.Texture == (UnityEngine.Object) null)
         return;
-      rect = new Rect(0.0f, 0.0f, (float) texture.gwm.width, (float) texture.gwm.height);
+      rect = new Rect(0.0f, 0.0f, (float) texture.Texture.width, (float) texture.Texture.height);
     }
     Texture2 trimmed = TextureTrimmer.TrimBorder(texture, Mathf.RoundToInt(rect.x / GuiPainter.uiScale), Mathf.RoundToInt(rect.y / GuiPainter.uiScale), Mathf.RoundToInt(rect.width / GuiPainter.uiScale), Mathf.RoundToInt(rect.height / GuiPainter.uiScale));
     if (trimmed != null)
     {
       texture = trimmed;
-      rect = new Rect(0.0f, 0.0f, (float) texture.gwm.width, (float) texture.gwm.height);
+      rect = new Rect(0.0f, 0.0f, (float) texture.Texture.width, (float) texture.Texture.height);
     }
     double num = (double) Mathf.Min(target.width / rect.width, target.height / rect.height);
-    GUI.DrawTextureWithTexCoords(new Rect((float) ((double) target.center.x - (double) rect.width * num / 2.0), (float) ((double) target.center.y - (double) rect.height * num / 2.0), (float) ((double) rect.width * num), (float) ((double) rect.height * num)), (Texture) texture.gwm, new Rect(rect.x / (float) texture.gwm.width, (float) (1.0 - (double) rect.yMax / (double) texture.gwm.height), rect.width / (float) texture.gwm.width, rect.height / (float) texture.gwm.height), true);
+    GUI.DrawTextureWithTexCoords(new Rect((float) ((double) target.center.x - (double) rect.width * num / 2.0), (float) ((double) target.center.y - (double) rect.height * num / 2.0), (float) ((double) rect.width * num), (float) ((double) rect.height * num)), (Texture) texture.Texture, new Rect(rect.x / (float) texture.Texture.width, (float) (1.0 - (double) rect.yMax / (double) texture.Texture.height), rect.width / (float) texture.Texture.width, rect.height / (float) texture.Texture.height), true);
   }
 
   private string DescribeReward(MailReward reward)
@@ -772,13 +772,13 @@ public sealed class MailboxPanel : ButtonScreen
         this.detailScroll = Mathf.Max(0.0f, this.detailScroll - Input.mouseScrollDelta.y * 25f);
       if (GameMain.KeyPressed[13] || Input.GetKeyDown(KeyCode.Escape) || InterfaceRenderer.IsMouseOver(new Rect(649f, 140f, 31f, 29f)))
         this.inspectedReward = (MailReward) null;
-      if (GameMain.ddj)
+      if (GameMain.IsTouched)
       {
         this.detailDragging = true;
         this.dragLastY = InterfaceRenderer.VirtualMousePosition.y;
-        GameMain.ddj = false;
+        GameMain.IsTouched = false;
       }
-      if (this.detailDragging && GameMain.ddg)
+      if (this.detailDragging && GameMain.IsPointerDown)
       {
         double y = (double) this.dragLastY;
         Vector2 mouse = InterfaceRenderer.VirtualMousePosition;
@@ -788,10 +788,10 @@ public sealed class MailboxPanel : ButtonScreen
         mouse = InterfaceRenderer.VirtualMousePosition;
         this.dragLastY = mouse.y;
       }
-      if (GameMain.ddi)
+      if (GameMain.IsPointerReleased)
         this.detailDragging = false;
       GameMain.ClearKeyState();
-      if (GameMain.ddg)
+      if (GameMain.IsPointerDown)
         return;
       GameMain.ResetTouchState();
     }
@@ -833,15 +833,15 @@ public sealed class MailboxPanel : ButtonScreen
           }
           if (MailboxPanel.RewardStripRect.Contains(mouse) && (double) Input.mouseScrollDelta.y != 0.0)
             this.rewardVelocity -= Input.mouseScrollDelta.y * 180f;
-          if (GameMain.ddj && MailboxPanel.RewardStripRect.Contains(mouse))
+          if (GameMain.IsTouched && MailboxPanel.RewardStripRect.Contains(mouse))
           {
             this.rewardDragging = true;
             this.rewardVelocity = 0.0f;
             this.rewardDragLastX = mouse.x;
             this.rewardDragDistance = 0.0f;
-            GameMain.ddj = false;
+            GameMain.IsTouched = false;
           }
-          if (this.rewardDragging && GameMain.ddg)
+          if (this.rewardDragging && GameMain.IsPointerDown)
           {
             float f = this.rewardDragLastX - mouse.x;
             this.rewardDragDistance += Mathf.Abs(f);
@@ -849,7 +849,7 @@ public sealed class MailboxPanel : ButtonScreen
             this.rewardScroll = Mathf.Clamp(this.rewardScroll + f, 0.0f, maxRewardScroll);
             this.rewardVelocity = Mathf.Lerp(this.rewardVelocity, f / deltaTime, 0.6f);
           }
-          if (this.rewardDragging && GameMain.ddi)
+          if (this.rewardDragging && GameMain.IsPointerReleased)
           {
             this.rewardDragging = false;
             if ((double) this.rewardDragDistance < 6.0)
@@ -874,21 +874,21 @@ public sealed class MailboxPanel : ButtonScreen
             float maxListScroll = Mathf.Max(0.0f, (float) (visible.Count * 56) - MailboxPanel.LetterListRect.height);
             if (MailboxPanel.LetterListRect.Contains(mouse) && (double) Input.mouseScrollDelta.y != 0.0)
               this.listScroll = Mathf.Clamp(this.listScroll - Input.mouseScrollDelta.y * 30f, 0.0f, maxListScroll);
-            if (GameMain.ddj && MailboxPanel.LetterListRect.Contains(mouse))
+            if (GameMain.IsTouched && MailboxPanel.LetterListRect.Contains(mouse))
             {
               this.listDragging = true;
               this.dragLastY = this.dragStartY = mouse.y;
               this.listDragDistance = 0.0f;
-              GameMain.ddj = false;
+              GameMain.IsTouched = false;
             }
-            if (this.listDragging && GameMain.ddg)
+            if (this.listDragging && GameMain.IsPointerDown)
             {
               float delta = this.dragLastY - mouse.y;
               this.listDragDistance += Mathf.Abs(delta);
               this.dragLastY = mouse.y;
               this.listScroll = Mathf.Clamp(this.listScroll + delta, 0.0f, maxListScroll);
             }
-            if (this.listDragging && GameMain.ddi)
+            if (this.listDragging && GameMain.IsPointerReleased)
             {
               this.listDragging = false;
               if ((double) this.listDragDistance < 6.0 && MailboxPanel.LetterListRect.Contains(mouse) && !this.busy)
@@ -953,7 +953,7 @@ public sealed class MailboxPanel : ButtonScreen
                 }
               }
               GameMain.ClearKeyState();
-              if (this.listDragging || this.rewardDragging || GameMain.ddg)
+              if (this.listDragging || this.rewardDragging || GameMain.IsPointerDown)
                 return;
               GameMain.ResetTouchState();
             }
@@ -1005,7 +1005,7 @@ public sealed class MailboxPanel : ButtonScreen
 
     public override void SwitchToMe()
     {
-      GameMain.dcm = (ButtonScreen) this;
+      GameMain.ActiveDialog = (ButtonScreen) this;
       InterfaceRenderer.ClearInput();
     }
 
@@ -1052,19 +1052,19 @@ public sealed class MailboxPanel : ButtonScreen
           float max = this.maxScroll;
           this.scroll = Mathf.Clamp(this.scroll - wheel, 0.0f, max);
         }
-        if (GameMain.ddj)
+        if (GameMain.IsTouched)
         {
           mouse = InterfaceRenderer.VirtualMousePosition;
           if (NoticePopup.TextRect.Contains(mouse))
           {
             this.dragging = true;
             this.dragLastY = InterfaceRenderer.VirtualMousePosition.y;
-            GameMain.ddj = false;
+            GameMain.IsTouched = false;
           }
         }
         if (this.dragging)
         {
-          if (GameMain.ddg || GameMain.ddi)
+          if (GameMain.IsPointerDown || GameMain.IsPointerReleased)
           {
             mouse = InterfaceRenderer.VirtualMousePosition;
             float delta = this.dragLastY - mouse.y;
@@ -1074,10 +1074,10 @@ public sealed class MailboxPanel : ButtonScreen
             this.scroll = Mathf.Clamp(this.scroll + delta, 0.0f, max);
           }
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
           this.dragging = false;
         GameMain.ClearKeyState();
-        if (GameMain.ddg)
+        if (GameMain.IsPointerDown)
           return;
         GameMain.ResetTouchState();
       }

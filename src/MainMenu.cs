@@ -190,7 +190,7 @@ public class MainMenu : Screen2, IActionHandler
 		this.SetMenu(this.CurrentMenu, MainMenu.CurrentSubMenu);
 		this.CreateButtons();
 		this.IsPressed = true;
-		if (GameMain.IsTouch)
+		if (GameMain.IsTouchDevice)
 		{
 			this.rowHeight = 32;
 		}
@@ -198,7 +198,7 @@ public class MainMenu : Screen2, IActionHandler
 		{
 			this.rowHeight = 20;
 		}
-		if (Clock.Platform == Clock.RestrictedPlatform1 || Clock.Platform == Clock.RestrictedPlatform2)
+		if (Clock.CurrentLevel == Clock.LevelLow || Clock.CurrentLevel == Clock.LevelLowest)
 		{
 			MainMenu.MenuItems[(int)MainMenu.ForumMenuIndex] = new string[]
 			{
@@ -357,7 +357,7 @@ public class MainMenu : Screen2, IActionHandler
 		this.listY = 0;
 		this.headerY = this.listY - 25;
 		this.visibleRows = (GameMain.HalfHeight - 20) / this.rowHeight;
-		if (GameMain.IsTouch)
+		if (GameMain.IsTouchDevice)
 		{
 			this.visibleRows = (GameMain.ScreenHeight - this.listY - Screen2.ButtonHeight - 10) / this.rowHeight;
 		}
@@ -366,9 +366,9 @@ public class MainMenu : Screen2, IActionHandler
 			this.visibleRows = MainMenu.RowCounts.Length;
 		}
 		this.panelHeight = this.visibleRows * this.rowHeight + 35;
-		if (this.panelHeight > ((!GameMain.IsTouch) ? 154 : (GameMain.ScreenHeight - Screen2.ButtonHeight + 15 - this.listY)))
+		if (this.panelHeight > ((!GameMain.IsTouchDevice) ? 154 : (GameMain.ScreenHeight - Screen2.ButtonHeight + 15 - this.listY)))
 		{
-			this.panelHeight = ((!GameMain.IsTouch) ? 154 : (GameMain.ScreenHeight - Screen2.ButtonHeight + 15 - this.listY));
+			this.panelHeight = ((!GameMain.IsTouchDevice) ? 154 : (GameMain.ScreenHeight - Screen2.ButtonHeight + 15 - this.listY));
 		}
 	}
 
@@ -408,7 +408,7 @@ public class MainMenu : Screen2, IActionHandler
 			}
 		}
 		BattleScene.ChatLog.ClearAll();
-		Player.LocalPlayer.State = 2;
+		Player.Current.State = 2;
 		LoginScreen2.spareEnabled = true;
 		MainMenu.RedirectPending = false;
 		PlayerManager.ClearPlayers();
@@ -451,7 +451,7 @@ public class MainMenu : Screen2, IActionHandler
 		case 0:
 			this.SelectedIndex = subMenu;
 			this.ScrollToRow(subMenu, MainMenu.RowCounts.Length);
-			if (!GameMain.IsTouch)
+			if (!GameMain.IsTouchDevice)
 			{
 				this.RightButton = this.exitButton;
 			}
@@ -461,13 +461,13 @@ public class MainMenu : Screen2, IActionHandler
 			this.SelectedIndex = 0;
 			this.MenuList.SelectedRows[this.CurrentMenu] = 0;
 			this.ScrollToRow(0, MainMenu.RowCounts.Length + 2);
-			if (!GameMain.IsTouch)
+			if (!GameMain.IsTouchDevice)
 			{
 				this.RightButton = this.backButton;
 			}
 			break;
 		}
-		int bottomPadding = (!GameMain.IsTouch) ? 0 : 5;
+		int bottomPadding = (!GameMain.IsTouchDevice) ? 0 : 5;
 		this.ScrollLimit2 = this.listY + MainMenu.RowCounts.Length * this.rowHeight - (GameMain.ScreenHeight - Screen2.ButtonHeight - 30 - bottomPadding);
 		if (this.CurrentMenu == 1)
 		{
@@ -499,9 +499,9 @@ public class MainMenu : Screen2, IActionHandler
 
 	public void CreateButtons()
 	{
-		this.backButton = new MenuButton(Strings.LabelBack(), this, 1000, null);
+		this.backButton = new MenuButton(Strings.Back(), this, 1000, null);
 		this.exitButton = new MenuButton(Strings.LabelExit(), this, 1001, null);
-		if (!GameMain.IsTouch)
+		if (!GameMain.IsTouchDevice)
 		{
 			this.LeftButton = new MenuButton(Strings.LabelSelect(), this, 1002, null);
 			this.CenterButton = new MenuButton(string.Empty, this, 1002, null);
@@ -511,7 +511,7 @@ public class MainMenu : Screen2, IActionHandler
 
 	protected void ShowExitPrompt()
 	{
-		GameMain.MessageBox.SetInfo(Strings.AskExit(), new MenuButton(Strings.LabelYes(), this, 1003, null), new MenuButton(string.Empty, this, 1003, null), new MenuButton(Strings.LabelNo(), this, 1004, null));
+		GameMain.MessageBox.Setup(Strings.ExitConfirm(), new MenuButton(Strings.Yes(), this, 1003, null), new MenuButton(string.Empty, this, 1003, null), new MenuButton(Strings.No(), this, 1004, null));
 		GameMain.MessageBox.SwitchToMe();
 	}
 
@@ -520,7 +520,7 @@ public class MainMenu : Screen2, IActionHandler
 		CursorController.ViewX++;
 		this.UpdateScroll();
 		MainMenu.UpdateEffects();
-		Player.LocalPlayer.UpdateAiState();
+		Player.Current.UpdateAiState();
 		this.MenuList.ProcessSelection();
 		base.Update();
 	}
@@ -535,9 +535,9 @@ public class MainMenu : Screen2, IActionHandler
 		{
 			GameMain.Menu.ShowMailTab();
 			GameMain.Menu.Enter();
-			GameMain.SideMenu = new ActionMenu();
-			GameMain.SideMenu.ShowGuildTab();
-			GameMain.SideMenu.Enter();
+			GameMain.SubMenu = new ActionMenu();
+			GameMain.SubMenu.ShowGuildTab();
+			GameMain.SubMenu.Enter();
 		}
 		else
 		{
@@ -556,9 +556,9 @@ public class MainMenu : Screen2, IActionHandler
 		{
 			GameMain.Menu.ShowStoreTab();
 			GameMain.Menu.Enter();
-			GameMain.SideMenu = new ActionMenu();
-			GameMain.SideMenu.ShowGuildTab();
-			GameMain.SideMenu.Enter();
+			GameMain.SubMenu = new ActionMenu();
+			GameMain.SubMenu.ShowGuildTab();
+			GameMain.SubMenu.Enter();
 		}
 		else
 		{
@@ -628,7 +628,7 @@ public class MainMenu : Screen2, IActionHandler
 			}
 			else if (this.SelectedIndex == MainMenu.LogoutMenuIndex)
 			{
-				Clock.ResetSession();
+				FormatUtils.ResetSession();
 				LoginScreen2.GetInstance().EnterAltMode();
 				LoginScreen2.GetInstance().SwitchToMe();
 			}
@@ -671,7 +671,7 @@ public class MainMenu : Screen2, IActionHandler
 						BattleScene.IsTrainingMode = true;
 						ServerMessenger.GetInstance().SendTraining();
 						BattleScene.ChatLog.ClearAll();
-						GameMain.ShowWaiting(Strings.PleaseWait());
+						GameMain.ShowDialog(Strings.PleaseWait());
 						break;
 					}
 				}
@@ -743,7 +743,7 @@ public class MainMenu : Screen2, IActionHandler
 					case 2:
 						if (Clock.NoticeReady)
 						{
-							GameMain.ShowMessage(Clock.NoticeText, new MenuButton(Strings.LabelOk(), this, 999, null));
+							GameMain.ShowMessage(Clock.NoticeText, new MenuButton(Strings.Ok(), this, 999, null));
 							Clock.SetNoticeOpen(true);
 						}
 						else
@@ -784,7 +784,7 @@ public class MainMenu : Screen2, IActionHandler
 							GameUtil.SaveInt("effect", 1);
 						}
 						GameUtil.SaveInt("graphic", (!lowGraphics) ? 0 : 1);
-						GameMain.ShowMessage("Vui lòng khởi động lại game để thay đổi cấu hình", new MenuButton(Strings.LabelOk(), this, 9999, null));
+						GameMain.ShowMessage("Vui lòng khởi động lại game để thay đổi cấu hình", new MenuButton(Strings.Ok(), this, 9999, null));
 					}
 					else if (this.SelectedIndex == 1)
 					{
@@ -836,7 +836,7 @@ public class MainMenu : Screen2, IActionHandler
 	public void ExitToHall()
 	{
 		ServerMessenger.GetInstance().SendDefaultEmptyRoom();
-		GameMain.ShowWaiting(Strings.PleaseWait());
+		GameMain.ShowDialog(Strings.PleaseWait());
 	}
 
 	public void EnterMode(sbyte mode)
@@ -867,10 +867,10 @@ public class MainMenu : Screen2, IActionHandler
 
 	public void CreateNameDialog()
 	{
-		GameMain.EntryDialog = new CardEntryDialog();
-		GameMain.EntryDialog.SetupSerialEntry(this.passwordPrompts[0], new MenuButton(string.Empty, this, 1007, null), new MenuButton(Strings.LabelCancel(), this, 1012, null), ArtSprite.AnyText, false);
-		GameMain.EntryDialog.SwitchToMe();
-		GameMain.EntryDialog.PrimaryField.SetMasked(true);
+		GameMain.CardEntry = new CardEntryDialog();
+		GameMain.CardEntry.SetupSerialEntry(this.passwordPrompts[0], new MenuButton(string.Empty, this, 1007, null), new MenuButton(Strings.Cancel(), this, 1012, null), ArtSprite.AnyText, false);
+		GameMain.CardEntry.SwitchToMe();
+		GameMain.CardEntry.PrimaryField.SetMasked(true);
 	}
 
 	public void UpdateScroll()
@@ -887,24 +887,24 @@ public class MainMenu : Screen2, IActionHandler
 	public static void DrawHealthBar(GuiPainter painter, int x, int y)
 	{
 		int health = GameBootstrap2.Navigator.Health;
-		BattleScene.DrawBorderBar(BattleScene.BarBackLeft, BattleScene.BarBackMiddle, BattleScene.BarBackRight, (float)x, (float)y, 50, painter);
+		BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)x, (float)y, 50, painter);
 		painter.SetClip(x, y, health >> 1, 7);
-		BattleScene.DrawBorderBar(BattleScene.HealthBarLeft, BattleScene.HealthBarMiddle, BattleScene.HealthBarRight, x, y, painter);
+		BattleScene.DrawBorderBar(BattleScene.LineColor00, BattleScene.LineColor01, BattleScene.LineColor02, x, y, painter);
 		GameMain.ResetTranslation(painter);
 	}
 
 	public static void DrawEnergyBar(GuiPainter painter, int x, int y)
 	{
 		int energy = GameBootstrap2.Navigator.Energy;
-		BattleScene.DrawBorderBar(BattleScene.BarBackLeft, BattleScene.BarBackMiddle, BattleScene.BarBackRight, (float)x, (float)y, 50, painter);
+		BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)x, (float)y, 50, painter);
 		painter.SetClip(x, y, energy >> 1, 7);
-		BattleScene.DrawBorderBar(BattleScene.EnergyBarLeft, BattleScene.EnergyBarMiddle, BattleScene.EnergyBarRight, x, y, painter);
+		BattleScene.DrawBorderBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, x, y, painter);
 		GameMain.ResetTranslation(painter);
 	}
 
 	public static void UpdateEffects()
 	{
-		BattleScene.BombList.UpdateAll();
+		BattleScene.BombList.Update();
 	}
 
 	public static void DrawBackground(GuiPainter painter)
@@ -952,26 +952,26 @@ public class MainMenu : Screen2, IActionHandler
 		valueFont.DrawString(painter, Player.ScrollCount.ToString() + "/" + Player.ScrollMax.ToString(), panelX + 27, rowY + 2, 0, valueOutline);
 		if (GameMain.ScreenHeight > 220 || GameMain.ScreenWidth <= 220)
 		{
-			Player.LocalPlayer.PosX = panelX + 40;
-			Player.LocalPlayer.PosY = panelY + 180;
+			Player.Current.PosX = panelX + 40;
+			Player.Current.PosY = panelY + 180;
 		}
 		else
 		{
-			Player.LocalPlayer.PosX = GameMain.HalfWidth + 8;
-			Player.LocalPlayer.PosY = GameMain.HalfHeight + 10;
+			Player.Current.PosX = GameMain.HalfWidth + 8;
+			Player.Current.PosY = GameMain.HalfHeight + 10;
 		}
-		if (!Player.LocalPlayer.IsAiControlled())
+		if (!Player.Current.IsAiControlled())
 		{
-			painter.DrawIconAt(MainMenu.StoneIcon, Player.LocalPlayer.PosX, Player.LocalPlayer.PosY + 29, GuiPainter.AlignMiddle | GuiPainter.AlignCenterX, false);
+			painter.DrawIconAt(MainMenu.StoneIcon, Player.Current.PosX, Player.Current.PosY + 29, GuiPainter.AlignMiddle | GuiPainter.AlignCenterX, false);
 		}
-		Player.LocalPlayer.DrawBody(painter, Player.LocalPlayer.PosX, Player.LocalPlayer.PosY + 29);
-		Player.LocalPlayer.DrawInfo(painter, Player.LocalPlayer.PosX + 24, Player.LocalPlayer.PosY + 3);
+		Player.Current.DrawPlayerSprite(painter, Player.Current.PosX, Player.Current.PosY + 29);
+		Player.Current.DrawInfo(painter, Player.Current.PosX + 24, Player.Current.PosY + 3);
 	}
 
 	public override void Draw(GuiPainter painter)
 	{
 		MainMenu.DrawBackground(painter);
-		if (GameMain.CurrentDialog == null)
+		if (GameMain.ActiveDialog == null)
 		{
 			this.DrawPlayerPanel(painter);
 			base.Draw(painter);
@@ -1018,12 +1018,12 @@ public class MainMenu : Screen2, IActionHandler
 		{
 			this.ScrollToRow(this.SelectedIndex, MainMenu.RowCounts.Length);
 		}
-		if (GameMain.IsTouch)
+		if (GameMain.IsTouchDevice)
 		{
 			this.MenuList.HandleInput();
-			if (GameMain.Menu.ActionMenu2.GetCount() >= 0 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 0, 30, 30) && GameMain.PointerReleased)
+			if (GameMain.Menu.ActionMenu2.GetCount() >= 0 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 0, 30, 30) && GameMain.IsPointerReleased)
 			{
-				GameMain.PointerReleased = false;
+				GameMain.IsPointerReleased = false;
 				GameMain.Menu.ShowClanTab();
 				GameMain.Menu.Enter();
 			}
@@ -1034,7 +1034,7 @@ public class MainMenu : Screen2, IActionHandler
 	private void ScrollToRow(int row, int rowCount)
 	{
 		this.ScrollTarget = row * this.rowHeight - this.scrollMargin / 2;
-		if (GameMain.IsTouch && row != 0)
+		if (GameMain.IsTouchDevice && row != 0)
 		{
 			this.ScrollTarget += 10;
 		}
@@ -1071,7 +1071,7 @@ public class MainMenu : Screen2, IActionHandler
 		}
 		if (actionId == 1003)
 		{
-			GameMain.CurrentDialog = null;
+			GameMain.ActiveDialog = null;
 			GameMain.LoggingOut = true;
 			LoginScreen2.GetInstance().SwitchToMe();
 		}
@@ -1089,16 +1089,16 @@ public class MainMenu : Screen2, IActionHandler
 		}
 		if (actionId == 1008)
 		{
-			if (GameMain.EntryDialog.PrimaryField.GetText().Equals(string.Empty))
+			if (GameMain.CardEntry.PrimaryField.GetText().Equals(string.Empty))
 			{
 				GameMain.ShowMessage(Strings.ErrorEmptyNewPassword(), new MenuButton(string.Empty, this, 1010, null));
 				return;
 			}
-			this.passwordInputs[1] = GameMain.EntryDialog.PrimaryField.GetText();
-			GameMain.EntryDialog = new CardEntryDialog();
-			GameMain.EntryDialog.SetupSerialEntry(this.passwordPrompts[2], new MenuButton(string.Empty, this, 1011, null), new MenuButton(Strings.LabelCancel(), this, 1012, null), ArtSprite.AnyText, false);
-			GameMain.EntryDialog.SwitchToMe();
-			GameMain.EntryDialog.PrimaryField.SetMasked(false);
+			this.passwordInputs[1] = GameMain.CardEntry.PrimaryField.GetText();
+			GameMain.CardEntry = new CardEntryDialog();
+			GameMain.CardEntry.SetupSerialEntry(this.passwordPrompts[2], new MenuButton(string.Empty, this, 1011, null), new MenuButton(Strings.Cancel(), this, 1012, null), ArtSprite.AnyText, false);
+			GameMain.CardEntry.SwitchToMe();
+			GameMain.CardEntry.PrimaryField.SetMasked(false);
 		}
 		if (actionId == 1009)
 		{
@@ -1106,11 +1106,11 @@ public class MainMenu : Screen2, IActionHandler
 		}
 		if (actionId == 1010)
 		{
-			GameMain.CurrentDialog = null;
+			GameMain.ActiveDialog = null;
 		}
 		if (actionId == 1007)
 		{
-			if (GameMain.EntryDialog.PrimaryField.GetText().Equals(string.Empty))
+			if (GameMain.CardEntry.PrimaryField.GetText().Equals(string.Empty))
 			{
 				GameMain.ShowMessage(Strings.ErrorEmptyOldPassword(), new MenuButton(string.Empty, this, 1010, null));
 				return;
@@ -1118,20 +1118,20 @@ public class MainMenu : Screen2, IActionHandler
 			this.passwordPrompts[0] = Strings.PromptOldPassword();
 			this.passwordPrompts[1] = Strings.PromptNewPassword();
 			this.passwordPrompts[2] = Strings.PromptConfirmPassword();
-			this.passwordInputs[0] = GameMain.EntryDialog.PrimaryField.GetText();
-			GameMain.EntryDialog = new CardEntryDialog();
-			GameMain.EntryDialog.SetupSerialEntry(this.passwordPrompts[1], new MenuButton(string.Empty, this, 1008, null), new MenuButton(Strings.LabelCancel(), this, 1009, null), ArtSprite.AnyText, false);
-			GameMain.EntryDialog.SwitchToMe();
-			GameMain.EntryDialog.PrimaryField.SetMasked(true);
+			this.passwordInputs[0] = GameMain.CardEntry.PrimaryField.GetText();
+			GameMain.CardEntry = new CardEntryDialog();
+			GameMain.CardEntry.SetupSerialEntry(this.passwordPrompts[1], new MenuButton(string.Empty, this, 1008, null), new MenuButton(Strings.Cancel(), this, 1009, null), ArtSprite.AnyText, false);
+			GameMain.CardEntry.SwitchToMe();
+			GameMain.CardEntry.PrimaryField.SetMasked(true);
 		}
 		if (actionId == 1011)
 		{
-			if (GameMain.EntryDialog.PrimaryField.GetText().Equals(string.Empty))
+			if (GameMain.CardEntry.PrimaryField.GetText().Equals(string.Empty))
 			{
 				GameMain.ShowMessage(Strings.ErrorEmptyConfirmPassword(), new MenuButton(string.Empty, this, 1010, null));
 				return;
 			}
-			this.passwordInputs[2] = GameMain.EntryDialog.PrimaryField.GetText();
+			this.passwordInputs[2] = GameMain.CardEntry.PrimaryField.GetText();
 			if (this.passwordInputs[2].Equals(this.passwordInputs[1]))
 			{
 				ServerMessenger.GetInstance().SendPair(this.passwordInputs[0], this.passwordInputs[1]);

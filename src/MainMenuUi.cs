@@ -169,8 +169,8 @@ public static class MainMenuUi
     private static void RequestCharacterInfo()
     {
         ColorBlock message = new ColorBlock(-46);
-        message.GetWriter().WriteByte(0);
-        ServerMessenger.GetInstance().Link.Send(message);
+        message.GetWriter().WriteSByteValue(0);
+        ServerMessenger.GetInstance().Link.SendMessage(message);
     }
 
     public static bool IsMenuTargetValid(ActionMenu menu)
@@ -337,16 +337,16 @@ public static class MainMenuUi
 
     private static void OpenChatInput(int code, string text)
     {
-        GameMain.InputDialog.SetupSerialEntry(text,
+        GameMain.CardEntry.SetupSerialEntry(text,
             new MenuButton("Gửi", ChatSendHandler.Instance, code, null),
             new MenuButton("Đóng", ChatSendHandler.Instance, 3003, null),
             ArtSprite.TextInput,
             false);
-        GameMain.InputDialog.PrimaryField.IsFocused = true;
-        GameMain.InputDialog.Show();
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1f)
         {
-            GameMain.InputDialog.PrimaryField.SetExpanded(false);
+            GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
         }
     }
 
@@ -371,7 +371,7 @@ public static class MainMenuUi
                 return;
             }
 
-            if (ReferenceEquals(GameMain.CurrentScreen, GameMain.MapScreen) || ReferenceEquals(GameMain.CurrentScreen, GameMain.GameScreenView))
+            if (ReferenceEquals(GameMain.CurrentScreen, GameMain.BossRoom) || ReferenceEquals(GameMain.CurrentScreen, GameMain.GameScreenView))
             {
                 ServerMessenger.GetInstance().SendNote(text);
                 return;
@@ -511,7 +511,7 @@ public static class MainMenuUi
             return false;
         }
 
-        GameMain.PendingMenu = null;
+        GameMain.SubMenu = null;
         if (GameMain.Menu == null)
         {
             GameMain.Menu = new ActionMenu();
@@ -842,7 +842,7 @@ public static class MainMenuUi
             case 1:
                 return Player.BagItems;
             case 0:
-                return Player.EquippedItems;
+                return Player.Equipped;
         }
 
         return Player.StorageItems;
@@ -997,7 +997,7 @@ public static class MainMenuUi
 
         StopScrolling();
         detailsOpen = false;
-        GameMain.Scene.SetItems(loaded, 0);
+        GameMain.Scene.Initialize(loaded, 0);
         GameMain.Scene.SelectedIndex = 0;
     }
 
@@ -1421,7 +1421,7 @@ public static class MainMenuUi
             return;
         }
 
-        GameMain.PendingMenu = null;
+        GameMain.SubMenu = null;
         if (GameMain.Menu == null)
         {
             GameMain.Menu = new ActionMenu();
@@ -1829,7 +1829,7 @@ public static class MainMenuUi
         }
 
         DrawItemPreview(painter, item, new Rect(540f, 248f, SlotSize, SlotSize));
-        DrawText(item.Template.Name + (item.Weight > 0 ? " +" + item.Weight : string.Empty),
+        DrawText(item.Template.Title + (item.Weight > 0 ? " +" + item.Weight : string.Empty),
             620f,
             244f,
             SkillHud.GetSkillSlot(item) >= 0 ? 249 : 289,
@@ -1849,7 +1849,7 @@ public static class MainMenuUi
         }
 
         List<ItemHelper.TooltipLine> texts = ItemHelper.BuildCompareLines(item,
-            Player.EquippedItems,
+            Player.Equipped,
             GameBootstrap2.Navigator == null ? 0 : GameBootstrap2.Navigator.ClassId);
         if (!string.IsNullOrWhiteSpace(item.Template.Description))
         {
@@ -1926,7 +1926,7 @@ public static class MainMenuUi
         }
 
         List<ItemHelper.TooltipLine> allTexts = ItemHelper.BuildCompareLines(item,
-            Player.EquippedItems,
+            Player.Equipped,
             GameBootstrap2.Navigator == null ? 0 : GameBootstrap2.Navigator.ClassId);
         float contentHeight = 0f;
         foreach (ItemHelper.TooltipLine text in allTexts)
@@ -1942,7 +1942,7 @@ public static class MainMenuUi
         detailsScroll = Mathf.Clamp(detailsScroll, 0f, detailsMaxScroll);
         DrawFramedBox(DetailsPanelRect, panelBorder, PanelFill, 12f, 2f);
         DrawItemPreview(painter, item, new Rect(638f, 139f, SlotSize, SlotSize));
-        DrawText(item.Template.Name + (item.Weight > 0 ? " +" + item.Weight : string.Empty),
+        DrawText(item.Template.Title + (item.Weight > 0 ? " +" + item.Weight : string.Empty),
             719f,
             139f,
             SkillHud.GetSkillSlot(item) >= 0 ? 100 : 136,
@@ -2242,7 +2242,7 @@ public static class MainMenuUi
             }
         }
 
-        if (GameMain.IsPointerPressed && avatarCategory >= 0 && avatarGridRect.Contains(pointer))
+        if (GameMain.IsTouched && avatarCategory >= 0 && avatarGridRect.Contains(pointer))
         {
             avatarDragging = true;
             avatarDragMoved = false;
@@ -2250,13 +2250,13 @@ public static class MainMenuUi
             avatarDragLastY = pointer.y;
             avatarDragLastTime = now;
             avatarPressedIndex = GetAvatarOptionAt(pointer);
-            GameMain.IsPointerPressed = false;
+            GameMain.IsTouched = false;
         }
 
-        if (avatarDragging && (GameMain.IsPointerDown || GameMain.IsPointerUp))
+        if (avatarDragging && (GameMain.IsPointerDown || GameMain.IsPointerReleased))
         {
             float moved = avatarDragLastY - pointer.y;
-            avatarDragMoved |= GameMain.IsPointerMoved;
+            avatarDragMoved |= GameMain.HasDragged;
             if (Mathf.Abs(moved) > 0.01f)
             {
                 avatarScroll = Mathf.Clamp(avatarScroll + moved, 0f, AvatarMaxScroll);
@@ -2271,7 +2271,7 @@ public static class MainMenuUi
                 avatarVelocity = 0f;
             }
 
-            if (GameMain.IsPointerUp)
+            if (GameMain.IsPointerReleased)
             {
                 if (!avatarDragMoved && avatarPressedIndex >= 0 &&
                     GetAvatarOptionAt(pointer) == avatarPressedIndex && !AvatarManager.IsSavePending)
@@ -2414,7 +2414,7 @@ public static class MainMenuUi
     private static bool HandleVolumeDrag()
     {
         Vector2 position = InterfaceRenderer.VirtualMousePosition;
-        if (GameMain.IsPointerPressed && volumeHitArea.Contains(position))
+        if (GameMain.IsTouched && volumeHitArea.Contains(position))
         {
             volumeDragging = true;
         }
@@ -2424,12 +2424,12 @@ public static class MainMenuUi
             return false;
         }
 
-        if (GameMain.IsPointerDown || GameMain.IsPointerUp)
+        if (GameMain.IsPointerDown || GameMain.IsPointerReleased)
         {
             VolumeOverlay.SetVolume(VolumeOverlay.PercentFromX(position.x, volumeBar.x, volumeBar.width));
         }
 
-        GameMain.IsPointerPressed = false;
+        GameMain.IsTouched = false;
         if (!GameMain.IsPointerDown)
         {
             EndVolumeDrag();
@@ -2461,13 +2461,13 @@ public static class MainMenuUi
                 return;
             }
 
-            bool lowGraphics = Storage.GetInt("graphic") == 1;
+            bool lowGraphics = Storage.LoadInt("graphic") == 1;
             DrawButton("Font chữ: " + FontManager.FontLabels[FontManager.SelectedFontIndex] + "  ▾", fontButton, false);
             DrawButton("Avatar & khung sưu tập", avatarButton, false);
             DrawText("Âm thanh & trò chuyện", 65f, 143f, 250f, 32f, 21, TextColor, TextAnchor.MiddleLeft, true, false);
             DrawText("Hình ảnh", 345f, 143f, 250f, 32f, 21, TextColor, TextAnchor.MiddleLeft, true, false);
             DrawText("Thông tin nhân vật", 625f, 143f, 250f, 32f, 21, TextColor, TextAnchor.MiddleLeft, true, false);
-            DrawToggle("Âm thanh", GetSettingRect(0), !Clock.IsMuted, true);
+            DrawToggle("Âm thanh", GetSettingRect(0), !Clock.SoundDisabled, true);
             DrawVolumeControl();
             DrawToggle("Mời thế giới", GetSettingRect(2), BellOverlay.IsActive, true);
             DrawButton((lowGraphics ? "Đồ họa: Thấp" : "Đồ họa: Cao") + "  ▾", GetSettingRect(1), false);
@@ -2493,8 +2493,8 @@ public static class MainMenuUi
             DrawPaletteSelector();
             if (graphicsListOpen)
             {
-                DrawButton("Cao", GetGraphicsOptionRect(0), !(Storage.GetInt("graphic") == 1));
-                DrawButton("Thấp", GetGraphicsOptionRect(1), Storage.GetInt("graphic") == 1);
+                DrawButton("Cao", GetGraphicsOptionRect(0), !(Storage.LoadInt("graphic") == 1));
+                DrawButton("Thấp", GetGraphicsOptionRect(1), Storage.LoadInt("graphic") == 1);
             }
 
             return;
@@ -2518,7 +2518,7 @@ public static class MainMenuUi
             return lines;
         }
 
-        lines.Add(quest.TitleParts == null ? "Nhiệm vụ" : string.Join(" ", quest.TitleParts));
+        lines.Add(quest.TitleLines == null ? "Nhiệm vụ" : string.Join(" ", quest.TitleLines));
         if (quest.Intro != null)
         {
             lines.AddRange(quest.Intro);
@@ -2534,25 +2534,25 @@ public static class MainMenuUi
                 }
 
                 string progress;
-                if (quest.StepTargets == null || i >= quest.StepTargets.Length || quest.StepTargets[i] < 0)
+                if (quest.StepCounts == null || i >= quest.StepCounts.Length || quest.StepCounts[i] < 0)
                 {
                     progress = string.Empty;
                 }
                 else
                 {
                     int done = i < quest.CurrentStep
-                        ? quest.StepTargets[i]
-                        : i == quest.CurrentStep ? quest.CurrentProgress : 0;
-                    progress = "  (" + done + "/" + quest.StepTargets[i] + ")";
+                        ? quest.StepCounts[i]
+                        : i == quest.CurrentStep ? quest.Progress : 0;
+                    progress = "  (" + done + "/" + quest.StepCounts[i] + ")";
                 }
 
                 lines.Add((i < quest.CurrentStep ? "✓ " : i == quest.CurrentStep ? "> " : "• ") + quest.Steps[i] + progress);
             }
         }
 
-        if (quest.Outro != null)
+        if (quest.FooterLines != null)
         {
-            lines.AddRange(quest.Outro);
+            lines.AddRange(quest.FooterLines);
         }
 
         return lines;
@@ -2594,7 +2594,7 @@ public static class MainMenuUi
             for (int i = 0; i < Player.BagItems.Length; ++i)
             {
                 Item item = Player.BagItems[i];
-                if (item != null && item.Template != null && item.Template.TypeId == PotionTypeId && item.Enchant > 0)
+                if (item != null && item.Template != null && item.Template.Id == PotionTypeId && item.Enchant > 0)
                 {
                     return i;
                 }
@@ -2611,7 +2611,7 @@ public static class MainMenuUi
         {
             foreach (Item item in Player.BagItems)
             {
-                if (item != null && item.Template != null && item.Template.TypeId == PotionTypeId && item.Enchant > 0)
+                if (item != null && item.Template != null && item.Template.Id == PotionTypeId && item.Enchant > 0)
                 {
                     count += item.Enchant;
                 }
@@ -2635,18 +2635,18 @@ public static class MainMenuUi
             return;
         }
 
-        if (GameMain.InputDialog == null)
+        if (GameMain.CardEntry == null)
         {
-            GameMain.InputDialog = new CardEntryDialog();
+            GameMain.CardEntry = new CardEntryDialog();
         }
 
-        GameMain.InputDialog.SetupSerialEntry(potentialStatNames[stat] + ": nhập số điểm (1–" + points + ")",
+        GameMain.CardEntry.SetupSerialEntry(potentialStatNames[stat] + ": nhập số điểm (1–" + points + ")",
             new MenuButton("Tăng", pointHandler, 1, stat),
             new MenuButton("Hủy", pointHandler, 3, null),
             ArtSprite.NumberInput,
             false);
-        GameMain.InputDialog.PrimaryField.SetMaxLength(points.ToString().Length);
-        GameMain.InputDialog.Show();
+        GameMain.CardEntry.PrimaryField.SetMaxLength(points.ToString().Length);
+        GameMain.CardEntry.SwitchToMe();
     }
 
     private static void ConfirmResetPoints()
@@ -2795,8 +2795,8 @@ public static class MainMenuUi
 
     private static bool IsTapped(Rect rect)
     {
-        return GameMain.IsPointerUp &&
-               GameMain.IsPointerInRect(Mathf.RoundToInt(guiOffsetX + rect.x * guiScale),
+        return GameMain.IsPointerReleased &&
+               GameMain.IsTouchReleasedInArea(Mathf.RoundToInt(guiOffsetX + rect.x * guiScale),
                    Mathf.RoundToInt(guiOffsetY + rect.y * guiScale),
                    Mathf.RoundToInt(rect.width * guiScale),
                    Mathf.RoundToInt(rect.height * guiScale));
@@ -2930,7 +2930,7 @@ public static class MainMenuUi
             gridScroll = Mathf.Clamp(gridScroll - Input.mouseScrollDelta.y * 42f, 0f, maxScroll);
         }
 
-        if (GameMain.IsPointerPressed && area.Contains(pointer))
+        if (GameMain.IsTouched && area.Contains(pointer))
         {
             StopScrolling();
             isDragging = true;
@@ -2939,7 +2939,7 @@ public static class MainMenuUi
             dragLastY = pointer.y;
             dragDistance = 0f;
             dragLastTime = now;
-            GameMain.IsPointerPressed = false;
+            GameMain.IsTouched = false;
         }
 
         if (!isDragging)
@@ -2947,7 +2947,7 @@ public static class MainMenuUi
             return false;
         }
 
-        bool released = GameMain.IsPointerUp;
+        bool released = GameMain.IsPointerReleased;
         if (!GameMain.IsPointerDown && !released)
         {
             StopScrolling();
@@ -3019,13 +3019,13 @@ public static class MainMenuUi
             detailsScroll = Mathf.Clamp(detailsScroll - Input.mouseScrollDelta.y * 28f, 0f, detailsMaxScroll);
         }
 
-        if (GameMain.IsPointerPressed && area.Contains(pointer))
+        if (GameMain.IsTouched && area.Contains(pointer))
         {
             isDragging = true;
             draggingDetails = true;
             dragLastY = pointer.y;
             dragDistance = 0f;
-            GameMain.IsPointerPressed = false;
+            GameMain.IsTouched = false;
         }
 
         if (isDragging && GameMain.IsPointerDown)
@@ -3036,7 +3036,7 @@ public static class MainMenuUi
             detailsScroll = Mathf.Clamp(detailsScroll + moved, 0f, detailsMaxScroll);
         }
 
-        if (isDragging && GameMain.IsPointerUp)
+        if (isDragging && GameMain.IsPointerReleased)
         {
             isDragging = false;
             if (dragDistance > 6f)
@@ -3076,7 +3076,7 @@ public static class MainMenuUi
             return;
         }
 
-        if (isDragging && !draggingDetails && GameMain.IsPointerUp && HandleScrollArea(GridRect, false))
+        if (isDragging && !draggingDetails && GameMain.IsPointerReleased && HandleScrollArea(GridRect, false))
         {
             return;
         }
@@ -3131,7 +3131,7 @@ public static class MainMenuUi
                 }
             }
 
-            if (GameMain.IsPointerUp && !new Rect(228f, 130f, 504f, 330f).Contains(InterfaceRenderer.VirtualMousePosition))
+            if (GameMain.IsPointerReleased && !new Rect(228f, 130f, 504f, 330f).Contains(InterfaceRenderer.VirtualMousePosition))
             {
                 fontListOpen = false;
             }
@@ -3153,7 +3153,7 @@ public static class MainMenuUi
 
         if (currentTab == MenuTab.Settings && paletteListOpen)
         {
-            if (back || GameMain.IsPointerUp)
+            if (back || GameMain.IsPointerReleased)
             {
                 if (!back)
                 {
@@ -3252,7 +3252,7 @@ public static class MainMenuUi
                 return;
             }
 
-            if (GameMain.IsPointerUp && !DetailsPanelRect.Contains(InterfaceRenderer.VirtualMousePosition))
+            if (GameMain.IsPointerReleased && !DetailsPanelRect.Contains(InterfaceRenderer.VirtualMousePosition))
             {
                 detailsOpen = false;
             }
@@ -3405,14 +3405,14 @@ public static class MainMenuUi
         {
             if (graphicsListOpen)
             {
-                if (!GameMain.IsPointerUp)
+                if (!GameMain.IsPointerReleased)
                 {
                     return;
                 }
 
                 int choice = IsTapped(GetGraphicsOptionRect(0)) ? 0 : IsTapped(GetGraphicsOptionRect(1)) ? 1 : -1;
                 graphicsListOpen = false;
-                if (choice >= 0 && (Storage.GetInt("graphic") == 1 ? 1 : 0) != choice)
+                if (choice >= 0 && (Storage.LoadInt("graphic") == 1 ? 1 : 0) != choice)
                 {
                     GameMain.SplashScreen.perform(28, null);
                 }
@@ -3592,7 +3592,7 @@ public static class MainMenuUi
                 return;
             }
 
-            if (chatDragging && GameMain.IsPointerUp)
+            if (chatDragging && GameMain.IsPointerReleased)
             {
                 chatDragging = false;
                 bool wasDrag = chatDragDistance > 6f;
@@ -3603,12 +3603,12 @@ public static class MainMenuUi
                 }
             }
 
-            if (GameMain.IsPointerPressed && chat.Contains(pointer))
+            if (GameMain.IsTouched && chat.Contains(pointer))
             {
                 chatDragging = true;
                 chatDragLastY = pointer.y;
                 chatDragDistance = 0f;
-                GameMain.IsPointerPressed = false;
+                GameMain.IsTouched = false;
             }
 
             if (IsTapped(new Rect(430f, 440f, 240f, 44f)) || IsTapped(new Rect(680f, 440f, 218f, 44f)))
@@ -3641,7 +3641,7 @@ public static class MainMenuUi
 
         public void perform(int code, object data)
         {
-            string text = GameMain.InputDialog.PrimaryField.GetText().Trim();
+            string text = GameMain.CardEntry.PrimaryField.GetText().Trim();
             GameMain.ClearDialog();
             if (code == 3001)
             {
@@ -3726,7 +3726,7 @@ public static class MainMenuUi
                     return;
                 }
 
-                if (!int.TryParse(GameMain.InputDialog.PrimaryField.GetText(), out amount) ||
+                if (!int.TryParse(GameMain.CardEntry.PrimaryField.GetText(), out amount) ||
                     amount < 1 ||
                     amount > available)
                 {

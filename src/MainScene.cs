@@ -17,7 +17,7 @@ public class MainScene : Screen2 , IActionHandler
         }
         // Menus, dialogs and the slot picker read touches in plain screen coordinates. Only free
         // map play runs inside the zoom, so touch positions there line up with the zoomed drawing.
-        if (IsInMenu || GameMain.Menu.isActive || GameMain.dcm != null || GameMain.Scene.jhy)
+        if (IsInMenu || GameMain.Menu.isActive || GameMain.ActiveDialog != null || GameMain.Scene.IsOpen)
         {
             HandleScaledInput();
             return;
@@ -37,18 +37,18 @@ public class MainScene : Screen2 , IActionHandler
             HandleSlotMenuInput();
             return;
         }
-        // These corner hot zones exist only without the GUI mode. Each one clears GameMain.ddi so
+        // These corner hot zones exist only without the GUI mode. Each one clears GameMain.IsPointerReleased so
         // the same touch is not reused as a map tap further down.
-        if(!InterfaceRenderer.GuiEnabled && GameMain.ddi)
+        if(!InterfaceRenderer.GuiEnabled && GameMain.IsPointerReleased)
         {
             // Clan shortcut. It only reacts while ChatStartIndex > 0, the same condition under
             // which Draw shows the chat icon in this corner.
-            if (GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 20, 30, 30) && GameMain.ddh)
+            if (GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive && GameMain.IsTouchInArea(GameMain.ScreenWidth - 30, 20, 30, 30) && GameMain.IsPointerStill)
             {
-                GameMain.ddh = false;
+                GameMain.IsPointerStill = false;
                 GameMain.Menu.ShowClanTab();
                 GameMain.Menu.Enter();
-                GameMain.ddi = false;
+                GameMain.IsPointerReleased = false;
                 return;
             }
             if(GameMain.IsTouchInArea(0 , 0 , 26 , 66) && !GameMain.Menu.isActive)
@@ -56,47 +56,47 @@ public class MainScene : Screen2 , IActionHandler
                 GameMain.Menu.ShowSettingsTab();
                 GameMain.Menu.Enter();
                 ActionState = 3;
-                GameMain.ddi = false;
+                GameMain.IsPointerReleased = false;
                 return;
             }
-            // The 35x20 top-right zone opens the chat entry dialog unless a dialog (GameMain.dcm)
+            // The 35x20 top-right zone opens the chat entry dialog unless a dialog (GameMain.ActiveDialog)
             // is already up. The touch is consumed either way.
             if (GameMain.IsTouchInArea(Screen2.ScreenWidth - 35  , 0 , 35 , 20) == true)
             {
-                if(GameMain.dcm == null)
+                if(GameMain.ActiveDialog == null)
                 {
-                    GameMain.dce = new CardEntryDialog();
+                    GameMain.CardEntry = new CardEntryDialog();
                     // Action 1 sends the typed text through ProcessChatInput. Action 4 only closes
                     // the dialog.
-                    GameMain.dce.SetupSerialEntry("Chat" , new MenuButton(Strings.iob() , this , 1 , null) , new MenuButton(Strings.inn() , this , 4 , null), ArtSprite.obs, false);
-                    GameMain.dce.SwitchToMe();
-                    if (GameMain.dbi && GuiPainter.uiScale > 1)
+                    GameMain.CardEntry.SetupSerialEntry("Chat" , new MenuButton(Strings.Ok() , this , 1 , null) , new MenuButton(Strings.Close() , this , 4 , null), ArtSprite.AnyText, false);
+                    GameMain.CardEntry.SwitchToMe();
+                    if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)
                     {
-                        GameMain.dce.PrimaryField.oeg(false);
+                        GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
                     }
                     if (Platform.isWindowsPhone)
                     {
-                        GameMain.dce.PrimaryField.ofc(true);
-                        GameMain.dce.PrimaryField.odk = new MenuButton(Strings.iob() , this , 1 , null);
+                        GameMain.CardEntry.PrimaryField.SetNativeInput(true);
+                        GameMain.CardEntry.PrimaryField.DoneButton = new MenuButton(Strings.Ok() , this , 1 , null);
                     }
                     // ActionState indexes BattleScene.HudPositions for the highlight icon in Draw.
                     // Update returns it to -1 after it has counted 11 frames.
                     ActionState = 1;
                 }
-                GameMain.ddi = false;
+                GameMain.IsPointerReleased = false;
                 return;
             }
         }
-        if(GameMain.ddh == true)
+        if(GameMain.IsPointerStill == true)
         {
             // Map picking adds the view offset to the touch to get world coordinates. A hit clears
-            // GameMain.ddh so later handlers do not treat the touch as fresh.
+            // GameMain.IsPointerStill so later handlers do not treat the touch as fresh.
             for (int i = 0; i < NpcList.GetCount(); i++)
             {
                 Npc vNpc = (Npc)NpcList.GetAt(i);
-                if (vNpc.TrySelect(GameMain.dcy + CursorController.ViewX, GameMain.dcz + CursorController.ViewY))
+                if (vNpc.TrySelect(GameMain.TouchX + CursorController.ViewX, GameMain.TouchY + CursorController.ViewY))
                 {
-                    GameMain.ddh = false;
+                    GameMain.IsPointerStill = false;
                     break;
                 }
             }
@@ -104,9 +104,9 @@ public class MainScene : Screen2 , IActionHandler
             // entries.
             for (int i = 0; i < 100; i++)
             {
-                if (PlayerManager.Minions[i] != null && !PlayerManager.Minions[i].ess && PlayerManager.Minions[i].SelectUnderCursor(GameMain.dcy + CursorController.ViewX , GameMain.dcz + CursorController.ViewY))
+                if (PlayerManager.Minions[i] != null && !PlayerManager.Minions[i].ess && PlayerManager.Minions[i].SelectUnderCursor(GameMain.TouchX + CursorController.ViewX , GameMain.TouchY + CursorController.ViewY))
                 {
-                    GameMain.ddh = false;
+                    GameMain.IsPointerStill = false;
                     break;
                 }
             }
@@ -118,39 +118,39 @@ public class MainScene : Screen2 , IActionHandler
         {
             return;
         }
-        if(GameMain.dbi)
+        if(GameMain.IsTouchDevice)
         {
-            if (PlayerManager.GetSelectedObject().esg || PlayerManager.GetSelectedObject().esf)
+            if (PlayerManager.GetSelectedObject().IsDraggingAim || PlayerManager.GetSelectedObject().esf)
             {
                 return;
             }
             // A new drag starts with its last and start points equal to the current touch, so the
             // first delta is zero.
-            if(GameMain.ddj)
+            if(GameMain.IsTouched)
             {
-                GameMain.ddj = false;
+                GameMain.IsTouched = false;
                 dragSteps = 0;
-                lastTouchX = (touchStartX = GameMain.dcy);
-                lastTouchY = (touchStartY = GameMain.dcz);
+                lastTouchX = (touchStartX = GameMain.TouchX);
+                lastTouchY = (touchStartY = GameMain.TouchY);
             }
             // The view velocity moves opposite to the finger, so the map follows the drag.
             // Example: the finger moves 5 px right, so VelX drops by 5. Mode 9 marks the free
             // camera.
-            if(GameMain.ddg)
+            if(GameMain.IsPointerDown)
             {
-                int i = GameMain.dcy - lastTouchX;
-                int y = GameMain.dcz - lastTouchY;
+                int i = GameMain.TouchX - lastTouchX;
+                int y = GameMain.TouchY - lastTouchY;
                 idleFrames = 0;
                 CursorController.CurrentMode = 9;
-                lastTouchX = GameMain.dcy;
-                lastTouchY = GameMain.dcz;
+                lastTouchX = GameMain.TouchX;
+                lastTouchY = GameMain.TouchY;
                 dragSteps ++;
                 CursorController.VelX -= i;
                 CursorController.VelY -= y;
             }
             // After a drag ends, the free camera holds still. On the 26th idle frame TrackUnit
             // snaps the view back to the unit.
-            if(CursorController.CurrentMode == 9 && !GameMain.ddg)
+            if(CursorController.CurrentMode == 9 && !GameMain.IsPointerDown)
             {
                 idleFrames ++;
                 if(idleFrames > 25)
@@ -161,18 +161,18 @@ public class MainScene : Screen2 , IActionHandler
             }
             // Tap-to-move stores a world-space target in ert and eru. esw starts the marker, which
             // Update clears after 8 frames. The tap is consumed even when eji blocks the move.
-            if (PlayerManager.GetSelectedObject().IsAiControlled() && GameMain.ddi && GameMain.ddh)
+            if (PlayerManager.GetSelectedObject().IsAiControlled() && GameMain.IsPointerReleased && GameMain.IsPointerStill)
             {
                 if (!PlayerManager.GetSelectedObject().eji)
                 {
-                    PlayerManager.GetSelectedObject().ert = GameMain.dcy + CursorController.ViewX;
-                    PlayerManager.GetSelectedObject().eru = GameMain.dcz + CursorController.ViewY;
-                    PlayerManager.GetSelectedObject().esw = true;
+                    PlayerManager.GetSelectedObject().TargetX = GameMain.TouchX + CursorController.ViewX;
+                    PlayerManager.GetSelectedObject().TargetY = GameMain.TouchY + CursorController.ViewY;
+                    PlayerManager.GetSelectedObject().ShowMoveMarker = true;
                     PlayerManager.GetSelectedObject().State = 1;
                     PlayerManager.GetSelectedObject().esj = true;
                     CursorController.TrackUnit();
                 }
-                GameMain.ddi = false;
+                GameMain.IsPointerReleased = false;
             }
         }
         HandleDoubleTap();
@@ -188,27 +188,27 @@ public class MainScene : Screen2 , IActionHandler
         base.HandleInput();
     }
     /// <summary>
-    /// Tap timing works in Clock.ljh units. A second tap within 300 of the first picks a target.
+    /// Tap timing works in Clock.CurrentTimeMillis units. A second tap within 300 of the first picks a target.
     /// Once 300 have passed since the last tap, HandleLongPress runs, unless holdHandled is set.
     /// </summary>
     private void HandleDoubleTap()
     {
-        if (GameMain.dcm != null || PlayerManager.GetSelectedObject() == null)
+        if (GameMain.ActiveDialog != null || PlayerManager.GetSelectedObject() == null)
         {
             return;
         }
-        long tnanoseg = Clock.ljh();
+        long tnanoseg = Clock.CurrentTimeMillis();
         if (LongPressStartTime != 0 && tnanoseg - LongPressStartTime > 300)
         {
             LongPressStartTime = 0;
-            GameMain.ddj = false;
+            GameMain.IsTouched = false;
             if (!holdHandled)
             {
                 HandleLongPress();
-                GameMain.ddh = false;
+                GameMain.IsPointerStill = false;
             }
         }
-        if (GameMain.ddi)
+        if (GameMain.IsPointerReleased)
         {
             if (tnanoseg - LongPressStartTime < 300)
             {
@@ -223,7 +223,7 @@ public class MainScene : Screen2 , IActionHandler
                 pressViewX = CursorController.ViewX;
                 pressViewY = CursorController.ViewY;
             }
-            GameMain.ddi = false;
+            GameMain.IsPointerReleased = false;
         }
     }
     private void HandleLongPress()
@@ -233,8 +233,8 @@ public class MainScene : Screen2 , IActionHandler
     {
         // Each hit box is 20 wide and 40 tall, centred on PosX with its bottom at PosY. Example:
         // PosX 100 and PosY 200 give x 90 to 110 and y 160 to 200.
-        int num = GameMain.dcy + pressViewX;
-        int num2 = GameMain.dcz + pressViewY;
+        int num = GameMain.TouchX + pressViewX;
+        int num2 = GameMain.TouchY + pressViewY;
         // Every hit is applied in turn. When boxes overlap, the last match wins and an NPC hit
         // overrides a player hit. Each hit also opens that target's menu.
         for (int i = 0; i < PlayerManager.Minions.Length; i++)
@@ -279,20 +279,20 @@ public class MainScene : Screen2 , IActionHandler
             }
         }
         // The move marker runs 8 frames, markerFrame 0 to 7, and then esw is cleared.
-        if (PlayerManager.GetSelectedObject().esw)
+        if (PlayerManager.GetSelectedObject().ShowMoveMarker)
         {
             PlayerManager.GetSelectedObject().esq = false;
             markerFrame++;
             if (markerFrame > 7)
             {
                 markerFrame = 0;
-                PlayerManager.GetSelectedObject().esw = false;
+                PlayerManager.GetSelectedObject().ShowMoveMarker = false;
             }
         }
         TickCooldown();
         UpdateFade();
         // animFrame advances every second frame and cycles from 0 to 5.
-        if (GameMain.dbr % 2 == 0)
+        if (GameMain.FrameCount % 2 == 0)
         {
             animFrame++;
             if (animFrame > 5)
@@ -325,7 +325,7 @@ public class MainScene : Screen2 , IActionHandler
             ((CountdownEffect)Overlays.GetAt(i)).Tick();
         }
         UnitManager.UpdateObjects();
-        BattleScene.BombList.nyj();
+        BattleScene.BombList.Update();
         EffectManager.UpdateAll();
         cursor.UpdateView();
         // This runs after UpdateView so the view ends each frame inside the map. It keeps a 24 px
@@ -386,7 +386,7 @@ public class MainScene : Screen2 , IActionHandler
         CursorController.CurrentMode = 1;
         cursor = new CursorController();
         CursorController.TrackUnit();
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
             hudTopY = 0;
             hudBottomY = -BattleScene.ItemBarOffset + 22;
@@ -473,7 +473,7 @@ public class MainScene : Screen2 , IActionHandler
     public void LoadMap()
     {
         BackgroundRenderer.LoadBackground(15);
-        BattleScene.BombList = new nm();
+        BattleScene.BombList = new BombManager();
         resetCounter = 0;
         TileMap.LoadAssets();
         MapLayer = new TileMap();
@@ -597,13 +597,13 @@ public class MainScene : Screen2 , IActionHandler
     public static sbyte GetRankIndex()
     {
         sbyte result = 0;
-        if (GameBootstrap2.Navigator.eug == null)
+        if (GameBootstrap2.Navigator.Quest == null)
         {
             result = -1;
         }
-        else if (GameBootstrap2.Navigator.eug.nzy <= MainScene.RankTable.Length - 1)
+        else if (GameBootstrap2.Navigator.Quest.CurrentStep <= MainScene.RankTable.Length - 1)
         {
-            result = (sbyte)MainScene.RankTable[(int)GameBootstrap2.Navigator.eug.nzy];
+            result = (sbyte)MainScene.RankTable[(int)GameBootstrap2.Navigator.Quest.CurrentStep];
         }
         return result;
     }
@@ -692,7 +692,7 @@ public class MainScene : Screen2 , IActionHandler
         g.DrawIconAt(BattleScene.MoveIcon, 0, Screen2.ScreenHeight, GameUtil.FlagSetE, false);
         g.DrawIconAt(BattleScene.ShotIcon, Screen2.ScreenWidth, Screen2.ScreenHeight, GameUtil.FlagSetF, false);
         g.DrawIconAt(BattleScene.FunctionIcon, Screen2.ScreenWidth, 0, GameUtil.FlagSetC, false);
-        g.DrawIconAt(BattleScene.fyx, 0, 0, 0, false);
+        g.DrawIconAt(BattleScene.ListImage, 0, 0, 0, false);
     }
     /// <summary>
     /// The clip shows half of eux in pixels against a 50 px bar. Example: eux 60 leaves 30 px
@@ -700,18 +700,18 @@ public class MainScene : Screen2 , IActionHandler
     /// </summary>
     public static void DrawPlayerHud(GuiPainter g, int num, int num2)
     {
-        int num3 = GameBootstrap2.Navigator.eux;
-        BattleScene.DrawBorderBar(BattleScene.gbi, BattleScene.gbj, BattleScene.gbk, (float)num, (float)num2, 50, g);
+        int num3 = GameBootstrap2.Navigator.LevelProgress;
+        BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)num, (float)num2, 50, g);
         g.SetClip(num, num2, num3 >> 1, 7);
-        BattleScene.gjg(BattleScene.gbc, BattleScene.gbd, BattleScene.gbe, (int)num, (int)num2, g);
+        BattleScene.DrawBorderBar(BattleScene.LineColor00, BattleScene.LineColor01, BattleScene.LineColor02, (int)num, (int)num2, g);
         GameMain.ResetTranslation(g);
     }
     public static void DrawAvengerHud(GuiPainter g, int num, int num2)
     {
         int num3 = GameBootstrap2.Navigator.exz;
-        BattleScene.DrawBorderBar(BattleScene.gbi, BattleScene.gbj, BattleScene.gbk, (float)num, (float)num2, 50, g);
+        BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)num, (float)num2, 50, g);
         g.SetClip(num, num2, num3 >> 1, 7);
-        BattleScene.gjg(BattleScene.gaz, BattleScene.gba, BattleScene.gbb, (int)num, (int)num2, g);
+        BattleScene.DrawBorderBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, (int)num, (int)num2, g);
         GameMain.ResetTranslation(g);
     }
     public void DrawCurrencies(GuiPainter g)
@@ -721,10 +721,10 @@ public class MainScene : Screen2 , IActionHandler
         int num = GameMain.HalfWidth;
         int num2 = 2;
         g.DrawIconAt(ActionMenu.IconMoney, num - 50, num2, 0, false);
-        jh.jus(g, GameBootstrap2.Navigator.exj, num - 28, num2 + 2, 0, jh2);
+        jh.DrawString(g, GameBootstrap2.Navigator.MoneyText, num - 28, num2 + 2, 0, jh2);
         num2 = 2;
         g.DrawIconAt(ActionMenu.BadgeTexture, num + 40, num2, 0, false);
-        jh.jus(g, GameBootstrap2.Navigator.exk, num + 62, num2 + 2, 0, jh2);
+        jh.DrawString(g, GameBootstrap2.Navigator.exk, num + 62, num2 + 2, 0, jh2);
     }
     /// <summary>
     /// Without dbi the button is action 33, which opens the highlighted chest. With dbi it is
@@ -733,7 +733,7 @@ public class MainScene : Screen2 , IActionHandler
     /// </summary>
     public void OpenSlotMenu()
     {
-        if (!GameMain.dbi)
+        if (!GameMain.IsTouchDevice)
         {
             slotMenuButton = new MenuButton("Mở", this, 33, null);
         }
@@ -756,7 +756,7 @@ public class MainScene : Screen2 , IActionHandler
         slotItems = new Item[9];
         // Only dbi mode clears the highlight. In keyboard mode SelectedCell keeps its last value,
         // and action 33 indexes slotStates with it.
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
             SelectedCell = -1;
         }
@@ -779,7 +779,7 @@ public class MainScene : Screen2 , IActionHandler
         {
             keyHighlightTimer = 0;
         }
-        if (GameMain.dbi)
+        if (GameMain.IsTouchDevice)
         {
             if (slotMenuButton != null && slotMenuButton.TryHandleClick())
             {
@@ -884,12 +884,12 @@ public class MainScene : Screen2 , IActionHandler
             num4 = num6;
             for (int j = 0; j < num; j++)
             {
-                if (GameMain.ddi && GameMain.IsTouchInArea(num4, num5 + i * num3, num3, num3) && GameMain.ddh)
+                if (GameMain.IsPointerReleased && GameMain.IsTouchInArea(num4, num5 + i * num3, num3, num3) && GameMain.IsPointerStill)
                 {
                     SelectedCell = j + i * 3;
                     slotStates[SelectedCell] = 1;
-                    GameMain.ddh = false;
-                    GameMain.ddi = false;
+                    GameMain.IsPointerStill = false;
+                    GameMain.IsPointerReleased = false;
                     ServerMessenger.GetInstance().SendRequestInfo();
                     Toast.ShowStatus();
                     slotChosen = true;
@@ -919,13 +919,13 @@ public class MainScene : Screen2 , IActionHandler
                 int num8 = 0;
                 // The chest that is opening, or the one highlighted by key in the last 50 frames,
                 // jitters by 0, +1 and -1 px across frames.
-                if (slotStates[num7] == 1 || (!GameMain.dbi && keyHighlightTimer > 0 && SelectedCell == num7))
+                if (slotStates[num7] == 1 || (!GameMain.IsTouchDevice && keyHighlightTimer > 0 && SelectedCell == num7))
                 {
-                    if (GameMain.dbr % 3 == 0)
+                    if (GameMain.FrameCount % 3 == 0)
                     {
                         num8 = 0;
                     }
-                    else if (GameMain.dbr % 3 == 1)
+                    else if (GameMain.FrameCount % 3 == 1)
                     {
                         num8 = 1;
                     }
@@ -936,9 +936,9 @@ public class MainScene : Screen2 , IActionHandler
                 }
                 MainScene.ChestSprite.DrawTile(chestFrames[slotFrames[num7]], num4 + num8, num5 + i * num3, 0, 0, g, false);
                 // The selection cursor blinks. It shows on 2 of every 5 frames.
-                if (num7 == SelectedCell && GameMain.dbr % 5 > 2)
+                if (num7 == SelectedCell && GameMain.FrameCount % 5 > 2)
                 {
-                    g.DrawIconAt(BattleScene.fyp, num4 + 1 + 15, num5 + i * num3 + 5 + 15, 3, false);
+                    g.DrawIconAt(BattleScene.FocusImage, num4 + 1 + 15, num5 + i * num3 + 5 + 15, 3, false);
                 }
                 if (slotStates[num7] == 2)
                 {
@@ -949,7 +949,7 @@ public class MainScene : Screen2 , IActionHandler
                         // The enchant level is drawn only when it is above 1.
                         if (slotItems[num7].Enchant > 1)
                         {
-                            TextStyle.jtv.jus(g, slotItems[num7].Enchant + string.Empty, num4 + 22, num5 + i * num3 + 30, 2, TextStyle.jsw);
+                            TextStyle.jtv.DrawString(g, slotItems[num7].Enchant + string.Empty, num4 + 22, num5 + i * num3 + 30, 2, TextStyle.jsw);
                         }
                     }
                 }
@@ -1052,9 +1052,9 @@ public class MainScene : Screen2 , IActionHandler
             
             MainScene.UnitManager.DrawObjects(g);
             SceneDecor.DrawLeaves(g);
-            if (PlayerManager.GetSelectedObject() != null && PlayerManager.GetSelectedObject().esw)
+            if (PlayerManager.GetSelectedObject() != null && PlayerManager.GetSelectedObject().ShowMoveMarker)
             {
-                g.DrawIconAt(BattleScene.SmallFrames[markerFrame % 2], PlayerManager.GetSelectedObject().ert, PlayerManager.GetSelectedObject().eru, 3, false);
+                g.DrawIconAt(BattleScene.SmallFrames[markerFrame % 2], PlayerManager.GetSelectedObject().TargetX, PlayerManager.GetSelectedObject().TargetY, 3, false);
             }
             for (int num2 = 0; num2 < GameMain.Layers.GetCount(); num2++)
             {
@@ -1067,7 +1067,7 @@ public class MainScene : Screen2 , IActionHandler
             EffectManager.DrawFront(g);
             EffectManager.DrawOverlay(g);
             EffectManager.DrawTop(g);
-            BattleScene.BombList.nyk(g);
+            BattleScene.BombList.Draw(g);
             // From here on the HUD is drawn in screen space. The matrix, offset and clip are all
             // reset to the full screen.
             UnityEngine.GUI.matrix = matrix;
@@ -1085,23 +1085,23 @@ public class MainScene : Screen2 , IActionHandler
                     hw.DrawBadge(g, PlayerManager.GetCurrentPlayer().PosX + 32 + i * 24, 55);
                 }
             }
-            if (GameMain.dbi&& !InterfaceRenderer.GuiEnabled)
+            if (GameMain.IsTouchDevice&& !InterfaceRenderer.GuiEnabled)
             {
                 DrawBorders(g, (Screen2.ScreenWidth >> 1) + 70, Screen2.ScreenHeight - 25);
             }
             else if (!InterfaceRenderer.GuiEnabled && UnitManager.IsActivePlayerLocal())
             {
-                g.DrawIcon(BattleScene.fyx, 0, 0, 35, 20, 1, 0, Screen2.ScreenHeight - 20, 0, false);
+                g.DrawIcon(BattleScene.ListImage, 0, 0, 35, 20, 1, 0, Screen2.ScreenHeight - 20, 0, false);
             }
-            if (!InterfaceRenderer.GuiEnabled && GameMain.dbi && ActionState != -1 && CursorController.CurrentMode != 0)
+            if (!InterfaceRenderer.GuiEnabled && GameMain.IsTouchDevice && ActionState != -1 && CursorController.CurrentMode != 0)
             {
                 // The -1 check keeps the index valid. Entries 12 to 15 of HudPositions are empty.
-                g.DrawIconAt(BattleScene.fyp, BattleScene.HudPositions[ActionState][0], BattleScene.HudPositions[ActionState][1], 3, false);
+                g.DrawIconAt(BattleScene.FocusImage, BattleScene.HudPositions[ActionState][0], BattleScene.HudPositions[ActionState][1], 3, false);
             }
             if (!InterfaceRenderer.GuiEnabled && GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive)
             {
                 g.DrawIconAt(BossRoomScreen.ChatIcon, GameMain.ScreenWidth-5, 25, (int)((GuiPainter.AlignMiddle | GuiPainter.AlignRight)), false);
-                TextStyle.jsp.jus(g, GameMain.Menu.ChatStartIndex + string.Empty, GameMain.ScreenWidth - 28, 27, 1, TextStyle.jsr);
+                TextStyle.jsp.DrawString(g, GameMain.Menu.ChatStartIndex + string.Empty, GameMain.ScreenWidth - 28, 27, 1, TextStyle.jsr);
             }
             if (InterfaceRenderer.GuiEnabled && !IsInMenu)
             {
@@ -1131,19 +1131,19 @@ public class MainScene : Screen2 , IActionHandler
         }
     }
     /// <summary>
-    /// Non-empty text is sent with SendTradeName. The text "dis" also calls Clock.ljx. The dialog
+    /// Non-empty text is sent with SendTradeName. The text "dis" also calls FormatUtils.ResetSession. The dialog
     /// is cleared in every case.
     /// </summary>
     public void ProcessChatInput()
     {
-        string text = GameMain.dce.PrimaryField.ofd();
+        string text = GameMain.CardEntry.PrimaryField.GetText();
         if (!text.Equals(string.Empty))
         {
             ServerMessenger.GetInstance().SendTradeName(text);
         }
         if (text.Equals("dis"))
         {
-            Clock.ljx();
+            FormatUtils.ResetSession();
         }
         GameMain.ClearDialog();
     }
@@ -1162,15 +1162,15 @@ public class MainScene : Screen2 , IActionHandler
         // A key that is not 10 and not a system code starts the chat dialog when nothing else is
         // open. The key is then fed in, so the first character is not lost. base.OnKeyDown still
         // sees every key.
-        if (!GameMain.Scene.jhy && !GameMain.Menu.isActive && num != 10 && GameMain.dcm == null && CursorController.CurrentMode != 0 && CursorController.CurrentMode != 0 && GameMain.dcm == null && !BossRoomScreen.IsSystemCode(num))
+        if (!GameMain.Scene.IsOpen && !GameMain.Menu.isActive && num != 10 && GameMain.ActiveDialog == null && CursorController.CurrentMode != 0 && CursorController.CurrentMode != 0 && GameMain.ActiveDialog == null && !BossRoomScreen.IsSystemCode(num))
         {
-            GameMain.dce.PrimaryField.obd = true;
-            GameMain.dce.SetupSerialEntry("Chat" , new MenuButton(Strings.iob() , this , 1 , null) , new MenuButton(Strings.inn() , this , 2 , null), ArtSprite.obs, false);
-            GameMain.dce.SwitchToMe();
-            GameMain.dce.HandleKeyCode(num);
-            if (GameMain.dbi && GuiPainter.uiScale > 1)
+            GameMain.CardEntry.PrimaryField.IsFocused = true;
+            GameMain.CardEntry.SetupSerialEntry("Chat" , new MenuButton(Strings.Ok() , this , 1 , null) , new MenuButton(Strings.Close() , this , 2 , null), ArtSprite.AnyText, false);
+            GameMain.CardEntry.SwitchToMe();
+            GameMain.CardEntry.HandleKeyCode(num);
+            if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)
             {
-                GameMain.dce.PrimaryField.oeg(false);
+                GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
             }
         }
         base.OnKeyDown(num);
@@ -1184,7 +1184,7 @@ public class MainScene : Screen2 , IActionHandler
     {
         BossRoomScreen.IsLoadingRoom = false;
         GameMain.ClearDialog();
-        if (PlayerManager.GetSelectedObject().enl == 2)
+        if (PlayerManager.GetSelectedObject().Direction == 2)
         {
             CursorController.ViewX = PlayerManager.GetSelectedObject().PosX - 40 - GameMain.HalfWidth;
         }
@@ -1213,7 +1213,7 @@ public class MainScene : Screen2 , IActionHandler
         Player fd = PlayerManager.FindObjectById(num);
         if (fd != null)
         {
-            GameMain.dgt(fd.NameText + Strings.hmh, new MenuButton(Strings.ikj(), this, 11114, fd), new MenuButton(Strings.iki(), this, 4, fd));
+            GameMain.ShowConfirm(fd.NameText + Strings.hmh, new MenuButton(Strings.Yes(), this, 11114, fd), new MenuButton(Strings.No(), this, 4, fd));
         }
     }
     /// <summary>
@@ -1230,9 +1230,9 @@ public class MainScene : Screen2 , IActionHandler
         {
             Player fd = (Player)obj;
             // The prompt only appears while the player is still in the table.
-            if (PlayerManager.FindObjectSlot(fd.emn) != -1)
+            if (PlayerManager.FindObjectSlot(fd.Id) != -1)
             {
-                GameMain.dgt("Người chơi " + fd.NameText + " muốn thách đấu với bạn", new MenuButton(Strings.ikj(), this, 3, null), new MenuButton(Strings.iki(), this, 4, null));
+                GameMain.ShowConfirm("Người chơi " + fd.NameText + " muốn thách đấu với bạn", new MenuButton(Strings.Yes(), this, 3, null), new MenuButton(Strings.No(), this, 4, null));
             }
         }
         if (num == 3)
@@ -1254,13 +1254,13 @@ public class MainScene : Screen2 , IActionHandler
             Player fd2 = (Player)obj;
             if (fd2 != null)
             {
-                ServerMessenger.GetInstance().SendTradeAction(0, fd2.emn, -1, -1);
+                ServerMessenger.GetInstance().SendTradeAction(0, fd2.Id, -1, -1);
             }
             GameMain.ClearDialog();
         }
         if (num == 7)
         {
-            int num2 = PlayerManager.FindObjectSlot(((Player)obj).emn);
+            int num2 = PlayerManager.FindObjectSlot(((Player)obj).Id);
             if (num2 != -1)
             {
                 ServerMessenger.GetInstance().SendTradeLock((sbyte)num2);
@@ -1272,7 +1272,7 @@ public class MainScene : Screen2 , IActionHandler
             Player fd3 = (Player)obj;
             if (fd3 != null)
             {
-                ServerMessenger.GetInstance().SendTradeAction(0, fd3.emn, -1, -1);
+                ServerMessenger.GetInstance().SendTradeAction(0, fd3.Id, -1, -1);
             }
         }
         if (num == 11114)
@@ -1283,26 +1283,26 @@ public class MainScene : Screen2 , IActionHandler
             {
                 return;
             }
-            ServerMessenger.GetInstance().SendTradeAction(1, fd4.emn, -1, -1);
+            ServerMessenger.GetInstance().SendTradeAction(1, fd4.Id, -1, -1);
         }
         if (num == 8)
         {
             // A button without an int payload falls back to GameMain.Scene.jia.
-            int num3 = (obj is int) ? ((int)obj) : GameMain.Scene.jia;
+            int num3 = (obj is int) ? ((int)obj) : GameMain.Scene.SelectedIndex;
             ServerMessenger.GetInstance().SendConfirmMenu((sbyte)num3);
             ChatPopup.Current = null;
         }
         if (num == 9)
         {
             Player fd5 = (Player)obj;
-            ServerMessenger.GetInstance().SendTradeValue(fd5.emn, null);
+            ServerMessenger.GetInstance().SendTradeValue(fd5.Id, null);
         }
         if (num == 10)
         {
             Player fd6 = (Player)obj;
             if (fd6 != null)
             {
-                ServerMessenger.GetInstance().SendFriendAction(1, fd6.emn);
+                ServerMessenger.GetInstance().SendFriendAction(1, fd6.Id);
             }
             Toast.ShowStatus();
         }
@@ -1366,7 +1366,7 @@ public class MainScene : Screen2 , IActionHandler
             lf.Add(new MenuButton("3 VS 3", this, 23, 3));
             lf.Add(new MenuButton("4 VS 4", this, 23, 4));
             lf.Add(new MenuButton("Săn Boss", this, 23, 5));
-            GameMain.Scene.jjm(lf, 0);
+            GameMain.Scene.Initialize(lf, 0);
         }
         if (num == 20)
         {
@@ -1387,9 +1387,9 @@ public class MainScene : Screen2 , IActionHandler
                 TipScreen.GetInstance().SwitchToMe();
                 BossRoomScreen.IsLoadingRoom = false;
                 MainMenu.RedirectPending = true;
-                BattleScene.gas = true;
+                BattleScene.IsTrainingMode = true;
                 BattleScene.ChatLog.ClearAll();
-                GameMain.dgu(Strings.imu());
+                GameMain.ShowStatus(Strings.PleaseWait());
                 ServerMessenger.GetInstance().SendTraining();
             }
         }
@@ -1423,7 +1423,7 @@ public class MainScene : Screen2 , IActionHandler
                 }
                 // Payloads 0 to 5 come from the menu built under code 19. 0 requests an empty
                 // room, and 1 to 5 enter a mode. Anything else is ignored.
-                int num2 = (obj is int) ? ((int)obj) : GameMain.Scene.jia;
+                int num2 = (obj is int) ? ((int)obj) : GameMain.Scene.SelectedIndex;
                 if (num2 < 0 || num2 > 5)
                 {
                     return;
@@ -1447,25 +1447,25 @@ public class MainScene : Screen2 , IActionHandler
         if (num == 27)
         {
             // The toggle is saved as 1 or 0 under "dissound".
-            Clock.lis = !Clock.lis;
-            if (Clock.lis)
+            Clock.SoundDisabled = !Clock.SoundDisabled;
+            if (Clock.SoundDisabled)
             {
-                Haptics.lob();
+                Haptics.StopAll();
             }
-            GameUtil.SaveInt("dissound", (sbyte)(Clock.lis ? 1 : 0));
+            GameUtil.SaveInt("dissound", (sbyte)(Clock.SoundDisabled ? 1 : 0));
         }
         if (num == 28)
         {
             // Turning "graphic" on also forces "effect" to 1. The change needs a restart, so the
             // dialog's button (action 29) exits.
-            bool flag = Storage.nhm("graphic") == 1;
+            bool flag = Storage.LoadInt("graphic") == 1;
             flag = !flag;
             if (flag)
             {
                 GameUtil.SaveInt("effect", 1);
             }
             GameUtil.SaveInt("graphic", (sbyte)(flag ? 1 : 0));
-            GameMain.dgq("Vui lòng khởi động lại game để thay đổi cấu hình", new MenuButton(Strings.iob(), this, 29, null));
+            GameMain.ShowMessage("Vui lòng khởi động lại game để thay đổi cấu hình", new MenuButton(Strings.Ok(), this, 29, null));
         }
         if (num == 29)
         {
@@ -1479,7 +1479,7 @@ public class MainScene : Screen2 , IActionHandler
         if (num == 31)
         {
             ChatPopup.Current = null;
-            Clock.ljx();
+            FormatUtils.ResetSession();
             LoginScreen2.GetInstance().EnterAltMode();
             LoginScreen2.GetInstance().SwitchToMe();
         }
@@ -1496,7 +1496,7 @@ public class MainScene : Screen2 , IActionHandler
             ServerMessenger.GetInstance().SendRequestInfo();
             Toast.ShowStatus();
             slotChosen = true;
-            if (!GameMain.dbi)
+            if (!GameMain.IsTouchDevice)
             {
                 slotMenuButton = new MenuButton("Đóng", this, 32, null);
                 slotMenuButton.IsHovered = true;
@@ -1514,9 +1514,9 @@ public class MainScene : Screen2 , IActionHandler
     /// </summary>
     public static bool HasBrokenEquipment()
     {
-        for (int i = 0; i < Player.ewz.Length; i++)
+        for (int i = 0; i < Player.Equipped.Length; i++)
         {
-            if (Player.ewz[i] != null && Player.ewz[i].Variant <= 0)
+            if (Player.Equipped[i] != null && Player.Equipped[i].Variant <= 0)
             {
                 return true;
             }

@@ -80,12 +80,12 @@ public class MapManager
         }
         if (this.v2Background != null)
         {
-            UnityEngine.Object.Destroy(this.v2Background.gwm);
+            UnityEngine.Object.Destroy(this.v2Background.Texture);
             this.v2Background = null;
         }
         foreach (OverlayEntry image in this.overlays)
         {
-            UnityEngine.Object.Destroy(image.Image.gwm);
+            UnityEngine.Object.Destroy(image.Image.Texture);
         }
         this.overlays.Clear();
     }
@@ -203,17 +203,17 @@ public class MapManager
             throw new InvalidDataException();
         }
         var texture = new Texture2();
-        if (!ImageConversion.LoadImage(texture.gwm, reader.ReadBytes(size)))
+        if (!ImageConversion.LoadImage(texture.Texture, reader.ReadBytes(size)))
         {
             // Destroyed before throwing, so a failed decode leaves no texture behind.
-            UnityEngine.Object.Destroy(texture.gwm);
+            UnityEngine.Object.Destroy(texture.Texture);
             throw new InvalidDataException();
         }
-        texture.gww = texture.gwm.width;
-        texture.gwx = texture.gwm.height;
+        texture.Width = texture.Texture.width;
+        texture.Height = texture.Texture.height;
         // Clamp keeps edge pixels from wrapping to the opposite side when scaled.
-        texture.gwm.wrapMode = TextureWrapMode.Clamp;
-        texture.gwm.filterMode = FilterMode.Bilinear;
+        texture.Texture.wrapMode = TextureWrapMode.Clamp;
+        texture.Texture.filterMode = FilterMode.Bilinear;
         return texture;
     }
 
@@ -229,7 +229,7 @@ public class MapManager
     }
     public void DrawTopOverlays(GuiPainter painter)
     {
-        if (!BattleScene.gee)
+        if (!BattleScene.IsBlinded)
         {
             this.DrawOverlayLayer(painter, 2);
         }
@@ -322,7 +322,7 @@ public class MapManager
 
     public void SetLandImage(int landId, Texture2 image)
     {
-        if (image == null || !(image.gwm != null))
+        if (image == null || !(image.Texture != null))
         {
             return;
         }
@@ -434,9 +434,9 @@ public class MapManager
         {
             GameMain.ClearDialog();
             Toast.Clear();
-            if (GameMain.CurrentScreen != GameMain.dca)
+            if (GameMain.CurrentScreen != GameMain.BossRoom)
             {
-                GameMain.dca.SwitchToMe();
+                GameMain.BossRoom.SwitchToMe();
             }
         }
     }
@@ -570,11 +570,11 @@ public class MapManager
             }
             return;
         }
-        if (MapManager.RockTexture1 == null || MapManager.RockTexture1.gwm == null)
+        if (MapManager.RockTexture1 == null || MapManager.RockTexture1.Texture == null)
         {
             MapManager.RockTexture1 = GameMain.LoadImage("/eff/rock1.png");
         }
-        if (MapManager.RockTexture2 == null || MapManager.RockTexture2.gwm == null)
+        if (MapManager.RockTexture2 == null || MapManager.RockTexture2.Texture == null)
         {
             MapManager.RockTexture2 = GameMain.LoadImage("/eff/rock2.png");
         }
@@ -594,11 +594,11 @@ public class MapManager
             {
                 // Debris is tinted with the land colour at index land id minus one; a colour of 0
                 // means no debris for that land.
-                if (MapManager.RockTexture1 != null && MapManager.RockTexture1.gwm != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsImage(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
+                if (MapManager.RockTexture1 != null && MapManager.RockTexture1.Texture != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsImage(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
                 {
                     Effect2.ImageList.Add(new GridSlot(this.scanTerritory.doc, GuiPainter.BlendTexture(MapManager.RockTexture1, 0.6f, MapManager.LandColors[this.scanTerritory.doc - 1])));
                 }
-                if (MapManager.RockTexture2 != null && MapManager.RockTexture2.gwm != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsAnim(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
+                if (MapManager.RockTexture2 != null && MapManager.RockTexture2.Texture != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsAnim(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
                 {
                     Effect2.AnimList.Add(new GridSlot(this.scanTerritory.doc, GuiPainter.BlendTexture(MapManager.RockTexture2, 0.6f, MapManager.LandColors[this.scanTerritory.doc - 1])));
                 }
@@ -656,8 +656,8 @@ public class MapManager
     }
     public void DrawMap(GuiPainter painter)
     {
-        // No part of the map is drawn while BattleScene.gee is set.
-        if (BattleScene.gee)
+        // No part of the map is drawn while BattleScene.IsBlinded is set.
+        if (BattleScene.IsBlinded)
         {
             return;
         }
@@ -678,14 +678,14 @@ public class MapManager
 
     public void DrawBackLayer(GuiPainter painter)
     {
-        if (BattleScene.gee)
+        if (BattleScene.IsBlinded)
         {
         }
     }
 
     public void DrawFrontLayer(GuiPainter painter)
     {
-        if (BattleScene.gee)
+        if (BattleScene.IsBlinded)
         {
         }
     }
@@ -733,4 +733,20 @@ public class MapManager
     public static int MapWidth;
     public static int MapHeight;
     public static ObjectList Territories = new ObjectList();
+    public static ObjectList MapFiles = new ObjectList();
+    public static ObjectList ImageCache = new ObjectList();
+    public static ObjectList TerrainCache = new ObjectList();
+    public static string[] MapNames;
+    public static int MapCount;
+    public static short[] RestrictedIds = new short[0];
+    // Debris tint per land id minus one; 0 means no debris. No table arrives from the server, so every land starts at 0.
+    public static int[] LandColors = new int[0];
+    public static Texture2 RockTexture1;
+    public static Texture2 RockTexture2;
+    public static bool IsReloading;
+    public int CurrentMapId = -1;
+    private bool mapLoaded;
+    private int expectedImageCount;
+    private int receivedImageCount;
+    private BulletHole scanTerritory;
 }

@@ -12,7 +12,7 @@ public static class MapZoom
     public static bool CanZoom => GameMain.GameScreenView != null && GameMain.CurrentScreen == GameMain.GameScreenView && CursorController.CurrentMode != 0 && string.IsNullOrEmpty(BattleScene.ResultText);
     public static float CurrentZoom => zoom;
     internal static bool IsOverlayActive => IsZoomedIn && BattleScene.ActorCommands != null && (BattleScene.ActorCommands.IsFollowingTarget || BattleScene.ActorCommands.IsBlending);
-    internal static bool IsZoomedIn => zoom >= 1f && CanZoom && !GameMain.GameScreenView.gcm;
+    internal static bool IsZoomedIn => zoom >= 1f && CanZoom && !GameMain.GameScreenView.IsIntroPlaying;
 
     public static float ComputeFitScale(float screenWidth, float screenHeight, float mapWidth, float mapHeight)
     {
@@ -25,14 +25,14 @@ public static class MapZoom
         get
         {
             if (scaling) return activeScale;
-            if (!CanZoom || GameMain.GameScreenView.gcm) return 1f;
+            if (!CanZoom || GameMain.GameScreenView.IsIntroPlaying) return 1f;
             return Mathf.Lerp(1f, ComputeFitScale(GameMain.ScreenWidth, GameMain.ScreenHeight, MapManager.MapWidth, MapManager.MapHeight), zoom);
         }
     }
 
     public static Vector2 RenderSize
     {
-        get => hasOverridePointer ? overridePointer : new Vector2(GameMain.dcy, GameMain.dcz);
+        get => hasOverridePointer ? overridePointer : new Vector2(GameMain.TouchX, GameMain.TouchY);
     }
 
     public static Rect ScaledViewRect
@@ -91,8 +91,8 @@ public static class MapZoom
     public static void RunUnscaled(System.Action action)
     {
         if (LauncherButton.IsInteractingThisFrame) return;
-        var savedX = GameMain.dcy;
-        var savedY = GameMain.dcz;
+        var savedX = GameMain.TouchX;
+        var savedY = GameMain.TouchY;
         var savedHasOverride = hasOverridePointer;
         var savedOverride = overridePointer;
         overridePointer = new Vector2(savedX, savedY);
@@ -100,14 +100,14 @@ public static class MapZoom
         var n = UnscalePoint(overridePointer);
         try
         {
-            GameMain.dcy = Mathf.RoundToInt(n.x);
-            GameMain.dcz = Mathf.RoundToInt(n.y);
+            GameMain.TouchX = Mathf.RoundToInt(n.x);
+            GameMain.TouchY = Mathf.RoundToInt(n.y);
             action();
         }
         finally
         {
-            GameMain.dcy = savedX;
-            GameMain.dcz = savedY;
+            GameMain.TouchX = savedX;
+            GameMain.TouchY = savedY;
             hasOverridePointer = savedHasOverride;
             overridePointer = savedOverride;
         }

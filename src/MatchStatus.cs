@@ -66,7 +66,7 @@ public sealed class MatchStatus
             status.Percent = reader.ReadByte();
             // Range checks run only after every field is read. The packet must belong to the
             // player's current world.
-            if (player == null || status.WorldId != player.emn || status.TimeLeft < 0 || status.Rank < 0 || status.Score < 0 || status.Percent > 100)
+            if (player == null || status.WorldId != player.Id || status.TimeLeft < 0 || status.Rank < 0 || status.Score < 0 || status.Percent > 100)
             {
                 return false;
             }
@@ -135,7 +135,7 @@ public sealed class MatchStatus
             int count = reader.ReadByte();
             // Each entry is 11 bytes: a 2-byte id, a 1-byte level and an 8-byte end time. The
             // one-byte count caps a block at 255 entries.
-            if (reader.Remaining() < count * 11 || player == null || player.emn != groupId)
+            if (reader.Remaining() < count * 11 || player == null || player.Id != groupId)
             {
                 return false;
             }

@@ -41,6 +41,8 @@ public class MenuButton {
 		Action=handler;
 		Payload=payload;
 	}
+	public MenuButton(string label,IActionHandler handler,int actionId):this(label,handler,actionId,null){
+	}
 	public MenuButton(string label,int actionId,object payload){
 		Label=label;
 		ActionId=actionId;
@@ -84,7 +86,7 @@ public class MenuButton {
 				Action.perform(ActionId,Payload);
 				return;
 			}
-			GameMain.GameScreenView.gjt(ActionId,Payload);
+			GameMain.GameScreenView.perform(ActionId,Payload);
 		}
 	}
 	public void Draw(GuiPainter painter){
@@ -96,7 +98,7 @@ public class MenuButton {
 			painter.DrawIconAt(Icon,PosX,PosY,0,false);
 			if(IsHovered){
 				// The overlay sits 11 right of PosX for the close icon and 17 for any other icon.
-				painter.DrawIconAt(BattleScene.fyp,PosX+((Icon==CloseIcon)?(11):(17)),PosY+11,3,false);
+				painter.DrawIconAt(BattleScene.FocusImage,PosX+((Icon==CloseIcon)?(11):(17)),PosY+11,3,false);
 				return;
 			}
 		}else{
@@ -121,12 +123,12 @@ public class MenuButton {
 	/// </summary>
 	public bool TryHandleClick(){
 		IsHovered=false;
-		if(GameMain.dgo(PosX,PosY,Width,Height)){
-			if(GameMain.ddg){
+		if(GameMain.IsTouchReleasedInArea(PosX,PosY,Width,Height)){
+			if(GameMain.IsPointerDown){
 				IsHovered=true;
 			}
-			if(GameMain.ddi&&GameMain.ddh){
-				Haptics.lnh(Haptics.llc,((float)(10)));
+			if(GameMain.IsPointerReleased&&GameMain.IsPointerStill){
+				Haptics.Play(Haptics.llc,((float)(10)));
 				return true;
 			}
 		}

@@ -74,7 +74,7 @@ public static class MessageLog
 
     private static void Refresh()
     {
-        BattleScene.ChatLog.lsh();
-        foreach (var entry in entries) BattleScene.ChatLog.lry(entry.IsPlainText ? entry.Text : entry.Source + ": " + entry.Text);
+        BattleScene.ChatLog.ClearAll();
+        foreach (var entry in entries) BattleScene.ChatLog.Add(entry.IsPlainText ? entry.Text : entry.Source + ": " + entry.Text);
     }
 }

@@ -5,14 +5,14 @@ public class ModalScreen : Player
     /// </summary>
     public ModalScreen(int id, string name, short head, short extra, short arm, short body, short back, short gun, int data)
     {
-        this.emn = id;
+        this.Id = id;
         this.NameText = name;
         this.HeadSlot = head;
         this.ArmSlot = arm;
         this.BodySlot = body;
         this.BackSlot = back;
         this.GunSlot = gun;
-        this.evv = data;
+        this.Experience = data;
         this.eul = true;
     }
 }

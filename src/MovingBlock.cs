@@ -201,7 +201,7 @@ public class MovingBlock
 			// The rail follows the block's x, 30 pixels in from its left edge.
 			Rail.Start = PosX + 30;
 			Rail.Target = Rail.Start;
-			if (!GameMain.GameScreenView.gcm)
+			if (!GameMain.GameScreenView.IsIntroPlaying)
 			{
 				// Current moves 5 per tick toward Min and is clamped there.
 				if (Rail.Current - 5 < Rail.Min)
@@ -210,7 +210,7 @@ public class MovingBlock
 					Speed = 3;
 					if (CursorController.CurrentMode != 0 && CursorController.CurrentMode != 9 && Speed == 0)
 					{
-						BattleScene.ActorCommands.SelectUnit(PlayerManager.msg);
+						BattleScene.ActorCommands.SelectUnit(PlayerManager.ActiveSlot);
 					}
 				}
 				else
@@ -317,13 +317,13 @@ public class MovingBlock
 					int i = 0;
 					while (i < num / 20)
 					{
-						g.DrawIconAt(BattleScene.fzk, this.Rail.Start, num2, 0, false);
+						g.DrawIconAt(BattleScene.DayThungImage, this.Rail.Start, num2, 0, false);
 						num2 += 20;
 						i++;
 					}
 				}
 				int num3 = num % 20;
-				g.DrawIcon(BattleScene.fzk, 0, 0, 1, num3, 0, this.Rail.Start, num2, 0, false);
+				g.DrawIcon(BattleScene.DayThungImage, 0, 0, 1, num3, 0, this.Rail.Start, num2, 0, false);
 			}
 			// When flipped, each part is offset from the right edge so the sprite mirrors as a
 			// whole.

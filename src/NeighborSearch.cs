@@ -23,7 +23,7 @@ internal static class NeighborSearch
     {
         if (player != null)
         {
-            blockedIds.Add(player.emn);
+            blockedIds.Add(player.Id);
         }
     }
 
@@ -42,12 +42,12 @@ internal static class NeighborSearch
             Item item = items[i];
             if (item != null && item.Template != null && item.Enchant > 0)
             {
-                if (item.Template.hhu == 251 && primaryIndex < 0)
+                if (item.Template.Id == 251 && primaryIndex < 0)
                 {
                     primaryIndex = i;
                 }
 
-                if (item.Template.hhu == 252 && secondaryIndex < 0)
+                if (item.Template.Id == 252 && secondaryIndex < 0)
                 {
                     secondaryIndex = i;
                 }
@@ -79,16 +79,16 @@ internal static class NeighborSearch
 
     internal static bool IsValidCandidate(Player self, Player target, int width, int height)
     {
-        if (self == null || self.Hp <= 0 || self.epj != 0 || target == null || (object)target == (object)self ||
-            target.emn < 0 || target.eiz || target.Hp > 0 || target.MaxHp <= 0 || target.epj != 2 || target.PosX < 0 ||
-            target.PosX >= width || target.PosY < 0 || target.PosY >= height || blockedIds.Contains(target.emn))
+        if (self == null || self.Hp <= 0 || self.LeaveState != 0 || target == null || (object)target == (object)self ||
+            target.Id < 0 || target.IsConcealed || target.Hp > 0 || target.MaxHp <= 0 || target.LeaveState != 2 || target.PosX < 0 ||
+            target.PosX >= width || target.PosY < 0 || target.PosY >= height || blockedIds.Contains(target.Id))
         {
             return false;
         }
 
         int attempts;
         // A target is dropped after two recorded attempts.
-        return !attemptCounts.TryGetValue(target.emn, out attempts) || attempts < 2;
+        return !attemptCounts.TryGetValue(target.Id, out attempts) || attempts < 2;
     }
 
     internal static long SquaredDistance(int x, int y, Player player)
@@ -105,7 +105,7 @@ internal static class NeighborSearch
         Player best = null;
         long bestScore = long.MaxValue;
         int bestOffset = int.MaxValue;
-        if (self == null || self.Hp <= 0 || self.epj != 0 || players == null)
+        if (self == null || self.Hp <= 0 || self.LeaveState != 0 || players == null)
         {
             return null;
         }

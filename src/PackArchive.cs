@@ -138,7 +138,7 @@ public class PackArchive
 			if (this.fileNames[i].CompareTo(name) == 0)
 			{
 				sbyte[] array = new sbyte[this.fileLength[i]];
-				Clock.ljf(this.fileData, this.fileBegining[i], array, 0, this.fileLength[i]);
+				Clock.ArrayCopy(this.fileData, this.fileBegining[i], array, 0, this.fileLength[i]);
 				return array;
 			}
 		}
@@ -151,7 +151,7 @@ public class PackArchive
 		{
 			if (this.fileNames[i].CompareTo(name) == 0)
 			{
-				return Texture2.gxb(this.fileData, this.fileBegining[i], this.fileLength[i]);
+				return Texture2.CreateImage(this.fileData, this.fileBegining[i], this.fileLength[i]);
 			}
 		}
 		GameUtil.Log("File '" + name + "' not found!");

@@ -40,7 +40,7 @@ public class PagedItemPanel : IActionHandler
 		this.selectedIndex = -1;
 		// On touch there is no cursor row until the list reports a tap, and the soft keys sit 5 px
 		// below the panel.
-		if (GameMain.IsTouch)
+		if (GameMain.IsTouchDevice)
 		{
 			this.cursorIndex = -1;
 			this.leftButton.PosX = this.panelX;
@@ -52,7 +52,7 @@ public class PagedItemPanel : IActionHandler
 
 	public void Open(bool popup)
 	{
-		if (Player.Instance.Clan != null)
+		if (Player.Current.Clan != null)
 		{
 			this.hasClan = true;
 		}
@@ -95,7 +95,7 @@ public class PagedItemPanel : IActionHandler
 		painter.SetClip(this.panelX, this.panelY + this.headerHeight - 5, this.panelWidth, this.panelHeight - this.headerHeight - 5);
 		// These overscroll thresholds (-50 and MaxX + 50) must match UpdateScroll, which changes
 		// page past them.
-		if (PagedItemPanel.pageCount > 1 && GameMain.IsTouch && this.scroller != null)
+		if (PagedItemPanel.pageCount > 1 && GameMain.IsTouchDevice && this.scroller != null)
 		{
 			if (this.scroller.SmoothX < -50)
 			{
@@ -182,7 +182,7 @@ public class PagedItemPanel : IActionHandler
 		// soft keys draw outside the panel.
 		painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
 		painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
-		GameMain.SoftKeys.Draw(painter, this.leftButton, this.centerButton, this.rightButton);
+		GameMain.Hud.Draw(painter, this.leftButton, this.centerButton, this.rightButton);
 	}
 
 	public void Draw(GuiPainter painter)
@@ -211,11 +211,11 @@ public class PagedItemPanel : IActionHandler
 					this.scroller.SnapPending = false;
 					if (PagedItemPanel.currentPage <= 0)
 					{
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.pageCount - 1));
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.pageCount - 1));
 					}
 					else
 					{
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage - 1));
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage - 1));
 					}
 				}
 				else if (this.scroller.SmoothX > this.scroller.MaxX + 50)
@@ -223,11 +223,11 @@ public class PagedItemPanel : IActionHandler
 					this.scroller.SnapPending = false;
 					if (PagedItemPanel.currentPage >= PagedItemPanel.pageCount - 1)
 					{
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, 0);
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, 0);
 					}
 					else
 					{
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage + 1));
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage + 1));
 					}
 				}
 			}
@@ -274,7 +274,7 @@ public class PagedItemPanel : IActionHandler
 			{
 				return;
 			}
-			if (GameMain.IsTouch)
+			if (GameMain.IsTouchDevice)
 			{
 				this.scroller.Update();
 				this.cursorIndex = this.scroller.SelectedIndex;
@@ -292,10 +292,10 @@ public class PagedItemPanel : IActionHandler
 					{
 						if (PagedItemPanel.currentPage <= 0)
 						{
-							ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.pageCount - 1));
+							ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.pageCount - 1));
 							return;
 						}
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage - 1));
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage - 1));
 						return;
 					}
 					this.cursorIndex = this.itemCount - 1;
@@ -313,10 +313,10 @@ public class PagedItemPanel : IActionHandler
 					{
 						if (PagedItemPanel.currentPage >= PagedItemPanel.pageCount - 1)
 						{
-							ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, 0);
+							ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, 0);
 							return;
 						}
-						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage + 1));
+						ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(PagedItemPanel.currentPage + 1));
 						return;
 					}
 					this.cursorIndex = 0;
@@ -362,7 +362,7 @@ public class PagedItemPanel : IActionHandler
 					this.SnapToEnd();
 				}
 				// The request type and text sent depend on whether the player already has a clan.
-				if (Player.Instance.Clan == null)
+				if (Player.Current.Clan == null)
 				{
 					ServerMessenger.GetInstance().SendClanUpdate(2, ((ClanEmblem)ClanEmblem.ClanImages.GetAt(this.selectedIndex)).ClanId, this.selectedText, -1);
 					return;
@@ -379,8 +379,8 @@ public class PagedItemPanel : IActionHandler
 
 	public PagedItemPanel()
 	{
-		this.leftButton = new MenuButton(Strings.SelectLabel(), this, 1, null);
-		this.rightButton = new MenuButton(Strings.CloseLabel(), this, 2, null);
+		this.leftButton = new MenuButton(Strings.LabelSelect(), this, 1, null);
+		this.rightButton = new MenuButton(Strings.Close(), this, 2, null);
 	}
 
 	internal int HighlightIndex
@@ -410,7 +410,7 @@ public class PagedItemPanel : IActionHandler
 		}
 		// Adding pageCount before % keeps the result non-negative, e.g. page 0, delta -1, 5 pages
 		// gives (0 - 1 + 5) % 5 = 4.
-		ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Instance.Clan == null) ? 1 : 3), -1, null, (sbyte)(((int)PagedItemPanel.currentPage + delta + (int)PagedItemPanel.pageCount) % (int)PagedItemPanel.pageCount));
+		ServerMessenger.GetInstance().SendClanUpdate((sbyte)((Player.Current.Clan == null) ? 1 : 3), -1, null, (sbyte)(((int)PagedItemPanel.currentPage + delta + (int)PagedItemPanel.pageCount) % (int)PagedItemPanel.pageCount));
 	}
 
 	private int rowHeight = 24;

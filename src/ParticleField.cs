@@ -74,7 +74,7 @@ public class ParticleField : EffectBase
 			{
 				// Flags 0 is skipped by the snow branch of Draw, so this field's snow is never
 				// drawn.
-				if (this == BattleScene.gej)
+				if (this == BattleScene.FrontParticles)
 				{
 					hitbox.Flags = 0;
 				}
@@ -255,8 +255,8 @@ public class ParticleField : EffectBase
 	{
 		bool flag = BattleScene.WindAngle > 90 && BattleScene.WindAngle < 270;
 		int num = BattleScene.WindSpeed >> 3;
-		// The field held in BattleScene.gei ignores wind in its fall speed.
-		if (this == BattleScene.gei)
+		// The field held in BattleScene.BackParticles ignores wind in its fall speed.
+		if (this == BattleScene.BackParticles)
 		{
 			num = 0;
 		}

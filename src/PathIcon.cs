@@ -49,10 +49,10 @@ static class PathIcon {
             // The upper strip runs half a cycle ahead of the lower one.
             Vector2 upperOffset = SamplePath(phase + 0.5f) + new Vector2(0.75f, 0f);
             Vector2 lowerOffset = SamplePath(phase) - new Vector2(0.75f, 0f);
-            DrawStrip(icon.gwm, u, left, top, 11f, 10f, pulse, upperOffset*scale);
-            DrawStrip(icon.gwm, u, left, top, 23.5f, 11f, pulse, lowerOffset*scale);
+            DrawStrip(icon.Texture, u, left, top, 11f, 10f, pulse, upperOffset*scale);
+            DrawStrip(icon.Texture, u, left, top, 23.5f, 11f, pulse, lowerOffset*scale);
             // The body is drawn last, over the strips, and lifted by pulse.
-            DrawRegion(icon.gwm, u, new Rect(0f, 0f, 44f, IconHeight), left, top - pulse*u, -1f);
+            DrawRegion(icon.Texture, u, new Rect(0f, 0f, 44f, IconHeight), left, top - pulse*u, -1f);
         } finally {
             GUI.matrix = saved;
         }

@@ -89,13 +89,13 @@ public class PlayerManager
         {
             // A slot is emptied when its kind is zero or negative, its x is -1, or its current
             // fighter has emn -1.
-            if ((kinds[i] <= 0 || xs[i] == -1) || (PlayerManager.Players[i] != null && PlayerManager.Players[i].emn == -1))
+            if ((kinds[i] <= 0 || xs[i] == -1) || (PlayerManager.Players[i] != null && PlayerManager.Players[i].Id == -1))
             {
                 PlayerManager.Players[i] = null;
             }
             if (PlayerManager.Players[i] != null && kinds[i] != 0)
             {
-                bool isCom = PlayerManager.Players[i].emn != GameBootstrap2.Navigator.emn;
+                bool isCom = PlayerManager.Players[i].Id != GameBootstrap2.Navigator.Id;
                 // Even slots pass 2 and odd slots pass 0.
                 PlayerManager.Players[i].Initialize((int)xs[i], (int)ys[i], isCom, (i % 2 == 0) ? 2 : 0, (int)kinds[i], (int)values[i]);
                 PlayerManager.Players[i].Hp = (int)hps[i];
@@ -106,7 +106,7 @@ public class PlayerManager
                 GameUtil.Log("o day gan hp = " + PlayerManager.Players[i].Hp.ToString() + "---------------------------------------------------------------");
                 PlayerManager.Players[i].OwnerSlot = (sbyte)i;
                 // Odd slots get 1 and even slots get 0.
-                PlayerManager.Players[i].epi = (sbyte)((i % 2 != 0) ? 1 : 0);
+                PlayerManager.Players[i].Team = (sbyte)((i % 2 != 0) ? 1 : 0);
                 PlayerManager.Players[i].eop = false;
                 GameUtil.Log(string.Concat(new string[]
                 {
@@ -115,7 +115,7 @@ public class PlayerManager
                     " = ",
                     PlayerManager.Players[i].PosX.ToString(),
                     " px next= ",
-                    PlayerManager.Players[i].epc.ToString(),
+                    PlayerManager.Players[i].DestX.ToString(),
                     " iscom= ",
                     isCom.ToString(),
                     "-----------------------------------------------------------------------------------"
@@ -138,7 +138,7 @@ public class PlayerManager
     {
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
-            if (PlayerManager.Players[i] != null && PlayerManager.Players[i].emn == id)
+            if (PlayerManager.Players[i] != null && PlayerManager.Players[i].Id == id)
             {
                 return PlayerManager.Players[i].NameText;
             }
@@ -150,9 +150,9 @@ public class PlayerManager
     {
         GameUtil.Log("HERE 6");
         // Adds the count returned by lsa to the round total.
-        this.TotalPlayers += GameMain.dca.BossInfoMenu.lsa();
+        this.TotalPlayers += GameMain.BossRoom.BossInfoMenu.GetCount();
         GameUtil.Log("HERE 7");
-        GameMain.dca.BossInfoMenu.lsh();
+        GameMain.BossRoom.BossInfoMenu.ClearAll();
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
             if (PlayerManager.Players[i] != null)
@@ -191,7 +191,7 @@ public class PlayerManager
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
             Player player = PlayerManager.Players[i];
-            if (player != null && player.emn == id)
+            if (player != null && player.Id == id)
             {
                 return i;
             }
@@ -214,7 +214,7 @@ public class PlayerManager
 
     public static Player GetCurrentPlayer()
     {
-        return PlayerManager.Players[BattleScene.gcf];
+        return PlayerManager.Players[BattleScene.LocalSlot];
     }
 
     /// <summary>
@@ -251,7 +251,7 @@ public class PlayerManager
     {
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
-            if (PlayerManager.Players[i] != null && PlayerManager.Players[i].emn == id)
+            if (PlayerManager.Players[i] != null && PlayerManager.Players[i].Id == id)
             {
                 return PlayerManager.Players[i];
             }
@@ -273,7 +273,7 @@ public class PlayerManager
 
     public void ActCurrentPlayer()
     {
-        PlayerManager.Players[BattleScene.gcf].__na6c20daee9fdd9d7458299b4();
+        PlayerManager.Players[BattleScene.LocalSlot].ProcessBattleInput();
     }
 
     /// <summary>
@@ -282,7 +282,7 @@ public class PlayerManager
     /// </summary>
     public void UpdateBlink()
     {
-        if (GameMain.dbr % 2 == 0)
+        if (GameMain.FrameCount % 2 == 0)
         {
             PlayerManager.BlinkTick++;
             if (PlayerManager.BlinkTick == 10)
@@ -319,10 +319,10 @@ public class PlayerManager
     /// </summary>
     public void UpdateTurn()
     {
-        if (this.TurnTimer > 0 && !GameMain.GameScreenView.gcm)
+        if (this.TurnTimer > 0 && !GameMain.GameScreenView.IsIntroPlaying)
         {
             this.TurnTimer--;
-            if (GameMain.dbr % 2 == 0)
+            if (GameMain.FrameCount % 2 == 0)
             {
                 PlayerManager.BobOffset++;
                 // Every other frame the bob offset steps through 0 to 5 and wraps, giving a
@@ -391,7 +391,7 @@ public class PlayerManager
     public void UpdateObjects()
     {
         // Advances the same bob offset as UpdateTurn.
-        if (GameMain.dbr % 2 == 0)
+        if (GameMain.FrameCount % 2 == 0)
         {
             PlayerManager.BobOffset++;
             if (PlayerManager.BobOffset > 5)
@@ -416,7 +416,7 @@ public class PlayerManager
             if (PlayerManager.Minions[i] != null)
             {
                 PlayerManager.Minions[i].DrawOverlay(painter);
-                if (BattleScene.gdh)
+                if (BattleScene.IsDebugVisible)
                 {
                     PlayerManager.Minions[i].DrawStatusIcon(painter, PlayerManager.Minions[i].PosX - 17, PlayerManager.Minions[i].PosY - 67);
                 }
@@ -432,7 +432,7 @@ public class PlayerManager
         for (int i = 0; i < PlayerManager.Minions.Length; i++)
         {
             Player player = PlayerManager.Minions[i];
-            if (player != null && player.emn == id)
+            if (player != null && player.Id == id)
             {
                 return i;
             }
@@ -456,7 +456,7 @@ public class PlayerManager
     {
         for (int i = 0; i < PlayerManager.Minions.Length; i++)
         {
-            if (PlayerManager.Minions[i] != null && PlayerManager.Minions[i].emn == id)
+            if (PlayerManager.Minions[i] != null && PlayerManager.Minions[i].Id == id)
             {
                 return PlayerManager.Minions[i];
             }
@@ -467,7 +467,7 @@ public class PlayerManager
     public static bool IsPlayerVisible(sbyte slot)
     {
         Player player = PlayerManager.GetPlayerAt(slot);
-        return player != null && BattleScene.gag.HitTest(player.PosX, player.PosY);
+        return player != null && BattleScene.Map.HitTest(player.PosX, player.PosY);
     }
 
     internal void RenderPlayers(GuiPainter painter, TargetMarker marker)
@@ -490,9 +490,9 @@ public class PlayerManager
                         if ((float)(PlayerManager.Players[i].PosX + 75) > rect.xMin && (float)(PlayerManager.Players[i].PosX - 75) < rect.xMax)
                         {
                             // When gee is set, only the fighter in slot gcf is drawn.
-                            if (BattleScene.gee)
+                            if (BattleScene.IsBlinded)
                             {
-                                if (i == BattleScene.gcf)
+                                if (i == BattleScene.LocalSlot)
                                 {
                                     PlayerManager.Players[i].DrawHealPulse(painter);
                                 }
@@ -516,12 +516,12 @@ public class PlayerManager
                     {
                         if ((float)(PlayerManager.Players[j].PosX + 75) > rect.xMin && (float)(PlayerManager.Players[j].PosX - 75) < rect.xMax)
                         {
-                            if (BattleScene.gee)
+                            if (BattleScene.IsBlinded)
                             {
-                                if (j == BattleScene.gcf)
+                                if (j == BattleScene.LocalSlot)
                                 {
                                     PlayerManager.Players[j].OnDraw(painter);
-                                    if (BattleScene.gdh)
+                                    if (BattleScene.IsDebugVisible)
                                     {
                                         PlayerManager.Players[j].DrawStatusIcon(painter, PlayerManager.Players[j].PosX - 17, PlayerManager.Players[j].PosY - 67);
                                     }
@@ -530,7 +530,7 @@ public class PlayerManager
                             else
                             {
                                 PlayerManager.Players[j].OnDraw(painter);
-                                if (BattleScene.gdh)
+                                if (BattleScene.IsDebugVisible)
                                 {
                                     PlayerManager.Players[j].DrawStatusIcon(painter, PlayerManager.Players[j].PosX - 17, PlayerManager.Players[j].PosY - 67);
                                 }
@@ -538,9 +538,9 @@ public class PlayerManager
                         }
                         // The turn arrow sits outside the x cull, so it is drawn for the active
                         // slot even off screen, while the turn timer runs.
-                        if (PlayerManager.Players[j].OwnerSlot == PlayerManager.ActiveSlot && !GameMain.GameScreenView.gcm && this.TurnTimer > 0)
+                        if (PlayerManager.Players[j].OwnerSlot == PlayerManager.ActiveSlot && !GameMain.GameScreenView.IsIntroPlaying && this.TurnTimer > 0)
                         {
-                            painter.DrawIconAt(BattleScene.fzl, PlayerManager.Players[j].PosX, PlayerManager.Players[j].PosY - 71 + PlayerManager.BobOffset, 3, false);
+                            painter.DrawIconAt(BattleScene.MenuIconImage, PlayerManager.Players[j].PosX, PlayerManager.Players[j].PosY - 71 + PlayerManager.BobOffset, 3, false);
                         }
                     }
                 }
@@ -554,7 +554,7 @@ public class PlayerManager
         for (int k = 0; k < PlayerManager.Players.Length; k++)
         {
             // The HUD belongs to the fighter whose OwnerSlot equals gcf.
-            if (PlayerManager.Players[k] != null && BattleScene.gcf == (int)PlayerManager.Players[k].OwnerSlot)
+            if (PlayerManager.Players[k] != null && BattleScene.LocalSlot == (int)PlayerManager.Players[k].OwnerSlot)
             {
                 if (GuideRenderer.HasCachedGuides || (BattleScene.MatchModel.IsActivePlayerLocal() && PlayerManager.Players[k].State != 8))
                 {
@@ -619,12 +619,12 @@ public class PlayerManager
 
     public bool IsActivePlayerLocal()
     {
-        return (int)PlayerManager.ActiveSlot == BattleScene.gcf;
+        return (int)PlayerManager.ActiveSlot == BattleScene.LocalSlot;
     }
 
     public bool IsCurrentSlotLocal()
     {
-        return PlayerManager.CurrentSlot == BattleScene.gcf;
+        return PlayerManager.CurrentSlot == BattleScene.LocalSlot;
     }
 
     /// <summary>
@@ -656,20 +656,20 @@ public class PlayerManager
             PlayerManager.Players[(int)slot].State = 0;
             PlayerManager.Players[(int)slot].ChooseAimFrame();
         }
-        PlayerManager.Players[(int)slot].emm = 0f;
+        PlayerManager.Players[(int)slot].StaminaUsed = 0f;
         PlayerManager.Players[(int)slot].PendingItem = -1;
         PlayerManager.Players[(int)slot].emi = 0L;
         PlayerManager.Players[(int)slot].emv = false;
         PlayerManager.Players[(int)slot].esf = false;
         PlayerManager.Players[(int)slot].State = 0;
-        PlayerManager.Players[(int)slot].emx = 0f;
-        PlayerManager.Players[(int)slot].emy = 0f;
+        PlayerManager.Players[(int)slot].ShotPower = 0f;
+        PlayerManager.Players[(int)slot].SecondShotPower = 0f;
         PlayerManager.Players[(int)slot].emv = false;
         // Position is forced to the x and y given by the caller, overriding the local state.
         PlayerManager.Players[(int)slot].PosX = x;
         PlayerManager.Players[(int)slot].PosY = y;
-        PlayerManager.Players[(int)slot].SetCharge(PlayerManager.Players[(int)slot].eog);
-        if (GameMain.dbi)
+        PlayerManager.Players[(int)slot].SetCharge(PlayerManager.Players[(int)slot].SkillEnergy);
+        if (GameMain.IsTouchDevice)
         {
             PlayerManager.Players[(int)slot].esj = false;
         }
@@ -677,9 +677,9 @@ public class PlayerManager
         {
             PlayerManager.Players[(int)slot].esj = true;
         }
-        if (PlayerManager.Players[BattleScene.gcf] != null)
+        if (PlayerManager.Players[BattleScene.LocalSlot] != null)
         {
-            PlayerManager.Players[BattleScene.gcf].ItemUsed = false;
+            PlayerManager.Players[BattleScene.LocalSlot].ItemUsed = false;
         }
         if (PlayerManager.Players[(int)slot].ItemUsed)
         {
@@ -698,7 +698,7 @@ public class PlayerManager
                 }
                 ShootingController.NodeCount = 0;
                 // emu makes the local fighter send its aim target at most once.
-                if (i == BattleScene.gcf && !PlayerManager.Players[i].emu)
+                if (i == BattleScene.LocalSlot && !PlayerManager.Players[i].emu)
                 {
                     ServerMessenger.GetInstance().SendAimTarget((short)PlayerManager.Players[i].PosX, (short)PlayerManager.Players[i].PosY);
                     PlayerManager.Players[i].emu = true;
@@ -706,10 +706,10 @@ public class PlayerManager
             }
         }
         BossAutoController.ClearState(false);
-        BattleScene.CameraTarget.flo();
+        BattleScene.CameraTarget.Update();
         // If the same local slot gets the turn again, the first time shows ica and later times
         // show icb, until InitializeRound resets the flag.
-        if (PlayerManager.ActiveSlot == slot && (int)PlayerManager.ActiveSlot == BattleScene.gcf)
+        if (PlayerManager.ActiveSlot == slot && (int)PlayerManager.ActiveSlot == BattleScene.LocalSlot)
         {
             if (this.turnBannerShown)
             {
@@ -720,7 +720,7 @@ public class PlayerManager
                 GameMain.GameScreenView.BannerSubtext = Strings.ica();
                 this.turnBannerShown = true;
             }
-            GameMain.GameScreenView.gdt = true;
+            GameMain.GameScreenView.IsBannerShowing = true;
             PlayerManager.ActiveSlot = slot;
         }
         else
@@ -729,14 +729,14 @@ public class PlayerManager
             if (BattleScene.MatchModel.IsActivePlayerLocal())
             {
                 GameMain.GameScreenView.BannerSubtext = Strings.ica();
-                GameMain.GameScreenView.gdt = true;
+                GameMain.GameScreenView.IsBannerShowing = true;
             }
         }
         BattleScene.ActorCommands.SelectUnit((int)slot);
         // gem and the four el flags are reset only when the active player is local.
         if (BattleScene.MatchModel.IsActivePlayerLocal())
         {
-            BattleScene.gem = true;
+            BattleScene.IsItemChoiceVisible = true;
             PlayerManager.Players[(int)slot].elh = false;
             PlayerManager.Players[(int)slot].elj = false;
             PlayerManager.Players[(int)slot].eli = false;
@@ -744,12 +744,12 @@ public class PlayerManager
         }
         else
         {
-            BattleScene.gem = false;
+            BattleScene.IsItemChoiceVisible = false;
         }
         GameUtil.Log("Next Player");
-        if (GameMain.Scene.jhy)
+        if (GameMain.Scene.IsOpen)
         {
-            GameMain.Scene.jhy = false;
+            GameMain.Scene.IsOpen = false;
         }
     }
 
@@ -760,14 +760,14 @@ public class PlayerManager
     {
         Player player = PlayerManager.Players[p];
         // Skips a repeat of the same target while already moving in the default look.
-        if (player.IsDefaultLook && player.epe && player.ert == px && player.eru == py)
+        if (player.IsDefaultLook && player.IsWalking && player.TargetX == px && player.TargetY == py)
         {
             return;
         }
-        player.ert = px;
-        player.eru = py;
+        player.TargetX = px;
+        player.TargetY = py;
         // ert and eru are stored before this test, so they update even when no move starts.
-        if (player.PosX == px && player.PosY == py && (!player.IsDefaultLook || !player.epe))
+        if (player.PosX == px && player.PosY == py && (!player.IsDefaultLook || !player.IsWalking))
         {
             return;
         }
@@ -782,12 +782,12 @@ public class PlayerManager
             "next y= ",
             py.ToString()
         }));
-        PlayerManager.Players[p].epc = px;
-        PlayerManager.Players[p].epd = py;
-        PlayerManager.Players[p].epe = true;
+        PlayerManager.Players[p].DestX = px;
+        PlayerManager.Players[p].DestY = py;
+        PlayerManager.Players[p].IsWalking = true;
         PlayerManager.Players[p].ers = 0;
         // Only the local fighter moves its spawn point.
-        if (p == BattleScene.gcf)
+        if (p == BattleScene.LocalSlot)
         {
             PlayerManager.Players[p].SetSpawnPoint((int)px, (int)py);
         }
@@ -808,9 +808,9 @@ public class PlayerManager
         {
             return;
         }
-        player.epc = px;
-        player.epd = py;
-        player.epe = true;
+        player.DestX = px;
+        player.DestY = py;
+        player.IsWalking = true;
         player.ers = 0;
         if (p == MainScene.LastItemIndex)
         {
@@ -831,11 +831,11 @@ public class PlayerManager
     {
         PlayerManager.Players[p].PosX = px;
         PlayerManager.Players[p].PosY = py;
-        PlayerManager.Players[p].epc = px;
-        PlayerManager.Players[p].eov = px;
-        PlayerManager.Players[p].epd = py;
-        PlayerManager.Players[p].eow = py;
-        if (p == BattleScene.gcf)
+        PlayerManager.Players[p].DestX = px;
+        PlayerManager.Players[p].MoveX = px;
+        PlayerManager.Players[p].DestY = py;
+        PlayerManager.Players[p].MoveY = py;
+        if (p == BattleScene.LocalSlot)
         {
             PlayerManager.Players[p].SetSpawnPoint((int)px, (int)py);
         }
@@ -854,15 +854,15 @@ public class PlayerManager
                 PlayerManager.Players[i].enw = false;
                 if (PlayerManager.Players[i].Hp > 0)
                 {
-                    if (PlayerManager.Players[i].eix == Player.eiv && isWin == Player.eiv)
+                    if (PlayerManager.Players[i].Side == Player.SideA && isWin == Player.SideA)
                     {
                         PlayerManager.Players[i].MarkDying();
                     }
-                    else if (PlayerManager.Players[i].eix == Player.eiw && isWin == Player.eiw)
+                    else if (PlayerManager.Players[i].Side == Player.SideB && isWin == Player.SideB)
                     {
                         PlayerManager.Players[i].MarkDying();
                     }
-                    if (i == BattleScene.gcf)
+                    if (i == BattleScene.LocalSlot)
                     {
                         GameUtil.Log("After Set Win");
                     }
@@ -878,7 +878,7 @@ public class PlayerManager
             if (PlayerManager.Players[i] != null)
             {
                 PlayerManager.Players[i].enw = false;
-                if (i == BattleScene.gcf)
+                if (i == BattleScene.LocalSlot)
                 {
                     GameUtil.Log("After Draw");
                 }

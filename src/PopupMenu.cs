@@ -241,7 +241,7 @@ public class PopupMenu
 	{
 		// A release outside the area, when no drag is in progress, resets the menu to the root
 		// column.
-		if (GameMain.PointerReleased && !GameMain.IsTouchInArea(areaX, areaY, areaWidth, areaHeight) && !IsDragging)
+		if (GameMain.IsPointerReleased && !GameMain.IsTouchInArea(areaX, areaY, areaWidth, areaHeight) && !IsDragging)
 		{
 			for (int i = 0; i < ColumnCount; i++)
 			{
@@ -253,7 +253,7 @@ public class PopupMenu
 			GameMain.ResetTouchState();
 			return;
 		}
-		if (GameMain.PointerPressed)
+		if (GameMain.IsTouched)
 		{
 			if (!IsDragging && GameMain.IsTouchInArea(areaX, areaY, areaWidth, areaHeight))
 			{
@@ -314,10 +314,10 @@ public class PopupMenu
 				}
 			}
 		}
-		if (GameMain.PointerReleased && IsDragging)
+		if (GameMain.IsPointerReleased && IsDragging)
 		{
 			int releaseDelta = GameMain.PointerX - DragHistory[0];
-			GameMain.PointerReleased = false;
+			GameMain.IsPointerReleased = false;
 			if (GameUtil.Abs(releaseDelta) < 20 && GameUtil.Abs(GameMain.PointerX - DragStartX) < 20 && !HadMomentum)
 			{
 				momentum = 0;
@@ -363,7 +363,7 @@ public class PopupMenu
 			}
 			IsDragging = false;
 			DragTicks = 0;
-			GameMain.PointerReleased = false;
+			GameMain.IsPointerReleased = false;
 		}
 		GameMain.ClearKeyState();
 		GameMain.ClearKeyHold();

@@ -14,14 +14,14 @@ public class PopupMenu2
     /// </summary>
     public void Open(ObjectList entries)
     {
-        int rowHeight = (!GameMain.dbi) ? 24 : 30;
+        int rowHeight = (!GameMain.IsTouchDevice) ? 24 : 30;
         this.Entries = entries;
         this.MenuWidth = 0;
         this.MenuHeight = 0;
         for (int i = 0; i < entries.GetCount(); i++)
         {
             MenuButton button = (MenuButton)entries.GetAt(i);
-            int labelWidth = TextStyle.jty.juz(button.Label);
+            int labelWidth = TextStyle.jty.MeasureWidth(button.Label);
             if (labelWidth > this.MenuWidth)
             {
                 this.MenuWidth = labelWidth;
@@ -71,9 +71,9 @@ public class PopupMenu2
                 ((MenuButton)this.Entries.GetAt(this.SelectedIndex)).Execute();
             }
         }
-        if (GameMain.ddh && GameMain.IsTouchInArea(0, this.TopY, GameMain.ScreenWidth, this.MenuHeight))
+        if (GameMain.IsPointerStill && GameMain.IsTouchInArea(0, this.TopY, GameMain.ScreenWidth, this.MenuHeight))
         {
-            int touchedIndex = (GameMain.dcz - this.TopY) / 30;
+            int touchedIndex = (GameMain.TouchY - this.TopY) / 30;
             // The first tap selects a row; tapping the already selected row runs it.
             if (this.SelectedIndex != touchedIndex)
             {
@@ -97,7 +97,7 @@ public class PopupMenu2
         painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
         painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
         Screen2.DrawTitledPanel(painter, this.TopY - 25, 4, this.MenuHeight + 25, string.Empty);
-        int rowHeight = (!GameMain.dbi) ? 24 : 30;
+        int rowHeight = (!GameMain.IsTouchDevice) ? 24 : 30;
         for (int i = 0; i < this.Entries.GetCount(); i++)
         {
             painter.SetColor(0);
@@ -108,7 +108,7 @@ public class PopupMenu2
                 // MenuWidth.
                 painter.FillRect(GameMain.ScreenWidth / 2 - 85, this.TopY + i * rowHeight - 1, 170, 24, false);
             }
-            TextStyle.jty.jus(painter, ((MenuButton)this.Entries.GetAt(i)).Label, GameMain.HalfWidth, this.TopY + i * rowHeight, 2);
+            TextStyle.jty.DrawString(painter, ((MenuButton)this.Entries.GetAt(i)).Label, GameMain.HalfWidth, this.TopY + i * rowHeight, 2);
         }
     }
     public void ClampScroll()

@@ -19,8 +19,8 @@ public static class PortraitRenderer {
         return e;
     }
     public static int GetIconIndex(int a, int b) {
-        if (GameMain.SlotGroups == null || a < 0 || a >= GameMain.SlotGroups.Length) return -1;
-        SlotGroup c = GameMain.SlotGroups[a]; int e = Player.SlotMap[0][b][0];
+        if (GameMain.PartGroups == null || a < 0 || a >= GameMain.PartGroups.Length) return -1;
+        SlotGroup c = GameMain.PartGroups[a]; int e = Player.FrameParts[0][b][0];
         return c == null || c.Slots == null || e < 0 || e >= c.Slots.Length || c.Slots[e] == null ? -1 : c.Slots[e].Icon;
     }
     private static PortraitSprite LoadSprite(int a) {

@@ -104,7 +104,7 @@ public static class RankingWindow
 
 	private static void EnsureTabs(ActionMenu menu)
 	{
-		GameMain.FocusedControl = null;
+		GameMain.SubMenu = null;
 		// Titles are built once, from the menu's lines plus the clan tab. Reset nulls them so they
 		// are rebuilt on the next call.
 		if (tabTitles != null)
@@ -147,11 +147,11 @@ public static class RankingWindow
 
 	private static int FindOwnClanIndex(ActionMenu menu)
 	{
-		// Falls back to Player.Local's clan. Returns −1 until the clan list has arrived.
+		// Falls back to Player.Current's clan. Returns −1 until the clan list has arrived.
 		ProfileRecord ownClan = GameBootstrap2.Navigator?.Clan;
 		if (ownClan == null)
 		{
-			ownClan = Player.Local?.Clan;
+			ownClan = Player.Current?.Clan;
 		}
 		ProfileRecord[] clans = menu.PartyMembers;
 		if (ownClan == null || clans == null)
@@ -649,7 +649,7 @@ public static class RankingWindow
 		lastFrameTime = unscaledTime;
 		// While a dialog, toast or busy scene is up, drags and inertia are dropped. Returning here
 		// also skips ClearKeyState, so pending keys stay for whatever is on top.
-		if (GameMain.ActiveDialog != null || Toast.IsActive || (GameMain.Scene != null && GameMain.Scene.IsBusy))
+		if (GameMain.ActiveDialog != null || Toast.IsActive || (GameMain.Scene != null && GameMain.Scene.IsOpen))
 		{
 			draggingTabs = (draggingList = false);
 			tabVelocity = (listVelocity = 0f);
@@ -688,7 +688,7 @@ public static class RankingWindow
 			listScroll = Mathf.Clamp(listScroll - Input.mouseScrollDelta.y * 65f, 0f, maxListScroll);
 			listVelocity = 0f;
 		}
-		if (GameMain.TouchDown)
+		if (GameMain.IsTouched)
 		{
 			draggingTabs = TabBarRect.Contains(pointer);
 			draggingList = ListRect.Contains(pointer);
@@ -700,12 +700,12 @@ public static class RankingWindow
 				lastDragTime = unscaledTime;
 				// The press is consumed only when it lands in the tab bar or the list. A press
 				// anywhere else stays set for other handlers.
-				GameMain.TouchDown = false;
+				GameMain.IsTouched = false;
 			}
 		}
 		if (draggingTabs || draggingList)
 		{
-			if (GameMain.TouchHeld || GameMain.TouchUp)
+			if (GameMain.IsPointerDown || GameMain.IsPointerReleased)
 			{
 				Vector2 drag = dragLast - pointer;
 				// 36 is 6 px squared. When the press first moves past that, the whole offset from
@@ -724,7 +724,7 @@ public static class RankingWindow
 				{
 					ApplyDrag(ref listScroll, ref listVelocity, drag.y, maxListScroll, unscaledTime);
 				}
-				if (GameMain.TouchUp)
+				if (GameMain.IsPointerReleased)
 				{
 					// Lifting the finger after a pause of more than 0.1 s drops inertia, so a drag
 					// that has stopped does not coast.
@@ -795,7 +795,7 @@ public static class RankingWindow
 		// Keys are cleared every frame so a press is handled only once. Touch state is kept while
 		// the finger is held so an ongoing drag survives.
 		GameMain.ClearKeyState();
-		if (!GameMain.TouchHeld)
+		if (!GameMain.IsPointerDown)
 		{
 			GameMain.ResetTouchState();
 		}
@@ -844,7 +844,7 @@ public static class RankingWindow
 		// Nothing opens unless there are entries and a scene to open them in.
 		if (entries != null && entries.GetCount() > 0 && GameMain.Scene != null)
 		{
-			GameMain.Scene.OpenItemList(entries, 0);
+			GameMain.Scene.Initialize(entries, 0);
 		}
 	}
 

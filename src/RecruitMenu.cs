@@ -222,7 +222,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		this.nameField.Update();
 		if (GameMain.IsTouchDevice)
 		{
-			if (GameMain.IsTouchInArea(this.nameField.X, this.nameField.Y, this.nameField.Width, this.nameField.Height) && GameMain.IsPointerPressed)
+			if (GameMain.IsTouchInArea(this.nameField.X, this.nameField.Y, this.nameField.Width, this.nameField.Height) && GameMain.IsTouched)
 			{
 				if (Clock.InlineTextInput)
 				{
@@ -232,7 +232,7 @@ public class RecruitMenu : Screen2, IActionHandler
 				{
 					this.nameField.OpenKeyboard(false);
 				}
-				GameMain.IsPointerPressed = false;
+				GameMain.IsTouched = false;
 			}
 			if (GameMain.IsPointerReleased)
 			{
@@ -319,7 +319,7 @@ public class RecruitMenu : Screen2, IActionHandler
 					}
 				}
 			}
-			else if (GameMain.IsPointerHeld)
+			else if (GameMain.IsPointerDown)
 			{
 				int rowY = this.OptionY;
 				for (int j = 0; j < RecruitMenu.CategoryCount; j++)
@@ -461,7 +461,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		g.AddOffset(-g.GetOffsetX(), -g.GetOffsetY());
 		Screen2.DrawFramedPanel(g, this.panelX, this.panelY, this.panelWidth, this.panelHeight);
 		g.DrawIconAt(Player.ShadowImage, Player.Current.PosX, Player.Current.PosY, 3, false);
-		Player.Current.DrawAt(g, Player.Current.PosX, Player.Current.PosY);
+		Player.Current.DrawPlayerSprite(g, Player.Current.PosX, Player.Current.PosY);
 		TextStyle.Stat.DrawString(g, "Số đạn: " + this.ammoCounts[this.selectedIndices[2]].ToString(), Player.Current.PosX, Player.Current.PosY - 60, 2);
 		int rowY = this.OptionY;
 		for (int i = 0; i < RecruitMenu.CategoryCount; i++)
@@ -532,7 +532,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		TextStyle.Caption.DrawString(g, "XEM TRƯỚC", Player.Current.PosX, previewY + 12, 2);
 		RecruitMenu.FillBox(g, previewX + 17, this.panelY + 144, previewWidth - 44, 3, 3428704);
 		g.DrawIconAt(Player.ShadowImage, Player.Current.PosX, Player.Current.PosY, 3, false);
-		Player.Current.DrawAt(g, Player.Current.PosX, Player.Current.PosY);
+		Player.Current.DrawPlayerSprite(g, Player.Current.PosX, Player.Current.PosY);
 		TextStyle.Body.DrawString(g, RecruitMenu.CategoryOptions[1][this.selectedIndices[1]], Player.Current.PosX, this.panelY + 151, 2);
 		TextStyle.Highlight.DrawString(g, "Số đạn: " + this.ammoCounts[this.selectedIndices[2]].ToString(), Player.Current.PosX, this.panelY + 166, 2);
 		TextStyle.Caption.DrawString(g, "TÊN NHÂN VẬT", this.wideColumnX, this.panelY + 32, 0);
@@ -581,7 +581,7 @@ public class RecruitMenu : Screen2, IActionHandler
 				}
 				else
 				{
-					GameMain.ShowConfirmDialog(Strings.ConfirmQuestion(), new MenuButton(Strings.Yes(), this, 10019, null), new MenuButton(Strings.No(), this, 10020, null));
+					GameMain.ShowConfirm(Strings.ConfirmQuestion(), new MenuButton(Strings.Yes(), this, 10019, null), new MenuButton(Strings.No(), this, 10020, null));
 				}
 			}
 			else

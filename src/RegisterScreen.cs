@@ -160,41 +160,41 @@ public class RegisterScreen : Screen2, IActionHandler
 			this.formY = 20;
 		}
 		this.AccountNameField = new ArtSprite();
-		this.AccountNameField.ofk(ArtSprite.obs);
-		this.AccountNameField.obg = 220;
-		this.AccountNameField.obh = Screen2.ScreenDensity + 2;
-		this.AccountNameField.odf = "Tên tài khoản";
+		this.AccountNameField.SetInputType(ArtSprite.AnyText);
+		this.AccountNameField.Width = 220;
+		this.AccountNameField.Height = Screen2.ScreenDensity + 2;
+		this.AccountNameField.Title = "Tên tài khoản";
 		if (a == 1)
 		{
-			this.AccountNameField.off("");
+			this.AccountNameField.SetText("");
 		}
 		this.PhoneField = new ArtSprite();
-		this.PhoneField.ofk(ArtSprite.obt);
-		this.PhoneField.obg = 220;
-		this.PhoneField.obh = Screen2.ScreenDensity + 2;
-		this.PhoneField.obd = true;
-		this.PhoneField.odf = "Số điện thoại";
+		this.PhoneField.SetInputType(ArtSprite.NumberInput);
+		this.PhoneField.Width = 220;
+		this.PhoneField.Height = Screen2.ScreenDensity + 2;
+		this.PhoneField.IsFocused = true;
+		this.PhoneField.Title = "Số điện thoại";
 		if (a == 1)
 		{
-			this.PhoneField.off("");
+			this.PhoneField.SetText("");
 		}
 		this.PasswordField = new ArtSprite();
-		this.PasswordField.ofk(ArtSprite.obs);
-		this.PasswordField.obg = 220;
-		this.PasswordField.obh = Screen2.ScreenDensity + 2;
-		this.PasswordField.odf = "Mật khẩu";
+		this.PasswordField.SetInputType(ArtSprite.AnyText);
+		this.PasswordField.Width = 220;
+		this.PasswordField.Height = Screen2.ScreenDensity + 2;
+		this.PasswordField.Title = "Mật khẩu";
 		if (a == 1)
 		{
-			this.PasswordField.off("");
+			this.PasswordField.SetText("");
 		}
 		this.ConfirmPasswordField = new ArtSprite();
-		this.ConfirmPasswordField.ofk(ArtSprite.obs);
-		this.ConfirmPasswordField.obg = 220;
-		this.ConfirmPasswordField.obh = Screen2.ScreenDensity + 2;
-		this.ConfirmPasswordField.odf = "Nhập lại mật khẩu";
+		this.ConfirmPasswordField.SetInputType(ArtSprite.AnyText);
+		this.ConfirmPasswordField.Width = 220;
+		this.ConfirmPasswordField.Height = Screen2.ScreenDensity + 2;
+		this.ConfirmPasswordField.Title = "Nhập lại mật khẩu";
 		if (a == 1)
 		{
-			this.ConfirmPasswordField.off("");
+			this.ConfirmPasswordField.SetText("");
 		}
 		this.formY += 35;
 		this.isReady = true;
@@ -204,7 +204,7 @@ public class RegisterScreen : Screen2, IActionHandler
 		this.popupX = GameMain.HalfWidth - this.popupWidth / 2;
 		// This reads obf before AccountNameField is repositioned below, so it uses the field's
 		// initial position.
-		this.popupY = this.AccountNameField.obf - 15;
+		this.popupY = this.AccountNameField.Y - 15;
 		int num2 = 4;
 		// The panel fits num2 columns of 32 px plus 56 px of margin. Four columns give 184 px; if
 		// that reaches the screen width, three columns give 152 px. Example: on a screen 240 wide,
@@ -220,15 +220,15 @@ public class RegisterScreen : Screen2, IActionHandler
 		if (GameMain.ScreenWidth < 200)
 		{
 			// Also reads obf before the reposition below.
-			this.titleY = this.AccountNameField.obf - 30;
+			this.titleY = this.AccountNameField.Y - 30;
 		}
 		else
 		{
 			this.titleY = this.panelY - 30;
 		}
-		this.AccountNameField.obe = this.panelX + 10;
-		this.AccountNameField.obf = this.panelY + 20;
-		this.registerButton = new MenuButton(Strings.iob(), this, 1, null);
+		this.AccountNameField.X = this.panelX + 10;
+		this.AccountNameField.Y = this.panelY + 20;
+		this.registerButton = new MenuButton(Strings.Ok(), this, 1, null);
 		this.registerButton.PosX = 260;
 		this.registerButton.PosY = GameMain.ScreenHeight - 60;
 		this.exitButton = new MenuButton("Thoát", this, 2, null);
@@ -242,8 +242,8 @@ public class RegisterScreen : Screen2, IActionHandler
 			this.exitButton.PosX = GameMain.ScreenWidth / 2 + 10;
 			this.exitButton.PosY = (this.registerButton.PosY = GameMain.ScreenHeight - 25);
 		}
-		Screen2.CenterButton = this.registerButton;
-		Screen2.LeftButton = this.exitButton;
+		this.CenterButton = this.registerButton;
+		this.LeftButton = this.exitButton;
 	}
 
 	/// <summary>
@@ -251,7 +251,7 @@ public class RegisterScreen : Screen2, IActionHandler
 	/// </summary>
 	public override void SwitchToMe()
 	{
-		if (GameMain.dbi)
+		if (GameMain.IsTouchDevice)
 		{
 			this.focusIndex = -1;
 		}
@@ -287,22 +287,22 @@ public class RegisterScreen : Screen2, IActionHandler
 		{
 			this.UserMessage.Equals(string.Empty);
 		}
-		if (!AppState.nob)
+		if (!AppState.IsReady)
 		{
 			this.IsConnecting = true;
 			LoginScreen2.EnsureConnected();
 		}
-		GameMain.ShowDialog(Strings.imu());
+		GameMain.ShowDialog(Strings.PleaseWait());
 	}
 
 	protected void SaveServerIndex(int a)
 	{
-		Storage.nhn("indServer", a);
+		Storage.SaveInt("indServer", a);
 	}
 
 	protected int LoadServerIndex()
 	{
-		return Storage.nhm("indServer");
+		return Storage.LoadInt("indServer");
 	}
 
 	public void OnCancelled()
@@ -319,36 +319,36 @@ public class RegisterScreen : Screen2, IActionHandler
 	/// </summary>
 	public override void Update()
 	{
-		this.AccountNameField.oez();
-		this.PhoneField.oez();
-		this.PasswordField.oez();
-		this.ConfirmPasswordField.oez();
+		this.AccountNameField.Update();
+		this.PhoneField.Update();
+		this.PasswordField.Update();
+		this.ConfirmPasswordField.Update();
 		if (InterfaceRenderer.GuiEnabled)
 		{
 			LoginScreen.UpdateCaptcha();
 		}
-		if (GameMain.dbi)
+		if (GameMain.IsTouchDevice)
 		{
 			if (this.useAltButtons)
 			{
-				Screen2.CenterButton = this.altCenterButton;
-				Screen2.LeftButton = this.altLeftButton;
+				this.CenterButton = this.altCenterButton;
+				this.LeftButton = this.altLeftButton;
 			}
 			else
 			{
-				Screen2.CenterButton = this.registerButton;
-				Screen2.LeftButton = this.exitButton;
+				this.CenterButton = this.registerButton;
+				this.LeftButton = this.exitButton;
 			}
 		}
 		else if (this.useAltButtons)
 		{
-			Screen2.CenterButton = this.altCenterButton;
-			Screen2.LeftButton = this.altLeftButton;
+			this.CenterButton = this.altCenterButton;
+			this.LeftButton = this.altLeftButton;
 		}
 		else
 		{
-			Screen2.CenterButton = this.registerButton;
-			Screen2.LeftButton = this.exitButton;
+			this.CenterButton = this.registerButton;
+			this.LeftButton = this.exitButton;
 		}
 	}
 
@@ -370,7 +370,7 @@ public class RegisterScreen : Screen2, IActionHandler
 			return;
 		}
 		BackgroundRenderer.DrawBackground(a);
-		int num = this.AccountNameField.obf - 50;
+		int num = this.AccountNameField.Y - 50;
 		if (GameMain.ScreenHeight <= 220)
 		{
 			num += 5;
@@ -385,9 +385,9 @@ public class RegisterScreen : Screen2, IActionHandler
 		{
 			return;
 		}
-		// The form is drawn only while GameMain.dcm is null. It is a 240x143 panel centred
+		// The form is drawn only while GameMain.ActiveDialog is null. It is a 240x143 panel centred
 		// vertically, and centred horizontally on screens narrower than 260.
-		if (GameMain.dcm == null)
+		if (GameMain.ActiveDialog == null)
 		{
 			this.panelX = 5;
 			int num2 = 143;
@@ -403,41 +403,41 @@ public class RegisterScreen : Screen2, IActionHandler
 			}
 			// Fields sit 30 px apart, starting 15 px below the panel top. They are re-placed on
 			// every draw, so the hit tests in HandleInput use the last drawn layout.
-			this.AccountNameField.obe = this.panelX + 10;
-			this.AccountNameField.obf = this.panelY + 15;
-			this.PhoneField.obe = this.AccountNameField.obe;
-			this.PhoneField.obf = this.AccountNameField.obf + 30;
-			this.PasswordField.obe = this.PhoneField.obe;
-			this.PasswordField.obf = this.PhoneField.obf + 30;
-			this.ConfirmPasswordField.obe = this.PasswordField.obe;
-			this.ConfirmPasswordField.obf = this.PasswordField.obf + 30;
-			this.AccountNameField.oev(a);
-			this.PhoneField.oev(a);
-			this.PasswordField.oev(a);
-			this.ConfirmPasswordField.oev(a);
+			this.AccountNameField.X = this.panelX + 10;
+			this.AccountNameField.Y = this.panelY + 15;
+			this.PhoneField.X = this.AccountNameField.X;
+			this.PhoneField.Y = this.AccountNameField.Y + 30;
+			this.PasswordField.X = this.PhoneField.X;
+			this.PasswordField.Y = this.PhoneField.Y + 30;
+			this.ConfirmPasswordField.X = this.PasswordField.X;
+			this.ConfirmPasswordField.Y = this.PasswordField.Y + 30;
+			this.AccountNameField.Paint(a);
+			this.PhoneField.Paint(a);
+			this.PasswordField.Paint(a);
+			this.ConfirmPasswordField.Paint(a);
 			// Below 176 px width, labels are drawn 35 px left of their fields.
 			if (GameMain.ScreenWidth < 176)
 			{
-				TextStyle.jss.jus(a, Strings.ioe() + ":", this.AccountNameField.obe - 35, this.AccountNameField.obf + 7, 0);
-				TextStyle.jss.jus(a, Strings.imq() + ":", this.PasswordField.obe - 35, this.PasswordField.obf + 7, 0);
-				TextStyle.jss.jus(a, "Máy chủ: " + RegisterScreen.ServerName, GameMain.ScreenWidth / 2, this.PasswordField.obf + 32, 2);
+				TextStyle.jss.DrawString(a, Strings.ioe() + ":", this.AccountNameField.X - 35, this.AccountNameField.Y + 7, 0);
+				TextStyle.jss.DrawString(a, Strings.imq() + ":", this.PasswordField.X - 35, this.PasswordField.Y + 7, 0);
+				TextStyle.jss.DrawString(a, "Máy chủ: " + RegisterScreen.ServerName, GameMain.ScreenWidth / 2, this.PasswordField.Y + 32, 2);
 			}
 		}
 		a.SetColor(8567981);
 		a.FillRect(GameMain.ScreenWidth - 40, 4, 36, 11, false);
-		TextStyle.jta.jus(a, "1.0.5", GameMain.ScreenWidth - 22, 4, TextStyle.jru);
+		TextStyle.jta.DrawString(a, "1.0.5", GameMain.ScreenWidth - 22, 4, TextStyle.AlignCenter);
 		// Translation is reset first, so the notice text is placed in screen coordinates.
 		GameMain.ResetTranslation(a);
 		if (GameMain.ScreenWidth > 250)
 		{
-			TextStyle.jsp.jus(a, "Nếu bị lỗi trong quá", 260, 10, 0, TextStyle.jsr);
-			TextStyle.jsp.jus(a, "trình đăng ký bạn có thể", 260, 25, 0, TextStyle.jsr);
-			TextStyle.jsp.jus(a, "lên https://game-portal.example để thực hiện.", 260, 40, 0, TextStyle.jsr);
+			TextStyle.jsp.DrawString(a, "Nếu bị lỗi trong quá", 260, 10, 0, TextStyle.jsr);
+			TextStyle.jsp.DrawString(a, "trình đăng ký bạn có thể", 260, 25, 0, TextStyle.jsr);
+			TextStyle.jsp.DrawString(a, "lên https://game-portal.example để thực hiện.", 260, 40, 0, TextStyle.jsr);
 		}
 		else
 		{
-			TextStyle.jsp.jus(a, "Nếu bị lỗi trong quá trình đăng ký", GameMain.ScreenWidth / 2, 5, 2, TextStyle.jsr);
-			TextStyle.jsp.jus(a, "bạn có thể lên https://game-portal.example để thực hiện.", GameMain.ScreenWidth / 2, 15, 2, TextStyle.jsr);
+			TextStyle.jsp.DrawString(a, "Nếu bị lỗi trong quá trình đăng ký", GameMain.ScreenWidth / 2, 5, 2, TextStyle.jsr);
+			TextStyle.jsp.DrawString(a, "bạn có thể lên https://game-portal.example để thực hiện.", GameMain.ScreenWidth / 2, 15, 2, TextStyle.jsr);
 		}
 		base.Draw(a);
 	}
@@ -447,10 +447,10 @@ public class RegisterScreen : Screen2, IActionHandler
 	/// </summary>
 	private void ClearFocus()
 	{
-		this.AccountNameField.obd = false;
-		this.PasswordField.obd = false;
-		this.ConfirmPasswordField.obd = false;
-		this.PhoneField.obd = false;
+		this.AccountNameField.IsFocused = false;
+		this.PasswordField.IsFocused = false;
+		this.ConfirmPasswordField.IsFocused = false;
+		this.PhoneField.IsFocused = false;
 	}
 
 	private void ApplyFocus()
@@ -462,16 +462,16 @@ public class RegisterScreen : Screen2, IActionHandler
 		default:
 			return;
 		case 0:
-			this.AccountNameField.obd = true;
+			this.AccountNameField.IsFocused = true;
 			return;
 		case 1:
-			this.PhoneField.obd = true;
+			this.PhoneField.IsFocused = true;
 			return;
 		case 2:
-			this.PasswordField.obd = true;
+			this.PasswordField.IsFocused = true;
 			return;
 		case 3:
-			this.ConfirmPasswordField.obd = true;
+			this.ConfirmPasswordField.IsFocused = true;
 			return;
 		}
 	}
@@ -487,24 +487,24 @@ public class RegisterScreen : Screen2, IActionHandler
 		if (RegisterScreen.IsBusy) {
 			return;
 		}
-		if (!GameMain.dbi)
+		if (!GameMain.IsTouchDevice)
 		{
 			// Without dbi, the right soft button follows the focused field's odj.
-			if (this.AccountNameField.obd)
+			if (this.AccountNameField.IsFocused)
 			{
-				Screen2.RightButton = this.AccountNameField.odj;
+				this.RightButton = this.AccountNameField.ActionButton;
 			}
-			else if (this.PhoneField.obd)
+			else if (this.PhoneField.IsFocused)
 			{
-				Screen2.RightButton = this.PhoneField.odj;
+				this.RightButton = this.PhoneField.ActionButton;
 			}
-			else if (this.PasswordField.obd)
+			else if (this.PasswordField.IsFocused)
 			{
-				Screen2.RightButton = this.PasswordField.odj;
+				this.RightButton = this.PasswordField.ActionButton;
 			}
-			else if (this.ConfirmPasswordField.obd)
+			else if (this.ConfirmPasswordField.IsFocused)
 			{
-				Screen2.RightButton = this.ConfirmPasswordField.odj;
+				this.RightButton = this.ConfirmPasswordField.ActionButton;
 			}
 		}
 		// Keys 2 and 8 step focus backward and forward, wrapping within 0..8. Only 0..3 select a
@@ -533,24 +533,24 @@ public class RegisterScreen : Screen2, IActionHandler
 		}
 		// A pointer hit takes the first matching field, in the order name, phone, password,
 		// confirm.
-		if (GameMain.ddi)
+		if (GameMain.IsPointerReleased)
 		{
-			if (GameMain.dgo(this.AccountNameField.obe, this.AccountNameField.obf, this.AccountNameField.obg, this.AccountNameField.obh))
+			if (GameMain.IsTouchReleasedInArea(this.AccountNameField.X, this.AccountNameField.Y, this.AccountNameField.Width, this.AccountNameField.Height))
 			{
 				this.focusIndex = 0;
 				this.ApplyFocus();
 			}
-			else if (GameMain.dgo(this.PhoneField.obe, this.PhoneField.obf, this.PhoneField.obg, this.PhoneField.obh))
+			else if (GameMain.IsTouchReleasedInArea(this.PhoneField.X, this.PhoneField.Y, this.PhoneField.Width, this.PhoneField.Height))
 			{
 				this.focusIndex = 1;
 				this.ApplyFocus();
 			}
-			else if (GameMain.dgo(this.PasswordField.obe, this.PasswordField.obf, this.PasswordField.obg, this.PasswordField.obh))
+			else if (GameMain.IsTouchReleasedInArea(this.PasswordField.X, this.PasswordField.Y, this.PasswordField.Width, this.PasswordField.Height))
 			{
 				this.focusIndex = 2;
 				this.ApplyFocus();
 			}
-			else if (GameMain.dgo(this.ConfirmPasswordField.obe, this.ConfirmPasswordField.obf, this.ConfirmPasswordField.obg, this.ConfirmPasswordField.obh))
+			else if (GameMain.IsTouchReleasedInArea(this.ConfirmPasswordField.X, this.ConfirmPasswordField.Y, this.ConfirmPasswordField.Width, this.ConfirmPasswordField.Height))
 			{
 				this.focusIndex = 3;
 				this.ApplyFocus();
@@ -579,22 +579,22 @@ public class RegisterScreen : Screen2, IActionHandler
                 {
                     // All four fields must be non-empty. Only the account name is trimmed, so a
                     // name made only of spaces passes this check and is sent as empty.
-                    if (this.PasswordField.ofd().Equals(string.Empty) || this.ConfirmPasswordField.ofd().Equals(string.Empty) || this.PhoneField.ofd().Equals(string.Empty) || this.AccountNameField.ofd().Equals(string.Empty))
+                    if (this.PasswordField.GetText().Equals(string.Empty) || this.ConfirmPasswordField.GetText().Equals(string.Empty) || this.PhoneField.GetText().Equals(string.Empty) || this.AccountNameField.GetText().Equals(string.Empty))
                     {
                         GameMain.ShowMessage("Vui lòng điền đầy đủ thông tin");
                     }
                     else
                     {
                         // The progress dialog is shown before the send.
-                        GameMain.ShowDialog(Strings.imu());
-                        ServerMessenger.GetInstance().SendTextFields(this.AccountNameField.ofd().Trim(), this.PhoneField.ofd(), this.PasswordField.ofd(), this.ConfirmPasswordField.ofd(), "");
+                        GameMain.ShowDialog(Strings.PleaseWait());
+                        ServerMessenger.GetInstance().SendTextFields(this.AccountNameField.GetText().Trim(), this.PhoneField.GetText(), this.PasswordField.GetText(), this.ConfirmPasswordField.GetText(), "");
                     }
                 }
                 return;
             case 2:
-                // Exit calls nrf on AppState, then shows GameMain.dcb.
-                AppState.nqm().nrf();
-                GameMain.dcb.SwitchToMe();
+                // Exit calls nrf on AppState, then shows GameMain.MainMenuView.
+                AppState.GetInstance().nrf();
+                GameMain.MainMenuView.SwitchToMe();
                 break;
             default:
                 return;
@@ -608,21 +608,21 @@ public class RegisterScreen : Screen2, IActionHandler
             return;
         }
         // The key goes only to the first focused field, and base.OnKeyDown still runs afterward.
-        if (this.AccountNameField.obd)
+        if (this.AccountNameField.IsFocused)
         {
-            this.AccountNameField.oes(a);
+            this.AccountNameField.OnKey(a);
         }
-        else if (this.PhoneField.obd)
+        else if (this.PhoneField.IsFocused)
         {
-            this.PhoneField.oes(a);
+            this.PhoneField.OnKey(a);
         }
-        else if (this.PasswordField.obd)
+        else if (this.PasswordField.IsFocused)
         {
-            this.PasswordField.oes(a);
+            this.PasswordField.OnKey(a);
         }
-        else if (this.ConfirmPasswordField.obd)
+        else if (this.ConfirmPasswordField.IsFocused)
         {
-            this.ConfirmPasswordField.oes(a);
+            this.ConfirmPasswordField.OnKey(a);
         }
         base.OnKeyDown(a);
     }

@@ -80,9 +80,9 @@ public class RewardDialog : ButtonScreen, IActionHandler
         itemLevels = levelList.ToArray();
         // Shared battle textures are preferred, and the images are loaded from disk only when
         // those are null.
-        backgroundTile = BattleScene.fzr ?? GameMain.LoadImage("/gui/black.png");
-        glowTexture = BattleScene.fzq ?? GameMain.LoadImage("/gui/fl.png");
-        expIcon = BattleScene.fzs ?? GameMain.LoadImage("/exp.png");
+        backgroundTile = BattleScene.ShadeImage ?? GameMain.LoadImage("/gui/black.png");
+        glowTexture = BattleScene.FlashImage ?? GameMain.LoadImage("/gui/fl.png");
+        expIcon = BattleScene.ExpImage ?? GameMain.LoadImage("/exp.png");
         // Worked example: with a width of 240 and 20 items, (240-40)/30 gives 6 columns and a
         // panel width of 190. With a height of 320, (320-195)/34 gives 3 rows, so 18 items fit per
         // page.
@@ -96,7 +96,7 @@ public class RewardDialog : ButtonScreen, IActionHandler
         panelHeight = 80 + rowCount * 34 + (itemIds.Length > itemsPerPage ? 14 : 0);
         int centeredTop = Math.Max(28, (GameMain.ScreenHeight - (panelHeight + 100)) / 2 + 25);
         panelTop = Math.Max(42, Math.Min(centeredTop + 50, GameMain.ScreenHeight - panelHeight - 35));
-        CenterButton = new MenuButton(Strings.iob(), this, 1);
+        CenterButton = new MenuButton(Strings.Ok(), this, 1);
         CenterButton.PosX = GameMain.HalfWidth - 38;
         CenterButton.PosY = panelTop + panelHeight + 6;
         // Paging appears only when there are more items than fit on one page. The two buttons then
@@ -115,7 +115,7 @@ public class RewardDialog : ButtonScreen, IActionHandler
         // Input that is already held is cleared so it does not carry into this dialog.
         GameMain.ResetTouchState();
         GameMain.ClearKeyState();
-        GameMain.dcm = this;
+        GameMain.ActiveDialog = this;
     }
 
     public override void Update()
@@ -171,7 +171,7 @@ public class RewardDialog : ButtonScreen, IActionHandler
             }
             if (glowTexture != null)
             {
-                if (Clock.liq)
+                if (Clock.CanRotate)
                 {
                     GuiPainter.DrawRotatedIcon(glowTexture, glowAngle, painter, GameMain.HalfWidth, titleY, true);
                 }
@@ -187,13 +187,13 @@ public class RewardDialog : ButtonScreen, IActionHandler
         int rowX = GameMain.HalfWidth - 50;
         int rowY = panelTop + 10;
         painter.DrawIconAt(expIcon, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.jus(painter, "+" + expReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, "+" + expReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
         rowY += 22;
         painter.DrawIconAt(ActionMenu.IconMoney, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.jus(painter, "+" + goldReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, "+" + goldReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
         rowY += 22;
         painter.DrawIconAt(ActionMenu.BadgeTexture, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.jus(painter, "+" + gemReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, "+" + gemReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
         rowY += 22;
         // The last page may be partial: 20 items at 18 per page shows 2 on page 2.
         int shownCount = Math.Min(itemsPerPage, itemIds.Length - pageIndex * itemsPerPage);
@@ -207,11 +207,11 @@ public class RewardDialog : ButtonScreen, IActionHandler
             int x = GameMain.HalfWidth - (rowItems - 1) * 15 + l % columns * 30;
             int y = rowY + row * 34;
             SpriteCache.DrawWithShadow(painter, itemIds[itemIndex], x, y, 0, GuiPainter.AlignMiddle | GuiPainter.AlignCenterX, false, itemLevels[itemIndex]);
-            TextStyle.jsz.jus(painter, "x" + itemCounts[itemIndex], x, y + 20, 2, TextStyle.jta);
+            TextStyle.jsz.DrawString(painter, "x" + itemCounts[itemIndex], x, y + 20, 2, TextStyle.jta);
         }
         if (RightButton != null)
         {
-            TextStyle.jsz.jus(painter, (pageIndex + 1) + "/" + ((itemIds.Length + itemsPerPage - 1) / itemsPerPage), GameMain.HalfWidth, panelTop + panelHeight - 14, 2);
+            TextStyle.jsz.DrawString(painter, (pageIndex + 1) + "/" + ((itemIds.Length + itemsPerPage - 1) / itemsPerPage), GameMain.HalfWidth, panelTop + panelHeight - 14, 2);
         }
         CenterButton.Draw(painter);
         if (RightButton != null)

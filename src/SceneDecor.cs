@@ -51,9 +51,9 @@ public static class SceneDecor
 		float num = (float)Mathf.Max(1, TileMap.PixelWidth);
 		// Assumes a 1536x1024 source and raises it by 0.79 of its height rather than GroundScale.
 		float num2 = num * 1024f / 1536f;
-		for (int i = 0; i < MainScene.NpcList.lsa(); i++)
+		for (int i = 0; i < MainScene.NpcList.GetCount(); i++)
 		{
-			MilitaryNpcs.AssignRole(MainScene.NpcList.lsb(i) as Npc, num);
+			MilitaryNpcs.AssignRole(MainScene.NpcList.GetAt(i) as Npc, num);
 		}
 		LobbyScene.DrawScene(new Rect(0f, 360f - num2 * 0.79f, num, num2), a.GetOffsetX(), a.GetOffsetY(), GuiPainter.uiScale);
 	}
@@ -109,7 +109,7 @@ public static class SceneDecor
 		float num = GuiPainter.uiScale;
 		// Positions are world units: the painter offset is added, then the sum is scaled by
 		// uiScale.
-		Graphics.DrawTexture(new Rect((c + (float)a.GetOffsetX()) * num, (e + (float)a.GetOffsetY()) * num, f * num, g * num), b.gwm, m, 0, 0, 0, 0);
+		Graphics.DrawTexture(new Rect((c + (float)a.GetOffsetX()) * num, (e + (float)a.GetOffsetY()) * num, f * num, g * num), b.Texture, m, 0, 0, 0, 0);
 	}
 
 	/// <summary>
@@ -119,14 +119,14 @@ public static class SceneDecor
 	private static Texture2 CreateTexture(int a, int b, Color[] c)
 	{
 		Texture2 texture = new Texture2();
-		UnityEngine.Object.Destroy(texture.gwm);
-		texture.gwm = new Texture2D(a, b, TextureFormat.RGBA32, false);
-		texture.gwm.SetPixels(c);
-		texture.gwm.Apply(false, true);
-		texture.gwm.filterMode = FilterMode.Bilinear;
-		texture.gwm.wrapMode = TextureWrapMode.Clamp;
-		texture.gww = a;
-		texture.gwx = b;
+		UnityEngine.Object.Destroy(texture.Texture);
+		texture.Texture = new Texture2D(a, b, TextureFormat.RGBA32, false);
+		texture.Texture.SetPixels(c);
+		texture.Texture.Apply(false, true);
+		texture.Texture.filterMode = FilterMode.Bilinear;
+		texture.Texture.wrapMode = TextureWrapMode.Clamp;
+		texture.Width = a;
+		texture.Height = b;
 		return texture;
 	}
 
@@ -185,7 +185,7 @@ public static class SceneDecor
 		int num = TileMap.PixelWidth;
 		// When effects are enabled and leaf textures exist, bannerTexture must also be set,
 		// because it is dereferenced here.
-		int num2 = Mathf.RoundToInt((float)num * (float)SceneDecor.bannerTexture.gwx / (float)SceneDecor.bannerTexture.gww);
+		int num2 = Mathf.RoundToInt((float)num * (float)SceneDecor.bannerTexture.Height / (float)SceneDecor.bannerTexture.Width);
 		int num3 = 360 - Mathf.RoundToInt((float)num2 * 0.74f);
 		for (int i = 0; i < 9; i++)
 		{
@@ -225,8 +225,8 @@ public static class SceneDecor
 			return;
 		}
 		SceneDecor.shadowTexture = new Texture2();
-		UnityEngine.Object.Destroy(SceneDecor.shadowTexture.gwm);
-		SceneDecor.shadowTexture.gwm = new Texture2D(64, 16, TextureFormat.RGBA32, false);
+		UnityEngine.Object.Destroy(SceneDecor.shadowTexture.Texture);
+		SceneDecor.shadowTexture.Texture = new Texture2D(64, 16, TextureFormat.RGBA32, false);
 		Color[] array = new Color[1024];
 		for (int i = 0; i < 16; i++)
 		{
@@ -238,12 +238,12 @@ public static class SceneDecor
 				array[i * 64 + j] = new Color(0.13f, 0.12f, 0.07f, num3);
 			}
 		}
-		SceneDecor.shadowTexture.gwm.SetPixels(array);
-		SceneDecor.shadowTexture.gwm.Apply(false, true);
-		SceneDecor.shadowTexture.gwm.filterMode = FilterMode.Bilinear;
-		SceneDecor.shadowTexture.gwm.wrapMode = TextureWrapMode.Clamp;
-		SceneDecor.shadowTexture.gww = 64;
-		SceneDecor.shadowTexture.gwx = 16;
+		SceneDecor.shadowTexture.Texture.SetPixels(array);
+		SceneDecor.shadowTexture.Texture.Apply(false, true);
+		SceneDecor.shadowTexture.Texture.filterMode = FilterMode.Bilinear;
+		SceneDecor.shadowTexture.Texture.wrapMode = TextureWrapMode.Clamp;
+		SceneDecor.shadowTexture.Width = 64;
+		SceneDecor.shadowTexture.Height = 16;
 	}
 
 	public static void DrawShadow(GuiPainter a, int b, int c)

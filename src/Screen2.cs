@@ -97,8 +97,8 @@ public abstract class Screen2 {
         graphics.AddOffset(-graphics.GetOffsetX(), -graphics.GetOffsetY());
         graphics.SetClip(0, 0, ScreenWidth, ScreenHeight);
         // The bar is skipped while a dialog is open or the scene asks to hide it.
-        if (GameMain.ActiveDialog == null && !GameMain.Scene.HideCommandBar) {
-            GameMain.CommandBar.DrawButtons(graphics, LeftButton, CenterButton, RightButton);
+        if (GameMain.ActiveDialog == null && !GameMain.Scene.IsOpen) {
+            GameMain.Hud.DrawButtons(graphics, LeftButton, CenterButton, RightButton);
         }
     }
 
@@ -256,7 +256,7 @@ public abstract class Screen2 {
         if (GameMain.IsPointerDown) {
             switch (button) {
             case 0: {
-                if (GameMain.IsPointerHoldInArea(0, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
+                if (GameMain.IsTouchReleasedInArea(0, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
                     return true;
                 }
 
@@ -264,7 +264,7 @@ public abstract class Screen2 {
             }
 
             case 1: {
-                if (GameMain.IsPointerHoldInArea(ScreenWidth - ButtonWidth, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
+                if (GameMain.IsTouchReleasedInArea(ScreenWidth - ButtonWidth, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
                     return true;
                 }
 
@@ -272,7 +272,7 @@ public abstract class Screen2 {
             }
 
             default: {
-                if (GameMain.IsPointerHoldInArea((ScreenWidth - ButtonWidth) >> 1, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
+                if (GameMain.IsTouchReleasedInArea((ScreenWidth - ButtonWidth) >> 1, ScreenHeight - ButtonHeight, ButtonWidth, ButtonHeight)) {
                     return true;
                 }
 

@@ -149,8 +149,8 @@ public static class ServerFormsClient
             // accents reaches it sooner. An oversized request takes the same failure path as a
             // send error.
             if (Encoding.UTF8.GetByteCount(json) > 6000) throw new ArgumentException();
-            packet.GetWriter().WriteUtf(json);
-            ServerMessenger.GetInstance().Link.Send(packet);
+            packet.GetWriter().WriteUtf8String(json);
+            ServerMessenger.GetInstance().Link.SendMessage(packet);
         } catch (Exception) {
             EndWait();
             waiting = false; pending = 0;
@@ -224,7 +224,7 @@ public static class ServerFormsClient
             visible = false;
             current = null; token = null;
             if (GameMain.Menu != null) { GameMain.Menu.CloseMenu(); GameMain.Menu.isActive = false; }
-            if (GameMain.SecondaryMenu != null) GameMain.SecondaryMenu.isActive = false;
+            if (GameMain.SubMenu != null) GameMain.SubMenu.isActive = false;
             // On failure current is null, so the next Draw closes the overlay and shows this
             // status as a message.
             if (!OpenBuiltin(reply.builtin, reply.arguments)) { visible = true; status = "Màn hình này chưa sẵn sàng trong trạng thái hiện tại."; }
@@ -256,12 +256,12 @@ public static class ServerFormsClient
         GameMain.Scene.Close();
         ObjectList m = new ObjectList();
         foreach (var item in current.actions) m.Add(new MenuButton(item.label, menuActions, 1, item));
-        m.Add(new MenuButton(current.closeLabel ?? Strings.CloseText(), menuActions, 0, null));
+        m.Add(new MenuButton(current.closeLabel ?? Strings.Close(), menuActions, 0, null));
         GameMain.Scene.Initialize(m, 0);
     }
     static bool OpenBuiltin(string key, Value[] arguments)
     {
-        if (key == "shot.settings" && (GameMain.CurrentScreen == GameMain.PlayScreen || GameMain.CurrentScreen == GameMain.SplashScreen)) { new ShotSettingsDialog().Show(); return true; }
+        if (key == "shot.settings" && (GameMain.CurrentScreen == GameMain.GameScreenView || GameMain.CurrentScreen == GameMain.SplashScreen)) { new ShotSettingsDialog().Show(); return true; }
         if (key == "maps" || key == "room.items" || key == "room.invite") return WaitingRoom.HandleCommand(key);
         if (GameMain.CurrentScreen != GameMain.SplashScreen) return false;
         if (GameMain.Menu == null) GameMain.Menu = new ActionMenu();

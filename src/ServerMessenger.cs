@@ -46,7 +46,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-100);
 		try
 		{
-			message.GetWriter().WriteUTF(code);
+			message.GetWriter().WriteUtf8String(code);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception)
@@ -67,7 +67,7 @@ public class ServerMessenger
 		{
 			message = new ColorBlock(-110);
 			message.GetWriter().WriteInt(memberId);
-			message.GetWriter().WriteByte(role);
+			message.GetWriter().WriteSByteValue(role);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception exception)
@@ -158,10 +158,10 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(1);
 		try
 		{
-			message.GetWriter().WriteUTF(username);
-			message.GetWriter().WriteUTF(password);
-			message.GetWriter().WriteUTF(version);
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteUtf8String(username);
+			message.GetWriter().WriteUtf8String(password);
+			message.GetWriter().WriteUtf8String(version);
+			message.GetWriter().WriteSByteValue(type);
 			this.Link.SendMessage(message);
 			message.Flush();
 		}
@@ -182,8 +182,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-58);
-			message.GetWriter().WriteUTF(username);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteUtf8String(username);
+			message.GetWriter().WriteSByteValue(1);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception exception)
@@ -207,14 +207,14 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-28);
 		try
 		{
-			message.GetWriter().WriteByte(mode);
+			message.GetWriter().WriteSByteValue(mode);
 			if (mode == 1)
 			{
-				message.GetWriter().WriteByte(option);
+				message.GetWriter().WriteSByteValue(option);
 			}
 			if (mode == 2)
 			{
-				message.GetWriter().WriteUTF(text);
+				message.GetWriter().WriteUtf8String(text);
 			}
 		}
 		catch (IOException)
@@ -255,7 +255,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(7);
 		try
 		{
-			message.GetWriter().WriteByte(boardId);
+			message.GetWriter().WriteSByteValue(boardId);
 		}
 		catch (IOException)
 		{
@@ -270,7 +270,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-29);
 		try
 		{
-			message.GetWriter().WriteByte(boardId);
+			message.GetWriter().WriteSByteValue(boardId);
 		}
 		catch (IOException)
 		{
@@ -286,9 +286,9 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(8);
 		try
 		{
-			message.GetWriter().WriteByte(roomId);
-			message.GetWriter().WriteByte(boardId);
-			message.GetWriter().WriteUTF(password);
+			message.GetWriter().WriteSByteValue(roomId);
+			message.GetWriter().WriteSByteValue(boardId);
+			message.GetWriter().WriteUtf8String(password);
 		}
 		catch (IOException)
 		{
@@ -302,7 +302,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(54);
 		try
 		{
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteUtf8String(name);
 		}
 		catch (IOException)
 		{
@@ -316,7 +316,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(73);
 		try
 		{
-			message.GetWriter().WriteByte(mode);
+			message.GetWriter().WriteSByteValue(mode);
 		}
 		catch (IOException)
 		{
@@ -341,7 +341,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(16);
 		try
 		{
-			message.GetWriter().WriteBoolean(ready);
+			message.GetWriter().WriteBool(ready);
 		}
 		catch (IOException)
 		{
@@ -370,7 +370,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(18);
 		try
 		{
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteUtf8String(name);
 		}
 		catch (IOException)
 		{
@@ -388,7 +388,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(9);
 		try
 		{
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -418,7 +418,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(28);
 		try
 		{
-			message.GetWriter().WriteByte(team);
+			message.GetWriter().WriteSByteValue(team);
 		}
 		catch (IOException)
 		{
@@ -432,8 +432,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(80);
 		try
 		{
-			message.GetWriter().WriteByte(option);
-			message.GetWriter().WriteBoolean(enabled);
+			message.GetWriter().WriteSByteValue(option);
+			message.GetWriter().WriteBool(enabled);
 		}
 		catch (IOException)
 		{
@@ -447,7 +447,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(31);
 		try
 		{
-			message.GetWriter().WriteByte(slot);
+			message.GetWriter().WriteSByteValue(slot);
 		}
 		catch (IOException)
 		{
@@ -462,7 +462,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(30);
 		try
 		{
-			message.GetWriter().WriteByte(page);
+			message.GetWriter().WriteSByteValue(page);
 		}
 		catch (IOException)
 		{
@@ -477,16 +477,16 @@ public class ServerMessenger
 		try
 		{
 			ColorBlock message = new ColorBlock(-71);
-			message.GetWriter().WriteUTF(username);
-			message.GetWriter().WriteUTF(password);
-			message.GetWriter().WriteUTF(extra);
+			message.GetWriter().WriteUtf8String(username);
+			message.GetWriter().WriteUtf8String(password);
+			message.GetWriter().WriteUtf8String(extra);
 			if (extra != null && !extra.Equals(string.Empty))
 			{
-				message.GetWriter().WriteUTF(extra);
+				message.GetWriter().WriteUtf8String(extra);
 			}
 			else
 			{
-				message.GetWriter().WriteUTF(string.Empty);
+				message.GetWriter().WriteUtf8String(string.Empty);
 			}
 			this.Link.SendMessage(message);
 			message.Flush();
@@ -502,7 +502,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(29);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 1 || action == 2)
 			{
 				message.GetWriter().WriteInt(playerId);
@@ -520,7 +520,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(36);
 		try
 		{
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteUtf8String(name);
 		}
 		catch (IOException)
 		{
@@ -544,8 +544,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-120);
 		try
 		{
-			message.GetWriter().WriteByte((!enabled) ? 3 : 4);
-			message.GetWriter().WriteByte(value);
+			message.GetWriter().WriteSByteValue((!enabled) ? 3 : 4);
+			message.GetWriter().WriteSByteValue(value);
 			this.Link.SendMessage(message);
 		}
 		finally
@@ -559,9 +559,9 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-120);
 		try
 		{
-			message.GetWriter().WriteByte((!enabled) ? 5 : 6);
+			message.GetWriter().WriteSByteValue((!enabled) ? 5 : 6);
 			message.GetWriter().WriteLong(Interlocked.Increment(ref ServerMessenger.requestSequence));
-			message.GetWriter().WriteByte(slot);
+			message.GetWriter().WriteSByteValue(slot);
 			message.GetWriter().WriteShort(itemId);
 			message.GetWriter().WriteInt(first);
 			message.GetWriter().WriteInt(second);
@@ -578,7 +578,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-120);
 		try
 		{
-			message.GetWriter().WriteByte(state);
+			message.GetWriter().WriteSByteValue(state);
 			this.Link.SendMessage(message);
 		}
 		finally
@@ -611,7 +611,7 @@ public class ServerMessenger
 		try
 		{
 			message.GetWriter().WriteInt(targetId);
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -631,8 +631,8 @@ public class ServerMessenger
 		try
 		{
 			message.GetWriter().WriteInt(-2);
-			message.GetWriter().WriteUTF(name);
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(name);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -650,7 +650,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(124);
 		try
 		{
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -686,11 +686,11 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(41);
 		try
 		{
-			message.GetWriter().WriteUTF(record.Label);
-			message.GetWriter().WriteByte(record.Kind);
+			message.GetWriter().WriteUtf8String(record.Label);
+			message.GetWriter().WriteSByteValue(record.Kind);
 			message.GetWriter().WriteInt(record.Code);
-			message.GetWriter().WriteUTF(record.IconPath);
-			message.GetWriter().WriteUTF(record.Tooltip);
+			message.GetWriter().WriteUtf8String(record.IconPath);
+			message.GetWriter().WriteUtf8String(record.Tooltip);
 		}
 		catch (IOException)
 		{
@@ -718,7 +718,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(58);
 		try
 		{
-			message.GetWriter().WriteByte(provider);
+			message.GetWriter().WriteSByteValue(provider);
 		}
 		catch (IOException)
 		{
@@ -731,9 +731,9 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-62);
 		try
 		{
-			message.GetWriter().WriteUTF(serial);
-			message.GetWriter().WriteUTF(code);
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteUtf8String(serial);
+			message.GetWriter().WriteUtf8String(code);
+			message.GetWriter().WriteSByteValue(type);
 			GameUtil.Log((type != 0) ? "Nạp kim cương" : "Nạp vàng");
 		}
 		catch (IOException ex)
@@ -757,9 +757,9 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(77);
 		try
 		{
-			message.GetWriter().WriteUTF(first);
-			message.GetWriter().WriteUTF(second);
-			message.GetWriter().WriteUTF(third);
+			message.GetWriter().WriteUtf8String(first);
+			message.GetWriter().WriteUtf8String(second);
+			message.GetWriter().WriteUtf8String(third);
 		}
 		catch (IOException ex)
 		{
@@ -774,7 +774,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(47);
 		try
 		{
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -796,7 +796,7 @@ public class ServerMessenger
 		GameUtil.Log("gui map " + mapId);
 		try
 		{
-			message.GetWriter().WriteByte(mapId);
+			message.GetWriter().WriteSByteValue(mapId);
 		}
 		catch (IOException ex)
 		{
@@ -818,7 +818,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(79);
 		try
 		{
-			message.GetWriter().WriteByte(count);
+			message.GetWriter().WriteSByteValue(count);
 			for (int i = 0; i < (int)count; i++)
 			{
 				GameUtil.Log("x= " + xs[i]);
@@ -855,16 +855,16 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(84);
 		try
 		{
-			message.GetWriter().WriteByte(bulletType);
+			message.GetWriter().WriteSByteValue(bulletType);
 			message.GetWriter().WriteShort(x);
 			message.GetWriter().WriteShort(y);
 			message.GetWriter().WriteShort(angle);
-			message.GetWriter().WriteByte(force);
+			message.GetWriter().WriteSByteValue(force);
 			if (Bullet.UsesSecondForce(bulletType))
 			{
-				message.GetWriter().WriteByte(secondForce);
+				message.GetWriter().WriteSByteValue(secondForce);
 			}
-			message.GetWriter().WriteByte(shotCount);
+			message.GetWriter().WriteSByteValue(shotCount);
 		}
 		catch (Exception)
 		{
@@ -879,16 +879,16 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(22);
 		try
 		{
-			message.GetWriter().WriteByte(bulletType);
+			message.GetWriter().WriteSByteValue(bulletType);
 			message.GetWriter().WriteShort(x);
 			message.GetWriter().WriteShort(y);
 			message.GetWriter().WriteShort(angle);
-			message.GetWriter().WriteByte(force);
+			message.GetWriter().WriteSByteValue(force);
 			if (Bullet.UsesSecondForce(bulletType))
 			{
-				message.GetWriter().WriteByte(secondForce);
+				message.GetWriter().WriteSByteValue(secondForce);
 			}
-			message.GetWriter().WriteByte(shotCount);
+			message.GetWriter().WriteSByteValue(shotCount);
 		}
 		catch (Exception)
 		{
@@ -935,7 +935,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(78);
 		try
 		{
-			message.GetWriter().WriteBoolean(flag);
+			message.GetWriter().WriteBool(flag);
 			message.GetWriter().WriteInt(value);
 		}
 		catch (Exception)
@@ -961,7 +961,7 @@ public class ServerMessenger
 	{
 		Player player = PlayerManager.GetActivePlayer();
 		long now = Clock.CurrentTimeMillis();
-		if (player == null || player.OwnerSlot != BattleScene.CurrentTurn || player.ItemUsed || player.NextItemTime > now || ShootingController.IsActive || player.VelocityX != 0f || player.VelocityY != 0f)
+		if (player == null || player.OwnerSlot != BattleScene.LocalSlot || player.ItemUsed || player.NextItemTime > now || ShootingController.IsActive || player.VelocityX != 0f || player.VelocityY != 0f)
 		{
 			return false;
 		}
@@ -969,7 +969,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(26);
 		try
 		{
-			message.GetWriter().WriteByte(itemIndex);
+			message.GetWriter().WriteSByteValue(itemIndex);
 		}
 		catch (Exception)
 		{
@@ -985,7 +985,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(69);
 		try
 		{
-			message.GetWriter().WriteByte(gunId);
+			message.GetWriter().WriteSByteValue(gunId);
 		}
 		catch (Exception)
 		{
@@ -1000,7 +1000,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(75);
 		try
 		{
-			message.GetWriter().WriteByte(mapId);
+			message.GetWriter().WriteSByteValue(mapId);
 		}
 		catch (Exception)
 		{
@@ -1027,7 +1027,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(56);
 		try
 		{
-			message.GetWriter().WriteByte(index);
+			message.GetWriter().WriteSByteValue(index);
 		}
 		catch (Exception)
 		{
@@ -1040,8 +1040,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(81);
 		try
 		{
-			message.GetWriter().WriteUTF(first);
-			message.GetWriter().WriteUTF(second);
+			message.GetWriter().WriteUtf8String(first);
+			message.GetWriter().WriteUtf8String(second);
 		}
 		catch (Exception)
 		{
@@ -1055,9 +1055,9 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(72);
 		try
 		{
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteSByteValue(type);
 			message.GetWriter().WriteShort(itemId);
-			message.GetWriter().WriteByte(quantity);
+			message.GetWriter().WriteSByteValue(quantity);
 		}
 		catch (Exception)
 		{
@@ -1071,8 +1071,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(74);
 		try
 		{
-			message.GetWriter().WriteByte(gunId);
-			message.GetWriter().WriteByte(option);
+			message.GetWriter().WriteSByteValue(gunId);
+			message.GetWriter().WriteSByteValue(option);
 		}
 		catch (Exception)
 		{
@@ -1090,8 +1090,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(85);
 		try
 		{
-			message.GetWriter().WriteByte(type);
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteSByteValue(type);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (Exception ex)
 		{
@@ -1109,7 +1109,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-61);
 		try
 		{
-			message.GetWriter().WriteUTF(account);
+			message.GetWriter().WriteUtf8String(account);
 		}
 		catch (Exception ex)
 		{
@@ -1123,10 +1123,10 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(87);
 		try
 		{
-			message.GetWriter().WriteUTF(first);
-			message.GetWriter().WriteUTF(second);
+			message.GetWriter().WriteUtf8String(first);
+			message.GetWriter().WriteUtf8String(second);
 			message.GetWriter().WriteSByte(type);
-			message.GetWriter().WriteUTF(third);
+			message.GetWriter().WriteUtf8String(third);
 		}
 		catch (Exception ex)
 		{
@@ -1141,7 +1141,7 @@ public class ServerMessenger
 		try
 		{
 			GameUtil.Log("string = " + text);
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (Exception ex)
 		{
@@ -1160,8 +1160,8 @@ public class ServerMessenger
 	public void SendTypedValue(sbyte type, int value)
 	{
 		ColorBlock message = new ColorBlock(-46);
-		message.GetWriter().WriteByte(2);
-		message.GetWriter().WriteByte(type);
+		message.GetWriter().WriteSByteValue(2);
+		message.GetWriter().WriteSByteValue(type);
 		message.GetWriter().WriteInt(value);
 		this.Link.SendMessage(message);
 	}
@@ -1169,7 +1169,7 @@ public class ServerMessenger
 	public void SendBoolOption(bool enabled)
 	{
 		ColorBlock message = new ColorBlock(-46);
-		message.GetWriter().WriteByte(4);
+		message.GetWriter().WriteSByteValue(4);
 		message.GetWriter().WriteBool(enabled);
 		this.Link.SendMessage(message);
 	}
@@ -1177,7 +1177,7 @@ public class ServerMessenger
 	public void SendSimpleToggle()
 	{
 		ColorBlock message = new ColorBlock(-46);
-		message.GetWriter().WriteByte(3);
+		message.GetWriter().WriteSByteValue(3);
 		this.Link.SendMessage(message);
 	}
 
@@ -1186,8 +1186,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-46);
 		try
 		{
-			message.GetWriter().WriteByte(1);
-			message.GetWriter().WriteByte(mode);
+			message.GetWriter().WriteSByteValue(1);
+			message.GetWriter().WriteSByteValue(mode);
 		}
 		catch (Exception ex)
 		{
@@ -1234,10 +1234,10 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(104);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 1)
 			{
-				message.GetWriter().WriteByte(ids.Length);
+				message.GetWriter().WriteSByteValue(ids.Length);
 				for (int i = 0; i < ids.Length; i++)
 				{
 					message.GetWriter().WriteInt(ids[i]);
@@ -1246,7 +1246,7 @@ public class ServerMessenger
 			if (action == 0)
 			{
 				message.GetWriter().WriteShort(itemId);
-				message.GetWriter().WriteByte(quantity);
+				message.GetWriter().WriteSByteValue(quantity);
 			}
 		}
 		catch (Exception ex)
@@ -1261,7 +1261,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(110);
 		try
 		{
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteSByteValue(type);
 		}
 		catch (Exception ex)
 		{
@@ -1276,7 +1276,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-46);
 		try
 		{
-			message.GetWriter().WriteByte(0);
+			message.GetWriter().WriteSByteValue(0);
 		}
 		catch (Exception ex)
 		{
@@ -1297,13 +1297,13 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(114);
 		try
 		{
-			message.GetWriter().WriteByte(Platform.clientType);
-			message.GetWriter().WriteByte(GuiPainter.uiScale);
-			message.GetWriter().WriteUTF("3.8.1");
-			message.GetWriter().WriteUTF(string.Empty);
-			message.GetWriter().WriteByte(1);
-			message.GetWriter().WriteByte(1);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteSByteValue(Platform.clientType);
+			message.GetWriter().WriteSByteValue(GuiPainter.uiScale);
+			message.GetWriter().WriteUtf8String("3.8.1");
+			message.GetWriter().WriteUtf8String(string.Empty);
+			message.GetWriter().WriteSByteValue(1);
+			message.GetWriter().WriteSByteValue(1);
+			message.GetWriter().WriteSByteValue(1);
 			message.GetWriter().WriteInt(389);
 			GameUtil.Log("----------------gui version 3.8.1 ,zoomlevel=" + GuiPainter.uiScale);
 		}
@@ -1320,7 +1320,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-2);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			message.GetWriter().WriteInt(value);
 		}
 		catch (Exception ex)
@@ -1348,10 +1348,10 @@ public class ServerMessenger
 		{
 			return;
 		}
-		if (GameMain.IconCache.Contains(iconId))
+		if (ClanEmblem.ClanCache.lor(iconId + string.Empty))
 		{
 			GameUtil.Log("tim thay icon");
-			Texture2 icon = GameMain.IconCache.Get(iconId);
+			Texture2 icon = (Texture2)ClanEmblem.ClanCache.lok(iconId + string.Empty);
 			GameBootstrap.GetInstance().SetShortWithSource(iconId, icon);
 			return;
 		}
@@ -1389,7 +1389,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-105);
 		try
 		{
-			message.GetWriter().WriteByte(page);
+			message.GetWriter().WriteSByteValue(page);
 			message.GetWriter().WriteShort(clanId);
 		}
 		catch (Exception ex)
@@ -1404,7 +1404,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(123);
 		try
 		{
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (Exception ex)
 		{
@@ -1434,11 +1434,11 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-18);
 		try
 		{
-			message.GetWriter().WriteByte(type);
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(type);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 2)
 			{
-				message.GetWriter().WriteByte(option);
+				message.GetWriter().WriteSByteValue(option);
 			}
 		}
 		catch (Exception ex)
@@ -1455,19 +1455,19 @@ public class ServerMessenger
 		{
 			if (action == 0)
 			{
-				message.GetWriter().WriteByte(action);
-				message.GetWriter().WriteByte(count);
+				message.GetWriter().WriteSByteValue(action);
+				message.GetWriter().WriteSByteValue(count);
 				GameUtil.Log("Num= " + count);
 				for (int i = 0; i < (int)count; i++)
 				{
 					message.GetWriter().WriteInt(ids[i]);
-					message.GetWriter().WriteByte(values[i]);
+					message.GetWriter().WriteSByteValue(values[i]);
 					GameUtil.Log("ID= " + ids[i]);
 				}
 			}
 			if (action == 1)
 			{
-				message.GetWriter().WriteByte(action);
+				message.GetWriter().WriteSByteValue(action);
 			}
 		}
 		catch (Exception ex)
@@ -1482,12 +1482,12 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-3);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 1)
 			{
-				message.GetWriter().WriteByte(first);
-				message.GetWriter().WriteByte(second);
-				message.GetWriter().WriteByte(third);
+				message.GetWriter().WriteSByteValue(first);
+				message.GetWriter().WriteSByteValue(second);
+				message.GetWriter().WriteSByteValue(third);
 			}
 		}
 		catch (Exception ex)
@@ -1514,11 +1514,11 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-12);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 1)
 			{
-				message.GetWriter().WriteByte(first);
-				message.GetWriter().WriteByte(second);
+				message.GetWriter().WriteSByteValue(first);
+				message.GetWriter().WriteSByteValue(second);
 			}
 		}
 		catch (Exception ex)
@@ -1534,8 +1534,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-14);
 		try
 		{
-			message.GetWriter().WriteByte(type);
-			message.GetWriter().WriteByte(page);
+			message.GetWriter().WriteSByteValue(type);
+			message.GetWriter().WriteSByteValue(page);
 		}
 		catch (IOException)
 		{
@@ -1550,7 +1550,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-17);
 		try
 		{
-			message.GetWriter().WriteByte(index);
+			message.GetWriter().WriteSByteValue(index);
 		}
 		catch (IOException)
 		{
@@ -1565,10 +1565,10 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-23);
 		try
 		{
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 1)
 			{
-				message.GetWriter().WriteByte(missionId);
+				message.GetWriter().WriteSByteValue(missionId);
 			}
 		}
 		catch (IOException)
@@ -1584,7 +1584,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-21);
 		try
 		{
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteSByteValue(type);
 			message.GetWriter().WriteInt(amount);
 		}
 		catch (IOException)
@@ -1600,7 +1600,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-25);
 		try
 		{
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteSByteValue(type);
 			message.GetWriter().WriteInt(amount);
 		}
 		catch (IOException)
@@ -1672,7 +1672,7 @@ public class ServerMessenger
 
 	public void SendGetItem(sbyte type, sbyte index)
 	{
-		if (type == 6 && index >= 0 && Player.CarriedItems != null && (int)index < Player.CarriedItems.Length && WaitingRoom.HasItemConflict(Player.CarriedItems[(int)index], -1))
+		if (type == 6 && index >= 0 && Player.Items != null && (int)index < Player.Items.Length && WaitingRoom.HasItemConflict(Player.Items[(int)index], -1))
 		{
 			GameMain.ShowMessage("Tối đa 2 dịch chuyển, 2 cứu thương cơ bản; các vật phẩm khác chỉ được mang 1 mỗi loại.");
 			return;
@@ -1682,8 +1682,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-44);
-			message.GetWriter().WriteByte(type);
-			message.GetWriter().WriteByte(index);
+			message.GetWriter().WriteSByteValue(type);
+			message.GetWriter().WriteSByteValue(index);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -1703,8 +1703,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-47);
-			message.GetWriter().WriteByte(type);
-			message.GetWriter().WriteByte(index);
+			message.GetWriter().WriteSByteValue(type);
+			message.GetWriter().WriteSByteValue(index);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -1769,7 +1769,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-99);
 		try
 		{
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteUtf8String(name);
 			message.GetWriter().WriteShort(head);
 			message.GetWriter().WriteShort(leg);
 			message.GetWriter().WriteShort(body);
@@ -1817,8 +1817,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-43);
 		try
 		{
-			message.GetWriter().WriteByte(tab);
-			message.GetWriter().WriteByte(page);
+			message.GetWriter().WriteSByteValue(tab);
+			message.GetWriter().WriteSByteValue(page);
 			this.Link.SendMessage(message);
 			Toast.ShowStatus();
 		}
@@ -1838,7 +1838,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-47);
 		try
 		{
-			message.GetWriter().WriteByte(menuId);
+			message.GetWriter().WriteSByteValue(menuId);
 		}
 		catch (IOException)
 		{
@@ -1853,8 +1853,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-48);
 		try
 		{
-			message.GetWriter().WriteByte(slot);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteSByteValue(slot);
+			message.GetWriter().WriteSByteValue(1);
 			message.GetWriter().WriteShort(itemId);
 			message.GetWriter().WriteInt(price);
 			message.GetWriter().WriteInt(quantity);
@@ -1873,7 +1873,7 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-48);
 		try
 		{
-			message.GetWriter().WriteByte(slot);
+			message.GetWriter().WriteSByteValue(slot);
 		}
 		catch (IOException)
 		{
@@ -1889,16 +1889,16 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(26);
 		try
 		{
-			message.GetWriter().WriteByte(slot);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteSByteValue(slot);
+			message.GetWriter().WriteSByteValue(1);
 			if (quantity > 127)
 			{
-				message.GetWriter().WriteByte(-1);
+				message.GetWriter().WriteSByteValue(-1);
 				message.GetWriter().WriteInt(quantity);
 			}
 			else if (quantity > 1)
 			{
-				message.GetWriter().WriteByte(quantity);
+				message.GetWriter().WriteSByteValue(quantity);
 			}
 		}
 		catch (IOException)
@@ -1915,8 +1915,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(26);
 		try
 		{
-			message.GetWriter().WriteByte(slot);
-			message.GetWriter().WriteByte(0);
+			message.GetWriter().WriteSByteValue(slot);
+			message.GetWriter().WriteSByteValue(0);
 		}
 		catch (IOException)
 		{
@@ -1931,8 +1931,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-28);
 		try
 		{
-			message.GetWriter().WriteByte(3);
-			message.GetWriter().WriteUTF(text);
+			message.GetWriter().WriteSByteValue(3);
+			message.GetWriter().WriteUtf8String(text);
 		}
 		catch (IOException)
 		{
@@ -1947,18 +1947,18 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-65);
 		try
 		{
-			message.GetWriter().WriteByte(first);
+			message.GetWriter().WriteSByteValue(first);
 			if (second != -1)
 			{
-				message.GetWriter().WriteByte(second);
+				message.GetWriter().WriteSByteValue(second);
 			}
 			if (third != -1)
 			{
-				message.GetWriter().WriteByte(third);
+				message.GetWriter().WriteSByteValue(third);
 			}
 			if (fourth != -1)
 			{
-				message.GetWriter().WriteByte(fourth);
+				message.GetWriter().WriteSByteValue(fourth);
 			}
 		}
 		catch (IOException)
@@ -1975,14 +1975,14 @@ public class ServerMessenger
 		try
 		{
 			GameUtil.Log("so lo duc " + holes.GetCount());
-			message.GetWriter().WriteByte(holes.GetCount());
+			message.GetWriter().WriteSByteValue(holes.GetCount());
 			for (int i = 0; i < holes.GetCount(); i++)
 			{
 				ItemStats stats = (ItemStats)holes.GetAt(i);
 				message.GetWriter().WriteShort(stats.Attack);
 				message.GetWriter().WriteShort(stats.Defense);
 				message.GetWriter().WriteShort(stats.Health);
-				message.GetWriter().WriteByte(stats.Tier);
+				message.GetWriter().WriteSByteValue(stats.Tier);
 				GameUtil.Log(string.Concat(new object[]
 				{
 					"da gui hole map ",
@@ -2018,10 +2018,10 @@ public class ServerMessenger
 		{
 			GameUtil.Log("CLAN MESSAGE type= " + type);
 			message = new ColorBlock(-106);
-			message.GetWriter().WriteByte(type);
+			message.GetWriter().WriteSByteValue(type);
 			if (type == 0)
 			{
-				message.GetWriter().WriteUTF(text);
+				message.GetWriter().WriteUtf8String(text);
 			}
 			if (type == 2)
 			{
@@ -2061,7 +2061,7 @@ public class ServerMessenger
 	public void SendKickFromClan(int memberId)
 	{
 		ColorBlock message = new ColorBlock(-109);
-		message.GetWriter().WriteByte(1);
+		message.GetWriter().WriteSByteValue(1);
 		message.GetWriter().WriteInt(memberId);
 		Toast.ShowStatus();
 		this.Link.SendMessage(message);
@@ -2074,16 +2074,16 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-103);
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 2 || action == 4)
 			{
 				message.GetWriter().WriteShort(iconId);
-				message.GetWriter().WriteUTF(slogan);
+				message.GetWriter().WriteUtf8String(slogan);
 				GameUtil.Log("SEND SLOGAN= " + slogan);
 			}
 			else
 			{
-				message.GetWriter().WriteByte(value);
+				message.GetWriter().WriteSByteValue(value);
 			}
 			this.Link.SendMessage(message);
 		}
@@ -2104,7 +2104,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-113);
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteUtf8String(name);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2125,7 +2125,7 @@ public class ServerMessenger
 		{
 			message = new ColorBlock(-104);
 			message.GetWriter().WriteInt(clanId);
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2159,7 +2159,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-111);
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 0)
 			{
 				message.GetWriter().WriteInt(playerId);
@@ -2193,7 +2193,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-118);
-			message.GetWriter().WriteByte(page);
+			message.GetWriter().WriteSByteValue(page);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2218,7 +2218,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(121);
-			message.GetWriter().WriteByte(index);
+			message.GetWriter().WriteSByteValue(index);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2237,8 +2237,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-91);
-			message.GetWriter().WriteByte(first);
-			message.GetWriter().WriteByte(second);
+			message.GetWriter().WriteSByteValue(first);
+			message.GetWriter().WriteSByteValue(second);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2257,7 +2257,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(88);
-			message.GetWriter().WriteByte(0);
+			message.GetWriter().WriteSByteValue(0);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2276,8 +2276,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(88);
-			message.GetWriter().WriteByte(1);
-			message.GetWriter().WriteByte(mode);
+			message.GetWriter().WriteSByteValue(1);
+			message.GetWriter().WriteSByteValue(mode);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2296,7 +2296,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(0);
+			message.GetWriter().WriteSByteValue(0);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2315,7 +2315,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(2);
+			message.GetWriter().WriteSByteValue(2);
 			message.GetWriter().WriteShort(first);
 			message.GetWriter().WriteShort(second);
 			this.Link.SendMessage(message);
@@ -2340,8 +2340,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(3);
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteSByteValue(3);
+			message.GetWriter().WriteUtf8String(name);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2367,8 +2367,8 @@ public class ServerMessenger
 		ColorBlock message = new ColorBlock(-98);
 		try
 		{
-			message.GetWriter().WriteByte(3);
-			message.GetWriter().WriteUTF(name);
+			message.GetWriter().WriteSByteValue(3);
+			message.GetWriter().WriteUtf8String(name);
 			this.Link.SendMessage(message);
 			return true;
 		}
@@ -2388,8 +2388,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(4);
-			message.GetWriter().WriteByte(value);
+			message.GetWriter().WriteSByteValue(4);
+			message.GetWriter().WriteSByteValue(value);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2408,7 +2408,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(5);
+			message.GetWriter().WriteSByteValue(5);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2427,7 +2427,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteSByteValue(1);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2455,8 +2455,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(9);
-			message.GetWriter().WriteByte(action);
+			message.GetWriter().WriteSByteValue(9);
+			message.GetWriter().WriteSByteValue(action);
 			if (action == 0 || action == 1)
 			{
 				message.GetWriter().WriteInt(playerId);
@@ -2470,12 +2470,12 @@ public class ServerMessenger
 					" num= ",
 					quantity
 				}));
-				message.GetWriter().WriteByte(index);
+				message.GetWriter().WriteSByteValue(index);
 				message.GetWriter().WriteInt(quantity);
 			}
 			if (action == 4)
 			{
-				message.GetWriter().WriteByte(index);
+				message.GetWriter().WriteSByteValue(index);
 			}
 			this.Link.SendMessage(message);
 		}
@@ -2495,7 +2495,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-123);
-			message.GetWriter().WriteByte(1);
+			message.GetWriter().WriteSByteValue(1);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2514,7 +2514,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(7);
+			message.GetWriter().WriteSByteValue(7);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2533,8 +2533,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(8);
-			message.GetWriter().WriteByte(amount);
+			message.GetWriter().WriteSByteValue(8);
+			message.GetWriter().WriteSByteValue(amount);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2554,7 +2554,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(11);
+			message.GetWriter().WriteSByteValue(11);
 			message.GetWriter().WriteShort(npcId);
 			this.Link.SendMessage(message);
 		}
@@ -2574,10 +2574,10 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(12);
-			message.GetWriter().WriteByte(first);
-			message.GetWriter().WriteByte(second);
-			message.GetWriter().WriteByte(third);
+			message.GetWriter().WriteSByteValue(12);
+			message.GetWriter().WriteSByteValue(first);
+			message.GetWriter().WriteSByteValue(second);
+			message.GetWriter().WriteSByteValue(third);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2597,8 +2597,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(12);
-			message.GetWriter().WriteByte(menuId);
+			message.GetWriter().WriteSByteValue(12);
+			message.GetWriter().WriteSByteValue(menuId);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2617,8 +2617,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(14);
-			message.GetWriter().WriteByte(0);
+			message.GetWriter().WriteSByteValue(14);
+			message.GetWriter().WriteSByteValue(0);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2637,9 +2637,9 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(14);
-			message.GetWriter().WriteByte((!open) ? 2 : 1);
-			message.GetWriter().WriteByte(slot);
+			message.GetWriter().WriteSByteValue(14);
+			message.GetWriter().WriteSByteValue((!open) ? 2 : 1);
+			message.GetWriter().WriteSByteValue(slot);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2658,8 +2658,8 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(14);
-			message.GetWriter().WriteByte(3);
+			message.GetWriter().WriteSByteValue(14);
+			message.GetWriter().WriteSByteValue(3);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2678,9 +2678,9 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(14);
-			message.GetWriter().WriteByte((!enabled) ? 5 : 4);
-			message.GetWriter().WriteByte(slot);
+			message.GetWriter().WriteSByteValue(14);
+			message.GetWriter().WriteSByteValue((!enabled) ? 5 : 4);
+			message.GetWriter().WriteSByteValue(slot);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2702,7 +2702,7 @@ public class ServerMessenger
 			message.GetWriter().WriteInt(value);
 			if (value == -2)
 			{
-				message.GetWriter().WriteUTF((text == null) ? string.Empty : text);
+				message.GetWriter().WriteUtf8String((text == null) ? string.Empty : text);
 			}
 			this.Link.SendMessage(message);
 		}
@@ -2722,7 +2722,7 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(-98);
-			message.GetWriter().WriteByte(16);
+			message.GetWriter().WriteSByteValue(16);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2754,11 +2754,11 @@ public class ServerMessenger
 		try
 		{
 			message = new ColorBlock(43);
-			message.GetWriter().WriteUTF(first);
-			message.GetWriter().WriteUTF(second);
-			message.GetWriter().WriteUTF(third);
-			message.GetWriter().WriteUTF(fourth);
-			message.GetWriter().WriteUTF(fifth);
+			message.GetWriter().WriteUtf8String(first);
+			message.GetWriter().WriteUtf8String(second);
+			message.GetWriter().WriteUtf8String(third);
+			message.GetWriter().WriteUtf8String(fourth);
+			message.GetWriter().WriteUtf8String(fifth);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)

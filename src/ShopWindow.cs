@@ -61,7 +61,7 @@ public static class ShopWindow
 	private static bool IsInventoryMode(ActionMenu menu)
 	{
 		// A sub mode past the last item category tab means the player inventory is shown.
-		return (menu.Mode == 0 || menu.Mode == 1) && Player.ItemCategories != null && menu.SubMode >= Player.ItemCategories.Length;
+		return (menu.Mode == 0 || menu.Mode == 1) && Player.ShopTabs != null && menu.SubMode >= Player.ShopTabs.Length;
 	}
 
 	private static int GetEntryCount(ActionMenu menu)
@@ -114,7 +114,7 @@ public static class ShopWindow
 		// Cleared on every call while this is the main menu, not only on a state change.
 		if (menu == GameMain.Menu)
 		{
-			GameMain.PendingAction = null;
+			GameMain.SubMenu = null;
 		}
 		// Switching menu or tab resets all scroll, selection and button state.
 		if (ShopWindow.currentMenu != menu || ShopWindow.currentSubMode != menu.SubMode)
@@ -409,7 +409,7 @@ public static class ShopWindow
 		InterfaceRenderer.UpdateScale(0.8f);
 		ShopWindow.SyncState(menu);
 		// While a dialog, toast or busy scene is up, inertia stops and no shop input is handled.
-		if (GameMain.Dialog != null || Toast.IsActive || (GameMain.Scene != null && GameMain.Scene.IsBusy))
+		if (GameMain.ActiveDialog != null || Toast.IsActive || (GameMain.Scene != null && GameMain.Scene.IsOpen))
 		{
 			ShopWindow.gridVelocity = (ShopWindow.detailVelocity = 0f);
 			ShopWindow.isDragging = false;
@@ -490,7 +490,7 @@ public static class ShopWindow
 				ShopWindow.detailScroll = Mathf.Clamp(ShopWindow.detailScroll - Input.mouseScrollDelta.y * 29f, 0f, ShopWindow.GetMaxDetailScroll(menu));
 			}
 		}
-		if (GameMain.TouchBegan && (overGrid || overDetail))
+		if (GameMain.IsTouched && (overGrid || overDetail))
 		{
 			ShopWindow.isDragging = true;
 			ShopWindow.isDraggingDetail = overDetail;
@@ -499,9 +499,9 @@ public static class ShopWindow
 			ShopWindow.overscroll = 0f;
 			ShopWindow.gridVelocity = (ShopWindow.detailVelocity = 0f);
 			// The touch start is consumed so nothing else in this update treats it as a tap.
-			GameMain.TouchBegan = false;
+			GameMain.IsTouched = false;
 		}
-		if (ShopWindow.isDragging && (GameMain.TouchHeld || GameMain.TouchEnded))
+		if (ShopWindow.isDragging && (GameMain.IsPointerDown || GameMain.IsPointerReleased))
 		{
 			float dragDelta = ShopWindow.lastDragY - pointer.y;
 			ShopWindow.lastDragY = pointer.y;
@@ -535,7 +535,7 @@ public static class ShopWindow
 				}
 			}
 		}
-		if (ShopWindow.isDragging && GameMain.TouchEnded)
+		if (ShopWindow.isDragging && GameMain.IsPointerReleased)
 		{
 			ShopWindow.isDragging = false;
 			ShopWindow.gridScroll = Mathf.Clamp(ShopWindow.gridScroll, 0f, ShopWindow.GetMaxScroll(menu));
@@ -627,7 +627,7 @@ public static class ShopWindow
 			}
 		}
 		GameMain.ClearKeyState();
-		if (!GameMain.TouchHeld)
+		if (!GameMain.IsPointerDown)
 		{
 			GameMain.ResetTouchState();
 		}

@@ -39,7 +39,7 @@ public static class SkillHud {
     public static int GetSkillSlot(Item item) {
         if (item == null || item.Template == null)
             return -1;
-        int action = item.Template.hhu;
+        int action = item.Template.Id;
         if (action == ItemHawkEyes)
             return SkillHawk;
         if (action == ItemUltron)
@@ -101,11 +101,11 @@ public static class SkillHud {
         int code = GetSkillSlot(item);
         // No tooltip unless the item has a skill and all three GameMain conditions hold. Otherwise
         // false leaves the tap to other handlers.
-        if (code < 0 || GameMain.dcm != null || !GameMain.ddi || !GameMain.ddh)
+        if (code < 0 || GameMain.ActiveDialog != null || !GameMain.IsPointerReleased || !GameMain.IsPointerStill)
             return false;
         float s = GuiPainter.uiScale;
         // Touch coordinates are multiplied by uiScale before they are tested against bounds.
-        if (!bounds.Contains(new Vector2(GameMain.dcy * s, GameMain.dcz * s)))
+        if (!bounds.Contains(new Vector2(GameMain.TouchX * s, GameMain.TouchY * s)))
             return false;
         GameMain.ResetTouchState();
         GameMain.ShowMessage(GetSkillTitle(code) + "\n\n" + GetSkillDescription(code));

@@ -16,7 +16,7 @@ public class SpeechBubble2 : Entity
 
     public int BubbleWidth = 60;
 
-    public static Texture2 DefaultStyle = BattleScene.fyo;
+    public static Texture2 DefaultStyle = BattleScene.ChatBackground;
 
     private string[] lines;
 
@@ -48,7 +48,7 @@ public class SpeechBubble2 : Entity
         message = text;
         expireTime = Time.realtimeSinceStartup + 5f;
         anchored = true;
-        lines = TextStyle.jtv.jux((text), BubbleWidth - 10);
+        lines = TextStyle.jtv.SplitLines((text), BubbleWidth - 10);
         // Each line is 10 px, plus 4 px. For example, 3 lines give 34.
         TextHeight = 10 * lines.Length + 4;
         Left = X - 2;
@@ -63,7 +63,7 @@ public class SpeechBubble2 : Entity
 
     private void Layout(int frames, int x, int y, string text)
     {
-        lines = TextStyle.jtv.jux((text), BubbleWidth - 10);
+        lines = TextStyle.jtv.SplitLines((text), BubbleWidth - 10);
         TextHeight = 10 * lines.Length + 4;
         Left = x - 2;
         Top = y - 4;
@@ -109,7 +109,7 @@ public class SpeechBubble2 : Entity
         {
             if (Time.realtimeSinceStartup >= expireTime)
             {
-                GameMain.Layers.lsg(this);
+                GameMain.Layers.RemoveItem(this);
             }
             return;
         }
@@ -120,7 +120,7 @@ public class SpeechBubble2 : Entity
             FramesLeft--;
             if (FramesLeft == 0)
             {
-                GameMain.Layers.lsg(this);
+                GameMain.Layers.RemoveItem(this);
                 return;
             }
         }

@@ -57,10 +57,10 @@ public class SpinningSprite
     {
         if (this.Lifetime < 0)
         {
-            ShootingController.Effects.lsg(this);
+            ShootingController.Effects.RemoveItem(this);
         }
         // Frames advance every second tick, cycling 0, 1, 2.
-        if (GameMain.dbr % 2 != 0)
+        if (GameMain.FrameCount % 2 != 0)
         {
             return;
         }

@@ -53,7 +53,7 @@ public class SpriteCache
     {
         Clock.ljo();
         // A 1x1 texture that fills a slot until the server supplies the real icon.
-        SpriteCache.Fallback = Texture2.gxg(new int[1]
+        SpriteCache.Fallback = Texture2.CreateRGBImage(new int[1]
         {
             8912896
         }, 1, 1, true);
@@ -78,7 +78,7 @@ public class SpriteCache
     {
         try
         {
-            AssetReader reader = new AssetReader(Storage.nhf("dataImage"));
+            AssetReader reader = new AssetReader(Storage.LoadData("dataImage"));
             int count = reader.ReadInt16();
             SpriteCache.Table = new int[count][];
             // All rows are allocated before reading. A read that throws part-way is swallowed and
@@ -152,7 +152,7 @@ public class SpriteCache
                 return;
             }
             bool failed = false;
-            sbyte[] data = Storage.nhf(GuiPainter.uiScale.ToString() + "Small" + id.ToString());
+            sbyte[] data = Storage.LoadData(GuiPainter.uiScale.ToString() + "Small" + id.ToString());
             if (data != null)
             {
                 // The check is length % 127, which lies in 0..126 and so fits an sbyte. For
@@ -164,7 +164,7 @@ public class SpriteCache
                 }
                 if (!failed)
                 {
-                    Texture2 decoded = Texture2.gxd(data, 0, data.Length);
+                    Texture2 decoded = Texture2.CreateImage(data, 0, data.Length);
                     if (decoded != null)
                     {
                         SpriteCache.Slots[id] = new SpriteSlot(decoded, id);
@@ -208,11 +208,11 @@ public class SpriteCache
         {
             int[] entry = SpriteCache.Table[id];
             Texture2 sheet = (entry[0] >= 0 && entry[0] < SpriteCache.BigTextures.Length) ? SpriteCache.BigTextures[entry[0]] : null;
-            if (sheet != null && sheet.gwm != null)
+            if (sheet != null && sheet.Texture != null)
             {
                 int scale = GuiPainter.uiScale;
-                float sheetWidth = sheet.gwm.width;
-                float sheetHeight = sheet.gwm.height;
+                float sheetWidth = sheet.Texture.width;
+                float sheetHeight = sheet.Texture.height;
                 Rect source = new Rect(entry[1] * scale, entry[2] * scale, entry[3] * scale, entry[4] * scale);
                 // The scaled rect must lie wholly inside the sheet. If it does not, texture stays
                 // null and the slot path below is used.
@@ -247,18 +247,18 @@ public class SpriteCache
             }
 
             Texture2 slotTexture = SpriteCache.Slots[id].Texture;
-            if (slotTexture == null || slotTexture.gwm == null)
+            if (slotTexture == null || slotTexture.Texture == null)
             {
                 return;
             }
 
             Texture2 trimmed = TextureTrimmer.TrimBorder(slotTexture, 0, 0, 0, 0);
             texture = ((trimmed != null) ? trimmed : slotTexture);
-            aspect = (float)texture.gwm.width / (float)texture.gwm.height;
+            aspect = (float)texture.Texture.width / (float)texture.Texture.height;
         }
 
         // FitRect keeps the sprite's aspect inside the area.
-        GUI.DrawTextureWithTexCoords(PortraitRenderer.FitRect(area, aspect, 1f), texture.gwm, uv, true);
+        GUI.DrawTextureWithTexCoords(PortraitRenderer.FitRect(area, aspect, 1f), texture.Texture, uv, true);
     }
 
     public static void DrawUnit(GuiPainter painter, Item item, float x, float y, int transform, int anchor, bool option)
@@ -267,7 +267,7 @@ public class SpriteCache
         {
             return;
         }
-        SpriteCache.DrawWithShadow(painter, item.Template.hib, x, y, transform, anchor, option, LevelStyle.GetBadgeLevel(item));
+        SpriteCache.DrawWithShadow(painter, item.Template.Width, x, y, transform, anchor, option, LevelStyle.GetBadgeLevel(item));
     }
 
     /// <summary>
@@ -287,8 +287,8 @@ public class SpriteCache
             }
             else if (SpriteCache.Slots[id]?.Texture != null)
             {
-                width = (float)SpriteCache.Slots[id].Texture.gxq();
-                height = (float)SpriteCache.Slots[id].Texture.gxr();
+                width = (float)SpriteCache.Slots[id].Texture.GetFrameWidth();
+                height = (float)SpriteCache.Slots[id].Texture.GetFrameHeight();
             }
         }
 
@@ -323,7 +323,7 @@ public class SpriteCache
 
         if (trimmed != null)
         {
-            painter.DrawIcon(trimmed, 0, 0, trimmed.gxq(), trimmed.gxr(), transform, x, y, anchor, option);
+            painter.DrawIcon(trimmed, 0, 0, trimmed.GetFrameWidth(), trimmed.GetFrameHeight(), transform, x, y, anchor, option);
             return;
         }
 
@@ -407,7 +407,7 @@ public class SpriteCache
     public static void UpdateCache()
     {
         int used = 0;
-        if (GameMain.dbr % 400 == 0)
+        if (GameMain.FrameCount % 400 == 0)
         {
             for (int i = 0; i < SpriteCache.Slots.Length; i++)
             {

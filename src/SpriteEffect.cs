@@ -115,7 +115,7 @@ public class SpriteEffect : EffectBase
             // The frame still advances on the tick the deadline passes, and the effect is removed
             // at the end of it.
             if (Clock.CurrentTimeMillis() - endTime > 0L)
-                PendingEffects.Remove(this);
+                PendingEffects.RemoveItem(this);
         }
         else
         {
@@ -126,7 +126,7 @@ public class SpriteEffect : EffectBase
             {
                 repeats--;
                 if (repeats <= 0)
-                    PendingEffects.Remove(this);
+                    PendingEffects.RemoveItem(this);
                 else
                     frameIndex = 0;
             }

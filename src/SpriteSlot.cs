@@ -34,7 +34,7 @@ public class SpriteSlot
         painter.DrawIcon(image, 0, 0, GuiPainter.GetIconWidth(image), GuiPainter.GetIconHeight(image), transform, x, y, anchor, option);
         // Counts only off the game screen, on frames where dbr is a multiple of 1500. LastHit is
         // pulled back to HitCount each time.
-        if (GameMain.CurrentScreen != GameMain.GameScreenView && GameMain.dbr % 1500 == 0)
+        if (GameMain.CurrentScreen != GameMain.GameScreenView && GameMain.FrameCount % 1500 == 0)
         {
             this.HitCount++;
             this.LastHit = this.HitCount;

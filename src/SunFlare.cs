@@ -78,8 +78,8 @@ public class SunFlare {
             }
             // The offsets are used as magnitudes, and the quadrant test below decides their signs.
             // Angles under 180 give points above the centre because y is subtracted.
-            offsetsY[i] = mf.ncs(radius * mf.ncv(angle) / 1024);
-            offsetsX[i] = mf.ncs(radius * mf.ncw(angle) / 1024);
+            offsetsY[i] = GameUtil.Abs(radius * GameUtil.Sin(angle) / 1024);
+            offsetsX[i] = GameUtil.Abs(radius * GameUtil.Cos(angle) / 1024);
             if (angle < 90) {
                 pointsX[i] = centerX + offsetsX[i];
                 pointsY[i] = centerY - offsetsY[i];
@@ -145,14 +145,14 @@ public class SunFlare {
         }
         if (!isWaiting) {
             if (burstsLeft > 0) {
-                // One burst fires whenever GameMain.dbr is a multiple of 10, so four bursts span
+                // One burst fires whenever GameMain.FrameCount is a multiple of 10, so four bursts span
                 // at least 30 of its steps.
-                if (phase != -1 && GameMain.dbr % 10 == 0) {
+                if (phase != -1 && GameMain.FrameCount % 10 == 0) {
                     EffectManager.Register(new Effect(21, centerX - 10, centerY + 25, 3, 1, 1));
                     burstsLeft--;
                     return;
                 }
-            } else if (GameMain.dbr % 20 == 0) {
+            } else if (GameMain.FrameCount % 20 == 0) {
                 isWaiting = true;
                 return;
             }
@@ -177,12 +177,12 @@ public class SunFlare {
     static Texture2 flareTexture = GameMain.LoadImage("/gui/myTexture2dflare.png");
 
     public void Draw(GuiPainter painter) {
-        if (!GameMain.dbg) {
+        if (!GameMain.StateFlag1) {
             painter.DrawSprite(backgroundTexture, 0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
         }
-        // The flare image is drawn only when GameMain.dbr is a multiple of 4, which makes it
+        // The flare image is drawn only when GameMain.FrameCount is a multiple of 4, which makes it
         // flicker.
-        if (GameMain.dbr % 4 == 0) {
+        if (GameMain.FrameCount % 4 == 0) {
             painter.DrawIconAt(flareTexture, centerX, centerY + 15, GuiPainter.AlignBottom | GuiPainter.AlignCenterX, true);
         }
         if (!hideFrame) {

@@ -8,8 +8,8 @@ public static class TextureTrimmer {
 	/// scale 2 reads from pixel 4,6. A width or height of zero means the full source size.
 	/// </summary>
 	public static Texture2 TrimBorder(Texture2 source, int tileX = 0, int tileY = 0, int tileWidth = 0, int tileHeight = 0) {
-		if (source == null || source.gwm == null) return null;
-		Texture2D tsource = source.gwm;
+		if (source == null || source.Texture == null) return null;
+		Texture2D tsource = source.Texture;
 		int i = GuiPainter.uiScale;
 		int x = tileX * i;
 		int y = tileY * i;
@@ -51,7 +51,7 @@ public static class TextureTrimmer {
 					result.wrapMode = TextureWrapMode.Clamp;
 					result.SetPixels(pixels);
 					result.Apply();
-					cached = Texture2.gxc(result);
+					cached = Texture2.FromTexture(result);
 				}
 			}
 		} catch (UnityException) {
@@ -66,7 +66,7 @@ public static class TextureTrimmer {
 			if (Cache.TryGetValue(oldKey, out oldValue)) {
 				Cache.Remove(oldKey);
 				if (oldValue != null) {
-					UnityEngine.Object.Destroy(oldValue.gwm);
+					UnityEngine.Object.Destroy(oldValue.Texture);
 				}
 			}
 		}

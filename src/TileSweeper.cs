@@ -51,7 +51,7 @@ public class TileSweeper
 			while (y < targetY)
 			{
 				y++;
-				if (BattleScene.Terrain.IsSolid(x, y))
+				if (BattleScene.Map.HitTest(x, y))
 				{
 					falling = false;
 					break;

@@ -20,8 +20,8 @@ public class Toast
 	public static void ShowStatus()
 	{
 		// Draw waits 20 frames after this before showing anything.
-		Toast.shownAtFrame = ei.dbr;
-		Toast.Show(Strings.imu(), null, 1000);
+		Toast.shownAtFrame = GameMain.FrameCount;
+		Toast.Show(Strings.PleaseWait(), null, 1000);
 		Toast.IsPersistent = true;
 	}
 
@@ -33,24 +33,24 @@ public class Toast
 
 	public static void Draw(GuiPainter painter)
 	{
-		// Nothing is drawn while ei.dcm is set, as the card entry dialog does when it opens.
-		if (ei.dbr - Toast.shownAtFrame >= 20 && Toast.IsActive && (!Toast.IsPersistent || Toast.RemainingTime <= 4990) && ei.dcm == null)
+		// Nothing is drawn while GameMain.ActiveDialog is set, as the card entry dialog does when it opens.
+		if (GameMain.FrameCount - Toast.shownAtFrame >= 20 && Toast.IsActive && (!Toast.IsPersistent || Toast.RemainingTime <= 4990) && GameMain.ActiveDialog == null)
 		{
 			int num = 10;
 			Screen2.DrawFramedPanel(painter, GameMain.HalfWidth - 75, num, 150, 55);
 			if (Toast.IsPersistent)
 			{
-				GameMain.DrawCursor(GameMain.HalfWidth - TextStyle.jtf.juz(Toast.message) / 2 - 10, num + 28, painter);
-				(InterfaceRenderer.GuiEnabled ? TextStyle.jsr : TextStyle.jsp).jus(painter, Toast.message, GameMain.HalfWidth + 5, num + 21, 2);
+				GameMain.DrawCursor(GameMain.HalfWidth - TextStyle.jtf.MeasureWidth(Toast.message) / 2 - 10, num + 28, painter);
+				(InterfaceRenderer.GuiEnabled ? TextStyle.jsr : TextStyle.jsp).DrawString(painter, Toast.message, GameMain.HalfWidth + 5, num + 21, 2);
 				return;
 			}
 			if (Toast.detail != null)
 			{
-				TextStyle.jtf.jus(painter, Toast.message, GameMain.HalfWidth, num + 13, 2);
-				TextStyle.jsy.jus(painter, Toast.detail, GameMain.HalfWidth, num + 30, 2);
+				TextStyle.jtf.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 13, 2);
+				TextStyle.jsy.DrawString(painter, Toast.detail, GameMain.HalfWidth, num + 30, 2);
 				return;
 			}
-			TextStyle.jtf.jus(painter, Toast.message, GameMain.HalfWidth, num + 21, 2);
+			TextStyle.jtf.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 21, 2);
 		}
 	}
 

@@ -62,11 +62,11 @@ public static class TradeWindow
     /// Pane 0 counts every bag slot, empty ones included. Pane 1 counts your offer parts; pane 2
     /// counts the other player's.
     /// </summary>
-    private static int Total(ActionMenu actor, int pane) { switch (pane) { case 1: return actor.BackpackItems.GetCount(); case 0: return Player.ewx != null ? Player.ewx.Length : 0; default: return actor.ChestItems.GetCount(); } }
+    private static int Total(ActionMenu actor, int pane) { switch (pane) { case 1: return actor.BackpackItems.GetCount(); case 0: return Player.Inventory != null ? Player.Inventory.Length : 0; default: return actor.ChestItems.GetCount(); } }
     /// <summary>
     /// Bag slots can be null.
     /// </summary>
-    private static Item ItemAt(ActionMenu actor, int pane, int index) { switch (pane) { case 1: return (Item)actor.BackpackItems.GetAt(index); case 0: return Player.ewx[index]; default: return (Item)actor.ChestItems.GetAt(index); } }
+    private static Item ItemAt(ActionMenu actor, int pane, int index) { switch (pane) { case 1: return (Item)actor.BackpackItems.GetAt(index); case 0: return Player.Inventory[index]; default: return (Item)actor.ChestItems.GetAt(index); } }
     private static int Columns(int pane) { return g_Tab != 0 || pane != 0 ? 4 : 8; }
     /// <summary>
     /// Rows times the 68 px pitch, minus the view height. Example: 20 items in 4 columns make 5
@@ -85,7 +85,7 @@ public static class TradeWindow
     private static void Pane(Rect r, bool hot = false) { PanelFrame.DrawFramedPanel(InterfaceRenderer.ToScreenRect(r), InterfaceRenderer.GuiScale * GuiPainter.uiScale, PanelFrame.DefaultBorderColor, hot ? new Color(.13f, .34f, .39f) : new Color(.10f, .23f, .27f), 10, 2, true, 0); }
     public static void Draw(GuiPainter painter, ActionMenu actor)
     {
-        GameMain.dcp = null;
+        GameMain.SubMenu = null;
         InterfaceRenderer.BeginFrame(painter);
         InterfaceRenderer.DrawScreenDim();
         Pane(new Rect(10,8,940,524));
@@ -137,7 +137,7 @@ public static class TradeWindow
             ItemRenderer.DrawRightLabel("Đang xem: " + (g_SelectedPane == 2 ? "Đối phương" : g_SelectedPane == 1 ? "Bạn gửi" : "Hành trang"), new Rect(left+10,118,272,22), 14, true);
             ItemRenderer.DrawItemToggle(new Rect(left+18,151,62,62), g_Selected, false);
             ItemRenderer.DrawItem(painter, g_Selected, new Rect(left+23,156,52,52), true, false);
-            ItemRenderer.DrawCenteredLabel(g_Selected.Template.hhx + (g_Selected.Weight > 0 ? " +" + g_Selected.Weight : ""), new Rect(left+90,151,186,58), 18, true);
+            ItemRenderer.DrawCenteredLabel(g_Selected.Template.Title + (g_Selected.Weight > 0 ? " +" + g_Selected.Weight : ""), new Rect(left+90,151,186,58), 18, true);
             List<string> lines = ItemHelper.BuildTooltipLines(g_Selected, true);
             lines.Add("Số lượng: " + g_Selected.Enchant.ToString("N0"));
             if (!string.IsNullOrEmpty(g_Selected.Title)) lines.Add(g_Selected.Title);
@@ -199,7 +199,7 @@ public static class TradeWindow
     /// </summary>
     private static void AddOffer(ActionMenu actor, int slot, Item source, int amount)
     {
-        if (!IsTradeActive(actor) || actor.IsLocked || IsOffered(actor, slot) || Player.ewx == null || slot >= Player.ewx.Length || !ReferenceEquals(Player.ewx[slot], source) || source.Enchant < amount) return;
+        if (!IsTradeActive(actor) || actor.IsLocked || IsOffered(actor, slot) || Player.Inventory == null || slot >= Player.Inventory.Length || !ReferenceEquals(Player.Inventory[slot], source) || source.Enchant < amount) return;
         // The offer is a separate copy carrying the amount; the bag item's own count is left as
         // is.
         Item part = new Item();
@@ -254,7 +254,7 @@ public static class TradeWindow
     {
         InterfaceRenderer.UpdateScale(1f);
         // While a dialog is open it owns input.
-        if (GameMain.dcm != null) return;
+        if (GameMain.ActiveDialog != null) return;
         // Closing is tested before the toast check, so it still works while a toast is showing.
         if (GameMain.KeyPressed[13] || Input.GetKeyDown(KeyCode.Escape) || InterfaceRenderer.IsDraggingWithin(CloseButton)) { ServerMessenger.GetInstance().SendTradeAction(3, -1, -1, -1); CloseTrade(); InterfaceRenderer.ClearInput(); return; }
         if (Toast.IsActive) return;
@@ -291,8 +291,8 @@ public static class TradeWindow
         if (DetailPane.Contains(point) && Input.mouseScrollDelta.y != 0f) g_ItemDetailScroll = Mathf.Clamp(g_ItemDetailScroll-Input.mouseScrollDelta.y*30f, 0f, g_ItemDetailMaxScroll);
         // A press records which area the drag started in. The press flag is consumed here so it is
         // handled only once.
-        if (GameMain.ddj) { foreach(int pane in g_Tab==0 ? new[]{0} : new[]{1,2}) if (Panes[pane].Contains(point)) { g_Drag = pane; g_PanelPressY = point.y; g_PanelMoved = 0f; break; } if (DetailPane.Contains(point)) { g_Drag = 3; g_PanelPressY = point.y; g_PanelMoved = 0f; } GameMain.ddj = false; }
-        if (g_Drag >= 0 && (GameMain.ddg || GameMain.ddi)) {
+        if (GameMain.IsTouched) { foreach(int pane in g_Tab==0 ? new[]{0} : new[]{1,2}) if (Panes[pane].Contains(point)) { g_Drag = pane; g_PanelPressY = point.y; g_PanelMoved = 0f; break; } if (DetailPane.Contains(point)) { g_Drag = 3; g_PanelPressY = point.y; g_PanelMoved = 0f; } GameMain.IsTouched = false; }
+        if (g_Drag >= 0 && (GameMain.IsPointerDown || GameMain.IsPointerReleased)) {
             // Positive when the pointer moves up, which scrolls the content down.
             float previous = g_PanelPressY - point.y;
             g_PanelPressY = point.y;
@@ -300,17 +300,17 @@ public static class TradeWindow
             if (g_Drag == 3) g_ItemDetailScroll = Mathf.Clamp(g_ItemDetailScroll + previous, 0f, g_ItemDetailMaxScroll);
             else g_Row[g_Drag] = Mathf.Clamp(g_Row[g_Drag] + previous, 0f, MaxScroll(actor, g_Drag));
             // On release, under 6 px of total travel counts as a tap and selects.
-            if (GameMain.ddi) { if (g_PanelMoved < 6f) Select(actor, point); g_Drag = -1; InterfaceRenderer.ClearInput(); return; }
+            if (GameMain.IsPointerReleased) { if (g_PanelMoved < 6f) Select(actor, point); g_Drag = -1; InterfaceRenderer.ClearInput(); return; }
         }
         GameMain.ClearKeyState();
-        if (!GameMain.ddg) GameMain.ResetTouchState();
+        if (!GameMain.IsPointerDown) GameMain.ResetTouchState();
     }
     private static void CloseTrade()
     {
         Toast.Clear();
         // A pending quantity dialog is closed so its callback cannot add an offer after the trade
         // ends.
-        if (GameMain.dcm is QuantityDialog) GameMain.ClearDialog();
+        if (GameMain.ActiveDialog is QuantityDialog) GameMain.ClearDialog();
         if (GameMain.Menu?.Mode == 24)
         {
             GameMain.Menu.CloseMenu();
@@ -319,10 +319,10 @@ public static class TradeWindow
             GameMain.Menu.BackpackItems.ClearAll();
             GameMain.Menu.ChestItems.ClearAll();
         }
-        if (GameMain.dcp?.Mode == 24)
+        if (GameMain.SubMenu?.Mode == 24)
         {
-            GameMain.dcp.CloseMenu();
-            GameMain.dcp = null;
+            GameMain.SubMenu.CloseMenu();
+            GameMain.SubMenu = null;
         }
         Reset();
     }

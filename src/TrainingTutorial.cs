@@ -28,7 +28,7 @@ public class TrainingTutorial : IActionHandler {
     public TrainingTutorial() {
         this.StepIndex = 0;
         if (!GameBootstrap2.IsReady) {
-            int a = Storage.nhm("trainarm3");
+            int a = Storage.LoadInt("trainarm3");
             if (a == -1) {
                 this.Disabled = false;
             }
@@ -78,7 +78,7 @@ public class TrainingTutorial : IActionHandler {
             // while eno is 1. On touch the pointer moves from (17,17) to (49,17) above the bottom
             // strip once flag 0 is set.
             case 1:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = 0;
                     this.HintY = GameMain.ScreenHeight - 34;
                     if (!this.stepFlags[0]) {
@@ -90,28 +90,28 @@ public class TrainingTutorial : IActionHandler {
                     }
                 }
                 if (PlayerManager.GetActivePlayer().eno == 1) {
-                    if (PlayerManager.GetActivePlayer().enl == 2) {
+                    if (PlayerManager.GetActivePlayer().Direction == 2) {
                         this.stepFlags[0] = true;
                     }
-                    if (this.stepFlags[0] && PlayerManager.GetActivePlayer().enl == 0) {
+                    if (this.stepFlags[0] && PlayerManager.GetActivePlayer().Direction == 0) {
                         this.stepFlags[1] = true;
                     }
                 }
-                // Advancing waits for GameMain.ddg to clear, so both flags can be set well before
+                // Advancing waits for GameMain.IsPointerDown to clear, so both flags can be set well before
                 // the step moves on.
-                if (this.stepFlags[0] && this.stepFlags[1] && !GameMain.ddg) {
+                if (this.stepFlags[0] && this.stepFlags[1] && !GameMain.IsPointerDown) {
                     this.perform(1000, null);
                     return;
                 }
                 break;
             case 3:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     // Converts the player's world position to screen space by subtracting the view
                     // origin.
                     this.HintX = PlayerManager.GetActivePlayer().ppo - CursorController.ViewX;
                     this.HintY = PlayerManager.GetActivePlayer().ppp - CursorController.ViewY;
                 }
-                if (PlayerManager.GetActivePlayer().esg) {
+                if (PlayerManager.GetActivePlayer().IsDraggingAim) {
                     this.stepFlags[1] = true;
                 }
                 if (GameMain.KeyHeld[2] || GameMain.KeyHeld[8]) {
@@ -124,13 +124,13 @@ public class TrainingTutorial : IActionHandler {
                         this.stepFlags[1] = true;
                     }
                 }
-                if (this.stepFlags[1] && !GameMain.ddg) {
+                if (this.stepFlags[1] && !GameMain.IsPointerDown) {
                     this.perform(1000, null);
                     return;
                 }
                 break;
             case 4:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = GameMain.ScreenWidth - 20;
                     this.HintY = GameMain.ScreenHeight - 17;
                 }
@@ -153,34 +153,34 @@ public class TrainingTutorial : IActionHandler {
             case 5:
                 // Step 5's message uses action 1004, which starts the wait for eny to drop below
                 // enz instead of advancing.
-                if (GameMain.dcm == null) {
+                if (GameMain.ActiveDialog == null) {
                     GameMain.ShowMessage(TrainingTutorial.TouchMessages[this.StepIndex], new MenuButton(string.Empty, this, 1004, null));
                     return;
                 }
                 break;
             case 6:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = 13;
                     this.HintY = 9;
                 } else {
                     this.HintX = 13;
                     this.HintY = GameMain.ScreenHeight - 9;
                 }
-                if (GameMain.Menu.lvx) {
+                if (GameMain.Menu.isActive) {
                     this.stepFlags[0] = true;
                 }
                 // Needs lvx to become true and then false again, so the step ends only when that
                 // menu is closed.
-                if (this.stepFlags[0] && !GameMain.Menu.lvx) {
+                if (this.stepFlags[0] && !GameMain.Menu.isActive) {
                     this.perform(1000, null);
                     return;
                 }
                 break;
             case 7:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = 0;
                     this.HintY = 0;
-                } else if (GameMain.Scene.jhy) {
+                } else if (GameMain.Scene.IsOpen) {
                     this.HintX = 0;
                     this.HintY = 0;
                 } else {
@@ -198,37 +198,37 @@ public class TrainingTutorial : IActionHandler {
                 }
                 break;
             case 8:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = GameMain.ScreenWidth - 10;
                     this.HintY = 60;
                 } else {
                     this.HintX = GameMain.ScreenWidth - 10;
                     this.HintY = 25;
                 }
-                if (GameMain.dcm == null) {
+                if (GameMain.ActiveDialog == null) {
                     this.perform(1000, null);
                     return;
                 }
                 break;
             case 9:
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     this.HintX = GameMain.ScreenWidth - 10;
                     this.HintY = 60;
                 } else {
                     this.HintX = GameMain.ScreenWidth - 10;
                     this.HintY = 25;
                 }
-                if (GameMain.dcm == null) {
+                if (GameMain.ActiveDialog == null) {
                     // Action 1003 finishes training rather than advancing.
-                    GameMain.ShowMessage("Hãy tiêu diệt kẻ thù để vượt qua nhiệm vụ đầu tiên nhé...", new MenuButton(Strings.ikj(), this, 1003, null));
+                    GameMain.ShowMessage("Hãy tiêu diệt kẻ thù để vượt qua nhiệm vụ đầu tiên nhé...", new MenuButton(Strings.Yes(), this, 1003, null));
                     return;
                 }
                 break;
             // Steps without their own case, such as 0 and 2, advance when their message is
             // dismissed.
             default:
-                if (GameMain.dcm == null) {
-                    GameMain.ShowMessage((!GameMain.dbi) ? TrainingTutorial.KeyboardMessages[this.StepIndex] : TrainingTutorial.TouchMessages[this.StepIndex], new MenuButton(string.Empty, this, 1000, null));
+                if (GameMain.ActiveDialog == null) {
+                    GameMain.ShowMessage((!GameMain.IsTouchDevice) ? TrainingTutorial.KeyboardMessages[this.StepIndex] : TrainingTutorial.TouchMessages[this.StepIndex], new MenuButton(string.Empty, this, 1000, null));
                 }
                 break;
             }
@@ -250,8 +250,8 @@ public class TrainingTutorial : IActionHandler {
                     int c = this.HintY + a.GetOffsetY();
                     // Blinks over six frames of dbr: four frames draw the pointer icon with the
                     // guard beside it, two draw only the guard shifted by (-14,-2).
-                    if (GameMain.dbr % 6 < 4) {
-                        a.DrawIconAt(BattleScene.fyp, b, c, 3, false);
+                    if (GameMain.FrameCount % 6 < 4) {
+                        a.DrawIconAt(BattleScene.FocusImage, b, c, 3, false);
                         a.DrawIconAt(TrainingTutorial.GuardIcon, b - 12, c, 0, false);
                     } else {
                         a.DrawIconAt(TrainingTutorial.GuardIcon, b - 14, c - 2, 0, false);
@@ -265,11 +265,11 @@ public class TrainingTutorial : IActionHandler {
         // After advancing, a step marked in StepEnabled gets its message with action 1001, which
         // only closes it.
         if (actionId == 1000) {
-            GameMain.dcm = null;
+            GameMain.ActiveDialog = null;
             this.AdvanceStep();
             if (TrainingTutorial.StepEnabled[this.StepIndex] != 0) {
                 string c;
-                if (GameMain.dbi) {
+                if (GameMain.IsTouchDevice) {
                     c = TrainingTutorial.TouchMessages[this.StepIndex];
                 }
                 else {
@@ -279,20 +279,20 @@ public class TrainingTutorial : IActionHandler {
             }
         }
         if (actionId == 1001) {
-            GameMain.dcm = null;
+            GameMain.ActiveDialog = null;
         }
         if (actionId == 1002) {
-            BattleScene.gas = false;
+            BattleScene.IsTrainingMode = false;
         }
         if (actionId == 1003) {
-            GameMain.dcm = null;
+            GameMain.ActiveDialog = null;
             this.StepIndex = -1;
-            BattleScene.gas = false;
+            BattleScene.IsTrainingMode = false;
             // Writing 1 makes the constructor disable training on later runs.
-            Storage.nhn("trainarm3", 1);
+            Storage.SaveInt("trainarm3", 1);
         }
         if (actionId == 1004) {
-            GameMain.dcm = null;
+            GameMain.ActiveDialog = null;
             this.awaitingAction = true;
         }
     }

@@ -77,12 +77,12 @@ public class UnitData
     }
     public string GetCountLabel()
     {
-        // Both count methods return the same text: Count followed by Strings.ifl().
-        return this.Count.ToString() + Strings.ifl();
+        // Both count methods return the same text: Count followed by Strings.CurrencyLabel().
+        return this.Count.ToString() + Strings.CurrencyLabel();
     }
     public string GetCountText()
     {
-        return this.Count.ToString() + Strings.ifl();
+        return this.Count.ToString() + Strings.CurrencyLabel();
     }
     /// <summary>
     /// Zeroes all five Damage and Healing entries and leaves Stats unchanged.

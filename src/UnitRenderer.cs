@@ -22,7 +22,7 @@ public static class UnitRenderer
 		if (!BattleHud.IsButtonHidden(25))
 		{
 			Color color2 = BattleHud.TintButton(25);
-			FrameArrowRenderer.DrawWindBadge(func(BattleHud.GetPlacedRect(25)), BattleScene.gao, BattleScene.gap, BattleScene.WindSpeed);
+			FrameArrowRenderer.DrawWindBadge(func(BattleHud.GetPlacedRect(25)), BattleScene.WindX, BattleScene.WindY, BattleScene.WindSpeed);
 			GUI.color = color2;
 		}
 	}
@@ -51,7 +51,7 @@ public static class UnitRenderer
 					{
 						// Only living units that are not in state 5, and that have emn set or eph
 						// true, get a marker.
-						if (player2.emn != -1 || player2.eph)
+						if (player2.Id != -1 || player2.eph)
 						{
 							((UnitRenderer.ShouldDeferUnit(player2, player, BossRoomScreen.BossType == 4)) ? list2 : list).Add(player2);
 						}
@@ -70,7 +70,7 @@ public static class UnitRenderer
 			TurnOrderHud.DrawUnitMarker(player3, rect2);
 			if (!PortraitRenderer.IsSpecialUnit(player3))
 			{
-				AvatarManager.DrawLevelBadge(rect2, player3.euz);
+				AvatarManager.DrawLevelBadge(rect2, player3.Level);
 			}
 		}
 		foreach (Player player4 in list2)
@@ -80,7 +80,7 @@ public static class UnitRenderer
 			TurnOrderHud.DrawUnitMarker(player4, rect3);
 			if (!PortraitRenderer.IsSpecialUnit(player4))
 			{
-				AvatarManager.DrawLevelBadge(rect3, player4.euz);
+				AvatarManager.DrawLevelBadge(rect3, player4.Level);
 			}
 		}
 	}
@@ -89,7 +89,7 @@ public static class UnitRenderer
 	internal static bool ShouldDeferUnit(Player unit, Player player, bool flag)
 	{
 		// With flag set, epi is ignored and only special units defer.
-		return PortraitRenderer.IsSpecialUnit(unit) || (!flag && unit.epi != player.epi);
+		return PortraitRenderer.IsSpecialUnit(unit) || (!flag && unit.Team != player.Team);
 	}
 
 

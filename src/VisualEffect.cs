@@ -636,15 +636,15 @@ public class VisualEffect {
             break;
         case 4:
             if (Mode == 4 || Mode == 34) {
-                if (PlayerManager.Players[TargetId].eix == PlayerManager.Players[BattleScene.gcf].eix || TargetId == BattleScene.gcf) {
+                if (PlayerManager.Players[TargetId].Side == PlayerManager.Players[BattleScene.LocalSlot].Side || TargetId == BattleScene.LocalSlot) {
                     sheet.DrawTile(frameIndex, posX, posY - 2, 0, GuiPainter.AlignCenterX | GuiPainter.AlignCenterY, painter, false);
-                    // The icon blinks. It shows on 7 of every 10 values of GameMain.dbr
+                    // The icon blinks. It shows on 7 of every 10 values of GameMain.FrameCount
                     // (remainders 3 to 9).
-                    if (GameMain.dbr % 10 > 2) {
+                    if (GameMain.FrameCount % 10 > 2) {
                         Item.DrawIcon(painter, iconId, posX - 8, posY - 37);
                     }
                 }
-            } else if (!PlayerManager.Players[TargetId].eoj && GameMain.dbr % 10 > 2) {
+            } else if (!PlayerManager.Players[TargetId].eoj && GameMain.FrameCount % 10 > 2) {
                 Item.DrawIcon(painter, iconId, posX - 29, posY - 47);
             }
             break;

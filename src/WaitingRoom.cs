@@ -62,15 +62,15 @@ public static class WaitingRoom
     internal static Vector2 PanelExtent { get { float a = 0; for (int b = 0; b < 5; b++) { a = Mathf.Max(a, GetSlotRect(b).xMax); } return new Vector2(a + 12, ReadyButtonRect.xMin - 12); } }
     public static Vector2 GetSlotPosition(int a) { return new Vector2(new[] { 145, 815, 305, 650, 305, 650, 145, 815 }[a], a == 0 || a == 1 || a == 4 || a == 5 ? 212 : 368); }
     private static Player GetSlotPlayer(int a) =>
-        PlayerManager.Players == null || a < 0 || a >= PlayerManager.Players.Length || PlayerManager.Players[a] == null || PlayerManager.Players[a].emn < 0 ? null : PlayerManager.Players[a];
+        PlayerManager.Players == null || a < 0 || a >= PlayerManager.Players.Length || PlayerManager.Players[a] == null || PlayerManager.Players[a].Id < 0 ? null : PlayerManager.Players[a];
     private static Rect GetSeatRect(int a) { Vector2 c = GetSlotPosition(a); return new Rect(c.x - 14.5f, c.y - 14.5f, 29, 29); }
     private static Rect GetBadgeRect(int a, int b) { Vector2 c = GetSlotPosition(a); float y = (MapTheme.ApplyBossInset(InterfaceRenderer.GuiOffsetY + c.y * InterfaceRenderer.GuiScale, InterfaceRenderer.GuiScale) - InterfaceRenderer.GuiOffsetY) / InterfaceRenderer.GuiScale; return new Rect(c.x - 11 + b * 26, y + 3, 22, 22); }
     private static Rect GetReadyBadgeRect(int a) => GetBadgeRect(a, 0);
     private static Rect GetTradeBadgeRect(int a) => GetBadgeRect(a, -1);
     private static Rect GetPlayerPopupRect(int a) { Vector2 c = GetSlotPosition(a); return new Rect(Mathf.Clamp(c.x - 95, 8, 762), c.y - 129, 190, 82); }
     private static Rect GetPopupAddFriendRect(Rect a) => new Rect(a.xMax - 36, a.y + 7, 29, 26);
-    private static bool IsOtherPlayer(Player a) => a != null && GameBootstrap2.Navigator != null && a.emn != GameBootstrap2.Navigator.emn;
-    private static Player GetSelectedPlayer() { Player a = GetSlotPlayer(selectedSlot); return !IsOtherPlayer(a) || a.emn != selectedPlayerId ? null : a; }
+    private static bool IsOtherPlayer(Player a) => a != null && GameBootstrap2.Navigator != null && a.Id != GameBootstrap2.Navigator.Id;
+    private static Player GetSelectedPlayer() { Player a = GetSlotPlayer(selectedSlot); return !IsOtherPlayer(a) || a.Id != selectedPlayerId ? null : a; }
     internal static void HandleOutsideClick(Vector2 a)
     {
         if (selectedSlot < 0) { return; }
@@ -99,14 +99,14 @@ public static class WaitingRoom
     }
     public static void SendRoomAction(int a, int b = -1, int c = -1)
     {
-        if (a == 4) { if (GameMain.dca == null || GameMain.CurrentScreen != GameMain.dca) { return; } friendInviteRoom = GameMain.dca; friendInviteTime = Time.realtimeSinceStartup; }
+        if (a == 4) { if (GameMain.BossRoom == null || GameMain.CurrentScreen != GameMain.BossRoom) { return; } friendInviteRoom = GameMain.BossRoom; friendInviteTime = Time.realtimeSinceStartup; }
         ColorBlock message = new ColorBlock((sbyte)-128);
-        try { message.GetWriter().lsr(a); if (b >= 0) { message.GetWriter().lsw(b); } if (c >= -1 && a == 1) { message.GetWriter().lsw(c); } ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(message); }
+        try { message.GetWriter().WriteSByteValue(a); if (b >= 0) { message.GetWriter().WriteInt(b); } if (c >= -1 && a == 1) { message.GetWriter().WriteInt(c); } ServerMessenger.GetInstance().Link.SendMessage(message); }
         finally { message.Flush(); }
     }
     internal static void RefreshServerCache()
     {
-        string a = AppState.nqm().pvu;
+        string a = AppState.GetInstance().pvu;
         if (cacheKey != a) {
             foreach (int id in cachedPreviewIds) { if (previewTextures.TryGetValue(id, out Texture2D t)) { UnityEngine.Object.Destroy(t); } previewTextures.Remove(id); }
             cachedPreviewIds.Clear(); lock (pendingPreviews) { pendingPreviews.Clear(); } cacheKey = a;
@@ -119,7 +119,7 @@ public static class WaitingRoom
     }
     internal static void UpdatePreviewLoading()
     {
-        if (!IsEnabled || cacheKey == null || !AppState.nqm().pvt) { return; }
+        if (!IsEnabled || cacheKey == null || !AppState.GetInstance().pvt) { return; }
         if (ProcessPendingPreview()) { return; }
         switch (preloadStep) {
             case 0: if (backgroundTexture == null) { backgroundTexture = UiTextures.LoadTexture(TextureFolder + "background"); } break;
@@ -181,21 +181,21 @@ public static class WaitingRoom
         if (t == 2) { playerCapacity = Mathf.Clamp(a.ReadByte(), 2, 8); return; }
         if (t == 10) {
             int x = a.ReadSByteAlias(), z = a.ReadSByteAlias(), w = a.ReadInt();
-            BossRoomScreen current = GameMain.dca;
+            BossRoomScreen current = GameMain.BossRoom;
             if (current != null && GameMain.CurrentScreen == current && current.WinCount == x && current.LossCount == z) { teamSupport = Mathf.Clamp(w, 0, 1500); }
             return;
         }
         if (t == 4) {
-            bool expired = friendInviteRoom == null || GameMain.CurrentScreen != friendInviteRoom || GameMain.dca != friendInviteRoom || Time.realtimeSinceStartup - friendInviteTime >= 15;
+            bool expired = friendInviteRoom == null || GameMain.CurrentScreen != friendInviteRoom || GameMain.BossRoom != friendInviteRoom || Time.realtimeSinceStartup - friendInviteTime >= 15;
             friendInviteRoom = null; if (expired) { return; }
             ObjectList menu = new ObjectList(); int count = a.ReadByte();
             for (int i = 0; i < count; i++) { int id = a.ReadInt(); string name = a.ReadText(); menu.Add(new MenuButton(name, menuHandler, 5, id)); }
             if (count == 0) { GameMain.ShowMessage("Chưa có bạn bè đang ở sảnh."); return; }
-            menu.Add(new MenuButton("Đóng", menuHandler, 0, null)); GameMain.Scene.jjm(menu, 0); return;
+            menu.Add(new MenuButton("Đóng", menuHandler, 0, null)); GameMain.Scene.Initialize(menu, 0); return;
         }
         if (t == 12) {
             int x = a.ReadInt(), z = a.ReadInt(); string[] v = { a.ReadInt().ToString(), a.ReadInt().ToString(), a.ReadInt().ToString(), a.ReadInt().ToString() }; string note = a.ReadText();
-            if (inviteOpen && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.dca == inviteRoom && inviteRoom.WinCount == x && inviteRoom.LossCount == z) {
+            if (inviteOpen && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.BossRoom == inviteRoom && inviteRoom.WinCount == x && inviteRoom.LossCount == z) {
                 if (inviteSending || inviteEdited) { return; }
                 if (v[0] == "0" && v[1] == "0" && v[2] == "0" && v[3] == "0" && note.Length == 0) { v = new[] { "1", "99", "2000", "0" }; }
                 inviteFields = v; inviteNote = note; inviteLoaded = true;
@@ -204,19 +204,19 @@ public static class WaitingRoom
         }
         if (t == 14) {
             int requestId = a.ReadInt(), x = a.ReadInt(), z = a.ReadInt(), accepted = a.ReadByte(); string message = a.ReadText();
-            if (inviteOpen && inviteSending && requestId == inviteRequestId && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.dca == inviteRoom && inviteRoom.WinCount == x && inviteRoom.LossCount == z) {
+            if (inviteOpen && inviteSending && requestId == inviteRequestId && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.BossRoom == inviteRoom && inviteRoom.WinCount == x && inviteRoom.LossCount == z) {
                 inviteSending = false; inviteStatus = message; if (accepted == 1) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); }
             }
             return;
         }
         if (t == 8) { BellOverlay.ReceiveBell(a); return; }
-        if (t == 6) { string invitor = a.ReadText(); int x = a.ReadInt(), z = a.ReadInt(); GameMain.dgt(invitor + " mời bạn vào Phòng " + x + "-" + z + ".", new MenuButton("Vào phòng", menuHandler, 6, new[] { x, z }), new MenuButton("Đóng", menuHandler, 0, null)); return; }
+        if (t == 6) { string invitor = a.ReadText(); int x = a.ReadInt(), z = a.ReadInt(); GameMain.ShowConfirm(invitor + " mời bạn vào Phòng " + x + "-" + z + ".", new MenuButton("Vào phòng", menuHandler, 6, new[] { x, z }), new MenuButton("Đóng", menuHandler, 0, null)); return; }
     }
 
     public static void PostChatMessage(int a, string b)
     {
-        if (GameMain.dca == null || GameMain.CurrentScreen != GameMain.dca || string.IsNullOrWhiteSpace(b)) { return; }
-        Player sender = null; if (PlayerManager.Players != null) { foreach (Player c in PlayerManager.Players) { if (c != null && c.emn == a) { sender = c; break; } } }
+        if (GameMain.BossRoom == null || GameMain.CurrentScreen != GameMain.BossRoom || string.IsNullOrWhiteSpace(b)) { return; }
+        Player sender = null; if (PlayerManager.Players != null) { foreach (Player c in PlayerManager.Players) { if (c != null && c.Id == a) { sender = c; break; } } }
         if (a >= 0 && sender == null) { return; }
         if (sender != null) { ChatPanel.ReceiveWhisper(sender.NameText, b); } else if (ChatPanel.IsChatEnabled) { ChatPanel.AddEntry(5, "Thông báo", b, null, false); }
         chatMessages.Add(new ChatMessage { SenderId = a, SenderName = sender != null ? sender.NameText : "Thông báo", MessageText = b, ExpiresAt = Time.realtimeSinceStartup + 5 }); if (chatMessages.Count > 15) { chatMessages.RemoveAt(0); } chatScroll = 0;
@@ -318,14 +318,14 @@ public static class WaitingRoom
         DrawItemSlots(c);
         ChatPanel.DrawChatPanel();
         if (IsOwner(a) || BossRoomScreen.BossType == 7) { DrawSprite(ReadyButtonRect, new Rect(1269, 785, 387, 135)); }
-        else { DrawButton(GetSlotPlayer(BattleScene.gcf) != null && GetSlotPlayer(BattleScene.gcf).euo ? "Hủy sẵn sàng" : "Sẵn sàng", ReadyButtonRect); }
+        else { DrawButton(GetSlotPlayer(BattleScene.LocalSlot) != null && GetSlotPlayer(BattleScene.LocalSlot).euo ? "Hủy sẵn sàng" : "Sẵn sàng", ReadyButtonRect); }
         DrawChatBubbles();
         Player selected = GetSelectedPlayer();
         if (selected != null && !menuOpen && !mapPickerOpen && !itemPickerOpen) {
             Rect r = GetPlayerPopupRect(selectedSlot);
             DrawButton("", r);
             DrawText(selected.NameText, new Rect(r.x + 5, r.y + 5, 145, 28), 16);
-            DrawText("Cấp " + selected.euz + " • " + (selected.emn == a.OwnerIdValue ? "Chủ phòng" : selected.euo ? "Đã sẵn sàng" : "Chưa sẵn sàng"), new Rect(r.x, r.y + 34, r.width, 27), 15);
+            DrawText("Cấp " + selected.Level + " • " + (selected.Id == a.OwnerIdValue ? "Chủ phòng" : selected.euo ? "Đã sẵn sàng" : "Chưa sẵn sàng"), new Rect(r.x, r.y + 34, r.width, 27), 15);
             DrawAddFriendIcon(GetPopupAddFriendRect(r));
         }
         if (menuOpen) { DrawMenu(a); }
@@ -356,10 +356,10 @@ public static class WaitingRoom
         int[] slots = { a.HeadSlot < 0 ? 59 : a.HeadSlot, a.HeadSlot >= 0 ? -1 : a.HatSlot };
         for (int i = 0; i < slots.Length; i++) {
             int slot = slots[i]; int part = i == 0 ? 0 : 4;
-            if (GameMain.ddp != null && slot >= 0 && slot < GameMain.ddp.Length) {
-                SlotGroup group = GameMain.ddp[slot]; int frame = Player.eum[0][part][0];
+            if (GameMain.PartGroups != null && slot >= 0 && slot < GameMain.PartGroups.Length) {
+                SlotGroup group = GameMain.PartGroups[slot]; int frame = Player.FrameParts[0][part][0];
                 if (group != null && group.Slots != null && frame >= 0 && frame < group.Slots.Length && group.Slots[frame] != null) {
-                    float y = Player.eum[0][part][2] + group.Slots[frame].mph; top = found ? Mathf.Min(top, y) : y; found = true;
+                    float y = Player.FrameParts[0][part][2] + group.Slots[frame].mph; top = found ? Mathf.Min(top, y) : y; found = true;
                 }
             }
         }
@@ -369,10 +369,10 @@ public static class WaitingRoom
     {
         Vector2 p = GetSlotPosition(i); Player r = GetSlotPlayer(i); if (islandTexture != null) { MapTheme.DrawIslandBackground(InterfaceRenderer.ToScreenRect(new Rect(p.x - 77, p.y - 13, 154, 84)), islandTexture, new Rect(.03f, .07f, .94f, .77f), true); }
         if (r != null) {
-            float x = InterfaceRenderer.GuiOffsetX + p.x * InterfaceRenderer.GuiScale; float y = MapTheme.ApplyBossInset(InterfaceRenderer.GuiOffsetY + p.y * InterfaceRenderer.GuiScale, InterfaceRenderer.GuiScale); Matrix4x4 old = UnityEngine.GUI.matrix; int bct = r.enl, bcu = r.enm;
-            try { UnityEngine.GUIUtility.ScaleAroundPivot(new Vector2(MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale, MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale), new Vector2(x * GuiPainter.uiScale, y * GuiPainter.uiScale)); r.enl = (i % 2) == 0 ? 0 : 2; r.enm = -1; r.fdh(c, (int)x, (int)y); }
-            finally { UnityEngine.GUI.matrix = old; r.enl = bct; r.enm = bcu; }
-            if (r.euo || r.emn == a.OwnerIdValue) { DrawSprite(GetReadyBadgeRect(i), new Rect(291, 334, 54, 54)); }
+            float x = InterfaceRenderer.GuiOffsetX + p.x * InterfaceRenderer.GuiScale; float y = MapTheme.ApplyBossInset(InterfaceRenderer.GuiOffsetY + p.y * InterfaceRenderer.GuiScale, InterfaceRenderer.GuiScale); Matrix4x4 old = UnityEngine.GUI.matrix; int bct = r.Direction, bcu = r.enm;
+            try { UnityEngine.GUIUtility.ScaleAroundPivot(new Vector2(MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale, MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale), new Vector2(x * GuiPainter.uiScale, y * GuiPainter.uiScale)); r.Direction = (i % 2) == 0 ? 0 : 2; r.enm = -1; r.fdh(c, (int)x, (int)y); }
+            finally { UnityEngine.GUI.matrix = old; r.Direction = bct; r.enm = bcu; }
+            if (r.euo || r.Id == a.OwnerIdValue) { DrawSprite(GetReadyBadgeRect(i), new Rect(291, 334, 54, 54)); }
             if (IsOtherPlayer(r)) { DrawTradeIcon(GetTradeBadgeRect(i)); }
         }
         if (r != null) {
@@ -382,11 +382,11 @@ public static class WaitingRoom
                 UnityEngine.GUI.color = Color.white;
                 float texel = 1 / Mathf.Max(.01f, InterfaceRenderer.GuiScale * GuiPainter.uiScale);
                 for (int dx = -1; dx <= 1; dx++) for (int dy = -1; dy <= 1; dy++) { if (dx != 0 || dy != 0) { Rect l = label; l.position += new Vector2(dx * texel, dy * texel); InterfaceRenderer.DrawWrappedLabel(r.NameText, l, Vector2.zero, 17, true, TextAnchor.MiddleCenter, Color.black, false); } }
-                InterfaceRenderer.DrawWrappedLabel(r.NameText, label, Vector2.zero, 17, true, TextAnchor.MiddleCenter, r.emn == a.OwnerIdValue ? new Color(1, .18f, .18f, 1) : InterfaceRenderer.AccentText, false);
+                InterfaceRenderer.DrawWrappedLabel(r.NameText, label, Vector2.zero, 17, true, TextAnchor.MiddleCenter, r.Id == a.OwnerIdValue ? new Color(1, .18f, .18f, 1) : InterfaceRenderer.AccentText, false);
             } finally { UnityEngine.GUI.color = before; }
-            if (IsOwner(a) && r.emn != a.OwnerIdValue) { DrawSprite(GetKickBadgeRect(i), new Rect(1195, 225, 51, 51)); }
+            if (IsOwner(a) && r.Id != a.OwnerIdValue) { DrawSprite(GetKickBadgeRect(i), new Rect(1195, 225, 51, 51)); }
         }
-        if (r != null && r.emn == a.OwnerIdValue) {
+        if (r != null && r.Id == a.OwnerIdValue) {
             Rect o = new Rect(p.x - 47, p.y + 39, 94, 24);
             InterfaceRenderer.FillRoundedRect(o, new Color(.025f, .075f, .13f, .97f), 4);
             InterfaceRenderer.FillRect(new Rect(o.x + 4, o.y, o.width - 8, 1), new Color(.82f, .58f, .19f));
@@ -395,11 +395,11 @@ public static class WaitingRoom
         }
     }
     internal static bool IsSlotUnlocked(int a, int b) => a >= 0 && a < 5 && a < b;
-    private static bool IsSlotUnlocked(int a) => IsSlotUnlocked(a, Player.exa?.Length ?? 0);
+    private static bool IsSlotUnlocked(int a) => IsSlotUnlocked(a, Player.Items?.Length ?? 0);
     private static void DrawItemSlots(GuiPainter a)
     {
         for (int i = 0; i < 5; i++) {
-            Rect r = GetSlotRect(i); bool m = IsSlotUnlocked(i); Item q = m ? Player.exa[i] : null; ItemCard.DrawItemCard(InterfaceRenderer.ToScreenRect(r), q);
+            Rect r = GetSlotRect(i); bool m = IsSlotUnlocked(i); Item q = m ? Player.Items[i] : null; ItemCard.DrawItemCard(InterfaceRenderer.ToScreenRect(r), q);
             if (!m) {
                 InterfaceRenderer.FillRoundedRect(new Rect(r.x + 4, r.y + 4, r.width - 8, r.height - 8), new Color(0, 0, 0, .6f), 5);
                 IconPainter.DrawIcon(InterfaceRenderer.ToScreenRect(new Rect(r.center.x - 13, r.center.y - 13, 26, 26)));
@@ -419,10 +419,10 @@ public static class WaitingRoom
     private static int MapMenuIndex(BossRoomScreen a, int b) { return !IsOwner(a) && b != 0 ? b + 1 : b; }
     public static bool HandleCommand(string x)
     {
-        if (GameMain.CurrentScreen != GameMain.dca || GameMain.dca == null) { return false; }
+        if (GameMain.CurrentScreen != GameMain.BossRoom || GameMain.BossRoom == null) { return false; }
         if (x == "maps") { OpenMapPicker(); }
         else if (x == "room.items") { OpenItemPicker(0); }
-        else if (x == "room.invite") { OpenInvite(GameMain.dca); }
+        else if (x == "room.invite") { OpenInvite(GameMain.BossRoom); }
         else { return false; }
         return true;
     }
@@ -436,11 +436,11 @@ public static class WaitingRoom
     private static Rect InviteRect(float a, float b, float c, float d) { Rect p = InvitePanelRect; return InterfaceRenderer.ToScreenRect(new Rect(p.x + a, p.y + b, c, d)); }
     public static void UpdateInvitePanel()
     {
-        if (!inviteOpen || GameMain.dcm != null || Toast.IsActive) { return; }
-        BossRoomScreen c = inviteRoom; if (c == null || GameMain.CurrentScreen != c || GameMain.dca != c || !IsOwner(c)) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); return; }
+        if (!inviteOpen || GameMain.ActiveDialog != null || Toast.IsActive) { return; }
+        BossRoomScreen c = inviteRoom; if (c == null || GameMain.CurrentScreen != c || GameMain.BossRoom != c || !IsOwner(c)) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); return; }
         DrawInvitePanel(0);
     }
-    public static bool CanEditInvite => inviteOpen && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.dca == inviteRoom && IsOwner(inviteRoom) && GameMain.dcm == null && !Toast.IsActive;
+    public static bool CanEditInvite => inviteOpen && inviteRoom != null && GameMain.CurrentScreen == inviteRoom && GameMain.BossRoom == inviteRoom && IsOwner(inviteRoom) && GameMain.ActiveDialog == null && !Toast.IsActive;
     private static void DrawInvitePanel(int id)
     {
         BossRoomScreen room = inviteRoom; EventType type = Event.current.type;
@@ -456,7 +456,7 @@ public static class WaitingRoom
         InvitationUi.DrawLabel("Phòng " + room.WinCount + "-" + room.LossCount, InviteRect(140, 81, 330, 24), 20, s, true, null, false, TextAnchor.UpperLeft);
         MapInfo map = MapManager.FindMapFileById(BossRoomScreen.MapIndex); string name = map != null ? map.MapName : "Bản đồ #" + BossRoomScreen.MapIndex;
         int players = 0;
-        if (PlayerManager.Players != null) { foreach (Player pp in PlayerManager.Players) { if (pp != null && pp.emn >= 0) { players++; } } }
+        if (PlayerManager.Players != null) { foreach (Player pp in PlayerManager.Players) { if (pp != null && pp.Id >= 0) { players++; } } }
         InvitationUi.DrawLabel(name + " · " + players + "/" + playerCapacity + " người · Cược " + room.RequiredCoins.ToString("N0") + " xu", InviteRect(140, 110, 330, 27), 12, s, false, InvitationUi.MutedColor, true, TextAnchor.UpperLeft);
         InvitationUi.DrawLabel("Yêu cầu tham gia", InviteRect(23, 158, 460, 27), 19, s, true, null, false, TextAnchor.UpperLeft); InvitationUi.DrawLabel("Tối thiểu", InviteRect(164, 193, 145, 22), 14, s, true, null, false, TextAnchor.MiddleCenter); InvitationUi.DrawLabel("Tối đa", InviteRect(327, 193, 145, 22), 14, s, true, null, false, TextAnchor.MiddleCenter);
         bool retryable = Time.realtimeSinceStartup - inviteTime > 15, editable = inviteLoaded && !inviteSending; bool oldEnabled = UnityEngine.GUI.enabled; UnityEngine.GUI.enabled = editable;
@@ -490,7 +490,7 @@ public static class WaitingRoom
         if (!IsOwner(room) || GameMain.CurrentScreen != room || inviteSending || !inviteLoaded) { return; }
         if (!TryParseInviteFields(out int[] v)) { return; }
         ColorBlock p; inviteRequestId++; p = new ColorBlock((sbyte)-128);
-        try { p.GetWriter().lsr(14); p.GetWriter().lsw(inviteRequestId); p.GetWriter().lsw(room.WinCount); p.GetWriter().lsw(room.LossCount); for (int i = 0; i < 4; i++) { p.GetWriter().lsw(v[i]); } p.GetWriter().ltb(inviteNote.Replace("\r", " ").Replace("\n", " ").Trim()); ServerMessenger.GetInstance().Link.__ncd494200b00134dffe679dc8(p); }
+        try { p.GetWriter().WriteSByteValue(14); p.GetWriter().WriteInt(inviteRequestId); p.GetWriter().WriteInt(room.WinCount); p.GetWriter().WriteInt(room.LossCount); for (int i = 0; i < 4; i++) { p.GetWriter().WriteInt(v[i]); } p.GetWriter().WriteUtf8String(inviteNote.Replace("\r", " ").Replace("\n", " ").Trim()); ServerMessenger.GetInstance().Link.SendMessage(p); }
         finally { p.Flush(); }
         inviteSending = true; inviteTime = Time.realtimeSinceStartup; inviteStatus = "";
     }
@@ -502,7 +502,7 @@ public static class WaitingRoom
             {
                 for (int i = 0; i < 8; i++)
                 {
-                    if (GetSlotPlayer(i) != null && GetSlotPlayer(i).emn == m.SenderId)
+                    if (GetSlotPlayer(i) != null && GetSlotPlayer(i).Id == m.SenderId)
                     {
                         bool later = false; for (int j = chatMessages.IndexOf(m) + 1; j < chatMessages.Count; j++) { if (chatMessages[j].SenderId == m.SenderId) { later = true; } }
                         if (later) { break; }
@@ -532,32 +532,32 @@ public static class WaitingRoom
     }
     public static List<Player> GetInvitableFriends(ObjectList a)
     {
-        var menu = new HashSet<int>(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { menu.Add(p.emn); } } }
-        var list = new List<Player>(); var seen = new HashSet<int>(); int self = GameBootstrap2.Navigator == null ? -1 : GameBootstrap2.Navigator.emn;
-        if (PlayerManager.Players != null) { foreach (Player r in PlayerManager.Players) { if (r != null && r.emn >= 0 && r.emn != self && !menu.Contains(r.emn) && !pendingFriendIds.Contains(r.emn) && seen.Add(r.emn)) { list.Add(r); } } }
+        var menu = new HashSet<int>(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { menu.Add(p.Id); } } }
+        var list = new List<Player>(); var seen = new HashSet<int>(); int self = GameBootstrap2.Navigator == null ? -1 : GameBootstrap2.Navigator.Id;
+        if (PlayerManager.Players != null) { foreach (Player r in PlayerManager.Players) { if (r != null && r.Id >= 0 && r.Id != self && !menu.Contains(r.Id) && !pendingFriendIds.Contains(r.Id) && seen.Add(r.Id)) { list.Add(r); } } }
         return list;
     }
     public static void RequestFriendList(BossRoomScreen a)
     {
         if (a == null || GameMain.CurrentScreen != a) { return; }
-        friendListRoom = a; friendListRoomKey = a.WinCount * 256 + a.LossCount; friendListMode = 1; friendListTime = Time.realtimeSinceStartup; GameMain.dgu("Đang tải danh sách kết bạn…"); ServerMessenger.GetInstance().SendFriendAction(0, -1);
+        friendListRoom = a; friendListRoomKey = a.WinCount * 256 + a.LossCount; friendListMode = 1; friendListTime = Time.realtimeSinceStartup; GameMain.ShowStatus("Đang tải danh sách kết bạn…"); ServerMessenger.GetInstance().SendFriendAction(0, -1);
     }
     public static bool HandleFriendListResponse(ObjectList a)
     {
         if (friendListRoom == null || friendListMode == 0) { return false; }
         BossRoomScreen room = friendListRoom; int mode = friendListMode; friendListRoom = null; friendListMode = 0;
-        if (GameMain.CurrentScreen != room || GameMain.dca != room || room.WinCount * 256 + room.LossCount != friendListRoomKey || Time.realtimeSinceStartup - friendListTime > 15) { return true; }
-        friendIds.Clear(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { friendIds.Add(p.emn); } } }
+        if (GameMain.CurrentScreen != room || GameMain.BossRoom != room || room.WinCount * 256 + room.LossCount != friendListRoomKey || Time.realtimeSinceStartup - friendListTime > 15) { return true; }
+        friendIds.Clear(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { friendIds.Add(p.Id); } } }
         if (mode == 2) { return true; }
         if (mode == 3) { friendListLoaded = true; return true; }
-        GameMain.ClearDialog(); var items = GetInvitableFriends(a); var menu = new ObjectList(); foreach (Player p in items) { menu.Add(new MenuButton(p.NameText, menuHandler, 8, p.emn)); }
+        GameMain.ClearDialog(); var items = GetInvitableFriends(a); var menu = new ObjectList(); foreach (Player p in items) { menu.Add(new MenuButton(p.NameText, menuHandler, 8, p.Id)); }
         if (items.Count == 0) { GameMain.ShowMessage("Không có người chơi chưa kết bạn trong phòng."); return true; }
-        menu.Add(new MenuButton("Đóng", menuHandler, 0, null)); GameMain.Scene.jjm(menu, 0); return true;
+        menu.Add(new MenuButton("Đóng", menuHandler, 0, null)); GameMain.Scene.Initialize(menu, 0); return true;
     }
     private static Player FindFriendCandidate(int a)
     {
-        if (GameMain.CurrentScreen != GameMain.dca || GameBootstrap2.Navigator == null || a == GameBootstrap2.Navigator.emn || friendIds.Contains(a) || pendingFriendIds.Contains(a)) { return null; }
-        if (PlayerManager.Players != null) { foreach (Player p in PlayerManager.Players) { if (p != null && p.emn >= 0 && p.emn == a) { return p; } } }
+        if (GameMain.CurrentScreen != GameMain.BossRoom || GameBootstrap2.Navigator == null || a == GameBootstrap2.Navigator.Id || friendIds.Contains(a) || pendingFriendIds.Contains(a)) { return null; }
+        if (PlayerManager.Players != null) { foreach (Player p in PlayerManager.Players) { if (p != null && p.Id >= 0 && p.Id == a) { return p; } } }
         return null;
     }
     private static void OpenMapPicker()
@@ -605,7 +605,7 @@ public static class WaitingRoom
     }
     private static void BeginDrag(Vector2 a, float b, int c)
     {
-        dragStart = a; dragging = true; dragMoved = false; pressedIndex = c; dragLastX = a.x; dragLastTime = b; carouselVelocity = 0; GameMain.ddj = false;
+        dragStart = a; dragging = true; dragMoved = false; pressedIndex = c; dragLastX = a.x; dragLastTime = b; carouselVelocity = 0; GameMain.IsTouched = false;
     }
     private static void EndDrag(float a, int b)
     {
@@ -628,11 +628,11 @@ public static class WaitingRoom
         if (Input.GetKeyDown(KeyCode.RightArrow)) { carouselTarget = Mathf.Min(Mathf.Max(0, mapChoices.Count - 1), carouselTarget + 1); }
         if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)) { SelectMap(a, carouselTarget); InterfaceRenderer.ClearInput(); return; }
         float now = Time.unscaledTime;
-        if (GameMain.ddj) { BeginDrag(b, now, GetCardAt(b)); }
+        if (GameMain.IsTouched) { BeginDrag(b, now, GetCardAt(b)); }
         if (!dragging) { return; }
-        if (mapCarouselRect.Contains(dragStart) && (GameMain.ddg || GameMain.ddi)) { DragCarousel(b, now, 242, mapChoices.Count); }
-        if (!GameMain.ddi) {
-            if (!GameMain.ddg) { dragging = dragMoved = false; carouselVelocity = 0; carouselTarget = GetCarouselIndex(carouselPosition, 0, mapChoices.Count); }
+        if (mapCarouselRect.Contains(dragStart) && (GameMain.IsPointerDown || GameMain.IsPointerReleased)) { DragCarousel(b, now, 242, mapChoices.Count); }
+        if (!GameMain.IsPointerReleased) {
+            if (!GameMain.IsPointerDown) { dragging = dragMoved = false; carouselVelocity = 0; carouselTarget = GetCarouselIndex(carouselPosition, 0, mapChoices.Count); }
             return;
         }
         dragging = false;
@@ -678,9 +678,9 @@ public static class WaitingRoom
     }
     public static bool HasItemConflict(Item a, int b = -1)
     {
-        if (a == null || a.Template == null || Player.exa == null) { return false; }
+        if (a == null || a.Template == null || Player.Items == null) { return false; }
         int limit = a.Template.Id == 220 || a.Template.Id == 221 ? 2 : 1; int count = 0;
-        for (int f = 0; f < Player.exa.Length; f++) { Item g = Player.exa[f]; if (f != b && g != null && g.Template != null && g.Template.Id == a.Template.Id) { count++; } }
+        for (int f = 0; f < Player.Items.Length; f++) { Item g = Player.Items[f]; if (f != b && g != null && g.Template != null && g.Template.Id == a.Template.Id) { count++; } }
         return count >= limit;
     }
     private static int ItemPageCount => Mathf.Max(1, (itemChoices.Count + 48 - 1) / 48);
@@ -688,8 +688,8 @@ public static class WaitingRoom
     private static void RefreshItemChoices()
     {
         itemChoices.Clear();
-        if (Player.ewx == null) { return; }
-        for (int a = 0; a < Player.ewx.Length; a++) { if (IsUsableItem(Player.ewx[a])) { itemChoices.Add(a); } }
+        if (Player.Inventory == null) { return; }
+        for (int a = 0; a < Player.Inventory.Length; a++) { if (IsUsableItem(Player.Inventory[a])) { itemChoices.Add(a); } }
     }
     private static void OpenItemPicker(int a)
     {
@@ -714,11 +714,11 @@ public static class WaitingRoom
     {
         if (!IsSlotUnlocked(itemSlotIndex) || Input.GetKeyDown(KeyCode.Escape)) { dragMoved = dragging = itemPickerOpen = false; InterfaceRenderer.ClearInput(); return; }
         float now = Time.unscaledTime;
-        if (GameMain.ddj) { RefreshItemChoices(); int c = GetItemAt(a); pressedItem = c >= 0 ? Player.ewx[c] : null; BeginDrag(a, now, c); }
+        if (GameMain.IsTouched) { RefreshItemChoices(); int c = GetItemAt(a); pressedItem = c >= 0 ? Player.Inventory[c] : null; BeginDrag(a, now, c); }
         if (!dragging) { return; }
-        if (itemGridRect.Contains(dragStart) && (GameMain.ddg || GameMain.ddi)) { DragCarousel(a, now, ItemPageWidth, ItemPageCount); }
-        if (!GameMain.ddi) {
-            if (!GameMain.ddg) { dragging = dragMoved = false; EndDrag(now, ItemPageCount); }
+        if (itemGridRect.Contains(dragStart) && (GameMain.IsPointerDown || GameMain.IsPointerReleased)) { DragCarousel(a, now, ItemPageWidth, ItemPageCount); }
+        if (!GameMain.IsPointerReleased) {
+            if (!GameMain.IsPointerDown) { dragging = dragMoved = false; EndDrag(now, ItemPageCount); }
             return;
         }
         dragging = false;
@@ -726,7 +726,7 @@ public static class WaitingRoom
             if ((!itemPickerRect.Contains(dragStart) && !itemPickerRect.Contains(a)) || (itemPickerCloseRect.Contains(dragStart) && itemPickerCloseRect.Contains(a))) { itemPickerOpen = false; }
             else if (removeItemRect.Contains(dragStart) && removeItemRect.Contains(a)) { SendRoomAction(1, itemSlotIndex); itemPickerOpen = false; }
             else if (pressedIndex >= 0 && GetItemAt(a) == pressedIndex) {
-                Item[] items = Player.ewx; Item g = items != null && pressedIndex < items.Length ? items[pressedIndex] : null;
+                Item[] items = Player.Inventory; Item g = items != null && pressedIndex < items.Length ? items[pressedIndex] : null;
                 if ((object)pressedItem == g && IsUsableItem(g)) {
                     if (HasItemConflict(g, itemSlotIndex)) { GameMain.ShowMessage("Tối đa 2 dịch chuyển, 2 cứu thương cơ bản; các vật phẩm khác chỉ được mang 1 mỗi loại."); }
                     else { SendRoomAction(1, itemSlotIndex, pressedIndex); itemPickerOpen = false; }
@@ -748,7 +748,7 @@ public static class WaitingRoom
                 for (int f = start; f < Mathf.Min(start + 96, itemChoices.Count); f++) {
                     Rect g = GetItemCellRect(f, carouselPosition);
                     if (!g.Overlaps(itemGridRect)) { continue; }
-                    Item m = Player.ewx[itemChoices[f]]; Rect n = InterfaceRenderer.ToScreenRect(g);
+                    Item m = Player.Inventory[itemChoices[f]]; Rect n = InterfaceRenderer.ToScreenRect(g);
                     ItemCard.DrawItemCard(n, m); ItemRenderer.DrawItem(a, m, ItemCard.InnerRect(g), true, false); ItemCard.DrawCount(m.Enchant, n);
                 }
             } finally { ItemRenderer.EndClipRect(); }
@@ -769,14 +769,14 @@ public static class WaitingRoom
     }
     public static void HandleKeyCommand(BossRoomScreen a, int b)
     {
-        if (inviteOpen || GameMain.dcm != null || GameMain.Scene.jhy || GameMain.Menu.lvx) { return; }
+        if (inviteOpen || GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || GameMain.Menu.isActive) { return; }
         if (b == -21) { OpenMenu(); InterfaceRenderer.ClearInput(); return; }
         if (b == -22) { menuOpen = false; InterfaceRenderer.ClearInput(); }
     }
     public static void ConfirmKickPlayer(BossRoomScreen a, Player b)
     {
-        if (!IsOwner(a) || b == null || b.emn == a.OwnerIdValue) { return; }
-        GameMain.dgt("Bạn có muốn kick " + b.NameText + " khỏi phòng?", new MenuButton("Kick", menuHandler, 1, b.emn), new MenuButton("Hủy", menuHandler, 0, null));
+        if (!IsOwner(a) || b == null || b.Id == a.OwnerIdValue) { return; }
+        GameMain.ShowConfirm("Bạn có muốn kick " + b.NameText + " khỏi phòng?", new MenuButton("Kick", menuHandler, 1, b.Id), new MenuButton("Hủy", menuHandler, 0, null));
     }
     private static void OpenMenu()
     {
@@ -785,15 +785,15 @@ public static class WaitingRoom
     public static void UpdateWaitingRoom(BossRoomScreen a)
     {
         if (inviteOpen) { InterfaceRenderer.ClearInput(); return; }
-        if (GameMain.Menu.lvx || GameMain.dcm != null || GameMain.Scene.jhy || Toast.IsActive || ChatPanel.IsPointerOverChat) { return; }
+        if (GameMain.Menu.isActive || GameMain.ActiveDialog != null || GameMain.Scene.IsOpen || Toast.IsActive || ChatPanel.IsPointerOverChat) { return; }
         if (Input.GetKeyDown(KeyCode.F1)) { OpenMenu(); InterfaceRenderer.ClearInput(); return; }
         if (Input.GetKeyDown(KeyCode.F2)) { menuOpen = false; InterfaceRenderer.ClearInput(); return; }
         InterfaceRenderer.UpdateScale(1); Vector2 b = InterfaceRenderer.VirtualMousePosition;
-        if (GameMain.dce != null && GameMain.dce.gzk.obj) { GameMain.dce.gzk.obj = false; a.perform(1, null); return; }
+        if (GameMain.CardEntry != null && GameMain.CardEntry.PrimaryField.IsSubmitted) { GameMain.CardEntry.PrimaryField.IsSubmitted = false; a.perform(1, null); return; }
         if (mapPickerOpen) { UpdateMapPicker(a, b); return; }
         if (itemPickerOpen) { UpdateItemPicker(b); return; }
-        if (GameMain.ddj) { pressX = b.x; pressY = b.y; pointerDown = true; pointerDragged = false; chatDragging = !mapPickerOpen && !itemPickerOpen && chatLogRect.Contains(b); GameMain.ddj = false; }
-        if (pointerDown && GameMain.ddg) {
+        if (GameMain.IsTouched) { pressX = b.x; pressY = b.y; pointerDown = true; pointerDragged = false; chatDragging = !mapPickerOpen && !itemPickerOpen && chatLogRect.Contains(b); GameMain.IsTouched = false; }
+        if (pointerDown && GameMain.IsPointerDown) {
             if (Mathf.Abs(b.x - pressX) + Mathf.Abs(b.y - pressY) > 6) { pointerDragged = true; }
             if (chatDragging) { chatScroll = Mathf.Clamp(chatScroll + pressY - b.y, 0, Mathf.Max(0, GetChatHeight() - chatLogRect.height)); pressY = b.y; }
         }
@@ -810,18 +810,18 @@ public static class WaitingRoom
             if (Input.GetKeyDown(KeyCode.DownArrow)) { menuSelection = (menuSelection + 1) % count; }
             if (Input.GetKeyDown(KeyCode.Return)) { HandleMenuChoice(a, menuSelection); InterfaceRenderer.ClearInput(); return; }
         } else if (Input.GetKeyDown(KeyCode.Return)) { ChatPanel.FocusInput(); InterfaceRenderer.ClearInput(); return; }
-        if (!GameMain.ddi) { return; }
+        if (!GameMain.IsPointerReleased) { return; }
         pointerDown = false; chatDragging = false;
         if (pointerDragged) { InterfaceRenderer.ClearInput(); return; }
         if (!menuOpen) {
             Player selected = GetSelectedPlayer();
             if (selected != null && GetPlayerPopupRect(selectedSlot).Contains(b)) {
-                if (InterfaceRenderer.IsMouseOver(GetPopupAddFriendRect(GetPlayerPopupRect(selectedSlot)))) { menuHandler.perform(8, selected.emn); }
+                if (InterfaceRenderer.IsMouseOver(GetPopupAddFriendRect(GetPlayerPopupRect(selectedSlot)))) { menuHandler.perform(8, selected.Id); }
                 InterfaceRenderer.ClearInput(); return;
             }
             for (int i = 0; i < 8; i++) {
                 Player p = GetSlotPlayer(i);
-                if (IsOtherPlayer(p) && InterfaceRenderer.IsMouseOver(GetTradeBadgeRect(i))) { selectedSlot = -1; InterfaceRenderer.ClearInput(); ServerMessenger.GetInstance().SendTradeValue(p.emn, null); return; }
+                if (IsOtherPlayer(p) && InterfaceRenderer.IsMouseOver(GetTradeBadgeRect(i))) { selectedSlot = -1; InterfaceRenderer.ClearInput(); ServerMessenger.GetInstance().SendTradeValue(p.Id, null); return; }
             }
             selectedSlot = -1;
         }
@@ -843,7 +843,7 @@ public static class WaitingRoom
                     for (int y = 0; y < 8; y++) {
                         Player p = GetSlotPlayer(y);
                         if (p == null && y < playerCapacity && InterfaceRenderer.IsMouseOver(GetSeatRect(y))) { SendRoomAction(7, y); break; }
-                        if (p != null && IsOwner(a) && p.emn != a.OwnerIdValue && InterfaceRenderer.IsMouseOver(GetKickBadgeRect(y))) { ConfirmKickPlayer(a, p); break; }
+                        if (p != null && IsOwner(a) && p.Id != a.OwnerIdValue && InterfaceRenderer.IsMouseOver(GetKickBadgeRect(y))) { ConfirmKickPlayer(a, p); break; }
                     }
                 }
             }
@@ -855,8 +855,8 @@ public static class WaitingRoom
     {
         public void perform(int a, object v)
         {
-            GameMain.ClearDialog(); if (GameMain.Scene.jhy) { GameMain.Scene.jjr(); }
-            BossRoomScreen r = GameMain.dca;
+            GameMain.ClearDialog(); if (GameMain.Scene.IsOpen) { GameMain.Scene.Close(); }
+            BossRoomScreen r = GameMain.BossRoom;
             if (a == 1 && r != null && WaitingRoom.IsOwner(r)) { ServerMessenger.GetInstance().SendKickPlayer((int)v); return; }
             if (a == 5) { WaitingRoom.SendRoomAction(5, (int)v); return; }
             if (a == 8) {
@@ -864,19 +864,19 @@ public static class WaitingRoom
                 if (WaitingRoom.friendIds.Contains((int)v)) { GameMain.ShowMessage("Đã có trong danh sách bạn bè"); return; }
                 Player p = WaitingRoom.FindFriendCandidate((int)v);
                 if (p == null) { GameMain.ShowMessage("Người chơi đã rời phòng hoặc đã gửi lời mời kết bạn."); return; }
-                GameMain.dgt("Gửi yêu cầu kết bạn với " + p.NameText + "?", new MenuButton("Gửi yêu cầu", WaitingRoom.menuHandler, 9, p.emn), new MenuButton("Hủy", WaitingRoom.menuHandler, 0, null)); return;
+                GameMain.ShowConfirm("Gửi yêu cầu kết bạn với " + p.NameText + "?", new MenuButton("Gửi yêu cầu", WaitingRoom.menuHandler, 9, p.Id), new MenuButton("Hủy", WaitingRoom.menuHandler, 0, null)); return;
             }
             if (a == 9)
             {
                 if (WaitingRoom.friendIds.Contains((int)v)) { GameMain.ShowMessage("Đã có trong danh sách bạn bè"); return; }
                 Player p = WaitingRoom.FindFriendCandidate((int)v);
                 if (p == null) { GameMain.ShowMessage("Người chơi đã rời phòng hoặc đã gửi lời mời kết bạn."); return; }
-                WaitingRoom.pendingFriendIds.Add(p.emn); WaitingRoom.friendListRoom = r; WaitingRoom.friendListRoomKey = r.WinCount * 256 + r.LossCount; WaitingRoom.friendListMode = 2; WaitingRoom.friendListTime = Time.realtimeSinceStartup; ServerMessenger.GetInstance().SendFriendAction(1, p.emn); return;
+                WaitingRoom.pendingFriendIds.Add(p.Id); WaitingRoom.friendListRoom = r; WaitingRoom.friendListRoomKey = r.WinCount * 256 + r.LossCount; WaitingRoom.friendListMode = 2; WaitingRoom.friendListTime = Time.realtimeSinceStartup; ServerMessenger.GetInstance().SendFriendAction(1, p.Id); return;
             }
             if (a == 6)
             {
                 int[] v2 = (int[])v;
-                if (GameMain.CurrentScreen == GameMain.dca) { GameMain.ShowMessage("Hãy rời phòng hiện tại trước khi nhận lời mời."); return; }
+                if (GameMain.CurrentScreen == GameMain.BossRoom) { GameMain.ShowMessage("Hãy rời phòng hiện tại trước khi nhận lời mời."); return; }
                 ServerMessenger.GetInstance().SendRoomSettings((sbyte)v2[0], (sbyte)v2[1], "");
             }
         }

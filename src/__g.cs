@@ -29,7 +29,7 @@ public class Npc : Player
 			return;
 		}
 		// Template must be assigned before this is called. The constructor does not set it.
-		SlotGroup group = GameMain.SlotGroups[Template.SpriteIndex];
+		SlotGroup group = GameMain.PartGroups[Template.SpriteIndex];
 		if (Direction == 0)
 		{
 			SpriteCache.DrawSprite(painter, (int) group.Slots[Player.FrameParts[Frame][0][0]].SpriteId, (float) (GameMain.ScreenWidth - 31 - painter.GetOffsetX()), (float) (2 - painter.GetOffsetY()), 0, 0, false);
@@ -68,7 +68,7 @@ public class Npc : Player
 		if (PlayerManager.GetSelectedObject().TargetNpc != null && PlayerManager.GetSelectedObject().TargetIndex != -1 && PlayerManager.GetSelectedObject().TargetIndex == Id)
 		{
 			selected = true;
-			painter.DrawIconAt(BattleScene.SelectionArrow, PosX, PosY - (MilitaryNpcs.GetRoleIndex(this) >= 0 ? 62 : 55) + PlayerManager.BobOffset, 3, false);
+			painter.DrawIconAt(BattleScene.MenuIconImage, PosX, PosY - (MilitaryNpcs.GetRoleIndex(this) >= 0 ? 62 : 55) + PlayerManager.BobOffset, 3, false);
 		}
 		if (!Hidden)
 		{
@@ -814,7 +814,7 @@ internal class SkillMonster : Player
 			{
 				GlowTimer = 0;
 				IsGlowing = false;
-				GameMain.NeedsRedraw = true;
+				GameMain.IsCountingDown = true;
 			}
 			if (GameMain.FrameCount % 2 == 0)
 			{
@@ -839,7 +839,7 @@ internal class SkillMonster : Player
 		}
 		else
 		{
-			if (!GameMain.IsOnline || OwnerSlot != GameBootstrap2.Navigator.OwnerSlot || BattleScene.AimState == 5 || BattleScene.AimState == 6)
+			if (!GameMain.StateFlag8 || OwnerSlot != GameBootstrap2.Navigator.OwnerSlot || BattleScene.AimState == 5 || BattleScene.AimState == 6)
 			{
 				if (!HasMoveTarget)
 				{
@@ -893,7 +893,7 @@ internal class SkillMonster : Player
 				DestY = PosY;
 				GameUtil.Log("|||||||||||||||| send move " + MoveRequested.ToString() + " " + State.ToString());
 				MoveRequested = false;
-				if (GameMain.IsOnline)
+				if (GameMain.StateFlag8)
 				{
 					IsWalkAnim = false;
 				}
@@ -973,7 +973,7 @@ internal class SkillMonster : Player
 				DamageTimer = 0;
 				ShowDamage = false;
 				DamageText = string.Empty;
-				GameMain.NeedsRedraw = true;
+				GameMain.IsCountingDown = true;
 			}
 		}
 	}
@@ -1112,7 +1112,7 @@ public class ChatBubble
 			{
 				(!hightLight ? TextStyle.BodyText : TextStyle.BrightText).DrawString(rHandler, Lines[0] + (Lines.Length <= 1 ? string.Empty : "..."), x + 3, y + 11, 0);
 			}
-			(hightLight ? TextStyle.BrightText : TextStyle.TimeText).DrawString(rHandler, FormatUtils.FormatDurationPh(timeRemove) + " " + Strings.TimeAgo(), x + GameMain.Menu.Width - 3, y + 1, TextStyle.AlignRight);
+			(hightLight ? TextStyle.BrightText : TextStyle.TimeText).DrawString(rHandler, FormatUtils.FormatDurationPh(timeRemove) + " " + Strings.TimeAgo(), x + GameMain.Menu.ContentWidth - 3, y + 1, TextStyle.AlignRight);
 		}
 		// Kinds other than 0 and 2 draw nothing.
 		if (Kind == 2)

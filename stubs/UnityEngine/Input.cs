@@ -78,5 +78,6 @@ namespace UnityEngine
 		public bool active { get; set; } = true;
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 			=> Current = new TouchScreenKeyboard { text = text ?? "" };
+		public void Close() { active = false; }
 	}
 }

@@ -78,6 +78,7 @@ namespace UnityEngine
 		public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
 		public static void Save() { if (prefs != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(prefs)); }
+		public static void DeleteAll() { Prefs.Clear(); Save(); }
 	}
 
 	/// <summary>Unity's JSON: public fields only (no properties), names as declared, FormerlySerializedAs names read too.</summary>

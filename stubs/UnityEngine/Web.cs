@@ -109,9 +109,7 @@ namespace UnityEngine.Networking
 
 		void Finish(Result r, string err)
 		{
-			if (done) return;
-			result = r; error = err;
-			done = true;
+			lock (cancel) { if (done) return; result = r; error = err; done = true; }
 		}
 
 		public void Abort()
