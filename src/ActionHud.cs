@@ -198,10 +198,10 @@ public static class ActionHud
 	public static bool DrawSpriteIcon(int index, Rect area, bool capScale = false)
 	{
 		if (GameMain.PartGroups == null || index < 0 || index >= GameMain.PartGroups.Length || GameMain.PartGroups[index] == null ||
-			GameMain.PartGroups[index].mpe == null || GameMain.PartGroups[index].mpe.Length == 0 || GameMain.PartGroups[index].mpe[0] == null)
+			GameMain.PartGroups[index].Slots == null || GameMain.PartGroups[index].Slots.Length == 0 || GameMain.PartGroups[index].Slots[0] == null)
 			return false;
 
-		int frame = GameMain.PartGroups[index].mpe[0].mpf;
+		int frame = GameMain.PartGroups[index].Slots[0].Amount;
 		Texture2D tex = null;
 		Rect uv = new Rect(0f, 0f, 1f, 1f);
 		float aspect = 1f;

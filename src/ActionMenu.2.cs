@@ -781,7 +781,7 @@ public partial class ActionMenu : IActionHandler
                 painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY() + GuiPainter.baseYOffset);
                 painter.AddOffset(-CurrentIndex, 0);
                 painter.AddOffset(OffsetX, OffsetY);
-                if (GameMain.Pages.IsReady)
+                if (GameMain.Pages.isDone)
                 {
                     // A 2000-square clip around the origin effectively lifts clipping while the
                     // frame, header, status bar and tabs draw outside the list area.
@@ -1001,7 +1001,7 @@ public partial class ActionMenu : IActionHandler
                         activeDialog.Draw(painter);
                 }
                 else
-                    GameMain.Pages.DrawLoading(painter);
+                    GameMain.Pages.Draw(painter);
             }
             finally
             {
@@ -1188,7 +1188,7 @@ public partial class ActionMenu : IActionHandler
                     {
                         TextStyle partStyle = TextStyle.Blinking;
                         // Reads the second part, so a non-null Parts needs at least two entries.
-                        string partText = BagItems[row].Parts[1].Describe();
+                        string partText = BagItems[row].Parts[1].Label();
                         partStyle.DrawString(painter, partText, textX + indent, textY + 11);
                     }
                 }
@@ -1277,7 +1277,7 @@ public partial class ActionMenu : IActionHandler
                         if (SlotItems[row].Parts != null)
                         {
                             TextStyle partStyle = TextStyle.Blinking;
-                            string partText = SlotItems[row].Parts[1].Describe();
+                            string partText = SlotItems[row].Parts[1].Label();
                             partStyle.DrawString(painter, partText, textX + indent, textY + 11);
                         }
                         // With Ammo above 0, the prefix shows with the money icon, and the suffix

@@ -252,9 +252,9 @@ public partial class ActionMenu : IActionHandler
 				if (!Equals(item.Parts, null))
 				{
 					// Parts of type 16 are left out of the label.
-					if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Definition.Type != 16)
+					if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
 					{
-						text += item.Parts[0].GetLabel();
+						text += item.Parts[0].Label();
 					}
 					TextStyle partStyle = TextStyle.Purple;
 					// Items with a negative registry id, other than category 5, list their parts
@@ -269,9 +269,9 @@ public partial class ActionMenu : IActionHandler
 					{
 						for (int j = 1; j < 2; j++)
 						{
-							if (item.Parts[j] != null && item.Parts[j].Definition.Type != 16)
+							if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
 							{
-								text = text + "," + item.Parts[j].GetLabel();
+								text = text + "," + item.Parts[j].Label();
 							}
 						}
 					}
@@ -688,7 +688,7 @@ public partial class ActionMenu : IActionHandler
 		painter.AddOffset(0, -this.ScrollOffset);
 		painter.SetColor(0);
 		// An empty or missing storage page draws nothing after the hints.
-		if (Player.Storage[this.SubMode] == null || Player.Storage[this.SubMode].Length == 0)
+		if (Player.ShopTabs[this.SubMode] == null || Player.ShopTabs[this.SubMode].Length == 0)
 		{
 			return;
 		}
@@ -717,9 +717,9 @@ public partial class ActionMenu : IActionHandler
 			painter.SetColor((i != this.selectedIndex) ? 11657202 : 24725);
 			painter.FillRect(2 + this.OffsetX, rowY, ActionMenu.ItemCellWidth, rowHeight, true);
 			// RowCount may exceed the page length, and rows past the end get only a background.
-			if (i < Player.Storage[this.SubMode].Length)
+			if (i < Player.ShopTabs[this.SubMode].Length)
 			{
-				Item item = Player.Storage[this.SubMode][i];
+				Item item = Player.ShopTabs[this.SubMode][i];
 				if (item != null && item.Template != null)
 				{
 					// Category 5 icons move 5 px right, and their names move 12 px in total.
@@ -751,9 +751,9 @@ public partial class ActionMenu : IActionHandler
 					string text = string.Empty;
 					if (item.Parts != null)
 					{
-						if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Definition.Type != 16)
+						if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
 						{
-							text += item.Parts[0].GetLabel();
+							text += item.Parts[0].Label();
 						}
 						TextStyle partStyle = TextStyle.Purple;
 						if (item.RegistryId < 0 && item.Template.Category != 5)
@@ -764,9 +764,9 @@ public partial class ActionMenu : IActionHandler
 						{
 							for (int j = 1; j < 2; j++)
 							{
-								if (item.Parts[j] != null && item.Parts[j].Definition.Type != 16)
+								if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
 								{
-									text = text + "," + item.Parts[j].GetLabel();
+									text = text + "," + item.Parts[j].Label();
 								}
 							}
 						}
@@ -883,9 +883,9 @@ public partial class ActionMenu : IActionHandler
 				string text = string.Empty;
 				if (!Equals(item.Parts, null))
 				{
-					if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Definition.Type != 16)
+					if (item.Parts.Length > 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
 					{
-						text += item.Parts[0].GetLabel();
+						text += item.Parts[0].Label();
 					}
 					TextStyle partStyle = TextStyle.Purple;
 					if (item.RegistryId < 0 && item.Template.Category != 5)
@@ -896,9 +896,9 @@ public partial class ActionMenu : IActionHandler
 					{
 						for (int j = 1; j < 2; j++)
 						{
-							if (item.Parts[j] != null && item.Parts[j].Definition.Type != 16)
+							if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
 							{
-								text = text + "," + item.Parts[j].GetLabel();
+								text = text + "," + item.Parts[j].Label();
 							}
 						}
 					}

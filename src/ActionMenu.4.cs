@@ -89,7 +89,7 @@ public partial class ActionMenu : IActionHandler
                     {
                         // The count is right-anchored (1) at the panel's right edge minus 5 px.
                         // Appending string.Empty turns nil into text.
-                        TextStyle.jsz.DrawString(painter, room.nil + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.jta);
+                        TextStyle.jsz.DrawString(painter, room.Extra + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.jta);
                     }
                 }
                 if (i == selectedIndex)
@@ -181,21 +181,21 @@ public partial class ActionMenu : IActionHandler
             }
             textStyle.DrawString(painter, member.ejo, textX + textWidth - rightMargin, rowY + 12, 1);
             textStyle.DrawString(painter, member.GetLevelName(), textX + 5, rowY + 12, 0);
-            // eup selects an arrow frame in a 7 px strip: 0 uses y 0, 1 uses y 14 and 2 uses y 7.
+            // OnlineStatus selects an arrow frame in a 7 px strip: 0 uses y 0, 1 uses y 14 and 2 uses y 7.
             // Any other value draws no arrow.
-            if (member.eup == 0)
+            if (member.OnlineStatus == 0)
             {
                 painter.DrawIcon(ArrowSprite, 0, 0, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (member.eup == 1)
+            if (member.OnlineStatus == 1)
             {
                 painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (member.eup == 2)
+            if (member.OnlineStatus == 2)
             {
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            SpriteCache.DrawSprite(painter, (int)member.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
+            SpriteCache.DrawSprite(painter, (int)member.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (member.Clan != null && member.Clan.Kind != 0)
             {
                 member.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
@@ -267,19 +267,19 @@ public partial class ActionMenu : IActionHandler
             }
             ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).DrawString(painter, friend.NameText, textX + 15, rowY + 1, 0);
             textStyle.DrawString(painter, friend.GetLevelName(), textX + 5, rowY + 12, 0);
-            if (friend.eup == 0)
+            if (friend.OnlineStatus == 0)
             {
                 painter.DrawIcon(ArrowSprite, 0, 0, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (friend.eup == 1)
+            if (friend.OnlineStatus == 1)
             {
                 painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (friend.eup == 2)
+            if (friend.OnlineStatus == 2)
             {
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, rowX + iconWidth + 5, rowY + 3, 0, true);
             }
-            SpriteCache.DrawSprite(painter, (int)friend.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
+            SpriteCache.DrawSprite(painter, (int)friend.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (friend.Clan != null && friend.Clan.Kind != 0)
             {
                 friend.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
@@ -315,7 +315,7 @@ public partial class ActionMenu : IActionHandler
         // enl and enm are set before the sprite and status draws that follow.
         partner.Direction = 0;
         partner.enm = -1;
-        SpriteCache.DrawSprite(painter, (int)partner.euw, left + 5, top + 75, 0, 0, false);
+        SpriteCache.DrawSprite(painter, (int)partner.RankIcon, left + 5, top + 75, 0, 0, false);
         MainMenu.DrawHealthBar(painter, left + 25, top + 85);
         partner.fdh(painter, left + 45, top + 75);
         // Substring(1) drops the first character of the name and of the level name. Each string
@@ -323,7 +323,7 @@ public partial class ActionMenu : IActionHandler
         TextStyle.jso.DrawString(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);
         textStyle.DrawString(painter, partner.GetLevelName().Substring(1), textX, rowY + 31, 0);
         painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, left + iconWidth - 13, rowY + 23, 0, true);
-        SpriteCache.DrawSprite(painter, (int)partner.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
+        SpriteCache.DrawSprite(painter, (int)partner.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
         if (partner.Clan != null && partner.Clan.Kind != 0)
         {
             partner.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
@@ -356,19 +356,19 @@ public partial class ActionMenu : IActionHandler
             // 1234567 shows as "1.234.567".
             string text = ((player.Power < 0) ? "Lực chiến: Ẩn" : ("Lực chiến: " + player.Power.ToString("N0", CultureInfo.GetCultureInfo("vi-VN"))));
             textStyle.DrawString(painter, text, textX + 15, rowY + 26, 0);
-            if (player.eup == 0)
+            if (player.OnlineStatus == 0)
             {
                 painter.DrawIcon(ArrowSprite, 0, 0, 7, 7, 0, left + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (player.eup == 1)
+            if (player.OnlineStatus == 1)
             {
                 painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, left + iconWidth + 5, rowY + 3, 0, true);
             }
-            if (player.eup == 2)
+            if (player.OnlineStatus == 2)
             {
                 painter.DrawIcon(ArrowSprite, 0, 7, 7, 7, 0, left + iconWidth + 5, rowY + 3, 0, true);
             }
-            SpriteCache.DrawSprite(painter, (int)player.euw, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
+            SpriteCache.DrawSprite(painter, (int)player.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (player.Clan != null && player.Clan.Kind != 0)
             {
                 player.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
@@ -423,9 +423,9 @@ public partial class ActionMenu : IActionHandler
             }
             painter.SetColor((i == selectedIndex) ? 24725 : 11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth, rowHeight, true);
-            // Slots are indexed by row, so RowCount must not exceed Player.ewy.Length. An empty
+            // Slots are indexed by row, so RowCount must not exceed Player.StorageItems.Length. An empty
             // slot draws only its background, plus the extras if it is selected.
-            Item item = Player.ewy[i];
+            Item item = Player.StorageItems[i];
             if (item != null)
             {
                 // The icon shifts by item type: hhv 5 moves it 5 px right, and hhv 10 or 12 moves
@@ -442,9 +442,9 @@ public partial class ActionMenu : IActionHandler
                 if (item.Parts != null)
                 {
                     // Parts whose hhk.hhr is 16 are left out of the subtitle.
-                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].hhk.hhr != 16)
+                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
                     {
-                        text += item.Parts[0].hhn();
+                        text += item.Parts[0].Label();
                     }
                     TextStyle partsStyle = TextStyle.jtc;
                     // A negative RegistryId switches to the jtb style, except for hhv 5 items.
@@ -458,9 +458,9 @@ public partial class ActionMenu : IActionHandler
                         // separated by a comma. hhv 5 items show only part 0.
                         for (int j = 1; j < 2; j++)
                         {
-                            if (item.Parts[j] != null && item.Parts[j].hhk.hhr != 16)
+                            if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
                             {
-                                text = text + "," + item.Parts[j].hhn();
+                                text = text + "," + item.Parts[j].Label();
                             }
                         }
                     }
@@ -468,7 +468,7 @@ public partial class ActionMenu : IActionHandler
                     // for the gem slots drawn by DrawSlotExtras.
                     if (i != selectedIndex)
                     {
-                        partsStyle.DrawString(painter, text, textX + 5 + indent + ((Player.ewy[i].Template.Category == 5) ? 5 : 0), rowY + 13, TextStyle.AlignLeft);
+                        partsStyle.DrawString(painter, text, textX + 5 + indent + ((Player.StorageItems[i].Template.Category == 5) ? 5 : 0), rowY + 13, TextStyle.AlignLeft);
                     }
                 }
                 // A count badge is drawn only for Enchant above 1.
@@ -587,9 +587,9 @@ public partial class ActionMenu : IActionHandler
                 string text = string.Empty;
                 if (item.Parts != null)
                 {
-                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].hhk.hhr != 16)
+                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
                     {
-                        text += item.Parts[0].hhn();
+                        text += item.Parts[0].Label();
                     }
                     TextStyle partsStyle = TextStyle.jtc;
                     if (item.RegistryId < 0 && item.Template.Category != 5)
@@ -600,9 +600,9 @@ public partial class ActionMenu : IActionHandler
                     {
                         for (int j = 1; j < 2; j++)
                         {
-                            if (item.Parts[j] != null && item.Parts[j].hhk.hhr != 16)
+                            if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
                             {
-                                text = text + "," + item.Parts[j].hhn();
+                                text = text + "," + item.Parts[j].Label();
                             }
                         }
                     }
@@ -659,9 +659,9 @@ public partial class ActionMenu : IActionHandler
                 string text = string.Empty;
                 if (item.Parts != null)
                 {
-                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].hhk.hhr != 16)
+                    if (item.Parts.Length != 0 && item.Parts[0] != null && item.Parts[0].Kind.Id != 16)
                     {
-                        text += item.Parts[0].hhn();
+                        text += item.Parts[0].Label();
                     }
                     TextStyle partsStyle = TextStyle.jtc;
                     if (item.RegistryId < 0 && item.Template.Category != 5)
@@ -672,9 +672,9 @@ public partial class ActionMenu : IActionHandler
                     {
                         for (int j = 1; j < 2; j++)
                         {
-                            if (item.Parts[j] != null && item.Parts[j].hhk.hhr != 16)
+                            if (item.Parts[j] != null && item.Parts[j].Kind.Id != 16)
                             {
-                                text = text + "," + item.Parts[j].hhn();
+                                text = text + "," + item.Parts[j].Label();
                             }
                         }
                     }

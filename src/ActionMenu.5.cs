@@ -67,7 +67,7 @@ public partial class ActionMenu : IActionHandler
 			painter.DrawIconAt(IconMoney, OffsetX + 21, ListBottom - 10, 3, false);
 			painter.DrawIconAt(BadgeTexture, OffsetX + 110, ListBottom - 11, 3, false);
 			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.MoneyText, OffsetX + 34, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
-			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.exk, OffsetX + 123, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
+			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.BadgeText, OffsetX + 123, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
 		}
 	}
 
@@ -84,8 +84,8 @@ public partial class ActionMenu : IActionHandler
 		int left = originX + 42;
 		Player player = GameBootstrap2.Navigator;
 		int top = originY - 30;
-		TextStyle.jte.DrawString(painter, player.euy, left + 50, top + 40, 2);
-		SpriteCache.DrawSprite(painter, (int)player.euw, left + 5, top + 45, 0, 0, false);
+		TextStyle.jte.DrawString(painter, player.TitleText, left + 50, top + 40, 2);
+		SpriteCache.DrawSprite(painter, (int)player.RankIcon, left + 5, top + 45, 0, 0, false);
 		MainMenu.DrawHealthBar(painter, left + 25, top + 55);
 		painter.DrawIconAt(MainMenu.AvengerIcon, left + 4, top + 61, 0, false);
 		MainMenu.DrawEnergyBar(painter, left + 25, top + 68);
@@ -93,19 +93,19 @@ public partial class ActionMenu : IActionHandler
 		TextStyle outline = TextStyle.jta;
 		int lineY = top + 81;
 		painter.DrawIcon(MainMenu.ItemIcon, 0, 0, 16, 16, 0, left + 6, lineY, 0, false);
-		style.DrawString(painter, player.eya + string.Empty, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, player.ItemCount + string.Empty, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(MainMenu.KillAssistIcon, left + 6, lineY, 0, false);
-		style.DrawString(painter, player.eth + string.Empty, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, player.KillAssistCount + string.Empty, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(IconMoney, left + 6, lineY, 0, false);
 		style.DrawString(painter, GameBootstrap2.Navigator.MoneyText, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(BadgeTexture, left + 6, lineY, 0, false);
-		style.DrawString(painter, GameBootstrap2.Navigator.exk, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, GameBootstrap2.Navigator.BadgeText, left + 27, lineY + 2, 0, outline);
 		lineY += 17;
 		painter.DrawIconAt(IconScroll, left + 6, lineY, 0, false);
-		style.DrawString(painter, Player.eju + "/" + Player.ejv, left + 27, lineY + 2, 0, outline);
+		style.DrawString(painter, Player.ScrollCount + "/" + Player.ScrollMax, left + 27, lineY + 2, 0, outline);
 	}
 
 	private void DrawEmpty(GuiPainter painter)
@@ -761,7 +761,7 @@ public partial class ActionMenu : IActionHandler
 			actionMenu.Add(new MenuButton("Chat", this, 1073, friend));
 			actionMenu.Add(new MenuButton(Strings.ikd(), this, 1070, friend));
 			friend = (Player)FriendList.GetAt(selectedIndex);
-			ShowText("|1|" + friend.euy);
+			ShowText("|1|" + friend.TitleText);
 		}
 	}
 
@@ -771,7 +771,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			actionMenu = new ObjectList("cmd do fire player info");
 			actionMenu.Add(new MenuButton("Chat", this, 1073, PreviewPlayer));
-			ShowText("|1|" + PreviewPlayer.euy);
+			ShowText("|1|" + PreviewPlayer.TitleText);
 		}
 	}
 
@@ -806,11 +806,11 @@ public partial class ActionMenu : IActionHandler
 
 	private void DoFireInventory()
 	{
-		if (selectedIndex != -1 && selectedIndex < RowCount && Player.ewy[selectedIndex] != null)
+		if (selectedIndex != -1 && selectedIndex < RowCount && Player.StorageItems[selectedIndex] != null)
 		{
 			actionMenu = new ObjectList("cmd do fire inventory");
 			actionMenu.Add(new MenuButton("Lấy ra", this, 1053));
-			ShowItemDetail(Player.ewy[selectedIndex]);
+			ShowItemDetail(Player.StorageItems[selectedIndex]);
 		}
 	}
 
@@ -1238,7 +1238,7 @@ public partial class ActionMenu : IActionHandler
 			if (GameMain.Menu != null && (GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20))
 			{
 				Item gemItem = Player.Inventory[selectedIndex - 7];
-				if (!gemItem.hex)
+				if (!gemItem.IsMarked)
 				{
 					if (gemItem.Template.Category != 12)
 					{
@@ -1273,7 +1273,7 @@ public partial class ActionMenu : IActionHandler
 				}
 				else if (!gemItem.IsHidden && gemItem.Template.Category != 10)
 				{
-					if (gemItem.hex)
+					if (gemItem.IsMarked)
 					{
 						actionMenu.Add(new MenuButton("Đóng", this, 2001));
 					}
@@ -1359,7 +1359,7 @@ public partial class ActionMenu : IActionHandler
 			// menu.
 			LastSubTabs[Mode] = 3;
 			ShowSettingsTab();
-			RowCount = Player.ewy.Length;
+			RowCount = Player.StorageItems.Length;
 			ResetScroll();
 			return;
 		}

@@ -18,7 +18,7 @@ public partial class ActionMenu : IActionHandler
 				}
 				else
 				{
-					items = Player.BagItems;
+					items = Player.Items;
 				}
 			}
 			else
@@ -274,7 +274,7 @@ public partial class ActionMenu : IActionHandler
 				}
 				else
 				{
-					items = Player.BagItems;
+					items = Player.Items;
 				}
 			}
 			else
@@ -350,15 +350,15 @@ public partial class ActionMenu : IActionHandler
 		}
 		int count220 = 0;
 		int count221 = 0;
-		for (int i = 0; i < Player.BagItems.Length; i++)
+		for (int i = 0; i < Player.Items.Length; i++)
 		{
-			if (Player.BagItems[i] != null)
+			if (Player.Items[i] != null)
 			{
-				if (Player.BagItems[i].Template.Id == 220)
+				if (Player.Items[i].Template.Id == 220)
 				{
 					count220++;
 				}
-				if (Player.BagItems[i].Template.Id == 221)
+				if (Player.Items[i].Template.Id == 221)
 				{
 					count221++;
 				}

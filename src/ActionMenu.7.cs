@@ -48,7 +48,7 @@ public partial class ActionMenu : IActionHandler
     /// </summary>
     private void SaveStats()
     {
-        AvailablePoints = GameBootstrap2.Navigator.exl;
+        AvailablePoints = GameBootstrap2.Navigator.PotentialPoints;
         StatTotals = new int[6];
         for (int i = 0; i < 6; i++)
         {
@@ -130,7 +130,7 @@ public partial class ActionMenu : IActionHandler
         {
             if (Player.Inventory[j] != null)
             {
-                Player.Inventory[j].hex = false;
+                Player.Inventory[j].IsMarked = false;
             }
         }
     }
@@ -149,7 +149,7 @@ public partial class ActionMenu : IActionHandler
         {
             if (Player.Inventory[j] != null)
             {
-                Player.Inventory[j].hex = false;
+                Player.Inventory[j].IsMarked = false;
             }
         }
     }
@@ -1007,7 +1007,7 @@ public partial class ActionMenu : IActionHandler
     public void ShowQuestTab()
     {
         LoadItemIcons();
-        AvailablePoints = GameBootstrap2.Navigator.exl;
+        AvailablePoints = GameBootstrap2.Navigator.PotentialPoints;
         StatTotals = new int[6];
         bool tabChanged;
         for (int i = 0; i < 6; i++)
@@ -1087,7 +1087,7 @@ public partial class ActionMenu : IActionHandler
             {
                 if (current[i] != null && other[j] != null && current[i].Kind != null && other[j].Kind != null)
                 {
-                    if (current[i].Kind.hhr == other[j].Kind.hhr)
+                    if (current[i].Kind.Id == other[j].Kind.Id)
                     {
                         // Matching is by Kind.hhr value, not by reference. Only the first matching
                         // slot in other counts, because of the break.
@@ -1109,7 +1109,7 @@ public partial class ActionMenu : IActionHandler
         {
             if (other[i] != null && other[i].Kind != null)
             {
-                int kind = other[i].Kind.hhr;
+                int kind = other[i].Kind.Id;
                 // Kinds 15, 16 and 17 are never appended as missing-stat rows. ShowItemDetail and
                 // ShowItemBrief also keep these kinds out of the text.
                 if (kind == 15 || kind == 16 || kind == 17)
@@ -1122,7 +1122,7 @@ public partial class ActionMenu : IActionHandler
             {
                 if (current[j] != null && other[i] != null && current[j].Kind != null && other[i].Kind != null)
                 {
-                    if (other[i].Kind.hhr == current[j].Kind.hhr)
+                    if (other[i].Kind.Id == current[j].Kind.Id)
                     {
                         break;
                     }
@@ -1229,7 +1229,7 @@ public partial class ActionMenu : IActionHandler
             // TryMergeItemStats writes the merged array back into item.Parts.
             for (int i = 0; i < item.Parts.Length; i++)
             {
-                if (item.Parts[i].Kind.hhr != 15 && item.Parts[i].Kind.hhr != 16 && item.Parts[i].Kind.hhr != 17 && item.Parts[i].IsBroken)
+                if (item.Parts[i].Kind.Id != 15 && item.Parts[i].Kind.Id != 16 && item.Parts[i].Kind.Id != 17 && item.Parts[i].IsBroken)
                 {
                     slots = RemoveStat(slots, item.Parts[i]);
                 }
@@ -1241,7 +1241,7 @@ public partial class ActionMenu : IActionHandler
             bool merged = TryMergeItemStats(item);
             for (int j = 0; j < item.Parts.Length; j++)
             {
-                if (item.Parts[j].Kind.hhr != 15 && item.Parts[j].Kind.hhr != 16 && item.Parts[j].Kind.hhr != 17)
+                if (item.Parts[j].Kind.Id != 15 && item.Parts[j].Kind.Id != 16 && item.Parts[j].Kind.Id != 17)
                 {
                     if (!merged)
                     {
@@ -1293,7 +1293,7 @@ public partial class ActionMenu : IActionHandler
         {
             for (int i = 0; i < item.Parts.Length; i++)
             {
-                if (item.Parts[i].Kind.hhr != 15 && item.Parts[i].Kind.hhr != 16 && item.Parts[i].Kind.hhr != 17)
+                if (item.Parts[i].Kind.Id != 15 && item.Parts[i].Kind.Id != 16 && item.Parts[i].Kind.Id != 17)
                 {
                     label = item.Parts[i].Label();
                     if (!label.Equals(string.Empty))
@@ -1333,7 +1333,7 @@ public partial class ActionMenu : IActionHandler
     /// <summary>
     /// actionMenu must be non-null before this call, because its count feeds the row height.
     /// </summary>
-    public void ShowText(string text, Item item)
+    public void ShowText(string text, Item item = null)
     {
         clipTarget = item;
         clipRect = default (UnityEngine.Rect);

@@ -952,7 +952,7 @@ public partial class ActionMenu : IActionHandler
                         {
                             rowColor = 16755251;
                         }
-                        else if (GameMain.Menu != null && ((GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20) && Player.Inventory[i - 7].hex))
+                        else if (GameMain.Menu != null && ((GameMain.Menu.Mode == 19 || GameMain.Menu.Mode == 20) && Player.Inventory[i - 7].IsMarked))
                         {
                             rowColor = 8967679;
                         }

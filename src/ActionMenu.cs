@@ -667,22 +667,22 @@ public partial class ActionMenu : IActionHandler
         {
             if (Player.exb[0] != null)
             {
-                Player.Inventory[Player.exb[0].Cost].hex = false;
+                Player.Inventory[Player.exb[0].Cost].IsMarked = false;
                 Player.exb[0] = null;
             }
             if (Player.exb[1] != null)
             {
-                Player.Inventory[Player.exb[1].Cost].hex = false;
+                Player.Inventory[Player.exb[1].Cost].IsMarked = false;
                 Player.exb[1] = null;
             }
             if (Player.exb[2] != null)
             {
-                Player.Inventory[Player.exb[2].Cost].hex = false;
+                Player.Inventory[Player.exb[2].Cost].IsMarked = false;
                 Player.exb[2] = null;
             }
             if (Player.exb[3] != null)
             {
-                Player.Inventory[Player.exb[3].Cost].hex = false;
+                Player.Inventory[Player.exb[3].Cost].IsMarked = false;
                 Player.exb[3] = null;
             }
         }
@@ -1919,7 +1919,7 @@ public partial class ActionMenu : IActionHandler
                 }
                 else if (SubMode == 3)
                 {
-                    RowCount = Player.ewy.Length;
+                    RowCount = Player.StorageItems.Length;
                 }
                 else
                 {
@@ -2068,12 +2068,158 @@ public partial class ActionMenu : IActionHandler
     {
         if (SubMode == 0)
         {
-            RowCount = Player.ewy.Length;
+            RowCount = Player.StorageItems.Length;
         }
         else
         {
             RowCount = Player.Items.Length;
         }
         ResetScroll();
+    }
+
+    /// <summary>
+    /// The ids of the buttons this menu builds. Text prompts come back as the id after theirs
+    /// (1036 chat, 1062 points, 1095 room search, 12001 gift code, 12113 bulk buy, 12115 split).
+    /// </summary>
+    public void perform(int actionId, object data)
+    {
+        ServerMessenger net = ServerMessenger.GetInstance();
+        string text = GameMain.CardEntry?.PrimaryField?.GetText();
+        int.TryParse(text, out int amount);
+        int slot = selectedIndex - 7;
+        switch (actionId)
+        {
+            case 1006: ApplySettings(); break;
+            case 1007: case 1026: case 1027: case 2005: case 4005: case 7005: GameMain.ClearDialog(); break;
+            case 1020: case 1021: case 1022: UseItem((Item)data, actionId == 1020 ? 1 : actionId == 1021 ? 10 : 50); break;
+            case 1101: case 1102: net.SendBuyItem((sbyte)(actionId - 1101), ((Item)data).Template.Id, 1); GameMain.ClearDialog(); break;
+            case 1030: ActionMenu2.RemoveAt(selectedIndex); LoadChatMessages(); break;
+            case 1031: while (ActionMenu2.GetCount() > 1) ActionMenu2.RemoveAt(1); LoadChatMessages(); break;
+            case 1032: Prompt("Trả lời " + ((ChatMessage)data).SenderName + ":", 1036, ((ChatMessage)data).SenderName, ArtSprite.AnyText); break;
+            case 1035: Prompt("Chat thế giới:", 1036, null, ArtSprite.AnyText); break;
+            case 1073: Prompt("Chat với " + ((Player)data).NameText + ":", 1036, ((Player)data).NameText, ArtSprite.AnyText); break;
+            case 1036:
+                GameMain.ClearDialog();
+                if (data is string name) net.SendWithChatLog(name, text); else net.SendNamedValue(-1, text);
+                break;
+            case 1033: net.SendFriendAction(1, ((ChatMessage)data).SenderId); Toast.ShowStatus(); break;
+            case 1070: net.SendFriendAction(2, ((Player)data).Id); Toast.ShowStatus(); break;
+            case 1050: case 1093: net.SendUseBodyItem((sbyte)selectedIndex); break;
+            case 1051: net.SendUseBagItem((sbyte)slot); break;
+            case 1058: case 1059: QuantityDialog.OpenForUse(slot, actionId == 1058); break;
+            case 1052: net.SendGetItem(4, (sbyte)slot); break;
+            case 1053: net.SendGetItem(5, (sbyte)selectedIndex); break;
+            case 1054: net.SendGetItem(6, (sbyte)slot); break;
+            case 1056: net.SendGetItem(7, (sbyte)selectedIndex); break;
+            case 1057: net.TryUseItem((sbyte)selectedIndex); CloseMenu(); break;
+            case 1060: net.SendTypedValue((sbyte)selectedIndex, 1); break;
+            case 1061: Prompt("Nhập số điểm muốn tăng (tối đa " + AvailablePoints + "):", 1062, data, ArtSprite.NumberInput); break;
+            case 1062: GameMain.ClearDialog(); if (amount > 0) net.SendTypedValue((sbyte)(int)data, amount); break;
+            case 1084: GameMain.ShowTopUpMenu((sbyte)(selectedIndex == 0 ? 0 : 1)); break;
+            case 1090: case 1091: net.SendOptionPair(1, ((ServerRecord)data).Type, (sbyte)(actionId - 1090)); Toast.ShowStatus(); break;
+            case 1092:
+                for (int i = 0, n = 0; i < MapManager.MapFiles.GetCount(); i++)
+                {
+                    MapInfo map = (MapInfo)MapManager.MapFiles.GetAt(i);
+                    if (map.MapName.StartsWith("Boss") && n++ == selectedIndex) net.SendMapSelect(map.MapId);
+                }
+                CloseMenu();
+                break;
+            case 1094: Prompt("Nhập tên hoặc số phòng:", 1095, null, ArtSprite.AnyText); break;
+            case 1095: GameMain.ClearDialog(); net.SendEmptyRoomRequest(2, -1, text); break;
+            case 1097:
+                for (int i = 0; i < Player.exb.Length; i++)
+                {
+                    if (Player.exb[i] == null)
+                    {
+                        ((Item)data).Cost = slot;
+                        ((Item)data).IsMarked = true;
+                        Player.exb[i] = (Item)data;
+                        return;
+                    }
+                }
+                GameMain.ShowMessage("Đã chọn đủ vật phẩm để đính ngọc.");
+                break;
+            case 1098: net.SendOptionalValues(Player.exb[0]?.Cost ?? -1, Player.exb[1]?.Cost ?? -1, Player.exb[2]?.Cost ?? -1, Player.exb[3]?.Cost ?? -1); Toast.ShowStatus(); break;
+            case 1099: case 1100:
+                for (int i = 0; i < Player.exb.Length; i++)
+                {
+                    if (Player.exb[i] != null && (actionId == 1099 ? i == selectedIndex : Player.exb[i] == data))
+                    {
+                        Player.exb[i].IsMarked = false;
+                        Player.exb[i] = null;
+                    }
+                }
+                Cancel();
+                break;
+            case 1200: case 1201:
+                if (actionId == 1200)
+                {
+                    MapInfo map = (MapInfo)MapManager.MapFiles.GetAt(selectedIndex);
+                    map.IsReady = !map.IsReady;
+                    net.SendTradeWindowToggle(map.IsReady, map.MapId);
+                }
+                else
+                {
+                    ToggleStates[selectedIndex] = !ToggleStates[selectedIndex];
+                    net.SendTradeWindowMode(ToggleStates[selectedIndex], (sbyte)selectedIndex);
+                }
+                break;
+            case 1202: GameMain.ClearDialog(); ConfirmLeaveTeam(); break;
+            case 1203: GameMain.ClearDialog(); net.SendLeaveClan(); Toast.ShowStatus(); break;
+            case 2000:
+                for (int i = 0; i < Player.exc.Length; i++)
+                {
+                    if (Player.exc[i] == null)
+                    {
+                        ((Item)data).IsMarked = true;
+                        Player.exc[i] = (Item)data;
+                        return;
+                    }
+                }
+                GameMain.ShowMessage("Đã chọn đủ vật phẩm để nhập ngọc.");
+                break;
+            case 2001: case 8000: Cancel(); break;
+            case 2002: net.SendCombineSlots(Player.exc); Toast.ShowStatus(); break;
+            case 2003:
+                Player.exc[selectedIndex].IsMarked = false;
+                Player.exc[selectedIndex] = null;
+                Cancel();
+                break;
+            case 2004: GameMain.ClearDialog(); net.SendLeaveClan(); Toast.ShowStatus(); break;
+            case 2006: GameMain.ClearDialog(); net.SendSearchClan(text); Toast.ShowStatus(); break;
+            case 2007: GameMain.ClearDialog(); net.SendClanMessage(0, text, -1); break;
+            case 4001: CurrentPartner = (ProfileRecord)data; net.SendClanMember(CurrentPartner.Index); Toast.ShowStatus(); break;
+            case 4004: net.SendJoinClan(((ProfileRecord)data).Index, 2); Toast.ShowStatus(); break;
+            case 5001: case 5002: case 5003: net.SendRemoteClanRole(((DialogText)data).Id, (sbyte)(actionId - 5001)); Toast.ShowStatus(); break;
+            case 5004: net.SendKickFromClan(((DialogText)data).Id); break;
+            case 6000: case 6001: net.SendRequestClanItem((sbyte)selectedIndex); Toast.ShowStatus(); break;
+            case 7000: QuantityDialog.OpenForTrade((Item)data, slot, n => net.SendTradeAction(2, -1, (sbyte)slot, n)); break;
+            case 7002: GameMain.ClearDialog(); net.SendTradeAction(7, -1, -1, -1); break;
+            case 7004: GameMain.ClearDialog(); if (amount > 0) net.SendTradeAction(2, -1, -1, amount); break;
+            case 12000: Prompt("Nhập GiftCode:", 12001, null, ArtSprite.AnyText); break;
+            case 12001: GameMain.ClearDialog(); net.SendGiftCode(text); Toast.ShowStatus(); break;
+            case 12090: net.SendTradeOpen(); Toast.ShowStatus(); break;
+            case 12112: Prompt("Nhập số lượng muốn mua:", 12113, data, ArtSprite.NumberInput); break;
+            case 12113: GameMain.ClearDialog(); BulkPurchase.StartBulkPurchase((Item)((object[])data)[0], (sbyte)(int)((object[])data)[1], amount); break;
+            case 12114: Prompt("Nhập số lượng muốn tách:", 12115, data, ArtSprite.NumberInput); break;
+            case 12115:
+            {
+                GameMain.ClearDialog();
+                var split = ((int, int, Item, int))data;
+                if (amount > 0 && amount < split.Item4) net.SendTimedAction(split.Item1 == 3, split.Item2, split.Item3.Template.Id, amount, split.Item4);
+                break;
+            }
+            case 12121: GemAutoInserter.Cancel(); break;
+            case 70001: net.SendTradeMode((sbyte)ItemList.IndexOfItem(data)); Toast.ShowStatus(); break;
+        }
+    }
+
+    private void Prompt(string text, int okId, object data, int inputType)
+    {
+        GameMain.CardEntry.SetupSerialEntry(text, new MenuButton(Strings.Ok(), this, okId, data), new MenuButton(Strings.Close(), this, 2005, null), inputType, false);
+        GameMain.CardEntry.PrimaryField.SetText(string.Empty);
+        GameMain.CardEntry.PrimaryField.IsFocused = true;
+        GameMain.CardEntry.SwitchToMe();
     }
 }

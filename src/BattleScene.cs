@@ -1743,7 +1743,7 @@ public class BattleScene : Screen2, IActionHandler {
 		for (int i = 0; i < itemChoiceCount; i++) {
 			if (itemChoices[i] != -1) {
 				int x = GameMain.ScreenWidth - (itemChoiceCount * 20 + (itemChoiceCount - 1) * 10) >> 1;
-				if (Player.Items[itemChoices[i]].Info.Kind == 5) {
+				if (Player.Items[itemChoices[i]].Template.Category == 5) {
 					g.SetClip(x + i * 30, GameMain.ScreenHeight - 70, 20, 20);
 					g.DrawIconAt(FrameBoxSelected, x + i * 30, GameMain.ScreenHeight - 70, 0, false);
 					SpriteCache.DrawUnit(g, Player.Items[itemChoices[i]], (float)(x + i * 30 + 20), (float)(GameMain.ScreenHeight - 70 + 10), 0, GuiPainter.AlignCenterY | GuiPainter.AlignRight, true);

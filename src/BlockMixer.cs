@@ -25,4 +25,18 @@ public partial class BlockMixer : PixelHelper {
 		output[offset + stride + stride + stride + 2] = ColorBlend.Blend5_2_1(neighbors[4], neighbors[7], neighbors[8]);
 		output[offset + stride + stride + stride + 3] = ColorBlend.Blend5To3(neighbors[4], neighbors[8]);
 	}
+	/// <summary>
+	/// Scales by 4: each pixel's 3x3 neighbourhood (edges repeated) is mixed into its 4x4 block.
+	/// </summary>
+	public static void Scale4x(int[] src, int[] dst, int width, int height) {
+		int[] neighbors = new int[9];
+		for (int y = 0; y < height; y++) {
+			for (int x = 0; x < width; x++) {
+				for (int i = 0; i < 9; i++) {
+					neighbors[i] = Scaler2x.At(src, width, height, x + i % 3 - 1, y + i / 3 - 1);
+				}
+				MixBlock(dst, y * 16 * width + x * 4, width * 4, neighbors);
+			}
+		}
+	}
 }

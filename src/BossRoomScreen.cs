@@ -684,14 +684,14 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			// The map title is pushed down by the preview sprite's height, but only when that
 			// sprite is loaded. Otherwise it stays at 10.
-			if (SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg] != null && SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg].nsv != null)
+			if (SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).StartFlags] != null && SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).StartFlags].Texture != null)
 			{
-				top = 10 + SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg].nsv.GetFrameHeight();
+				top = 10 + SpriteCache.Slots[(int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).StartFlags].Texture.GetFrameHeight();
 			}
 			try
 			{
-				SpriteCache.DrawSprite(painter, (int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhg, (float)GameMain.HalfWidth, 10f, 0, GuiPainter.AlignCenterX | GuiPainter.AlignMiddle, false);
-				TextStyle.jsp.DrawString(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).jgz, GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
+				SpriteCache.DrawSprite(painter, (int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).StartFlags, (float)GameMain.HalfWidth, 10f, 0, GuiPainter.AlignCenterX | GuiPainter.AlignMiddle, false);
+				TextStyle.jsp.DrawString(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).MapName, GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
 			}
 			catch (Exception)
 			{
@@ -729,7 +729,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				if (player == null || player.Id != -1)
 				{
-					BossRoomScreen.totalStrength += player.eya;
+					BossRoomScreen.totalStrength += player.ItemCount;
 				}
 			}
 		}
@@ -749,11 +749,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 					// slots count for team one, odd slots for team two.
 					if (j % 2 == 0)
 					{
-						BossRoomScreen.teamOnePercent += other.eya;
+						BossRoomScreen.teamOnePercent += other.ItemCount;
 					}
 					else
 					{
-						BossRoomScreen.teamTwoPercent += other.eya;
+						BossRoomScreen.teamTwoPercent += other.ItemCount;
 					}
 				}
 			}
@@ -827,9 +827,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 				{
 					nameStyle.DrawString(painter, player.NameText, (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
 				}
-				else if (player.eya != 0)
+				else if (player.ItemCount != 0)
 				{
-					nameStyle.DrawString(painter, "SM: " + player.eya.ToString(), (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
+					nameStyle.DrawString(painter, "SM: " + player.ItemCount.ToString(), (i % 2 != 0) ? (this.seatX[i] + 16) : (this.seatX[i] - 16), this.seatY[i] + 5, (i % 2 != 0) ? 1 : 0, shadowStyle);
 				}
 			}
 		}
@@ -914,7 +914,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			GameMain.GameScreenView.ClearTextureRefs();
 		}
-		BackgroundRenderer.LoadBackground(MapManager.FindMapFileById(BossRoomScreen.MapIndex).jhf);
+		BackgroundRenderer.LoadBackground(MapManager.FindMapFileById(BossRoomScreen.MapIndex).BackgroundId);
 		GameUtil.Log("show ok");
 		GameMain.Menu.CloseMenu();
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
@@ -955,11 +955,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		if (MainScene.MapLayer != null)
 		{
-			MainScene.MapLayer.ove();
+			MainScene.MapLayer.Unload();
 		}
 		if (MainScene.ItemMapLayer != null)
 		{
-			MainScene.ItemMapLayer.ove();
+			MainScene.ItemMapLayer.Unload();
 		}
 		MainScene.NpcList.ClearAll();
 		SpriteCache.ClearSlots();

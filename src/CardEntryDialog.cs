@@ -211,9 +211,9 @@ public class CardEntryDialog : ButtonScreen
 
 	public ArtSprite SecondaryField;
 
-	public IRefreshable LeftButton2;
+	public MenuButton LeftButton2;
 
-	public IRefreshable RightButton2;
+	public MenuButton RightButton2;
 
 	private bool alwaysShowCancel = false;
 

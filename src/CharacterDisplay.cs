@@ -18,7 +18,7 @@ public static class CharacterDisplay {
     public static string FormatPercent(int a, int b) {
         int c = a >= 0 && a < levelTable.Length ? levelTable[a] : 0;
         // The local slot falls back to the profile stat when no level entry exists.
-        if (c <= 0 && a == BattleScene.LocalSlot && GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.Profile != null) c = GameBootstrap2.Navigator.Profile.Stats[2];
+        if (c <= 0 && a == BattleScene.LocalSlot && GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.Status != null) c = GameBootstrap2.Navigator.Status.Stats[2];
         int e = GetPercent(b, c);
         return e >= 0 ? e + "%" : b == 0 ? "100%" : "—";
     }

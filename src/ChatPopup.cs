@@ -386,12 +386,12 @@ public class ChatPopup : EffectBase, IActionHandler
         painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
         if (PrimaryDialog != null)
         {
-            GameMain.Hud.luh(painter, null, PrimaryDialog, null);
+            GameMain.Hud.DrawButtons(painter, null, PrimaryDialog, null);
         }
 
         if (SecondaryDialog != null)
         {
-            GameMain.Hud.luh(painter, SecondaryDialog, null, TertiaryDialog);
+            GameMain.Hud.DrawButtons(painter, SecondaryDialog, null, TertiaryDialog);
         }
     }
 

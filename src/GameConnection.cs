@@ -744,7 +744,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						player.GunSlot = message.GetReader().ReadShort();
 						player.Experience = message.GetReader().ReadInt();
 						player.RecalcLevel();
-						player.eup = message.GetReader().ReadSByteAlias();
+						player.OnlineStatus = message.GetReader().ReadSByteAlias();
 						player.Clan = new ProfileRecord();
 						player.Clan.Kind = message.GetReader().ReadShort();
 						players.Add(player);
@@ -917,13 +917,13 @@ public class GameConnection : IActionHandler, IConfirmable
 							UnitData unit = new UnitData();
 							unit.Name = message.GetReader().ReadText();
 							unit.Owner = message.GetReader().ReadInt();
-							unit.mqh = message.GetReader().ReadSByteAlias();
+							unit.Kind = message.GetReader().ReadSByteAlias();
 							unit.Count = message.GetReader().ReadInt();
 							unit.Experience = message.GetReader().ReadByte();
 							unit.Strength = message.GetReader().ReadByte();
 							for (int j = 0; j < 5; j++)
 							{
-								unit.Skills[(int)unit.mqh][j] = message.GetReader().ReadShort();
+								unit.Skills[(int)unit.Kind][j] = message.GetReader().ReadShort();
 							}
 							unit.OnDeath();
 							unit.OnExit();
@@ -1223,9 +1223,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					GameBootstrap2.Navigator.Gold = xu;
 					GameBootstrap2.Navigator.Gems = luong;
 					GameBootstrap2.Navigator.MoneyText = FormatUtils.FormatMilliseconds(xu);
-					GameBootstrap2.Navigator.exk = FormatUtils.FormatMilliseconds(luong);
-					Player.eju = message.GetReader().ReadSByteAlias();
-					Player.ejv = message.GetReader().ReadSByteAlias();
+					GameBootstrap2.Navigator.BadgeText = FormatUtils.FormatMilliseconds(luong);
+					Player.ScrollCount = message.GetReader().ReadSByteAlias();
+					Player.ScrollMax = message.GetReader().ReadSByteAlias();
 					break;
 				}
 				case 106:
@@ -1666,7 +1666,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					profile.GunSlot = message.GetReader().ReadShort();
 					profile.Experience = message.GetReader().ReadInt();
 					profile.RecalcLevel();
-					profile.eup = message.GetReader().ReadSByteAlias();
+					profile.OnlineStatus = message.GetReader().ReadSByteAlias();
 					profile.Clan = new ProfileRecord();
 					profile.Clan.Kind = message.GetReader().ReadShort();
 					if (message.GetReader().Remaining() >= 10 && message.GetReader().ReadUShort() == 17232)
@@ -2452,12 +2452,12 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						int boxIndex = (int)message.GetReader().ReadByte();
 						int amount = message.GetReader().ReadInt();
-						if (boxIndex < Player.ewy.Length && Player.ewy[boxIndex] != null)
+						if (boxIndex < Player.StorageItems.Length && Player.StorageItems[boxIndex] != null)
 						{
-							Player.ewy[boxIndex].Enchant = amount;
+							Player.StorageItems[boxIndex].Enchant = amount;
 							if (amount == 0)
 							{
-								Player.ewy[boxIndex] = null;
+								Player.StorageItems[boxIndex] = null;
 							}
 						}
 						Toast.Clear();
@@ -2466,48 +2466,48 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						int boxCount = (int)message.GetReader().ReadByte();
 						GameUtil.Log("num box = " + boxCount);
-						Player.ewy = new Item[boxCount];
+						Player.StorageItems = new Item[boxCount];
 						for (int i = 0; i < boxCount; i++)
 						{
 							short templateId = message.GetReader().ReadShort();
 							if (templateId != -1)
 							{
-								Player.ewy[i] = new Item();
-								Player.ewy[i].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.ewy[i].Enchant = message.GetReader().ReadInt();
-								Player.ewy[i].Variant = message.GetReader().ReadSByteAlias();
-								Player.ewy[i].Title = message.GetReader().ReadText();
-								Player.ewy[i].Description = message.GetReader().ReadText();
-								Player.ewy[i].Gems = new ObjectList(string.Empty);
-								Player.ewy[i].Damage = 0;
-								Player.ewy[i].IsHidden = false;
+								Player.StorageItems[i] = new Item();
+								Player.StorageItems[i].Template = ItemRegistry.Find(templateId + string.Empty);
+								Player.StorageItems[i].Enchant = message.GetReader().ReadInt();
+								Player.StorageItems[i].Variant = message.GetReader().ReadSByteAlias();
+								Player.StorageItems[i].Title = message.GetReader().ReadText();
+								Player.StorageItems[i].Description = message.GetReader().ReadText();
+								Player.StorageItems[i].Gems = new ObjectList(string.Empty);
+								Player.StorageItems[i].Damage = 0;
+								Player.StorageItems[i].IsHidden = false;
 								sbyte optionCount = message.GetReader().ReadSByteAlias();
 								if ((int)optionCount != 0)
 								{
-									Player.ewy[i].Parts = new ItemSlot[(int)optionCount];
-									for (int j = 0; j < Player.ewy[i].Parts.Length; j++)
+									Player.StorageItems[i].Parts = new ItemSlot[(int)optionCount];
+									for (int j = 0; j < Player.StorageItems[i].Parts.Length; j++)
 									{
 										sbyte optionId = message.GetReader().ReadSByteAlias();
 										int optionValue = (int)message.GetReader().ReadUShort();
 										if (optionId != -1)
 										{
-											Player.ewy[i].Parts[j] = new ItemSlot(optionId, optionValue);
+											Player.StorageItems[i].Parts[j] = new ItemSlot(optionId, optionValue);
 										}
 										if (optionId == 16)
 										{
-											Player.ewy[i].Damage++;
+											Player.StorageItems[i].Damage++;
 											if (optionValue != 0)
 											{
 												ItemInfo gem = ItemRegistry.Find(optionValue + string.Empty);
 												if (gem != null)
 												{
-													Player.ewy[i].Gems.Add(gem.Width + string.Empty);
+													Player.StorageItems[i].Gems.Add(gem.Width + string.Empty);
 												}
 											}
 										}
 										if (optionId == 17)
 										{
-											Player.ewy[i].Weight = optionValue;
+											Player.StorageItems[i].Weight = optionValue;
 										}
 									}
 								}
@@ -2572,14 +2572,14 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if (SpriteCache.Slots != null && SpriteCache.Slots[iconId] != null)
 						{
-							SpriteCache.Slots[iconId].nsv = CreateImage(iconData);
+							SpriteCache.Slots[iconId].Texture = CreateImage(iconData);
 						}
 					}
 					catch (Exception)
 					{
 						if (SpriteCache.Slots != null && SpriteCache.Slots[iconId] != null)
 						{
-							SpriteCache.Slots[iconId].nsv = Texture2.CreateRGBImage(new int[]
+							SpriteCache.Slots[iconId].Texture = Texture2.CreateRGBImage(new int[]
 							{
 								8912896
 							}, 1, 1, true);
@@ -2593,7 +2593,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						int equipCount = (int)message.GetReader().ReadByte();
 						Player.Items = new Item[equipCount];
-						Player.exd = new int[equipCount];
+						Player.ItemIconIds = new int[equipCount];
 						for (int i = 0; i < equipCount; i++)
 						{
 							short templateId = message.GetReader().ReadShort();
@@ -2601,7 +2601,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								Player.Items[i] = new Item();
 								Player.Items[i].Template = ItemRegistry.Find(templateId + string.Empty);
-								Player.exd[i] = Player.Items[i].Template.Width;
+								Player.ItemIconIds[i] = Player.Items[i].Template.Width;
 								Player.Items[i].Enchant = message.GetReader().ReadInt();
 								Player.Items[i].Variant = message.GetReader().ReadSByteAlias();
 								Player.Items[i].Title = message.GetReader().ReadText();
@@ -2741,7 +2741,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					switch (message.GetReader().ReadSByteAlias())
 					{
 					case 0:
-						GameBootstrap2.Navigator.exl = message.GetReader().ReadInt();
+						GameBootstrap2.Navigator.PotentialPoints = message.GetReader().ReadInt();
 						for (int i = 0; i < 6; i++)
 						{
 							GameMain.Menu.StatIncrements[i] = message.GetReader().ReadSByteAlias();
@@ -2797,14 +2797,14 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 					case 0:
 						GameBootstrap2.Navigator.etg = message.GetReader().ReadText();
-						GameBootstrap2.Navigator.eth = message.GetReader().ReadText();
+						GameBootstrap2.Navigator.KillAssistCount = message.GetReader().ReadText();
 						break;
 					case 1:
 						Toast.Clear();
-						GameBootstrap2.Navigator.exz = message.GetReader().ReadSByteAlias();
+						GameBootstrap2.Navigator.Energy = message.GetReader().ReadSByteAlias();
 						break;
 					case 2:
-						GameBootstrap2.Navigator.eya = message.GetReader().ReadByte();
+						GameBootstrap2.Navigator.ItemCount = message.GetReader().ReadByte();
 						BossRoomScreen.ComputeTeamPercents();
 						break;
 					case 3:
@@ -2813,7 +2813,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						int team = (int)message.GetReader().ReadByte();
 						if (PlayerManager.FindPlayerById(playerId) != null)
 						{
-							PlayerManager.FindPlayerById(playerId).eya = team;
+							PlayerManager.FindPlayerById(playerId).ItemCount = team;
 						}
 						BossRoomScreen.ComputeTeamPercents();
 						break;
@@ -3306,7 +3306,7 @@ public class GameConnection : IActionHandler, IConfirmable
 									PlayerManager.Minions[(int)slot].ess = true;
 									MainScene.LastItemIndex = slot;
 									GameBootstrap2.Navigator.OwnerSlot = slot;
-									PlayerManager.Minions[(int)slot].eya = GameBootstrap2.Navigator.eya;
+									PlayerManager.Minions[(int)slot].ItemCount = GameBootstrap2.Navigator.ItemCount;
 									PlayerManager.Minions[(int)slot].TargetIndex = GameMain.SplashScreen.SelectNearestTarget();
 									MapManager.Territories.ClearAll();
 								}
@@ -3337,7 +3337,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								else
 								{
 									int groundY = spawnY;
-									while ((MainScene.MapLayer.ouy(spawnX, groundY) & 4) != 4)
+									while ((MainScene.MapLayer.GetTileAt(spawnX, groundY) & 4) != 4)
 									{
 										groundY++;
 										if (groundY > 1000)
@@ -3392,11 +3392,11 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								if (MainScene.MapLayer != null)
 								{
-									MainScene.MapLayer.ove();
+									MainScene.MapLayer.Unload();
 								}
 								if (MainScene.ItemMapLayer != null)
 								{
-									MainScene.ItemMapLayer.ove();
+									MainScene.ItemMapLayer.Unload();
 								}
 								MainScene.NpcList.ClearAll();
 								SpriteCache.ClearSlots();
@@ -3671,7 +3671,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						for (int i = 0; i < MainScene.NpcList.GetCount(); i++)
 						{
 							Npc npc = (Npc)MainScene.NpcList.GetAt(i);
-							if ((int)npc.Style == (int)npcId && npc.Equals(PlayerManager.GetSelectedObject().elq))
+							if ((int)npc.Style == (int)npcId && npc.Equals(PlayerManager.GetSelectedObject().TargetNpc))
 							{
 								string npcText = message.GetReader().ReadText();
 								int optionCount = (int)message.GetReader().ReadSByteAlias();
@@ -3805,7 +3805,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							PlayerManager.Minions[(int)slot].ess = true;
 							MainScene.LastItemIndex = slot;
 							GameBootstrap2.Navigator.OwnerSlot = slot;
-							PlayerManager.Minions[(int)slot].eya = GameBootstrap2.Navigator.eya;
+							PlayerManager.Minions[(int)slot].ItemCount = GameBootstrap2.Navigator.ItemCount;
 							PlayerManager.GetSelectedObject().TargetIndex = GameMain.SplashScreen.SelectNearestTarget();
 						}
 						PlayerManager.Minions[(int)slot].ell = message.GetReader().ReadSByteAlias();
@@ -4010,9 +4010,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				case -124:
 				{
 					short frequence = message.GetReader().ReadShort();
-					GameMain.Pages.frg = frequence;
-					GameMain.Pages.fql = 0;
-					GameMain.Pages.frq(3);
+					GameMain.Pages.frame = frequence;
+					GameMain.Pages.phase = 0;
+					GameMain.Pages.Initialize(3);
 					break;
 				}
 				case -127:
@@ -4162,7 +4162,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							Player.Rankings[i][j].GunSlot = message.GetReader().ReadShort();
 							Player.Rankings[i][j].Experience = message.GetReader().ReadInt();
 							Player.Rankings[i][j].RecalcLevel();
-							Player.Rankings[i][j].eup = message.GetReader().ReadSByteAlias();
+							Player.Rankings[i][j].OnlineStatus = message.GetReader().ReadSByteAlias();
 							Player.Rankings[i][j].ejo = message.GetReader().ReadText();
 							Player.Rankings[i][j].Clan = new ProfileRecord();
 							Player.Rankings[i][j].Clan.Kind = message.GetReader().ReadShort();
@@ -4216,15 +4216,15 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().ReadInt();
 					message.GetReader().ReadInt();
 					me.MoneyText = FormatUtils.FormatMilliseconds(me.Gold);
-					me.exk = FormatUtils.FormatMilliseconds(me.Gems);
+					me.BadgeText = FormatUtils.FormatMilliseconds(me.Gems);
 					MainMenu.BuildMenuStrings(0);
 					if (PlayerManager.Players == null)
 					{
 						PlayerManager.Players = new Player[PlayerManager.MaxPlayers];
 					}
 					GameBootstrap2.IsReady = message.GetReader().ReadSByteAlias() == 0;
-					Player.eju = message.GetReader().ReadSByteAlias();
-					Player.ejv = message.GetReader().ReadSByteAlias();
+					Player.ScrollCount = message.GetReader().ReadSByteAlias();
+					Player.ScrollMax = message.GetReader().ReadSByteAlias();
 					Listener.Refresh();
 					break;
 				}
@@ -4255,8 +4255,8 @@ public class GameConnection : IActionHandler, IConfirmable
 								sbyte playerCount = message.GetReader().ReadSByteAlias();
 								sbyte maxPlayers = message.GetReader().ReadSByteAlias();
 								room.Note = playerCount + "/" + maxPlayers;
-								room.nil = message.GetReader().ReadInt();
-								GameUtil.Log("money room= " + room.nil);
+								room.Extra = message.GetReader().ReadInt();
+								GameUtil.Log("money room= " + room.Extra);
 								string mapName = (room.Shift != 100) ? MapManager.FindMapFileById(room.Shift).MapName : "Ngẫu nhiên";
 								room.Title = "P" + room.Level + "-" + room.Spare + " " + ((GameMain.ScreenWidth <= 200) ? string.Empty : ("(" + mapName + ")"));
 								room.Depth = areaDepth;
@@ -4326,7 +4326,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							SpriteCache.ClearSlots();
 							BattleScene.LocalSlot = slot;
 							GameBootstrap2.Navigator.OwnerSlot = slot;
-							joined.eya = GameBootstrap2.Navigator.eya;
+							joined.ItemCount = GameBootstrap2.Navigator.ItemCount;
 						}
 						GameMain.BossRoom.SetOwner(message.GetReader().ReadInt());
 						GameMain.BossRoom.WinCount = message.GetReader().ReadSByteAlias();
@@ -4568,17 +4568,17 @@ public class GameConnection : IActionHandler, IConfirmable
 							UnitData unit = new UnitData();
 							unit.Owner = message.GetReader().ReadInt();
 							unit.Name = message.GetReader().ReadText();
-							unit.mqh = message.GetReader().ReadSByteAlias();
-							unit.mqi = message.GetReader().ReadShort();
+							unit.Kind = message.GetReader().ReadSByteAlias();
+							unit.ImageId = message.GetReader().ReadShort();
 							unit.Experience = message.GetReader().ReadByte();
 							unit.Strength = message.GetReader().ReadSByteAlias();
 							unit.OnDeath();
-							unit.mqb = message.GetReader().ReadByte();
+							unit.Level = message.GetReader().ReadByte();
 							for (int i = 0; i < 5; i++)
 							{
-								unit.Skills[(int)unit.mqh][i] = message.GetReader().ReadShort();
+								unit.Skills[(int)unit.Kind][i] = message.GetReader().ReadShort();
 							}
-							unit.mqf = message.GetReader().ReadText();
+							unit.Description = message.GetReader().ReadText();
 							unit.IsVisible = true;
 							unit.OnExit();
 							ranks.Add(unit);
@@ -4725,7 +4725,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							Logger.LogInfo("Loi TASK_GET " + ex.ToString());
 						}
 						GameBootstrap2.Navigator.Quest = new Inventory(taskId, taskIndex, taskName, taskDescription, subNames, subCounts, taskCount, subDescriptions);
-						if (GameBootstrap2.Navigator.elq != null)
+						if (GameBootstrap2.Navigator.TargetNpc != null)
 						{
 							Npc.ResetAll();
 						}
@@ -4738,7 +4738,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						break;
 					case 2:
 						GameBootstrap2.Navigator.Quest.Progress = message.GetReader().ReadShort();
-						if (GameBootstrap2.Navigator.elq != null)
+						if (GameBootstrap2.Navigator.TargetNpc != null)
 						{
 							Npc.ResetAll();
 						}

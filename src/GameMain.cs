@@ -1528,7 +1528,7 @@ public class GameMain : IActionHandler
 		if (actionId == 88820)
 		{
 			string[] options = (string[])data;
-			if (PlayerManager.GetSelectedObject().Interaction == null)
+			if (PlayerManager.GetSelectedObject().TargetNpc == null)
 			{
 				return;
 			}
@@ -1547,7 +1547,7 @@ public class GameMain : IActionHandler
 				return;
 			}
 			ChatPopup.Open(string.Empty, 100000, 35, 1);
-			ServerMessenger.GetInstance().SendTradeThreeValues(PlayerManager.GetSelectedObject().Interaction.Target.Id, selected, 0);
+			ServerMessenger.GetInstance().SendTradeThreeValues(PlayerManager.GetSelectedObject().TargetNpc.Style, selected, 0);
 		}
 		if (actionId == 88821)
 		{
@@ -1555,7 +1555,7 @@ public class GameMain : IActionHandler
 			// submenu, is sent as the third value.
 			int index = (int)data;
 			ChatPopup.Open(string.Empty, 100000, 35, 1);
-			ServerMessenger.GetInstance().SendTradeThreeValues(PlayerManager.GetSelectedObject().Interaction.Target.Id, index, GameMain.Scene.SelectedIndex);
+			ServerMessenger.GetInstance().SendTradeThreeValues(PlayerManager.GetSelectedObject().TargetNpc.Style, index, GameMain.Scene.SelectedIndex);
 		}
 	}
 

@@ -113,7 +113,7 @@ public static class GemWorkshop
 			ItemSlot[] parts = item.Parts;
 			foreach (ItemSlot slot in parts)
 			{
-				if (slot != null && slot.Kind != null && slot.Kind.hhr == 16 && !slot.IsBroken)
+				if (slot != null && slot.Kind != null && slot.Kind.Id == 16 && !slot.IsBroken)
 				{
 					list.Add((slot.Amount == 65535) ? (-1) : slot.Amount);
 				}
@@ -246,9 +246,9 @@ public static class GemWorkshop
 			ItemSlot[] parts = item.Parts;
 			foreach (ItemSlot slot in parts)
 			{
-				if (slot != null && slot.Kind != null && slot.Kind.hhr != 15 && slot.Kind.hhr != 16)
+				if (slot != null && slot.Kind != null && slot.Kind.Id != 15 && slot.Kind.Id != 16)
 				{
-					text = text + "|" + slot.Kind.hhr + "=" + slot.Amount;
+					text = text + "|" + slot.Kind.Id + "=" + slot.Amount;
 				}
 			}
 		}
@@ -546,7 +546,7 @@ public static class GemWorkshop
 	private static float GetMaxTooltipScroll()
 	{
 		float height = 0f;
-		string[] lines = ItemHelper.BuildTooltipLines(selectedItem, true);
+		string[] lines = ItemHelper.BuildTooltipLines(selectedItem, true).ToArray();
 		foreach (string text in lines)
 		{
 			// Each line is at least 26 units tall.
@@ -974,7 +974,7 @@ public static class GemWorkshop
 				ItemSlot[] parts = selectedSlots[1].Parts;
 				foreach (ItemSlot slot in parts)
 				{
-					if (slot?.Kind != null && slot.Kind.hhr == 9)
+					if (slot?.Kind != null && slot.Kind.Id == 9)
 					{
 						chance += Mathf.Max(0, slot.Amount);
 					}
@@ -1007,7 +1007,7 @@ public static class GemWorkshop
 			try
 			{
 				float y = TooltipRect.y - tooltipScroll;
-				string[] lines = ItemHelper.BuildTooltipLines(selectedItem, true);
+				string[] lines = ItemHelper.BuildTooltipLines(selectedItem, true).ToArray();
 				foreach (string text in lines)
 				{
 					float lineHeight = Mathf.Max(26f, InterfaceRenderer.MeasureTextHeight(text, TooltipRect.width - 12f, 18) + 3f);

@@ -497,7 +497,7 @@ public class GuideRenderer
         {
             return 2;
         }
-        using (List<Player>.Enumerator enumerator = PlayerManager.Players.GetEnumerator())
+        using (IEnumerator<Player> enumerator = ((IEnumerable<Player>)PlayerManager.Players).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {

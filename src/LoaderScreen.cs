@@ -40,6 +40,19 @@ public class LoaderScreen : Screen2
 		LoadingScreen.Draw(painter);
 	}
 
+	public static LoaderScreen nyx()
+	{
+		return GameMain.Loader;
+	}
+
+	/// <summary>
+	/// A form opened over the loader (registration) ends the studio intro.
+	/// </summary>
+	public void nzh()
+	{
+		this.startTime = Time.realtimeSinceStartup - 2.75f;
+	}
+
 	public void nzo()
 	{
 		GameMain.MainMenuView.onEnter();

@@ -198,9 +198,9 @@ public static class LobbyMenuView {
 
 	private static void DrawClanBadge(GuiPainter painter, Player player, UnityEngine.Rect area)
 	{
-		if (player.Clan != null && player.Clan.IconId != 0) {
-			if (player.Clan.IconId > 0) {
-				ItemRenderer.DrawSprite(painter, player.Clan.IconId, area, false);
+		if (player.Clan != null && player.Clan.Kind != 0) {
+			if (player.Clan.Kind > 0) {
+				ItemRenderer.DrawSprite(painter, player.Clan.Kind, area, false);
 				return;
 			}
 			UnityEngine.Vector2 center = InterfaceRenderer.ToScreenRect(area).center / GuiPainter.uiScale;

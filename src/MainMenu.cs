@@ -886,7 +886,7 @@ public class MainMenu : Screen2, IActionHandler
 
 	public static void DrawHealthBar(GuiPainter painter, int x, int y)
 	{
-		int health = GameBootstrap2.Navigator.Health;
+		int health = GameBootstrap2.Navigator.LevelProgress;
 		BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)x, (float)y, 50, painter);
 		painter.SetClip(x, y, health >> 1, 7);
 		BattleScene.DrawBorderBar(BattleScene.LineColor00, BattleScene.LineColor01, BattleScene.LineColor02, x, y, painter);
@@ -929,7 +929,7 @@ public class MainMenu : Screen2, IActionHandler
 		Screen2.DrawFramedPanel(painter, panelX, panelY + 20, 80, 149);
 		TextStyle.HeaderFont.DrawString(painter, player.NameText, panelX + 40, panelY + 26, 2);
 		TextStyle.SubtitleFont.DrawString(painter, player.TitleText, panelX + 50, panelY + 40, 2);
-		SpriteCache.DrawSprite(painter, (int)player.AvatarId, (float)(panelX + 5), (float)(panelY + 45), 0, 0, false);
+		SpriteCache.DrawSprite(painter, (int)player.RankIcon, (float)(panelX + 5), (float)(panelY + 45), 0, 0, false);
 		MainMenu.DrawHealthBar(painter, panelX + 25, panelY + 55);
 		painter.DrawIconAt(MainMenu.AvengerIcon, panelX + 4, panelY + 61, 0, false);
 		MainMenu.DrawEnergyBar(painter, panelX + 25, panelY + 68);

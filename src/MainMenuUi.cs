@@ -838,9 +838,9 @@ public static class MainMenuUi
         switch (container)
         {
             case 2:
-                return Player.BackpackItems;
+                return Player.Items;
             case 1:
-                return Player.BagItems;
+                return Player.Inventory;
             case 0:
                 return Player.Equipped;
         }
@@ -1353,8 +1353,8 @@ public static class MainMenuUi
 
     public static bool TryUseBagItem(int index)
     {
-        if (Player.BagItems == null || index < 0 ||
-            index >= Player.BagItems.Length || Player.BagItems[index] == null)
+        if (Player.Inventory == null || index < 0 ||
+            index >= Player.Inventory.Length || Player.Inventory[index] == null)
         {
             return false;
         }
@@ -1670,7 +1670,7 @@ public static class MainMenuUi
 
     private static bool HasSlotRow => ItemHelper.GetSlotIndices(SelectedItem).Count > 0;
 
-    private static int BackpackCapacity => Player.BackpackItems?.Length ?? 0;
+    private static int BackpackCapacity => Player.Items?.Length ?? 0;
 
     private static int BackpackPageCount => Mathf.Max(1, Mathf.CeilToInt(BackpackCapacity / 5f));
 
@@ -1696,9 +1696,9 @@ public static class MainMenuUi
         DrawFramedBox(new Rect(520f, 112f, 410f, 118f), panelBorder, PanelFill, 11f, 2f);
         backpackPage = Mathf.Clamp(backpackPage, 0, BackpackPageCount - 1);
         int count = 0;
-        if (Player.BackpackItems != null)
+        if (Player.Items != null)
         {
-            foreach (Item value in Player.BackpackItems)
+            foreach (Item value in Player.Items)
             {
                 if (value != null)
                 {
@@ -2589,11 +2589,11 @@ public static class MainMenuUi
 
     public static int FindPotionSlot()
     {
-        if (Player.BagItems != null)
+        if (Player.Inventory != null)
         {
-            for (int i = 0; i < Player.BagItems.Length; ++i)
+            for (int i = 0; i < Player.Inventory.Length; ++i)
             {
-                Item item = Player.BagItems[i];
+                Item item = Player.Inventory[i];
                 if (item != null && item.Template != null && item.Template.Id == PotionTypeId && item.Enchant > 0)
                 {
                     return i;
@@ -2607,9 +2607,9 @@ public static class MainMenuUi
     private static int CountPotions()
     {
         int count = 0;
-        if (Player.BagItems != null)
+        if (Player.Inventory != null)
         {
-            foreach (Item item in Player.BagItems)
+            foreach (Item item in Player.Inventory)
             {
                 if (item != null && item.Template != null && item.Template.Id == PotionTypeId && item.Enchant > 0)
                 {

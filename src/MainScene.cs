@@ -241,8 +241,8 @@ public class MainScene : Screen2 , IActionHandler
         {
             if (PlayerManager.Minions[i] != null && GameUtil.PointInRect(num, num2, PlayerManager.Minions[i].PosX - 10, PlayerManager.Minions[i].PosY - 40, 20, 40))
             {
-                PlayerManager.GetSelectedObject().elp = PlayerManager.Minions[i];
-                PlayerManager.GetSelectedObject().elq = null;
+                PlayerManager.GetSelectedObject().TargetPlayer = PlayerManager.Minions[i];
+                PlayerManager.GetSelectedObject().TargetNpc = null;
                 PlayerManager.GetSelectedObject().TargetIndex = i;
                 PlayerManager.Minions[i].OpenTargetMenu();
             }
@@ -253,8 +253,8 @@ public class MainScene : Screen2 , IActionHandler
             if (vNpc != null && GameUtil.PointInRect(num, num2, vNpc.PosX - 10, vNpc.PosY - 40, 20, 40))
             {
 
-                PlayerManager.GetSelectedObject().elp = null;
-                PlayerManager.GetSelectedObject().elq = vNpc;
+                PlayerManager.GetSelectedObject().TargetPlayer = null;
+                PlayerManager.GetSelectedObject().TargetNpc = vNpc;
                 PlayerManager.GetSelectedObject().TargetIndex = vNpc.Id;
                 vNpc.OpenTargetMenu();
             }
@@ -511,24 +511,24 @@ public class MainScene : Screen2 , IActionHandler
         // With no target index and NPCs present, elp is cleared so the NPC branch is taken.
         if (PlayerManager.GetSelectedObject().TargetIndex == -1 && MainScene.NpcList.GetCount() > 0)
         {
-            PlayerManager.GetSelectedObject().elp = null;
+            PlayerManager.GetSelectedObject().TargetPlayer = null;
         }
-        if (PlayerManager.GetSelectedObject().elp != null)
+        if (PlayerManager.GetSelectedObject().TargetPlayer != null)
         {
             for (int i = 0; i < 100; i++)
             {
                 if (i > num && PlayerManager.Minions[i] != null && PlayerManager.Minions[i] != PlayerManager.GetSelectedObject() && PlayerManager.Minions[i].State != 5)
                 {
-                    PlayerManager.GetSelectedObject().elp = PlayerManager.Minions[i];
-                    PlayerManager.GetSelectedObject().elq = null;
+                    PlayerManager.GetSelectedObject().TargetPlayer = PlayerManager.Minions[i];
+                    PlayerManager.GetSelectedObject().TargetNpc = null;
                     return i;
                 }
             }
             if (MainScene.NpcList.GetCount() > 0)
             {
                 Npc vNpc = (Npc)MainScene.NpcList.GetAt(0);
-                PlayerManager.GetSelectedObject().elq = vNpc;
-                PlayerManager.GetSelectedObject().elp = null;
+                PlayerManager.GetSelectedObject().TargetNpc = vNpc;
+                PlayerManager.GetSelectedObject().TargetPlayer = null;
                 return (int)vNpc.Id;
             }
         }
@@ -542,8 +542,8 @@ public class MainScene : Screen2 , IActionHandler
             if (num == -1 || MainScene.NpcList.GetCount() == 1)
             {
                 Npc vNpc2 = (Npc)MainScene.NpcList.GetAt(0);
-                PlayerManager.GetSelectedObject().elq = vNpc2;
-                PlayerManager.GetSelectedObject().elp = null;
+                PlayerManager.GetSelectedObject().TargetNpc = vNpc2;
+                PlayerManager.GetSelectedObject().TargetPlayer = null;
                 return (int)vNpc2.Id;
             }
             // If no NPC has Id num, num2 stays 0 and cycling continues after the first NPC.
@@ -561,16 +561,16 @@ public class MainScene : Screen2 , IActionHandler
                 {
                     if (PlayerManager.Minions[i] != null && PlayerManager.Minions[i] != PlayerManager.GetSelectedObject() && PlayerManager.Minions[i].State != 5)
                     {
-                        PlayerManager.GetSelectedObject().elp = PlayerManager.Minions[i];
-                        PlayerManager.GetSelectedObject().elq = null;
+                        PlayerManager.GetSelectedObject().TargetPlayer = PlayerManager.Minions[i];
+                        PlayerManager.GetSelectedObject().TargetNpc = null;
                         return i;
                     }
                 }
                 if (MainScene.NpcList.GetCount() > 0)
                 {
                     Npc vNpc3 = (Npc)MainScene.NpcList.GetAt(0);
-                    PlayerManager.GetSelectedObject().elq = vNpc3;
-                    PlayerManager.GetSelectedObject().elp = null;
+                    PlayerManager.GetSelectedObject().TargetNpc = vNpc3;
+                    PlayerManager.GetSelectedObject().TargetPlayer = null;
                     return (int)vNpc3.Id;
                 }
             }
@@ -581,8 +581,8 @@ public class MainScene : Screen2 , IActionHandler
                     if (j > num2)
                     {
                         Npc vNpc3 = (Npc)MainScene.NpcList.GetAt(j);
-                        PlayerManager.GetSelectedObject().elq = vNpc3;
-                        PlayerManager.GetSelectedObject().elp = null;
+                        PlayerManager.GetSelectedObject().TargetNpc = vNpc3;
+                        PlayerManager.GetSelectedObject().TargetPlayer = null;
                         return (int)vNpc3.Id;
                     }
                 }
@@ -639,12 +639,12 @@ public class MainScene : Screen2 , IActionHandler
         }
         if (result > 0)
         {
-            PlayerManager.GetSelectedObject().elq = (Npc)NpcList.GetAt(num2);
-            PlayerManager.GetSelectedObject().elp = null;
+            PlayerManager.GetSelectedObject().TargetNpc = (Npc)NpcList.GetAt(num2);
+            PlayerManager.GetSelectedObject().TargetPlayer = null;
             return (int)((Npc)NpcList.GetAt(num2)).Id;
         }
-        PlayerManager.GetSelectedObject().elp = null;
-        PlayerManager.GetSelectedObject().elq = null;
+        PlayerManager.GetSelectedObject().TargetPlayer = null;
+        PlayerManager.GetSelectedObject().TargetNpc = null;
         return -1;
     }
     /// <summary>
@@ -708,7 +708,7 @@ public class MainScene : Screen2 , IActionHandler
     }
     public static void DrawAvengerHud(GuiPainter g, int num, int num2)
     {
-        int num3 = GameBootstrap2.Navigator.exz;
+        int num3 = GameBootstrap2.Navigator.Energy;
         BattleScene.DrawBorderBar(BattleScene.LineBack0, BattleScene.LineBack1, BattleScene.LineBack2, (float)num, (float)num2, 50, g);
         g.SetClip(num, num2, num3 >> 1, 7);
         BattleScene.DrawBorderBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, (int)num, (int)num2, g);
@@ -724,7 +724,7 @@ public class MainScene : Screen2 , IActionHandler
         jh.DrawString(g, GameBootstrap2.Navigator.MoneyText, num - 28, num2 + 2, 0, jh2);
         num2 = 2;
         g.DrawIconAt(ActionMenu.BadgeTexture, num + 40, num2, 0, false);
-        jh.DrawString(g, GameBootstrap2.Navigator.exk, num + 62, num2 + 2, 0, jh2);
+        jh.DrawString(g, GameBootstrap2.Navigator.BadgeText, num + 62, num2 + 2, 0, jh2);
     }
     /// <summary>
     /// Without dbi the button is action 33, which opens the highlighted chest. With dbi it is
@@ -1372,14 +1372,14 @@ public class MainScene : Screen2 , IActionHandler
         {
             ChatPopup.Current = null;
             // Play is refused while any equipped item has Variant <= 0. A non-zero Mode also needs
-            // exz above 0.
+            // Energy above 0.
             if (HasBrokenEquipment())
             {
                 GameMain.ShowMessage("Cần sửa trang bị trước khi chơi.");
             }
             else
             {
-                if (PlayerManager.GetSelectedObject().Mode != 0 && GameBootstrap2.Navigator.exz <= 0)
+                if (PlayerManager.GetSelectedObject().Mode != 0 && GameBootstrap2.Navigator.Energy <= 0)
                 {
                     GameMain.ShowMessage("Năng lượng avenger đã cạn");
                     return;
@@ -1416,7 +1416,7 @@ public class MainScene : Screen2 , IActionHandler
             }
             else
             {
-                if (PlayerManager.GetSelectedObject().Mode != 0 && GameBootstrap2.Navigator.exz <= 0)
+                if (PlayerManager.GetSelectedObject().Mode != 0 && GameBootstrap2.Navigator.Energy <= 0)
                 {
                     GameMain.ShowMessage("Năng lượng avenger đã cạn");
                     return;

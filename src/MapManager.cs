@@ -331,7 +331,7 @@ public class MapManager
         {
             BulletHole territory = (BulletHole)MapManager.Territories.GetAt(i);
             // Every territory using this land id gets the image, not just the first.
-            if (territory.doc == landId)
+            if (territory.landId == landId)
             {
                 territory.InitFromTexture(image);
             }
@@ -396,7 +396,7 @@ public class MapManager
         for (int i = 0; i < MapManager.Territories.GetCount(); i++)
         {
             BulletHole territory = (BulletHole)MapManager.Territories.GetAt(i);
-            if (territory.pixelData != null && territory.doc == id)
+            if (territory.pixelData != null && territory.landId == id)
             {
                 return true;
             }
@@ -409,7 +409,7 @@ public class MapManager
         for (int i = 0; i < MapManager.Territories.GetCount(); i++)
         {
             BulletHole territory = (BulletHole)MapManager.Territories.GetAt(i);
-            if (territory.doc == idImageLand)
+            if (territory.landId == idImageLand)
             {
                 return territory.pixelData;
             }
@@ -594,13 +594,13 @@ public class MapManager
             {
                 // Debris is tinted with the land colour at index land id minus one; a colour of 0
                 // means no debris for that land.
-                if (MapManager.RockTexture1 != null && MapManager.RockTexture1.Texture != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsImage(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
+                if (MapManager.RockTexture1 != null && MapManager.RockTexture1.Texture != null && this.scanTerritory.landId <= MapManager.LandColors.Length - 1 && !Effect2.ContainsImage(this.scanTerritory.landId) && MapManager.LandColors[this.scanTerritory.landId - 1] != 0 && !BackgroundRenderer.IsDisabled)
                 {
-                    Effect2.ImageList.Add(new GridSlot(this.scanTerritory.doc, GuiPainter.BlendTexture(MapManager.RockTexture1, 0.6f, MapManager.LandColors[this.scanTerritory.doc - 1])));
+                    Effect2.ImageList.Add(new GridSlot(this.scanTerritory.landId, GuiPainter.BlendTexture(MapManager.RockTexture1, 0.6f, MapManager.LandColors[this.scanTerritory.landId - 1])));
                 }
-                if (MapManager.RockTexture2 != null && MapManager.RockTexture2.Texture != null && this.scanTerritory.doc <= MapManager.LandColors.Length - 1 && !Effect2.ContainsAnim(this.scanTerritory.doc) && MapManager.LandColors[this.scanTerritory.doc - 1] != 0 && !BackgroundRenderer.IsDisabled)
+                if (MapManager.RockTexture2 != null && MapManager.RockTexture2.Texture != null && this.scanTerritory.landId <= MapManager.LandColors.Length - 1 && !Effect2.ContainsAnim(this.scanTerritory.landId) && MapManager.LandColors[this.scanTerritory.landId - 1] != 0 && !BackgroundRenderer.IsDisabled)
                 {
-                    Effect2.AnimList.Add(new GridSlot(this.scanTerritory.doc, GuiPainter.BlendTexture(MapManager.RockTexture2, 0.6f, MapManager.LandColors[this.scanTerritory.doc - 1])));
+                    Effect2.AnimList.Add(new GridSlot(this.scanTerritory.landId, GuiPainter.BlendTexture(MapManager.RockTexture2, 0.6f, MapManager.LandColors[this.scanTerritory.landId - 1])));
                 }
                 ((BulletHole)MapManager.Territories.GetAt(i)).Carve(x, y, type);
             }

@@ -35,7 +35,7 @@ public sealed class MatchStatus
     public static int ActiveGroup = -1;
 
     /// <summary>
-    /// All-or-nothing: player.ego is assigned only after every check passes, and any read exception
+    /// All-or-nothing: player.Status is assigned only after every check passes, and any read exception
     /// returns false.
     /// </summary>
     public static bool TryRead(ByteReader reader, Player player)
@@ -85,7 +85,7 @@ public sealed class MatchStatus
                 // status.
                 TryReadTimers(reader, player);
             }
-            player.ego = status;
+            player.Status = status;
             return true;
         }
         catch (Exception)

@@ -182,7 +182,7 @@ public class PagedItemPanel : IActionHandler
 		// soft keys draw outside the panel.
 		painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
 		painter.SetClip(0, 0, GameMain.ScreenWidth, GameMain.ScreenHeight);
-		GameMain.Hud.Draw(painter, this.leftButton, this.centerButton, this.rightButton);
+		GameMain.Hud.DrawButtons(painter, this.leftButton, this.centerButton, this.rightButton);
 	}
 
 	public void Draw(GuiPainter painter)

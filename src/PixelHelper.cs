@@ -42,7 +42,7 @@ public abstract class PixelHelper {
 
         case 4: {
                 f = new int[c * e * a * a];
-                BlockMixer.gtl(b, f, c, e);
+                BlockMixer.Scale4x(b, f, c, e);
                 break;
             }
 

@@ -56,6 +56,10 @@ public class Platform : MonoBehaviour
 		Platform.clientType = (sbyte)(Platform.isWindowsPhone ? 6 : ((Application.platform == RuntimePlatform.Android) ? 2 : ((Application.platform == RuntimePlatform.IPhonePlayer) ? 3 : 4)));
 		ScaleGui.InitScale();
 		new GameBootstrap2().LoadProvider();
+		// The roster and the local profile exist from the start: the managers (the banner's
+		// mover) read the local slot, and the login message fills the profile in.
+		PlayerManager.Players = new Player[PlayerManager.MaxPlayers];
+		PlayerManager.Players[BattleScene.LocalSlot] = Player.Current = new Player();
 		GameMain.CreateManagers();
 		this.painter = new GuiPainter();
 	}
@@ -81,6 +85,7 @@ public class Platform : MonoBehaviour
 		Vector2 p = (Input.touchCount > 0) ? Input.GetTouch(0).position : new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 		int x = (int)p.x / GuiPainter.uiScale;
 		int y = (int)((float)Screen.height - p.y) / GuiPainter.uiScale;
+		game.SetPointer(x, y);
 		if (Platform.pointerSwallowed)
 		{
 			Platform.pointerSwallowed = down;
@@ -100,6 +105,7 @@ public class Platform : MonoBehaviour
 		this.pointerDown = down && !Platform.pointerSwallowed;
 		this.lastX = x;
 		this.lastY = y;
+		AppState.GetInstance().Update();
 		game.RunFrame();
 		GameUpdater.StartUpdateCheck();
 	}
@@ -121,6 +127,7 @@ public class Platform : MonoBehaviour
 		ScaleGui.RestoreMatrix();
 		BellOverlay.Draw();
 		ServerFormsClient.Draw();
+		UpgradeState.Draw();
 		RemoteContent.DrawLoadingScreen();
 	}
 

@@ -17,22 +17,21 @@ public class Player
 	public static Texture2[] FireFrames;
 	public static bool EnableDrag = true, HasStarted, ent, IsAiming, IsAimMode, IsBusy, IsCharging, ejc, elr, els, esr, etf;
 	public static int AimX, AimY, emc = 40;
-	public static sbyte eju, ejv;
 	public static int ScrollCount, ScrollMax;
 	public static int HeadIndex, ArmIndex, BodyIndex, HatIndex, BackIndex, GunIndex;
 	public static short[] HeadOptions, ArmOptions, BodyOptions, HatOptions, BackOptions, GunOptions;
 	public static string[] LevelNames;
 	public static int[] LevelExp;
 	public static short[] LevelImageIds;
-	public static int[] ItemIconIds, exd;
-	public static Item[] Items, Equipped, Inventory, BagItems, StorageItems, BackpackItems, ewy, exb, exc;
-	public static Item[][] ShopTabs, Storage;
+	public static int[] ItemIconIds;
+	public static Item[] Items, Equipped, Inventory, StorageItems, exb, exc;
+	public static Item[][] ShopTabs;
 	public static ProfileRecord[] PrimaryEntries, SecondaryEntries;
 	public static Player[][] Rankings;
 	public static ObjectList egq = new ObjectList("vCountdown");
 	public static Player eks;
 
-	public int Id, AccountId, CharacterId, ClassId, TypeId, AvatarId, OwnerSlot, SourceIndex, TargetIndex = -1, ControlType;
+	public int Id, AccountId, CharacterId, ClassId, TypeId, OwnerSlot, SourceIndex, TargetIndex = -1, ControlType;
 	public int PosX, PosY, DestX, DestY, MoveX, MoveY, TargetX, TargetY, ScreenX, ScreenY, ppo, ppp, erw;
 	public float PreciseX, VelocityX, VelocityY, Scale = 1f;
 	public short SyncX, SyncY;
@@ -44,14 +43,15 @@ public class Player
 	public int Angle = 45, GunAngleLimit, GunOffsetX = 14, GunOffsetY = 8, Mode, GunId, PendingItem = -1, Team, eoe, ejt;
 	public bool Side => Team == 0;
 	public float ShotPower, SecondShotPower, PowerMark, SecondPowerMark, StaminaUsed;
-	public int MaxStamina = 100, SkillEnergy, Power = -1;
+	public int MaxStamina = 100, SkillEnergy, enm = -1;
+	public long Power = -1;
 	public long NextItemTime, emi, PlayTime;
 	public short HeadSlot, ArmSlot, BodySlot, BackSlot, HatSlot = -1, GunSlot = -1;
 	public string NameText = string.Empty, DamageText = string.Empty, LevelText = string.Empty, TitleText = string.Empty, BadgeText = string.Empty;
-	public string MoneyText = string.Empty, exk = string.Empty, ScoreText = string.Empty, ejo = string.Empty, euy = string.Empty, eoz, etg, eth;
-	public int Level = 1, LevelProgress, Experience, ExperienceMax, Gold, Gems, Rank, ScoreTotal, KillAssistCount, ItemCount, Health, Energy;
-	public int PotentialPoints, exl, RankIcon = -1, LevelImage = -1, euw, eup, eya, evw, ewj, ewk, eus, ClanRole = -1;
-	public sbyte OnlineStatus, LeaveState, exz, eut, enm = -1, epg = -1, ers;
+	public string MoneyText = string.Empty, ScoreText = string.Empty, ejo = string.Empty, eoz, etg, KillAssistCount;
+	public int Level = 1, LevelProgress, Experience, ExperienceMax, Gold, Gems, Rank, ScoreTotal, ItemCount, Energy;
+	public int PotentialPoints, RankIcon = -1, evw, ewj, ewk, eus, ClanRole = -1;
+	public sbyte OnlineStatus, LeaveState, eut, epg = -1, ers;
 	public bool IsAiControlledFlag, IsClone, IsConcealed, IsHidden, IsNpc, IsOffline, IsReady, IsBlind, IsStunned, IsControlLocked, IsDefaultLook = true;
 	public bool IsFalling, PendingFall, HasFallen, IsFrozen, IsLocked, IsRunning, IsWalking, IsWalkAnim, IsMoving, IsIdle = true, HasMoveTarget, MoveRequested, HoldPosition, LooseMatch;
 	public bool IsGlowing, IsSmoking, ShowDamage, HideHpFromEnemies, IsLoaded = true, ItemUsed, CanAct = true, CanUseItem = true, WasAttacked, HasMoved, HasSecondPower;
@@ -61,10 +61,10 @@ public class Player
 	public int epl, epm;
 	public ProfileRecord Clan;
 	public Inventory Quest;
-	public MatchStatus Status, ego;
-	public Player PendingSource, TargetPlayer, elp, ejx;
-	public Npc TargetNpc, elq;
-	public object LinkedObject, Interaction, ActiveGuide, Profile;
+	public MatchStatus Status;
+	public Player PendingSource, TargetPlayer, ejx;
+	public Npc TargetNpc;
+	public object LinkedObject, ActiveGuide;
 	public int LinkedIndex = -1;
 	private int moveTimer, flashTime, hurtTimer, itemFxFrame;
 	private int[] statusIcons = new int[0];
@@ -210,7 +210,7 @@ public class Player
 		LevelText = GetLevelName();
 		if (LevelImageIds != null && lv < LevelImageIds.Length)
 		{
-			LevelImage = LevelImageIds[lv];
+			RankIcon = LevelImageIds[lv];
 		}
 	}
 
@@ -926,7 +926,7 @@ public class Player
 			{
 				continue;
 			}
-			SpriteCache.DrawSprite(painter, (int) group.Slots[part[0]].SpriteId, x + (left ? -part[1] : part[1]), y + part[2], left ? 2 : 0, 3, true);
+			SpriteCache.DrawSprite(painter, (int) group.Slots[part[0]].Amount, x + (left ? -part[1] : part[1]), y + part[2], left ? 2 : 0, 3, true);
 		}
 	}
 
@@ -949,9 +949,9 @@ public class Player
 
 	public void DrawLevelBadge(GuiPainter painter, int x, int y)
 	{
-		if (LevelImage >= 0)
+		if (RankIcon >= 0)
 		{
-			SpriteCache.DrawSprite(painter, LevelImage, x, y, 0, 3, true);
+			SpriteCache.DrawSprite(painter, RankIcon, x, y, 0, 3, true);
 		}
 	}
 

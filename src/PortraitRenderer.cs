@@ -21,7 +21,7 @@ public static class PortraitRenderer {
     public static int GetIconIndex(int a, int b) {
         if (GameMain.PartGroups == null || a < 0 || a >= GameMain.PartGroups.Length) return -1;
         SlotGroup c = GameMain.PartGroups[a]; int e = Player.FrameParts[0][b][0];
-        return c == null || c.Slots == null || e < 0 || e >= c.Slots.Length || c.Slots[e] == null ? -1 : c.Slots[e].Icon;
+        return c == null || c.Slots == null || e < 0 || e >= c.Slots.Length || c.Slots[e] == null ? -1 : c.Slots[e].Amount;
     }
     private static PortraitSprite LoadSprite(int a) {
         var b = default(PortraitSprite);

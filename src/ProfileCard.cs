@@ -47,7 +47,7 @@ public static class ProfileCard
 		ProfileCard.DrawLabel(player.NameText, ProfileCard.ScaleRect(rect2, 82f, 8f, 123f, 17f), 15f * num, Color.white, TextAnchor.MiddleLeft);
 		ProfileCard.DrawLabel("CẤP " + statsPlayer.Level.ToString(), ProfileCard.ScaleRect(rect2, 85f, 31f, 39f, 12f), 8f * num, new Color(1f, 0.83f, 0.34f), TextAnchor.MiddleCenter);
 		// A missing or negative amount shows an ellipsis.
-		string text2 = (statsPlayer.ego != null && statsPlayer.ego.dhn >= 0L) ? CurrencyUi.FormatCompact(statsPlayer.ego.dhn, false) : "…";
+		string text2 = (statsPlayer.Status != null && statsPlayer.Status.ExpiryTicks >= 0L) ? CurrencyUi.FormatCompact(statsPlayer.Status.ExpiryTicks, false) : "…";
 		ProfileCard.DrawLabel("LC " + text2, ProfileCard.ScaleRect(rect2, 132f, 30f, 78f, 14f), 9f * num, new Color(1f, 0.83f, 0.34f), TextAnchor.MiddleRight);
 		ProfileCard.DrawLabel("EXP", ProfileCard.ScaleRect(rect2, 82f, 45f, 100f, 9f), 8f * num, new Color(0.83f, 0.88f, 0.9f), TextAnchor.MiddleLeft);
 		// eux is read as a percent, clamped to 0..100, of a 132-unit bar. An empty bar is skipped.

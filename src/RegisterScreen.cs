@@ -260,7 +260,7 @@ public class RegisterScreen : Screen2, IActionHandler
 			this.focusIndex = 0;
 			this.ApplyFocus();
 		}
-		nn.nyx().nzh();
+		LoaderScreen.nyx().nzh();
 		base.SwitchToMe();
 		if (InterfaceRenderer.GuiEnabled)
 		{

@@ -277,7 +277,7 @@ public static class ServerFormsClient
             case "trade": if (playerId < 1) return false; ServerMessenger.GetInstance().SendTradeAction(0, playerId, -1, -1); return true;
             case "npc": if (npcId < 0) return false; ServerMessenger.GetInstance().SendNpcInteract(npcId); return true;
             case "item.details": return MainMenuUi.TryUseBagItem(itemSlot);
-            case "item.sell": if (Player.Items == null || itemSlot < 0 || itemSlot >= Player.Items.Length || Player.Items[itemSlot] == null) return false; new QuantityDialog(Player.Items[itemSlot], itemSlot, true, null).Show(); return true;
+            case "item.sell": if (Player.Items == null || itemSlot < 0 || itemSlot >= Player.Items.Length || Player.Items[itemSlot] == null) return false; new QuantityDialog(Player.Items[itemSlot], itemSlot, true, null).SwitchToMe(); return true;
             case "clan.shop": ServerMessenger.GetInstance().SendClanShopPage(0); return true;
             case "clan.status": ServerMessenger.GetInstance().SendClanShopRefresh(); return true;
             case "shot.settings": new ShotSettingsDialog().Show(); return true;

@@ -107,7 +107,7 @@ public class ServerMessenger
 		{
 			GameUtil.Log("REQUEST ICON " + iconId);
 			message = new ColorBlock(-41);
-			message.GetWriter().WriteShort(iconId);
+			message.GetWriter().WriteShortFromInt(iconId);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception exception)
@@ -1855,7 +1855,7 @@ public class ServerMessenger
 		{
 			message.GetWriter().WriteSByteValue(slot);
 			message.GetWriter().WriteSByteValue(1);
-			message.GetWriter().WriteShort(itemId);
+			message.GetWriter().WriteShortFromInt(itemId);
 			message.GetWriter().WriteInt(price);
 			message.GetWriter().WriteInt(quantity);
 			this.Link.SendMessage(message);
@@ -2316,8 +2316,8 @@ public class ServerMessenger
 		{
 			message = new ColorBlock(-98);
 			message.GetWriter().WriteSByteValue(2);
-			message.GetWriter().WriteShort(first);
-			message.GetWriter().WriteShort(second);
+			message.GetWriter().WriteShortFromInt(first);
+			message.GetWriter().WriteShortFromInt(second);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)
@@ -2555,7 +2555,7 @@ public class ServerMessenger
 		{
 			message = new ColorBlock(-98);
 			message.GetWriter().WriteSByteValue(11);
-			message.GetWriter().WriteShort(npcId);
+			message.GetWriter().WriteShortFromInt(npcId);
 			this.Link.SendMessage(message);
 		}
 		catch (Exception ex)

@@ -35,7 +35,7 @@ public class SpeechBubble2 : Entity
     {
         anchored = false;
         Layout(frames, x, y, text);
-        SwitchToMe();
+        Register();
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public class SpeechBubble2 : Entity
         X = Left - BubbleWidth / 2;
         Y = Top - TextHeight;
         FramesLeft = frames;
-        SwitchToMe();
+        Register();
     }
 
     private void Layout(int frames, int x, int y, string text)

@@ -99,10 +99,10 @@ public class SpriteEffect : EffectBase
         }
         // The final position adds the effect offset and the current frame's own offset. The sprite
         // is centred on that point.
-        int drawX = x + offsetX + clip.Frames[frameIndex].OffsetX;
-        int drawY = y + offsetY + clip.Frames[frameIndex].OffsetY;
+        int drawX = x + offsetX + clip.Frames[frameIndex].SourceX;
+        int drawY = y + offsetY + clip.Frames[frameIndex].SourceY;
         if (GameMain.IsPointOnButton(drawX, drawY))
-            SpriteCache.DrawSprite(painter, clip.Frames[frameIndex].ImageId, drawX, drawY, drawMode, GuiPainter.AlignCenterY | GuiPainter.AlignCenterX, false);
+            SpriteCache.DrawSprite(painter, clip.Frames[frameIndex].Delay, drawX, drawY, drawMode, GuiPainter.AlignCenterY | GuiPainter.AlignCenterX, false);
     }
 
     public override void Update()

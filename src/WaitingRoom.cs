@@ -359,7 +359,7 @@ public static class WaitingRoom
             if (GameMain.PartGroups != null && slot >= 0 && slot < GameMain.PartGroups.Length) {
                 SlotGroup group = GameMain.PartGroups[slot]; int frame = Player.FrameParts[0][part][0];
                 if (group != null && group.Slots != null && frame >= 0 && frame < group.Slots.Length && group.Slots[frame] != null) {
-                    float y = Player.FrameParts[0][part][2] + group.Slots[frame].mph; top = found ? Mathf.Min(top, y) : y; found = true;
+                    float y = Player.FrameParts[0][part][2] + group.Slots[frame].Tier; top = found ? Mathf.Min(top, y) : y; found = true;
                 }
             }
         }

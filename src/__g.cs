@@ -32,11 +32,11 @@ public class Npc : Player
 		SlotGroup group = GameMain.PartGroups[Template.SpriteIndex];
 		if (Direction == 0)
 		{
-			SpriteCache.DrawSprite(painter, (int) group.Slots[Player.FrameParts[Frame][0][0]].SpriteId, (float) (GameMain.ScreenWidth - 31 - painter.GetOffsetX()), (float) (2 - painter.GetOffsetY()), 0, 0, false);
+			SpriteCache.DrawSprite(painter, (int) group.Slots[Player.FrameParts[Frame][0][0]].Amount, (float) (GameMain.ScreenWidth - 31 - painter.GetOffsetX()), (float) (2 - painter.GetOffsetY()), 0, 0, false);
 		}
 		else
 		{
-			SpriteCache.DrawSprite(painter, (int) group.Slots[Player.FrameParts[Frame][0][0]].SpriteId, (float) (GameMain.ScreenWidth - 31 - painter.GetOffsetX()), (float) (2 - painter.GetOffsetY()), 2, 24, false);
+			SpriteCache.DrawSprite(painter, (int) group.Slots[Player.FrameParts[Frame][0][0]].Amount, (float) (GameMain.ScreenWidth - 31 - painter.GetOffsetX()), (float) (2 - painter.GetOffsetY()), 2, 24, false);
 		}
 	}
 	public bool TrySelect(int x, int y)

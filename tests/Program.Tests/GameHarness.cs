@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// A loopback peer for the tests, speaking the client's framing (one sbyte kind, a 4-byte
+/// big-endian length, the payload). It records what the client sends and sends what a test pushes.
+/// </summary>
+public sealed class TestServer
+{
+	private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 19150);
+
+	private NetworkStream stream;
+
+	public readonly ConcurrentQueue<KeyValuePair<sbyte, byte[]>> Received = new ConcurrentQueue<KeyValuePair<sbyte, byte[]>>();
+
+	public TestServer()
+	{
+		listener.Start();
+		new Thread(Accept) { IsBackground = true }.Start();
+	}
+
+	private void Accept()
+	{
+		while (true)
+		{
+			TcpClient client = listener.AcceptTcpClient();
+			NetworkStream s = client.GetStream();
+			stream = s;
+			try
+			{
+				byte[] head = new byte[5];
+				while (ReadFully(s, head))
+				{
+					byte[] data = new byte[(head[1] << 24) | (head[2] << 16) | (head[3] << 8) | head[4]];
+					if (!ReadFully(s, data))
+					{
+						break;
+					}
+					Received.Enqueue(new KeyValuePair<sbyte, byte[]>((sbyte)head[0], data));
+				}
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	private static bool ReadFully(NetworkStream s, byte[] buffer)
+	{
+		for (int n = 0; n < buffer.Length;)
+		{
+			int r = s.Read(buffer, n, buffer.Length - n);
+			if (r <= 0)
+			{
+				return false;
+			}
+			n += r;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Fields: sbyte, byte, short, int, long, bool, string (2-byte length and UTF-8), byte[] raw.
+	/// </summary>
+	public void Push(int kind, params object[] fields)
+	{
+		MemoryStream body = new MemoryStream();
+		foreach (object f in fields)
+		{
+			byte[] b;
+			switch (f)
+			{
+			case sbyte v: b = new[] { (byte)v }; break;
+			case byte v: b = new[] { v }; break;
+			case short v: b = new[] { (byte)(v >> 8), (byte)v }; break;
+			case int v: b = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(v)); break;
+			case long v: b = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(v)); break;
+			case bool v: b = new[] { (byte)(v ? 1 : 0) }; break;
+			case string v:
+				byte[] text = Encoding.UTF8.GetBytes(v);
+				body.WriteByte((byte)(text.Length >> 8));
+				body.WriteByte((byte)text.Length);
+				b = text;
+				break;
+			default: b = (byte[])f; break;
+			}
+			body.Write(b, 0, b.Length);
+		}
+		byte[] payload = body.ToArray();
+		byte[] frame = new byte[5 + payload.Length];
+		frame[0] = (byte)kind;
+		frame[1] = (byte)(payload.Length >> 24);
+		frame[2] = (byte)(payload.Length >> 16);
+		frame[3] = (byte)(payload.Length >> 8);
+		frame[4] = (byte)payload.Length;
+		payload.CopyTo(frame, 5);
+		stream.Write(frame, 0, frame.Length);
+	}
+}
+
+/// <summary>
+/// The program as the player runs it: Platform on a GameObject, frames of Update and OnGUI, clicks
+/// and typing at screen pixels (1280×720), with the shipped server setting (127.0.0.1:19150), where
+/// the test server listens.
+/// </summary>
+public static class Game
+{
+	public static TestServer Server;
+
+	private static readonly List<UnityEngine.Event> queue = new List<UnityEngine.Event>();
+
+	/// <summary>
+	/// Starts the program once, on a fresh settings folder, and runs it to the login screen.
+	/// </summary>
+	public static void Boot()
+	{
+		if (Server != null)
+		{
+			return;
+		}
+		Server = new TestServer();
+		string data = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(data);
+		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", data);
+		new GameObject("Platform").AddComponent<Platform>();
+		Until(() => GameMain.CurrentScreen is LoginScreen2, 3000);
+	}
+
+	/// <summary>
+	/// Boots, then logs in as "tester" with the login-OK message answered by the test server.
+	/// </summary>
+	public static void LogIn()
+	{
+		Boot();
+		if (GameBootstrap2.Navigator != null)
+		{
+			return;
+		}
+		Click(1009, 265);
+		Type("tester");
+		Click(1009, 344);
+		Type("matkhau1");
+		Click(1009, 501);
+		Expect(1);
+		Server.Push(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)1, (sbyte)0, (sbyte)0);
+		Until(() => GameBootstrap2.Navigator != null, 300);
+		Frames(2);
+	}
+
+	public static void Frames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Thread.Sleep(2);
+			PlayerLoop.Tick();
+			PlayerLoop.OnGUI(new UnityEngine.Event { type = EventType.Layout });
+			foreach (UnityEngine.Event e in queue.ToArray())
+			{
+				PlayerLoop.OnGUI(e);
+			}
+			queue.Clear();
+			PlayerLoop.OnGUI(new UnityEngine.Event { type = EventType.Repaint });
+		}
+	}
+
+	/// <summary>
+	/// Runs frames until the condition holds; fails after maxFrames.
+	/// </summary>
+	public static void Until(Func<bool> done, int maxFrames)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++)
+		{
+			Frames(1);
+		}
+		Assert.True(done(), "timed out on " + (GameMain.CurrentScreen == null ? "null" : GameMain.CurrentScreen.GetType().Name));
+	}
+
+	public static void Click(float x, float y)
+	{
+		Pointer(EventType.MouseDown, x, y, true);
+		Pointer(EventType.MouseUp, x, y, false);
+	}
+
+	private static void Pointer(EventType type, float x, float y, bool pressed)
+	{
+		Input.SetMouse(x, y, pressed);
+		queue.Add(UnityEngine.Event.Mouse(type, x, y));
+		Frames(1);
+	}
+
+	public static void Type(string text)
+	{
+		foreach (char c in text)
+		{
+			queue.Add(UnityEngine.Event.Key(KeyCode.None, c));
+		}
+		Frames(1);
+	}
+
+	/// <summary>
+	/// Clears what the client has sent so far, so Expect sees only later messages.
+	/// </summary>
+	public static void ClearSent()
+	{
+		while (Server.Received.TryDequeue(out _))
+		{
+		}
+	}
+
+	/// <summary>
+	/// Runs frames until the client sends a message of the kind; returns its payload.
+	/// </summary>
+	public static ByteReader Expect(int kind, int maxFrames = 300)
+	{
+		for (int i = 0; i < maxFrames; i++)
+		{
+			while (Server.Received.TryDequeue(out KeyValuePair<sbyte, byte[]> m))
+			{
+				if (m.Key == (sbyte)kind)
+				{
+					return new ByteReader((sbyte[])(Array)m.Value);
+				}
+			}
+			Frames(1);
+		}
+		throw new Xunit.Sdk.XunitException("the client sent no message of kind " + kind);
+	}
+
+	/// <summary>
+	/// Pushes a server message and runs frames until the client has handled it.
+	/// </summary>
+	public static void Receive(int kind, params object[] fields)
+	{
+		Server.Push(kind, fields);
+		Frames(20);
+	}
+
+	/// <summary>
+	/// The texts drawn in the last frame.
+	/// </summary>
+	public static string Screen
+	{
+		get { return string.Join("\n", PlayerLoop.DrawnTexts); }
+	}
+}

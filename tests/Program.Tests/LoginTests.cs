@@ -1,0 +1,54 @@
+using Xunit;
+
+public class LoginTests
+{
+	private static void ToLoginScreen()
+	{
+		Game.Boot();
+		if (!(GameMain.CurrentScreen is LoginScreen2))
+		{
+			GameMain.SplashScreen.perform(31, null);
+			Game.Frames(2);
+		}
+		GameMain.ClearDialog();
+	}
+
+	[Fact]
+	public void StartReachesTheLoginFormWithTheServerFromTheSetting()
+	{
+		ToLoginScreen();
+		Assert.Contains("Đăng nhập", Game.Screen);
+		Assert.Contains("Máy chủ thử", Game.Screen);
+		Assert.Equal("127.0.0.1", GameBootstrap2.ClientBuild);
+	}
+
+	[Fact]
+	public void EmptyPasswordIsRefusedWithTheFormsMessage()
+	{
+		ToLoginScreen();
+		LoginScreen2.GetInstance().UserNameInput.SetText("tester");
+		LoginScreen2.GetInstance().PasswordInput.SetText(string.Empty);
+		Game.Click(1009, 501);
+		Game.Frames(2);
+		Assert.Contains("Vui lòng điền đầy đủ thông tin", Game.Screen);
+	}
+
+	[Fact]
+	public void LoginSendsAccountPasswordAndVersionThenSavesTheAccount()
+	{
+		ToLoginScreen();
+		Game.ClearSent();
+		LoginScreen2.GetInstance().UserNameInput.SetText("tester");
+		LoginScreen2.GetInstance().PasswordInput.SetText("matkhau1");
+		Game.Click(1009, 501);
+		ByteReader login = Game.Expect(1);
+		Assert.Equal("tester", login.ReadText());
+		Assert.Equal("matkhau1", login.ReadText());
+		Assert.Equal("3.8.1", login.ReadText());
+		Game.Server.Push(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)1, (sbyte)0, (sbyte)0);
+		Game.Expect(-14);
+		Assert.Equal(1001, GameBootstrap2.Navigator.Id);
+		Assert.Equal(5000, GameBootstrap2.Navigator.Gold);
+		Assert.Equal("tester", Storage.LoadString("ptdcUser"));
+	}
+}
