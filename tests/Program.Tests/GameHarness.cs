@@ -17,14 +17,19 @@ using Xunit;
 /// </summary>
 public sealed class TestServer
 {
-	private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 19150);
+	private readonly TcpListener listener;
 
 	private NetworkStream stream;
 
 	public readonly ConcurrentQueue<KeyValuePair<sbyte, byte[]>> Received = new ConcurrentQueue<KeyValuePair<sbyte, byte[]>>();
 
+	/// <summary>
+	/// Listens where the shipped server setting points the program.
+	/// </summary>
 	public TestServer()
 	{
+		ServerList.TryParse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "servers.txt")), out ServerList list);
+		listener = new TcpListener(IPAddress.Loopback, list.Ports[0]);
 		listener.Start();
 		new Thread(Accept) { IsBackground = true }.Start();
 	}
@@ -110,8 +115,8 @@ public sealed class TestServer
 
 /// <summary>
 /// The program as the player runs it: Platform on a GameObject, frames of Update and OnGUI, clicks
-/// and typing at screen pixels (1280×720), with the shipped server setting (127.0.0.1:19150), where
-/// the test server listens.
+/// and typing at screen pixels (1280×720), with the shipped server setting, where the test server
+/// listens.
 /// </summary>
 public static class Game
 {
