@@ -225,6 +225,11 @@ public partial class ActionMenu : IActionHandler
 		{
 			GameMain.IsPointerDown = false;
 			HasPendingSelect = true;
+			// The GUI list panel (zones, friends, ...) has no slide-out: UpdateMenu stops animating it.
+			if (LobbyMenuView.IsPanelAvailable(this))
+			{
+				isActive = false;
+			}
 		}
 	}
 

@@ -419,6 +419,33 @@ public partial class ActionMenu : IActionHandler
         Strings.hma
     };
     /// <summary>
+    /// Tab labels for the 31 modes; the server relabels 0, 1, 18 and 21 when their data arrives.
+    /// </summary>
+    public ActionMenu()
+    {
+        this.BackpackItems = new ObjectList(string.Empty);
+        this.ChestItems = new ObjectList(string.Empty);
+        this.HighlightOverlay = new MenuButton();
+        this.ModeLabels = new string[31][][];
+        for (int i = 0; i < this.ModeLabels.Length; i++)
+        {
+            this.ModeLabels[i] = ActionMenu.EmptyTabNames;
+        }
+        this.ModeLabels[0] = ActionMenu.CategoryNames;
+        this.ModeLabels[1] = ActionMenu.CategoryNamesExtended;
+        this.ModeLabels[2] = ActionMenu.BackpackTabNames;
+        this.ModeLabels[5] = ActionMenu.ChestTabNames;
+        this.ModeLabels[16] = ActionMenu.FunctionTabNames;
+        this.ModeLabels[18] = new string[0][];
+        this.ModeLabels[19] = ActionMenu.GemTabNames;
+        this.ModeLabels[20] = ActionMenu.GemTabNamesWithBackpack;
+        this.ModeLabels[23] = ActionMenu.MainTabNames;
+        this.ModeLabels[24] = ActionMenu.DefaultLabels;
+        this.ModeLabels[25] = ActionMenu.AreaTabNames;
+        this.ModeLabels[26] = ActionMenu.MapTabNames;
+        this.ResetSubSelections();
+    }
+    /// <summary>
     /// Draws the task list. Only rows that overlap the visible window are drawn; the selected row
     /// is taller and every later row is pushed down by DragOffset.
     /// </summary>

@@ -315,7 +315,7 @@ public partial class ActionMenu : IActionHandler
 
     private bool CanNavigate;
 
-    public bool[] ToggleStates;
+    public bool[] ToggleStates = new bool[PriceRanges.Length];
 
     private bool IsWaiting;
 
@@ -331,7 +331,7 @@ public partial class ActionMenu : IActionHandler
 
     private int ScrollPosition;
 
-    public ObjectList ActionMenu2;
+    public ObjectList ActionMenu2 = new ObjectList();
 
     private string[] optionLabels;
 
@@ -2089,7 +2089,7 @@ public partial class ActionMenu : IActionHandler
         int slot = selectedIndex - 7;
         switch (actionId)
         {
-            case 1006: ApplySettings(); break;
+            case 1006: ApplySettings(); net.SendClanUpdate(1, -1, null, 0); break;
             case 1007: case 1026: case 1027: case 2005: case 4005: case 7005: GameMain.ClearDialog(); break;
             case 1020: case 1021: case 1022: UseItem((Item)data, actionId == 1020 ? 1 : actionId == 1021 ? 10 : 50); break;
             case 1101: case 1102: net.SendBuyItem((sbyte)(actionId - 1101), ((Item)data).Template.Id, 1); GameMain.ClearDialog(); break;
@@ -2211,7 +2211,7 @@ public partial class ActionMenu : IActionHandler
                 break;
             }
             case 12121: GemAutoInserter.Cancel(); break;
-            case 70001: net.SendTradeMode((sbyte)ItemList.IndexOfItem(data)); Toast.ShowStatus(); break;
+            case 70001: ((TaskProgress)data).isBusy = true; net.SendTradeMode((sbyte)ItemList.IndexOfItem(data)); Toast.ShowStatus(); break;
         }
     }
 

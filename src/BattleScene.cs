@@ -1208,6 +1208,7 @@ public class BattleScene : Screen2, IActionHandler {
 	/// Before the map is ready only the clock advances.
 	/// </summary>
 	public override void Update() {
+		BossAutoRental.Tick();
 		if (!IsMapReady) {
 			Clock.Tick();
 			return;
@@ -2027,6 +2028,7 @@ public class BattleScene : Screen2, IActionHandler {
 		if (BattleHud.IsSupported && CursorController.CurrentMode != 0) {
 			BattleHud.DrawHud(g);
 			BattleHud.DrawAutoStatus();
+			BattleChatPanel.DrawWindow();
 			g.AddOffset(-g.GetOffsetX(), -g.GetOffsetY());
 			DrawBackground(g);
 			return;
@@ -2192,6 +2194,8 @@ public class BattleScene : Screen2, IActionHandler {
 		if (CursorController.CurrentMode == 0 && GameMain.ActiveDialog == null && !GameMain.Scene.IsOpen) {
 			GameMain.Hud.DrawButtons(g, LeftButton, CenterButton, RightButton);
 		}
+		BossAutoRental.Draw(true);
+		BossAutoRental.Draw();
 	}
 
 	private void DrawKeyHints(GuiPainter g) {
@@ -2676,6 +2680,7 @@ public class BattleScene : Screen2, IActionHandler {
 	public static void DrawChatLog(GuiPainter g) {
 		if (BattleHud.IsSupported) {
 			BattleHud.DrawOverlay();
+			BattleChatPanel.DrawWindow();
 			return;
 		}
 		if (!ShowChat || ChatLog.GetCount() == 0) {

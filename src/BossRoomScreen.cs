@@ -529,6 +529,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 
 	public override void Update()
 	{
+		BossAutoRental.Tick();
 		// Nothing updates until the local slot holds a player, because the code below reads that
 		// slot directly.
 		if (PlayerManager.Players[(int)BattleScene.LocalSlot] == null)
@@ -631,7 +632,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 	{
 		if (WaitingRoom.IsEnabled)
 		{
+			// The open rental panel takes the input before the room's own controls beneath it.
+			if (UnityEngine.Event.current.type != UnityEngine.EventType.Repaint && BossAutoRental.Draw())
+			{
+				return;
+			}
 			WaitingRoom.DrawRoomScreen(this, painter);
+			BossAutoRental.Draw();
 			return;
 		}
 		BackgroundRenderer.DrawBackground(painter);

@@ -119,7 +119,9 @@ public static class BulkPurchase {
         return true;
     }
 
-    public static void HandleServerRefusal(string message) {
-        if (isRunning) Stop(string.IsNullOrEmpty(message) ? "Server từ chối lượt mua." : "Đã dừng mua. " + message);
+    public static bool HandleServerRefusal(string message) {
+        if (!isRunning) return false;
+        Stop(string.IsNullOrEmpty(message) ? "Server từ chối lượt mua." : "Đã dừng mua. " + message);
+        return true;
     }
 }

@@ -73,6 +73,10 @@ public class Countdown {
 
         this.Seconds = (int)global::System.Math.Max(-10L, (long)this.Seconds - elapsed);
         this.lastTick += elapsed * 1000L;
+        // Time is up: a local fighter that has not fired yet gives up the turn.
+        if (this.Seconds <= 0 && BattleScene.MatchModel.IsActivePlayerLocal() && PlayerManager.GetCurrentPlayer().CanAct) {
+            this.Expire();
+        }
     }
 
     public void Draw(GuiPainter g) {

@@ -193,8 +193,8 @@ public class CursorController {
     /// Point camera at a player.
     /// </summary>
     public void SelectUnit(int unit) {
-        // A unit already visible needs no camera move, so the camera goes idle.
-        if (Player.IsPlayerVisible(unit)) {
+        // A unit that is gone (dead, hidden, fallen) has nothing to follow, so the camera goes idle.
+        if (Player.IsPlayerGone(unit)) {
             ResetMode();
             return;
         }
@@ -310,8 +310,8 @@ public class CursorController {
     }
 
     public void UpdateView() {
-        // A charged shot or a now-visible selected unit ends any mode before blending is stepped.
-        if (ShootingController.IsActive && ShootingController.IsCharged || CurrentMode == 1 && Player.IsPlayerVisible(selectedUnit)) {
+        // A charged shot or a selected unit that is gone ends any mode before blending is stepped.
+        if (ShootingController.IsActive && ShootingController.IsCharged || CurrentMode == 1 && Player.IsPlayerGone(selectedUnit)) {
             ResetMode();
             return;
         }

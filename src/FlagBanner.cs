@@ -160,7 +160,7 @@ public class FlagBanner : Entity
 
 	private int endX;
 
-	private MovingBlock mover = new MovingBlock(1, 0);
+	private MovingBlock mover = new MovingBlock((sbyte)1, (sbyte)0);
 
 	private int textWidth;
 

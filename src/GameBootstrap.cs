@@ -344,9 +344,11 @@ public class GameBootstrap : IActionHandler, ICommandSink
 			{
 				GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			}
+			GameMain.MessageBox.SwitchToMe();
 			break;
 		case 1:
 			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
+			GameMain.MessageBox.SwitchToMe();
 			break;
 		case 2:
 			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));

@@ -498,8 +498,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					string text = message.GetReader().ReadText();
 					GemAutoInserter.Abort();
-					BulkPurchase.HandleServerRefusal(text);
-					if (!text.Equals(string.Empty))
+					if (!BulkPurchase.HandleServerRefusal(text) && !text.Equals(string.Empty))
 					{
 						Listener.SetCaption(text);
 					}

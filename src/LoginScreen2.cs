@@ -19,7 +19,8 @@ public class LoginScreen2 : Screen2, IActionHandler
 	/// <summary>Seconds until the login is sent again, after the server's queue notice (R122).</summary>
 	public static int retryCountdown;
 
-	public static bool exitRequested;
+	/// <summary>The game data (R-31/R-32/R-38 or their cached copies) is loaded: MainMenu "Căn cứ" and blocking dialogs wait for it.</summary>
+	public static bool exitRequested => BattleScene.AllPlayersReady();
 
 	public static bool spareEnabled;
 
@@ -117,6 +118,13 @@ public class LoginScreen2 : Screen2, IActionHandler
 	public override void Update()
 	{
 		ServerListFetcher.Poll();
+		// Logged in and the game data loaded: the lobby takes over.
+		if (AppState.GetInstance().pvt && exitRequested)
+		{
+			GameMain.ClearDialog();
+			MainMenu.GetInstance().SwitchToMe();
+			return;
+		}
 		if (retryCountdown > 0)
 		{
 			currentTickMs = Clock.CurrentTimeMillis();
@@ -142,6 +150,12 @@ public class LoginScreen2 : Screen2, IActionHandler
 
 	public override void HandleInput()
 	{
+		if (GameMain.KeyPressed[13])
+		{
+			GameMain.ClearKeyState();
+			GameMain.ShowExitPrompt();
+			return;
+		}
 		LoginScreen.HandleClick(null, false);
 	}
 
@@ -166,7 +180,7 @@ public class LoginScreen2 : Screen2, IActionHandler
 			this.SwitchToMe();
 			break;
 		case 1020:
-			Platform.main.doClearRMS();
+			PlayerPrefs.DeleteAll();
 			if (System.IO.Directory.Exists(RemoteContent.CacheFolder))
 			{
 				System.IO.Directory.Delete(RemoteContent.CacheFolder, true);

@@ -1058,7 +1058,7 @@ public class MainScene : Screen2 , IActionHandler
             }
             for (int num2 = 0; num2 < GameMain.Layers.GetCount(); num2++)
             {
-                if (GameMain.Layers.GetAt(num2) != FlagBanner.GetInstance())
+                if (GameMain.Layers.GetAt(num2) != GameMain.Banner)
                 {
                     ((Entity)GameMain.Layers.GetAt(num2)).Render(g);
                 }
@@ -1194,6 +1194,10 @@ public class MainScene : Screen2 , IActionHandler
         }
         CursorController.ViewY = PlayerManager.GetSelectedObject().PosY - GameMain.HalfHeight - ((GameMain.ScreenHeight < 200) ? 40 : 0);
         CursorController.TrackUnit();
+        if (GameMain.CurrentScreen != this)
+        {
+            LoadMap();
+        }
         base.SwitchToMe();
         // Leaving for this screen drops cached map data, battle state, textures and sprite slots.
         MapManager.ClearAllMapData();

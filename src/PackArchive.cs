@@ -43,7 +43,7 @@ public class PackArchive
 				sbyte[] array = new sbyte[int2];
 				this.reader.ReadBytes(ref array);
 				this.getSbyte(array);
-				this.fileNames[i] = array.ToString();
+				this.fileNames[i] = System.Text.Encoding.UTF8.GetString(SByteConversion.ToBytes(array));
 				this.fileBegining[i] = num;
 				this.fileLength[i] = this.getInt(this.reader.ReadCount());
 				num += this.fileLength[i];
@@ -80,7 +80,7 @@ public class PackArchive
 				sbyte[] array = new sbyte[int2];
 				this.reader.ReadBytes(ref array);
 				this.getSbyte(array);
-				this.fileNames[i] = array.ToString();
+				this.fileNames[i] = System.Text.Encoding.UTF8.GetString(SByteConversion.ToBytes(array));
 				this.fileBegining[i] = num;
 				this.fileLength[i] = this.getInt(this.reader.ReadCount());
 				num += this.fileLength[i];

@@ -24,7 +24,7 @@ public class Player
 	public static int[] LevelExp;
 	public static short[] LevelImageIds;
 	public static int[] ItemIconIds;
-	public static Item[] Items, Equipped, Inventory, StorageItems, exb, exc;
+	public static Item[] Items = new Item[0], Equipped, Inventory = new Item[0], StorageItems, exb = new Item[4], exc = new Item[7];
 	public static Item[][] ShopTabs;
 	public static ProfileRecord[] PrimaryEntries, SecondaryEntries;
 	public static Player[][] Rankings;
@@ -54,7 +54,7 @@ public class Player
 	public sbyte OnlineStatus, LeaveState, eut, epg = -1, ers;
 	public bool IsAiControlledFlag, IsClone, IsConcealed, IsHidden, IsNpc, IsOffline, IsReady, IsBlind, IsStunned, IsControlLocked, IsDefaultLook = true;
 	public bool IsFalling, PendingFall, HasFallen, IsFrozen, IsLocked, IsRunning, IsWalking, IsWalkAnim, IsMoving, IsIdle = true, HasMoveTarget, MoveRequested, HoldPosition, LooseMatch;
-	public bool IsGlowing, IsSmoking, ShowDamage, HideHpFromEnemies, IsLoaded = true, ItemUsed, CanAct = true, CanUseItem = true, WasAttacked, HasMoved, HasSecondPower;
+	public bool IsGlowing, IsSmoking, ShowDamage, HideHpFromEnemies, IsLoaded = true, ItemUsed, CanAct, CanUseItem = true, WasAttacked, HasMoved, HasSecondPower;
 	public bool IsAimLocked, IsDraggingAim, IsPowerHolding, IsSkillQueued, ShowMoveMarker, IsSpecialSkinA, eul, euo;
 	public sbyte ell;
 	public bool ejf, eji, ejl = true, elh, eli, elj, elk, emd, emh, emj, emr, ems, emt, emu, emv, enu, enw, eoi, eoj, eol, eom, eop, eor, eos, eou, eph, epk, epn, erv, esf, esh, esj, esq, ess;
@@ -95,14 +95,12 @@ public class Player
 		}
 	}
 
-	public static bool IsPlayerVisible(int slot)
+	// True when the slot has no fighter to show (none, dead, hidden or below the map): the camera
+	// then idles instead of following it, and effects aimed at it are not drawn.
+	public static bool IsPlayerGone(int slot)
 	{
-		return PlayerManager.Players != null && slot >= 0 && slot < PlayerManager.Players.Length && IsPlayerVisible(PlayerManager.Players[slot]);
-	}
-
-	public static bool IsPlayerVisible(Player p)
-	{
-		return p != null && p.Hp > 0 && p.State != 5 && !p.IsHidden && p.PosY <= MapManager.MapHeight;
+		Player p = PlayerManager.Players != null && slot >= 0 && slot < PlayerManager.Players.Length ? PlayerManager.Players[slot] : null;
+		return p == null || p.Hp <= 0 || p.State == 5 || p.IsHidden || p.PosY > MapManager.MapHeight;
 	}
 
 	// The NPC shop menu (npc 2): shop and equipment shop.
@@ -132,6 +130,7 @@ public class Player
 	{
 		SetPosition(x, y);
 		IsAiControlledFlag = isCom;
+		ControlType = isCom ? 1 : 0;
 		Direction = DefaultDirection = direction;
 		SetHealthValues(hp, maxHp);
 		State = 0;
@@ -485,7 +484,7 @@ public class Player
 		case 2:
 			if (StaminaUsed < MaxStamina && !IsControlLocked)
 			{
-				Direction = direction;
+				Face(direction);
 				int nx = PosX + (direction == 0 ? MoveSpeed : -MoveSpeed);
 				if (StepTo(nx))
 				{
@@ -508,11 +507,21 @@ public class Player
 		ChooseAimFrame();
 	}
 
+	// Turning mirrors the gun: the angle is absolute (0 right, 90 up, 180 left).
+	private void Face(int direction)
+	{
+		if (Direction != direction)
+		{
+			Angle = GameUtil.NormalizeAngle(180 - Angle);
+			Direction = direction;
+		}
+	}
+
 	// Hub walking: 0 up, 1 down, 2 left, 3 right on the pad.
 	public void OnMoveInput(int button)
 	{
-		int dx = button == 2 ? -MoveSpeed : button == 3 ? MoveSpeed : 0;
-		int dy = button == 0 ? -MoveSpeed : button == 1 ? MoveSpeed : 0;
+		int dx = button == 2 ? -MoveSpeed : button == 0 ? MoveSpeed : 0;
+		int dy = button == 1 ? -MoveSpeed : button == 3 ? MoveSpeed : 0;
 		if (dx == 0 && dy == 0)
 		{
 			return;
@@ -605,7 +614,7 @@ public class Player
 				ServerMessenger.GetInstance().SendMove((short) PosX, (short) PosY);
 				return;
 			}
-			Direction = PosX < before ? 2 : 0;
+			Face(PosX < before ? 2 : 0);
 			StaminaUsed += 1f;
 			HasMoved = true;
 		}
@@ -667,6 +676,7 @@ public class Player
 		PowerMark = ShotPower;
 		SecondPowerMark = SecondShotPower;
 		Player.ejc = true;
+		CanAct = false;
 		IsCharging = false;
 		esf = false;
 		ejf = true;
@@ -686,8 +696,7 @@ public class Player
 				Direction = pathX[b][pathX[b].Length - 1] < startX ? 2 : 0;
 			}
 		}
-		BattleScene.ProjectileList.BulletsLeft = BattleScene.ProjectileList.Bullets.GetCount();
-		ShootingController.IsActive = BattleScene.ProjectileList.BulletsLeft > 0;
+		ShootingController.IsActive = BattleScene.ProjectileList.Bullets.GetCount() > 0;
 		PowerMark = power;
 		State = 2;
 		AnimCounter = 0;
@@ -829,6 +838,12 @@ public class Player
 			FallSpeed--;
 			PosY -= FallSpeed;
 		}
+		// MapManager.MakeHole sets emt on bodies inside a new hole: check the ground again.
+		if (emt)
+		{
+			emt = false;
+			IsFalling = true;
+		}
 		if (IsFalling)
 		{
 			UpdateFalling();
@@ -887,6 +902,13 @@ public class Player
 	// Hub: a tapped player opens challenge, info, friend and trade; a tapped NPC is talked to.
 	public virtual void OpenTargetMenu()
 	{
+		// Called on the local unit (interact button, key E) it opens its target's menu.
+		Player target = (this == PlayerManager.GetSelectedObject()) ? (TargetNpc ?? TargetPlayer) : this;
+		if (target != this)
+		{
+			target?.OpenTargetMenu();
+			return;
+		}
 		if (this is Npc npc)
 		{
 			ServerMessenger.GetInstance().SendNpcInteract(npc.Style);

@@ -692,6 +692,7 @@ public class PlayerManager
             if (PlayerManager.Players[i] != null)
             {
                 PlayerManager.Players[i].ejf = false;
+                PlayerManager.Players[i].CanAct = i == slot;
                 if (PlayerManager.Players[i].State != 5)
                 {
                     PlayerManager.Players[i].emr = false;

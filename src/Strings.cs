@@ -129,7 +129,7 @@ public static class Strings
 	public static string iiz() => "Trả lời";
 	public static string ikb() => "Kết bạn";
 	public static string InviteLabel() => "mời bạn vào phòng";
-	public static string hmh = " muốn thách đấu với bạn.";
+	public static string hmh = " muốn giao dịch với bạn.";
 	public static string ilm() => "Nhận thưởng";
 	public static string[] GetEmptyHintLines() => new string[] { "Chưa có tin nhắn nào.", "Hãy gửi tin đầu tiên." };
 
@@ -156,10 +156,10 @@ public static class Strings
 	public static string iqj() => "Hủy phó đội";
 	public static string iqz() => "Nhường đội trưởng";
 	public static string iqk() => "Mời ra khỏi đội";
-	public static string iqx() => "Nhập mật khẩu để giải tán đội:";
-	public static string iqt() => "Nhập mật khẩu để rời đội:";
-	public static string iqy() => "Nhập mật khẩu để mời ra khỏi đội:";
-	public static string iqn() => "Nhập mật khẩu để đặt lại:";
+	public static string iqx() => "Nhập tên biệt đội cần tìm:";
+	public static string iqt() => "Bạn có chắc muốn rời biệt đội?";
+	public static string iqy() => "Nhập tin nhắn:";
+	public static string iqn() => "Nhập tên biệt đội:";
 	public static string[] ipl() => new string[] { "Tìm", "kiếm" };
 	public static string[] ipm() => new string[] { "Tạo", "mới" };
 	public static string[] ipg() => new string[] { "Danh", "sách" };

@@ -593,8 +593,8 @@ public class VisualEffect {
 
     public void Draw(GuiPainter painter) {
         // && binds tighter than ||. Nothing is drawn while the shooting controller is both active
-        // and charged, or whenever Player.IsPlayerVisible(TargetId) is true.
-        if (ShootingController.IsActive && ShootingController.IsCharged || Player.IsPlayerVisible(TargetId)) {
+        // and charged, or whenever the target is gone (Player.IsPlayerGone(TargetId)).
+        if (ShootingController.IsActive && ShootingController.IsCharged || Player.IsPlayerGone(TargetId)) {
             return;
         }
         // Lines are queued into this list and flushed once at the end.

@@ -71,7 +71,8 @@ public static class WeaponTiers
         CurrentPresentation = new Presentation()
         {
             equipmentSlots = new string[7],
-            workshopModes = new string[3]
+            // Empty until the server's display arrives (the reply to the query EquipmentUpgradeView.Open sends).
+            workshopModes = new string[] { string.Empty, string.Empty, string.Empty }
         };
         _tiers = new Tier[]
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -8,8 +9,29 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ByName", "Program.Tests")]
+[assembly: TestCaseOrderer("ByName", "Program.Tests")]
+
+/// <summary>
+/// The tests share one running program, so they run one at a time in a fixed order: classes and
+/// their tests by name.
+/// </summary>
+public sealed class ByName : ITestCollectionOrderer, ITestCaseOrderer
+{
+	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> collections)
+	{
+		return collections.OrderBy(c => c.DisplayName, StringComparer.Ordinal);
+	}
+
+	public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> cases) where TTestCase : ITestCase
+	{
+		return cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+	}
+}
 
 /// <summary>
 /// A loopback peer for the tests, speaking the client's framing (one sbyte kind, a 4-byte
@@ -147,10 +169,11 @@ public static class Game
 	public static void LogIn()
 	{
 		Boot();
-		if (GameBootstrap2.Navigator != null)
+		if (AppState.GetInstance().pvt)
 		{
 			return;
 		}
+		GameMain.ClearDialog();
 		Click(1009, 265);
 		Type("tester");
 		Click(1009, 344);
@@ -158,7 +181,19 @@ public static class Game
 		Click(1009, 501);
 		Expect(1);
 		Server.Push(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)1, (sbyte)0, (sbyte)0);
-		Until(() => GameBootstrap2.Navigator != null, 300);
+		Until(() => AppState.GetInstance().pvt, 300);
+		Frames(2);
+	}
+
+	/// <summary>
+	/// Logs out as the hub's menu does: the session ends and the login form shows.
+	/// </summary>
+	public static void LogOut()
+	{
+		Boot();
+		GameMain.ClearDialog();
+		GameMain.Scene.Close();
+		GameMain.SplashScreen.perform(31, null);
 		Frames(2);
 	}
 

@@ -4,13 +4,7 @@ public class LoginTests
 {
 	private static void ToLoginScreen()
 	{
-		Game.Boot();
-		if (!(GameMain.CurrentScreen is LoginScreen2))
-		{
-			GameMain.SplashScreen.perform(31, null);
-			Game.Frames(2);
-		}
-		GameMain.ClearDialog();
+		Game.LogOut();
 	}
 
 	[Fact]
