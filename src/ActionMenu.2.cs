@@ -1144,7 +1144,7 @@ public partial class ActionMenu : IActionHandler
         // With no rows, only the empty-state hint is drawn and no scroll offset is applied.
         if (RowCount == 0)
         {
-            TextStyle.Hint.DrawString(painter, "Chưa có item đội", originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetLineHeight() / 2, 2);
+            TextStyle.Hint.DrawString(painter, "Chưa có item đội", originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetHeight() / 2, 2);
         }
         else
         {
@@ -1236,7 +1236,7 @@ public partial class ActionMenu : IActionHandler
         painter.SetColor(0);
         if (SlotItems == null)
         {
-            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetLineHeight() / 2, 2);
+            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetHeight() / 2, 2);
         }
         else
         {
@@ -1324,11 +1324,11 @@ public partial class ActionMenu : IActionHandler
         // array is empty.
         if (PartyMembers == null && !HasPartner || PartyMembers != null && PartyMembers.Length == 0)
         {
-            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetLineHeight() / 2, 2);
+            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetHeight() / 2, 2);
         }
         else if (PrimaryList == null && HasPartner)
         {
-            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetLineHeight() / 2, 2);
+            TextStyle.Hint.DrawString(painter, Strings.EmptyListText(), originX + ContentWidth / 2, originY + ContentHeight / 2 - TextStyle.Completed.GetHeight() / 2, 2);
         }
         else
         {

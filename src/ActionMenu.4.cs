@@ -317,7 +317,7 @@ public partial class ActionMenu : IActionHandler
         partner.enm = -1;
         SpriteCache.DrawSprite(painter, (int)partner.RankIcon, left + 5, top + 75, 0, 0, false);
         MainMenu.DrawHealthBar(painter, left + 25, top + 85);
-        partner.fdh(painter, left + 45, top + 75);
+        partner.DrawCharacter(painter, left + 45, top + 75);
         // Substring(1) drops the first character of the name and of the level name. Each string
         // needs at least one character, or Substring throws.
         TextStyle.jso.DrawString(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);

@@ -98,8 +98,7 @@ public class AppState : IRequestSink
 				ReadFully(s, head);
 				byte[] data = new byte[head[1] << 24 | head[2] << 16 | head[3] << 8 | head[4]];
 				ReadFully(s, data);
-				sbyte[] payload = new sbyte[data.Length];
-				Buffer.BlockCopy(data, 0, payload, 0, data.Length);
+				sbyte[] payload = SByteConversion.ToSBytes(data);
 				if (this.client != c)
 				{
 					return;

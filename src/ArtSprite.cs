@@ -66,8 +66,6 @@ public class ArtSprite : IActionHandler
 
 	public void SetInputType(int type) => this.inputType = type;
 
-	public void SetInputMode(int type) => this.SetInputType(type);
-
 	public void SetMasked(bool masked) => this.inputType = masked ? ArtSprite.PasswordType : ArtSprite.AnyText;
 
 	public void SetNativeInput(bool native)
@@ -126,8 +124,6 @@ public class ArtSprite : IActionHandler
 		}
 	}
 
-	public void OnKeyPressed(int keyCode) => this.OnKey(keyCode);
-
 	public void Update()
 	{
 		if (this.NativeKeyboard != null)
@@ -145,8 +141,6 @@ public class ArtSprite : IActionHandler
 			}
 		}
 	}
-
-	public void UpdateState() => this.Update();
 
 	public void perform(int id, object data) => this.Erase();
 

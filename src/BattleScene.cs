@@ -2126,7 +2126,7 @@ public class BattleScene : Screen2, IActionHandler {
 		if (CursorController.CurrentMode == 0) {
 			DrawKeyHints(g);
 		}
-		TextStyle.TeamBlue.DrawString(g, "ID Súng:  " + PlayerManager.GetCurrentPlayer().GunId.ToString(), 5, Screen2.ScreenHeight - 250, TextStyle.LeftAlign, TextStyle.Outline);
+		TextStyle.TeamBlue.DrawString(g, "ID Súng:  " + PlayerManager.GetCurrentPlayer().GunId.ToString(), 5, Screen2.ScreenHeight - 250, TextStyle.AlignLeft, TextStyle.Outline);
 		if (GameMain.ShowAgeRating && (GameMain.Menu == null || (GameMain.Menu != null && !GameMain.Menu.isActive))) {
 			g.DrawIconAt(GameMain.AgeRatingIcon, 2, Screen2.ScreenHeight - 70, 0, false);
 			TextStyle.SmallWhite.DrawString(g, "Dành cho người chơi trên 12 tuổi.", 23, Screen2.ScreenHeight - 70, 0);

@@ -25,7 +25,7 @@ public static class BattleSpeed {
         GameMain.Scene.Close();
         GameMain.CardEntry = new CardEntryDialog();
         GameMain.CardEntry.SetupSerialEntry("Speed game: nhập từ 1–10", new MenuButton("OK", ShotSettingsDialog.Instance, 7, null), new MenuButton("Hủy", ShotSettingsDialog.Instance, 8, null), ArtSprite.InputIcon, false);
-        GameMain.CardEntry.PrimaryField.SetInputMode(2);
+        GameMain.CardEntry.PrimaryField.SetInputType(2);
         GameMain.CardEntry.PrimaryField.SetText(speed.ToString());
         GameMain.CardEntry.SwitchToMe();
     }

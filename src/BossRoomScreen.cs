@@ -799,7 +799,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				}
 				int facing = player.Direction = ((i % 2 != 0) ? 2 : 0);
 				player.enm = -1;
-				player.fdh(painter, this.seatX[i], this.seatY[i]);
+				player.DrawCharacter(painter, this.seatX[i], this.seatY[i]);
 				player.fdb(painter, this.seatX[i] + ((bubbleSide != 2) ? -14 : 15), this.seatY[i] - 27);
 				player.DrawStatusIcon(painter, this.seatX[i] + ((facing != 2) ? -5 : 25), this.seatY[i] - 53);
 				if (player.euo && player.Id != this.ownerId)

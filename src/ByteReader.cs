@@ -26,7 +26,7 @@ public class ByteReader
 	public ByteReader(string file_name)
 	{
 		TextAsset textAsset = (TextAsset)AssetLoader.Load(file_name, typeof(TextAsset));
-		this.data = Clock.ToSBytes(textAsset.bytes);
+		this.data = SByteConversion.ToSBytes(textAsset.bytes);
 	}
 
 	/// <summary>

@@ -91,13 +91,6 @@ public class Clock
 		Array.Copy(source, sourceIndex, destination, destinationIndex, length);
 	}
 
-	public static sbyte[] ToSBytes(byte[] data)
-	{
-		sbyte[] array = new sbyte[data.Length];
-		Buffer.BlockCopy(data, 0, array, 0, data.Length);
-		return array;
-	}
-
 	/// <summary>
 	/// Collects garbage after big images or maps are dropped.
 	/// </summary>

@@ -40,11 +40,6 @@ public class LoaderScreen : Screen2
 		LoadingScreen.Draw(painter);
 	}
 
-	public static LoaderScreen nyx()
-	{
-		return GameMain.Loader;
-	}
-
 	/// <summary>
 	/// A form opened over the loader (registration) ends the studio intro.
 	/// </summary>

@@ -87,7 +87,7 @@ public static class LoginScreen
     {
         Rect box = FieldBox(screen, i);
         ArtSprite field = GroupFields(screen)[i];
-        field.UpdateState();
+        field.Update();
         InterfaceRenderer.DrawLabel(hint, new Rect(screen ? 246f : box.x, screen ? box.y : box.y - 28f, screen ? 140f : box.width, screen ? 38 : 26), 17, false, TextAnchor.MiddleLeft);
         Color edge = _errorIndex == i ? new Color(0.8f, 0.17f, 0.1f) :
             field.IsFocused ? new Color(0.12f, 0.62f, 0.75f) :
@@ -324,7 +324,7 @@ public static class LoginScreen
             if (InterfaceRenderer.IsMouseOver(new Rect(509, 442, 207, 42)))
             {
                 GameMain.ResetInputState();
-                LoginScreen2.GetInstance().Show();
+                LoginScreen2.GetInstance().SwitchToMe();
             }
         }
         else
@@ -458,7 +458,7 @@ public static class LoginScreen
         f.ConfirmPasswordField.SetText("");
         _captchaField.SetText("");
         GameMain.ClearDialog();
-        instance.Show();
+        instance.SwitchToMe();
         GameMain.ShowMessage("Đăng ký thành công. Hãy nhập mật khẩu để đăng nhập.");
     }
 }

@@ -67,11 +67,6 @@ public class LoginScreen2 : Screen2, IActionHandler
 		AppState.GetInstance().Connect(GameBootstrap2.ClientBuild, GameBootstrap2.ServerPort);
 	}
 
-	public void Show()
-	{
-		this.SwitchToMe();
-	}
-
 	public override void SwitchToMe()
 	{
 		base.SwitchToMe();

@@ -150,7 +150,7 @@ public class MainMenu2 : Screen2, IActionHandler
 		if (id == 0)
 		{
 			LoginScreen.SelectServer((int)data);
-			LoginScreen2.GetInstance().Show();
+			LoginScreen2.GetInstance().SwitchToMe();
 		}
 	}
 
@@ -161,7 +161,7 @@ public class MainMenu2 : Screen2, IActionHandler
 	{
 		IsLeaving = false;
 		GameMain.ClearDialog();
-		LoginScreen2.GetInstance().Show();
+		LoginScreen2.GetInstance().SwitchToMe();
 	}
 
 	/// <summary>

@@ -167,15 +167,15 @@ public class PagedItemPanel : IActionHandler
 			// Mark wins over Rank; when neither is positive, the "none" label is shown.
 			if (clan.Mark > 0)
 			{
-				style.DrawString(painter, clan.Mark.ToString() + " " + Strings.MarkUnit(), x + this.panelWidth - 20, y, TextStyle.RightAlign);
+				style.DrawString(painter, clan.Mark.ToString() + " " + Strings.MarkUnit(), x + this.panelWidth - 20, y, TextStyle.AlignRight);
 			}
 			else if (clan.Rank > 0)
 			{
-				style.DrawString(painter, clan.Rank.ToString() + " " + Strings.RankUnit(), x + this.panelWidth - 20, y, TextStyle.RightAlign);
+				style.DrawString(painter, clan.Rank.ToString() + " " + Strings.RankUnit(), x + this.panelWidth - 20, y, TextStyle.AlignRight);
 			}
 			else
 			{
-				style.DrawString(painter, Strings.NoneLabel(), x + this.panelWidth - 20, y, TextStyle.RightAlign);
+				style.DrawString(painter, Strings.NoneLabel(), x + this.panelWidth - 20, y, TextStyle.AlignRight);
 			}
 		}
 		// Subtracting the current offset brings it back to zero. The full-screen clip lets the

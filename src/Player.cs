@@ -958,11 +958,6 @@ public class Player
 		DrawPlayerSprite(painter, x, y);
 	}
 
-	public void fdh(GuiPainter painter, int x, int y)
-	{
-		DrawCharacter(painter, x, y);
-	}
-
 	public void DrawInfo(GuiPainter painter, int x, int y)
 	{
 		DrawLevelBadge(painter, x, y);

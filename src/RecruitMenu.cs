@@ -67,7 +67,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		this.nameField.Y = this.panelY + 10;
 		this.nameField.Width = 138;
 		this.nameField.Height = Screen2.ScreenDensity + 2;
-		this.nameField.SetInputMode(ArtSprite.InputModeAny);
+		this.nameField.SetInputType(ArtSprite.InputModeAny);
 		this.nameField.Title = "Tên nhân vật";
 		this.nameField.Hint = "Tên nhân vật";
 		this.nameField.IsFocused = true;
@@ -198,7 +198,7 @@ public class RecruitMenu : Screen2, IActionHandler
 	{
 		if (this.selectedCategory == -1)
 		{
-			this.nameField.OnKeyPressed(keyCode);
+			this.nameField.OnKey(keyCode);
 			if (!GameMain.IsTouchDevice)
 			{
 				this.RightButton = this.nameField.ActionButton;
@@ -569,7 +569,7 @@ public class RecruitMenu : Screen2, IActionHandler
 		{
 			AppState.GetInstance().ResetSession();
 			GameMain.ClearDialog();
-			LoginScreen2.GetInstance().Show();
+			LoginScreen2.GetInstance().SwitchToMe();
 		}
 		if (action == 2000)
 		{
@@ -587,7 +587,7 @@ public class RecruitMenu : Screen2, IActionHandler
 			else
 			{
 				AppState.GetInstance().ResetSession();
-				LoginScreen2.GetInstance().Show();
+				LoginScreen2.GetInstance().SwitchToMe();
 			}
 		}
 		if (action == 1000)

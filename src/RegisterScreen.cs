@@ -260,7 +260,7 @@ public class RegisterScreen : Screen2, IActionHandler
 			this.focusIndex = 0;
 			this.ApplyFocus();
 		}
-		LoaderScreen.nyx().nzh();
+		GameMain.Loader.nzh();
 		base.SwitchToMe();
 		if (InterfaceRenderer.GuiEnabled)
 		{

@@ -21,7 +21,7 @@ public class ShotSettingsDialog : IActionHandler
 	{
 		GameMain.CardEntry = new CardEntryDialog();
 		GameMain.CardEntry.SetupSerialEntry((second ? "Lực 2" : "Lực 1") + ": nhập từ 1–30", new MenuButton("OK", this, second ? 9 : 6, null), new MenuButton("Hủy", this, 8, null), ArtSprite.InputIcon, false);
-		GameMain.CardEntry.PrimaryField.SetInputMode(2);
+		GameMain.CardEntry.PrimaryField.SetInputType(2);
 		GameMain.CardEntry.PrimaryField.SetText(AimGuide.GetForceCap(second).ToString());
 		GameMain.CardEntry.SwitchToMe();
 	}

@@ -36,7 +36,7 @@ public class Storage
 		}
 		try
 		{
-			return Clock.ToSBytes(Convert.FromBase64String(text));
+			return SByteConversion.ToSBytes(Convert.FromBase64String(text));
 		}
 		catch (FormatException)
 		{
@@ -51,13 +51,6 @@ public class Storage
 			PlayerPrefs.SetString(key, string.Empty);
 			return;
 		}
-		PlayerPrefs.SetString(key, Convert.ToBase64String(Storage.ToBytes(data)));
-	}
-
-	public static byte[] ToBytes(sbyte[] data)
-	{
-		byte[] array = new byte[data.Length];
-		Buffer.BlockCopy(data, 0, array, 0, data.Length);
-		return array;
+		PlayerPrefs.SetString(key, Convert.ToBase64String(SByteConversion.ToBytes(data)));
 	}
 }

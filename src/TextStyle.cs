@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class TextStyle
 {
-	public const int AlignLeft = 0, AlignRight = 1, AlignCenter = 2, LeftAlign = 0, RightAlign = 1;
+	public const int AlignLeft = 0, AlignRight = 1, AlignCenter = 2;
 
 	private static readonly List<TextStyle> all = new List<TextStyle>();
 
@@ -87,8 +87,6 @@ public class TextStyle
 	{
 		return Mathf.CeilToInt(this.Style.lineHeight / (float)GuiPainter.uiScale);
 	}
-
-	public int GetLineHeight() => this.GetHeight();
 
 	/// <summary>
 	/// Breaks at "\n" and between words so each line fits width; a word longer than width gets a

@@ -370,7 +370,7 @@ public static class WaitingRoom
         Vector2 p = GetSlotPosition(i); Player r = GetSlotPlayer(i); if (islandTexture != null) { MapTheme.DrawIslandBackground(InterfaceRenderer.ToScreenRect(new Rect(p.x - 77, p.y - 13, 154, 84)), islandTexture, new Rect(.03f, .07f, .94f, .77f), true); }
         if (r != null) {
             float x = InterfaceRenderer.GuiOffsetX + p.x * InterfaceRenderer.GuiScale; float y = MapTheme.ApplyBossInset(InterfaceRenderer.GuiOffsetY + p.y * InterfaceRenderer.GuiScale, InterfaceRenderer.GuiScale); Matrix4x4 old = UnityEngine.GUI.matrix; int bct = r.Direction, bcu = r.enm;
-            try { UnityEngine.GUIUtility.ScaleAroundPivot(new Vector2(MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale, MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale), new Vector2(x * GuiPainter.uiScale, y * GuiPainter.uiScale)); r.Direction = (i % 2) == 0 ? 0 : 2; r.enm = -1; r.fdh(c, (int)x, (int)y); }
+            try { UnityEngine.GUIUtility.ScaleAroundPivot(new Vector2(MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale, MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale), new Vector2(x * GuiPainter.uiScale, y * GuiPainter.uiScale)); r.Direction = (i % 2) == 0 ? 0 : 2; r.enm = -1; r.DrawCharacter(c, (int)x, (int)y); }
             finally { UnityEngine.GUI.matrix = old; r.Direction = bct; r.enm = bcu; }
             if (r.euo || r.Id == a.OwnerIdValue) { DrawSprite(GetReadyBadgeRect(i), new Rect(291, 334, 54, 54)); }
             if (IsOtherPlayer(r)) { DrawTradeIcon(GetTradeBadgeRect(i)); }
