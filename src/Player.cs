@@ -558,15 +558,7 @@ public class Player
 		{
 			return;
 		}
-		int dx = TargetX - PosX;
-		int dy = TargetY - PosY;
-		PosX += Math.Sign(dx) * Math.Min(Math.Abs(dx), MoveSpeed);
-		PosY += Math.Sign(dy) * Math.Min(Math.Abs(dy), MoveSpeed);
-		if (dx != 0)
-		{
-			Direction = dx < 0 ? 2 : 0;
-		}
-		State = 1;
+		StepToward(TargetX, TargetY);
 		bool arrived = PosX == TargetX && PosY == TargetY;
 		if (arrived)
 		{
@@ -769,20 +761,26 @@ public class Player
 		Frame = IdleFrames[AnimCounter / delay];
 	}
 
+	// One walking step of at most MoveSpeed toward (x, y), facing the way it goes.
+	private void StepToward(int x, int y)
+	{
+		int dx = x - PosX;
+		int dy = y - PosY;
+		PosX += Math.Sign(dx) * Math.Min(Math.Abs(dx), MoveSpeed);
+		PosY += Math.Sign(dy) * Math.Min(Math.Abs(dy), MoveSpeed);
+		if (dx != 0)
+		{
+			Direction = dx < 0 ? 2 : 0;
+		}
+		State = 1;
+	}
+
 	// Hub walker: step toward DestX/DestY at MoveSpeed, or toward the pending target.
 	public void UpdateMovement()
 	{
 		if (IsWalking)
 		{
-			int dx = DestX - PosX;
-			int dy = DestY - PosY;
-			PosX += Math.Sign(dx) * Math.Min(Math.Abs(dx), MoveSpeed);
-			PosY += Math.Sign(dy) * Math.Min(Math.Abs(dy), MoveSpeed);
-			if (dx != 0)
-			{
-				Direction = dx < 0 ? 2 : 0;
-			}
-			State = 1;
+			StepToward(DestX, DestY);
 			moveTimer++;
 			Frame = WalkFrames[moveTimer / 3 % WalkFrames.Length];
 			if (PosX == DestX && PosY == DestY)
