@@ -273,7 +273,7 @@ public partial class ActionMenu : IActionHandler
 
     private int dragOriginY;
 
-    private int[] dragHistory;
+    private int[] dragHistory = new int[3];
 
     private bool isActive2;
 

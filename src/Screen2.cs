@@ -305,42 +305,42 @@ public abstract class Screen2 {
         if (GameMain.ActiveDialog != null) {
             if (GameMain.ActiveDialog.CenterButton != null && GameMain.IsPointerInArea((GameMain.ScreenWidth - ButtonWidth) >> 1, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 1;
-                if (button == GameMain.ActiveDialog.CenterButton && GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (button == GameMain.ActiveDialog.CenterButton && GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
 
             if (GameMain.ActiveDialog.LeftButton != null && GameMain.IsPointerInArea(0, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 0;
-                if (button == GameMain.ActiveDialog.LeftButton && GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (button == GameMain.ActiveDialog.LeftButton && GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
 
             if (GameMain.ActiveDialog.RightButton != null && GameMain.IsPointerInArea(GameMain.ScreenWidth - ButtonWidth, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 2;
-                if (button == GameMain.ActiveDialog.RightButton && GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (button == GameMain.ActiveDialog.RightButton && GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
         } else {
             if (button == GameMain.CurrentScreen.LeftButton && GameMain.IsPointerInArea(0, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 0;
-                if (GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
 
             if (button == GameMain.CurrentScreen.RightButton && GameMain.IsPointerInArea(GameMain.ScreenWidth - ButtonWidth, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 2;
-                if (GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
 
             if (button == GameMain.CurrentScreen.CenterButton && GameMain.IsPointerInArea((GameMain.ScreenWidth - ButtonWidth) >> 1, GameMain.ScreenHeight - ButtonHeight - 5, ButtonWidth, ButtonHeight + 10)) {
                 HoveredButton = 1;
-                if (GameMain.IsPointerDown && GameMain.IsPointerReleased) {
+                if (GameMain.IsPointerReleased && GameMain.IsPointerStill) {
                     return true;
                 }
             }
