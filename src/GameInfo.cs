@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 public static class GameInfo
 {
@@ -9,7 +10,10 @@ public static class GameInfo
 
 	public const string Version = "1.0.5";
 
-	public const string UpdateUrl = "https://updates.example/updateArmy3.json";
+	/// <summary>
+	/// The update manifest's address, from the setting Resources/update (one line).
+	/// </summary>
+	public static string UpdateUrl { get { return ((TextAsset)AssetLoader.Load("update", typeof(TextAsset))).text.Trim(); } }
 
 	public const string ExecutableName = "PhaoThuDaiChien.exe";
 }

@@ -105,7 +105,7 @@ public sealed class GameUpdater : IActionHandler
 
     private static IEnumerator FetchManifest()
     {
-        using (UnityWebRequest unityWebRequest = UnityWebRequest.Get("https://game-updates.example/updateArmy3.json"))
+        using (UnityWebRequest unityWebRequest = UnityWebRequest.Get(GameInfo.UpdateUrl))
         {
             unityWebRequest.timeout = 5;
             unityWebRequest.SetRequestHeader("Cache-Control", "no-cache");

@@ -7,8 +7,10 @@
 //
 // SCRIPT, one rule a line ('#' starts a comment):
 //   on KIND send KIND FIELDS...     sent when a message of kind KIND arrives
+//   on KIND/HEX send KIND FIELDS... sent when its payload also begins with the bytes HEX
+//                                   (e.g. on -98/0B: kind -98, first payload byte 11)
 //   on connect send KIND FIELDS...  sent when a client connects
-// Several lines with the same "on" send in order. FIELDS, big-endian:
+// Every rule that matches sends, in the order of the lines. FIELDS, big-endian:
 //   b:N sbyte   B:N byte   s:N short   i:N int   l:N long   z:0|1 bool
 //   u:TEXT  a string as ByteReader.ReadText reads it: 2-byte length, then UTF-8
 //   f:PATH  the raw bytes of a file
@@ -84,7 +86,9 @@ internal static class Program
 			{
 				Field(body, t[i], n);
 			}
-			rules.Add(new KeyValuePair<string, byte[]>(t[1] == "connect" ? "connect" : sbyte.Parse(t[1]).ToString(), Frame(sbyte.Parse(t[3]), body.ToArray())));
+			int slash = t[1].IndexOf('/');
+			string on = t[1] == "connect" ? "connect" : slash < 0 ? sbyte.Parse(t[1]).ToString() : sbyte.Parse(t[1].Substring(0, slash)) + "/" + Convert.ToHexString(Convert.FromHexString(t[1].Substring(slash + 1)));
+			rules.Add(new KeyValuePair<string, byte[]>(on, Frame(sbyte.Parse(t[3]), body.ToArray())));
 		}
 	}
 
@@ -190,7 +194,7 @@ internal static class Program
 			using (client)
 			{
 				NetworkStream s = client.GetStream();
-				Answer(s, "connect", who);
+				Answer(s, "connect", new byte[0], who);
 				byte[] head = new byte[5];
 				while (ReadFully(s, head))
 				{
@@ -201,7 +205,7 @@ internal static class Program
 					}
 					sbyte kind = (sbyte)head[0];
 					Log(who + " recv " + kind + " [" + payload.Length + "] " + Hex(payload, 0));
-					Answer(s, kind.ToString(), who);
+					Answer(s, kind.ToString(), payload, who);
 				}
 			}
 		}
@@ -211,11 +215,15 @@ internal static class Program
 		Log(who + " disconnected");
 	}
 
-	private static void Answer(NetworkStream s, string on, string who)
+	/// <summary>
+	/// A rule "KIND" matches every message of the kind; "KIND/HEX" those whose payload begins with HEX.
+	/// </summary>
+	private static void Answer(NetworkStream s, string on, byte[] payload, string who)
 	{
+		string full = on + "/" + Convert.ToHexString(payload);
 		foreach (KeyValuePair<string, byte[]> r in rules)
 		{
-			if (r.Key == on)
+			if (r.Key == on || r.Key.Contains('/') && full.StartsWith(r.Key, StringComparison.Ordinal))
 			{
 				s.Write(r.Value, 0, r.Value.Length);
 				Log(who + " send " + (sbyte)r.Value[0] + " [" + (r.Value.Length - 5) + "] " + Hex(r.Value, 5));

@@ -147,7 +147,9 @@ public static class Game
 	private static readonly List<UnityEngine.Event> queue = new List<UnityEngine.Event>();
 
 	/// <summary>
-	/// Starts the program once, on a fresh settings folder, and runs it to the login screen.
+	/// Starts the program once, on a fresh settings folder, with the web stand-in serving its
+	/// update manifest and content where the shipped settings point, and runs it to the login
+	/// screen, until the update check has shown its prompt.
 	/// </summary>
 	public static void Boot()
 	{
@@ -156,11 +158,12 @@ public static class Game
 			return;
 		}
 		Server = new TestServer();
+		WebServer.Start(new Uri(GameInfo.UpdateUrl).Port, Path.Combine(AppContext.BaseDirectory, "site"));
 		string data = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(data);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA", data);
 		new GameObject("Platform").AddComponent<Platform>();
-		Until(() => GameMain.CurrentScreen is LoginScreen2, 3000);
+		Until(() => GameMain.CurrentScreen is LoginScreen2 && GameMain.ActiveDialog != null, 3000);
 	}
 
 	/// <summary>

@@ -11,7 +11,7 @@ public class JobsSocialTests
 	}
 
 	/// <summary>Logs in and joins the hub (R-98/0 for the own slot), with no dialog or menu open.</summary>
-	private static void InHub()
+	internal static void InHub()
 	{
 		Game.LogIn();
 		if (GameMain.CurrentScreen != GameMain.SplashScreen)
