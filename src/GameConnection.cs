@@ -4039,7 +4039,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				case 2:
 					AppState.GetInstance().nrf();
 					AppState.GetInstance().nrk();
-					LoginScreen2.EnsureConnected();
+					LoginScreen2.GetInstance().TryLogin();
 					break;
 				case -111:
 				{

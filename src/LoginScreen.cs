@@ -274,6 +274,7 @@ public static class LoginScreen
                     if (InterfaceRenderer.IsMouseOver(ServOption(i, storeCount)))
                     {
                         SelectServer(i);
+                        LoginScreen2.EnsureConnected();
                         _serverListOpen = false;
                         InterfaceRenderer.ClearInput();
                         return;
@@ -353,7 +354,7 @@ public static class LoginScreen
             return;
         if (GameBootstrap2.ClientBuild != MainMenu2.ServerHosts[i] || GameBootstrap2.ServerPort != MainMenu2.ServerPorts[i])
         {
-            AppState.GetInstance().Disconnect();
+            AppState.GetInstance().nrf();
             GameMain.ClearDialog();
             MainMenu2.HighlightIndex = -1;
             MainMenu2.IsLeaving = false;
