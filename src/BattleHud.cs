@@ -989,7 +989,7 @@ public static class BattleHud
     player.OnDirectionInput(button != 5 ? (button != 4 ? (button != 3 ? 3 : 1) : 2) : 0);
   }
 
-  private static void EndMove(Player player)
+  internal static void EndMove(Player player)
   {
     if (player == null || !player.esh)
       return;

@@ -571,8 +571,8 @@ public class Player
 		}
 	}
 
-	// Battle, local fighter each frame: keys 4/6 walk, 2/8 turn the gun, 5 held charges and
-	// released fires; a tapped target (IsMoving) is walked to while stamina lasts.
+	// Battle, local fighter each frame: keys 4/6 walk (released, the move ends and is sent), 2/8
+	// turn the gun, 5 held charges and released fires; a tapped target (IsMoving) is walked to while stamina lasts.
 	public void ProcessBattleInput()
 	{
 		if (!BattleScene.MatchModel.IsActivePlayerLocal() || State == 5 || Player.ejc)
@@ -582,6 +582,10 @@ public class Player
 		if (GameMain.KeyHeld[4] || GameMain.KeyHeld[6])
 		{
 			OnDirectionInput(GameMain.KeyHeld[4] ? 2 : 0);
+		}
+		else if (esh && !GameMain.IsPointerDown)
+		{
+			BattleHud.EndMove(this);
 		}
 		else if (GameMain.KeyHeld[2] || GameMain.KeyHeld[8])
 		{

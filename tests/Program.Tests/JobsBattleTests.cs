@@ -156,7 +156,8 @@ public class JobsBattleTests
 		StartBattle();
 		Assert.Contains("Lượt: tester", Game.Screen);
 		Hold(UnityEngine.KeyCode.LeftArrow, 10);
-		Assert.True(Me.PosX < 200 && Me.HasMoved);
+		Assert.True(Me.PosX < 200 && Me.HasMoved && Me.State == 0);
+		Assert.Equal(Me.PosX, Game.Expect(21).ReadShort());
 		Hold(UnityEngine.KeyCode.UpArrow, 10);
 		Hold(UnityEngine.KeyCode.Return, 20);
 		ByteReader shot = Game.Expect(22);
