@@ -254,7 +254,7 @@ public class JobsBattleTests
 		Game.Expect(15);
 	}
 
-	// Job 20: a granted gun power lists the targets and sends the choice.
+	// Job 20: a granted gun power: a click on the skill icon lists the targets, a click on one sends it.
 	[Fact]
 	public void GunPowerListsTargetsAndSendsTheChoice()
 	{
@@ -262,12 +262,13 @@ public class JobsBattleTests
 		Turn(1, 30);
 		Game.Receive(-91, (sbyte)1);
 		Turn(0, 30);
-		int kind = UnitActionStatus.GetActionKind(Me);
-		Assert.Equal(1, kind);
-		GameMain.GameScreenView.perform(BattleHud.GetActionCode(kind), Me);
-		Game.Frames(2);
+		UnityEngine.Rect r = (UnityEngine.Rect)typeof(BattleHud).GetMethod("ToScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { BattleHud.WeaponPreviewRect });
+		Game.Click(r.center.x, r.center.y);
+		Game.Frames(30);
+		Assert.Equal(200, Me.PosX);
 		Assert.Contains("doithu", Game.Screen);
-		GameMain.GameScreenView.perform(15003, PlayerManager.Players[1]);
+		ItemCarousel list = GameMain.Scene;
+		Game.Click((list.StartX + list.ItemWidth / 2) * GuiPainter.uiScale, (list.BaseY + list.ItemHeight / 2) * GuiPainter.uiScale);
 		ByteReader power = Game.Expect(-91);
 		Assert.Equal(1, power.ReadSByte());
 		Assert.Equal(1, power.ReadSByte());
