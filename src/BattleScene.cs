@@ -284,6 +284,8 @@ public class BattleScene : Screen2, IActionHandler {
 	/// </summary>
 	public static bool IsSpectating { get { return PlayerManager.Players[LocalSlot] == null; } }
 	public bool IsMapReady { get { return (Map != null) && mapWindow.Matches(Map.CurrentMapId, Map.IsReady, Gun.ActiveCount); } }
+	/// <summary>True from the battle's start (R20) until the battle is reset: a map loading then is the battle's.</summary>
+	public bool IsBattleStarted { get { return mapWindow.IsActive; } }
 
 	public void UpdateLoading() {
 		if (!mapWindow.IsActive || (Map == null)) {

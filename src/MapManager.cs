@@ -430,7 +430,8 @@ public class MapManager
         {
             ServerMessenger.GetInstance().SendStartGame();
         }
-        if (GameBootstrap2.IsReady && !MainMenu.RedirectPending && BossRoomScreen.BossType != 5)
+        // A battle that has started (R20, also for a resumed match) stays in battle.
+        if (GameBootstrap2.IsReady && !MainMenu.RedirectPending && BossRoomScreen.BossType != 5 && (GameMain.GameScreenView == null || !GameMain.GameScreenView.IsBattleStarted))
         {
             GameMain.ClearDialog();
             Toast.Clear();

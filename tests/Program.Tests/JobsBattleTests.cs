@@ -9,7 +9,7 @@ public class JobsBattleTests
 	/// <summary>
 	/// An opaque PNG of w×h (CRCs left 0; the decoder does not check them).
 	/// </summary>
-	private static byte[] Png(int w, int h)
+	internal static byte[] Png(int w, int h)
 	{
 		MemoryStream raw = new MemoryStream();
 		using (ZLibStream z = new ZLibStream(raw, CompressionLevel.Fastest, true))

@@ -220,21 +220,32 @@ public class JobsMatchTests
 		Assert.NotSame(GameMain.GameScreenView, GameMain.CurrentScreen);
 	}
 
+	// Job 27: a resumed match (R-127, its seat, then R20 with no room map before it) stays in
+	// battle once its map has loaded, plays its turn and sends the R24 key (S-127).
 	[Fact]
-	public void Job27ResumedMatchSendsTheTurnKeyOnceTheBattleStarts()
+	public void Job27ResumedMatchStaysInBattleAndSendsTheTurnKey()
 	{
 		InHub();
+		Game.Receive(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)0, (sbyte)0, (sbyte)0);
+		byte[] maps = { 2, 0, 0, 5, 2, 0x58, 2, 0x58, 0, 0, 5, 0x42, 0x6F, 0x73, 0x73, 0x31, 0, 1, 0, 9, 0, 10, 3, 32, 1, 244, 1, 7, 0, 150, 1, 94, 0, 3, 0x44, 0x6F, 0x69, 0, 0, 0 };
+		Game.Receive(-38, (sbyte)1, maps.Length, maps);
 		Game.Receive(-127, (sbyte)1);
 		Assert.True(AppState.GetInstance().pvr);
-		Game.Receive(76, (sbyte)1, (sbyte)3, "", (sbyte)0);
 		Seat(0, 1001, "tester");
-		Game.Receive(20, (sbyte)0, (sbyte)30, (short)100, (short)100, 1000, (short)0, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (sbyte)0, (sbyte)0);
+		Game.ClearSent();
+		Game.Receive(20, (sbyte)9, (sbyte)30, (short)200, (short)349, 1000, (short)0, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (sbyte)0, (sbyte)0);
 		Assert.True(MatchReconnectHandler.IsInMatchScene);
+		Assert.Equal(7, Game.Expect(126).ReadShort());
+		byte[] land = JobsBattleTests.Png(300, 30);
+		Game.Receive(126, (short)7, (short)land.Length, land);
 		Game.Expect(-67);
 		Game.Receive(-67);
 		Assert.Same(GameMain.GameScreenView, GameMain.CurrentScreen);
 		Game.Server.Push(24, (sbyte)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (short)21068, (byte)1, (byte)0, (short)21586, 4242);
 		Assert.Equal(4242, Game.Expect(-127).ReadInt());
+		Game.Frames(60);
+		Assert.Same(GameMain.GameScreenView, GameMain.CurrentScreen);
+		Assert.Contains("Lượt: tester", Game.Screen);
 		Game.Receive(83);
 		Game.Receive(-127, (sbyte)0);
 		Assert.False(AppState.GetInstance().pvr);
