@@ -1531,9 +1531,7 @@ public static class BattleHud
     if (index == 16)
     {
       Texture2D icon = SkillHud.LoadSkillIcon(UnitActionStatus.GetActionKind(PlayerManager.GetCurrentPlayer()));
-      // The icon counts anywhere in the square it is drawn in, not only on its opaque pixels, so a
-      // blank icon still takes the click instead of the map's tap-to-move.
-      return (UnityEngine.Object) icon != (UnityEngine.Object) null && PortraitRenderer.FitRect(rect, icon.width, icon.height).Contains(point);
+      return (UnityEngine.Object) icon != (UnityEngine.Object) null && IsTextureHit(icon, PortraitRenderer.FitRect(rect, icon.width, icon.height), point);
     }
     if (index == 18)
       return LobbyButtons.HitTestButton("volume", rect, point);

@@ -35,8 +35,9 @@ namespace UnityEngine
 		static Texture2D white, black;
 		public static Texture2D whiteTexture => white ? white : white = Solid(new Color32(255, 255, 255, 255), "UnityWhite");
 		public static Texture2D blackTexture => black ? black : black = Solid(new Color32(0, 0, 0, 255), "UnityBlack");
-		/// <summary>The blank, transparent texture that stands where an art file is missing.</summary>
-		internal static Texture2D Placeholder(string name) => new Texture2D(PlaceholderSize, PlaceholderSize, TextureFormat.RGBA32, false) { name = name };
+		/// <summary>The blank, transparent texture that stands where an art file is missing; like an art file that Unity
+		/// imports without Read/Write, its pixels are not readable.</summary>
+		internal static Texture2D Placeholder(string name) => new Texture2D(PlaceholderSize, PlaceholderSize, TextureFormat.RGBA32, false) { name = name, isReadable = false };
 		internal static Texture2D FromFile(string path, string name) { Texture2D t = new Texture2D(2, 2) { name = name }; return t.LoadImage(File.ReadAllBytes(path)) ? t : Placeholder(name); }
 
 		void Reinitialize(int width, int height) { w = Math.Max(1, width); h = Math.Max(1, height); pixels = new Color32[w * h]; }
