@@ -9,7 +9,7 @@ public class JobsBattleTests
 	/// <summary>
 	/// An opaque PNG of w×h (CRCs left 0; the decoder does not check them).
 	/// </summary>
-	private static byte[] Png(int w, int h)
+	internal static byte[] Png(int w, int h)
 	{
 		MemoryStream raw = new MemoryStream();
 		using (ZLibStream z = new ZLibStream(raw, CompressionLevel.Fastest, true))
@@ -156,7 +156,8 @@ public class JobsBattleTests
 		StartBattle();
 		Assert.Contains("Lượt: tester", Game.Screen);
 		Hold(UnityEngine.KeyCode.LeftArrow, 10);
-		Assert.True(Me.PosX < 200 && Me.HasMoved);
+		Assert.True(Me.PosX < 200 && Me.HasMoved && Me.State == 0);
+		Assert.Equal(Me.PosX, Game.Expect(21).ReadShort());
 		Hold(UnityEngine.KeyCode.UpArrow, 10);
 		Hold(UnityEngine.KeyCode.Return, 20);
 		ByteReader shot = Game.Expect(22);
@@ -253,7 +254,7 @@ public class JobsBattleTests
 		Game.Expect(15);
 	}
 
-	// Job 20: a granted gun power lists the targets and sends the choice.
+	// Job 20: a granted gun power: a click on the skill icon lists the targets, a click on one sends it.
 	[Fact]
 	public void GunPowerListsTargetsAndSendsTheChoice()
 	{
@@ -261,12 +262,13 @@ public class JobsBattleTests
 		Turn(1, 30);
 		Game.Receive(-91, (sbyte)1);
 		Turn(0, 30);
-		int kind = UnitActionStatus.GetActionKind(Me);
-		Assert.Equal(1, kind);
-		GameMain.GameScreenView.perform(BattleHud.GetActionCode(kind), Me);
-		Game.Frames(2);
+		UnityEngine.Rect r = (UnityEngine.Rect)typeof(BattleHud).GetMethod("ToScreen", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { BattleHud.WeaponPreviewRect });
+		Game.Click(r.center.x, r.center.y);
+		Game.Frames(30);
+		Assert.Equal(200, Me.PosX);
 		Assert.Contains("doithu", Game.Screen);
-		GameMain.GameScreenView.perform(15003, PlayerManager.Players[1]);
+		ItemCarousel list = GameMain.Scene;
+		Game.Click((list.StartX + list.ItemWidth / 2) * GuiPainter.uiScale, (list.BaseY + list.ItemHeight / 2) * GuiPainter.uiScale);
 		ByteReader power = Game.Expect(-91);
 		Assert.Equal(1, power.ReadSByte());
 		Assert.Equal(1, power.ReadSByte());
