@@ -103,11 +103,25 @@ public class Player
 		return p == null || p.Hp <= 0 || p.State == 5 || p.IsHidden || p.PosY > MapManager.MapHeight;
 	}
 
-	// The NPC shop menu (npc 2): shop and equipment shop.
+	// The hub's default menu (npc 2): the classic menu's functions, each on the handler that does it.
 	public static void AddDefaultMenuItems(ObjectList menu)
 	{
 		menu.Add(new MenuButton("Cửa hàng", GameMain.SplashScreen, 11, null));
 		menu.Add(new MenuButton("Cửa hàng trang bị", GameMain.SplashScreen, 12, null));
+		menu.Add(new MenuButton("Nạp vàng", GameMain.SplashScreen, 13, null));
+		menu.Add(new MenuButton("Nạp kim cương", GameMain.SplashScreen, 14, null));
+		menu.Add(new MenuButton("Biệt đội", GameMain.SplashScreen, 15, null));
+		menu.Add(new MenuButton(Strings.LabelFriends(), GameMain.SplashScreen, 16, null));
+		menu.Add(new MenuButton(Strings.LabelRanking(), GameMain.SplashScreen, 17, null));
+		menu.Add(new MenuButton("Thành tích", GameMain.SplashScreen, 18, null));
+		menu.Add(new MenuButton(Strings.LabelTraining(), GameMain.SplashScreen, 20, null));
+		menu.Add(new MenuButton(Strings.LabelResetAll(), GameMain.SplashScreen, 21, null));
+		menu.Add(new MenuButton("Ghép ngọc", GameMain.SplashScreen, 22, null));
+		menu.Add(new MenuButton("Làm mới", GameMain.SplashScreen, 30, null));
+		menu.Add(new MenuButton("Đổi mật khẩu", LoginScreen2.GetInstance(), 1, null));
+		menu.Add(new MenuButton("GiftCode", GameMain.Menu, 12000, null));
+		menu.Add(new MenuButton("Diễn đàn", GameMain.SplashScreen, 26, null));
+		menu.Add(new MenuButton("Đăng xuất", GameMain.SplashScreen, 31, null));
 	}
 
 	public static void DrawCrown(GuiPainter painter, int x, int y)

@@ -231,6 +231,30 @@ public static class Game
 		Pointer(EventType.MouseUp, x, y, false);
 	}
 
+	/// <summary>
+	/// Presses, moves in eight steps and releases, as the player stand-in's drag does.
+	/// </summary>
+	public static void Drag(float x1, float y1, float x2, float y2)
+	{
+		Pointer(EventType.MouseDown, x1, y1, true);
+		for (int s = 1; s <= 8; s++)
+		{
+			Pointer(EventType.MouseDrag, x1 + (x2 - x1) * s / 8f, y1 + (y2 - y1) * s / 8f, true);
+		}
+		Pointer(EventType.MouseUp, x2, y2, false);
+	}
+
+	/// <summary>
+	/// A key as the player presses it (Platform maps it to the game's key code).
+	/// </summary>
+	public static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(2);
+	}
+
 	private static void Pointer(EventType type, float x, float y, bool pressed)
 	{
 		Input.SetMouse(x, y, pressed);

@@ -31,6 +31,30 @@ public class JobsHubTests
 		Assert.IsType<MainScene>(GameMain.CurrentScreen);
 	}
 
+	/// <summary>Enters the hub, talks to NPC 2 (the interact button) and waits for its menu to settle.</summary>
+	private static void OpenHubMenu()
+	{
+		EnterHub();
+		Game.ClearSent();
+		Game.Click(1205, 643);
+		ByteReader talk = Game.Expect(-98);
+		Assert.Equal(11, talk.ReadSByte());
+		Assert.Equal(2, talk.ReadShort());
+		Game.Receive(-98, (sbyte)12, (sbyte)2, "Chào tân binh", (sbyte)1, "Nhận nhiệm vụ");
+		Game.Frames(30);
+		Shows("Nạp vàng");
+		Shows("Đăng xuất");
+	}
+
+	/// <summary>Presses a key n times (the carousel and dialog steps that sit over the hub chat, which takes their clicks).</summary>
+	private static void Keys(UnityEngine.KeyCode key, int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Game.Key(key);
+		}
+	}
+
 	[Fact]
 	public void Job10_MainMenuLeadsToTheHubAndR121OpensTheMenu()
 	{
@@ -82,15 +106,9 @@ public class JobsHubTests
 	[Fact]
 	public void Job12_InteractTalksToTheNpcAndSendsTheChoice()
 	{
-		EnterHub();
-		Game.ClearSent();
-		Game.Click(1205, 643);
-		ByteReader talk = Game.Expect(-98);
-		Assert.Equal(11, talk.ReadSByte());
-		Assert.Equal(2, talk.ReadShort());
-		Game.Receive(-98, (sbyte)12, (sbyte)2, "Chào tân binh", (sbyte)1, "Nhận nhiệm vụ");
+		OpenHubMenu();
 		Shows("Chào tân binh");
-		GameMain.Scene.SelectedIndex = 2;
+		GameMain.Scene.SelectedIndex = GameMain.Scene.Items.GetCount() - 1;
 		GameMain.Scene.ActivateSelected();
 		ByteReader choice = Game.Expect(-98);
 		Assert.Equal(12, choice.ReadSByte());
@@ -140,6 +158,57 @@ public class JobsHubTests
 		Assert.Equal(1, zone.ReadSByte());
 		GameMain.ClearDialog();
 		Game.Until(() => !GameMain.Menu.isActive, 100);
+	}
+
+	[Fact]
+	public void Job36_HubMenuTopUpSendsTheTypedCard()
+	{
+		Game.LogIn();
+		Game.Receive(-62, "Trang 1", "Gợi ý kim cương", "Trang 1", "Gợi ý vàng");
+		OpenHubMenu();
+		Game.Click(302, 643);
+		Game.Until(() => Game.Screen.Contains("Nạp thẻ"), 100);
+		Game.Frames(20);
+		Keys(UnityEngine.KeyCode.RightArrow, 2);
+		Game.Key(UnityEngine.KeyCode.Return);
+		Game.Until(() => Game.Screen.Contains("Mã thẻ"), 100);
+		Game.Type("SERI123");
+		Game.Key(UnityEngine.KeyCode.Return);
+		Game.Type("98765");
+		Game.Key(UnityEngine.KeyCode.Return);
+		ByteReader card = Game.Expect(-62);
+		Assert.Equal("SERI123", card.ReadText());
+		Assert.Equal("98765", card.ReadText());
+		Assert.Equal(0, card.ReadSByte());
+	}
+
+	[Fact]
+	public void Job9_HubMenuChangesThePassword()
+	{
+		OpenHubMenu();
+		Keys(UnityEngine.KeyCode.RightArrow, 13);
+		Game.Key(UnityEngine.KeyCode.Return);
+		Game.Until(() => Game.Screen.Contains("Mật khẩu cũ:"), 100);
+		foreach (string text in new[] { "matkhau1", "matkhau2", "matkhau2" })
+		{
+			Game.Type(text);
+			Game.Key(UnityEngine.KeyCode.Return);
+		}
+		ByteReader change = Game.Expect(81);
+		Assert.Equal("matkhau1", change.ReadText());
+		Assert.Equal("matkhau2", change.ReadText());
+		GameMain.ClearDialog();
+	}
+
+	[Fact]
+	public void Job9_HubMenuLogsOutToTheLoginForm()
+	{
+		OpenHubMenu();
+		Game.Drag(1200, 643, 200, 643);
+		Game.Frames(40);
+		Game.Click(1042, 643);
+		Game.Until(() => GameMain.CurrentScreen is LoginScreen2, 100);
+		Assert.False(AppState.GetInstance().pvt);
 	}
 
 	[Fact]
