@@ -22,7 +22,7 @@ public class CardEntryDialog : ButtonScreen
 		this.PrimaryField.ActionButton.PosY = this.PrimaryField.Y + 40;
 		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.PrimaryField.ActionButton;
+			this.RightButton = this.PrimaryField.ActionButton;
 		}
 	}
 
@@ -46,7 +46,7 @@ public class CardEntryDialog : ButtonScreen
 		this.PrimaryField.ActionButton.PosY = this.PrimaryField.Y + 40;
 		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.PrimaryField.ActionButton;
+			this.RightButton = this.PrimaryField.ActionButton;
 		}
 	}
 
@@ -74,7 +74,7 @@ public class CardEntryDialog : ButtonScreen
 		this.SecondaryField.Hint = "Số seri";
 		if (!GameMain.IsTouchDevice)
 		{
-			this.RightButton2 = this.SecondaryField.ActionButton;
+			this.RightButton = this.SecondaryField.ActionButton;
 		}
 		if (cancelButton.Label.Equals(string.Empty))
 		{
@@ -166,11 +166,11 @@ public class CardEntryDialog : ButtonScreen
 		// and the field's own button otherwise.
 		if (this.alwaysShowCancel || this.PrimaryField.GetText().Equals(string.Empty))
 		{
-			this.RightButton2 = this.cancelButton;
+			this.RightButton = this.cancelButton;
 		}
 		else
 		{
-			this.RightButton2 = this.PrimaryField.ActionButton;
+			this.RightButton = this.PrimaryField.ActionButton;
 		}
 		this.PrimaryField.Update();
 		if (this.SecondaryField != null)
@@ -212,8 +212,6 @@ public class CardEntryDialog : ButtonScreen
 	public ArtSprite SecondaryField;
 
 	public MenuButton LeftButton2;
-
-	public MenuButton RightButton2;
 
 	private bool alwaysShowCancel = false;
 

@@ -172,6 +172,7 @@ public class JobsHubTests
 		Keys(UnityEngine.KeyCode.RightArrow, 2);
 		Game.Key(UnityEngine.KeyCode.Return);
 		Game.Until(() => Game.Screen.Contains("Mã thẻ"), 100);
+		Shows("Đóng");
 		Game.Type("SERI123");
 		Game.Key(UnityEngine.KeyCode.Return);
 		Game.Type("98765");
