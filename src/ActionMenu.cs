@@ -459,9 +459,9 @@ public partial class ActionMenu : IActionHandler
 
     public int[] CharacterIds;
 
-    public int[] ownedIndices;
+    public int[] ownedIndices = new int[6];
 
-    public sbyte[] StatIncrements;
+    public sbyte[] StatIncrements = new sbyte[6];
 
     private bool hasExtraLine;
 
@@ -469,7 +469,7 @@ public partial class ActionMenu : IActionHandler
 
     public static string ScreenTitle;
 
-    private int[] RarityColors;
+    private int[] RarityColors = new int[] { 3519802, 15778841, 15022389 };
 
     public static int[] SlotIds;
 

@@ -590,7 +590,7 @@ public static class GemWorkshop
 					Player.exc[i] = selectedSlots[i];
 				}
 			}
-			menu.perform(2002, null);
+			GemAutoInserter.StartAutoInsert(Player.exc);
 			return;
 		}
 		if (mode == 0)

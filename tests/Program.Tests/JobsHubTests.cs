@@ -129,12 +129,15 @@ public class JobsHubTests
 		EnterHub();
 		Game.Receive(-98, (sbyte)7, (sbyte)2, (sbyte)3, (sbyte)0, (sbyte)5, (sbyte)20, (sbyte)4, (sbyte)1, (sbyte)20, (sbyte)20);
 		Assert.Equal(25, GameMain.Menu.Mode);
+		Shows("5/20");
+		Shows("20/20");
 		Game.ClearSent();
-		GameMain.Menu.SelectIndex(0);
+		// The rows of the "Khu vực" list, 48 px high from y 213 at 1280x720.
+		Game.Click(448, 237);
 		Game.Frames(5);
 		Assert.True(Game.Server.Received.IsEmpty);
 		Game.Receive(-98, (sbyte)7, (sbyte)2, (sbyte)3, (sbyte)0, (sbyte)5, (sbyte)20, (sbyte)4, (sbyte)1, (sbyte)20, (sbyte)20);
-		GameMain.Menu.SelectIndex(1);
+		Game.Click(448, 285);
 		ByteReader zone = Game.Expect(-98);
 		Assert.Equal(8, zone.ReadSByte());
 		Assert.Equal(1, zone.ReadSByte());

@@ -210,15 +210,18 @@ public class JobsItemsTests
 	public void Job31CharacterPointsAreLoadedAndSpent()
 	{
 		InHub();
+		Game.Receive(-121);
 		Game.ClearSent();
-		GameMain.SplashScreen.perform(21, null);
+		ClickGui(400, 89);
+		Assert.Equal(3, Game.Expect(-46).ReadSByte());
 		Assert.Equal(0, Game.Expect(-46).ReadSByte());
-		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)1, (sbyte)1, (sbyte)1, (sbyte)1, (sbyte)1, 100, 20, 30, 40, 50, 60);
-		Assert.Equal(7, GameBootstrap2.Navigator.PotentialPoints);
+		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)0, (sbyte)2, (sbyte)0, (sbyte)0, (sbyte)0, 100, 20, 30, 40, 50, 60);
+		Assert.Contains("Còn lại: 7", Game.Screen);
+		Assert.Contains("30 (+2)", Game.Screen);
 		Game.ClearSent();
-		GameMain.Menu.perform(1061, 2);
-		GameMain.CardEntry.PrimaryField.SetText("3");
-		GameMain.CardEntry.CenterButton.Execute();
+		ClickGui(858, 282);
+		Game.Type("3");
+		Game.Click(556, 680);
 		ByteReader spend = Game.Expect(-46);
 		Assert.Equal(2, spend.ReadSByte());
 		Assert.Equal(2, spend.ReadSByte());
@@ -246,14 +249,22 @@ public class JobsItemsTests
 	public void Job33GemMergeAndRemoveGoThroughTheWorkshop()
 	{
 		InHub();
+		Game.Receive(-35, Fields((sbyte)0, (byte)4, Row(0, 5), Row(3, 11), Row(1, 1, (sbyte)16, (short)3), (short)-1));
 		GemWorkshop.Open(1, Player.Inventory[1]);
 		Game.Frames(3);
 		Game.ClearSent();
 		ClickGui(327, 464);
-		Game.Expect(-66);
+		Assert.Equal(3, Game.Expect(-66).ReadShort());
+		Game.Receive(-47, "Bạn có muốn ép 5 viên Ngọc lửa?", (sbyte)2, "Đồng ý", "Không");
+		Assert.Equal(0, Game.Expect(-47).ReadSByte());
 		Game.Receive(-66, (sbyte)1);
-		Assert.Equal(1, Player.Inventory[1].Enchant);
-		Game.Receive(45, "Nhập ngọc thành công");
+		Game.Receive(45, "Thành công");
+		Assert.Contains("Đã nhập 1 lần, thành công 1 lần.", Game.Screen);
+		Game.Receive(-35, Fields((sbyte)0, (byte)4, Row(0, 5), Row(3, 6), Row(1, 1, (sbyte)16, (short)3), (short)-1));
+		Assert.Equal(3, Game.Expect(-66).ReadShort());
+		Game.Click(640, 684);
+		Assert.Contains("Đã nhập 1 lần, thành công 1 lần.", Game.Screen);
+		Assert.DoesNotContain("Dừng", Game.Screen);
 		GameMain.ClearDialog();
 		GemWorkshop.Open(2, Player.Inventory[2]);
 		Game.Frames(3);
