@@ -223,7 +223,7 @@ public static class BattleChatPanel {
     }
 
     private static bool HasClan() {
-        return GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.Clan != null;
+        return Player.Current != null && Player.Current.Clan != null;
     }
 
     private static string GetOwnName() {

@@ -322,7 +322,7 @@ public static class ChatPanel
 
 	private static bool HasClan()
 	{
-		return GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.Clan != null;
+		return Player.Current != null && Player.Current.Clan != null;
 	}
 
 	private static void Send()

@@ -399,7 +399,7 @@ public static class MainMenuUi
             return;
         }
 
-        if (GameBootstrap2.Navigator == null || GameBootstrap2.Navigator.Clan == null)
+        if (Player.Current == null || Player.Current.Clan == null)
         {
             GameMain.ShowMessage("Bạn cần tham gia biệt đội để chat kênh này.");
             return;
@@ -426,15 +426,14 @@ public static class MainMenuUi
             DrawButton(channels[i], new Rect(35 + i * 220, 75f, 211f, 35f), chatChannel == i);
         }
 
-        var navigator = GameBootstrap2.Navigator;
         string kind = chatChannel == 0
             ? "Tin trong bản đồ/phòng"
             : chatChannel == 1
                 ? "Tin toàn máy chủ · 10 kim cương/tin"
                 : chatChannel == 2
                     ? "Tin nhắn riêng · chọn người nhận"
-                    : navigator != null && navigator.Clan != null
-                        ? "Biệt đội: " + navigator.Clan.Name
+                    : Player.Current != null && Player.Current.Clan != null
+                        ? "Biệt đội: " + Player.Current.Clan.Name
                         : "Chưa tham gia biệt đội";
         DrawText(kind, 52f, 119f, 600f, 28f, 17, AccentColor, TextAnchor.MiddleLeft, true, false);
         if (chatChannel == 2)

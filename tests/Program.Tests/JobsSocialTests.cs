@@ -172,6 +172,21 @@ public class JobsSocialTests
 		Assert.Equal(0, note.ReadSByte());
 		Assert.Equal("họp đội 20h", note.ReadText());
 		GameMain.Menu.CloseMenu();
+		if (ChatPanel.IsChatEnabled)
+		{
+			ChatPanel.Close();
+		}
+		MainMenuUi.OpenMailTab();
+		Game.Frames(2);
+		Tap(780, 92);
+		Shows("Biệt đội: Đội Mới");
+		Tap(789, 462);
+		Game.Type("alo đội");
+		Game.Click(556, 680);
+		ByteReader chat = Game.Expect(-106);
+		Assert.Equal(0, chat.ReadSByte());
+		Assert.Equal("alo đội", chat.ReadText());
+		GameMain.Menu.CloseMenu();
 	}
 
 	[Fact]
