@@ -10,7 +10,7 @@ using UnityEngine;
 /// </summary>
 public class ArtSprite : IActionHandler
 {
-	public const int AnyText = 0, InputModeAny = 0, TextInput = 0, MaxLength = 0, NumberInput = 1, InputIcon = 1, PasswordType = 2, obv = 3;
+	public const int AnyText = 0, InputModeAny = 0, TextInput = 0, MaxLength = 0, InputIcon = 1, NumberInput = 2, obv = 3, PasswordType = 4;
 
 	public static Texture2 FieldImage;
 

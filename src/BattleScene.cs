@@ -2031,6 +2031,8 @@ public class BattleScene : Screen2, IActionHandler {
 			BattleChatPanel.DrawWindow();
 			g.AddOffset(-g.GetOffsetX(), -g.GetOffsetY());
 			DrawBackground(g);
+			BossAutoRental.Draw(true);
+			BossAutoRental.Draw();
 			return;
 		}
 		CursorController.ApplyViewOffset(g);

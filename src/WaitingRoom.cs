@@ -22,7 +22,7 @@ public static class WaitingRoom
     private static int preloadStep, previewIndex;
     private static float nextPreviewTime;
     private static bool inviteOpen, inviteLoaded, inviteSending, inviteEdited;
-    private static int inviteRequestId;
+    private static int inviteRequestId, inviteFrame;
     private static BossRoomScreen inviteRoom;
     private static float inviteTime;
     private static float carouselPosition, carouselVelocity, dragLastX, dragLastTime;
@@ -331,6 +331,7 @@ public static class WaitingRoom
         if (menuOpen) { DrawMenu(a); }
         if (mapPickerOpen) { DrawMapPicker(); }
         if (itemPickerOpen) { DrawItemPicker(c); }
+        UpdateInvitePanel();
     }
     private static void DrawAddFriendIcon(Rect a)
     {
@@ -430,7 +431,7 @@ public static class WaitingRoom
     {
         inviteRoom = a; inviteOpen = true; focusedField = -1; inviteRequestId++; inviteLoaded = true; inviteSending = inviteEdited = false;
         inviteFields = new[] { "1", "99", "2000", "0" }; inviteNote = ""; inviteStatus = "";
-        inviteTime = Time.realtimeSinceStartup; ChatPanel.UnfocusInput(); SendRoomAction(12);
+        inviteTime = Time.realtimeSinceStartup; inviteFrame = Time.frameCount; ChatPanel.UnfocusInput(); SendRoomAction(12);
     }
     public static Rect InvitePanelRect => new Rect(225, 17, 510, 506);
     private static Rect InviteRect(float a, float b, float c, float d) { Rect p = InvitePanelRect; return InterfaceRenderer.ToScreenRect(new Rect(p.x + a, p.y + b, c, d)); }
@@ -446,7 +447,8 @@ public static class WaitingRoom
         BossRoomScreen room = inviteRoom; EventType type = Event.current.type;
         bool escape = type == EventType.KeyDown && Event.current.keyCode == KeyCode.Escape; Vector2 mouse = Event.current.mousePosition;
         InterfaceRenderer.UpdateScale(1); float s = InterfaceRenderer.GuiScale * GuiPainter.uiScale;
-        if (type == EventType.MouseUp && Event.current.button == 0) { Rect rr = InterfaceRenderer.ToScreenRect(InvitePanelRect); if (!rr.Contains(mouse)) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); Event.current.Use(); Platform.jgv(); InterfaceRenderer.ClearInput(); return; } }
+        // The release that opened the panel from the room menu is not a release outside it.
+        if (type == EventType.MouseUp && Event.current.button == 0 && Time.frameCount != inviteFrame) { Rect rr = InterfaceRenderer.ToScreenRect(InvitePanelRect); if (!rr.Contains(mouse)) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); Event.current.Use(); Platform.jgv(); InterfaceRenderer.ClearInput(); return; } }
         InterfaceRenderer.DrawScreenDim(); InvitationUi.DrawPanel(InterfaceRenderer.ToScreenRect(InvitePanelRect), "dialog", s);
         InvitationUi.DrawLabel("MỜI THẾ GIỚI", InviteRect(22, 17, 425, 32), 24, s, true, InvitationUi.AccentColor, false, TextAnchor.UpperLeft);
         if (InvitationUi.DrawButton("×", InviteRect(457, 15, 30, 30), s, false, true)) { inviteOpen = false; focusedField = -1; GUI.FocusControl(null); }

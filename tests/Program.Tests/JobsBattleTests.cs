@@ -64,9 +64,10 @@ public class JobsBattleTests
 	/// Logs in (training done), seats "tester" (slot 0, x 200, y y0) and "doithu" (slot 1, x x1) in a
 	/// room on map 0 (800×500, one 300×30 land at (150, 350)), then starts the battle as the server
 	/// does: R20, the map and bullet images on request, R-67, and R24 giving slot 0 the turn. A
-	/// running battle is left first (skip, then R83).
+	/// running battle is left first (skip, then R83). A boss room (R76 type 5) sends each fighter's
+	/// max HP in R20 too.
 	/// </summary>
-	internal static void StartBattle(short y0 = 349, short x1 = 400)
+	internal static void StartBattle(short y0 = 349, short x1 = 400, bool boss = false)
 	{
 		Game.LogIn();
 		GameMain.ClearDialog();
@@ -84,12 +85,14 @@ public class JobsBattleTests
 		byte[] map = Join((short)800, (short)500, 1, 1, (short)150, (short)350);
 		byte[] maps = Join(1, 0, (short)map.Length, map, (short)3, (byte)'D', (byte)'o', (byte)'i', (short)0, 0);
 		Game.Server.Push(-38, (sbyte)1, maps.Length, maps);
+		Game.Server.Push(76, (sbyte)0, (sbyte)1, "", (sbyte)(boss ? 5 : 0));
 		Seat(0, 1001, "tester");
 		Seat(1, 2002, "doithu");
 		Game.ClearSent();
 		Game.Server.Push(75, (sbyte)0);
 		Answer(126, (short)1, Png(300, 30));
-		Game.Server.Push(20, (sbyte)0, (sbyte)30, (short)200, y0, 1000, (short)0, x1, (short)349, 1000, (short)0, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (sbyte)0, (sbyte)1, (short)0);
+		byte[] maxHp = boss ? Be(1000) : new byte[0];
+		Game.Server.Push(20, (sbyte)0, (sbyte)30, (short)200, y0, 1000, maxHp, (short)0, x1, (short)349, 1000, maxHp, (short)0, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (sbyte)0, (sbyte)1, (short)0);
 		Answer(-40, (short)0, (sbyte)0, Png(8, 8));
 		Game.Expect(-67);
 		Game.Server.Push(-67);
@@ -318,7 +321,9 @@ public class JobsBattleTests
 		Game.Frames(2);
 		Assert.Contains("Speed game: x", Game.Screen);
 		ShotSettingsDialog.Instance.perform(2, null);
-		GameMain.CardEntry.PrimaryField.SetText("5");
+		Hold(UnityEngine.KeyCode.Backspace, 1);
+		Game.Type("5");
+		Assert.Contains(UnityEngine.PlayerLoop.DrawnTexts, t => t.TrimEnd('|') == "5");
 		ShotSettingsDialog.Instance.perform(7, null);
 		Assert.Equal(5, BattleSpeed.Speed);
 		Assert.Equal(5, Storage.LoadInt("battleSpeed"));

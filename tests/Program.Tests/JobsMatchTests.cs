@@ -126,6 +126,21 @@ public class JobsMatchTests
 		InRoom(1);
 		Game.Until(() => GameMain.CurrentScreen == GameMain.BossRoom, 100);
 		Game.ClearSent();
+		// The room's menu button, its second row "Mời thế giới", then the panel's send button.
+		Game.Click(90, 38);
+		Game.Click(128, 135);
+		ByteReader open = Game.Expect(-128);
+		while (open.ReadSByte() != 12)
+		{
+			open = Game.Expect(-128);
+		}
+		Game.Frames(2);
+		Assert.Contains("MỜI THẾ GIỚI", Game.Screen);
+		Game.Click(559, 660);
+		ByteReader invite = Game.Expect(-128);
+		Assert.Equal(14, invite.ReadSByte());
+		Game.Receive(-128, (byte)14, invite.ReadInt(), 1, 3, (byte)1, "Đã gửi lời mời");
+		Assert.DoesNotContain("MỜI THẾ GIỚI", Game.Screen);
 		Game.Click(1153, 675);
 		Game.Expect(20);
 		Game.Receive(10, "Chưa đủ người sẵn sàng");
@@ -183,25 +198,27 @@ public class JobsMatchTests
 	}
 
 	[Fact]
-	public void Job25AutoBossRentalAsksTheServerAndStaysOffUnpaid()
+	public void Job25AutoBossLauncherInBattleAsksTheServerAndStaysOff()
 	{
-		InRoom(5);
-		Game.Expect(20);
-		GameMain.BossRoom.SwitchToMe();
-		Game.Frames(2);
-		Game.Click(1047, 38);
+		JobsBattleTests.StartBattle(boss: true);
+		// The turn passes to doithu: during tester's turn the client holds back the server's messages.
+		Game.Receive(24, (sbyte)1, (short)400, (short)349, (sbyte)0, (sbyte)30);
+		// The launcher's first place: top right of the battle.
+		Game.Click(1178, 161);
 		ByteReader ask = Game.Expect(118);
 		string json = ask.ReadText();
 		Assert.Contains("\"operation\":\"status\"", json);
 		string id = System.Text.RegularExpressions.Regex.Match(json, "\"request\":(\\d+)").Groups[1].Value;
 		Game.Receive(127, "{\"kind\":\"bossAutoRental\",\"version\":1,\"request\":" + id + ",\"price\":2000,\"balance\":0,\"walletReady\":false}");
-		Assert.Contains("2.000 Coin/ván", Game.Screen.Replace(",", "."));
+		Assert.Contains("Auto đang tắt.", Game.Screen);
 		Game.Click(640, 184);
 		Game.Click(640, 596);
 		Game.Frames(2);
-		Assert.Contains("Ví Coin chưa sẵn sàng. Chưa thể thuê auto.", Game.Screen);
+		Assert.Contains("Về phòng chờ để bật thuê cho ván tiếp theo.", Game.Screen);
 		Assert.False(BossAutoRental.Enabled);
 		Assert.False(BossAutoController.IsAutoEnabled);
+		Game.Click(999, 88);
+		Assert.False(BossAutoRental.Visible);
 	}
 
 	[Fact]
