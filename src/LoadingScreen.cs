@@ -113,6 +113,13 @@ public static class LoadingScreen
             // Shows one to three dots, with one more every 0.4 s, placed just after the centred
             // text.
             GUI.Label(new Rect(width / 2f + textWidth / 2f, labelRect.y, 80f * scale, labelRect.height), new string('.', Mathf.FloorToInt(Time.realtimeSinceStartup / 0.4f) % 3 + 1), labelStyle);
+            if (TipScreen.CurrentTipText != null)
+            {
+                // The tip picked for this pause, one line a row, above "Loading".
+                labelStyle.alignment = TextAnchor.LowerCenter;
+                labelStyle.fontSize = Mathf.Max(12, Mathf.RoundToInt(18f * scale));
+                GUI.Label(new Rect(0f, labelRect.y - 90f * scale, width, 90f * scale), string.Join("\n", TipScreen.CurrentTipText), labelStyle);
+            }
         }
         finally
         {
