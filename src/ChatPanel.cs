@@ -214,7 +214,8 @@ public static class ChatPanel
 				InterfaceRenderer.DrawWrappedLabel(e.Sender + ": " + e.Text, new Rect(panel.x + 12f, panel.y + 62f - shown * 24f, panel.width - 24f, 24f), Vector2.zero, 14, false, TextAnchor.MiddleLeft, ColorOf(e), false);
 			}
 			InterfaceRenderer.DrawLabel(entries.Count == 0 ? "Chạm để trò chuyện" : "Chạm để mở khung chat", new Rect(panel.x + 12f, panel.yMax - 30f, panel.width - 24f, 24f), 13, true, TextAnchor.MiddleCenter);
-			if (GUI.Button(InterfaceRenderer.ToScreenRect(panel), GUIContent.none, GUIStyle.none))
+			// Opens on a click only while no menu panel, carousel, mailbox, prompt or dialog lies over it.
+			if (!GameMain.Menu.isActive && GameMain.ActiveDialog == null && !GameMain.Scene.IsOpen && GUI.Button(InterfaceRenderer.ToScreenRect(panel), GUIContent.none, GUIStyle.none))
 			{
 				FocusInput();
 			}

@@ -171,13 +171,15 @@ namespace UnityEngine
 		public static void Label(Rect position, string text, GUIStyle style) => Record(text);
 		public static void Label(Rect position, GUIContent content, GUIStyle style) => Record(content?.text);
 		public static bool Button(Rect position, string text, GUIStyle style) => Button(position, new GUIContent(text), style);
-		/// <summary>Takes a mouse-down inside it and answers true to the mouse-up inside it.</summary>
+		/// <summary>Takes a mouse-down inside it (it becomes the hot control) and answers true to the mouse-up inside it that ends that press.</summary>
 		public static bool Button(Rect position, GUIContent content, GUIStyle style)
 		{
 			Record(content?.text);
+			int id = GUIUtility.GetControlID(0, FocusType.Passive);
 			Event e = Event.current;
-			if (!enabled || e == null || !Inside(position) || (e.type != EventType.MouseDown && e.type != EventType.MouseUp)) return false;
-			bool up = e.type == EventType.MouseUp;
+			if (!enabled || e == null || (e.type == EventType.MouseDown && !Inside(position)) || (e.type != EventType.MouseDown && (e.type != EventType.MouseUp || GUIUtility.hotControl != id))) return false;
+			GUIUtility.hotControl = e.type == EventType.MouseDown ? id : 0;
+			bool up = e.type == EventType.MouseUp && Inside(position);
 			e.Use();
 			return up;
 		}

@@ -231,6 +231,48 @@ public static class Game
 		Pointer(EventType.MouseUp, x, y, false);
 	}
 
+	/// <summary>
+	/// Clicks a dialog's or the screen's soft key where HudLayout draws it (left, centre, right on the bottom edge).
+	/// </summary>
+	public static void Press(MenuButton button)
+	{
+		ButtonScreen owner = GameMain.ActiveDialog;
+		int x = owner == null ? 0 : button == owner.LeftButton ? 39 : button == owner.CenterButton ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
+		if (owner == null)
+		{
+			Screen2 screen = GameMain.CurrentScreen;
+			x = button == screen.LeftButton ? 39 : button == screen.CenterButton ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
+		}
+		Click(x * GuiPainter.uiScale, (GameMain.ScreenHeight - Screen2.ButtonHeight + 11) * GuiPainter.uiScale);
+	}
+
+	/// <summary>
+	/// Clicks the open carousel's tile with the label where ItemCarousel.Draw puts it, once the row has settled.
+	/// </summary>
+	public static void Choose(string label)
+	{
+		ItemCarousel scene = GameMain.Scene;
+		Until(() => scene.IsOpen && !scene.IsSettling(), 100);
+		int i = 0;
+		while (((MenuButton)scene.Items.GetAt(i)).Label != label)
+		{
+			i++;
+		}
+		Click((scene.StartX + i * scene.ItemWidth + scene.ItemWidth / 2 - ItemCarousel.ScrollOffset) * GuiPainter.uiScale, (scene.BaseY + scene.ItemHeight / 2) * GuiPainter.uiScale);
+		Frames(15);
+	}
+
+	/// <summary>
+	/// Clicks row i of the open ActionMenu's list where it is drawn (originY + i * RowHeight, shifted up by the scroll).
+	/// </summary>
+	public static void Row(int i)
+	{
+		ActionMenu menu = GameMain.Menu;
+		Until(() => menu.CurrentIndex == menu.TargetIndex, 100);
+		Click((menu.originX + menu.ContentWidth / 2) * GuiPainter.uiScale, (menu.originY + i * menu.RowHeight - menu.ScrollOffset + menu.RowHeight / 2) * GuiPainter.uiScale);
+		Frames(2);
+	}
+
 	private static void Pointer(EventType type, float x, float y, bool pressed)
 	{
 		Input.SetMouse(x, y, pressed);

@@ -151,15 +151,14 @@ public class JobsHubTests
 		PlayerManager.GetSelectedObject().TargetNpc = null;
 		Game.ClearSent();
 		Game.Click(1205, 643);
-		GameMain.Scene.SelectedIndex = 0;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Thách đấu");
 		ByteReader duel = Game.Expect(-98);
 		Assert.Equal(4, duel.ReadSByte());
 		Assert.Equal(1, duel.ReadSByte());
 		Game.Receive(-98, (sbyte)4, (sbyte)1);
 		Shows("Người chơi đối thủ muốn thách đấu với bạn");
 		Game.ClearSent();
-		GameMain.MessageBox.LeftButton.Execute();
+		Game.Press(GameMain.MessageBox.LeftButton);
 		Assert.Equal(5, Game.Expect(-98).ReadSByte());
 	}
 }

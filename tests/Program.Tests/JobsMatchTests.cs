@@ -87,7 +87,7 @@ public class JobsMatchTests
 		Game.Receive(-28, (sbyte)0, (sbyte)-1, "Khu 1", (sbyte)1, (sbyte)7, (sbyte)0, (sbyte)2, (sbyte)4, 1000);
 		Assert.Equal(8, GameMain.Menu.Mode);
 		Assert.Equal("P1-7 (Boss1)", ((ItemState)GameMain.Menu.RoomList.GetAt(3)).Title);
-		GameMain.Menu.SelectIndex(3);
+		Game.Row(3);
 		ByteReader join = Game.Expect(8);
 		Assert.Equal(1, join.ReadSByte());
 		Assert.Equal(7, join.ReadSByte());
