@@ -232,10 +232,16 @@ public static class Game
 	}
 
 	/// <summary>
-	/// Clicks a dialog's or the screen's soft key where HudLayout draws it (left, centre, right on the bottom edge).
+	/// Clicks a dialog's or the screen's soft key where HudLayout draws it: at its own place when it has one, else
+	/// left, centre or right on the bottom edge.
 	/// </summary>
 	public static void Press(MenuButton button)
 	{
+		if (button.PosX > 0 && button.PosY > 0)
+		{
+			Click((button.PosX + button.Width / 2) * GuiPainter.uiScale, (button.PosY + button.Height / 2) * GuiPainter.uiScale);
+			return;
+		}
 		ButtonScreen owner = GameMain.ActiveDialog;
 		int x = owner == null ? 0 : button == owner.LeftButton ? 39 : button == owner.CenterButton ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
 		if (owner == null)
@@ -258,16 +264,44 @@ public static class Game
 		{
 			i++;
 		}
+		ObjectList items = scene.Items;
 		Click((scene.StartX + i * scene.ItemWidth + scene.ItemWidth / 2 - ItemCarousel.ScrollOffset) * GuiPainter.uiScale, (scene.BaseY + scene.ItemHeight / 2) * GuiPainter.uiScale);
-		Frames(15);
+		Until(() => !scene.IsOpen || scene.Items != items, 100);
+		Frames(1);
 	}
 
 	/// <summary>
-	/// Clicks row i of the open ActionMenu's list where it is drawn (originY + i * RowHeight, shifted up by the scroll).
+	/// In the hub: an NPC of the id stands where the player stands (R-98/10, then the player joins again and targets
+	/// it); a click on the interact button talks to it (S-98/11) and the server answers with its options (R-98/12),
+	/// shown in the carousel.
+	/// </summary>
+	public static void Talk(sbyte npc, params string[] options)
+	{
+		Player me = PlayerManager.GetSelectedObject();
+		Receive(-98, (sbyte)10, (sbyte)1, npc, "Hướng dẫn", (short)me.PosX, (short)me.PosY, npc, (short)0, (short)0, (short)0, (short)0, (short)0);
+		Receive(-98, (sbyte)0, (sbyte)Array.IndexOf(PlayerManager.Minions, me), me.Id, me.NameText, (short)0, 20, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)me.Mode, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)me.PosX, (short)me.PosY);
+		ClearSent();
+		Click(1205, 643);
+		Assert.Equal(11, Expect(-98).ReadSByte());
+		List<object> answer = new List<object> { (sbyte)12, npc, "Chào bạn", (sbyte)options.Length };
+		answer.AddRange(options);
+		Receive(-98, answer.ToArray());
+	}
+
+	/// <summary>
+	/// Clicks row i of the open ActionMenu's list where it is drawn: in the lobby window's list (LobbyMenuView, 960x540
+	/// units at scale 0.8) for the modes it shows, else at originY + i * RowHeight, shifted up by the scroll.
 	/// </summary>
 	public static void Row(int i)
 	{
 		ActionMenu menu = GameMain.Menu;
+		if (LobbyMenuView.IsPanelAvailable(menu))
+		{
+			InterfaceRenderer.UpdateScale(0.8f);
+			Rect list = InterfaceRenderer.ToScreenRect(new Rect(43f, 132f, 545f, 345f));
+			Click(list.center.x, list.y + (i + 0.5f) * LobbyMenuView.GetRowHeight(menu) * GuiPainter.uiScale);
+			return;
+		}
 		Until(() => menu.CurrentIndex == menu.TargetIndex, 100);
 		Click((menu.originX + menu.ContentWidth / 2) * GuiPainter.uiScale, (menu.originY + i * menu.RowHeight - menu.ScrollOffset + menu.RowHeight / 2) * GuiPainter.uiScale);
 		Frames(2);

@@ -80,6 +80,21 @@ public class JobsHubTests
 	}
 
 	[Fact]
+	public void Job11_ChatPanelOpensOnAClickOnlyWhereNothingIsOverIt()
+	{
+		EnterHub();
+		InterfaceRenderer.UpdateScale(1f);
+		UnityEngine.Rect chat = InterfaceRenderer.ToScreenRect(new UnityEngine.Rect(480f, 500f, 0f, 0f));
+		Game.Receive(-47, "Chọn phần thưởng", (sbyte)1, "Vàng");
+		Game.Click(chat.x, chat.y);
+		Assert.False(ChatPanel.IsChatEnabled);
+		GameMain.Scene.Close();
+		Game.Click(chat.x, chat.y);
+		Assert.True(ChatPanel.IsChatEnabled);
+		ChatPanel.Close();
+	}
+
+	[Fact]
 	public void Job12_InteractTalksToTheNpcAndSendsTheChoice()
 	{
 		EnterHub();
@@ -90,8 +105,7 @@ public class JobsHubTests
 		Assert.Equal(2, talk.ReadShort());
 		Game.Receive(-98, (sbyte)12, (sbyte)2, "Chào tân binh", (sbyte)1, "Nhận nhiệm vụ");
 		Shows("Chào tân binh");
-		GameMain.Scene.SelectedIndex = 2;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Nhận nhiệm vụ");
 		ByteReader choice = Game.Expect(-98);
 		Assert.Equal(12, choice.ReadSByte());
 		Assert.Equal(0, choice.ReadSByte());
@@ -118,8 +132,7 @@ public class JobsHubTests
 		Game.ClearSent();
 		Game.Receive(-47, "Chọn phần thưởng", (sbyte)2, "Vàng", "Kim cương");
 		Shows("Chọn phần thưởng");
-		GameMain.Scene.SelectedIndex = 1;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Kim cương");
 		Assert.Equal(1, Game.Expect(-47).ReadSByte());
 	}
 
@@ -130,11 +143,11 @@ public class JobsHubTests
 		Game.Receive(-98, (sbyte)7, (sbyte)2, (sbyte)3, (sbyte)0, (sbyte)5, (sbyte)20, (sbyte)4, (sbyte)1, (sbyte)20, (sbyte)20);
 		Assert.Equal(25, GameMain.Menu.Mode);
 		Game.ClearSent();
-		GameMain.Menu.SelectIndex(0);
+		Game.Row(0);
 		Game.Frames(5);
 		Assert.True(Game.Server.Received.IsEmpty);
 		Game.Receive(-98, (sbyte)7, (sbyte)2, (sbyte)3, (sbyte)0, (sbyte)5, (sbyte)20, (sbyte)4, (sbyte)1, (sbyte)20, (sbyte)20);
-		GameMain.Menu.SelectIndex(1);
+		Game.Row(1);
 		ByteReader zone = Game.Expect(-98);
 		Assert.Equal(8, zone.ReadSByte());
 		Assert.Equal(1, zone.ReadSByte());

@@ -24,6 +24,9 @@ public class JobsMatchTests
 		Game.Receive(-34, (sbyte)0, (byte)0);
 		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 20, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, mode, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
 		GameMain.ClearDialog();
+		GameMain.Scene.Close();
+		GameMain.Menu.CloseMenu();
+		GameMain.Menu.isActive = false;
 		Game.ClearSent();
 	}
 
@@ -32,11 +35,19 @@ public class JobsMatchTests
 		Game.Receive(8, slot, id, name, (short)0, 20, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, 1001, (sbyte)1, (sbyte)3, -1, (sbyte)0);
 	}
 
+	/// <summary>Talks to the battle NPC (3) and clicks "Chiến đấu", then the mode's tile.</summary>
+	private static void PlayMode(int mode)
+	{
+		Game.Talk(3);
+		Game.Choose("Chiến đấu");
+		Game.Choose(mode == 0 ? "Ngẫu nhiên" : mode == 5 ? "Săn Boss" : mode + " VS " + mode);
+	}
+
 	/// <summary>Quick match of the given mode from the hub menu, answered with room 1-3 (owner tester, guest "ban" in slot 1).</summary>
 	private static void InRoom(sbyte mode)
 	{
 		InHub();
-		GameMain.SplashScreen.perform(23, (int)mode);
+		PlayMode(mode);
 		Assert.Equal(mode, Game.Expect(28).ReadSByte());
 		Game.Receive(76, (sbyte)2, (sbyte)3, "Phòng vui", mode == 5 ? (sbyte)5 : (sbyte)0);
 		Seat(0, 1001, "tester");
@@ -46,7 +57,7 @@ public class JobsMatchTests
 
 	private static void Yes()
 	{
-		GameMain.MessageBox.LeftButton.Execute();
+		Game.Press(GameMain.MessageBox.LeftButton);
 		GameMain.ClearDialog();
 	}
 
@@ -65,11 +76,11 @@ public class JobsMatchTests
 	{
 		InHub();
 		Game.Receive(-34, (sbyte)0, (byte)1, (short)7, 0, (sbyte)0, "Mũ", "", (sbyte)0);
-		GameMain.SplashScreen.perform(23, 3);
+		PlayMode(3);
 		Game.Frames(2);
 		Assert.Contains("Cần sửa trang bị trước khi chơi.", Game.Screen);
 		InHub(1);
-		GameMain.SplashScreen.perform(23, 3);
+		PlayMode(3);
 		Game.Frames(2);
 		Assert.Contains("Năng lượng avenger đã cạn", Game.Screen);
 		Assert.DoesNotContain(Game.Server.Received, m => m.Key == 28);
@@ -82,7 +93,7 @@ public class JobsMatchTests
 	public void Job16RoomListJoinsARoomCreatesInAnAreaAndAsksThePassword()
 	{
 		InHub();
-		GameMain.SplashScreen.perform(23, 0);
+		PlayMode(0);
 		Assert.Equal(0, Game.Expect(-28).ReadSByte());
 		Game.Receive(-28, (sbyte)0, (sbyte)-1, "Khu 1", (sbyte)1, (sbyte)7, (sbyte)0, (sbyte)2, (sbyte)4, 1000);
 		Assert.Equal(8, GameMain.Menu.Mode);
@@ -91,14 +102,18 @@ public class JobsMatchTests
 		ByteReader join = Game.Expect(8);
 		Assert.Equal(1, join.ReadSByte());
 		Assert.Equal(7, join.ReadSByte());
-		GameMain.Menu.SelectIndex(2);
+		Game.Receive(10, "Phòng đã đầy");
+		Game.Press(GameMain.MessageBox.CenterButton);
+		// The first tap closes the chosen row's buttons, the second picks.
+		Game.Row(2);
+		Game.Row(2);
 		ByteReader create = Game.Expect(-28);
 		Assert.Equal(1, create.ReadSByte());
 		Assert.Equal(0, create.ReadSByte());
 		Game.Receive(-28, (sbyte)1);
 		Assert.Contains("Nhập mật khẩu của phòng", Game.Screen);
 		Game.Type("abc");
-		GameConnection.GetInstance().perform(1006, null);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		ByteReader pwd = Game.Expect(-28);
 		Assert.Equal(3, pwd.ReadSByte());
 		Assert.Equal("abc", pwd.ReadText());
@@ -110,12 +125,12 @@ public class JobsMatchTests
 		InHub();
 		Game.Receive(-98, (sbyte)14, (sbyte)0, (sbyte)1, (sbyte)0);
 		Assert.Equal(26, GameMain.Menu.Mode);
-		GameMain.Menu.SelectIndex(0);
+		Game.Row(0);
 		ByteReader map = Game.Expect(-98);
 		Assert.Equal(new[] { 14, 2, 0 }, new int[] { map.ReadSByte(), map.ReadSByte(), map.ReadSByte() });
 		Game.Receive(-98, (sbyte)14, (sbyte)3, (sbyte)0);
 		Assert.Equal(27, GameMain.Menu.Mode);
-		GameMain.Menu.SelectIndex(1);
+		Game.Row(1);
 		ByteReader bet = Game.Expect(-98);
 		Assert.Equal(new[] { 14, 4, 1 }, new int[] { bet.ReadSByte(), bet.ReadSByte(), bet.ReadSByte() });
 	}
