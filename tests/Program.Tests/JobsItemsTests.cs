@@ -32,7 +32,9 @@ public class JobsItemsTests
 	{
 		Game.LogIn();
 		GameMain.ClearDialog();
+		GameMain.Scene.Close();
 		GameMain.Menu.CloseMenu();
+		GameMain.Menu.isActive = false;
 		List<object> kinds = new List<object> { (sbyte)1, (sbyte)18 };
 		for (int i = 0; i < 18; i++)
 		{
@@ -57,18 +59,21 @@ public class JobsItemsTests
 	{
 		InHub();
 		Game.ClearSent();
-		GameMain.SplashScreen.perform(12, null);
+		Game.Talk(2);
+		Game.Choose("Cửa hàng trang bị");
 		Game.Expect(103);
 		Game.Receive(103, (sbyte)1, (byte)1, (sbyte)0, "Vật phẩm", (sbyte)1, (byte)3,
 			(short)0, 100, 0, (sbyte)0, (short)1, 200, 5, (sbyte)0, (short)2, 10, 0, (sbyte)0);
 	}
 
+	/// <summary>Clicks the item's cell, then its "Mua nhiều" button of the currency (the 4th action; Mũ sắt's are the 3rd and 4th), types the quantity and clicks OK.</summary>
 	private static void BulkBuy(int index, int currency, int quantity)
 	{
 		Game.ClearSent();
-		GameMain.Menu.perform(12112, new object[] { Player.ShopTabs[0][index], currency });
-		GameMain.CardEntry.PrimaryField.SetText(quantity.ToString());
-		GameMain.CardEntry.CenterButton.Execute();
+		ClickGui(78 + index * 76, 168);
+		ClickGui(index == 1 && currency == 0 ? 696 : 837, 474);
+		Game.Type(quantity.ToString());
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Game.Frames(2);
 	}
 
@@ -160,21 +165,6 @@ public class JobsItemsTests
 		GameMain.ClearDialog();
 	}
 
-	private static void Act(string label)
-	{
-		for (int i = 0; i < GameMain.Scene.Items.GetCount(); i++)
-		{
-			MenuButton b = (MenuButton)GameMain.Scene.Items.GetAt(i);
-			if (b.Label == label)
-			{
-				b.Execute();
-				Game.Frames(3);
-				return;
-			}
-		}
-		Assert.Fail("no action " + label);
-	}
-
 	[Fact]
 	public void Job30BagItemIsUsedAndSoldFromTheInventoryMenu()
 	{
@@ -183,7 +173,7 @@ public class JobsItemsTests
 		Assert.Contains("Hành trang", Game.Screen);
 		Assert.True(MainMenuUi.TryUseBagItem(0));
 		Assert.True(MainMenuUi.TryOpenItemActions());
-		Act("Sử dụng");
+		Game.Choose("Sử dụng");
 		Assert.Contains("Sử dụng vật phẩm", Game.Screen);
 		Game.ClearSent();
 		ClickGui(632, 284, 1f);
@@ -194,7 +184,7 @@ public class JobsItemsTests
 		Assert.Null(Player.Inventory[0]);
 		MainMenuUi.TryUseBagItem(1);
 		MainMenuUi.TryOpenItemActions();
-		Act("Bán");
+		Game.Choose("Bán");
 		Game.ClearSent();
 		ClickGui(578, 385, 1f);
 		ByteReader sell = Game.Expect(-48);
@@ -217,8 +207,8 @@ public class JobsItemsTests
 		Assert.Equal(7, GameBootstrap2.Navigator.PotentialPoints);
 		Game.ClearSent();
 		GameMain.Menu.perform(1061, 2);
-		GameMain.CardEntry.PrimaryField.SetText("3");
-		GameMain.CardEntry.CenterButton.Execute();
+		Game.Type("3");
+		Game.Press(GameMain.CardEntry.CenterButton);
 		ByteReader spend = Game.Expect(-46);
 		Assert.Equal(2, spend.ReadSByte());
 		Assert.Equal(2, spend.ReadSByte());

@@ -44,11 +44,11 @@ public class JobsSocialTests
 		Game.Click(((w - 960f * s) / 2f + x * s) * GuiPainter.uiScale, ((h - 540f * s) / 2f + y * s) * GuiPainter.uiScale);
 	}
 
-	/// <summary>Types into the open text prompt and presses its first button.</summary>
+	/// <summary>Types into the open text prompt and clicks its first button.</summary>
 	private static void Answer(string text)
 	{
-		GameMain.CardEntry.PrimaryField.SetText(text);
-		GameMain.CardEntry.CenterButton.Execute();
+		Game.Type(text);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Game.Frames(2);
 	}
 
