@@ -314,6 +314,17 @@ public static class Game
 		Frames(1);
 	}
 
+	/// <summary>
+	/// A key as the player presses it (Platform maps it to the game's key code).
+	/// </summary>
+	public static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(2);
+	}
+
 	public static void Type(string text)
 	{
 		foreach (char c in text)

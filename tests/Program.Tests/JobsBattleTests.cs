@@ -243,13 +243,14 @@ public class JobsBattleTests
 		Turn(1, 30);
 		Game.Receive(113, (sbyte)0, (sbyte)100);
 		Turn(0, 1);
-		GameMain.GameScreenView.perform(1002, null);
+		Game.Key(UnityEngine.KeyCode.F2);
+		Game.Choose(Strings.UseSkill());
 		ByteReader skill = Game.Expect(26);
 		Assert.Equal(100, skill.ReadSByte());
 		Game.Expect(49, 2000);
 		Assert.False(Me.CanAct);
 		GameMain.GameScreenView.perform(1005, null);
-		GameMain.GameScreenView.perform(1008, null);
+		Game.Press(GameMain.MessageBox.LeftButton);
 		Game.Expect(15);
 	}
 
@@ -266,14 +267,13 @@ public class JobsBattleTests
 		GameMain.GameScreenView.perform(BattleHud.GetActionCode(kind), Me);
 		Game.Frames(2);
 		Assert.Contains("doithu", Game.Screen);
-		GameMain.GameScreenView.perform(15003, PlayerManager.Players[1]);
+		Game.Choose("doithu");
 		ByteReader power = Game.Expect(-91);
 		Assert.Equal(1, power.ReadSByte());
 		Assert.Equal(1, power.ReadSByte());
 	}
 
-	// Job 21: the result, then the lucky chest opens in the base (picking a cell needs the base
-	// joined, job 11).
+	// Job 21: the result, then the lucky chest opens in the base, once joined (job 11), and closes on a click.
 	[Fact]
 	public void MatchResultThenLuckyChestOpensInTheBase()
 	{
@@ -283,9 +283,11 @@ public class JobsBattleTests
 		Assert.NotEqual(string.Empty, BattleScene.ResultText);
 		Game.Receive(83);
 		GameMain.SplashScreen.SwitchToMe();
+		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 20, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
 		Game.Receive(119, (sbyte)0);
 		Assert.True(GameMain.SplashScreen.IsInMenu);
-		GameMain.SplashScreen.perform(32, null);
+		Game.Press(GameMain.SplashScreen.CenterButton);
+		Assert.False(GameMain.SplashScreen.IsInMenu);
 	}
 
 	// Job 22: chat bubbles come in; the battle chat window sends to the room.
@@ -317,14 +319,18 @@ public class JobsBattleTests
 		ShotSettingsDialog.Instance.Show();
 		Game.Frames(2);
 		Assert.Contains("Speed game: x", Game.Screen);
-		ShotSettingsDialog.Instance.perform(2, null);
-		GameMain.CardEntry.PrimaryField.SetText("5");
-		ShotSettingsDialog.Instance.perform(7, null);
+		Game.Choose("Speed game: x" + BattleSpeed.Speed);
+		Game.Key(UnityEngine.KeyCode.Backspace);
+		Game.Key(UnityEngine.KeyCode.Backspace);
+		Game.Type("5");
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Assert.Equal(5, BattleSpeed.Speed);
 		Assert.Equal(5, Storage.LoadInt("battleSpeed"));
 		bool line = AimGuide.LineGuideEnabled;
-		ShotSettingsDialog.Instance.perform(3, null);
+		ShotSettingsDialog.Instance.Show();
+		Game.Choose("Menu kẻ góc");
+		Game.Choose(line ? "Tắt kẻ góc" : "Bật kẻ góc");
 		Assert.Equal(!line, AimGuide.LineGuideEnabled);
-		ShotSettingsDialog.Instance.perform(3, null);
+		AimGuide.LineGuideEnabled = line;
 	}
 }
