@@ -52,7 +52,12 @@ public class JobsTradeTests : System.IDisposable
 	public void TradeFromRequestToConfirmEndsWithTheSuccessBanner()
 	{
 		Player partner = Ready();
-		GameMain.SplashScreen.perform(11113, partner);
+		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
+		Game.ClearSent();
+		PlayerManager.GetSelectedObject().TargetPlayer = partner;
+		PlayerManager.GetSelectedObject().TargetNpc = null;
+		Game.Click(1205, 643);
+		Game.Choose("Giao dịch");
 		AssertSent(-98, 9, 0, 0, 0, 7, -46);
 		Game.Receive(-98, (sbyte)9, (sbyte)0, 2002);
 		Assert.Contains("banbe muốn giao dịch với bạn.", Game.Screen);
