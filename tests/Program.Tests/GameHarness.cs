@@ -242,13 +242,10 @@ public static class Game
 			Click((button.PosX + button.Width / 2) * GuiPainter.uiScale, (button.PosY + button.Height / 2) * GuiPainter.uiScale);
 			return;
 		}
-		ButtonScreen owner = GameMain.ActiveDialog;
-		int x = owner == null ? 0 : button == owner.LeftButton ? 39 : button == owner.CenterButton ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
-		if (owner == null)
-		{
-			Screen2 screen = GameMain.CurrentScreen;
-			x = button == screen.LeftButton ? 39 : button == screen.CenterButton ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
-		}
+		ButtonScreen dialog = GameMain.ActiveDialog;
+		MenuButton left = dialog != null ? dialog.LeftButton : GameMain.CurrentScreen.LeftButton;
+		MenuButton center = dialog != null ? dialog.CenterButton : GameMain.CurrentScreen.CenterButton;
+		int x = button == left ? 39 : button == center ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
 		Click(x * GuiPainter.uiScale, (GameMain.ScreenHeight - Screen2.ButtonHeight + 11) * GuiPainter.uiScale);
 	}
 
@@ -272,10 +269,10 @@ public static class Game
 
 	/// <summary>
 	/// In the hub: an NPC of the id stands where the player stands (R-98/10, then the player joins again and targets
-	/// it); a click on the interact button talks to it (S-98/11) and the server answers with its options (R-98/12),
-	/// shown in the carousel.
+	/// it); a click on the interact button talks to it (S-98/11) and the server answers (R-98/12, no options of its
+	/// own), so the carousel shows the options the client adds for that NPC.
 	/// </summary>
-	public static void Talk(sbyte npc, params string[] options)
+	public static void Talk(sbyte npc)
 	{
 		Player me = PlayerManager.GetSelectedObject();
 		Receive(-98, (sbyte)10, (sbyte)1, npc, "Hướng dẫn", (short)me.PosX, (short)me.PosY, npc, (short)0, (short)0, (short)0, (short)0, (short)0);
@@ -283,9 +280,7 @@ public static class Game
 		ClearSent();
 		Click(1205, 643);
 		Assert.Equal(11, Expect(-98).ReadSByte());
-		List<object> answer = new List<object> { (sbyte)12, npc, "Chào bạn", (sbyte)options.Length };
-		answer.AddRange(options);
-		Receive(-98, answer.ToArray());
+		Receive(-98, (sbyte)12, npc, "Chào bạn", (sbyte)0);
 	}
 
 	/// <summary>
