@@ -248,13 +248,80 @@ public static class Game
 	}
 
 	/// <summary>
-	/// A key as the player presses it (Platform maps it to the game's key code).
+	/// Clicks a dialog's or the screen's soft key where HudLayout draws it: at its own place when it has one, else
+	/// left, centre or right on the bottom edge.
 	/// </summary>
-	public static void Key(KeyCode key)
+	public static void Press(MenuButton button)
 	{
-		Input.SetKey(key, true);
+		if (button.PosX > 0 && button.PosY > 0)
+		{
+			Click((button.PosX + button.Width / 2) * GuiPainter.uiScale, (button.PosY + button.Height / 2) * GuiPainter.uiScale);
+			return;
+		}
+		ButtonScreen dialog = GameMain.ActiveDialog;
+		MenuButton left = dialog != null ? dialog.LeftButton : GameMain.CurrentScreen.LeftButton;
+		MenuButton center = dialog != null ? dialog.CenterButton : GameMain.CurrentScreen.CenterButton;
+		int x = button == left ? 39 : button == center ? GameMain.HalfWidth : GameMain.ScreenWidth - 39;
+		Click(x * GuiPainter.uiScale, (GameMain.ScreenHeight - Screen2.ButtonHeight + 11) * GuiPainter.uiScale);
+	}
+
+	/// <summary>
+	/// Clicks the open carousel's tile with the label where ItemCarousel.Draw puts it, once the row has settled.
+	/// </summary>
+	public static void Choose(string label)
+	{
+		ItemCarousel scene = GameMain.Scene;
+		Until(() => scene.IsOpen && !scene.IsSettling(), 100);
+		int i = 0;
+		while (((MenuButton)scene.Items.GetAt(i)).Label != label)
+		{
+			i++;
+		}
+		ObjectList items = scene.Items;
+		float y = (scene.BaseY + scene.ItemHeight / 2) * GuiPainter.uiScale;
+		for (int n = 0; n < 5 && scene.StartX + (i + 1) * scene.ItemWidth - ItemCarousel.ScrollOffset > GameMain.ScreenWidth; n++)
+		{
+			// A tile past the right edge: drag the row left by a screen's width, then let it settle.
+			Drag(GameMain.ScreenWidth * GuiPainter.uiScale - 10, y, 10, y);
+			Frames(60);
+		}
+		Click((scene.StartX + i * scene.ItemWidth + scene.ItemWidth / 2 - ItemCarousel.ScrollOffset) * GuiPainter.uiScale, y);
+		Until(() => !scene.IsOpen || scene.Items != items, 100);
 		Frames(1);
-		Input.SetKey(key, false);
+	}
+
+	/// <summary>
+	/// In the hub: an NPC of the id stands where the player stands (R-98/10, then the player joins again and targets
+	/// it); a click on the interact button talks to it (S-98/11) and the server answers (R-98/12, no options of its
+	/// own), so the carousel shows the options the client adds for that NPC.
+	/// </summary>
+	public static void Talk(sbyte npc)
+	{
+		Player me = PlayerManager.GetSelectedObject();
+		Receive(-98, (sbyte)10, (sbyte)1, npc, "Hướng dẫn", (short)me.PosX, (short)me.PosY, npc, (short)0, (short)0, (short)0, (short)0, (short)0);
+		Receive(-98, (sbyte)0, (sbyte)Array.IndexOf(PlayerManager.Minions, me), me.Id, me.NameText, (short)0, 20, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)me.Mode, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)me.PosX, (short)me.PosY);
+		ClearSent();
+		Click(1205, 643);
+		Assert.Equal(11, Expect(-98).ReadSByte());
+		Receive(-98, (sbyte)12, npc, "Chào bạn", (sbyte)0);
+	}
+
+	/// <summary>
+	/// Clicks row i of the open ActionMenu's list where it is drawn: in the lobby window's list (LobbyMenuView, 960x540
+	/// units at scale 0.8) for the modes it shows, else at originY + i * RowHeight, shifted up by the scroll.
+	/// </summary>
+	public static void Row(int i)
+	{
+		ActionMenu menu = GameMain.Menu;
+		if (LobbyMenuView.IsPanelAvailable(menu))
+		{
+			InterfaceRenderer.UpdateScale(0.8f);
+			Rect list = InterfaceRenderer.ToScreenRect(new Rect(43f, 132f, 545f, 345f));
+			Click(list.center.x, list.y + (i + 0.5f) * LobbyMenuView.GetRowHeight(menu) * GuiPainter.uiScale);
+			return;
+		}
+		Until(() => menu.CurrentIndex == menu.TargetIndex, 100);
+		Click((menu.originX + menu.ContentWidth / 2) * GuiPainter.uiScale, (menu.originY + i * menu.RowHeight - menu.ScrollOffset + menu.RowHeight / 2) * GuiPainter.uiScale);
 		Frames(2);
 	}
 
@@ -263,6 +330,17 @@ public static class Game
 		Input.SetMouse(x, y, pressed);
 		queue.Add(UnityEngine.Event.Mouse(type, x, y));
 		Frames(1);
+	}
+
+	/// <summary>
+	/// A key as the player presses it (Platform maps it to the game's key code).
+	/// </summary>
+	public static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(2);
 	}
 
 	public static void Type(string text)

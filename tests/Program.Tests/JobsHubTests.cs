@@ -104,12 +104,26 @@ public class JobsHubTests
 	}
 
 	[Fact]
+	public void Job11_ChatPanelOpensOnAClickOnlyWhereNothingIsOverIt()
+	{
+		EnterHub();
+		InterfaceRenderer.UpdateScale(1f);
+		UnityEngine.Rect chat = InterfaceRenderer.ToScreenRect(new UnityEngine.Rect(480f, 500f, 0f, 0f));
+		Game.Receive(-47, "Chọn phần thưởng", (sbyte)1, "Vàng");
+		Game.Click(chat.x, chat.y);
+		Assert.False(ChatPanel.IsChatEnabled);
+		GameMain.Scene.Close();
+		Game.Click(chat.x, chat.y);
+		Assert.True(ChatPanel.IsChatEnabled);
+		ChatPanel.Close();
+	}
+
+	[Fact]
 	public void Job12_InteractTalksToTheNpcAndSendsTheChoice()
 	{
 		OpenHubMenu();
 		Shows("Chào tân binh");
-		GameMain.Scene.SelectedIndex = GameMain.Scene.Items.GetCount() - 1;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Nhận nhiệm vụ");
 		ByteReader choice = Game.Expect(-98);
 		Assert.Equal(12, choice.ReadSByte());
 		Assert.Equal(0, choice.ReadSByte());
@@ -136,8 +150,7 @@ public class JobsHubTests
 		Game.ClearSent();
 		Game.Receive(-47, "Chọn phần thưởng", (sbyte)2, "Vàng", "Kim cương");
 		Shows("Chọn phần thưởng");
-		GameMain.Scene.SelectedIndex = 1;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Kim cương");
 		Assert.Equal(1, Game.Expect(-47).ReadSByte());
 	}
 
@@ -150,12 +163,11 @@ public class JobsHubTests
 		Shows("5/20");
 		Shows("20/20");
 		Game.ClearSent();
-		// The rows of the "Khu vực" list, 48 px high from y 213 at 1280x720.
-		Game.Click(448, 237);
+		Game.Row(0);
 		Game.Frames(5);
 		Assert.True(Game.Server.Received.IsEmpty);
 		Game.Receive(-98, (sbyte)7, (sbyte)2, (sbyte)3, (sbyte)0, (sbyte)5, (sbyte)20, (sbyte)4, (sbyte)1, (sbyte)20, (sbyte)20);
-		Game.Click(448, 285);
+		Game.Row(1);
 		ByteReader zone = Game.Expect(-98);
 		Assert.Equal(8, zone.ReadSByte());
 		Assert.Equal(1, zone.ReadSByte());
@@ -224,15 +236,14 @@ public class JobsHubTests
 		PlayerManager.GetSelectedObject().TargetNpc = null;
 		Game.ClearSent();
 		Game.Click(1205, 643);
-		GameMain.Scene.SelectedIndex = 0;
-		GameMain.Scene.ActivateSelected();
+		Game.Choose("Thách đấu");
 		ByteReader duel = Game.Expect(-98);
 		Assert.Equal(4, duel.ReadSByte());
 		Assert.Equal(1, duel.ReadSByte());
 		Game.Receive(-98, (sbyte)4, (sbyte)1);
 		Shows("Người chơi đối thủ muốn thách đấu với bạn");
 		Game.ClearSent();
-		GameMain.MessageBox.LeftButton.Execute();
+		Game.Press(GameMain.MessageBox.LeftButton);
 		Assert.Equal(5, Game.Expect(-98).ReadSByte());
 	}
 }

@@ -52,11 +52,16 @@ public class JobsTradeTests : System.IDisposable
 	public void TradeFromRequestToConfirmEndsWithTheSuccessBanner()
 	{
 		Player partner = Ready();
-		GameMain.SplashScreen.perform(11113, partner);
+		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
+		Game.ClearSent();
+		PlayerManager.GetSelectedObject().TargetPlayer = partner;
+		PlayerManager.GetSelectedObject().TargetNpc = null;
+		Game.Click(1205, 643);
+		Game.Choose("Giao dịch");
 		AssertSent(-98, 9, 0, 0, 0, 7, -46);
 		Game.Receive(-98, (sbyte)9, (sbyte)0, 2002);
 		Assert.Contains("banbe muốn giao dịch với bạn.", Game.Screen);
-		GameMain.SplashScreen.perform(11114, partner);
+		Game.Press(GameMain.MessageBox.LeftButton);
 		AssertSent(-98, 9, 1, 0, 0, 7, -46);
 		Game.Receive(-98, (sbyte)9, (sbyte)1, 2002);
 		Assert.Contains("Hành trang của bạn", Game.Screen);
@@ -106,17 +111,21 @@ public class JobsTradeTests : System.IDisposable
 		GameMain.SplashScreen.perform(14, null);
 		Game.Frames(2);
 		Assert.Contains("Nạp kim cương từ thẻ cào", Game.Screen);
-		GameMain.Instance.perform(9001, null);
-		Game.Frames(2);
+		Game.Choose("Hướng dẫn");
 		Assert.Contains("KC trang 1", Game.Screen);
-		GameMain.Instance.perform(9002, null);
+		Game.Press(GameMain.MessageBox.CenterButton);
+		Assert.Contains("KC trang 2", Game.Screen);
+		Game.Press(GameMain.MessageBox.CenterButton);
+		Assert.Null(GameMain.ActiveDialog);
+		GameMain.SplashScreen.perform(14, null);
+		Game.Choose("Nạp thẻ");
 		Game.Type("SERI123");
-		GameMain.Instance.perform(9003, null);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Game.Frames(5);
 		Assert.True(Game.Server.Received.IsEmpty);
 		Assert.True(GameMain.CardEntry.PrimaryField.IsFocused);
 		Game.Type("98765");
-		GameMain.Instance.perform(9003, null);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		ByteReader r = Game.Expect(-62);
 		Assert.Equal("SERI123", r.ReadText());
 		Assert.Equal("98765", r.ReadText());
@@ -129,7 +138,7 @@ public class JobsTradeTests : System.IDisposable
 		Ready();
 		GameMain.Menu.perform(12000, null);
 		Game.Type("QUA2024");
-		GameMain.Menu.perform(12001, null);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Assert.Equal("QUA2024", Game.Expect(-100).ReadText());
 		Game.Receive(-100, (sbyte)1, "Nhận quà", (short)1, (short)3, "Vàng", 500);
 		Assert.IsType<RewardDialog>(GameMain.ActiveDialog);
