@@ -25,7 +25,7 @@ public class FirstStartTests
 	[Fact]
 	public void Job03_CoreContentIsLoadedAtTheStartAndCountedInTheSettings()
 	{
-		JobsSocialTests.InHub();
+		Game.InHub();
 		MainMenuUi.OpenSettingsTab();
 		Game.Frames(2);
 		Assert.Contains("Tải toàn bộ dữ liệu", Game.Screen);

@@ -189,14 +189,57 @@ public static class Game
 	}
 
 	/// <summary>
-	/// Logs out as the hub's menu does: the session ends and the login form shows.
+	/// Logs in and joins the hub (R-98/0 for the own slot), with no dialog or menu open.
+	/// </summary>
+	public static void InHub()
+	{
+		LogIn();
+		if (GameMain.CurrentScreen != GameMain.SplashScreen)
+		{
+			GameMain.ClearDialog();
+			MainMenu.GetInstance().SwitchToMe();
+			Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)300, (short)200);
+			Assert.IsType<MainScene>(GameMain.CurrentScreen);
+		}
+		GameMain.ClearDialog();
+		GameMain.Scene.Close();
+		ChatPopup.Current = null;
+		if (ChatPanel.IsChatEnabled)
+		{
+			ChatPanel.Close();
+		}
+		Toast.Clear();
+		if (GameMain.Menu != null)
+		{
+			GameMain.Menu.CloseMenu();
+			GameMain.Menu.isActive = false;
+		}
+		Frames(2);
+	}
+
+	/// <summary>
+	/// In the hub: talks to NPC 2 and clicks the entry of its menu (Player.AddDefaultMenuItems) with the label.
+	/// </summary>
+	public static void HubMenu(string label)
+	{
+		Talk(2);
+		Choose(label);
+	}
+
+	/// <summary>
+	/// Logs out by the hub menu's "Đăng xuất" when logged in: the session ends and the login form shows.
 	/// </summary>
 	public static void LogOut()
 	{
 		Boot();
+		if (AppState.GetInstance().pvt)
+		{
+			InHub();
+			HubMenu("Đăng xuất");
+		}
 		GameMain.ClearDialog();
 		GameMain.Scene.Close();
-		GameMain.SplashScreen.perform(31, null);
+		Until(() => GameMain.CurrentScreen is LoginScreen2, 100);
 		Frames(2);
 	}
 

@@ -253,7 +253,12 @@ public class JobsBattleTests
 		Assert.Equal(100, skill.ReadSByte());
 		Game.Expect(49, 2000);
 		Assert.False(Me.CanAct);
-		GameMain.GameScreenView.perform(1005, null);
+		// The menu button (top left of the HUD), its second tab "Chức Năng", then the last row, "Thoát".
+		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(new UnityEngine.Rect(12f, 5f, 42f, 42f)).center;
+		Game.Click(button.x, button.y);
+		ActionMenu menu = GameMain.Menu;
+		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
+		Game.Row(8);
 		Game.Press(GameMain.MessageBox.LeftButton);
 		Game.Expect(15);
 	}

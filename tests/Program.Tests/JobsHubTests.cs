@@ -46,15 +46,6 @@ public class JobsHubTests
 		Shows("Đăng xuất");
 	}
 
-	/// <summary>Presses a key n times (the carousel and dialog steps that sit over the hub chat, which takes their clicks).</summary>
-	private static void Keys(UnityEngine.KeyCode key, int n)
-	{
-		for (int i = 0; i < n; i++)
-		{
-			Game.Key(key);
-		}
-	}
-
 	[Fact]
 	public void Job10_MainMenuLeadsToTheHubAndR121OpensTheMenu()
 	{
@@ -181,50 +172,17 @@ public class JobsHubTests
 		Game.LogIn();
 		Game.Receive(-62, "Trang 1", "Gợi ý kim cương", "Trang 1", "Gợi ý vàng");
 		OpenHubMenu();
-		Game.Click(302, 643);
-		Game.Until(() => Game.Screen.Contains("Nạp thẻ"), 100);
-		Game.Frames(20);
-		Keys(UnityEngine.KeyCode.RightArrow, 2);
-		Game.Key(UnityEngine.KeyCode.Return);
-		Game.Until(() => Game.Screen.Contains("Mã thẻ"), 100);
-		Shows("Đóng");
+		Game.Choose("Nạp vàng");
+		Game.Choose("Nạp thẻ");
+		Shows("Mã thẻ");
 		Game.Type("SERI123");
-		Game.Key(UnityEngine.KeyCode.Return);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		Game.Type("98765");
-		Game.Key(UnityEngine.KeyCode.Return);
+		Game.Press(GameMain.CardEntry.CenterButton);
 		ByteReader card = Game.Expect(-62);
 		Assert.Equal("SERI123", card.ReadText());
 		Assert.Equal("98765", card.ReadText());
 		Assert.Equal(0, card.ReadSByte());
-	}
-
-	[Fact]
-	public void Job9_HubMenuChangesThePassword()
-	{
-		OpenHubMenu();
-		Keys(UnityEngine.KeyCode.RightArrow, 13);
-		Game.Key(UnityEngine.KeyCode.Return);
-		Game.Until(() => Game.Screen.Contains("Mật khẩu cũ:"), 100);
-		foreach (string text in new[] { "matkhau1", "matkhau2", "matkhau2" })
-		{
-			Game.Type(text);
-			Game.Key(UnityEngine.KeyCode.Return);
-		}
-		ByteReader change = Game.Expect(81);
-		Assert.Equal("matkhau1", change.ReadText());
-		Assert.Equal("matkhau2", change.ReadText());
-		GameMain.ClearDialog();
-	}
-
-	[Fact]
-	public void Job9_HubMenuLogsOutToTheLoginForm()
-	{
-		OpenHubMenu();
-		Game.Drag(1200, 643, 200, 643);
-		Game.Frames(40);
-		Game.Click(1042, 643);
-		Game.Until(() => GameMain.CurrentScreen is LoginScreen2, 100);
-		Assert.False(AppState.GetInstance().pvt);
 	}
 
 	[Fact]

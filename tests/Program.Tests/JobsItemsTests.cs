@@ -59,8 +59,7 @@ public class JobsItemsTests
 	{
 		InHub();
 		Game.ClearSent();
-		Game.Talk(2);
-		Game.Choose("Cửa hàng trang bị");
+		Game.HubMenu("Cửa hàng trang bị");
 		Game.Expect(103);
 		Game.Receive(103, (sbyte)1, (byte)1, (sbyte)0, "Vật phẩm", (sbyte)1, (byte)3,
 			(short)0, 100, 0, (sbyte)0, (short)1, 200, 5, (sbyte)0, (short)2, 10, 0, (sbyte)0);

@@ -240,12 +240,16 @@ public class JobsMatchTests
 	public void Job26TrainingStartsFromTheHubAndRetries()
 	{
 		InHub();
-		GameMain.SplashScreen.perform(20, null);
+		Game.Receive(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)1, (sbyte)0, (sbyte)0);
+		Game.HubMenu(Strings.LabelTraining());
 		Game.Expect(83);
 		Assert.True(BattleScene.IsTrainingMode);
 		Game.Receive(76, (sbyte)1, (sbyte)0, "", (sbyte)0);
 		Game.Receive(20, (sbyte)0, (sbyte)30, (short)100, (short)100, 1000, (short)0, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (short)-1, (sbyte)0, (sbyte)0);
-		GameMain.GameScreenView.perform(999, null);
+		Game.Expect(-67);
+		Game.Receive(-67);
+		Game.Receive(50, (sbyte)0, (short)120, 500, (short)3, (sbyte)0);
+		Game.Press(GameMain.MessageBox.CenterButton);
 		Game.Expect(83);
 		Game.Receive(83);
 		Game.Expect(-98);

@@ -10,33 +10,6 @@ public class JobsSocialTests
 		Assert.True(Game.Screen.Contains(text), text + " not in: " + Game.Screen.Replace("\n", "|"));
 	}
 
-	/// <summary>Logs in and joins the hub (R-98/0 for the own slot), with no dialog or menu open.</summary>
-	internal static void InHub()
-	{
-		Game.LogIn();
-		if (GameMain.CurrentScreen != GameMain.SplashScreen)
-		{
-			GameMain.ClearDialog();
-			MainMenu.GetInstance().SwitchToMe();
-			Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)300, (short)200);
-			Assert.IsType<MainScene>(GameMain.CurrentScreen);
-		}
-		GameMain.ClearDialog();
-		GameMain.Scene.Close();
-		ChatPopup.Current = null;
-		if (ChatPanel.IsChatEnabled)
-		{
-			ChatPanel.Close();
-		}
-		Toast.Clear();
-		if (GameMain.Menu != null)
-		{
-			GameMain.Menu.CloseMenu();
-			GameMain.Menu.isActive = false;
-		}
-		Game.Frames(2);
-	}
-
 	/// <summary>Clicks a point of a 960×540 panel drawn at f of the screen (MainMenuUi, LobbyMenuView 0.8; ClanPanel 0.91) and centred.</summary>
 	private static void Tap(float x, float y, float f = 0.8f)
 	{
@@ -55,7 +28,7 @@ public class JobsSocialTests
 	[Fact]
 	public void Job41_ChatTabSendsEachChannelAndShowsWhatArrives()
 	{
-		InHub();
+		Game.InHub();
 		MainMenuUi.OpenMailTab();
 		Game.Frames(2);
 		Shows("Công cộng");
@@ -107,9 +80,8 @@ public class JobsSocialTests
 	[Fact]
 	public void Job42_FriendListChatAndRemove()
 	{
-		InHub();
-		Game.ClearSent();
-		GameMain.SplashScreen.perform(16, null);
+		Game.InHub();
+		Game.HubMenu(Strings.LabelFriends());
 		Assert.Equal(0, Game.Expect(29).ReadSByte());
 		object[] rows = new object[] { (sbyte)2 };
 		Game.Receive(29, Concat(rows, Friend(2001, "banA", 1), Friend(2002, "banB", 0)));
@@ -136,9 +108,8 @@ public class JobsSocialTests
 	[Fact]
 	public void Job43_ClanSearchCreateAndMessages()
 	{
-		InHub();
-		Game.ClearSent();
-		GameMain.SplashScreen.perform(15, null);
+		Game.InHub();
+		Game.HubMenu("Biệt đội");
 		Game.Expect(-117);
 		Assert.Equal("", Game.Expect(-113).ReadText());
 		Game.Receive(-113, (sbyte)1, 77, "Rồng Lửa", "Đoàn kết", (short)1, "chiensi", "Đội mạnh", (byte)3, (byte)20, 1500);
@@ -192,9 +163,8 @@ public class JobsSocialTests
 	[Fact]
 	public void Job44_RankingWindowShowsTheTopList()
 	{
-		InHub();
-		Game.ClearSent();
-		GameMain.SplashScreen.perform(17, null);
+		Game.InHub();
+		Game.HubMenu(Strings.LabelRanking());
 		Assert.Equal(0, Game.Expect(-57).Remaining());
 		Game.Receive(-57, (sbyte)1, "Cao thủ", (sbyte)1, 1, 2001, "vôđịch", (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, 90000, (sbyte)1, "99 trận", (short)-1);
 		Assert.Equal(18, GameMain.Menu.Mode);
@@ -206,7 +176,7 @@ public class JobsSocialTests
 	[Fact]
 	public void Job45_SettingsTogglesAreSavedInThePrefs()
 	{
-		InHub();
+		Game.InHub();
 		MainMenuUi.OpenSettingsTab();
 		Game.Frames(2);
 		Shows("Cài đặt");
@@ -234,7 +204,7 @@ public class JobsSocialTests
 	[Fact]
 	public void Job46_ServerFormsToolbarFormAndBuiltin()
 	{
-		InHub();
+		Game.InHub();
 		ServerFormsClient.Reset();
 		Game.ClearSent();
 		int hello = FormRequest("hello");
@@ -255,7 +225,7 @@ public class JobsSocialTests
 	[Fact]
 	public void Job47_ToastsMessagesAndTheBigNotice()
 	{
-		InHub();
+		Game.InHub();
 		Game.Receive(104, "Ghép ngọc thành công", (byte)1);
 		Shows("Ghép ngọc thành công");
 		Game.Receive(45, "Bạn mua thành công");
@@ -273,13 +243,13 @@ public class JobsSocialTests
 	[Fact]
 	public void Job48_ForumOpensTheForumPage()
 	{
-		InHub();
+		Game.InHub();
 		System.IO.TextWriter old = Console.Out;
 		System.IO.StringWriter output = new System.IO.StringWriter();
 		Console.SetOut(output);
 		try
 		{
-			GameMain.SplashScreen.perform(26, null);
+			Game.HubMenu("Diễn đàn");
 		}
 		finally
 		{

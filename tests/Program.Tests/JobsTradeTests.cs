@@ -14,7 +14,7 @@ public class JobsTradeTests : System.IDisposable
 
 	/// <summary>
 	/// Logged in, no dialog or menu, one item template, a bag of a stack of 5 and a single item,
-	/// and the player "banbe" (id 2002) in the hub.
+	/// and the player "banbe" (id 2002) in the hub, joined by "tester".
 	/// </summary>
 	private static Player Ready()
 	{
@@ -26,16 +26,28 @@ public class JobsTradeTests : System.IDisposable
 		Game.Receive(-42, (sbyte)0, (byte)0);
 		Game.Receive(-35, (sbyte)0, (byte)2, (short)0, 5, (sbyte)0, "", "", (sbyte)0, (short)0, 1, (sbyte)0, "", "", (sbyte)0);
 		Game.Receive(-98, (sbyte)0, (sbyte)1, 2002, "banbe", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
+		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
 		Game.ClearSent();
 		return PlayerManager.FindObjectById(2002);
 	}
 
+	/// <summary>
+	/// The client's next message of the kind begins with the bytes. A click on a panel also reaches the hub
+	/// under it, which may walk the player and send its position (S-98/2) first: that is passed over.
+	/// </summary>
 	private static void AssertSent(int kind, params int[] bytes)
 	{
 		ByteReader r = Game.Expect(kind);
-		foreach (int b in bytes)
+		int first = r.ReadSByte();
+		while (kind == -98 && first == 2 && bytes[0] != 2)
 		{
-			Assert.Equal(b, r.ReadSByte());
+			r = Game.Expect(kind);
+			first = r.ReadSByte();
+		}
+		Assert.Equal(bytes[0], first);
+		for (int i = 1; i < bytes.Length; i++)
+		{
+			Assert.Equal(bytes[i], r.ReadSByte());
 		}
 	}
 
@@ -52,8 +64,6 @@ public class JobsTradeTests : System.IDisposable
 	public void TradeFromRequestToConfirmEndsWithTheSuccessBanner()
 	{
 		Player partner = Ready();
-		Game.Receive(-98, (sbyte)0, (sbyte)0, 1001, "tester", (short)0, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, (sbyte)0, (sbyte)0, -1, (sbyte)0, (short)100, (short)100);
-		Game.ClearSent();
 		PlayerManager.GetSelectedObject().TargetPlayer = partner;
 		PlayerManager.GetSelectedObject().TargetNpc = null;
 		Game.Click(1205, 643);
@@ -108,8 +118,7 @@ public class JobsTradeTests : System.IDisposable
 	{
 		Ready();
 		Game.Receive(-62, "KC trang 1\nKC trang 2", "Nhập thẻ kim cương", "Vàng trang 1", "Nhập thẻ vàng");
-		GameMain.SplashScreen.perform(14, null);
-		Game.Frames(2);
+		Game.HubMenu("Nạp kim cương");
 		Assert.Contains("Nạp kim cương từ thẻ cào", Game.Screen);
 		Game.Choose("Hướng dẫn");
 		Assert.Contains("KC trang 1", Game.Screen);
@@ -117,7 +126,7 @@ public class JobsTradeTests : System.IDisposable
 		Assert.Contains("KC trang 2", Game.Screen);
 		Game.Press(GameMain.MessageBox.CenterButton);
 		Assert.Null(GameMain.ActiveDialog);
-		GameMain.SplashScreen.perform(14, null);
+		Game.HubMenu("Nạp kim cương");
 		Game.Choose("Nạp thẻ");
 		Game.Type("SERI123");
 		Game.Press(GameMain.CardEntry.CenterButton);
@@ -136,7 +145,7 @@ public class JobsTradeTests : System.IDisposable
 	public void GiftCodeIsSentAndEachReplyKindIsShown()
 	{
 		Ready();
-		GameMain.Menu.perform(12000, null);
+		Game.HubMenu("GiftCode");
 		Game.Type("QUA2024");
 		Game.Press(GameMain.CardEntry.CenterButton);
 		Assert.Equal("QUA2024", Game.Expect(-100).ReadText());
@@ -178,7 +187,7 @@ public class JobsTradeTests : System.IDisposable
 	public void AchievementClaimSendsTheRowOnceAndWaitsForTheServer()
 	{
 		Ready();
-		GameMain.SplashScreen.perform(18, null);
+		Game.HubMenu("Thành tích");
 		AssertSent(88, 0);
 		Game.Receive(88, (sbyte)0, (sbyte)2, (sbyte)0, "Thắng 1 trận", "", (sbyte)0, 0, 1, 10, (sbyte)0, (sbyte)0, "Bắn 10 phát", "Bắn trúng", (sbyte)1, 10, 10, 50, (sbyte)0);
 		Assert.Equal(22, GameMain.Menu.Mode);
