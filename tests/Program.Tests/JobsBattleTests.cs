@@ -127,11 +127,14 @@ public class JobsBattleTests
 	}
 
 	/// <summary>
-	/// R24: the turn goes to the slot, with the given seconds.
+	/// R24: the turn goes to the slot, with the given seconds. Waits until the client has handled it (R24 sets a new
+	/// score list): one handled late, as on a loaded machine, would drop the keys held next.
 	/// </summary>
 	private static void Turn(int slot, int seconds)
 	{
+		int[] scores = BattleScene.ScoreIds;
 		Game.Receive(24, (sbyte)slot, (short)(200 * slot + 200), (short)PlayerManager.Players[slot].PosY, (sbyte)0, (sbyte)seconds);
+		Game.Until(() => BattleScene.ScoreIds != scores, 300);
 	}
 
 	private static void Seat(int slot, int id, string name)
@@ -254,7 +257,7 @@ public class JobsBattleTests
 		Game.Expect(49, 2000);
 		Assert.False(Me.CanAct);
 		// The menu button (top left of the HUD), its second tab "Chức Năng", then the last row, "Thoát".
-		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(new UnityEngine.Rect(12f, 5f, 42f, 42f)).center;
+		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(0)).center;
 		Game.Click(button.x, button.y);
 		ActionMenu menu = GameMain.Menu;
 		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);

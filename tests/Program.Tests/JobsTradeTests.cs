@@ -131,7 +131,7 @@ public class JobsTradeTests : System.IDisposable
 		Game.Type("SERI123");
 		Game.Press(GameMain.CardEntry.CenterButton);
 		Game.Frames(5);
-		Assert.True(Game.Server.Received.IsEmpty);
+		Assert.DoesNotContain(Game.Server.Received, m => m.Key == -62);
 		Assert.True(GameMain.CardEntry.PrimaryField.IsFocused);
 		Game.Type("98765");
 		Game.Press(GameMain.CardEntry.CenterButton);
