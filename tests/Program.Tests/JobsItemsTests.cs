@@ -58,7 +58,6 @@ public class JobsItemsTests
 	private static void OpenShop()
 	{
 		InHub();
-		Game.ClearSent();
 		Game.HubMenu("Cửa hàng trang bị");
 		Game.Expect(103);
 		Game.Receive(103, (sbyte)1, (byte)1, (sbyte)0, "Vật phẩm", (sbyte)1, (byte)3,
