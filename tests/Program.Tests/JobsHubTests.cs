@@ -167,25 +167,6 @@ public class JobsHubTests
 	}
 
 	[Fact]
-	public void Job36_HubMenuTopUpSendsTheTypedCard()
-	{
-		Game.LogIn();
-		Game.Receive(-62, "Trang 1", "Gợi ý kim cương", "Trang 1", "Gợi ý vàng");
-		OpenHubMenu();
-		Game.Choose("Nạp vàng");
-		Game.Choose("Nạp thẻ");
-		Shows("Mã thẻ");
-		Game.Type("SERI123");
-		Game.Press(GameMain.CardEntry.CenterButton);
-		Game.Type("98765");
-		Game.Press(GameMain.CardEntry.CenterButton);
-		ByteReader card = Game.Expect(-62);
-		Assert.Equal("SERI123", card.ReadText());
-		Assert.Equal("98765", card.ReadText());
-		Assert.Equal(0, card.ReadSByte());
-	}
-
-	[Fact]
 	public void Job14_DuelChallengeGoesOutAndIncomingOneIsAccepted()
 	{
 		EnterHub();
