@@ -333,7 +333,7 @@ public partial class ActionMenu : IActionHandler
 
     public ObjectList ActionMenu2 = new ObjectList();
 
-    private string[] optionLabels;
+    private string[] optionLabels = new string[] { "HP", "Giáp", "Tấn công", "Lucky", "Đồng đội", "Hiệu quả nạp" };
 
     private Player PreviewPlayer;
 
@@ -343,7 +343,7 @@ public partial class ActionMenu : IActionHandler
 
     private int[] StatTotals;
 
-    private int[] StatLevels;
+    private int[] StatLevels = new int[6];
 
     public static Texture2 IconFrameLarge;
 

@@ -28,6 +28,7 @@ public static class BattleChatPanel {
     private static bool draggingScrollbar;
     private static bool wasShown;
     public static bool IsOpen;
+    private static int openFrame;
     private static GUIStyle recentLineStyle;
 
     public static void EnsureInputDriver() {
@@ -48,6 +49,7 @@ public static class BattleChatPanel {
         EnsureInputDriver();
         // The chat is forced closed whenever the HUD button is hidden.
         IsOpen = !BattleHud.IsButtonHidden(32) && !IsOpen;
+        openFrame = Time.frameCount;
     }
 
     public static void AddPlayerMessage(string playerName, string message) {
@@ -385,8 +387,9 @@ public static class BattleChatPanel {
             GUI.color = Color.white;
             Rect root = BattleHud.GetScreenRect(32);
             Event outside = Event.current;
-            // Releasing the left button outside the panel closes it and uses up the event.
-            if (outside.type == EventType.MouseUp && outside.button == 0 && !root.Contains(outside.mousePosition)) {
+            // Releasing the left button outside the panel closes it and uses up the event, except
+            // the release that opened it.
+            if (outside.type == EventType.MouseUp && outside.button == 0 && !root.Contains(outside.mousePosition) && Time.frameCount != openFrame) {
                 CloseChat();
                 outside.Use();
                 Platform.jgv();

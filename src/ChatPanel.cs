@@ -218,6 +218,7 @@ public static class ChatPanel
 			if (!GameMain.Menu.isActive && GameMain.ActiveDialog == null && !GameMain.Scene.IsOpen && !WaitingRoom.IsAnyPanelOpen && GUI.Button(InterfaceRenderer.ToScreenRect(panel), GUIContent.none, GUIStyle.none))
 			{
 				FocusInput();
+				InterfaceRenderer.ClearInput();
 			}
 			return;
 		}

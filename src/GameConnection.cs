@@ -1638,6 +1638,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						rewardNames[i] = message.GetReader().ReadText();
 						rewardAmounts[i] = message.GetReader().ReadInt();
 					}
+					Toast.Clear();
 					if (resultType == 2)
 					{
 						GameMain.Menu.perform(12000, null);

@@ -1035,7 +1035,7 @@ public sealed class MailboxPanel : ButtonScreen
 
     public override void Update()
     {
-      InterfaceRenderer.UpdateScale(0.8f);
+      InterfaceRenderer.UpdateScale(1f);
       if (GameMain.KeyPressed[5] || GameMain.KeyPressed[13] || Input.GetKeyDown(KeyCode.Escape) || InterfaceRenderer.IsMouseOver(NoticePopup.OkButtonRect))
       {
         this.owner.SwitchToMe();

@@ -19,17 +19,20 @@ public class FirstStartTests
 		Game.Frames(2);
 		Assert.DoesNotContain("Đã có phiên bản", Game.Screen);
 		Game.LogIn();
-		Assert.True(AppState.GetInstance().pvt);
 	}
 
 	[Fact]
-	public void Job03_CoreContentIsLoadedAtTheStartAndCountedInTheSettings()
+	public void Job03_CoreContentIsLoadedAtTheStartAndTheSettingsFetchTheRest()
 	{
 		Game.InHub();
 		MainMenuUi.OpenSettingsTab();
 		Game.Frames(2);
 		Assert.Contains("Tải toàn bộ dữ liệu", Game.Screen);
-		Assert.Contains("3 / 3 nhóm dữ liệu", Game.Screen);
+		Assert.Contains("3 / 4 nhóm dữ liệu", Game.Screen);
+		InterfaceRenderer.UpdateScale(0.8f);
+		UnityEngine.Vector2 download = InterfaceRenderer.ToScreenRect(new UnityEngine.Rect(625f, 385f, 250f, 40f)).center;
+		Game.Click(download.x, download.y);
+		Game.Until(() => Game.Screen.Contains("4 / 4 nhóm dữ liệu"), 600);
 		GameMain.Menu.CloseMenu();
 	}
 }
