@@ -177,15 +177,29 @@ public static class Game
 			return;
 		}
 		GameMain.ClearDialog();
-		Click(1009, 265);
-		Type("tester");
-		Click(1009, 344);
-		Type("matkhau1");
+		FillLogin("tester", "matkhau1");
 		Click(1009, 501);
 		Expect(1);
 		Server.Push(3, 1001, "tester", 5000, 20, 0, 0, (short)0, 0, 0, 0, (sbyte)1, (sbyte)0, (sbyte)0);
 		Until(() => AppState.GetInstance().pvt, 300);
 		Frames(2);
+	}
+
+	/// <summary>
+	/// Fills the login form as the player does: clicks each field, erases what it holds by Backspace, types the text.
+	/// </summary>
+	public static void FillLogin(string user, string password)
+	{
+		LoginScreen2 form = LoginScreen2.GetInstance();
+		foreach ((float y, ArtSprite field, string text) in new[] { (265f, form.UserNameInput, user), (344f, form.PasswordInput, password) })
+		{
+			Click(1009, y);
+			for (int n = field.GetText().Length; n > 0; n--)
+			{
+				Key(KeyCode.Backspace);
+			}
+			Type(text);
+		}
 	}
 
 	/// <summary>

@@ -310,8 +310,9 @@ public class JobsBattleTests
 		Turn(1, 30);
 		Game.Receive(9, 2002, "xin chào");
 		Assert.Contains(BattleChatPanel.GetRecentLines(), l => l.Contains("xin chào"));
-		BattleChatPanel.Toggle();
-		Game.Frames(2);
+		// The chat button "…" of the HUD opens the chat window.
+		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(1)).center;
+		Game.Click(button.x, button.y);
 		Game.Type("chào bạn");
 		UnityEngine.Rect r = (UnityEngine.Rect)typeof(BattleHud).GetMethod("GetScreenRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 32 });
 		Game.Click(r.x + r.width * 0.85f, r.y + r.height * 0.88f);
@@ -324,14 +325,13 @@ public class JobsBattleTests
 	public void BattleOptionsSetSpeedAndAimLine()
 	{
 		StartBattle();
-		GameMain.Menu.ShowMenuTab();
-		GameMain.Menu.Enter();
-		Game.Frames(2);
-		GameMain.Menu.CloseMenu();
-		ShotSettingsDialog.Instance.Show();
-		Game.Frames(2);
+		// The ⚙ button, its tab "Chức Năng", then the row "Speed game: x…".
+		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(0)).center;
+		Game.Click(button.x, button.y);
+		ActionMenu menu = GameMain.Menu;
+		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
 		Assert.Contains("Speed game: x", Game.Screen);
-		Game.Choose("Speed game: x" + BattleSpeed.Speed);
+		Game.Row(1);
 		Game.Key(UnityEngine.KeyCode.Backspace);
 		Game.Key(UnityEngine.KeyCode.Backspace);
 		Game.Type("5");
@@ -340,8 +340,9 @@ public class JobsBattleTests
 		Assert.Equal(5, BattleSpeed.Speed);
 		Assert.Equal(5, Storage.LoadInt("battleSpeed"));
 		bool line = AimGuide.LineGuideEnabled;
-		ShotSettingsDialog.Instance.Show();
-		Game.Choose("Menu kẻ góc");
+		// The menu opens again on its tab "Chức Năng": the row "Menu kẻ góc".
+		Game.Click(button.x, button.y);
+		Game.Row(0);
 		Game.Choose(line ? "Tắt kẻ góc" : "Bật kẻ góc");
 		Assert.Equal(!line, AimGuide.LineGuideEnabled);
 		AimGuide.LineGuideEnabled = line;

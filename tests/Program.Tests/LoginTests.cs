@@ -20,8 +20,7 @@ public class LoginTests
 	public void EmptyPasswordIsRefusedWithTheFormsMessage()
 	{
 		ToLoginScreen();
-		LoginScreen2.GetInstance().UserNameInput.SetText("tester");
-		LoginScreen2.GetInstance().PasswordInput.SetText(string.Empty);
+		Game.FillLogin("tester", string.Empty);
 		Game.Click(1009, 501);
 		Game.Frames(2);
 		Assert.Contains("Vui lòng điền đầy đủ thông tin", Game.Screen);
@@ -32,8 +31,7 @@ public class LoginTests
 	{
 		ToLoginScreen();
 		Game.ClearSent();
-		LoginScreen2.GetInstance().UserNameInput.SetText("tester");
-		LoginScreen2.GetInstance().PasswordInput.SetText("matkhau1");
+		Game.FillLogin("tester", "matkhau1");
 		Game.Click(1009, 501);
 		ByteReader login = Game.Expect(1);
 		Assert.Equal("tester", login.ReadText());
@@ -63,8 +61,7 @@ public class LoginTests
 			Game.Expect(-102);
 			Assert.DoesNotContain("Mất kết nối", Game.Screen);
 			Assert.Contains("Máy chủ hai", Game.Screen);
-			LoginScreen2.GetInstance().UserNameInput.SetText("tester");
-			LoginScreen2.GetInstance().PasswordInput.SetText("matkhau1");
+			Game.FillLogin("tester", "matkhau1");
 			Game.Click(1009, 501);
 			Assert.Equal("tester", Game.Expect(1).ReadText());
 			Assert.Equal("localhost", GameBootstrap2.ClientBuild);
@@ -83,8 +80,7 @@ public class LoginTests
 	public void ForcedReconnectSendsTheLoginAgainAndTheLobbyOpens()
 	{
 		ToLoginScreen();
-		LoginScreen2.GetInstance().UserNameInput.SetText("tester");
-		LoginScreen2.GetInstance().PasswordInput.SetText("matkhau1");
+		Game.FillLogin("tester", "matkhau1");
 		Game.Click(1009, 501);
 		Game.Expect(1);
 		Game.Server.Push(2);
