@@ -106,6 +106,9 @@ public class JobsHubTests
 		GameMain.Scene.Close();
 		Game.Click(chat.x, chat.y);
 		Assert.True(ChatPanel.IsChatEnabled);
+		Game.Receive(45, "Đã lưu");
+		Assert.Contains("Đã lưu", Game.Screen);
+		GameMain.ClearDialog();
 		ChatPanel.Close();
 	}
 

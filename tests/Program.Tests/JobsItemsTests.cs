@@ -214,6 +214,18 @@ public class JobsItemsTests
 		Assert.Equal(2, spend.ReadSByte());
 		Assert.Equal(2, spend.ReadSByte());
 		Assert.Equal(3, spend.ReadInt());
+		// The hub menu's "Nhân vật" lists the same points in the menu's own list, where a row's "Tăng" spends one.
+		InHub();
+		Game.HubMenu("Nhân vật");
+		Assert.Equal(0, Game.Expect(-46).ReadSByte());
+		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)0, (sbyte)2, (sbyte)0, (sbyte)0, (sbyte)0, 100, 20, 30, 40, 50, 60);
+		Assert.Contains("Hiệu quả nạp", Game.Screen);
+		Game.Row(1);
+		Game.Key(UnityEngine.KeyCode.Return);
+		spend = Game.Expect(-46);
+		Assert.Equal(2, spend.ReadSByte());
+		Assert.Equal(1, spend.ReadSByte());
+		Assert.Equal(1, spend.ReadInt());
 	}
 
 	[Fact]

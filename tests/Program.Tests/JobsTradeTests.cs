@@ -155,6 +155,10 @@ public class JobsTradeTests : System.IDisposable
 		Assert.Contains("Nhập GiftCode:", Game.Screen);
 		Game.Receive(-100, (sbyte)0, "Mã không hợp lệ", (short)0);
 		Assert.Contains("Mã không hợp lệ", Game.Screen);
+		Game.Press(GameMain.ActiveDialog.CenterButton);
+		Game.ClearSent();
+		Game.Click(300, 400);
+		Assert.Equal(2, Game.Expect(-98).ReadSByte());
 	}
 
 	[Fact]
@@ -165,6 +169,10 @@ public class JobsTradeTests : System.IDisposable
 		AssertSent(-95, 9);
 		Game.Receive(-95, (sbyte)9, 1, (short)2, 12L, "Thư chào", "GM", true, true, 11L, "Quà tân thủ", "Hệ thống", false, false, false, true);
 		Assert.Contains("2 thư • 1 chưa đọc", Game.Screen);
+		Game.Receive(-95, (sbyte)4, "Thư này không có quà.");
+		Assert.IsNotType<MailboxPanel>(GameMain.ActiveDialog);
+		Tap(480, 390);
+		Assert.IsType<MailboxPanel>(GameMain.ActiveDialog);
 		Tap(228, 115);
 		Assert.DoesNotContain("Thư chào", Game.Screen);
 		Tap(230, 169);
