@@ -137,6 +137,18 @@ public class JobsBattleTests
 		Game.Until(() => BattleScene.ScoreIds != scores, 300);
 	}
 
+	/// <summary>
+	/// Clicks the HUD's menu button ⚙ (top left) and the menu's second tab, "Chức Năng"; returns the button's place.
+	/// </summary>
+	private static UnityEngine.Vector2 OpenFunctionsTab()
+	{
+		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(0)).center;
+		Game.Click(button.x, button.y);
+		ActionMenu menu = GameMain.Menu;
+		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
+		return button;
+	}
+
 	private static void Seat(int slot, int id, string name)
 	{
 		Game.Server.Push(8, (sbyte)slot, id, name, (short)-1, 0, (short)0, (short)0, (short)0, (short)0, (short)0, (short)0, (sbyte)0, 1001, (sbyte)0, (sbyte)0, -1, (sbyte)0);
@@ -256,11 +268,8 @@ public class JobsBattleTests
 		Assert.Equal(100, skill.ReadSByte());
 		Game.Expect(49, 2000);
 		Assert.False(Me.CanAct);
-		// The menu button (top left of the HUD), its second tab "Chức Năng", then the last row, "Thoát".
-		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(0)).center;
-		Game.Click(button.x, button.y);
-		ActionMenu menu = GameMain.Menu;
-		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
+		// The menu's last row on its tab "Chức Năng", "Thoát".
+		OpenFunctionsTab();
 		Game.Row(8);
 		Game.Press(GameMain.MessageBox.LeftButton);
 		Game.Expect(15);
@@ -325,11 +334,8 @@ public class JobsBattleTests
 	public void BattleOptionsSetSpeedAndAimLine()
 	{
 		StartBattle();
-		// The ⚙ button, its tab "Chức Năng", then the row "Speed game: x…".
-		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(0)).center;
-		Game.Click(button.x, button.y);
-		ActionMenu menu = GameMain.Menu;
-		Game.Click((menu.TabGap * 2 + menu.ItemSpacing * 3 / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
+		// The row "Speed game: x…" on the menu's tab "Chức Năng".
+		UnityEngine.Vector2 button = OpenFunctionsTab();
 		Assert.Contains("Speed game: x", Game.Screen);
 		Game.Row(1);
 		Game.Key(UnityEngine.KeyCode.Backspace);
