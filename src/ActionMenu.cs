@@ -640,6 +640,7 @@ public partial class ActionMenu : IActionHandler
         RowHeight = 24;
         layoutSide = side;
         ConfigureLargeLayout();
+        menuWidth = ContentWidth;
         TabLabels = ModeLabels[Mode];
         // More than 4 tabs use narrower cells, 35 instead of 42.
         if (TabLabels.Length > 4)

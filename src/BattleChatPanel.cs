@@ -99,6 +99,9 @@ public static class BattleChatPanel {
         IsOpen = false;
         emotesOpen = false;
         GUI.FocusControl(null);
+        // The click or key that closed the panel is used up, so the battle does not take it next.
+        Platform.jgv();
+        InterfaceRenderer.ClearInput();
     }
 
     public static void AddChannelMessage(int channel, string speaker, string text) {

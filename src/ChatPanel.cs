@@ -230,6 +230,7 @@ public static class ChatPanel
 			{
 				Send();
 				ev.Use();
+				InterfaceRenderer.ClearInput();
 			}
 			else if (ev.keyCode == KeyCode.Escape)
 			{

@@ -648,7 +648,7 @@ public class GameMain : IActionHandler
 				{
 					GameMain.Cooldown--;
 				}
-				if (!GameMain.Pages.isWaiting)
+				if (!GameMain.Pages.isDone)
 				{
 					GameMain.Pages.Tick();
 				}

@@ -390,11 +390,12 @@ public static class Game
 	}
 
 	/// <summary>
-	/// A key as the player presses it (Platform maps it to the game's key code).
+	/// A key as the player presses it (Platform maps it to the game's key code; the focused GUI control gets its key event).
 	/// </summary>
 	public static void Key(KeyCode key)
 	{
 		Input.SetKey(key, true);
+		queue.Add(UnityEngine.Event.Key(key, '\0'));
 		Frames(1);
 		Input.SetKey(key, false);
 		Frames(2);

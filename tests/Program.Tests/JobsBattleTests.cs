@@ -319,14 +319,21 @@ public class JobsBattleTests
 		Turn(1, 30);
 		Game.Receive(9, 2002, "xin chào");
 		Assert.Contains(BattleChatPanel.GetRecentLines(), l => l.Contains("xin chào"));
-		// The chat button "…" of the HUD opens the chat window.
+		Turn(0, 30);
+		// The chat button "…" of the HUD opens the chat window; "Gửi" sends to the room and closes it, "×" closes it, and
+		// neither click moves the unit.
 		UnityEngine.Vector2 button = BattleOverlay.ToScreenRect(BattleOverlay.GetButtonRect(1)).center;
+		UnityEngine.Rect r = (UnityEngine.Rect)typeof(BattleHud).GetMethod("GetScreenRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 32 });
 		Game.Click(button.x, button.y);
 		Game.Type("chào bạn");
-		UnityEngine.Rect r = (UnityEngine.Rect)typeof(BattleHud).GetMethod("GetScreenRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { 32 });
 		Game.Click(r.x + r.width * 0.85f, r.y + r.height * 0.88f);
 		ByteReader chat = Game.Expect(9);
 		Assert.Equal("chào bạn", chat.ReadText());
+		Assert.Throws<Xunit.Sdk.XunitException>(() => Game.Expect(21, 200));
+		Game.Click(button.x, button.y);
+		Game.Click(r.x + r.width * 0.92f, r.y + r.height * 0.09f);
+		Assert.False(BattleChatPanel.IsOpen);
+		Assert.Throws<Xunit.Sdk.XunitException>(() => Game.Expect(21, 200));
 	}
 
 	// Job 23: in-battle options: the menu, speed and the aim line.
@@ -334,6 +341,9 @@ public class JobsBattleTests
 	public void BattleOptionsSetSpeedAndAimLine()
 	{
 		StartBattle();
+		Turn(1, 30);
+		Game.Receive(-32, (sbyte)9, (sbyte)0, (short)1, (sbyte)0, (sbyte)0, "Bình máu", "Hồi 100 máu", (sbyte)0, (sbyte)1, (short)0, (short)0);
+		Game.Receive(-42, (sbyte)0, (byte)1, (short)0, 0, (sbyte)0, "Bình máu", "", (sbyte)0);
 		// The row "Speed game: x…" on the menu's tab "Chức Năng".
 		UnityEngine.Vector2 button = OpenFunctionsTab();
 		Assert.Contains("Speed game: x", Game.Screen);
@@ -352,5 +362,14 @@ public class JobsBattleTests
 		Game.Choose(line ? "Tắt kẻ góc" : "Bật kẻ góc");
 		Assert.Equal(!line, AimGuide.LineGuideEnabled);
 		AimGuide.LineGuideEnabled = line;
+		// The menu's tab "Ba lô": a row of the bag shows the item's text in whole lines of the menu's width.
+		Game.Click(button.x, button.y);
+		ActionMenu menu = GameMain.Menu;
+		Game.Until(() => menu.CurrentIndex == menu.TargetIndex, 100);
+		Game.Click((menu.TabGap + menu.ItemSpacing / 2) * GuiPainter.uiScale, 14 * GuiPainter.uiScale);
+		Game.Row(0);
+		Assert.Contains("Cấp độ yêu cầu: 1", Game.Screen);
+		Assert.Contains("Hồi 100 máu", Game.Screen);
+		GameMain.Menu.CloseMenu();
 	}
 }

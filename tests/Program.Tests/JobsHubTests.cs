@@ -109,6 +109,17 @@ public class JobsHubTests
 		Game.Receive(45, "Đã lưu");
 		Assert.Contains("Đã lưu", Game.Screen);
 		GameMain.ClearDialog();
+		// A line sent with Return: the box that comes after it stays too.
+		Game.Type("xin chào");
+		Game.Key(UnityEngine.KeyCode.Return);
+		ByteReader said = Game.Expect(-98);
+		while (said.ReadSByte() != 3)
+		{
+			said = Game.Expect(-98);
+		}
+		Game.Receive(45, "Đã gửi");
+		Assert.Contains("Đã gửi", Game.Screen);
+		GameMain.ClearDialog();
 		ChatPanel.Close();
 	}
 

@@ -221,11 +221,19 @@ public class JobsItemsTests
 		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)0, (sbyte)2, (sbyte)0, (sbyte)0, (sbyte)0, 100, 20, 30, 40, 50, 60);
 		Assert.Contains("Hiệu quả nạp", Game.Screen);
 		Game.Row(1);
-		Game.Key(UnityEngine.KeyCode.Return);
+		// The row's buttons stand side by side under it: "Tăng" spends one, "Tăng nhiều" asks how many.
+		Game.Click(102, 280);
 		spend = Game.Expect(-46);
 		Assert.Equal(2, spend.ReadSByte());
 		Assert.Equal(1, spend.ReadSByte());
 		Assert.Equal(1, spend.ReadInt());
+		Game.Click(246, 280);
+		Game.Type("3");
+		Game.Click(556, 680);
+		spend = Game.Expect(-46);
+		Assert.Equal(2, spend.ReadSByte());
+		Assert.Equal(1, spend.ReadSByte());
+		Assert.Equal(3, spend.ReadInt());
 	}
 
 	[Fact]

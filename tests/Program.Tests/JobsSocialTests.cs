@@ -238,6 +238,12 @@ public class JobsSocialTests
 		Shows("Sự kiện mới đã mở");
 		GameMain.Scene.Close();
 		ChatPopup.Current = null;
+		// R-124's flare runs out, and a classic list (the hub menu's "Nhân vật") draws again.
+		Game.Receive(-124, (short)5);
+		Game.HubMenu("Nhân vật");
+		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)0, (sbyte)2, (sbyte)0, (sbyte)0, (sbyte)0, 100, 20, 30, 40, 50, 60);
+		Game.Until(() => Game.Screen.Contains("Hiệu quả nạp"), 300);
+		GameMain.Menu.CloseMenu();
 	}
 
 	[Fact]
