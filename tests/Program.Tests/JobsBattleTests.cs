@@ -343,7 +343,7 @@ public class JobsBattleTests
 		StartBattle();
 		Turn(1, 30);
 		Game.Receive(-32, (sbyte)9, (sbyte)0, (short)1, (sbyte)0, (sbyte)0, "Bình máu", "Hồi 100 máu", (sbyte)0, (sbyte)1, (short)0, (short)0);
-		Game.Receive(-42, (sbyte)0, (byte)1, (short)0, 0, (sbyte)0, "Bình máu", "", (sbyte)0);
+		Game.Receive(-42, (sbyte)0, (byte)1, (short)0, 0, (sbyte)0, "Bình máu", "", (sbyte)0, (sbyte)-1);
 		// The row "Speed game: x…" on the menu's tab "Chức Năng".
 		UnityEngine.Vector2 button = OpenFunctionsTab();
 		Assert.Contains("Speed game: x", Game.Screen);
