@@ -98,6 +98,7 @@ public static class BattleChatPanel {
     private static void CloseChat() {
         IsOpen = false;
         emotesOpen = false;
+        wasShown = false;
         GUI.FocusControl(null);
         // The click or key that closed the panel is used up, so the battle does not take it next.
         Platform.jgv();
@@ -376,7 +377,7 @@ public static class BattleChatPanel {
             return;
         }
         // Focus is requested only on the first shown frame. wasShown is cleared whenever the panel
-        // is hidden or reset, so reopening refocuses the input.
+        // is closed or reset, so reopening refocuses the input.
         if (!wasShown) {
             focusInput = true;
             wasShown = true;

@@ -252,6 +252,7 @@ public static class ChatPanel
 		if (HitButton("×", new Rect(panel.xMax - 46f, panel.y + 6f, 38f, 30f), false))
 		{
 			Close();
+			InterfaceRenderer.ClearInput();
 			return;
 		}
 		float top = panel.y + 42f;

@@ -334,6 +334,11 @@ public class JobsBattleTests
 		Game.Click(r.x + r.width * 0.92f, r.y + r.height * 0.09f);
 		Assert.False(BattleChatPanel.IsOpen);
 		Assert.Throws<Xunit.Sdk.XunitException>(() => Game.Expect(21, 200));
+		// Opened again, it takes typed text at once.
+		Game.Click(button.x, button.y);
+		Game.Type("hai");
+		Game.Click(r.x + r.width * 0.85f, r.y + r.height * 0.88f);
+		Assert.Equal("hai", Game.Expect(9).ReadText());
 	}
 
 	// Job 23: in-battle options: the menu, speed and the aim line.

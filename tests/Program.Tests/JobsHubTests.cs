@@ -120,7 +120,13 @@ public class JobsHubTests
 		Game.Receive(45, "Đã gửi");
 		Assert.Contains("Đã gửi", Game.Screen);
 		GameMain.ClearDialog();
-		ChatPanel.Close();
+		// The drawn "×" closes it, and its release does not walk the character.
+		UnityEngine.Rect panel = (UnityEngine.Rect)typeof(ChatPanel).GetProperty("PanelRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+		UnityEngine.Rect close = InterfaceRenderer.ToScreenRect(new UnityEngine.Rect(panel.xMax - 27f, panel.y + 21f, 0f, 0f));
+		Game.ClearSent();
+		Game.Click(close.x, close.y);
+		Assert.False(ChatPanel.IsChatEnabled);
+		Assert.Throws<Xunit.Sdk.XunitException>(() => Game.Expect(-98, 200));
 	}
 
 	[Fact]
