@@ -779,14 +779,17 @@ public partial class ActionMenu : IActionHandler
 					if (i == this.selectedIndex)
 					{
 						this.DrawHeaderBar(painter, 2 + this.OffsetX, rowY + this.RowHeight - 1);
-						painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
-						painter.AddOffset(-this.CurrentIndex, 0);
-						painter.AddOffset(this.OffsetX, this.OffsetY);
-						painter.SetClip(-1000, -1000, 2000, 2000);
-						painter.SetClip(this.originX, this.originY, this.ContentWidth, this.ContentHeight);
-						painter.AddOffset(0, -this.ScrollOffset);
 					}
 				}
+			}
+			if (i == this.selectedIndex)
+			{
+				painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
+				painter.AddOffset(-this.CurrentIndex, 0);
+				painter.AddOffset(this.OffsetX, this.OffsetY);
+				painter.SetClip(-1000, -1000, 2000, 2000);
+				painter.SetClip(this.originX, this.originY, this.ContentWidth, this.ContentHeight);
+				painter.AddOffset(0, -this.ScrollOffset);
 			}
 		}
 	}
