@@ -398,11 +398,12 @@ public partial class ActionMenu : IActionHandler
 
 	public Item GetSelectedItem()
 	{
-		if (this.selectedIndex == -1)
+		Item[] items = this.CurrentItems;
+		if (this.selectedIndex == -1 || items == null || this.selectedIndex >= items.Length)
 		{
 			return null;
 		}
-		return Player.ShopTabs[this.SubMode][this.selectedIndex];
+		return items[this.selectedIndex];
 	}
 
 	public void BuildItemTooltip(Item item)
