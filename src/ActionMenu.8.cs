@@ -956,11 +956,6 @@ public partial class ActionMenu : IActionHandler
                         painter.SetClip(2 + this.OffsetX, rowY, this.ContentWidth, height + this.DragOffset);
                     }
                     Item item = (Item)items.GetAt(i);
-                    if (i > this.selectedIndex)
-                    {
-                        iconY += this.DragOffset;
-                        rowY += this.DragOffset;
-                    }
                     // Row tint priority is selection first, then the first seven rows, then
                     // Player.Inventory entries offset by 7. A null entry keeps the default tint, and the
                     // second special tint applies only when GameMain.Menu is in mode 19 or 20.
