@@ -185,8 +185,8 @@ public class ChatPopup : EffectBase, IActionHandler
         int y = PosY;
         int width = Width + 2;
         int height = Height;
-        // PosX and PosY start at 0, so nothing is drawn until Update has placed the popup.
-        if (x <= 0 || y <= 0)
+        // PosY starts at 0, so nothing is drawn until Update has placed the popup.
+        if (y <= 0)
         {
             return;
         }
