@@ -143,7 +143,7 @@ public class Effect {
     }
 
     public void DrawAt(GuiPainter g, int offsetX, int offsetY) {
-        if (this.CanDraw() && Effect.FindCachedData(this.EffectId).Texture != null) {
+        if (this.CanDraw() && Effect.FindCachedData(this.EffectId)?.Texture != null) {
             Effect.FindCachedData(this.EffectId).Render(g, this.SpriteId, this.X + offsetX, this.Y + offsetY, this.Offset, this.Layer);
         }
     }
@@ -169,14 +169,14 @@ public class Effect {
                 break;
             }
 
-            if (Effect.FindCachedData(this.EffectId).Texture != null) {
+            if (Effect.FindCachedData(this.EffectId)?.Texture != null) {
                 Effect.FindCachedData(this.EffectId).Render(g, this.SpriteId, this.X - CursorController.ViewX, this.Y - (CursorController.ViewY >> shift), this.Offset, this.Layer);
             }
         }
     }
 
     public void Draw(GuiPainter g) {
-        if (this.CanDraw() && Effect.FindCachedData(this.EffectId).Texture != null) {
+        if (this.CanDraw() && Effect.FindCachedData(this.EffectId)?.Texture != null) {
             Effect.FindCachedData(this.EffectId).Render(g, this.SpriteId, this.X, this.Y, this.Offset, this.Layer);
         }
     }
@@ -189,7 +189,7 @@ public class Effect {
             return;
         }
 
-        if (Effect.FindCachedData(this.EffectId).Texture == null) {
+        if (Effect.FindCachedData(this.EffectId)?.Texture == null) {
             return;
         }
 

@@ -4180,6 +4180,10 @@ public class GameConnection : IActionHandler, IConfirmable
 					short effectId = message.GetReader().ReadShort();
 					sbyte[] effectBytes = GameUtil.ReadByteArray(message);
 					EffectData effectData = Effect.FindCachedData(effectId);
+					if (effectData == null)
+					{
+						break;
+					}
 					effectData.Read(effectBytes);
 					sbyte[] imageBytes = GameUtil.ReadByteArray(message);
 					effectData.Texture = Texture2.CreateImage(imageBytes, 0, imageBytes.Length);
