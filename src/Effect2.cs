@@ -1076,7 +1076,7 @@ public class Effect2
                     // Narrows by one line per Render call and is removed at 0. Its lifetime
                     // therefore depends on how often it is drawn, not on Update.
                     this.flashWidth--;
-                    if (this.flashWidth == 0)
+                    if (this.flashWidth <= 0)
                     {
                         this.flashActive = false;
                         BattleScene.BombList.nyl(this);
