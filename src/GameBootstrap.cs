@@ -329,9 +329,9 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetStringPair(string message, string link, sbyte type)
 	{
-		if (GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.eoz != null)
+		if (GameBootstrap2.Navigator != null && GameBootstrap2.Navigator.NameText != null)
 		{
-			FormatUtils.ReplaceText(link, "@username", GameBootstrap2.Navigator.eoz);
+			link = FormatUtils.ReplaceText(link, "@username", GameBootstrap2.Navigator.NameText);
 		}
 		switch (type)
 		{
