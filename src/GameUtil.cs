@@ -225,7 +225,7 @@ public class GameUtil
 		{
 			return ((days <= 0) ? string.Empty : (days.ToString() + "n " + ((hours >= 10) ? string.Empty : "0"))) + hours.ToString() + ":" + ((minutes >= 10) ? string.Empty : "0") + minutes.ToString() + ":" + ((seconds >= 10) ? string.Empty : "0") + seconds.ToString();
 		}
-		return ((days <= 0) ? string.Empty : (days.ToString() + " ng\u00e0y ")) + string.Empty + hours.ToString() + " ng\u00e0y.";
+		return ((days <= 0) ? string.Empty : (days.ToString() + " ng\u00e0y ")) + string.Empty + hours.ToString() + " gi\u1edd " + minutes.ToString() + " ph\u00fat.";
 	}
 
 	public static int Bearing(int x, int y)
@@ -311,13 +311,13 @@ public class GameUtil
 		for (;;)
 		{
 			previous = estimate;
-			estimate = estimate / 2 + num / (2 * estimate);
-			if (MathHelper.Abs(previous - estimate) <= 1)
+			estimate = (estimate + num / estimate) / 2;
+			if (estimate >= previous)
 			{
 				break;
 			}
 		}
-		return estimate;
+		return previous;
 	}
 
 	public static string[] SplitString(string input, string sub, int index)

@@ -216,6 +216,8 @@ public class JobsBattleTests
 		StartBattle();
 		Game.Receive(25, (sbyte)-7, (sbyte)2);
 		Assert.Equal(-7, BattleScene.WindX);
+		Game.Receive(25, (sbyte)0, (sbyte)4);
+		Assert.Equal(4, BattleScene.WindSpeed);
 		List<GuideRenderer.GuidePoint> right = GuideRenderer.BuildGuideSet(0, 200, 349, 60, 20, 20, 0, 0, false)[0].Points;
 		List<GuideRenderer.GuidePoint> left = GuideRenderer.BuildGuideSet(0, 200, 349, 120, 20, 20, 0, 0, false)[0].Points;
 		List<GuideRenderer.GuidePoint> strong = GuideRenderer.BuildGuideSet(0, 200, 349, 60, 30, 30, 0, 0, false)[0].Points;
