@@ -3,9 +3,9 @@ using System.Text.RegularExpressions;
 
 public static class GemTextNormalizer
 {
-    private static readonly Regex countedGemPattern = new Regex("(\\d[\\d.,]*(?:[KMB])?\\s+)ngọc(?:\\s+tím)?\\b(?!\\s*(?:cấp\\b|[IVX]+\\b))", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex countedGemPattern = new Regex("(\\d[\\d.,]*(?:[KMB])?\\s+)ngọc(?>(?:\\s+tím\\b)?)\\b(?!\\s*(?:cấp\\b|[IVX]+\\b))", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     private static readonly Regex gemVerbPattern = new Regex("\\b(nạp|xin) ngọc\\b", RegexOptions.IgnoreCase | RegexOptions.Compiled);
-    private static readonly Regex lackingGemPattern = new Regex("\\b(không đủ|thiếu) ngọc(?:\\s+tím)?\\b(?!\\s+(?:để\\s+)?(?:đính|nhập|ép|gắn|cấp)\\b)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    private static readonly Regex lackingGemPattern = new Regex("\\b(không đủ|thiếu) ngọc(?>(?:\\s+tím\\b)?)\\b(?!\\s+(?:để\\s+)?(?:đính|nhập|ép|gắn|cấp)\\b)", RegexOptions.IgnoreCase | RegexOptions.Compiled);
     public static bool IsGemCurrency(string name)
     {
         // "Kim cương" is accepted as well, so names already rewritten still count as the gem
