@@ -850,10 +850,8 @@ public class GuiPainter
 			{
 				this.elementSize = new Vector2((float)width, (float)height);
 				this.anchorOffset = new Vector2((float)x, (float)y);
-				// This overload passes the caller's anchor code to UpdateAnchor. Only code 3
-				// centres the pivot on the sprite rectangle; the other listed codes place the
-				// pivot relative to the device screen edges.
-				this.UpdateAnchor(anchor);
+				// Code 3 centres the pivot on the sprite rectangle.
+				this.UpdateAnchor(3);
 				if (transform != 6)
 				{
 					if (transform == 5)
@@ -1020,11 +1018,13 @@ public class GuiPainter
 
 	public void DrawOutline(int x, int y, int width, int height, int color, int extra, bool clipped)
 	{
+		this.SetColor(color);
 		this.DrawBorder(x, y, width, height, clipped);
 	}
 
 	public void DrawFilledRect(int x, int y, int width, int height, int color, int extra, bool clipped)
 	{
+		this.SetColor(color);
 		this.FillRect(x, y, width, height, clipped);
 	}
 
@@ -1363,10 +1363,10 @@ public class GuiPainter
 		};
 		Rect current = new Rect
 		{
-			x = (float)this.clipX,
-			y = (float)this.clipY,
-			width = (float)this.clipWidth,
-			height = (float)this.clipHeight
+			x = (float)this.clipX / (float)GuiPainter.uiScale,
+			y = (float)this.clipY / (float)GuiPainter.uiScale,
+			width = (float)this.clipWidth / (float)GuiPainter.uiScale,
+			height = (float)this.clipHeight / (float)GuiPainter.uiScale
 		};
 		Rect intersection = default(Rect);
 		intersection = this.IntersectRects(requested, current);
@@ -1546,7 +1546,7 @@ public class GuiPainter
 				x2 = x1;
 				x1 = swap;
 			}
-			this.FillRect(x1, y1, x2 - x1, 1);
+			this.FillRect(x1 / GuiPainter.uiScale, y1 / GuiPainter.uiScale, (x2 - x1) / GuiPainter.uiScale, 1);
 			return;
 		}
 		if (x1 == x2)
@@ -1557,7 +1557,7 @@ public class GuiPainter
 				y2 = y1;
 				y1 = swap;
 			}
-			this.FillRect(x1, y1, 1, y2 - y1);
+			this.FillRect(x1 / GuiPainter.uiScale, y1 / GuiPainter.uiScale, 1, (y2 - y1) / GuiPainter.uiScale);
 			return;
 		}
 		if (this.offsetActive)
