@@ -155,7 +155,7 @@ public class ListScroller
 				}
 				else
 				{
-					SelectedIndex = (TargetX + GameMain.PointerY - viewY) / ItemSize;
+					SelectedIndex = (Columns > 1) ? (TargetX + GameMain.PointerY - viewY) / ItemSize * Columns + (TargetY + GameMain.PointerX - viewX) / ItemSize : (TargetX + GameMain.PointerY - viewY) / ItemSize;
 				}
 				for (int j = history.Length - 1; j > 0; j--)
 				{
