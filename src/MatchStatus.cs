@@ -71,13 +71,18 @@ public sealed class MatchStatus
                 return false;
             }
             // The optional trailer needs 11 bytes: a 2-byte marker, an 8-byte expiry and a 1-byte
-            // flag.
+            // flag. Without its marker, the reader goes back to where the timer block starts.
+            reader.Mark(2);
             if (reader.Remaining() >= 11 && reader.ReadUShort() == 17232)
             {
                 status.ExpiryTicks = reader.ReadLong();
                 status.IsActive = reader.ReadFlag();
                 // Without the trailer, ExpiryTicks stays -1 and HasExpiry stays false.
                 status.HasExpiry = status.ExpiryTicks >= 0;
+            }
+            else
+            {
+                reader.Reset();
             }
             if (reader.Remaining() >= 2)
             {

@@ -203,6 +203,9 @@ public class JobsItemsTests
 		ClickGui(400, 89);
 		Assert.Equal(3, Game.Expect(-46).ReadSByte());
 		Assert.Equal(0, Game.Expect(-46).ReadSByte());
+		// The status without its expiry trailer, then a timer block of one entry.
+		Game.Receive(-46, (sbyte)3, (byte)1, 1001, 0, 0, 0, 0, 0, 0, 100, 1, 50, (short)0, (byte)10, (short)16981, (byte)1, 1001, 0L, (byte)1, (short)5, (byte)1, 3725L);
+		Assert.Single(MatchStatus.PendingTimers);
 		Game.Receive(-46, (sbyte)0, 7, (sbyte)1, (sbyte)0, (sbyte)2, (sbyte)0, (sbyte)0, (sbyte)0, 100, 20, 30, 40, 50, 60);
 		Assert.Contains("Còn lại: 7", Game.Screen);
 		Assert.Contains("30 (+2)", Game.Screen);
