@@ -196,7 +196,7 @@ public class MovingBlock
 			PauseTicks--;
 			return;
 		}
-		if (Kind == 0)
+		if (Kind == 0 && Rail != null)
 		{
 			// The rail follows the block's x, 30 pixels in from its left edge.
 			Rail.Start = PosX + 30;
@@ -308,7 +308,7 @@ public class MovingBlock
 		case 0:
 			// The rail is drawn as 20-pixel tiles down from Min, then one partial slice. A length
 			// of 47 gives two tiles and a 7-pixel slice.
-			if (this.Rail.Min != this.Rail.Current)
+			if (this.Rail != null && this.Rail.Min != this.Rail.Current)
 			{
 				int num = this.Rail.Current - this.Rail.Min;
 				int num2 = this.Rail.Min;
