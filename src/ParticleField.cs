@@ -58,6 +58,7 @@ public class ParticleField : EffectBase
 		}
 		else
 		{
+			count = Math.Min(count, 10);
 			i = 10;
 			if (leafSheet == null)
 			{
