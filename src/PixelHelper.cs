@@ -18,7 +18,7 @@ public abstract class PixelHelper {
         // The converted colours stay in these fields for callers to read after the call.
         PixelHelper.LeftColor = YuvConverter.ConvertCached(a);
         PixelHelper.RightColor = YuvConverter.ConvertCached(b);
-        return MathHelper.Abs((PixelHelper.LeftColor & 16711680) - (PixelHelper.RightColor & 16711680)) > c || MathHelper.Abs((PixelHelper.LeftColor & 65280) - (PixelHelper.RightColor & 65280)) > e || MathHelper.Abs((PixelHelper.LeftColor & 255) - (PixelHelper.RightColor & 255)) > f || MathHelper.Abs((a >> 24) - (b >> 24)) > g;
+        return MathHelper.Abs((PixelHelper.LeftColor & 16711680) - (PixelHelper.RightColor & 16711680)) > c || MathHelper.Abs((PixelHelper.LeftColor & 65280) - (PixelHelper.RightColor & 65280)) > e || MathHelper.Abs((PixelHelper.LeftColor & 255) - (PixelHelper.RightColor & 255)) > f || MathHelper.Abs(((a >> 24) & 255) - ((b >> 24) & 255)) > g;
     }
 
     /// <summary>
