@@ -103,6 +103,13 @@ public class PopupMenu
 		// 206.
 		areaWidth = areaX + (columnWidth + 2) * (currentLevel + 1);
 		areaHeight = ColumnHeights[currentLevel];
+		for (int c = 0; c < currentLevel; c++)
+		{
+			if (ColumnHeights[c] > areaHeight)
+			{
+				areaHeight = ColumnHeights[c];
+			}
+		}
 		int margin = 90;
 		if (GameMain.ScreenWidth < 200)
 		{
@@ -322,14 +329,15 @@ public class PopupMenu
 			{
 				momentum = 0;
 				TargetScroll = ScrollX;
-				for (int m = 0; m < ColumnCount; m++)
+				for (int m = 0; m <= currentLevel; m++)
 				{
 					// The touch test subtracts ScrollX so it matches where the column is drawn.
-					if (GameMain.IsTouchInArea(ColumnXs[m] - ScrollX, ColumnYs[m] + 10, ColumnWidths[m], ColumnHeights[m]))
+					if (ColumnItems[m] != null && GameMain.IsTouchInArea(ColumnXs[m] - ScrollX, ColumnYs[m] + 10, ColumnWidths[m], ColumnHeights[m]))
 					{
 						// Rows are 26 px, starting 10 px below the column top. For example, 60 px
 						// below that point is row 2.
-						SelectedRows[m] = (GameMain.PointerY - (ColumnYs[m] + 10)) / 26;
+						int row = (GameMain.PointerY - (ColumnYs[m] + 10)) / 26;
+						SelectedRows[m] = (row < ColumnItems[m].Length) ? row : -1;
 						ActiveColumn = m;
 					}
 				}
