@@ -36,7 +36,8 @@ public sealed class QuantityDialog : ButtonScreen
         sell = sellMode;
         // Enchant is used as the stack count. It is floored at 1, so an empty or zero stack still
         // allows exactly one.
-        maxQuantity = expectedQuantity = Math.Max(1, item.Enchant);
+        maxQuantity = Math.Max(1, item.Enchant);
+        expectedQuantity = item.Enchant;
         expectedId = item.Template.Id;
     }
     /// <summary>
