@@ -193,7 +193,7 @@ public static class RemoteContent
         // The folder is keyed by the bundle hash, so files from another bundle are never reused.
         string target = Path.Combine(Path.Combine(CacheFolder, "Extracted", groups[id].sha256), path);
         if (extracted.Contains(target) && File.Exists(target)) return target;
-        string expected = groups[id].streamHashes[Array.IndexOf(groups[id].streams, path)];
+        string expected = groups[id].streamHashes[Array.FindIndex(groups[id].streams, s => string.Equals(s, path, StringComparison.OrdinalIgnoreCase))];
         // Files left from an earlier session are rehashed once before being trusted.
         if (File.Exists(target) && ComputeFileSha256(target) == expected) { extracted.Add(target); return target; }
         TextAsset asset = bundles[id].LoadAsset<TextAsset>("streams/" + path);
