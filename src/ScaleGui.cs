@@ -60,7 +60,8 @@ public class ScaleGui
 		{
 			return value;
 		}
-		return value * BaseWidth / (float)UnityEngine.Device.Screen.width;
+		float aspect = (float)UnityEngine.Device.Screen.width / (float)UnityEngine.Device.Screen.height;
+		return value / ((!(aspect < BaseWidth / BaseHeight)) ? ((float)UnityEngine.Device.Screen.height / BaseHeight) : ((float)UnityEngine.Device.Screen.width / BaseWidth));
 	}
 
 	public static float ScaleY(float value)
@@ -69,6 +70,7 @@ public class ScaleGui
 		{
 			return value;
 		}
-		return value * BaseHeight / (float)UnityEngine.Device.Screen.height;
+		float aspect = (float)UnityEngine.Device.Screen.width / (float)UnityEngine.Device.Screen.height;
+		return value / ((!(aspect < BaseWidth / BaseHeight)) ? ((float)UnityEngine.Device.Screen.height / BaseHeight) : ((float)UnityEngine.Device.Screen.width / BaseWidth));
 	}
 }
