@@ -34,6 +34,8 @@ public static class SceneDecor
 	public static void Initialize()
 	{
 		LobbyScene.EnsureInitialized();
+		SceneDecor.EnsureShadowTexture();
+		SceneDecor.EnsureLeafTextures();
 	}
 
 	public static Rect GetBannerRect(int a, int b, int c)
@@ -177,14 +179,13 @@ public static class SceneDecor
 
 	public static void DrawLeaves(GuiPainter a)
 	{
-		if (!SceneDecor.IsEnabled || SceneDecor.greenLeafTexture == null)
+		if (!SceneDecor.IsEnabled || SceneDecor.greenLeafTexture == null || SceneDecor.bannerTexture == null)
 		{
 			return;
 		}
 		float time = Time.time;
 		int num = TileMap.PixelWidth;
-		// When effects are enabled and leaf textures exist, bannerTexture must also be set,
-		// because it is dereferenced here.
+		// Leaves are drawn only when bannerTexture is set, because it is dereferenced here.
 		int num2 = Mathf.RoundToInt((float)num * (float)SceneDecor.bannerTexture.Height / (float)SceneDecor.bannerTexture.Width);
 		int num3 = 360 - Mathf.RoundToInt((float)num2 * 0.74f);
 		for (int i = 0; i < 9; i++)
