@@ -89,7 +89,7 @@ internal static class ShotPlanner
         projectile.Weight = weight;
         projectile.Grounded = context.Scene.Sticky;
         projectile.Spin = spin;
-        projectile.FacesRight = projectile.VelX <= 0;
+        projectile.FacesRight = projectile.VelX >= 0;
         projectile.OriginX = projectile.X;
         projectile.OriginY = projectile.Y;
         return projectile;
@@ -140,7 +140,7 @@ internal static class ShotPlanner
             // splash here. The exception is a guided one that then strikes terrain, which earns
             // 90%.
             bool guidedHit = (projectile.Guided && projectile.Stuck) & terrain;
-            if ((!terrain && !projectile.Stuck) || guidedHit)
+            if (!projectile.Stuck || guidedHit)
             {
                 // Splash falls off by squared distance: within 10 px it pays 100%, within 20 px
                 // 80%, else 50%. Example: Power 25 at distance 300 adds 25 * 80 / 100 = 20.
