@@ -31,6 +31,7 @@ public class TileSweeper
 
 	public void Tick()
 	{
+		counter++;
 		if (counter == 3)
 		{
 			if (active)
