@@ -11,6 +11,7 @@ public class Toast
 		if (text != null)
 		{
 			Toast.IsActive = true;
+			Toast.IsPersistent = false;
 			Toast.message = text;
 			Toast.detail = subText;
 			Toast.RemainingTime = duration;
