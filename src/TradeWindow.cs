@@ -110,7 +110,7 @@ public static class TradeWindow
                 // Cells entirely outside the view are skipped.
                 if (!slot.Overlaps(tab)) continue;
                 Item item = ItemAt(actor, pane, index);
-                ItemRenderer.DrawItemToggle(slot, item, ReferenceEquals(item, g_Selected));
+                ItemRenderer.DrawItemToggle(slot, item, item != null && ReferenceEquals(item, g_Selected));
                 if (item == null) continue;
                 ItemRenderer.DrawItem(painter, item, new Rect(slot.x+6,slot.y+3,50,44), true, false);
                 ItemRenderer.DrawOutlinedLabel(item.Enchant.ToString(), new Rect(slot.x+3,slot.yMax-19,56,18), 14);
