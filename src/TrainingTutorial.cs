@@ -120,7 +120,7 @@ public class TrainingTutorial : IActionHandler {
                 // Setting flag 1 also hides the pointer, because DrawHint skips drawing once it is
                 // true.
                 if (this.stepFlags[0]) {
-                    if (!GameMain.KeyHeld[2] || !GameMain.KeyHeld[8]) {
+                    if (!GameMain.KeyHeld[2] && !GameMain.KeyHeld[8]) {
                         this.stepFlags[1] = true;
                     }
                 }
