@@ -59,7 +59,7 @@ public class UnitData
     public int[] Values = new int[5];
     public void ResetStats()
     {
-        for (int i = 0; i < this.BaseStats.Length; i++)
+        for (int i = 0; i < this.Stats.Length; i++)
         {
             this.Stats[i] = this.BaseStats[i];
             this.Damage[i] = 0;
