@@ -411,10 +411,12 @@ public static class Game
 	}
 
 	/// <summary>
-	/// Clears what the client has sent so far, so Expect sees only later messages.
+	/// Clears what the client has sent so far, so Expect sees only later messages; it first lets
+	/// the messages still in flight on the loopback arrive.
 	/// </summary>
 	public static void ClearSent()
 	{
+		Thread.Sleep(50);
 		while (Server.Received.TryDequeue(out _))
 		{
 		}
