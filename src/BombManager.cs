@@ -1,44 +1,44 @@
 /// <summary>
 /// The live battle and hub effects (smoke, debris, flashes, bats). Effects remove themselves
-/// through nyl, so the lists are walked from the end.
+/// through Remove, so the lists are walked from the end.
 /// </summary>
 public class BombManager
 {
-	public ObjectList nyd = new ObjectList("vEffect");
+	public ObjectList Effects = new ObjectList("vEffect");
 
 	public void AddTrail(float x, float y, sbyte kind)
 	{
-		this.nyd.Add(new Effect2(x, y, kind));
+		this.Effects.Add(new Effect2(x, y, kind));
 	}
 
-	public void nyi(int x, int y, int vx, int vy, sbyte kind)
+	public void AddWithVelocity(int x, int y, int vx, int vy, sbyte kind)
 	{
-		this.nyd.Add(new Effect2(x, y, vx, vy, kind));
+		this.Effects.Add(new Effect2(x, y, vx, vy, kind));
 	}
 
-	public void nyl(Effect2 effect)
+	public void Remove(Effect2 effect)
 	{
-		this.nyd.RemoveItem(effect);
+		this.Effects.RemoveItem(effect);
 	}
 
 	public void Update()
 	{
-		for (int i = this.nyd.GetCount() - 1; i >= 0; i--)
+		for (int i = this.Effects.GetCount() - 1; i >= 0; i--)
 		{
-			if (i < this.nyd.GetCount())
+			if (i < this.Effects.GetCount())
 			{
-				((Effect2)this.nyd.GetAt(i)).Update();
+				((Effect2)this.Effects.GetAt(i)).Update();
 			}
 		}
 	}
 
 	public void Draw(GuiPainter g)
 	{
-		for (int i = this.nyd.GetCount() - 1; i >= 0; i--)
+		for (int i = this.Effects.GetCount() - 1; i >= 0; i--)
 		{
-			if (i < this.nyd.GetCount())
+			if (i < this.Effects.GetCount())
 			{
-				((Effect2)this.nyd.GetAt(i)).Draw(g);
+				((Effect2)this.Effects.GetAt(i)).Draw(g);
 			}
 		}
 	}

@@ -193,7 +193,7 @@ public class Bullet
 		BattleScene.Map.MakeHole(this.cpp, this.cpq, this.ctf);
 		for (int i = 0; i < 3; i++)
 		{
-			BattleScene.BombList.nyi(this.cpp, this.cpq, GameUtil.RandomRange(4 - i), GameUtil.RandomRange(-8, -4), Effect2.Shoot);
+			BattleScene.BombList.AddWithVelocity(this.cpp, this.cpq, GameUtil.RandomRange(4 - i), GameUtil.RandomRange(-8, -4), Effect2.Shoot);
 		}
 		CursorController.ShakeMode = 2;
 	}

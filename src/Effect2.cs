@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// One battle visual effect whose Kind picks its update and render behaviour. Textures load lazily
-/// and are shared statically. Effects leave the scene through BattleScene.BombList.nyl.
+/// and are shared statically. Effects leave the scene through BattleScene.BombList.Remove.
 /// </summary>
 public class Effect2
 {
@@ -711,7 +711,7 @@ public class Effect2
         // Within 16 on both axes the bat is removed instead of moving.
         if (MathHelper.Abs((int)dx) < 16 && MathHelper.Abs((int)dy) < 16)
         {
-            BattleScene.BombList.nyl(this);
+            BattleScene.BombList.Remove(this);
             return;
         }
         int angle = GameUtil.Atan2Degrees((int)dx, (int)dy);
@@ -751,7 +751,7 @@ public class Effect2
     }
 
     /// <summary>
-    /// Called once per frame. Every removal through nyl returns at once so the removed effect is
+    /// Called once per frame. Every removal through Remove returns at once so the removed effect is
     /// not touched again.
     /// </summary>
     public void Update()
@@ -768,7 +768,7 @@ public class Effect2
                 // frame shows for about two calls.
                 if (this.frame == 3)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.AdvanceFrame();
@@ -803,7 +803,7 @@ public class Effect2
                 }
                 if (this.frame == 7)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.frame++;
@@ -811,7 +811,7 @@ public class Effect2
             case SmokeFire:
                 if (this.frame == 7)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.frame++;
@@ -819,7 +819,7 @@ public class Effect2
             case Khoi:
                 if (this.frame == 3)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.AdvanceFrame();
@@ -827,7 +827,7 @@ public class Effect2
             case BlackSmoke:
                 if (this.frame == 3)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.AdvanceFrame();
@@ -847,7 +847,7 @@ public class Effect2
                     // Debris that falls below the map is removed before it moves.
                     if (this.y > (float)MapManager.MapHeight)
                     {
-                        BattleScene.BombList.nyl(this);
+                        BattleScene.BombList.Remove(this);
                         return;
                     }
                     // The step is halved at high frame rate, so the path matches the normal rate.
@@ -871,16 +871,16 @@ public class Effect2
                 this.tick++;
                 // A landed rock stays until tick reaches 100, or until more than 50 effects are
                 // live.
-                if (this.tick != 100 && BattleScene.BombList.nyd.GetCount() <= 50)
+                if (this.tick != 100 && BattleScene.BombList.Effects.GetCount() <= 50)
                 {
                     return;
                 }
-                BattleScene.BombList.nyl(this);
+                BattleScene.BombList.Remove(this);
                 return;
             case Star:
                 if (this.y > (float)MapManager.MapHeight)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.x += this.vx;
@@ -898,7 +898,7 @@ public class Effect2
                         this.particleY[i] += (int)this.vy;
                         if (this.particleY[i] < this.topLimit)
                         {
-                            BattleScene.BombList.nyl(this);
+                            BattleScene.BombList.Remove(this);
                             return;
                         }
                     }
@@ -937,7 +937,7 @@ public class Effect2
                 }
                 if (this.y > (float)MapManager.MapHeight)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.x += this.vx;
@@ -957,7 +957,7 @@ public class Effect2
                 }
                 if (this.y > (float)MapManager.MapHeight)
                 {
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                     return;
                 }
                 this.x += this.vx;
@@ -992,7 +992,7 @@ public class Effect2
                 if (this.Age == 50)
                 {
                     this.Age = 0;
-                    BattleScene.BombList.nyl(this);
+                    BattleScene.BombList.Remove(this);
                 }
                 this.AdvanceFrame();
                 return;
@@ -1079,7 +1079,7 @@ public class Effect2
                     if (this.flashWidth <= 0)
                     {
                         this.flashActive = false;
-                        BattleScene.BombList.nyl(this);
+                        BattleScene.BombList.Remove(this);
                     }
                     return;
                 }

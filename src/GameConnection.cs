@@ -3225,9 +3225,9 @@ public class GameConnection : IActionHandler, IConfirmable
 								new VisualEffect((int)strikeX[i], CursorController.ViewY, (int)strikeX[i], (int)strikeY[i], 17);
 								new VisualEffect((int)strikeX[i], (int)strikeY[i], 9);
 								BattleScene.Map.MakeHole(strikeX[i], strikeY[i], holeSize);
-								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(4 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -5 - spread / 3), 3);
-								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(3 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
-								BattleScene.BombList.nyi(strikeX[i], strikeY[i], GameUtil.RandomRange(2 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
+								BattleScene.BombList.AddWithVelocity(strikeX[i], strikeY[i], GameUtil.RandomRange(4 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -5 - spread / 3), 3);
+								BattleScene.BombList.AddWithVelocity(strikeX[i], strikeY[i], GameUtil.RandomRange(3 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
+								BattleScene.BombList.AddWithVelocity(strikeX[i], strikeY[i], GameUtil.RandomRange(2 + spread / 3), GameUtil.RandomRange(-8 - spread / 3, -4 - spread / 3), 3);
 							}
 						}
 						if ((int)powerAction == 5)
