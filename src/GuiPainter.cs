@@ -1428,7 +1428,7 @@ public class GuiPainter
 		for (int i = 0; i < lines.GetCount(); i++)
 		{
 			ColorRect line = (ColorRect)lines.GetAt(i);
-			GL.Color(new Color(line.Blue, line.Green, line.Red, line.Alpha));
+			GL.Color(new Color(line.Red, line.Green, line.Blue, line.Alpha));
 			int startX = line.X * GuiPainter.uiScale;
 			int startY = line.Y * GuiPainter.uiScale;
 			int endX = line.Width * GuiPainter.uiScale;
