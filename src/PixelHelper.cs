@@ -10,48 +10,48 @@ public abstract class PixelHelper {
     public static int RightColor;
 
     /// <summary>
-    /// Channels are masked but not shifted, so c is on a scale of 65536 and e on a scale of 256. A
-    /// one-step difference in the top channel is 65536. Alpha comes from the raw inputs, not the
-    /// converted colours.
+    /// Channels are masked but not shifted, so yTolerance is on a scale of 65536 and uTolerance on a
+    /// scale of 256. A one-step difference in the top channel is 65536. Alpha comes from the raw
+    /// inputs, not the converted colours.
     /// </summary>
-    public static bool IsColorDifferent(int a, int b, int c, int e, int f, int g) {
+    public static bool IsColorDifferent(int left, int right, int yTolerance, int uTolerance, int vTolerance, int alphaTolerance) {
         // The converted colours stay in these fields for callers to read after the call.
-        PixelHelper.LeftColor = YuvConverter.ConvertCached(a);
-        PixelHelper.RightColor = YuvConverter.ConvertCached(b);
-        return MathHelper.Abs((PixelHelper.LeftColor & 16711680) - (PixelHelper.RightColor & 16711680)) > c || MathHelper.Abs((PixelHelper.LeftColor & 65280) - (PixelHelper.RightColor & 65280)) > e || MathHelper.Abs((PixelHelper.LeftColor & 255) - (PixelHelper.RightColor & 255)) > f || MathHelper.Abs(((a >> 24) & 255) - ((b >> 24) & 255)) > g;
+        PixelHelper.LeftColor = YuvConverter.ConvertCached(left);
+        PixelHelper.RightColor = YuvConverter.ConvertCached(right);
+        return MathHelper.Abs((PixelHelper.LeftColor & 16711680) - (PixelHelper.RightColor & 16711680)) > yTolerance || MathHelper.Abs((PixelHelper.LeftColor & 65280) - (PixelHelper.RightColor & 65280)) > uTolerance || MathHelper.Abs((PixelHelper.LeftColor & 255) - (PixelHelper.RightColor & 255)) > vTolerance || MathHelper.Abs(((left >> 24) & 255) - ((right >> 24) & 255)) > alphaTolerance;
     }
 
     /// <summary>
-    /// Factors 2, 3 and 4 return a new buffer of c*e*a*a pixels; for example, 10x8 at factor 3
-    /// gives 720. Any other factor returns b itself.
+    /// Factors 2, 3 and 4 return a new buffer of width*height*factor*factor pixels; for example,
+    /// 10x8 at factor 3 gives 720. Any other factor returns pixels itself.
     /// </summary>
-    public static int[] ScaleBuffer(int a, int[] b, int c, int e) {
-        int[] f = null;
-        switch (a) {
+    public static int[] ScaleBuffer(int factor, int[] pixels, int width, int height) {
+        int[] scaled = null;
+        switch (factor) {
         case 2: {
-                f = new int[c * e * a * a];
-                Scaler2x.gtj(b, f, c, e);
+                scaled = new int[width * height * factor * factor];
+                Scaler2x.Scale2x(pixels, scaled, width, height);
                 break;
             }
 
         case 3: {
-                f = new int[c * e * a * a];
-                Scaler3x.gtk(b, f, c, e);
+                scaled = new int[width * height * factor * factor];
+                Scaler3x.Scale3x(pixels, scaled, width, height);
                 break;
             }
 
         case 4: {
-                f = new int[c * e * a * a];
-                BlockMixer.Scale4x(b, f, c, e);
+                scaled = new int[width * height * factor * factor];
+                BlockMixer.Scale4x(pixels, scaled, width, height);
                 break;
             }
 
         default: {
-                f = b;
+                scaled = pixels;
                 break;
             }
         }
-        return f;
+        return scaled;
     }
 
     protected PixelHelper() {

@@ -15,7 +15,7 @@ public class Scaler2x : PixelHelper
 		return src[((y < 0) ? 0 : ((y >= height) ? (height - 1) : y)) * width + ((x < 0) ? 0 : ((x >= width) ? (width - 1) : x))];
 	}
 
-	public static void gtj(int[] src, int[] dst, int width, int height)
+	public static void Scale2x(int[] src, int[] dst, int width, int height)
 	{
 		for (int y = 0; y < height; y++)
 		{

@@ -3,7 +3,7 @@
 /// </summary>
 public class Scaler3x : PixelHelper
 {
-	public static void gtk(int[] src, int[] dst, int width, int height)
+	public static void Scale3x(int[] src, int[] dst, int width, int height)
 	{
 		int stride = width * 3;
 		for (int y = 0; y < height; y++)
