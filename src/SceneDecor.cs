@@ -38,16 +38,16 @@ public static class SceneDecor
 		SceneDecor.EnsureLeafTextures();
 	}
 
-	public static Rect GetBannerRect(int a, int b, int c)
+	public static Rect GetBannerRect(int width, int sourceWidth, int sourceHeight)
 	{
-		// Width a (at least 1) keeps the c/b aspect. Example: a=1200, b=1536, c=1024 gives height
-		// 800 and top 360 - 592 = -232.
-		float num = Mathf.Max(1, a);
-		float num2 = num * Mathf.Max(1, c) / Mathf.Max(1, b);
-		return new Rect(0f, 360f - num2 * 0.74f, num, num2);
+		// The width (at least 1) keeps the source's aspect. Example: width=1200, sourceWidth=1536,
+		// sourceHeight=1024 gives height 800 and top 360 - 592 = -232.
+		float num = Mathf.Max(1, width);
+		float num2 = num * Mathf.Max(1, sourceHeight) / Mathf.Max(1, sourceWidth);
+		return new Rect(0f, GroundY - num2 * GroundScale, num, num2);
 	}
 
-	public static void DrawBanner(GuiPainter a)
+	public static void DrawBanner(GuiPainter painter)
 	{
 		NpcUpgradeMenu.EnsureNpcOnMap();
 		float num = (float)Mathf.Max(1, TileMap.PixelWidth);
@@ -57,17 +57,17 @@ public static class SceneDecor
 		{
 			MilitaryNpcs.AssignRole(MainScene.NpcList.GetAt(i) as Npc, num);
 		}
-		LobbyScene.DrawScene(new Rect(0f, 360f - num2 * 0.79f, num, num2), a.GetOffsetX(), a.GetOffsetY(), GuiPainter.uiScale);
+		LobbyScene.DrawScene(new Rect(0f, GroundY - num2 * 0.79f, num, num2), painter.GetOffsetX(), painter.GetOffsetY(), GuiPainter.uiScale);
 	}
 
-	private static void DrawWater(GuiPainter a, float b, float c, float e, float f)
+	private static void DrawWater(GuiPainter painter, float left, float top, float width, float height)
 	{
 		float time = Time.time;
-		// Water starts 0.49 of f below c. Strips are drawn only in a band around ViewY, clipped to
-		// the water's bottom.
-		float num = c + f * 0.49f;
+		// Water starts 0.49 of height below top. Strips are drawn only in a band around ViewY,
+		// clipped to the water's bottom.
+		float num = top + height * 0.49f;
 		float num2 = Mathf.Max(num, (float)CursorController.ViewY - (float)GameMain.ScreenHeight * 0.35f);
-		float num3 = Mathf.Min(c + f, (float)CursorController.ViewY + (float)GameMain.ScreenHeight * 1.4f);
+		float num3 = Mathf.Min(top + height, (float)CursorController.ViewY + (float)GameMain.ScreenHeight * 1.4f);
 		// 64 strips with background drawing on, 24 with it off. Each strip is at least 2 px tall.
 		int num4 = (!BackgroundRenderer.IsDisabled) ? 64 : 24;
 		float num5 = Mathf.Max(2f, (num3 - num2) / (float)num4);
@@ -79,12 +79,12 @@ public static class SceneDecor
 			// One extra pixel per strip overlaps the next, so adjacent strips leave no gaps.
 			float num9 = Mathf.Min(num5 + 1f, num3 - num8);
 			// The wave offset is scaled from 0 at the water top to full at the bottom.
-			float num10 = Mathf.InverseLerp(num, c + f, num8);
+			float num10 = Mathf.InverseLerp(num, top + height, num8);
 			float num11 = (Mathf.Sin(num8 * 0.055f - time * 2.8f) * 5f + Mathf.Sin(num8 * 0.13f + time * 1.7f) * 2f) * num10;
 			float num12 = Mathf.Sin(num8 * 0.035f - time * 2.2f) * 1.5f * num10;
 			// V is taken from 1 because texture coordinates start at the bottom.
-			Rect rect = new Rect((num6 - b + num11) / e, 1f - (num8 - c + num9 + num12) / f, num7 / e, num9 / f);
-			SceneDecor.DrawTextureRegion(a, SceneDecor.waterTexture, num6, num8, num7, num9, rect);
+			Rect rect = new Rect((num6 - left + num11) / width, 1f - (num8 - top + num9 + num12) / height, num7 / width, num9 / height);
+			SceneDecor.DrawTextureRegion(painter, SceneDecor.waterTexture, num6, num8, num7, num9, rect);
 			num8 += num5;
 		}
 		if (SceneDecor.streakTexture == null)
@@ -101,34 +101,34 @@ public static class SceneDecor
 			for (float num16 = Mathf.Floor(((float)CursorController.ViewX - 100f) / 145f) * 145f; num16 < (float)CursorController.ViewX + (float)GameMain.ScreenWidth + 140f; num16 += 145f)
 			{
 				float num17 = Mathf.Sin(time * 1.2f + (float)i) * 20f;
-				SceneDecor.DrawTextureRegion(a, SceneDecor.streakTexture, num16 + num17, num15, 90f + num14 * 55f, 4f + num14 * 3f, new Rect(0f, 0f, 1f, 1f));
+				SceneDecor.DrawTextureRegion(painter, SceneDecor.streakTexture, num16 + num17, num15, 90f + num14 * 55f, 4f + num14 * 3f, new Rect(0f, 0f, 1f, 1f));
 			}
 		}
 	}
 
-	private static void DrawTextureRegion(GuiPainter a, Texture2 b, float c, float e, float f, float g, Rect m)
+	private static void DrawTextureRegion(GuiPainter painter, Texture2 texture, float x, float y, float width, float height, Rect uv)
 	{
 		float num = GuiPainter.uiScale;
 		// Positions are world units: the painter offset is added, then the sum is scaled by
 		// uiScale.
-		Graphics.DrawTexture(new Rect((c + (float)a.GetOffsetX()) * num, (e + (float)a.GetOffsetY()) * num, f * num, g * num), b.Texture, m, 0, 0, 0, 0);
+		Graphics.DrawTexture(new Rect((x + (float)painter.GetOffsetX()) * num, (y + (float)painter.GetOffsetY()) * num, width * num, height * num), texture.Texture, uv, 0, 0, 0, 0);
 	}
 
 	/// <summary>
 	/// The pixel array must hold a*b colours. Apply with true makes the texture non-readable
 	/// afterward.
 	/// </summary>
-	private static Texture2 CreateTexture(int a, int b, Color[] c)
+	private static Texture2 CreateTexture(int width, int height, Color[] pixels)
 	{
 		Texture2 texture = new Texture2();
 		UnityEngine.Object.Destroy(texture.Texture);
-		texture.Texture = new Texture2D(a, b, TextureFormat.RGBA32, false);
-		texture.Texture.SetPixels(c);
+		texture.Texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+		texture.Texture.SetPixels(pixels);
 		texture.Texture.Apply(false, true);
 		texture.Texture.filterMode = FilterMode.Bilinear;
 		texture.Texture.wrapMode = TextureWrapMode.Clamp;
-		texture.Width = a;
-		texture.Height = b;
+		texture.Width = width;
+		texture.Height = height;
 		return texture;
 	}
 
@@ -157,7 +157,7 @@ public static class SceneDecor
 		SceneDecor.goldLeafTexture = SceneDecor.CreateLeafTexture(new Color(0.8f, 0.65f, 0.28f));
 	}
 
-	private static Texture2 CreateLeafTexture(Color a)
+	private static Texture2 CreateLeafTexture(Color tint)
 	{
 		Color[] array = new Color[640];
 		for (int i = 0; i < 20; i++)
@@ -169,7 +169,7 @@ public static class SceneDecor
 				// Elliptical leaf with a darker midrib where |y - 0.18x| < 0.09. Alpha ramps
 				// quickly from the edge and caps at 0.9.
 				float num3 = 1f - num * num - Mathf.Abs(num2 - num * 0.18f);
-				Color color = (Mathf.Abs(num2 - num * 0.18f) >= 0.09f) ? a : (a * 0.7f);
+				Color color = (Mathf.Abs(num2 - num * 0.18f) >= 0.09f) ? tint : (tint * 0.7f);
 				color.a = Mathf.Clamp01(num3 * 6f) * 0.9f;
 				array[i * 32 + j] = color;
 			}
@@ -177,7 +177,7 @@ public static class SceneDecor
 		return SceneDecor.CreateTexture(32, 20, array);
 	}
 
-	public static void DrawLeaves(GuiPainter a)
+	public static void DrawLeaves(GuiPainter painter)
 	{
 		if (!SceneDecor.IsEnabled || SceneDecor.greenLeafTexture == null || SceneDecor.bannerTexture == null)
 		{
@@ -187,7 +187,7 @@ public static class SceneDecor
 		int num = TileMap.PixelWidth;
 		// Leaves are drawn only when bannerTexture is set, because it is dereferenced here.
 		int num2 = Mathf.RoundToInt((float)num * (float)SceneDecor.bannerTexture.Height / (float)SceneDecor.bannerTexture.Width);
-		int num3 = 360 - Mathf.RoundToInt((float)num2 * 0.74f);
+		int num3 = GroundY - Mathf.RoundToInt((float)num2 * GroundScale);
 		for (int i = 0; i < 9; i++)
 		{
 			// Leaf i loops every 14 + 0.37i s and is shown only during the first 10 s. Leaf 0
@@ -209,8 +209,8 @@ public static class SceneDecor
 			Matrix4x4 matrix = UnityEngine.GUI.matrix;
 			try
 			{
-				GUIUtility.RotateAroundPivot(num4 * 97f + (float)i * 57f, new Vector2((num6 + (float)a.GetOffsetX()) * GuiPainter.uiScale, (num7 + (float)a.GetOffsetY()) * GuiPainter.uiScale));
-				a.DrawFlippedTexture((i % 3 != 0) ? SceneDecor.greenLeafTexture : SceneDecor.goldLeafTexture, (int)num6 - num9 / 2, (int)num7 - num10 / 2, num9, num10, 0, false);
+				GUIUtility.RotateAroundPivot(num4 * 97f + (float)i * 57f, new Vector2((num6 + (float)painter.GetOffsetX()) * GuiPainter.uiScale, (num7 + (float)painter.GetOffsetY()) * GuiPainter.uiScale));
+				painter.DrawFlippedTexture((i % 3 != 0) ? SceneDecor.greenLeafTexture : SceneDecor.goldLeafTexture, (int)num6 - num9 / 2, (int)num7 - num10 / 2, num9, num10, 0, false);
 			}
 			finally
 			{
@@ -247,18 +247,18 @@ public static class SceneDecor
 		SceneDecor.shadowTexture.Height = 16;
 	}
 
-	public static void DrawShadow(GuiPainter a, int b, int c)
+	public static void DrawShadow(GuiPainter painter, int x, int y)
 	{
 		if (!SceneDecor.IsEnabled || SceneDecor.shadowTexture == null)
 		{
 			return;
 		}
 		// Height above the ground, clamped to 0 below it.
-		int num = Math.Max(0, 360 - c);
-		// Width shrinks from 31 by 1 every 12 px of height, down to 14. Example: c=300 gives
+		int num = Math.Max(0, GroundY - y);
+		// Width shrinks from 31 by 1 every 12 px of height, down to 14. Example: y=300 gives
 		// height 60, width 26 and thickness 7. Above 60 px the thickness is 4.
 		int num2 = Math.Max(14, 31 - num / 12);
-		a.DrawFlippedTexture(SceneDecor.shadowTexture, b - num2 / 2, 357, num2, (num <= 60) ? 7 : 4, 0, false);
+		painter.DrawFlippedTexture(SceneDecor.shadowTexture, x - num2 / 2, 357, num2, (num <= 60) ? 7 : 4, 0, false);
 	}
 	
 	public static bool effectsEnabled = true;
