@@ -175,16 +175,16 @@ public class MovingBlock
 	}
 
 
-	public void SetPosition(int num, int num2)
+	public void SetPosition(int x, int y)
 	{
-		PosX = num;
-		PosY = num2;
+		PosX = x;
+		PosY = y;
 	}
 
 
-	public void SetPause(int num)
+	public void SetPause(int ticks)
 	{
-		PauseTicks = num;
+		PauseTicks = ticks;
 	}
 
 
