@@ -763,7 +763,7 @@ public partial class ActionMenu : IActionHandler
         // Without a partner profile, only the centred message is shown.
         if (Player.Current.Clan == null)
         {
-            TextStyle.jsp.DrawString(painter, Strings.iqv(), ContentWidth / 2, 36, TextStyle.AlignCenter);
+            TextStyle.jsp.DrawString(painter, Strings.NoPartnerYetForPanel(), ContentWidth / 2, 36, TextStyle.AlignCenter);
             return;
         }
         // When the panel is not interactive, it shows either a name and scrolling-text summary or
@@ -785,8 +785,8 @@ public partial class ActionMenu : IActionHandler
             {
                 ProfileRecord profile = ((CurrentPartner != null) ? CurrentPartner : Player.Current.Clan);
                 TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
-                TextStyle.jte.DrawString(painter, Strings.iqe() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.AlignRight);
-                TextStyle.jte.DrawString(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+                TextStyle.jte.DrawString(painter, Strings.Level() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.AlignRight);
+                TextStyle.jte.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
                 TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
                 return;
             }
@@ -817,7 +817,7 @@ public partial class ActionMenu : IActionHandler
                 {
                     // SubMode 4 shows the skill label with MainScene.LastSkillIndex. SubMode 0
                     // shows the quest title.
-                    TextStyle.jte.DrawString(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 if (SubMode == 0)
                 {
@@ -853,7 +853,7 @@ public partial class ActionMenu : IActionHandler
                 }
                 if (SubMode == 1)
                 {
-                    TextStyle.jte.DrawString(painter, Strings.inq() + " " + GameMain.BossRoom.WinCount + "-" + GameMain.BossRoom.LossCount, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.jte.DrawString(painter, Strings.Room() + " " + GameMain.BossRoom.WinCount + "-" + GameMain.BossRoom.LossCount, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 0:
@@ -974,8 +974,8 @@ public partial class ActionMenu : IActionHandler
     private void DrawPartnerStats(GuiPainter painter)
     {
         TextStyle.jsp.DrawString(painter, Player.Current.Clan.Name, 5, 32, TextStyle.AlignLeft);
-        TextStyle.jte.DrawString(painter, Strings.iqe() + ": " + Player.Current.Clan.Slot, 5, 44, TextStyle.AlignLeft);
-        TextStyle.jsz.DrawString(painter, Strings.irc() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.AlignRight);
+        TextStyle.jte.DrawString(painter, Strings.Level() + ": " + Player.Current.Clan.Slot, 5, 44, TextStyle.AlignLeft);
+        TextStyle.jsz.DrawString(painter, Strings.Page() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
     private void DrawPartnerInfo(GuiPainter painter)
@@ -984,12 +984,12 @@ public partial class ActionMenu : IActionHandler
         // non-null.
         if (!HasPartner)
         {
-            TextStyle.jsp.DrawString(painter, Strings.iep(), PanelWidth / 2, 37, TextStyle.AlignCenter);
+            TextStyle.jsp.DrawString(painter, Strings.NoPartnerYetForInfo(), PanelWidth / 2, 37, TextStyle.AlignCenter);
             return;
         }
         ProfileRecord profile = CurrentPartner;
         TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
-        TextStyle.jte.DrawString(painter, Strings.ipx() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+        TextStyle.jte.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
         TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
@@ -1125,6 +1125,6 @@ public partial class ActionMenu : IActionHandler
         }
         // This is reached only from mode 25, which shows the skill label with
         // MainScene.LastSkillIndex.
-        TextStyle.jsv.DrawString(painter, Strings.ins() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+        TextStyle.jsv.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
     }
 }

@@ -190,7 +190,7 @@ public partial class ActionMenu : IActionHandler
 	public void SetStatusLine(int current, int total)
 	{
 		// Overwrites the last entry of Tooltip.Lines, so the array must not be empty.
-		Tooltip.Lines[Tooltip.Lines.Length - 1] = Strings.iqm() + " " + current + "/" + total;
+		Tooltip.Lines[Tooltip.Lines.Length - 1] = Strings.AlreadyRead() + " " + current + "/" + total;
 	}
 
 	public void CloseMenu()
@@ -547,11 +547,11 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (selectedItem.Ammo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 6000, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.CurrencyLabel(), this, 6000, selectedItem));
 			}
 			if (selectedItem.MaxAmmo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifm(), this, 6001, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.DiamondLabel(), this, 6001, selectedItem));
 			}
 		}
 		if (showTooltip && selectedItem?.Template != null)
@@ -582,11 +582,11 @@ public partial class ActionMenu : IActionHandler
 			if (CurrentPartner != null)
 			{
 				actionMenu = new ObjectList(string.Empty);
-				actionMenu.Add(new MenuButton(Strings.iqb(), this, 4001, CurrentPartner));
+				actionMenu.Add(new MenuButton(Strings.Details(), this, 4001, CurrentPartner));
 				// Command 4004 is offered only when Player.Current.Clan is null or its Index is -1.
 				if (Player.Current.Clan == null || Player.Current.Clan.Index == -1)
 				{
-					actionMenu.Add(new MenuButton(Strings.ipf(), this, 4004, CurrentPartner));
+					actionMenu.Add(new MenuButton(Strings.Select(), this, 4004, CurrentPartner));
 				}
 				actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, null));
 				ShowMemberDetail(CurrentPartner);
@@ -746,7 +746,7 @@ public partial class ActionMenu : IActionHandler
 			{
 				ServerMessenger.GetInstance().SendEmptyRoomRequest(1, state.Depth, null);
 			}
-			StatusText2 = Strings.ins() + " " + state.Spare;
+			StatusText2 = Strings.Area() + " " + state.Spare;
 			BossRoomScreen.ModeIndex = state.Level;
 			BossRoomScreen.BossType = state.Depth;
 			if (state.Spare != -1)
@@ -764,7 +764,7 @@ public partial class ActionMenu : IActionHandler
 			actionMenu = new ObjectList("cmd do fire friend");
 			Player friend = (Player)FriendList.GetAt(selectedIndex);
 			actionMenu.Add(new MenuButton("Chat", this, 1073, friend));
-			actionMenu.Add(new MenuButton(Strings.ikd(), this, 1070, friend));
+			actionMenu.Add(new MenuButton(Strings.RemoveFriend(), this, 1070, friend));
 			friend = (Player)FriendList.GetAt(selectedIndex);
 			ShowText("|1|" + friend.TitleText);
 		}
@@ -1107,12 +1107,12 @@ public partial class ActionMenu : IActionHandler
 		// sender field is "ADMIN".
 		if (selectedIndex > 0)
 		{
-			actionMenu.Add(new MenuButton(Strings.imo(), this, 1030));
-			actionMenu.Add(new MenuButton(Strings.ija(), this, 1031));
-			actionMenu.Add(new MenuButton(Strings.iiz(), this, 1032, message));
+			actionMenu.Add(new MenuButton(Strings.Delete(), this, 1030));
+			actionMenu.Add(new MenuButton(Strings.DeleteAll(), this, 1031));
+			actionMenu.Add(new MenuButton(Strings.Reply(), this, 1032, message));
 			if (!message.SenderName.Equals("ADMIN"))
 			{
-				actionMenu.Add(new MenuButton(Strings.ikb(), this, 1033, message));
+				actionMenu.Add(new MenuButton(Strings.AddFriend(), this, 1033, message));
 			}
 		}
 		else
@@ -1149,26 +1149,26 @@ public partial class ActionMenu : IActionHandler
 		{
 			if (selectedItem.Ammo > 0 && selectedItem.MaxAmmo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifm(), this, 1102, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.DiamondLabel(), this, 1102, selectedItem));
 			}
 			else
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " 1", this, 1020, selectedItem));
-				actionMenu.Add(new MenuButton(Strings.ill() + " 10", this, 1021, selectedItem));
-				actionMenu.Add(new MenuButton(Strings.ill() + " 50", this, 1022, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " 1", this, 1020, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " 10", this, 1021, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " 50", this, 1022, selectedItem));
 			}
 		}
 		if (entryKind == 0 && selectedItem != null)
 		{
 			if (selectedItem.Ammo > 0 && selectedItem.MaxAmmo > 0)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
-				actionMenu.Add(new MenuButton(Strings.ill() + " " + Strings.ifm(), this, 1102, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.CurrencyLabel(), this, 1101, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy() + " " + Strings.DiamondLabel(), this, 1102, selectedItem));
 			}
 			else
 			{
-				actionMenu.Add(new MenuButton(Strings.ill(), this, 1020, selectedItem));
+				actionMenu.Add(new MenuButton(Strings.Buy(), this, 1020, selectedItem));
 			}
 		}
 		// Bulk buying is not offered for category 16.
@@ -1204,11 +1204,11 @@ public partial class ActionMenu : IActionHandler
 			// tooltip is still built.
 			if (record.Amount != -1)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill(), this, 1090, record));
+				actionMenu.Add(new MenuButton(Strings.Buy(), this, 1090, record));
 			}
 			else if (record.Count != -1)
 			{
-				actionMenu.Add(new MenuButton(Strings.ill(), this, 1091, record));
+				actionMenu.Add(new MenuButton(Strings.Buy(), this, 1091, record));
 			}
 			BuildChatTooltip(record);
 		}
@@ -1290,7 +1290,7 @@ public partial class ActionMenu : IActionHandler
 			}
 			else if (GameMain.Menu != null && GameMain.Menu.Mode == 24)
 			{
-				actionMenu.Add(new MenuButton(Strings.hmu, this, 7000, Player.Inventory[selectedIndex - 7]));
+				actionMenu.Add(new MenuButton(Strings.AddToTrade, this, 7000, Player.Inventory[selectedIndex - 7]));
 			}
 			else
 			{

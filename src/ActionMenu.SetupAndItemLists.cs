@@ -414,9 +414,9 @@ public partial class ActionMenu : IActionHandler
     /// </summary>
     private static string[][] DefaultLabels = new string[][]
     {
-        Strings.hmb,
-        Strings.hmc,
-        Strings.hma
+        Strings.BagLines,
+        Strings.ExchangeLines,
+        Strings.OpponentLines
     };
     /// <summary>
     /// Tab labels for the 31 modes; the server relabels 0, 1, 18 and 21 when their data arrives.
@@ -684,7 +684,7 @@ public partial class ActionMenu : IActionHandler
     {
         // 7004 and 7005 are the action ids passed back to this handler when the two buttons are
         // pressed.
-        GameMain.CardEntry.SetupSerialEntry(Strings.hmn, new MenuButton(Strings.Ok(), this, 7004, null), new MenuButton(Strings.No(), this, 7005, null), ArtSprite.NumberInput, false);
+        GameMain.CardEntry.SetupSerialEntry(Strings.PromptTradeGold, new MenuButton(Strings.Ok(), this, 7004, null), new MenuButton(Strings.No(), this, 7005, null), ArtSprite.NumberInput, false);
         GameMain.CardEntry.PrimaryField.IsFocused = true;
         GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)
@@ -774,7 +774,7 @@ public partial class ActionMenu : IActionHandler
                     // is clear and IsReady is set; otherwise the press does nothing.
                     if (this.IsLocked && !this.IsLocked2 && this.IsReady)
                     {
-                        GameMain.ShowConfirm(Strings.hmi, new MenuButton(Strings.Yes(), this, 7002, null), new MenuButton(Strings.No(), this, 4005, null));
+                        GameMain.ShowConfirm(Strings.ConfirmTrade, new MenuButton(Strings.Yes(), this, 7002, null), new MenuButton(Strings.No(), this, 4005, null));
                         return;
                     }
                 }
@@ -843,11 +843,11 @@ public partial class ActionMenu : IActionHandler
                         {
                             if (!this.IsReady)
                             {
-                                TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                                TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                             else
                             {
-                                TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hlu, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                                TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                         }
                         else if (this.IsReady)
@@ -855,12 +855,12 @@ public partial class ActionMenu : IActionHandler
                             painter.SetColor(11657202);
                             painter.FillRect(2 + this.OffsetX, rowY, ActionMenu.ItemCellWidth, rowHeight, true);
                             painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                            ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.hlz, this.originX + contentWidth - 22, rowY + 7, 2);
-                            TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                            ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Trade, this.originX + contentWidth - 22, rowY + 7, 2);
+                            TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                         }
                         else
                         {
-                            TextStyle.jta.DrawString(painter, Strings.hmd + Strings.hls, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                            TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                         }
                     }
                 }
@@ -878,24 +878,24 @@ public partial class ActionMenu : IActionHandler
                             if (!this.IsLocked)
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.hme, this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.DrawString(painter, Strings.hmf + Strings.hls, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Lock, this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.jta.DrawString(painter, Strings.You + Strings.NotLockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                             else
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.ioc(), this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.DrawString(painter, Strings.hmf + Strings.hlu, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Accept(), this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.jta.DrawString(painter, Strings.You + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                         }
                     }
                     else if (!this.IsReady)
                     {
-                        TextStyle.jsr.DrawString(painter, Strings.hlt, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                        TextStyle.jsr.DrawString(painter, Strings.WaitingForOpponentLock, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                     else
                     {
-                        TextStyle.jsr.DrawString(painter, Strings.hlv, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                        TextStyle.jsr.DrawString(painter, Strings.OpponentHasLocked, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                 }
                 else if (i == this.RowCount - 3)
@@ -922,7 +922,7 @@ public partial class ActionMenu : IActionHandler
                     painter.FillRect(x, iconY, width, height, true);
                     painter.DrawIconAt(ActionMenu.IconMoney, x + width / 2, iconY + height / 2, 3, false);
                     TextStyle.jsy.DrawString(painter, FormatUtils.FormatMilliseconds(backpack ? this.ChestIndex : this.BackpackIndex) + " " + Strings.CurrencyLabel(), textX + 5, rowY + 11, 0);
-                    TextStyle.jsz.DrawString(painter, Strings.hmg, textX + 5, rowY, 0);
+                    TextStyle.jsz.DrawString(painter, Strings.TradeMoney, textX + 5, rowY, 0);
                 }
                 else
                 {
@@ -1040,7 +1040,7 @@ public partial class ActionMenu : IActionHandler
     {
         // Draws two help lines centred on the item cell (ItemCellWidth >> 1 = 88) at y 32 and y
         // 43.
-        TextStyle.jsz.DrawString(painter, Strings.hms + ", " + Strings.hlw, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.jta);
-        TextStyle.jsz.DrawString(painter, Strings.hlx + ", " + Strings.hly, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, Strings.ChooseItems + ", " + Strings.PressLock, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.jta);
+        TextStyle.jsz.DrawString(painter, Strings.OpponentLocks + ", " + Strings.PressTrade, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.jta);
     }
 }

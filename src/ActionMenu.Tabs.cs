@@ -10,7 +10,7 @@ public partial class ActionMenu : IActionHandler
 
         RowCount = PrimaryList.GetCount();
         // When CurrentPartner is null, Player.Current.Clan must be non-null for the header.
-        headerText = Strings.ipj() + " " + ((CurrentPartner == null ? Player.Current.Clan.Name : CurrentPartner.Name));
+        headerText = Strings.Partner() + " " + ((CurrentPartner == null ? Player.Current.Clan.Name : CurrentPartner.Name));
         ScrollOffset = scrollOffset = 0;
         // On GameMain.IsTouchDevice the list opens with no row selected; otherwise row 0 is selected.
         selectedIndex = GameMain.IsTouchDevice ? -1 : 0;
@@ -467,7 +467,7 @@ public partial class ActionMenu : IActionHandler
         text = text + "\n|3|1|" + entry.Body;
         text += "\n--";
         string previous = text;
-        text = previous + "\n|3|" + Strings.iqh() + ": " + entry.Note;
+        text = previous + "\n|3|" + Strings.Note() + ": " + entry.Note;
         ShowText(text, null);
         pendingIds = new int[] { entry.Level, entry.Job, entry.Rank };
         selectedItem = null;
@@ -486,7 +486,7 @@ public partial class ActionMenu : IActionHandler
             if (bubble.Time == entry.Id)
             {
                 string previous = text;
-                text = previous + "\n|3|" + Strings.iqg() + ": " + entry.Cost.ToString();
+                text = previous + "\n|3|" + Strings.Price() + ": " + entry.Cost.ToString();
                 pendingIds = new int[] { entry.Level, entry.Job, entry.Rank };
                 break;
             }
@@ -550,8 +550,8 @@ public partial class ActionMenu : IActionHandler
                     if (CurrentPartner != null)
                     {
                         actionMenu = new ObjectList(string.Empty);
-                        actionMenu.Add(new MenuButton(Strings.ipf(), this, 4004, (object)CurrentPartner));
-                        actionMenu.Add(new MenuButton(Strings.iqb(), this, 4001, (object)CurrentPartner));
+                        actionMenu.Add(new MenuButton(Strings.Select(), this, 4004, (object)CurrentPartner));
+                        actionMenu.Add(new MenuButton(Strings.Details(), this, 4001, (object)CurrentPartner));
                         ShowMemberDetail(CurrentPartner);
                     }
                 }
@@ -657,7 +657,7 @@ public partial class ActionMenu : IActionHandler
             if (CurrentPartner != null)
             {
                 actionMenu = new ObjectList(string.Empty);
-                actionMenu.Add(new MenuButton(Strings.iqb(), this, 4001, (object)CurrentPartner));
+                actionMenu.Add(new MenuButton(Strings.Details(), this, 4001, (object)CurrentPartner));
                 ShowMemberDetail(GetSelectedMember());
             }
         }
@@ -697,16 +697,16 @@ public partial class ActionMenu : IActionHandler
 
                         if (craftResult.Type == 2) {
                             GameUtil.Log("Phong phó bang");
-                            actionMenu.Add(new MenuButton(Strings.iqi(), this, 5002, (object)craftResult));
+                            actionMenu.Add(new MenuButton(Strings.PromoteToViceLeader(), this, 5002, (object)craftResult));
                         }
 
                         // Only eun 0 adds 5001, plus 5003 for Type 1 entries.
                         if (Player.Current.eun == 0)
                         {
-                            actionMenu.Add(new MenuButton(Strings.iqz(), this, 5001, (object)craftResult));
+                            actionMenu.Add(new MenuButton(Strings.HandOverLeader(), this, 5001, (object)craftResult));
                             if (craftResult.Type == 1)
                             {
-                                actionMenu.Add(new MenuButton(Strings.iqj(), this, 5003, (object)craftResult));
+                                actionMenu.Add(new MenuButton(Strings.RemoveViceLeader(), this, 5003, (object)craftResult));
                             }
                         }
                     }
@@ -714,7 +714,7 @@ public partial class ActionMenu : IActionHandler
                     // 5004 is offered whenever eun is below the entry's Type.
                     if (Player.Current.eun < craftResult.Type)
                     {
-                        actionMenu.Add(new MenuButton(Strings.iqk(), this, 5004, (object)craftResult));
+                        actionMenu.Add(new MenuButton(Strings.KickFromClan(), this, 5004, (object)craftResult));
                     }
                 }
 
@@ -766,7 +766,7 @@ public partial class ActionMenu : IActionHandler
 
     private void ConfirmDisband()
     {
-        GameMain.CardEntry.SetupSerialEntry(Strings.iqx(), new MenuButton(Strings.Ok(), this, 2006, GameMain.CardEntry.PrimaryField.GetText()), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.SetupSerialEntry(Strings.PromptClanSearchName(), new MenuButton(Strings.Ok(), this, 2006, GameMain.CardEntry.PrimaryField.GetText()), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
         GameMain.CardEntry.PrimaryField.IsFocused = true;
         GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice)
@@ -780,7 +780,7 @@ public partial class ActionMenu : IActionHandler
 
     private void ConfirmLeaveTeam()
     {
-        GameMain.CardEntry.SetupSerialEntry(Strings.iqt(), new MenuButton(Strings.Ok(), this, 2004, null), new MenuButton(Strings.No(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.SetupSerialEntry(Strings.ConfirmLeaveClan(), new MenuButton(Strings.Ok(), this, 2004, null), new MenuButton(Strings.No(), this, 2005, null), ArtSprite.AnyText, false);
         GameMain.CardEntry.PrimaryField.IsFocused = true;
         GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice)
@@ -794,7 +794,7 @@ public partial class ActionMenu : IActionHandler
 
     private void ConfirmKick()
     {
-        GameMain.CardEntry.SetupSerialEntry(Strings.iqy(), new MenuButton(Strings.Ok(), this, 2007, null), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.SetupSerialEntry(Strings.PromptMessage(), new MenuButton(Strings.Ok(), this, 2007, null), new MenuButton(Strings.Close(), this, 2005, null), ArtSprite.AnyText, false);
         GameMain.CardEntry.PrimaryField.IsFocused = true;
         GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice)
@@ -808,7 +808,7 @@ public partial class ActionMenu : IActionHandler
 
     private void ConfirmReset()
     {
-        GameMain.CardEntry.SetupSerialEntry(Strings.iqn(), new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.AnyText, false);
+        GameMain.CardEntry.SetupSerialEntry(Strings.PromptClanName(), new MenuButton(string.Empty, this, 1006, null), new MenuButton(string.Empty, this, 1007, null), ArtSprite.AnyText, false);
         GameMain.CardEntry.SwitchToMe();
         if (GameMain.IsTouchDevice)
         {
@@ -881,7 +881,7 @@ public partial class ActionMenu : IActionHandler
         FocusIndex = -1;
         if (Player.Current.Clan == null)
         {
-            StatusText = Strings.iph();
+            StatusText = Strings.Searching();
             ServerMessenger.GetInstance().SendSearchClan(string.Empty);
         }
 
@@ -896,48 +896,48 @@ public partial class ActionMenu : IActionHandler
         if (allowMulti)
         {
             RowCount = entryList != null ? entryList.Length + 2 : 2;
-            headerText = Strings.ipi();
+            headerText = Strings.ChoosePartner();
         }
         else if (ShowDetail)
         {
             StatusText = string.Empty;
             RowCount = SecondaryList != null ? SecondaryList.GetCount() + 2 : 2;
-            headerText = Strings.ipj();
+            headerText = Strings.Partner();
         }
         else if (IsInteractive)
         {
             RowCount = ChatBubble.Messages.GetCount() + 2;
-            headerText = Strings.ipk();
+            headerText = Strings.Messages();
             StatusText = string.Empty;
         }
 
         if (Player.Current.Clan == null)
         {
-            DetailLines = new string[][] { Strings.ipl(), Strings.ipm() };
+            DetailLines = new string[][] { Strings.SearchLines(), Strings.CreateNewLines() };
         }
         else if (!ShowDetail)
         {
             // When Player.Current.Clan is non-null, SecondaryList must be non-null here.
             if (SecondaryList.GetCount() > 1)
             {
-                DetailLines = new string[][] { Strings.ipn(), Strings.ipo() };
+                DetailLines = new string[][] { Strings.MembersLines(), Strings.MessagesLines() };
             }
             else
             {
-                DetailLines = new string[][] { Strings.ipo() };
+                DetailLines = new string[][] { Strings.MessagesLines() };
             }
         }
         else if (Player.Current.eun > 0)
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipq() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines() };
         }
         else if (SecondaryList.GetCount() > 1)
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipq(), Strings.ipr(), Strings.ips() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines(), Strings.RenameLines(), Strings.DisbandLines() };
         }
         else
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipr(), Strings.ips() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.RenameLines(), Strings.DisbandLines() };
         }
 
         // maxScroll is the content height beyond the view, floored at 0. Example: 10 rows of 24 in
@@ -972,23 +972,23 @@ public partial class ActionMenu : IActionHandler
 
         StatusText = string.Empty;
         RowCount = PrimaryList != null ? PrimaryList.GetCount() + 2 : 2;
-        headerText = Strings.ipj();
+        headerText = Strings.Partner();
 
         if (Player.Current.Clan == null)
         {
-            DetailLines = new string[][] { Strings.ipg() };
+            DetailLines = new string[][] { Strings.ListLines() };
         }
         else if (Player.Current.eun > 0)
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipq() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines() };
         }
         else if (PrimaryList.GetCount() > 1)
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipq(), Strings.ipr(), Strings.ips() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines(), Strings.RenameLines(), Strings.DisbandLines() };
         }
         else
         {
-            DetailLines = new string[][] { Strings.ipp(), Strings.ipr(), Strings.ips() };
+            DetailLines = new string[][] { Strings.InfoLines(), Strings.RenameLines(), Strings.DisbandLines() };
         }
 
         ScrollOffset = scrollOffset = 0;
@@ -1321,11 +1321,11 @@ public partial class ActionMenu : IActionHandler
 
         text += "\n--";
         string previous = text;
-        text = previous + "\n|0|" + Strings.ipx() + ": " + member.Description;
+        text = previous + "\n|0|" + Strings.Description() + ": " + member.Description;
         previous = text;
-        text = previous + "\n|0|" + Strings.ipj() + ": " + member.Cost.ToString() + "/" + member.Weight.ToString();
+        text = previous + "\n|0|" + Strings.Partner() + ": " + member.Cost.ToString() + "/" + member.Weight.ToString();
         previous = text;
-        text = previous + "\n|3|" + Strings.iqd() + ": " + FormatUtils.FormatDate(member.Group);
+        text = previous + "\n|3|" + Strings.Date() + ": " + FormatUtils.FormatDate(member.Group);
         GameUtil.Log("chat= " + text);
         ShowText(text, null);
     }
@@ -1389,12 +1389,12 @@ public partial class ActionMenu : IActionHandler
         // A null or empty name falls back to the numeric id.
         if (name != null && !name.Equals(string.Empty))
         {
-            ScreenTitle = Strings.ins() + " " + name;
+            ScreenTitle = Strings.Area() + " " + name;
             StatusText2 = name;
             return;
         }
 
-        ScreenTitle = Strings.ins() + " " + id.ToString();
+        ScreenTitle = Strings.Area() + " " + id.ToString();
         StatusText2 = id.ToString() + string.Empty;
     }
 
@@ -1481,7 +1481,7 @@ public partial class ActionMenu : IActionHandler
         ActionLabels = new string[] { task.Name, task.Description, "Tiến độ: " + task.Progress.ToString() + "/" + task.Goal.ToString(), task.StatusText, "Phần thưởng: " + task.Cost.ToString() + " kim cương" };
         if (task.CanClaim)
         {
-            actionMenu.Add(new MenuButton(Strings.ilm(), this, 70001, (object)task));
+            actionMenu.Add(new MenuButton(Strings.ClaimReward(), this, 70001, (object)task));
             IsWaiting = false;
         }
 

@@ -228,7 +228,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			if (GameBootstrap2.Navigator.Gold < this.entryFee)
 			{
-				GameMain.ShowMessage(Strings.iiw());
+				GameMain.ShowMessage(Strings.NotEnoughGoldToJoin());
 				return;
 			}
 			// The cooldown starts only on setting the flag, and it hides the centre ready button
@@ -288,13 +288,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 	private void ShowRoomNameDialog()
 	{
 		GameMain.CardEntry = new CardEntryDialog();
-		GameMain.CardEntry.SetupSerialEntry(Strings.imi(), new MenuButton(string.Empty, this, 1020, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
+		GameMain.CardEntry.SetupSerialEntry(Strings.RoomPassword(), new MenuButton(string.Empty, this, 1020, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
 		GameMain.CardEntry.SwitchToMe();
 	}
 
 	private void ShowPlayerNameDialog()
 	{
-		GameMain.CardEntry.SetupSerialEntry(Strings.imf(), new MenuButton(string.Empty, this, 1021, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
+		GameMain.CardEntry.SetupSerialEntry(Strings.RoomName(), new MenuButton(string.Empty, this, 1021, null), new MenuButton(string.Empty, this, 1019, null), ArtSprite.AnyText, false);
 		GameMain.CardEntry.SwitchToMe();
 		GameMain.CardEntry.PrimaryField.OpenKeyboard(false);
 	}
@@ -568,7 +568,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			this.RightButton = this.startButton;
-			this.startButton.Label = Strings.igy();
+			this.startButton.Label = Strings.Start();
 		}
 		else
 		{
@@ -582,7 +582,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				this.RightButton = this.startButton;
 			}
-			this.readyButton.Label = Strings.iiu();
+			this.readyButton.Label = Strings.Ready();
 			// Shows the alternate ready label for the local player when their euo flag is set. The
 			// centre button appears only once the start cooldown has expired.
 			for (int j = 0; j < PlayerManager.Players.Length; j++)
@@ -590,7 +590,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				Player other = PlayerManager.Players[j];
 				if (other != null && other.Id == GameBootstrap2.Navigator.Id && other.euo)
 				{
-					this.readyButton.Label = Strings.igm();
+					this.readyButton.Label = Strings.CancelReady();
 					if (this.startCooldown == 0)
 					{
 						this.CenterButton = this.readyButton;
@@ -706,7 +706,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				TextStyle.jsp.DrawString(painter, "Unknown", GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
 			}
 		}
-		TextStyle.jsp.DrawString(painter, Strings.inq() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.jsr);
+		TextStyle.jsp.DrawString(painter, Strings.Room() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.jsr);
 		if (this.entryFee != 0)
 		{
 			painter.DrawIconAt(ActionMenu.IconMoney, GameMain.HalfWidth - 26, top + 37, 0, false);
@@ -808,7 +808,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				}
 				if (player.Id == this.ownerId)
 				{
-					TextStyle.jsp.DrawString(painter, Strings.iku(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
+					TextStyle.jsp.DrawString(painter, Strings.RoomOwner(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
 				}
 				TextStyle nameStyle;
 				if (i % 2 == 0)
@@ -865,7 +865,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 	public void DrawHeader(int left, int top, GuiPainter painter)
 	{
 		int y = (GameMain.ScreenHeight - Screen2.ButtonHeight) / 2 - 80;
-		Screen2.DrawTitledPanel(painter, y, (!GameMain.IsTouchDevice) ? 3 : 4, (!GameMain.IsTouchDevice) ? 118 : 138, Strings.idd());
+		Screen2.DrawTitledPanel(painter, y, (!GameMain.IsTouchDevice) ? 3 : 4, (!GameMain.IsTouchDevice) ? 118 : 138, Strings.WaitingRoom());
 	}
 
 	public void SyncPlayerIcons()
@@ -1253,7 +1253,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			// screen from here.
 			if (self != null && self.euo && self.Id != this.ownerId)
 			{
-				GameMain.ShowMessage(Strings.igx());
+				GameMain.ShowMessage(Strings.ReadyWaitForOwner());
 				return;
 			}
 			this.StartMatch();
@@ -1333,7 +1333,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			// is sent.
 			if (kicked.euo)
 			{
-				GameMain.ShowMessage(Strings.iix());
+				GameMain.ShowMessage(Strings.CannotKickReadyPlayer());
 				return;
 			}
 			ServerMessenger.GetInstance().SendKickPlayer(kicked.Id);
@@ -1352,7 +1352,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				GameMain.ClearDialog();
 				if (amount > GameBootstrap2.Navigator.Gold)
 				{
-					GameMain.ShowMessage(Strings.iis() + GameBootstrap2.Navigator.Gold.ToString());
+					GameMain.ShowMessage(Strings.NotEnoughGoldYouHave() + GameBootstrap2.Navigator.Gold.ToString());
 					return;
 				}
 				ServerMessenger.GetInstance().SendSetMoney(amount);
@@ -1377,7 +1377,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (actionId == 1020)
 		{
 			ServerMessenger.GetInstance().SendRoomName(GameMain.CardEntry.PrimaryField.GetText());
-			GameMain.ShowMessage(Strings.iir());
+			GameMain.ShowMessage(Strings.RoomPasswordSet());
 		}
 		if (actionId == 1021)
 		{
@@ -1388,7 +1388,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			string text = GameMain.CardEntry.PrimaryField.GetText();
 			ServerMessenger.GetInstance().SendPlayerName(text);
 			ActionMenu.ScreenTitle = text;
-			GameMain.ShowMessage(Strings.iiq());
+			GameMain.ShowMessage(Strings.RoomRenamed());
 		}
 		if (actionId == 1022)
 		{
@@ -1427,9 +1427,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (actionId == 1027)
 		{
 			ObjectList list = new ObjectList("action 1027");
-			list.Add(new MenuButton(Strings.imh(), this, 1026));
-			list.Add(new MenuButton(Strings.imi(), this, 1028));
-			list.Add(new MenuButton(Strings.img(), this, 1029));
+			list.Add(new MenuButton(Strings.Bet(), this, 1026));
+			list.Add(new MenuButton(Strings.RoomPassword(), this, 1028));
+			list.Add(new MenuButton(Strings.PlayerCount(), this, 1029));
 			GameMain.Scene.Initialize(list, 0);
 		}
 		if (actionId == 1031)
@@ -1704,13 +1704,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		this.menuButton = new MenuButton("Menu", this, 1001);
 		this.ChatButton = new MenuButton("Chat", this, 1002);
-		this.leaveButton = new MenuButton(Strings.inx(), this, 1003);
+		this.leaveButton = new MenuButton(Strings.LeaveRoom(), this, 1003);
 		this.friendButton = new MenuButton(Strings.LabelFriends(), this, 1004);
 		this.bossTabButton = new MenuButton(Strings.MenuShop(), this, 1005);
-		this.flagButton = new MenuButton(Strings.inw(), this, 1006);
-		this.readyButton = new MenuButton(Strings.iiu(), this, 1007);
-		this.startButton = new MenuButton(Strings.igy(), this, 1008);
-		this.InviteButton = new MenuButton(Strings.ioa(), this, 1009);
+		this.flagButton = new MenuButton(Strings.PlantFlag(), this, 1006);
+		this.readyButton = new MenuButton(Strings.Ready(), this, 1007);
+		this.startButton = new MenuButton(Strings.Start(), this, 1008);
+		this.InviteButton = new MenuButton(Strings.Invite(), this, 1009);
 		this.cancelStartButton = new MenuButton(Strings.Cancel(), this, 1010);
 		this.cancelFriendButton = new MenuButton(Strings.Cancel(), this, 1011);
 		this.clanButton = new MenuButton(Strings.LabelClan(), this, 1012);

@@ -56,7 +56,7 @@ public class FlagBanner : Entity
 			this.tileCount = this.textWidth / 40;
 			Haptics.Play(Haptics.llb, 10f);
 		}
-		if (text.Equals(Strings.ica()))
+		if (text.Equals(Strings.YourTurn()))
 		{
 			if (Screen2.HasHighFrameRate())
 			{

@@ -190,7 +190,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 	{
 		if (!onOff)
 		{
-			GameMain.ShowMessage(Strings.iic());
+			GameMain.ShowMessage(Strings.FeatureTemporarilyClosed());
 		}
 	}
 
@@ -222,14 +222,14 @@ public class GameBootstrap : IActionHandler, ICommandSink
 				UnitData unit = (UnitData)cmd.GetAt(i);
 				if (unit.Name.Equals(GameMain.CardEntry.PrimaryField.GetText().Trim(), StringComparison.OrdinalIgnoreCase))
 				{
-					GameMain.ShowStatus(Strings.ihx() + " " + unit.Name + " " + Strings.ihy());
+					GameMain.ShowStatus(Strings.Added() + " " + unit.Name + " " + Strings.ToFriendListSuffix());
 					ServerMessenger.GetInstance().SendFriendAdd(unit.Owner);
 				}
 			}
 		}
 		else
 		{
-			GameMain.ShowMessage(Strings.ihz());
+			GameMain.ShowMessage(Strings.PlayerNotFound());
 		}
 	}
 
@@ -240,7 +240,7 @@ public class GameBootstrap : IActionHandler, ICommandSink
 
 	public void SetState(int index)
 	{
-		GameMain.ShowMessage(Strings.iif());
+		GameMain.ShowMessage(Strings.RemovedFromFriendList());
 		ServerMessenger.GetInstance().SendFriendAction(2, index);
 	}
 
@@ -338,20 +338,20 @@ public class GameBootstrap : IActionHandler, ICommandSink
 		case 0:
 			if (GameMain.StateFlag6)
 			{
-				GameMain.MessageBox.Setup(message, null, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
+				GameMain.MessageBox.Setup(message, null, new MenuButton(Strings.Open(), GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			}
 			else
 			{
-				GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
+				GameMain.MessageBox.Setup(message, new MenuButton(Strings.Open(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			}
 			GameMain.MessageBox.SwitchToMe();
 			break;
 		case 1:
-			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
+			GameMain.MessageBox.Setup(message, new MenuButton(Strings.Open(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			GameMain.MessageBox.SwitchToMe();
 			break;
 		case 2:
-			GameMain.MessageBox.Setup(message, new MenuButton(Strings.inl(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
+			GameMain.MessageBox.Setup(message, new MenuButton(Strings.Open(), GameBootstrap.Instance, 1002, link), new MenuButton(string.Empty, GameBootstrap.Instance, 1002, link), new MenuButton(Strings.No(), GameBootstrap.Instance, 1003, null));
 			GameMain.ClearDialog();
 			break;
 		}

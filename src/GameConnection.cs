@@ -137,7 +137,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						bubble.Extra = new string[1]
 						{
-							Strings.iqr()
+							Strings.ReadMore()
 						};
 					}
 					else
@@ -156,8 +156,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					BattleScene.HasClanNotice = true;
 					bubble.Extra = new string[2]
 					{
-						Strings.ioc(),
-						Strings.ipw()
+						Strings.Accept(),
+						Strings.Decline()
 					};
 				}
 				break;
@@ -1524,7 +1524,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				{
 					GameUtil.Log("CHAT TO TEAM");
 					ChatMessage chat = new ChatMessage();
-					chat.SenderName = message.GetReader().ReadText() + " " + Strings.iez();
+					chat.SenderName = message.GetReader().ReadText() + " " + Strings.TeammateTag();
 					chat.Text = message.GetReader().ReadText();
 					Listener.SetPlayer(chat);
 					break;
@@ -1844,7 +1844,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					GameUtil.Log("clan = " + clanCount);
 					if ((int)clanCount == 0)
 					{
-						GameMain.Menu.StatusText = Strings.iqs();
+						GameMain.Menu.StatusText = Strings.NoResultsFound();
 						GameMain.Menu.entryList = null;
 					}
 					else
@@ -2866,7 +2866,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					}
 					if ((int)bigAction == 1)
 					{
-						MainMenu2.SessionId = Strings.ify();
+						MainMenu2.SessionId = Strings.LoadingData();
 						BattleScene.BigImageVersion = message.GetReader().ReadSByteAlias();
 						MainMenu2.PendingCount = message.GetReader().ReadShort();
 					}

@@ -396,7 +396,7 @@ public class Item
 
 	/// <summary>
 	/// Returns null only when both values are 0 or less. For example, Ammo 3 and MaxAmmo 10 give 3,
-	/// the ifl text, "/", 10, then the ifm text.
+	/// the ifl text, "/", 10, then the DiamondLabel text.
 	/// </summary>
 	public string AmmoText()
 	{
@@ -411,11 +411,11 @@ public class Item
 		}
 		else if (MaxAmmo > 0 && Ammo <= 0)
 		{
-			result = MaxAmmo + Strings.ifm();
+			result = MaxAmmo + Strings.DiamondLabel();
 		}
 		else if (Ammo > 0 && MaxAmmo > 0)
 		{
-			result = Ammo + Strings.CurrencyLabel() + "/" + MaxAmmo + Strings.ifm();
+			result = Ammo + Strings.CurrencyLabel() + "/" + MaxAmmo + Strings.DiamondLabel();
 		}
 		return result;
 	}

@@ -1217,7 +1217,7 @@ public class MainScene : Screen2 , IActionHandler
         Player fd = PlayerManager.FindObjectById(num);
         if (fd != null)
         {
-            GameMain.ShowConfirm(fd.NameText + Strings.hmh, new MenuButton(Strings.Yes(), this, 11114, fd), new MenuButton(Strings.No(), this, 4, fd));
+            GameMain.ShowConfirm(fd.NameText + Strings.WantsToTradeSuffix, new MenuButton(Strings.Yes(), this, 11114, fd), new MenuButton(Strings.No(), this, 4, fd));
         }
     }
     /// <summary>
@@ -1364,7 +1364,7 @@ public class MainScene : Screen2 , IActionHandler
         if (num == 19)
         {
             ObjectList lf = new ObjectList("menu");
-            lf.Add(new MenuButton(Strings.iga(), this, 23, 0));
+            lf.Add(new MenuButton(Strings.Random(), this, 23, 0));
             lf.Add(new MenuButton("1 VS 1", this, 23, 1));
             lf.Add(new MenuButton("2 VS 2", this, 23, 2));
             lf.Add(new MenuButton("3 VS 3", this, 23, 3));

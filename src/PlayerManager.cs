@@ -708,17 +708,17 @@ public class PlayerManager
         }
         BossAutoController.ClearState(false);
         BattleScene.CameraTarget.Update();
-        // If the same local slot gets the turn again, the first time shows ica and later times
-        // show icb, until InitializeRound resets the flag.
+        // If the same local slot gets the turn again, the first time shows YourTurn and later times
+        // show ExtraTurn, until InitializeRound resets the flag.
         if (PlayerManager.ActiveSlot == slot && (int)PlayerManager.ActiveSlot == BattleScene.LocalSlot)
         {
             if (this.turnBannerShown)
             {
-                GameMain.GameScreenView.BannerSubtext = Strings.icb();
+                GameMain.GameScreenView.BannerSubtext = Strings.ExtraTurn();
             }
             else
             {
-                GameMain.GameScreenView.BannerSubtext = Strings.ica();
+                GameMain.GameScreenView.BannerSubtext = Strings.YourTurn();
                 this.turnBannerShown = true;
             }
             GameMain.GameScreenView.IsBannerShowing = true;
@@ -729,7 +729,7 @@ public class PlayerManager
             PlayerManager.ActiveSlot = slot;
             if (BattleScene.MatchModel.IsActivePlayerLocal())
             {
-                GameMain.GameScreenView.BannerSubtext = Strings.ica();
+                GameMain.GameScreenView.BannerSubtext = Strings.YourTurn();
                 GameMain.GameScreenView.IsBannerShowing = true;
             }
         }

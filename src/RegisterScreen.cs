@@ -418,8 +418,8 @@ public class RegisterScreen : Screen2, IActionHandler
 			// Below 176 px width, labels are drawn 35 px left of their fields.
 			if (GameMain.ScreenWidth < 176)
 			{
-				TextStyle.jss.DrawString(a, Strings.ioe() + ":", this.AccountNameField.X - 35, this.AccountNameField.Y + 7, 0);
-				TextStyle.jss.DrawString(a, Strings.imq() + ":", this.PasswordField.X - 35, this.PasswordField.Y + 7, 0);
+				TextStyle.jss.DrawString(a, Strings.Account() + ":", this.AccountNameField.X - 35, this.AccountNameField.Y + 7, 0);
+				TextStyle.jss.DrawString(a, Strings.Password() + ":", this.PasswordField.X - 35, this.PasswordField.Y + 7, 0);
 				TextStyle.jss.DrawString(a, "Máy chủ: " + RegisterScreen.ServerName, GameMain.ScreenWidth / 2, this.PasswordField.Y + 32, 2);
 			}
 		}
