@@ -10,7 +10,7 @@ public class Item
 
 	public const int IconSize = 24;
 
-	public static string[] ItemNames = Strings.ilt();
+	public static string[] ItemNames = Strings.ItemKindNames();
 
 	/// <summary>
 	/// Indexed by Kind. It has 39 entries against 41 in Categories, so the constructor only accepts
@@ -396,7 +396,7 @@ public class Item
 
 	/// <summary>
 	/// Returns null only when both values are 0 or less. For example, Ammo 3 and MaxAmmo 10 give 3,
-	/// the ifl text, "/", 10, then the DiamondLabel text.
+	/// the CurrencyLabel text, "/", 10, then the DiamondLabel text.
 	/// </summary>
 	public string AmmoText()
 	{

@@ -1,6 +1,5 @@
 /// <summary>
-/// The screen texts. Members keep the names their callers use; short names are texts that have no
-/// readable twin here.
+/// The screen texts, each named by what it says.
 /// </summary>
 public static class Strings
 {
@@ -192,7 +191,7 @@ public static class Strings
 	public static string PressTrade = "bấm Giao dịch";
 
 	/// <summary>Names of the 39 item kinds (Item.ItemNames, indexed by kind).</summary>
-	public static string[] ilt()
+	public static string[] ItemKindNames()
 	{
 		string[] names = new string[39];
 		for (int i = 0; i < names.Length; i++)
