@@ -41,11 +41,11 @@ public partial class ActionMenu : IActionHandler
                 int rowY = originY + i * RowHeight;
                 int textWidth = ContentWidth - iconWidth;
                 int rowHeight = RowHeight - 1;
-                TextStyle textStyle = TextStyle.jta;
+                TextStyle textStyle = TextStyle.BlackListText;
                 if (i == selectedIndex)
                 {
                     rowHeight = SelectedRowHeight;
-                    textStyle = TextStyle.jte;
+                    textStyle = TextStyle.WhitePanelText;
                     // The selected row is taller. Its clip grows by DragOffset so the expanded
                     // content is not cut off.
                     painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
@@ -65,7 +65,7 @@ public partial class ActionMenu : IActionHandler
                 // the normal icon, note and title path even at Level -1.
                 if (room.Level == -1 && i != 0)
                 {
-                    TextStyle.jso.DrawString(painter, room.Title, originX + 5, rowY + 5, 0);
+                    TextStyle.YellowRowTitle.DrawString(painter, room.Title, originX + 5, rowY + 5, 0);
                 }
                 else
                 {
@@ -83,13 +83,13 @@ public partial class ActionMenu : IActionHandler
                         Texture2 icon = IconApp;
                         painter.DrawIcon(icon, 0, 0, 12, 14, 0, rowX + 10, rowTop + 11, 3, true);
                     }
-                    TextStyle.jtc.DrawString(painter, room.Note, rowX + 21, rowY + 5, 0);
+                    TextStyle.GrayNote.DrawString(painter, room.Note, rowX + 21, rowY + 5, 0);
                     textStyle.DrawString(painter, room.Title, textX + 8, rowY + 5, 0);
                     if (room.Level != -1)
                     {
                         // The count is right-anchored (1) at the panel's right edge minus 5 px.
                         // Appending string.Empty turns nil into text.
-                        TextStyle.jsz.DrawString(painter, room.Extra + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.jta);
+                        TextStyle.YellowValue.DrawString(painter, room.Extra + string.Empty, originX + ContentWidth - 5, rowY + 5, 1, TextStyle.BlackListText);
                     }
                 }
                 if (i == selectedIndex)
@@ -137,11 +137,11 @@ public partial class ActionMenu : IActionHandler
             int rowY = originY + i * RowHeight;
             int textWidth = ContentWidth - iconWidth;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jte;
+                textStyle = TextStyle.WhitePanelText;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -170,7 +170,7 @@ public partial class ActionMenu : IActionHandler
             {
                 member.DrawLevelBadge(painter, rowX + 15, rowTop + 11);
             }
-            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).DrawString(painter, member.Rank.ToString() + ". " + member.NameText, textX + 15, rowY + 1, 0);
+            ((i != selectedIndex) ? TextStyle.WhiteLabel : TextStyle.YellowSelected).DrawString(painter, member.Rank.ToString() + ". " + member.NameText, textX + 15, rowY + 1, 0);
             // The right-aligned text moves left from 25 to 40 px when an elb badge is drawn at
             // ContentWidth - 28. This is the same condition as the badge below, so the two do not
             // overlap.
@@ -221,8 +221,8 @@ public partial class ActionMenu : IActionHandler
         // applied on return, as they are when rows are drawn.
         if (FriendList.GetCount() == 0)
         {
-            TextStyle.jta.DrawString(painter, "Bạn có thể kết bạn bằng cách chọn", originX + ContentWidth / 2, originY + ContentHeight / 2 - 10, 2);
-            TextStyle.jta.DrawString(painter, "menu Kết bạn trong phòng chờ", originX + ContentWidth / 2, originY + ContentHeight / 2 + 10, 2);
+            TextStyle.BlackListText.DrawString(painter, "Bạn có thể kết bạn bằng cách chọn", originX + ContentWidth / 2, originY + ContentHeight / 2 - 10, 2);
+            TextStyle.BlackListText.DrawString(painter, "menu Kết bạn trong phòng chờ", originX + ContentWidth / 2, originY + ContentHeight / 2 + 10, 2);
             return;
         }
         // Rows run to RowCount, not to FriendList.GetCount(). RowCount must not exceed the list
@@ -238,11 +238,11 @@ public partial class ActionMenu : IActionHandler
             int rowY = originY + i * RowHeight;
             int textWidth = ContentWidth - iconWidth;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jte;
+                textStyle = TextStyle.WhitePanelText;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -265,7 +265,7 @@ public partial class ActionMenu : IActionHandler
             {
                 friend.DrawLevelBadge(painter, rowX + 15, rowTop + 11);
             }
-            ((i != selectedIndex) ? TextStyle.jss : TextStyle.jsq).DrawString(painter, friend.NameText, textX + 15, rowY + 1, 0);
+            ((i != selectedIndex) ? TextStyle.WhiteLabel : TextStyle.YellowSelected).DrawString(painter, friend.NameText, textX + 15, rowY + 1, 0);
             textStyle.DrawString(painter, friend.GetLevelName(), textX + 5, rowY + 12, 0);
             if (friend.OnlineStatus == 0)
             {
@@ -309,7 +309,7 @@ public partial class ActionMenu : IActionHandler
         int textX = originX + iconWidth;
         int rowY = originY;
         int textWidth = ContentWidth - iconWidth;
-        TextStyle textStyle = TextStyle.jta;
+        TextStyle textStyle = TextStyle.BlackListText;
         painter.SetColor(11657202);
         painter.FillRect(2 + OffsetX, rowY, ItemCellWidth - 4, ListBottom - rowY, true);
         // enl and enm are set before the sprite and status draws that follow.
@@ -320,7 +320,7 @@ public partial class ActionMenu : IActionHandler
         partner.DrawCharacter(painter, left + 45, top + 75);
         // Substring(1) drops the first character of the name and of the level name. Each string
         // needs at least one character, or Substring throws.
-        TextStyle.jso.DrawString(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);
+        TextStyle.YellowRowTitle.DrawString(painter, partner.NameText.Substring(1), textX, rowY + 20, 0);
         textStyle.DrawString(painter, partner.GetLevelName().Substring(1), textX, rowY + 31, 0);
         painter.DrawIcon(ArrowSprite, 0, 14, 7, 7, 0, left + iconWidth - 13, rowY + 23, 0, true);
         SpriteCache.DrawSprite(painter, (int)partner.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
@@ -345,12 +345,12 @@ public partial class ActionMenu : IActionHandler
             int textX = originX + iconWidth;
             int rowY = originY;
             int textWidth = ContentWidth - iconWidth;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             painter.SetColor(11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth - 4, ListBottom - rowY, true);
             player.Direction = 0;
             player.DrawPlayerSprite(painter, left + 15, top + 45);
-            TextStyle.jsq.DrawString(painter, player.NameText, textX + 25, rowY + 1, 0);
+            TextStyle.YellowSelected.DrawString(painter, player.NameText, textX + 25, rowY + 1, 0);
             textStyle.DrawString(painter, player.GetLevelName(), textX + 15, rowY + 12, 0);
             // A negative egp means the value is hidden. Otherwise it uses vi-VN grouping, so
             // 1234567 shows as "1.234.567".
@@ -409,11 +409,11 @@ public partial class ActionMenu : IActionHandler
             int rowY = originY + i * RowHeight;
             int textWidth = ContentWidth - iconWidth;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jsp;
+                textStyle = TextStyle.YellowBold11;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -446,11 +446,11 @@ public partial class ActionMenu : IActionHandler
                     {
                         text += item.Parts[0].Label();
                     }
-                    TextStyle partsStyle = TextStyle.jtc;
-                    // A negative RegistryId switches to the jtb style, except for hhv 5 items.
+                    TextStyle partsStyle = TextStyle.GrayNote;
+                    // A negative RegistryId switches to the LightRed style, except for hhv 5 items.
                     if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
-                        partsStyle = TextStyle.jtb;
+                        partsStyle = TextStyle.LightRed;
                     }
                     if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
@@ -505,11 +505,11 @@ public partial class ActionMenu : IActionHandler
             int rowInner = RowHeight - 1;
             int rowY = originY + i * RowHeight;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jsr;
+            TextStyle textStyle = TextStyle.BlackText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jsp;
+                textStyle = TextStyle.YellowBold11;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -543,7 +543,7 @@ public partial class ActionMenu : IActionHandler
         // Player.Items.Length.
         if (Player.Items.Length == 0)
         {
-            TextStyle.jta.DrawString(painter, "Balô bị hỏng", originX + 5, originY + 5, 0);
+            TextStyle.BlackListText.DrawString(painter, "Balô bị hỏng", originX + 5, originY + 5, 0);
             return;
         }
         for (int i = 0; i < RowCount; i++)
@@ -556,11 +556,11 @@ public partial class ActionMenu : IActionHandler
             int rowY = originY + i * RowHeight;
             int textWidth = ContentWidth - iconWidth;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jsp;
+                textStyle = TextStyle.YellowBold11;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -591,10 +591,10 @@ public partial class ActionMenu : IActionHandler
                     {
                         text += item.Parts[0].Label();
                     }
-                    TextStyle partsStyle = TextStyle.jtc;
+                    TextStyle partsStyle = TextStyle.GrayNote;
                     if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
-                        partsStyle = TextStyle.jtb;
+                        partsStyle = TextStyle.LightRed;
                     }
                     if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
@@ -634,11 +634,11 @@ public partial class ActionMenu : IActionHandler
             int rowY = originY + i * RowHeight;
             int textWidth = ContentWidth - iconWidth;
             int rowHeight = RowHeight - 1;
-            TextStyle textStyle = TextStyle.jta;
+            TextStyle textStyle = TextStyle.BlackListText;
             if (i == selectedIndex)
             {
                 rowHeight = SelectedRowHeight;
-                textStyle = TextStyle.jsp;
+                textStyle = TextStyle.YellowBold11;
                 painter.SetClip(2 + OffsetX, rowY, ContentWidth, rowInner + DragOffset);
             }
             if (i > selectedIndex)
@@ -663,10 +663,10 @@ public partial class ActionMenu : IActionHandler
                     {
                         text += item.Parts[0].Label();
                     }
-                    TextStyle partsStyle = TextStyle.jtc;
+                    TextStyle partsStyle = TextStyle.GrayNote;
                     if (item.RegistryId < 0 && item.Template.Category != 5)
                     {
-                        partsStyle = TextStyle.jtb;
+                        partsStyle = TextStyle.LightRed;
                     }
                     if (item.Parts.Length > 1 && item.Template.Category != 5)
                     {
@@ -763,7 +763,7 @@ public partial class ActionMenu : IActionHandler
         // Without a partner profile, only the centred message is shown.
         if (Player.Current.Clan == null)
         {
-            TextStyle.jsp.DrawString(painter, Strings.NoPartnerYetForPanel(), ContentWidth / 2, 36, TextStyle.AlignCenter);
+            TextStyle.YellowBold11.DrawString(painter, Strings.NoPartnerYetForPanel(), ContentWidth / 2, 36, TextStyle.AlignCenter);
             return;
         }
         // When the panel is not interactive, it shows either a name and scrolling-text summary or
@@ -776,18 +776,18 @@ public partial class ActionMenu : IActionHandler
                 ProfileRecord profile = Player.Current.Clan;
                 if (profile != null)
                 {
-                    TextStyle.jsp.DrawString(painter, profile.Name, PanelWidth / 2, 32, TextStyle.AlignCenter);
-                    ScrollingText.DrawScrollingText(painter, profile.Icon, 0, 44, ContentWidth - 5, RowHeight, TextStyle.jte);
+                    TextStyle.YellowBold11.DrawString(painter, profile.Name, PanelWidth / 2, 32, TextStyle.AlignCenter);
+                    ScrollingText.DrawScrollingText(painter, profile.Icon, 0, 44, ContentWidth - 5, RowHeight, TextStyle.WhitePanelText);
                     return;
                 }
             }
             else
             {
                 ProfileRecord profile = ((CurrentPartner != null) ? CurrentPartner : Player.Current.Clan);
-                TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
-                TextStyle.jte.DrawString(painter, Strings.Level() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.AlignRight);
-                TextStyle.jte.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
-                TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
+                TextStyle.YellowBold11.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
+                TextStyle.WhitePanelText.DrawString(painter, Strings.Level() + " " + profile.Slot, PanelWidth - 5, 32, TextStyle.AlignRight);
+                TextStyle.WhitePanelText.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+                TextStyle.YellowValue.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
                 return;
             }
         }
@@ -817,11 +817,11 @@ public partial class ActionMenu : IActionHandler
                 {
                     // SubMode 4 shows the skill label with MainScene.LastSkillIndex. SubMode 0
                     // shows the quest title.
-                    TextStyle.jte.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 if (SubMode == 0)
                 {
-                    TextStyle.jte.DrawString(painter, "Nhiệm Vụ", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, "Nhiệm Vụ", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 24:
@@ -849,11 +849,11 @@ public partial class ActionMenu : IActionHandler
             case 16:
                 if (SubMode == 0)
                 {
-                    TextStyle.jte.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 if (SubMode == 1)
                 {
-                    TextStyle.jte.DrawString(painter, Strings.Room() + " " + GameMain.BossRoom.WinCount + "-" + GameMain.BossRoom.LossCount, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, Strings.Room() + " " + GameMain.BossRoom.WinCount + "-" + GameMain.BossRoom.LossCount, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 0:
@@ -870,77 +870,77 @@ public partial class ActionMenu : IActionHandler
                         string text = title;
                         title = text + " (Trang " + (CurrentLevels[SubMode] + 1) + "/" + MaxLevels[SubMode] + ")";
                     }
-                    TextStyle.jte.DrawString(painter, title, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, title, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 else
                 {
-                    TextStyle.jte.DrawString(painter, "Trang bị", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, "Trang bị", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 7:
-                TextStyle.jte.DrawString(painter, "Chọn tiềm năng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn tiềm năng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 2:
             case 4:
             case 5:
-                TextStyle.jte.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn một vật phẩm", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 8:
-                TextStyle.jte.DrawString(painter, "Chọn phòng để chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn phòng để chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 9:
                 if (FriendList.GetCount() == 0)
                 {
-                    TextStyle.jte.DrawString(painter, "Chưa có bạn bè", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, "Chưa có bạn bè", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 else
                 {
-                    TextStyle.jte.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 28:
                 if (PreviewPlayer != null)
                 {
-                    TextStyle.jte.DrawString(painter, PreviewPlayer.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
+                    TextStyle.WhitePanelText.DrawString(painter, PreviewPlayer.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
                 }
                 return;
             case 29:
-                TextStyle.jte.DrawString(painter, GameBootstrap2.Navigator.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, GameBootstrap2.Navigator.NameText, OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 30:
                 // Like the partner detail view, this drops the first character of the partner's
                 // name. The name must be non-empty.
-                TextStyle.jte.DrawString(painter, GameBootstrap2.Navigator.ejx.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, GameBootstrap2.Navigator.ejx.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 10:
-                TextStyle.jte.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 12:
-                TextStyle.jte.DrawString(painter, "Chọn đội", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn đội", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 13:
                 // This title is centred on PanelWidth alone, without the OffsetX shift that the
                 // other titles use.
-                TextStyle.jte.DrawString(painter, "Chọn thành viên", PanelWidth >> 1, 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn thành viên", PanelWidth >> 1, 38, 2);
                 return;
             case 11:
-                TextStyle.jte.DrawString(painter, "Chọn nhiệm vụ", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn nhiệm vụ", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 14:
-                TextStyle.jte.DrawString(painter, "Chọn mệnh giá", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn mệnh giá", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 17:
             case 26:
-                TextStyle.jte.DrawString(painter, "Chọn bản đồ chiến đấu", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn bản đồ chiến đấu", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 27:
-                TextStyle.jte.DrawString(painter, "Chọn tiền cược", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Chọn tiền cược", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 18:
-                TextStyle.jte.DrawString(painter, "Bảng xếp hạng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Bảng xếp hạng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 22:
-                TextStyle.jte.DrawString(painter, "Hoàn thành nhiệm vụ để nhận thưởng", OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, "Hoàn thành nhiệm vụ để nhận thưởng", OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 25:
                 break;
@@ -948,7 +948,7 @@ public partial class ActionMenu : IActionHandler
         // This is reached only from mode 25.
         if (SubMode == 0)
         {
-            TextStyle.jte.DrawString(painter, "Chọn khu vực", OffsetX + (PanelWidth >> 1), 38, 2);
+            TextStyle.WhitePanelText.DrawString(painter, "Chọn khu vực", OffsetX + (PanelWidth >> 1), 38, 2);
         }
     }
     
@@ -958,12 +958,12 @@ public partial class ActionMenu : IActionHandler
         // centred title.
         if (BagItems == null)
         {
-            TextStyle.jsp.DrawString(painter, "Vật phẩm hỗ trợ đội", 5, 32, TextStyle.AlignLeft);
-            TextStyle.jte.DrawString(painter, "Vui lòng mua tại cửa hàng", 5, 44, TextStyle.AlignLeft);
+            TextStyle.YellowBold11.DrawString(painter, "Vật phẩm hỗ trợ đội", 5, 32, TextStyle.AlignLeft);
+            TextStyle.WhitePanelText.DrawString(painter, "Vui lòng mua tại cửa hàng", 5, 44, TextStyle.AlignLeft);
         }
         else
         {
-            TextStyle.jsp.DrawString(painter, "Vật phẩm hỗ trợ đang dùng", PanelWidth / 2, 35, TextStyle.AlignCenter);
+            TextStyle.YellowBold11.DrawString(painter, "Vật phẩm hỗ trợ đang dùng", PanelWidth / 2, 35, TextStyle.AlignCenter);
         }
     }
     
@@ -973,9 +973,9 @@ public partial class ActionMenu : IActionHandler
     /// </summary>
     private void DrawPartnerStats(GuiPainter painter)
     {
-        TextStyle.jsp.DrawString(painter, Player.Current.Clan.Name, 5, 32, TextStyle.AlignLeft);
-        TextStyle.jte.DrawString(painter, Strings.Level() + ": " + Player.Current.Clan.Slot, 5, 44, TextStyle.AlignLeft);
-        TextStyle.jsz.DrawString(painter, Strings.Page() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.AlignRight);
+        TextStyle.YellowBold11.DrawString(painter, Player.Current.Clan.Name, 5, 32, TextStyle.AlignLeft);
+        TextStyle.WhitePanelText.DrawString(painter, Strings.Level() + ": " + Player.Current.Clan.Slot, 5, 44, TextStyle.AlignLeft);
+        TextStyle.YellowValue.DrawString(painter, Strings.Page() + " " + (CurrentIndex2 + 1) + "/" + MaxLevel, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
     private void DrawPartnerInfo(GuiPainter painter)
@@ -984,13 +984,13 @@ public partial class ActionMenu : IActionHandler
         // non-null.
         if (!HasPartner)
         {
-            TextStyle.jsp.DrawString(painter, Strings.NoPartnerYetForInfo(), PanelWidth / 2, 37, TextStyle.AlignCenter);
+            TextStyle.YellowBold11.DrawString(painter, Strings.NoPartnerYetForInfo(), PanelWidth / 2, 37, TextStyle.AlignCenter);
             return;
         }
         ProfileRecord profile = CurrentPartner;
-        TextStyle.jsp.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
-        TextStyle.jte.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
-        TextStyle.jsz.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
+        TextStyle.YellowBold11.DrawString(painter, profile.Name, 5, 32, TextStyle.AlignLeft);
+        TextStyle.WhitePanelText.DrawString(painter, Strings.Description() + ": " + profile.Description, 5, 44, TextStyle.AlignLeft);
+        TextStyle.YellowValue.DrawString(painter, profile.Cost + "/" + profile.Weight, PanelWidth - 5, 44, TextStyle.AlignRight);
     }
 
     private void DrawTabs(GuiPainter painter)
@@ -1058,7 +1058,7 @@ public partial class ActionMenu : IActionHandler
                         {
                             painter.DrawIconAt(IconHeart, tabLeft, 2, 0, false);
                         }
-                        TextStyle tabStyle = ((j != SubMode) ? TextStyle.jsw : TextStyle.jsw);
+                        TextStyle tabStyle = ((j != SubMode) ? TextStyle.WhiteText : TextStyle.WhiteText);
                         // A label with a non-empty second line is drawn as two lines at y 4 and
                         // 15. Otherwise its first line is centred at y 10.
                         if (!TabLabels[j][1].Equals(string.Empty))
@@ -1075,56 +1075,56 @@ public partial class ActionMenu : IActionHandler
                     return;
                 }
             case 4:
-                TextStyle.jsv.DrawString(painter, "Hành trang", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Hành trang", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 6:
-                TextStyle.jsv.DrawString(painter, Strings.LabelClan(), OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, Strings.LabelClan(), OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 7:
-                TextStyle.jsv.DrawString(painter, "Tiềm năng: " + AvailablePoints + " điểm", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Tiềm năng: " + AvailablePoints + " điểm", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 8:
-                TextStyle.jsv.DrawString(painter, "Danh sách phòng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Danh sách phòng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 9:
-                TextStyle.jsv.DrawString(painter, "Bạn bè", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Bạn bè", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 28:
             case 29:
-                TextStyle.jsv.DrawString(painter, "Thông tin cá nhân", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Thông tin cá nhân", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 30:
-                TextStyle.jsv.DrawString(painter, "Thông tin cộng sự", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Thông tin cộng sự", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 10:
-                TextStyle.jsv.DrawString(painter, "Bảng xếp hạng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Bảng xếp hạng", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 11:
-                TextStyle.jsv.DrawString(painter, "Nhiệm vụ", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Nhiệm vụ", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 14:
-                TextStyle.jsv.DrawString(painter, "Nạp tiền", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Nạp tiền", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 17:
-                TextStyle.jsv.DrawString(painter, "Chọn map", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Chọn map", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 26:
-                TextStyle.jsv.DrawString(painter, "Chọn chiến trường", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Chọn chiến trường", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 27:
-                TextStyle.jsv.DrawString(painter, "Tiền cược", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Tiền cược", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 15:
-                TextStyle.jsv.DrawString(painter, "Biệt đội", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Biệt đội", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 22:
-                TextStyle.jsv.DrawString(painter, "Thành tích", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+                TextStyle.WhiteBoldPanelTitle.DrawString(painter, "Thành tích", OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
                 return;
             case 25:
                 break;
         }
         // This is reached only from mode 25, which shows the skill label with
         // MainScene.LastSkillIndex.
-        TextStyle.jsv.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
+        TextStyle.WhiteBoldPanelTitle.DrawString(painter, Strings.Area() + " " + MainScene.LastSkillIndex, OffsetX + (ItemCellWidth >> 1), 10, TextStyle.AlignCenter);
     }
 }

@@ -66,17 +66,17 @@ public partial class ActionMenu : IActionHandler
 			painter.FillRect(OffsetX + 1, ListBottom - 20, PanelWidth - 2, 19, false);
 			painter.DrawIconAt(IconMoney, OffsetX + 21, ListBottom - 10, 3, false);
 			painter.DrawIconAt(BadgeTexture, OffsetX + 110, ListBottom - 11, 3, false);
-			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.MoneyText, OffsetX + 34, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
-			TextStyle.jtv.DrawString(painter, GameBootstrap2.Navigator.BadgeText, OffsetX + 123, ListBottom - TextStyle.jtv.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
+			TextStyle.SmallBlack.DrawString(painter, GameBootstrap2.Navigator.MoneyText, OffsetX + 34, ListBottom - TextStyle.SmallBlack.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
+			TextStyle.SmallBlack.DrawString(painter, GameBootstrap2.Navigator.BadgeText, OffsetX + 123, ListBottom - TextStyle.SmallBlack.GetHeight() / 2 - Clock.liu, TextStyle.AlignLeft);
 		}
 	}
 
 	private void DrawInfoPanel(GuiPainter painter)
 	{
-		TextStyle.jsp.DrawString(painter, "Chức năng", 60, 4, TextStyle.AlignLeft, TextStyle.jsr);
-		TextStyle.jsz.DrawString(painter, "Ngọc rồng online", 60, 16, TextStyle.AlignLeft, TextStyle.jta);
-		TextStyle.jsz.DrawString(painter, "Phiên bản: 1.2.0", 60, 27, TextStyle.AlignLeft, TextStyle.jta);
-		TextStyle.jsz.DrawString(painter, "Tài khoản: player_demo", 60, 38, TextStyle.AlignLeft, TextStyle.jta);
+		TextStyle.YellowBold11.DrawString(painter, "Chức năng", 60, 4, TextStyle.AlignLeft, TextStyle.BlackText);
+		TextStyle.YellowValue.DrawString(painter, "Ngọc rồng online", 60, 16, TextStyle.AlignLeft, TextStyle.BlackListText);
+		TextStyle.YellowValue.DrawString(painter, "Phiên bản: 1.2.0", 60, 27, TextStyle.AlignLeft, TextStyle.BlackListText);
+		TextStyle.YellowValue.DrawString(painter, "Tài khoản: player_demo", 60, 38, TextStyle.AlignLeft, TextStyle.BlackListText);
 	}
 
 	private void DrawPlayerCard(GuiPainter painter)
@@ -84,13 +84,13 @@ public partial class ActionMenu : IActionHandler
 		int left = originX + 42;
 		Player player = GameBootstrap2.Navigator;
 		int top = originY - 30;
-		TextStyle.jte.DrawString(painter, player.TitleText, left + 50, top + 40, 2);
+		TextStyle.WhitePanelText.DrawString(painter, player.TitleText, left + 50, top + 40, 2);
 		SpriteCache.DrawSprite(painter, (int)player.RankIcon, left + 5, top + 45, 0, 0, false);
 		MainMenu.DrawHealthBar(painter, left + 25, top + 55);
 		painter.DrawIconAt(MainMenu.AvengerIcon, left + 4, top + 61, 0, false);
 		MainMenu.DrawEnergyBar(painter, left + 25, top + 68);
-		TextStyle style = TextStyle.jsz;
-		TextStyle outline = TextStyle.jta;
+		TextStyle style = TextStyle.YellowValue;
+		TextStyle outline = TextStyle.BlackListText;
 		int lineY = top + 81;
 		painter.DrawIcon(MainMenu.ItemIcon, 0, 0, 16, 16, 0, left + 6, lineY, 0, false);
 		style.DrawString(painter, player.ItemCount + string.Empty, left + 27, lineY + 2, 0, outline);
@@ -125,17 +125,17 @@ public partial class ActionMenu : IActionHandler
 				if (line.StartsWith("c0"))
 				{
 					line = line.Substring(2);
-					style = TextStyle.jsr;
+					style = TextStyle.BlackText;
 				}
 				else if (line.StartsWith("c1"))
 				{
 					line = line.Substring(2);
-					style = TextStyle.jsq;
+					style = TextStyle.YellowSelected;
 				}
 				else if (line.StartsWith("c2"))
 				{
 					line = line.Substring(2);
-					style = TextStyle.jst;
+					style = TextStyle.BrightGreen;
 				}
 			}
 			// The first line is drawn at y without advancing and is not counted in CurrentLineY or
@@ -1131,7 +1131,7 @@ public partial class ActionMenu : IActionHandler
 		{
 			MenuButton button = (MenuButton)actionMenu.GetAt(i);
 			// entryLabels stays parallel to actionMenu, with each label wrapped to width 36.
-			entryLabels[i] = TextStyle.jsw.SplitLines(button.Label, 36);
+			entryLabels[i] = TextStyle.WhiteText.SplitLines(button.Label, 36);
 		}
 	}
 

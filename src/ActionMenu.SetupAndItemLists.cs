@@ -481,13 +481,13 @@ public partial class ActionMenu : IActionHandler
             int rowY = this.originY + i * this.RowHeight;
             int textWidth = this.ContentWidth - iconWidth;
             int rowHeight = this.RowHeight - 1;
-            TextStyle style = TextStyle.jta;
+            TextStyle style = TextStyle.BlackListText;
             // The selected row uses SelectedRowHeight and a clip grown by DragOffset so its
             // expanded content stays visible.
             if (i == this.selectedIndex)
             {
                 rowHeight = this.SelectedRowHeight;
-                style = TextStyle.jte;
+                style = TextStyle.WhitePanelText;
                 painter.SetClip(2 + this.OffsetX, rowY, this.ContentWidth, height + this.DragOffset);
             }
             // Rows below the selected one move down by DragOffset to make room for the expanded
@@ -506,11 +506,11 @@ public partial class ActionMenu : IActionHandler
             {
                 painter.DrawIcon(ActionMenu.IconApp, 0, 14, 12, 14, 0, x + 9 + j * 10, iconY + 10, 3, true);
             }
-            ((i == this.selectedIndex) ? TextStyle.jsq : TextStyle.jss).DrawString(painter, task.Name, this.originX + ActionMenu.NameColumnWidth, rowY + 1, 2);
+            ((i == this.selectedIndex) ? TextStyle.YellowSelected : TextStyle.WhiteLabel).DrawString(painter, task.Name, this.originX + ActionMenu.NameColumnWidth, rowY + 1, 2);
             this.DrawProgress(painter, this.originX + ActionMenu.NameColumnWidth - 50, rowY + 14, task.Reward);
             // Shows progress as "current/goal", centred on the content area (ContentWidth >> 1 is
             // half the width).
-            TextStyle.jte.DrawString(painter, task.Progress.ToString() + "/" + task.Goal.ToString(), this.originX + (this.ContentWidth >> 1), rowY + 12, 2);
+            TextStyle.WhitePanelText.DrawString(painter, task.Progress.ToString() + "/" + task.Goal.ToString(), this.originX + (this.ContentWidth >> 1), rowY + 12, 2);
             style.DrawString(painter, task.Cost.ToString() + string.Empty, textX + textWidth - 17, rowY + 5, 1);
             painter.DrawIconAt(ActionMenu.BadgeTexture, textX + textWidth - 16, rowY + 1, 0, true);
             // Reward lines stack 12 pixels apart, starting 24 pixels below the row top.
@@ -611,13 +611,13 @@ public partial class ActionMenu : IActionHandler
                     // Type 1 slots draw their id in a different text style.
                     if (ActionMenu.SlotTypes[i] != 1)
                     {
-                        TextStyle.jsz.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
+                        TextStyle.YellowValue.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
                     }
                     else
                     {
-                        TextStyle.jta.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
+                        TextStyle.BlackListText.DrawString(painter, ActionMenu.SlotIds[i].ToString() + string.Empty, x + width / 2, rowY + 6, TextStyle.AlignCenter);
                     }
-                    TextStyle.jsy.DrawString(painter, ActionMenu.SlotCurrentValues[i].ToString() + "/" + ActionMenu.SlotMaxValues[i].ToString(), textX + 5, rowY + 6, 0);
+                    TextStyle.SmallSilver.DrawString(painter, ActionMenu.SlotCurrentValues[i].ToString() + "/" + ActionMenu.SlotMaxValues[i].ToString(), textX + 5, rowY + 6, 0);
                 }
                 if (i == this.selectedIndex)
                 {
@@ -843,11 +843,11 @@ public partial class ActionMenu : IActionHandler
                         {
                             if (!this.IsReady)
                             {
-                                TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                                TextStyle.BlackListText.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                             else
                             {
-                                TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                                TextStyle.BlackListText.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                             }
                         }
                         else if (this.IsReady)
@@ -855,12 +855,12 @@ public partial class ActionMenu : IActionHandler
                             painter.SetColor(11657202);
                             painter.FillRect(2 + this.OffsetX, rowY, ActionMenu.ItemCellWidth, rowHeight, true);
                             painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                            ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Trade, this.originX + contentWidth - 22, rowY + 7, 2);
-                            TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                            ((i != this.selectedIndex) ? TextStyle.BlackText : TextStyle.WhiteLabel).DrawString(painter, Strings.Trade, this.originX + contentWidth - 22, rowY + 7, 2);
+                            TextStyle.BlackListText.DrawString(painter, Strings.Opponent + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                         }
                         else
                         {
-                            TextStyle.jta.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                            TextStyle.BlackListText.DrawString(painter, Strings.Opponent + Strings.NotLockedSuffix, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                         }
                     }
                 }
@@ -878,24 +878,24 @@ public partial class ActionMenu : IActionHandler
                             if (!this.IsLocked)
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Lock, this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.DrawString(painter, Strings.You + Strings.NotLockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                                ((i != this.selectedIndex) ? TextStyle.BlackText : TextStyle.WhiteLabel).DrawString(painter, Strings.Lock, this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.BlackListText.DrawString(painter, Strings.You + Strings.NotLockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                             else
                             {
                                 painter.DrawIconAt((i != this.selectedIndex) ? BattleScene.LeftButtonImage : BattleScene.RightButtonImage, this.originX + contentWidth - 5, rowY + 2, GameUtil.FlagSetC, false);
-                                ((i != this.selectedIndex) ? TextStyle.jsr : TextStyle.jss).DrawString(painter, Strings.Accept(), this.originX + contentWidth - 22, rowY + 7, 2);
-                                TextStyle.jta.DrawString(painter, Strings.You + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
+                                ((i != this.selectedIndex) ? TextStyle.BlackText : TextStyle.WhiteLabel).DrawString(painter, Strings.Accept(), this.originX + contentWidth - 22, rowY + 7, 2);
+                                TextStyle.BlackListText.DrawString(painter, Strings.You + Strings.LockedSuffix, this.originX + 5, rowY + rowHeight / 2 - 4, TextStyle.AlignLeft);
                             }
                         }
                     }
                     else if (!this.IsReady)
                     {
-                        TextStyle.jsr.DrawString(painter, Strings.WaitingForOpponentLock, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                        TextStyle.BlackText.DrawString(painter, Strings.WaitingForOpponentLock, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                     else
                     {
-                        TextStyle.jsr.DrawString(painter, Strings.OpponentHasLocked, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
+                        TextStyle.BlackText.DrawString(painter, Strings.OpponentHasLocked, this.originX + contentWidth / 2, rowY + rowHeight / 2 - 4, TextStyle.AlignCenter);
                     }
                 }
                 else if (i == this.RowCount - 3)
@@ -921,8 +921,8 @@ public partial class ActionMenu : IActionHandler
                     }
                     painter.FillRect(x, iconY, width, height, true);
                     painter.DrawIconAt(ActionMenu.IconMoney, x + width / 2, iconY + height / 2, 3, false);
-                    TextStyle.jsy.DrawString(painter, FormatUtils.FormatMilliseconds(backpack ? this.ChestIndex : this.BackpackIndex) + " " + Strings.CurrencyLabel(), textX + 5, rowY + 11, 0);
-                    TextStyle.jsz.DrawString(painter, Strings.TradeMoney, textX + 5, rowY, 0);
+                    TextStyle.SmallSilver.DrawString(painter, FormatUtils.FormatMilliseconds(backpack ? this.ChestIndex : this.BackpackIndex) + " " + Strings.CurrencyLabel(), textX + 5, rowY + 11, 0);
+                    TextStyle.YellowValue.DrawString(painter, Strings.TradeMoney, textX + 5, rowY, 0);
                 }
                 else
                 {
@@ -948,11 +948,11 @@ public partial class ActionMenu : IActionHandler
                         painter.SetColor((i != this.selectedIndex) ? 11657202 : 24725);
                     }
                     painter.FillRect(x, iconY, width, height, true);
-                    TextStyle nameStyle = TextStyle.jta;
+                    TextStyle nameStyle = TextStyle.BlackListText;
                     if (i == this.selectedIndex)
                     {
                         rowHeight = this.SelectedRowHeight;
-                        nameStyle = TextStyle.jsz;
+                        nameStyle = TextStyle.YellowValue;
                         painter.SetClip(2 + this.OffsetX, rowY, this.ContentWidth, height + this.DragOffset);
                     }
                     Item item = (Item)items.GetAt(i);
@@ -996,11 +996,11 @@ public partial class ActionMenu : IActionHandler
                             this.DrawCursor(painter, this.OffsetX + this.ContentWidth - 13, iconY + 2);
                             if (i == this.selectedIndex)
                             {
-                                TextStyle.jte.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
+                                TextStyle.WhitePanelText.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
                             }
                             else
                             {
-                                TextStyle.jta.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
+                                TextStyle.BlackListText.DrawString(painter, DrillClock.GetStatusText(item), this.OffsetX + this.ContentWidth - 24, rowY + 5, 1);
                             }
                         }
                     }
@@ -1040,7 +1040,7 @@ public partial class ActionMenu : IActionHandler
     {
         // Draws two help lines centred on the item cell (ItemCellWidth >> 1 = 88) at y 32 and y
         // 43.
-        TextStyle.jsz.DrawString(painter, Strings.ChooseItems + ", " + Strings.PressLock, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.jta);
-        TextStyle.jsz.DrawString(painter, Strings.OpponentLocks + ", " + Strings.PressTrade, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.jta);
+        TextStyle.YellowValue.DrawString(painter, Strings.ChooseItems + ", " + Strings.PressLock, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 32, 2, TextStyle.BlackListText);
+        TextStyle.YellowValue.DrawString(painter, Strings.OpponentLocks + ", " + Strings.PressTrade, this.OffsetX + (ActionMenu.ItemCellWidth >> 1), 43, 2, TextStyle.BlackListText);
     }
 }

@@ -1313,7 +1313,7 @@ public partial class ActionMenu : IActionHandler
     public void ShowMemberDetail(ProfileRecord member)
     {
         string text = "|0|" + member.Name;
-        string[] lines = TextStyle.jtd.SplitLines(member.Icon, ContentWidth - 60);
+        string[] lines = TextStyle.LightBlue.SplitLines(member.Icon, ContentWidth - 60);
         for (int i = 0; i < lines.Length; i++)
         {
             text = text + "\n|1|" + lines[i];
@@ -1338,7 +1338,7 @@ public partial class ActionMenu : IActionHandler
         clipTarget = item;
         clipRect = default (UnityEngine.Rect);
         // The wrap width leaves 36 pixels when the item has a skill slot and 10 otherwise.
-        ActionLabels = TextStyle.jsw.SplitLines(text, menuWidth - ((SkillHud.GetSkillSlot(item) >= 0 ? 36 : 10)));
+        ActionLabels = TextStyle.WhiteText.SplitLines(text, menuWidth - ((SkillHud.GetSkillSlot(item) >= 0 ? 36 : 10)));
         if (actionMenu.GetCount() > 0)
         {
             // The expanded row height is 12 per wrapped line plus the base row, with 33 more for

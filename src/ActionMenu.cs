@@ -855,7 +855,7 @@ public partial class ActionMenu : IActionHandler
         // Counts of 0 or 1 draw nothing.
         if (count > 1)
         {
-            TextStyle.jsw.DrawString(painter, count.ToString(), x, y, 0);
+            TextStyle.WhiteText.DrawString(painter, count.ToString(), x, y, 0);
         }
     }
 

@@ -161,7 +161,7 @@ public class ArtSprite : IActionHandler
 			TextStyle.Hint.DrawString(painter, (this.Hint.Length > 0) ? this.Hint : this.Title, this.X + 4, this.Y + (this.Height - TextStyle.Hint.GetHeight()) / 2, TextStyle.AlignLeft);
 			return;
 		}
-		while (shown.Length > 0 && TextStyle.jta.MeasureWidth(shown) > this.Width - 10)
+		while (shown.Length > 0 && TextStyle.BlackListText.MeasureWidth(shown) > this.Width - 10)
 		{
 			shown = shown.Substring(1);
 		}
@@ -169,6 +169,6 @@ public class ArtSprite : IActionHandler
 		{
 			shown += "|";
 		}
-		TextStyle.jta.DrawString(painter, shown, this.X + 4, this.Y + (this.Height - TextStyle.jta.GetHeight()) / 2, TextStyle.AlignLeft);
+		TextStyle.BlackListText.DrawString(painter, shown, this.X + 4, this.Y + (this.Height - TextStyle.BlackListText.GetHeight()) / 2, TextStyle.AlignLeft);
 	}
 }

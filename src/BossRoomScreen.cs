@@ -669,7 +669,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive)
 		{
 			painter.DrawIconAt(BossRoomScreen.ChatIcon, GameMain.ScreenWidth - 5, 45, GuiPainter.AlignMiddle | GuiPainter.AlignRight, false);
-			TextStyle.jsp.DrawString(painter, GameMain.Menu.ChatStartIndex.ToString() + string.Empty, GameMain.ScreenWidth - 28, 47, 1, TextStyle.jsr);
+			TextStyle.YellowBold11.DrawString(painter, GameMain.Menu.ChatStartIndex.ToString() + string.Empty, GameMain.ScreenWidth - 28, 47, 1, TextStyle.BlackText);
 		}
 		base.Draw(painter);
 	}
@@ -698,26 +698,26 @@ public class BossRoomScreen : Screen2, IActionHandler
 			try
 			{
 				SpriteCache.DrawSprite(painter, (int)MapManager.FindMapFileById(BossRoomScreen.MapIndex).StartFlags, (float)GameMain.HalfWidth, 10f, 0, GuiPainter.AlignCenterX | GuiPainter.AlignMiddle, false);
-				TextStyle.jsp.DrawString(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).MapName, GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
+				TextStyle.YellowBold11.DrawString(painter, MapManager.FindMapFileById(BossRoomScreen.MapIndex).MapName, GameMain.HalfWidth, top + 10, 2, TextStyle.BlackText);
 			}
 			catch (Exception)
 			{
 				painter.DrawIconAt(BossRoomScreen.RandomMapImage, GameMain.HalfWidth, 36, GuiPainter.AlignCenterY | GuiPainter.AlignCenterX, false);
-				TextStyle.jsp.DrawString(painter, "Unknown", GameMain.HalfWidth, top + 10, 2, TextStyle.jsr);
+				TextStyle.YellowBold11.DrawString(painter, "Unknown", GameMain.HalfWidth, top + 10, 2, TextStyle.BlackText);
 			}
 		}
-		TextStyle.jsp.DrawString(painter, Strings.Room() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.jsr);
+		TextStyle.YellowBold11.DrawString(painter, Strings.Room() + " " + this.WinCount.ToString() + "-" + this.LossCount.ToString(), GameMain.HalfWidth, top + 25, 2, TextStyle.BlackText);
 		if (this.entryFee != 0)
 		{
 			painter.DrawIconAt(ActionMenu.IconMoney, GameMain.HalfWidth - 26, top + 37, 0, false);
-			TextStyle.jsq.DrawString(painter, this.entryFee.ToString() + string.Empty, GameMain.HalfWidth - 8, top + 40, 0, TextStyle.jsr);
+			TextStyle.YellowSelected.DrawString(painter, this.entryFee.ToString() + string.Empty, GameMain.HalfWidth - 8, top + 40, 0, TextStyle.BlackText);
 		}
 		BattleScene.DrawBorderBar(BattleScene.LineColor00, BattleScene.LineColor01, BattleScene.LineColor02, (float)(GameMain.HalfWidth - 25), (float)(top + 55), 50, painter);
 		// The bar is 50 pixels wide, so halving the 0..100 share maps it onto the bar. A share of
 		// 75 fills 37 pixels.
 		BattleScene.DrawClippedBar(BattleScene.LineColor20, BattleScene.LineColor21, BattleScene.LineColor22, GameMain.HalfWidth - 25, top + 55, 50, BossRoomScreen.teamOnePercent >> 1, painter);
-		TextStyle.jsz.DrawString(painter, BossRoomScreen.teamOnePercent.ToString() + string.Empty, GameMain.HalfWidth - 27, top + 52, 1, TextStyle.jsw);
-		TextStyle.jte.DrawString(painter, BossRoomScreen.teamTwoPercent.ToString() + string.Empty, GameMain.HalfWidth + 27, top + 52, 0, TextStyle.jsw);
+		TextStyle.YellowValue.DrawString(painter, BossRoomScreen.teamOnePercent.ToString() + string.Empty, GameMain.HalfWidth - 27, top + 52, 1, TextStyle.WhiteText);
+		TextStyle.WhitePanelText.DrawString(painter, BossRoomScreen.teamTwoPercent.ToString() + string.Empty, GameMain.HalfWidth + 27, top + 52, 0, TextStyle.WhiteText);
 	}
 
 	public static void ComputeTeamPercents()
@@ -804,29 +804,29 @@ public class BossRoomScreen : Screen2, IActionHandler
 				player.DrawStatusIcon(painter, this.seatX[i] + ((facing != 2) ? -5 : 25), this.seatY[i] - 53);
 				if (player.euo && player.Id != this.ownerId)
 				{
-					TextStyle.jsp.DrawString(painter, "ok", this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
+					TextStyle.YellowBold11.DrawString(painter, "ok", this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.BlackText);
 				}
 				if (player.Id == this.ownerId)
 				{
-					TextStyle.jsp.DrawString(painter, Strings.RoomOwner(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.jsr);
+					TextStyle.YellowBold11.DrawString(painter, Strings.RoomOwner(), this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.BlackText);
 				}
 				TextStyle nameStyle;
 				if (i % 2 == 0)
 				{
-					nameStyle = TextStyle.jsx;
+					nameStyle = TextStyle.YellowSeatName;
 				}
 				else
 				{
-					nameStyle = TextStyle.jsz;
+					nameStyle = TextStyle.YellowValue;
 				}
 				TextStyle shadowStyle;
 				if (i % 2 == 0)
 				{
-					shadowStyle = TextStyle.jta;
+					shadowStyle = TextStyle.BlackListText;
 				}
 				else
 				{
-					shadowStyle = TextStyle.jta;
+					shadowStyle = TextStyle.BlackListText;
 				}
 				// Alternates on a 60-frame cycle. The name shows when the counter mod 60 is 31..59
 				// (29 frames). Otherwise the SM value shows, or nothing when it is 0.
@@ -1011,7 +1011,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 
 	public static void DrawNumber(int value, int x, int y, GuiPainter painter)
 	{
-		TextStyle.jtv.DrawString(painter, value.ToString() + string.Empty, x, y, 2);
+		TextStyle.SmallBlack.DrawString(painter, value.ToString() + string.Empty, x, y, 2);
 	}
 
 	public string GetPlayerName(int playerId)

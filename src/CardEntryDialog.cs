@@ -80,7 +80,7 @@ public class CardEntryDialog : ButtonScreen
 		{
 			cancelButton.Label = Strings.Close();
 		}
-		this.cardLines = TextStyle.jtu.SplitLines(text, GameMain.ScreenWidth - 40);
+		this.cardLines = TextStyle.WhiteDialogLayout.SplitLines(text, GameMain.ScreenWidth - 40);
 		// With GameMain.IsTouchDevice set, OK and cancel sit side by side 40 px below the first field.
 		if (GameMain.IsTouchDevice)
 		{
@@ -107,7 +107,7 @@ public class CardEntryDialog : ButtonScreen
 		{
 			cancelButton.Label = Strings.Close();
 		}
-		this.cardLines = TextStyle.jtu.SplitLines(text, GameMain.ScreenWidth - 40);
+		this.cardLines = TextStyle.WhiteDialogLayout.SplitLines(text, GameMain.ScreenWidth - 40);
 		if (GameMain.IsTouchDevice)
 		{
 			okButton.PosX = GameMain.ScreenWidth / 2 - 80;
@@ -125,14 +125,14 @@ public class CardEntryDialog : ButtonScreen
 		Screen2.DrawAltFramedPanel(painter, this.PrimaryField.X - 10, GameMain.ScreenHeight - 105 - this.bottomMargin - ((this.SecondaryField == null) ? 0 : 30), this.PrimaryField.Width + 20, ((!GameMain.IsTouchDevice) ? 65 : 85) + ((this.SecondaryField == null) ? 0 : 30));
 		// The text block is centred on ScreenHeight - 95. For example, 4 lines of height 12 start
 		// 24 px above it, and 30 px higher again with two fields.
-		int num = GameMain.ScreenHeight - 45 - 50 - (this.cardLines.Length >> 1) * TextStyle.jtu.GetHeight() - ((this.SecondaryField == null) ? 0 : 30);
+		int num = GameMain.ScreenHeight - 45 - 50 - (this.cardLines.Length >> 1) * TextStyle.WhiteDialogLayout.GetHeight() - ((this.SecondaryField == null) ? 0 : 30);
 		int i = 0;
 		int num2 = num;
 		while (i < this.cardLines.Length)
 		{
-			TextStyle.jsr.DrawString(painter, this.cardLines[i], GameMain.HalfWidth, num2 - this.bottomMargin, 2);
+			TextStyle.BlackText.DrawString(painter, this.cardLines[i], GameMain.HalfWidth, num2 - this.bottomMargin, 2);
 			i++;
-			num2 += TextStyle.jtu.GetHeight();
+			num2 += TextStyle.WhiteDialogLayout.GetHeight();
 		}
 		if (this.SecondaryField != null)
 		{

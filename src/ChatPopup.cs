@@ -84,7 +84,7 @@ public class ChatPopup : EffectBase, IActionHandler
             popup.Width = 128;
         }
         // Wraps 10 px narrower than the box.
-        popup.Lines = TextStyle.jsn.SplitLines(text, popup.Width - 10);
+        popup.Lines = TextStyle.ChatPopupWhite.SplitLines(text, popup.Width - 10);
         popup.Lifetime = lifetime;
         // 12 px per line plus fixed padding. With Offset 0, 3 lines give 61.
         popup.Height = 15 - popup.Offset + popup.Lines.Length * 12 + 10;
@@ -224,7 +224,7 @@ public class ChatPopup : EffectBase, IActionHandler
             }
             else
             {
-                TextStyle style = TextStyle.jsw;
+                TextStyle style = TextStyle.WhiteText;
                 int align = 2;
                 string text = Lines[i];
                 int styleIndex = 0;
@@ -257,35 +257,35 @@ public class ChatPopup : EffectBase, IActionHandler
                 switch (styleIndex)
                 {
                     case -1:
-                        style = TextStyle.jsw;
+                        style = TextStyle.WhiteText;
                         break;
 
                     case 0:
-                        style = TextStyle.jsr;
+                        style = TextStyle.BlackText;
                         break;
 
                     case 1:
-                        style = TextStyle.jst;
+                        style = TextStyle.BrightGreen;
                         break;
 
                     case 2:
-                        style = TextStyle.jso;
+                        style = TextStyle.YellowRowTitle;
                         break;
 
                     case 3:
-                        style = TextStyle.jtb;
+                        style = TextStyle.LightRed;
                         break;
 
                     case 4:
-                        style = TextStyle.jtd;
+                        style = TextStyle.LightBlue;
                         break;
 
                     case 5:
-                        style = TextStyle.jtc;
+                        style = TextStyle.GrayNote;
                         break;
 
                     case 7:
-                        style = TextStyle.jsn;
+                        style = TextStyle.ChatPopupWhite;
                         break;
                 }
 

@@ -142,7 +142,7 @@ public class CountdownEffect
 		{
 			text = Seconds + "s";
 		}
-		TextStyle.jsp.DrawString(painter, text, x, y + 15, 2, TextStyle.jsr);
+		TextStyle.YellowBold11.DrawString(painter, text, x, y + 15, 2, TextStyle.BlackText);
 	}
 
 	public void DrawStatus(GuiPainter painter, int x, int y)
@@ -178,7 +178,7 @@ public class CountdownEffect
 		{
 			text = string.Empty;
 		}
-		TextStyle.jsp.DrawString(painter, label + " " + text, x, y, 0, TextStyle.jsr);
+		TextStyle.YellowBold11.DrawString(painter, label + " " + text, x, y, 0, TextStyle.BlackText);
 	}
 
 	/// <summary>

@@ -47,7 +47,7 @@ public class DropItem
         g.DrawIcon(DropItem.Icon, 0, frame * 15, 28, 15, 0, this.PosX, this.PosY, GuiPainter.AlignCenterX | GuiPainter.AlignBottom, false);
         if (GameMain.FrameCount % 10 > 5)
         {
-            TextStyle.jsp.DrawString(g, (string.Empty + this.Amount).ToString(), this.PosX - 18, this.PosY - 10, 1, TextStyle.jsr);
+            TextStyle.YellowBold11.DrawString(g, (string.Empty + this.Amount).ToString(), this.PosX - 18, this.PosY - 10, 1, TextStyle.BlackText);
         }
         if (this.Progress != 0)
         {

@@ -49,8 +49,8 @@ public class FlagBanner : Entity
 		if (this.messages.GetCount() == 1)
 		{
 			this.posX = GameMain.ScreenWidth;
-			this.endX = -TextStyle.jsw.MeasureWidth(text) - 148;
-			this.textWidth = TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 20;
+			this.endX = -TextStyle.WhiteText.MeasureWidth(text) - 148;
+			this.textWidth = TextStyle.WhiteText.MeasureWidth((string)this.messages.GetAt(0)) - 20;
 			// For example, text 220 px wide gives textWidth 200 and tileCount 5, and Render draws
 			// 6 tiles of 40 px clipped to 200.
 			this.tileCount = this.textWidth / 40;
@@ -90,8 +90,8 @@ public class FlagBanner : Entity
 				return;
 			}
 			Haptics.Play(Haptics.llb, 10f);
-			this.endX = -TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 148;
-			this.textWidth = TextStyle.jsw.MeasureWidth((string)this.messages.GetAt(0)) - 20;
+			this.endX = -TextStyle.WhiteText.MeasureWidth((string)this.messages.GetAt(0)) - 148;
+			this.textWidth = TextStyle.WhiteText.MeasureWidth((string)this.messages.GetAt(0)) - 20;
 			this.tileCount = this.textWidth / 40;
 		}
 	}
@@ -134,18 +134,18 @@ public class FlagBanner : Entity
 		}
 		ObjectList lines = new ObjectList();
 		int num3 = GameMain.ScreenWidth - 30;
-		lines = TextStyle.jsw.jut(text, num3);
+		lines = TextStyle.WhiteText.SplitLinesToList(text, num3);
 		for (int j = 0; j < lines.GetCount(); j++)
 		{
 			string text2 = (string)lines.GetAt(j);
 			int num4 = this.posX + 88 + num3 * j;
 			if (GameMain.CurrentScreen != GameMain.GameScreenView)
 			{
-				TextStyle.jsw.DrawString(painter, text2, num4, num + 9, 0);
+				TextStyle.WhiteText.DrawString(painter, text2, num4, num + 9, 0);
 			}
 			else
 			{
-				TextStyle.jsw.DrawString(painter, text2, num4, num + 9, 0);
+				TextStyle.WhiteText.DrawString(painter, text2, num4, num + 9, 0);
 			}
 		}
 	}

@@ -109,9 +109,9 @@ public class GameConnection : IActionHandler, IConfirmable
 				string text = message.GetReader().ReadText();
 				GameUtil.Log("str chat " + text);
 				BattleScene.HasClanNotice = true;
-				if (TextStyle.jsw.MeasureWidth(text) > ActionMenu.ItemCellWidth - 60)
+				if (TextStyle.WhiteText.MeasureWidth(text) > ActionMenu.ItemCellWidth - 60)
 				{
-					bubble.Lines = TextStyle.jsw.SplitLines(text, ActionMenu.ItemCellWidth - 10);
+					bubble.Lines = TextStyle.WhiteText.SplitLines(text, ActionMenu.ItemCellWidth - 10);
 				}
 				else
 				{
@@ -973,7 +973,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							task.Tier = message.GetReader().ReadSByteAlias();
 							task.Name = message.GetReader().ReadText();
 							task.Description = message.GetReader().ReadText();
-							task.Rewards = TextStyle.jta.SplitLines(task.Description, ActionMenu.ItemCellWidth - 10);
+							task.Rewards = TextStyle.BlackListText.SplitLines(task.Description, ActionMenu.ItemCellWidth - 10);
 							task.Kind = message.GetReader().ReadSByteAlias();
 							task.Progress = message.GetReader().ReadInt();
 							task.Goal = message.GetReader().ReadInt();
@@ -1895,7 +1895,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							if (GameMain.Menu.PartyMembers[i].Icon != null && !GameMain.Menu.PartyMembers[i].Icon.Equals(string.Empty) && GameMain.Menu.PartyMembers[i].Icon.Length >= 80)
 							{
 								GameUtil.Log("vo day");
-								GameMain.Menu.PartyMembers[i].Tooltip = TextStyle.jsw.SplitLines(GameMain.Menu.PartyMembers[i].Icon, 80)[0];
+								GameMain.Menu.PartyMembers[i].Tooltip = TextStyle.WhiteText.SplitLines(GameMain.Menu.PartyMembers[i].Icon, 80)[0];
 							}
 							GameMain.Menu.PartyMembers[i].Kind = message.GetReader().ReadShort();
 							GameMain.Menu.PartyMembers[i].Cost = message.GetReader().ReadSByteAlias();

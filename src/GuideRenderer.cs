@@ -196,7 +196,7 @@ public class GuideRenderer
                         if (step.X >= rect.xMin - 20f && step.X <= rect.xMax + 20f && step.Y >= rect.yMin - 20f && step.Y <= rect.yMax + 20f)
                         {
                             bool flag6 = m == num2;
-                            (flag6 ? TextStyle.jsq : TextStyle.jtb).DrawString(a, m.ToString(), step.X, step.Y + 5, 2);
+                            (flag6 ? TextStyle.YellowSelected : TextStyle.LightRed).DrawString(a, m.ToString(), step.X, step.Y + 5, 2);
                             if (flag6)
                             {
                                 a.SetColor(16776960);

@@ -592,7 +592,7 @@ public class Item
 				// If labels is shorter than cells, the exception is swallowed and that cell gets
 				// no label.
 				string text = ((labels[j] == 100) ? string.Empty : (labels[j] + string.Empty));
-				TextStyle.jtv.DrawString(painter, text, labelX + 12, labelY + 12, 0);
+				TextStyle.SmallBlack.DrawString(painter, text, labelX + 12, labelY + 12, 0);
 			}
 			catch (Exception)
 			{
@@ -643,7 +643,7 @@ public class Item
 			try
 			{
 				string text = ((labels[j] == 100) ? string.Empty : (labels[j] + string.Empty));
-				TextStyle.jtv.DrawString(painter, text, labelX + 12, labelY + 12, 0);
+				TextStyle.SmallBlack.DrawString(painter, text, labelX + 12, labelY + 12, 0);
 			}
 			catch (Exception)
 			{

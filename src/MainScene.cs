@@ -716,8 +716,8 @@ public class MainScene : Screen2 , IActionHandler
     }
     public void DrawCurrencies(GuiPainter g)
     {
-        TextStyle jh = TextStyle.jsz;
-        TextStyle jh2 = TextStyle.jta;
+        TextStyle jh = TextStyle.YellowValue;
+        TextStyle jh2 = TextStyle.BlackListText;
         int num = GameMain.HalfWidth;
         int num2 = 2;
         g.DrawIconAt(ActionMenu.IconMoney, num - 50, num2, 0, false);
@@ -949,7 +949,7 @@ public class MainScene : Screen2 , IActionHandler
                         // The enchant level is drawn only when it is above 1.
                         if (slotItems[num7].Enchant > 1)
                         {
-                            TextStyle.jtv.DrawString(g, slotItems[num7].Enchant + string.Empty, num4 + 22, num5 + i * num3 + 30, 2, TextStyle.jsw);
+                            TextStyle.SmallBlack.DrawString(g, slotItems[num7].Enchant + string.Empty, num4 + 22, num5 + i * num3 + 30, 2, TextStyle.WhiteText);
                         }
                     }
                 }
@@ -1101,7 +1101,7 @@ public class MainScene : Screen2 , IActionHandler
             if (!InterfaceRenderer.GuiEnabled && GameMain.Menu.ChatStartIndex > 0 && !GameMain.Menu.isActive)
             {
                 g.DrawIconAt(BossRoomScreen.ChatIcon, GameMain.ScreenWidth-5, 25, (int)((GuiPainter.AlignMiddle | GuiPainter.AlignRight)), false);
-                TextStyle.jsp.DrawString(g, GameMain.Menu.ChatStartIndex + string.Empty, GameMain.ScreenWidth - 28, 27, 1, TextStyle.jsr);
+                TextStyle.YellowBold11.DrawString(g, GameMain.Menu.ChatStartIndex + string.Empty, GameMain.ScreenWidth - 28, 27, 1, TextStyle.BlackText);
             }
             if (InterfaceRenderer.GuiEnabled && !IsInMenu)
             {

@@ -13,7 +13,7 @@ public class MessageDialog : ButtonScreen
 	/// </summary>
 	public void Setup(string message, MenuButton left, MenuButton center, MenuButton right)
 	{
-		this.Lines = TextStyle.jtu.SplitLines(message ?? string.Empty, GameMain.ScreenWidth - 40);
+		this.Lines = TextStyle.WhiteDialogLayout.SplitLines(message ?? string.Empty, GameMain.ScreenWidth - 40);
 		this.LeftButton = left;
 		this.CenterButton = center;
 		this.RightButton = right;
@@ -27,13 +27,13 @@ public class MessageDialog : ButtonScreen
 
 	public override void Draw(GuiPainter painter)
 	{
-		int lineHeight = TextStyle.jtu.GetHeight();
+		int lineHeight = TextStyle.WhiteDialogLayout.GetHeight();
 		int height = this.Lines.Length * lineHeight + 20 + (this.IsWaiting ? 30 : 0);
 		int y = GameMain.ScreenHeight - 45 - height;
 		Screen2.DrawAltFramedPanel(painter, 10, y, GameMain.ScreenWidth - 20, height);
 		for (int i = 0; i < this.Lines.Length; i++)
 		{
-			TextStyle.jsr.DrawString(painter, this.Lines[i], GameMain.HalfWidth, y + 10 + i * lineHeight, 2);
+			TextStyle.BlackText.DrawString(painter, this.Lines[i], GameMain.HalfWidth, y + 10 + i * lineHeight, 2);
 		}
 		if (this.IsWaiting && GameMain.BusyIcons != null)
 		{

@@ -21,7 +21,7 @@ public class PopupMenu2
         for (int i = 0; i < entries.GetCount(); i++)
         {
             MenuButton button = (MenuButton)entries.GetAt(i);
-            int labelWidth = TextStyle.jty.MeasureWidth(button.Label);
+            int labelWidth = TextStyle.WhiteMenuLabel.MeasureWidth(button.Label);
             if (labelWidth > this.MenuWidth)
             {
                 this.MenuWidth = labelWidth;
@@ -108,7 +108,7 @@ public class PopupMenu2
                 // MenuWidth.
                 painter.FillRect(GameMain.ScreenWidth / 2 - 85, this.TopY + i * rowHeight - 1, 170, 24, false);
             }
-            TextStyle.jty.DrawString(painter, ((MenuButton)this.Entries.GetAt(i)).Label, GameMain.HalfWidth, this.TopY + i * rowHeight, 2);
+            TextStyle.WhiteMenuLabel.DrawString(painter, ((MenuButton)this.Entries.GetAt(i)).Label, GameMain.HalfWidth, this.TopY + i * rowHeight, 2);
         }
     }
     public void ClampScroll()

@@ -418,26 +418,26 @@ public class RegisterScreen : Screen2, IActionHandler
 			// Below 176 px width, labels are drawn 35 px left of their fields.
 			if (GameMain.ScreenWidth < 176)
 			{
-				TextStyle.jss.DrawString(a, Strings.Account() + ":", this.AccountNameField.X - 35, this.AccountNameField.Y + 7, 0);
-				TextStyle.jss.DrawString(a, Strings.Password() + ":", this.PasswordField.X - 35, this.PasswordField.Y + 7, 0);
-				TextStyle.jss.DrawString(a, "Máy chủ: " + RegisterScreen.ServerName, GameMain.ScreenWidth / 2, this.PasswordField.Y + 32, 2);
+				TextStyle.WhiteLabel.DrawString(a, Strings.Account() + ":", this.AccountNameField.X - 35, this.AccountNameField.Y + 7, 0);
+				TextStyle.WhiteLabel.DrawString(a, Strings.Password() + ":", this.PasswordField.X - 35, this.PasswordField.Y + 7, 0);
+				TextStyle.WhiteLabel.DrawString(a, "Máy chủ: " + RegisterScreen.ServerName, GameMain.ScreenWidth / 2, this.PasswordField.Y + 32, 2);
 			}
 		}
 		a.SetColor(8567981);
 		a.FillRect(GameMain.ScreenWidth - 40, 4, 36, 11, false);
-		TextStyle.jta.DrawString(a, "1.0.5", GameMain.ScreenWidth - 22, 4, TextStyle.AlignCenter);
+		TextStyle.BlackListText.DrawString(a, "1.0.5", GameMain.ScreenWidth - 22, 4, TextStyle.AlignCenter);
 		// Translation is reset first, so the notice text is placed in screen coordinates.
 		GameMain.ResetTranslation(a);
 		if (GameMain.ScreenWidth > 250)
 		{
-			TextStyle.jsp.DrawString(a, "Nếu bị lỗi trong quá", 260, 10, 0, TextStyle.jsr);
-			TextStyle.jsp.DrawString(a, "trình đăng ký bạn có thể", 260, 25, 0, TextStyle.jsr);
-			TextStyle.jsp.DrawString(a, "lên https://game-portal.example để thực hiện.", 260, 40, 0, TextStyle.jsr);
+			TextStyle.YellowBold11.DrawString(a, "Nếu bị lỗi trong quá", 260, 10, 0, TextStyle.BlackText);
+			TextStyle.YellowBold11.DrawString(a, "trình đăng ký bạn có thể", 260, 25, 0, TextStyle.BlackText);
+			TextStyle.YellowBold11.DrawString(a, "lên https://game-portal.example để thực hiện.", 260, 40, 0, TextStyle.BlackText);
 		}
 		else
 		{
-			TextStyle.jsp.DrawString(a, "Nếu bị lỗi trong quá trình đăng ký", GameMain.ScreenWidth / 2, 5, 2, TextStyle.jsr);
-			TextStyle.jsp.DrawString(a, "bạn có thể lên https://game-portal.example để thực hiện.", GameMain.ScreenWidth / 2, 15, 2, TextStyle.jsr);
+			TextStyle.YellowBold11.DrawString(a, "Nếu bị lỗi trong quá trình đăng ký", GameMain.ScreenWidth / 2, 5, 2, TextStyle.BlackText);
+			TextStyle.YellowBold11.DrawString(a, "bạn có thể lên https://game-portal.example để thực hiện.", GameMain.ScreenWidth / 2, 15, 2, TextStyle.BlackText);
 		}
 		base.Draw(a);
 	}

@@ -187,13 +187,13 @@ public class RewardDialog : ButtonScreen, IActionHandler
         int rowX = GameMain.HalfWidth - 50;
         int rowY = panelTop + 10;
         painter.DrawIconAt(expIcon, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.DrawString(painter, "+" + expReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.YellowValue.DrawString(painter, "+" + expReward, rowX + 50, rowY + 2, 0, TextStyle.BlackListText);
         rowY += 22;
         painter.DrawIconAt(ActionMenu.IconMoney, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.DrawString(painter, "+" + goldReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.YellowValue.DrawString(painter, "+" + goldReward, rowX + 50, rowY + 2, 0, TextStyle.BlackListText);
         rowY += 22;
         painter.DrawIconAt(ActionMenu.BadgeTexture, rowX + 20, rowY, 0, false);
-        TextStyle.jsz.DrawString(painter, "+" + gemReward, rowX + 50, rowY + 2, 0, TextStyle.jta);
+        TextStyle.YellowValue.DrawString(painter, "+" + gemReward, rowX + 50, rowY + 2, 0, TextStyle.BlackListText);
         rowY += 22;
         // The last page may be partial: 20 items at 18 per page shows 2 on page 2.
         int shownCount = Math.Min(itemsPerPage, itemIds.Length - pageIndex * itemsPerPage);
@@ -207,11 +207,11 @@ public class RewardDialog : ButtonScreen, IActionHandler
             int x = GameMain.HalfWidth - (rowItems - 1) * 15 + l % columns * 30;
             int y = rowY + row * 34;
             SpriteCache.DrawWithShadow(painter, itemIds[itemIndex], x, y, 0, GuiPainter.AlignMiddle | GuiPainter.AlignCenterX, false, itemLevels[itemIndex]);
-            TextStyle.jsz.DrawString(painter, "x" + itemCounts[itemIndex], x, y + 20, 2, TextStyle.jta);
+            TextStyle.YellowValue.DrawString(painter, "x" + itemCounts[itemIndex], x, y + 20, 2, TextStyle.BlackListText);
         }
         if (RightButton != null)
         {
-            TextStyle.jsz.DrawString(painter, (pageIndex + 1) + "/" + ((itemIds.Length + itemsPerPage - 1) / itemsPerPage), GameMain.HalfWidth, panelTop + panelHeight - 14, 2);
+            TextStyle.YellowValue.DrawString(painter, (pageIndex + 1) + "/" + ((itemIds.Length + itemsPerPage - 1) / itemsPerPage), GameMain.HalfWidth, panelTop + panelHeight - 14, 2);
         }
         CenterButton.Draw(painter);
         if (RightButton != null)
@@ -225,7 +225,7 @@ public class RewardDialog : ButtonScreen, IActionHandler
         if (titleStyle == null)
         {
             titleStyle = new GUIStyle(GUI.skin.label);
-            titleStyle.font = TextStyle.jsq.jtz;
+            titleStyle.font = TextStyle.YellowSelected.UiFont;
             titleStyle.fontStyle = FontStyle.Normal;
             // Size is capped at 27 in logical units and at 90 after scaling.
             titleStyle.fontSize = Math.Min(90, Math.Min(27, (GameMain.ScreenWidth - 20) / 6) * GuiPainter.uiScale);

@@ -48,7 +48,7 @@ public class SpeechBubble2 : Entity
         message = text;
         expireTime = Time.realtimeSinceStartup + 5f;
         anchored = true;
-        lines = TextStyle.jtv.SplitLines((text), BubbleWidth - 10);
+        lines = TextStyle.SmallBlack.SplitLines((text), BubbleWidth - 10);
         // Each line is 10 px, plus 4 px. For example, 3 lines give 34.
         TextHeight = 10 * lines.Length + 4;
         Left = X - 2;
@@ -63,7 +63,7 @@ public class SpeechBubble2 : Entity
 
     private void Layout(int frames, int x, int y, string text)
     {
-        lines = TextStyle.jtv.SplitLines((text), BubbleWidth - 10);
+        lines = TextStyle.SmallBlack.SplitLines((text), BubbleWidth - 10);
         TextHeight = 10 * lines.Length + 4;
         Left = x - 2;
         Top = y - 4;

@@ -24,10 +24,10 @@ public class TextStyle
 		SmallFont = new TextStyle(16777215, 9), SmallWhite = new TextStyle(16777215, 9), Large = new TextStyle(16777215, 14, true), Title = new TextStyle(16776960, 14, true),
 		Header = new TextStyle(16769152, 11, true), HeaderFont = new TextStyle(16777215, 14, true), HeaderOutline = new TextStyle(0, 14, true), SubtitleFont = new TextStyle(16777215, 12, true),
 		ValueFont = new TextStyle(16777215, 12, true), ValueOutline = new TextStyle(0, 12, true),
-		jsn = new TextStyle(16777215), jso = new TextStyle(16776960), jsp = new TextStyle(16776960, 11, true), jsq = new TextStyle(16776960), jsr = new TextStyle(0), jss = new TextStyle(16777215),
-		jst = new TextStyle(65280), jsv = new TextStyle(16777215, 11, true), jsw = new TextStyle(16777215), jsx = new TextStyle(16776960), jsy = new TextStyle(12632256, 9), jsz = new TextStyle(16776960),
-		jta = new TextStyle(0), jtb = new TextStyle(16736352), jtc = new TextStyle(10526880), jtd = new TextStyle(8442111), jte = new TextStyle(16777215), jtf = new TextStyle(16777215, 11, true),
-		jtu = new TextStyle(16777215), jtv = new TextStyle(0, 9), jty = new TextStyle(16777215);
+		ChatPopupWhite = new TextStyle(16777215), YellowRowTitle = new TextStyle(16776960), YellowBold11 = new TextStyle(16776960, 11, true), YellowSelected = new TextStyle(16776960), BlackText = new TextStyle(0), WhiteLabel = new TextStyle(16777215),
+		BrightGreen = new TextStyle(65280), WhiteBoldPanelTitle = new TextStyle(16777215, 11, true), WhiteText = new TextStyle(16777215), YellowSeatName = new TextStyle(16776960), SmallSilver = new TextStyle(12632256, 9), YellowValue = new TextStyle(16776960),
+		BlackListText = new TextStyle(0), LightRed = new TextStyle(16736352), GrayNote = new TextStyle(10526880), LightBlue = new TextStyle(8442111), WhitePanelText = new TextStyle(16777215), WhiteBoldToast = new TextStyle(16777215, 11, true),
+		WhiteDialogLayout = new TextStyle(16777215), SmallBlack = new TextStyle(0, 9), WhiteMenuLabel = new TextStyle(16777215);
 
 	public Color Color;
 
@@ -37,7 +37,7 @@ public class TextStyle
 
 	private GUIStyle style;
 
-	public Font jtz => FontManager.GetUiFont(false);
+	public Font UiFont => FontManager.GetUiFont(false);
 
 	public TextStyle(int rgb, int size = 11, bool bold = false)
 	{
@@ -113,7 +113,7 @@ public class TextStyle
 		return lines.ToArray();
 	}
 
-	public ObjectList jut(string text, int width)
+	public ObjectList SplitLinesToList(string text, int width)
 	{
 		ObjectList lines = new ObjectList();
 		foreach (string line in this.SplitLines(text, width))

@@ -39,7 +39,7 @@ internal class TipScreen : Screen2
 	{
 		TipScreen.CurrentTipIndex = GameUtil.RandomRange(0, TipScreen.Tips.Length - 1);
 		// The tip is wrapped to 30 px less than the screen width.
-		TipScreen.CurrentTipText = TextStyle.jsr.SplitLines(TipScreen.Tips[TipScreen.CurrentTipIndex], Screen2.ScreenWidth - 30);
+		TipScreen.CurrentTipText = TextStyle.BlackText.SplitLines(TipScreen.Tips[TipScreen.CurrentTipIndex], Screen2.ScreenWidth - 30);
 	}
 
 	public override void SwitchToMe()

@@ -41,17 +41,17 @@ public class Toast
 			Screen2.DrawFramedPanel(painter, GameMain.HalfWidth - 75, num, 150, 55);
 			if (Toast.IsPersistent)
 			{
-				GameMain.DrawCursor(GameMain.HalfWidth - TextStyle.jtf.MeasureWidth(Toast.message) / 2 - 10, num + 28, painter);
-				(InterfaceRenderer.GuiEnabled ? TextStyle.jsr : TextStyle.jsp).DrawString(painter, Toast.message, GameMain.HalfWidth + 5, num + 21, 2);
+				GameMain.DrawCursor(GameMain.HalfWidth - TextStyle.WhiteBoldToast.MeasureWidth(Toast.message) / 2 - 10, num + 28, painter);
+				(InterfaceRenderer.GuiEnabled ? TextStyle.BlackText : TextStyle.YellowBold11).DrawString(painter, Toast.message, GameMain.HalfWidth + 5, num + 21, 2);
 				return;
 			}
 			if (Toast.detail != null)
 			{
-				TextStyle.jtf.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 13, 2);
-				TextStyle.jsy.DrawString(painter, Toast.detail, GameMain.HalfWidth, num + 30, 2);
+				TextStyle.WhiteBoldToast.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 13, 2);
+				TextStyle.SmallSilver.DrawString(painter, Toast.detail, GameMain.HalfWidth, num + 30, 2);
 				return;
 			}
-			TextStyle.jtf.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 21, 2);
+			TextStyle.WhiteBoldToast.DrawString(painter, Toast.message, GameMain.HalfWidth, num + 21, 2);
 		}
 	}
 
