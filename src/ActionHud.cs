@@ -112,8 +112,8 @@ public static class ActionHud
 		Player player = PlayerManager.GetSelectedObject();
 		if (player == null) return;
 		// The position is sent only if one of the flags was actually set.
-		bool changed = player.esh || player.esq || player.ShowMoveMarker || player.esj;
-		player.esh = player.esq = player.ShowMoveMarker = player.esj = false;
+		bool changed = player.IsMoveHeld || player.esq || player.ShowMoveMarker || player.IsWalkingToTarget;
+		player.IsMoveHeld = player.esq = player.ShowMoveMarker = player.IsWalkingToTarget = false;
 		if (changed)
 		{
 			player.State = 0;
@@ -130,7 +130,7 @@ public static class ActionHud
 		heldPadButton = -1;
 		Player player = PlayerManager.GetSelectedObject();
 		if (player == null) return;
-		player.esh = player.esq = player.ShowMoveMarker = player.esj = false;
+		player.IsMoveHeld = player.esq = player.ShowMoveMarker = player.IsWalkingToTarget = false;
 		player.State = 0;
 		player.ChooseAimFrame();
 		ServerMessenger.GetInstance().SendTradeOffer((short)player.PosX, (short)player.PosY);
@@ -392,7 +392,7 @@ public static class ActionHud
 						}
 						heldPadButton = i;
 						player.ShowMoveMarker = false;
-						player.esj = false;
+						player.IsWalkingToTarget = false;
 						break;
 					}
 				}

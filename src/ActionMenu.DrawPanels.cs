@@ -179,7 +179,7 @@ public partial class ActionMenu : IActionHandler
             {
                 rightMargin = 40;
             }
-            textStyle.DrawString(painter, member.ejo, textX + textWidth - rightMargin, rowY + 12, 1);
+            textStyle.DrawString(painter, member.RankingValueText, textX + textWidth - rightMargin, rowY + 12, 1);
             textStyle.DrawString(painter, member.GetLevelName(), textX + 5, rowY + 12, 0);
             // OnlineStatus selects an arrow frame in a 7 px strip: 0 uses y 0, 1 uses y 14 and 2 uses y 7.
             // Any other value draws no arrow.
@@ -198,7 +198,7 @@ public partial class ActionMenu : IActionHandler
             SpriteCache.DrawSprite(painter, (int)member.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (member.Clan != null && member.Clan.Kind != 0)
             {
-                member.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
+                member.DrawOnlineStatus(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
             if (i == selectedIndex)
             {
@@ -282,7 +282,7 @@ public partial class ActionMenu : IActionHandler
             SpriteCache.DrawSprite(painter, (int)friend.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (friend.Clan != null && friend.Clan.Kind != 0)
             {
-                friend.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
+                friend.DrawOnlineStatus(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
             if (i == selectedIndex)
             {
@@ -301,7 +301,7 @@ public partial class ActionMenu : IActionHandler
     {
         // The partner comes from the navigator and must be non-null here. Nothing in this method
         // checks it.
-        Player partner = GameBootstrap2.Navigator.ejx;
+        Player partner = GameBootstrap2.Navigator.Partner;
         int left = originX;
         int top = originY;
         int iconWidth = 32;
@@ -326,7 +326,7 @@ public partial class ActionMenu : IActionHandler
         SpriteCache.DrawSprite(painter, (int)partner.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
         if (partner.Clan != null && partner.Clan.Kind != 0)
         {
-            partner.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
+            partner.DrawOnlineStatus(painter, ContentWidth - 28, rowY + rowInner / 2);
         }
         // The header bar sits at a fixed 50 px below the top, not at a row boundary.
         DrawHeaderBar(painter, 2 + OffsetX, rowY + 50);
@@ -371,7 +371,7 @@ public partial class ActionMenu : IActionHandler
             SpriteCache.DrawSprite(painter, (int)player.RankIcon, ContentWidth - 10, rowY + rowInner / 2, 0, 3, true);
             if (player.Clan != null && player.Clan.Kind != 0)
             {
-                player.fdb(painter, ContentWidth - 28, rowY + rowInner / 2);
+                player.DrawOnlineStatus(painter, ContentWidth - 28, rowY + rowInner / 2);
             }
             DrawHeaderBar(painter, 2 + OffsetX, rowY + 50);
         }
@@ -649,8 +649,8 @@ public partial class ActionMenu : IActionHandler
             painter.SetColor((i == selectedIndex) ? 24725 : 11657202);
             painter.FillRect(2 + OffsetX, rowY, ItemCellWidth, rowHeight, true);
             // Shop rows use no per-type icon shift and only the 7 px text indent for hhv 5.
-            // RowCount must not exceed Player.exb.Length.
-            Item item = Player.exb[i];
+            // RowCount must not exceed Player.GemSocketItems.Length.
+            Item item = Player.GemSocketItems[i];
             if (item != null)
             {
                 SpriteCache.DrawUnit(painter, item, rowX + iconWidth / 2, rowTop + rowInner / 2, 0, 3, true);
@@ -910,7 +910,7 @@ public partial class ActionMenu : IActionHandler
             case 30:
                 // Like the partner detail view, this drops the first character of the partner's
                 // name. The name must be non-empty.
-                TextStyle.WhitePanelText.DrawString(painter, GameBootstrap2.Navigator.ejx.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
+                TextStyle.WhitePanelText.DrawString(painter, GameBootstrap2.Navigator.Partner.NameText.Substring(1), OffsetX + (PanelWidth >> 1), 38, 2);
                 return;
             case 10:
                 TextStyle.WhitePanelText.DrawString(painter, "Chọn người chơi", OffsetX + (PanelWidth >> 1), 38, 2);

@@ -608,12 +608,12 @@ public partial class ActionMenu : IActionHandler
 
 	private void DoFireGemInput()
 	{
-		if (selectedIndex != -1 && selectedIndex < RowCount && Player.exc[selectedIndex] != null)
+		if (selectedIndex != -1 && selectedIndex < RowCount && Player.GemMergeItems[selectedIndex] != null)
 		{
 			actionMenu = new ObjectList(string.Empty);
 			actionMenu.Add(new MenuButton("Nhập ngọc", this, 2002));
 			actionMenu.Add(new MenuButton("Hủy nhập", this, 2003));
-			ShowItemDetail(Player.exc[selectedIndex]);
+			ShowItemDetail(Player.GemMergeItems[selectedIndex]);
 		}
 	}
 
@@ -838,12 +838,12 @@ public partial class ActionMenu : IActionHandler
 
 	private void DoFireGemSocket()
 	{
-		if (selectedIndex != -1 && selectedIndex < RowCount && Player.exb[selectedIndex] != null)
+		if (selectedIndex != -1 && selectedIndex < RowCount && Player.GemSocketItems[selectedIndex] != null)
 		{
 			actionMenu = new ObjectList(string.Empty);
 			actionMenu.Add(new MenuButton("Đính ngọc", this, 1098));
 			actionMenu.Add(new MenuButton("Hủy đính", this, 1099));
-			ShowItemDetail(Player.exb[selectedIndex]);
+			ShowItemDetail(Player.GemSocketItems[selectedIndex]);
 		}
 	}
 
@@ -1259,20 +1259,20 @@ public partial class ActionMenu : IActionHandler
 					}
 				}
 				// A gem already socketed is matched by reference against the four socket slots in
-				// Player.exb and offered only the unsocket command.
-				if (gemItem == Player.exb[0])
+				// Player.GemSocketItems and offered only the unsocket command.
+				if (gemItem == Player.GemSocketItems[0])
 				{
 					actionMenu.Add(new MenuButton("Hủy đính", this, 1100, gemItem));
 				}
-				else if (gemItem == Player.exb[1])
+				else if (gemItem == Player.GemSocketItems[1])
 				{
 					actionMenu.Add(new MenuButton("Hủy đính", this, 1100, gemItem));
 				}
-				else if (gemItem == Player.exb[2])
+				else if (gemItem == Player.GemSocketItems[2])
 				{
 					actionMenu.Add(new MenuButton("Hủy đính", this, 1100, gemItem));
 				}
-				else if (gemItem == Player.exb[3])
+				else if (gemItem == Player.GemSocketItems[3])
 				{
 					actionMenu.Add(new MenuButton("Hủy đính", this, 1100, gemItem));
 				}

@@ -121,9 +121,9 @@ public partial class ActionMenu : IActionHandler
         Mode = 20;
         Open(0);
         ResetItemCount();
-        for (int i = 0; i < Player.exc.Length; i++) 
+        for (int i = 0; i < Player.GemMergeItems.Length; i++) 
         {
-            Player.exc[i] = null;
+            Player.GemMergeItems[i] = null;
         }
 
         for (int j = 0; j < Player.Inventory.Length; j++)
@@ -140,9 +140,9 @@ public partial class ActionMenu : IActionHandler
         Mode = 19;
         Open(0);
         ShowFixedList();
-        for (int i = 0; i < Player.exc.Length; i++) 
+        for (int i = 0; i < Player.GemMergeItems.Length; i++) 
         {
-            Player.exc[i] = null;
+            Player.GemMergeItems[i] = null;
         }
 
         for (int j = 0; j < Player.Inventory.Length; j++)
@@ -162,26 +162,26 @@ public partial class ActionMenu : IActionHandler
         closeRequested = false;
         if (BattleScene.MatchModel.IsActivePlayerLocal())
         {
-            if (PlayerManager.GetCurrentPlayer().Mode == 4 && PlayerManager.GetCurrentPlayer().elk)
+            if (PlayerManager.GetCurrentPlayer().Mode == 4 && PlayerManager.GetCurrentPlayer().HasDisguisePower)
             {
                 dialogOpen = true;
             }
 
             if (PlayerManager.GetCurrentPlayer().Mode == 7)
             {
-                if (PlayerManager.GetCurrentPlayer().elh)
+                if (PlayerManager.GetCurrentPlayer().HasTargetPower)
                 {
                     confirmPending = true;
                 }
             }
             else if (PlayerManager.GetCurrentPlayer().Mode == 8)
             {
-                if (PlayerManager.GetCurrentPlayer().elj)
+                if (PlayerManager.GetCurrentPlayer().HasClonePower)
                 {
                     cancelPending = true;
                 }
             }
-            else if (PlayerManager.GetCurrentPlayer().Mode == 3 && PlayerManager.GetCurrentPlayer().eli)
+            else if (PlayerManager.GetCurrentPlayer().Mode == 3 && PlayerManager.GetCurrentPlayer().HasLightningPower)
             {
                 closeRequested = true;
             }
@@ -614,9 +614,9 @@ public partial class ActionMenu : IActionHandler
 
                 if (FocusIndex == 1)
                 {
-                    // Only when eun > 0 or the team has more than one member does the player get a
+                    // Only when MemberRole > 0 or the team has more than one member does the player get a
                     // yes/no prompt first. Otherwise the leave confirmation shows directly.
-                    if (Player.Current.eun > 0 || SecondaryList.GetCount() > 1)
+                    if (Player.Current.MemberRole > 0 || SecondaryList.GetCount() > 1)
                     {
                         GameMain.ShowConfirm("Bạn có muốn rời đội không?", new MenuButton(Strings.Yes(), this, 1202, (object)null), new MenuButton(Strings.No(), this, 1026, (object)null));
                     }
@@ -678,17 +678,17 @@ public partial class ActionMenu : IActionHandler
                 else if (SecondaryList != null)
                 {
                     GameUtil.Log("TOI DAY 4");
-                    GameUtil.Log("my role= "+Player.Current.eun);
-                    // Rule for building buttons: your own entry, or any entry when eun is 2, gets
+                    GameUtil.Log("my role= "+Player.Current.MemberRole);
+                    // Rule for building buttons: your own entry, or any entry when MemberRole is 2, gets
                     // action 8000.
-                    if (Player.Current.Id == craftResult.Id || Player.Current.eun == 2)
+                    if (Player.Current.Id == craftResult.Id || Player.Current.MemberRole == 2)
                     {
                         actionMenu.Add(new MenuButton(Strings.Close(), this, 8000, (object)craftResult));
                     }
 
-                    // Below eun 2 and on someone else's entry, the buttons depend on the entry
+                    // Below MemberRole 2 and on someone else's entry, the buttons depend on the entry
                     // Type. Types 0 and 1 get 8000, and type 2 gets 5002.
-                    if (Player.Current.eun < 2 && Player.Current.Id != craftResult.Id)
+                    if (Player.Current.MemberRole < 2 && Player.Current.Id != craftResult.Id)
                     {
                         if (craftResult.Type == 0 || craftResult.Type == 1)
                         {
@@ -700,8 +700,8 @@ public partial class ActionMenu : IActionHandler
                             actionMenu.Add(new MenuButton(Strings.PromoteToViceLeader(), this, 5002, (object)craftResult));
                         }
 
-                        // Only eun 0 adds 5001, plus 5003 for Type 1 entries.
-                        if (Player.Current.eun == 0)
+                        // Only MemberRole 0 adds 5001, plus 5003 for Type 1 entries.
+                        if (Player.Current.MemberRole == 0)
                         {
                             actionMenu.Add(new MenuButton(Strings.HandOverLeader(), this, 5001, (object)craftResult));
                             if (craftResult.Type == 1)
@@ -711,8 +711,8 @@ public partial class ActionMenu : IActionHandler
                         }
                     }
 
-                    // 5004 is offered whenever eun is below the entry's Type.
-                    if (Player.Current.eun < craftResult.Type)
+                    // 5004 is offered whenever MemberRole is below the entry's Type.
+                    if (Player.Current.MemberRole < craftResult.Type)
                     {
                         actionMenu.Add(new MenuButton(Strings.KickFromClan(), this, 5004, (object)craftResult));
                     }
@@ -927,7 +927,7 @@ public partial class ActionMenu : IActionHandler
                 DetailLines = new string[][] { Strings.MessagesLines() };
             }
         }
-        else if (Player.Current.eun > 0)
+        else if (Player.Current.MemberRole > 0)
         {
             DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines() };
         }
@@ -978,7 +978,7 @@ public partial class ActionMenu : IActionHandler
         {
             DetailLines = new string[][] { Strings.ListLines() };
         }
-        else if (Player.Current.eun > 0)
+        else if (Player.Current.MemberRole > 0)
         {
             DetailLines = new string[][] { Strings.InfoLines(), Strings.LeaveClanLines() };
         }

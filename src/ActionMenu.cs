@@ -662,29 +662,29 @@ public partial class ActionMenu : IActionHandler
             // With GameMain.IsTouchDevice no row starts selected. Otherwise each tab starts on row 0.
             SavedSelections[i] = ((!GameMain.IsTouchDevice) ? 0 : (-1));
         }
-        // Outside Modes 19 and 20, every filled exb slot first clears hex on the ewx entry its
+        // Outside Modes 19 and 20, every filled GemSocketItems slot first clears hex on the ewx entry its
         // Cost indexes, then is emptied. Cost has to be read before the slot is set to null.
         if (Mode != 19 && Mode != 20)
         {
-            if (Player.exb[0] != null)
+            if (Player.GemSocketItems[0] != null)
             {
-                Player.Inventory[Player.exb[0].Cost].IsMarked = false;
-                Player.exb[0] = null;
+                Player.Inventory[Player.GemSocketItems[0].Cost].IsMarked = false;
+                Player.GemSocketItems[0] = null;
             }
-            if (Player.exb[1] != null)
+            if (Player.GemSocketItems[1] != null)
             {
-                Player.Inventory[Player.exb[1].Cost].IsMarked = false;
-                Player.exb[1] = null;
+                Player.Inventory[Player.GemSocketItems[1].Cost].IsMarked = false;
+                Player.GemSocketItems[1] = null;
             }
-            if (Player.exb[2] != null)
+            if (Player.GemSocketItems[2] != null)
             {
-                Player.Inventory[Player.exb[2].Cost].IsMarked = false;
-                Player.exb[2] = null;
+                Player.Inventory[Player.GemSocketItems[2].Cost].IsMarked = false;
+                Player.GemSocketItems[2] = null;
             }
-            if (Player.exb[3] != null)
+            if (Player.GemSocketItems[3] != null)
             {
-                Player.Inventory[Player.exb[3].Cost].IsMarked = false;
-                Player.exb[3] = null;
+                Player.Inventory[Player.GemSocketItems[3].Cost].IsMarked = false;
+                Player.GemSocketItems[3] = null;
             }
         }
     }
@@ -1886,22 +1886,22 @@ public partial class ActionMenu : IActionHandler
             case 19:
                 if (SubMode == 0)
                 {
-                    RowCount = Player.exb.Length;
+                    RowCount = Player.GemSocketItems.Length;
                 }
                 else
                 {
-                    RowCount = Player.exc.Length;
+                    RowCount = Player.GemMergeItems.Length;
                 }
                 ResetScroll();
                 break;
             case 20:
                 if (SubMode == 0)
                 {
-                    RowCount = Player.exb.Length;
+                    RowCount = Player.GemSocketItems.Length;
                 }
                 else if (SubMode == 1)
                 {
-                    RowCount = Player.exc.Length;
+                    RowCount = Player.GemMergeItems.Length;
                 }
                 else
                 {
@@ -2129,26 +2129,26 @@ public partial class ActionMenu : IActionHandler
             case 1094: Prompt("Nhập tên hoặc số phòng:", 1095, null, ArtSprite.AnyText); break;
             case 1095: GameMain.ClearDialog(); net.SendEmptyRoomRequest(2, -1, text); break;
             case 1097:
-                for (int i = 0; i < Player.exb.Length; i++)
+                for (int i = 0; i < Player.GemSocketItems.Length; i++)
                 {
-                    if (Player.exb[i] == null)
+                    if (Player.GemSocketItems[i] == null)
                     {
                         ((Item)data).Cost = slot;
                         ((Item)data).IsMarked = true;
-                        Player.exb[i] = (Item)data;
+                        Player.GemSocketItems[i] = (Item)data;
                         return;
                     }
                 }
                 GameMain.ShowMessage("Đã chọn đủ vật phẩm để đính ngọc.");
                 break;
-            case 1098: net.SendOptionalValues(Player.exb[0]?.Cost ?? -1, Player.exb[1]?.Cost ?? -1, Player.exb[2]?.Cost ?? -1, Player.exb[3]?.Cost ?? -1); Toast.ShowStatus(); break;
+            case 1098: net.SendOptionalValues(Player.GemSocketItems[0]?.Cost ?? -1, Player.GemSocketItems[1]?.Cost ?? -1, Player.GemSocketItems[2]?.Cost ?? -1, Player.GemSocketItems[3]?.Cost ?? -1); Toast.ShowStatus(); break;
             case 1099: case 1100:
-                for (int i = 0; i < Player.exb.Length; i++)
+                for (int i = 0; i < Player.GemSocketItems.Length; i++)
                 {
-                    if (Player.exb[i] != null && (actionId == 1099 ? i == selectedIndex : Player.exb[i] == data))
+                    if (Player.GemSocketItems[i] != null && (actionId == 1099 ? i == selectedIndex : Player.GemSocketItems[i] == data))
                     {
-                        Player.exb[i].IsMarked = false;
-                        Player.exb[i] = null;
+                        Player.GemSocketItems[i].IsMarked = false;
+                        Player.GemSocketItems[i] = null;
                     }
                 }
                 Cancel();
@@ -2169,22 +2169,22 @@ public partial class ActionMenu : IActionHandler
             case 1202: GameMain.ClearDialog(); ConfirmLeaveTeam(); break;
             case 1203: GameMain.ClearDialog(); net.SendLeaveClan(); Toast.ShowStatus(); break;
             case 2000:
-                for (int i = 0; i < Player.exc.Length; i++)
+                for (int i = 0; i < Player.GemMergeItems.Length; i++)
                 {
-                    if (Player.exc[i] == null)
+                    if (Player.GemMergeItems[i] == null)
                     {
                         ((Item)data).IsMarked = true;
-                        Player.exc[i] = (Item)data;
+                        Player.GemMergeItems[i] = (Item)data;
                         return;
                     }
                 }
                 GameMain.ShowMessage("Đã chọn đủ vật phẩm để nhập ngọc.");
                 break;
             case 2001: case 8000: Cancel(); break;
-            case 2002: net.SendCombineSlots(Player.exc); Toast.ShowStatus(); break;
+            case 2002: net.SendCombineSlots(Player.GemMergeItems); Toast.ShowStatus(); break;
             case 2003:
-                Player.exc[selectedIndex].IsMarked = false;
-                Player.exc[selectedIndex] = null;
+                Player.GemMergeItems[selectedIndex].IsMarked = false;
+                Player.GemMergeItems[selectedIndex] = null;
                 Cancel();
                 break;
             case 2004: GameMain.ClearDialog(); net.SendLeaveClan(); Toast.ShowStatus(); break;

@@ -233,7 +233,7 @@ public static class BattleChatPanel {
     }
 
     private static string GetOwnName() {
-        return GameBootstrap2.Navigator != null ? GameBootstrap2.Navigator.eoz : "";
+        return GameBootstrap2.Navigator != null ? GameBootstrap2.Navigator.ChatName : "";
     }
 
     public static string TruncateMessage(string message) {

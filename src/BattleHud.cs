@@ -505,17 +505,17 @@ public static class BattleHud
 
   public static bool IsBattleControlActive(Player player)
   {
-    return string.IsNullOrEmpty(BattleScene.ResultText) && player != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && player.enw && player.State != 5;
+    return string.IsNullOrEmpty(BattleScene.ResultText) && player != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && player.HasTurn && player.State != 5;
   }
 
   public static bool CanUseControls(Player player)
   {
-    return string.IsNullOrEmpty(BattleScene.ResultText) && player != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && player.enw && player.State != 5 && !Player.ejc && !ShootingController.IsActive && CursorController.CurrentMode != 0;
+    return string.IsNullOrEmpty(BattleScene.ResultText) && player != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && player.HasTurn && player.State != 5 && !Player.IsShotPending && !ShootingController.IsActive && CursorController.CurrentMode != 0;
   }
 
   private static bool CanAct(Player player)
   {
-    return CanUseControls(player) && !Player.etf && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying;
+    return CanUseControls(player) && !Player.IsActionBlocked && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying;
   }
 
   internal static bool CanUseAdvancedControls(Player player)
@@ -590,9 +590,9 @@ public static class BattleHud
 
   /// <summary>
   /// Power, skip, items and the power knobs are usable only while emx and emy are both exactly zero
-  /// and esf is false.
+  /// and IsFireHeld is false.
   /// </summary>
-  private static bool CanAdjustPower(Player player) => CanAct(player) && !player.esf && player.ShotPower == 0f && player.SecondShotPower == 0f;
+  private static bool CanAdjustPower(Player player) => CanAct(player) && !player.IsFireHeld && player.ShotPower == 0f && player.SecondShotPower == 0f;
 
   private static bool CanUseItem(Player player) => CanAdjustPower(player) && !player.ItemUsed;
 
@@ -905,7 +905,7 @@ public static class BattleHud
     if (LauncherButton.IsInteractingThisFrame)
       return;
     Player player = PlayerManager.GetCurrentPlayer();
-    if (!IsHudEnabled || IsModalOpen || BattleChatPanel.ShouldShow() || VolumeOverlay.IsPanelOpen || !CanAct(player) || player.esf)
+    if (!IsHudEnabled || IsModalOpen || BattleChatPanel.ShouldShow() || VolumeOverlay.IsPanelOpen || !CanAct(player) || player.IsFireHeld)
     {
       ReleaseHeldMove();
     }
@@ -953,8 +953,8 @@ public static class BattleHud
       if (moveButton >= 0 && !GameMain.KeyHeld[5])
       {
         ApplyDirection(player, moveButton);
-        // Only a player whose esh is set is remembered, so the later EndMove has a move to end.
-        if (player.esh)
+        // Only a player whose IsMoveHeld is set is remembered, so the later EndMove has a move to end.
+        if (player.IsMoveHeld)
           movingPlayer = player;
       }
       else if (movingPlayer != null)
@@ -991,9 +991,9 @@ public static class BattleHud
 
   internal static void EndMove(Player player)
   {
-    if (player == null || !player.esh)
+    if (player == null || !player.IsMoveHeld)
       return;
-    player.esh = false;
+    player.IsMoveHeld = false;
     // A player in State 1 is returned to State 0 when the move ends.
     if (player.State == 1)
     {
@@ -1033,7 +1033,7 @@ public static class BattleHud
     if (!IsBattleControlActive(player))
     {
       if (activeButton == 7 && player != null)
-        player.esf = false;
+        player.IsFireHeld = false;
       if (activeButton >= 3 && activeButton <= 6)
         EndMove(player);
       activeButton = -1;
@@ -1050,7 +1050,7 @@ public static class BattleHud
       if (activeButton >= 3 && activeButton <= 6)
         EndMove(player);
       if (activeButton == 7 && player != null)
-        player.esf = false;
+        player.IsFireHeld = false;
       if (dragTracker.IsActive)
       {
         dragTracker.End();
@@ -1083,7 +1083,7 @@ public static class BattleHud
     }
     if (activeButton >= 0)
     {
-      // Releasing fire while esf is set shoots only if control is still held. A held move ends on
+      // Releasing fire while IsFireHeld is set shoots only if control is still held. A held move ends on
       // release.
       if (released || !GameMain.IsPointerDown || !CanAct(player))
       {
@@ -1091,9 +1091,9 @@ public static class BattleHud
         activeButton = -1;
         if (player != null)
         {
-          if (button == 7 && player.esf)
+          if (button == 7 && player.IsFireHeld)
           {
-            player.esf = false;
+            player.IsFireHeld = false;
             if (CanAct(player))
               player.ReleaseShot();
           }
@@ -1271,9 +1271,9 @@ public static class BattleHud
 
   public static bool IsSameTeam(Player player, Player other)
   {
-    // Requires the player to be alive with State not 5. When eoj is false, any non-null other
+    // Requires the player to be alive with State not 5. When IsHiddenFromEnemies is false, any non-null other
     // player counts. Otherwise only the same player or one with an equal epi counts.
-    return player != null && other != null && player.Hp > 0 && player.State != 5 && (!player.eoj || player == other || player.Team == other.Team);
+    return player != null && other != null && player.Hp > 0 && player.State != 5 && (!player.IsHiddenFromEnemies || player == other || player.Team == other.Team);
   }
 
   internal static void AimAtTarget(Player player)
@@ -1655,7 +1655,7 @@ public static class BattleHud
     if (player != null)
     {
       // Any charge, aim drag or move is ended so nothing stays held while editing.
-      player.esf = player.IsDraggingAim = false;
+      player.IsFireHeld = player.IsDraggingAim = false;
       EndMove(player);
     }
     GameMain.ResetTouchState();
@@ -1882,8 +1882,8 @@ public static class BattleHud
       DrawLabel($"Lực {slot + 1}: {AimGuide.GetForceCap(slot == 1)}", rect, Mathf.RoundToInt(15f * placementScale), new Color?(slot == 0 ? GoldColor : VioletColor));
     }
     DrawSprite("rail", PowerRail);
-    bool charging = player.esf || player.State == 3;
-    bool shooting = ShootingController.IsActive || Player.ejc;
+    bool charging = player.IsFireHeld || player.State == 3;
+    bool shooting = ShootingController.IsActive || Player.IsShotPending;
     if (!preview)
       TrackPeakPower(player);
     // While charging, the live values are shown. While a shot is in flight, this turn's peaks are

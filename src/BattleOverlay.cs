@@ -168,9 +168,9 @@ static class BattleOverlay
 
     public static bool IsValidTargetFor(Player unit, Player viewer)
     {
-        // Needs a living unit that is not in state 5. Units with eoj are shown only to themselves
+        // Needs a living unit that is not in state 5. Units with IsHiddenFromEnemies are shown only to themselves
         // and to viewers with the same epi.
-        return unit != null && viewer != null && unit.Hp > 0 && unit.State != 5 && (!unit.eoj || unit == viewer || unit.Team == viewer.Team);
+        return unit != null && viewer != null && unit.Hp > 0 && unit.State != 5 && (!unit.IsHiddenFromEnemies || unit == viewer || unit.Team == viewer.Team);
     }
 
     static bool ProcessMinimapInput(Player player)
@@ -383,7 +383,7 @@ static class BattleOverlay
             zoomSliderOpen = zoomInteracting = false;
         Player player = PlayerManager.GetCurrentPlayer();
         // Zoom gives way to held buttons, unit dragging and long presses.
-        if (heldButton >= 0 || draggingUnit || longPressActive || Player.els || player != null && (player.esf || player.IsDraggingAim))
+        if (heldButton >= 0 || draggingUnit || longPressActive || Player.els || player != null && (player.IsFireHeld || player.IsDraggingAim))
             return false;
         if (GameMain.IsTouched)
         {
@@ -519,7 +519,7 @@ static class BattleOverlay
     {
         // Requires no result text, a local active player, no shot in flight and a non-zero cursor
         // mode.
-        return String.IsNullOrEmpty(BattleScene.ResultText) && u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && u.enw && u.State != 5 && !Player.ejc && !ShootingController.IsActive && CursorController.CurrentMode != 0;
+        return String.IsNullOrEmpty(BattleScene.ResultText) && u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && u.HasTurn && u.State != 5 && !Player.IsShotPending && !ShootingController.IsActive && CursorController.CurrentMode != 0;
     }
 
     static void DrawIconButton(int icon, Rect r, bool enabled = true)
@@ -593,7 +593,7 @@ static class BattleOverlay
 
     static bool CanAct(Player u)
     {
-        return u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && CursorController.CurrentMode != 0 && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying && u.enw && u.State != 5 && !Player.ejc && !ShootingController.IsActive && !Player.etf;
+        return u != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && CursorController.CurrentMode != 0 && GameMain.GameScreenView != null && !GameMain.GameScreenView.IsIntroPlaying && u.HasTurn && u.State != 5 && !Player.IsShotPending && !ShootingController.IsActive && !Player.IsActionBlocked;
     }
 
     static bool CanUseItem(Player u)
@@ -604,8 +604,8 @@ static class BattleOverlay
 
     static bool CanAdjustForce(Player u)
     {
-        // Also requires that esf is cleared and that emx and emy are both zero.
-        return CanControlUnit(u) && !u.esf && u.ShotPower == 0f && u.SecondShotPower == 0f;
+        // Also requires that IsFireHeld is cleared and that emx and emy are both zero.
+        return CanControlUnit(u) && !u.IsFireHeld && u.ShotPower == 0f && u.SecondShotPower == 0f;
     }
 
     public static void ResetAll()
@@ -808,18 +808,18 @@ static class BattleOverlay
                 heldButton = -1;
                 if (mainUnit != null)
                 {
-                    // Releasing button 7 fires only if esf was set and the unit can still act.
-                    if (button == 7 && mainUnit.esf)
+                    // Releasing button 7 fires only if IsFireHeld was set and the unit can still act.
+                    if (button == 7 && mainUnit.IsFireHeld)
                     {
-                        mainUnit.esf = false;
+                        mainUnit.IsFireHeld = false;
                         if (CanAct(mainUnit))
                             mainUnit.ReleaseShot();
                     }
                     // Ending a move puts a state-1 unit back to state 0. For a local unit that is
                     // not in state 5, it also sends the position, cast to short.
-                    if (mainUnit.esh)
+                    if (mainUnit.IsMoveHeld)
                     {
-                        mainUnit.esh = false;
+                        mainUnit.IsMoveHeld = false;
                         if (mainUnit.State == 1)
                         {
                             mainUnit.State = 0;

@@ -87,7 +87,7 @@ public static class BossAutoController
 
 	private static bool OurTurn(Player self)
 	{
-		return self != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && self.CanAct && self.Hp > 0 && !ShootingController.IsActive && !Player.ejc && string.IsNullOrEmpty(BattleScene.ResultText);
+		return self != null && BattleScene.MatchModel != null && BattleScene.MatchModel.IsActivePlayerLocal() && self.CanAct && self.Hp > 0 && !ShootingController.IsActive && !Player.IsShotPending && string.IsNullOrEmpty(BattleScene.ResultText);
 	}
 
 	private static int SecondsLeft
@@ -106,7 +106,7 @@ public static class BossAutoController
 		}
 		if (!OurTurn(self))
 		{
-			if (turnDone && !ShootingController.IsActive && !Player.ejc)
+			if (turnDone && !ShootingController.IsActive && !Player.IsShotPending)
 			{
 				ClearState(false);
 			}
@@ -180,7 +180,7 @@ public static class BossAutoController
 		self.Angle = best.Angle;
 		sbyte type = (sbyte)scene.Shape;
 		ServerMessenger.GetInstance().SendFireShot(type, (short)self.PosX, (short)self.PosY, (short)best.Angle, (sbyte)best.Force, (sbyte)best.Spin, 1);
-		Player.ejc = true;
+		Player.IsShotPending = true;
 		Status = "Auto: bắn góc " + best.Angle + ", lực " + best.Force;
 		EndTurn(false);
 	}

@@ -221,9 +221,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			return;
 		}
-		// Toggles the local player's euo flag. The coin check applies only when it is being set,
+		// Toggles the local player's IsRoomReady flag. The coin check applies only when it is being set,
 		// so clearing it is always allowed.
-		bool ready = !PlayerManager.Players[(int)BattleScene.LocalSlot].euo;
+		bool ready = !PlayerManager.Players[(int)BattleScene.LocalSlot].IsRoomReady;
 		if (ready)
 		{
 			if (GameBootstrap2.Navigator.Gold < this.entryFee)
@@ -329,8 +329,8 @@ public class BossRoomScreen : Screen2, IActionHandler
 		}
 		MenuButton settingsButton = new MenuButton(Strings.LabelSettings(), this, 1027, null);
 		MenuButton kickButton = new MenuButton("Kick..", this, 1031, null);
-		// Leave is offered when the local player's euo flag is clear, or to the owner.
-		if (!PlayerManager.Players[(int)BattleScene.LocalSlot].euo || this.ownerId == GameBootstrap2.Navigator.Id)
+		// Leave is offered when the local player's IsRoomReady flag is clear, or to the owner.
+		if (!PlayerManager.Players[(int)BattleScene.LocalSlot].IsRoomReady || this.ownerId == GameBootstrap2.Navigator.Id)
 		{
 			list.Add(this.leaveButton);
 		}
@@ -583,12 +583,12 @@ public class BossRoomScreen : Screen2, IActionHandler
 				this.RightButton = this.startButton;
 			}
 			this.readyButton.Label = Strings.Ready();
-			// Shows the alternate ready label for the local player when their euo flag is set. The
+			// Shows the alternate ready label for the local player when their IsRoomReady flag is set. The
 			// centre button appears only once the start cooldown has expired.
 			for (int j = 0; j < PlayerManager.Players.Length; j++)
 			{
 				Player other = PlayerManager.Players[j];
-				if (other != null && other.Id == GameBootstrap2.Navigator.Id && other.euo)
+				if (other != null && other.Id == GameBootstrap2.Navigator.Id && other.IsRoomReady)
 				{
 					this.readyButton.Label = Strings.CancelReady();
 					if (this.startCooldown == 0)
@@ -603,7 +603,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			}
 		}
 		// This block runs after the ready logic above and overrides the centre button set there.
-		// For the owner it is the bag when dbi is false. For a non-owner whose euo flag is set it
+		// For the owner it is the bag when dbi is false. For a non-owner whose IsRoomReady flag is set it
 		// is cleared. Otherwise it is the bag when dbi is false.
 		if (this.ownerId == GameBootstrap2.Navigator.Id)
 		{
@@ -612,7 +612,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				this.CenterButton = this.bagButton;
 			}
 		}
-		else if (PlayerManager.Players[(int)BattleScene.LocalSlot].euo)
+		else if (PlayerManager.Players[(int)BattleScene.LocalSlot].IsRoomReady)
 		{
 			this.CenterButton = null;
 		}
@@ -782,11 +782,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				if (i % 2 == 0)
 				{
-					this.TeamOneTotal += player.ell;
+					this.TeamOneTotal += player.RoomPoints;
 				}
 				else
 				{
-					this.TeamTwoTotal += player.ell;
+					this.TeamTwoTotal += player.RoomPoints;
 				}
 				int bubbleSide;
 				if (i % 2 == 0)
@@ -800,9 +800,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 				int facing = player.Direction = ((i % 2 != 0) ? 2 : 0);
 				player.enm = -1;
 				player.DrawCharacter(painter, this.seatX[i], this.seatY[i]);
-				player.fdb(painter, this.seatX[i] + ((bubbleSide != 2) ? -14 : 15), this.seatY[i] - 27);
+				player.DrawOnlineStatus(painter, this.seatX[i] + ((bubbleSide != 2) ? -14 : 15), this.seatY[i] - 27);
 				player.DrawStatusIcon(painter, this.seatX[i] + ((facing != 2) ? -5 : 25), this.seatY[i] - 53);
-				if (player.euo && player.Id != this.ownerId)
+				if (player.IsRoomReady && player.Id != this.ownerId)
 				{
 					TextStyle.YellowBold11.DrawString(painter, "ok", this.seatX[i] + ((facing != 2) ? 5 : -5), this.seatY[i] - 48, 2, TextStyle.BlackText);
 				}
@@ -875,7 +875,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			if (player != null)
 			{
-				ServerMessenger.GetInstance().RequestCachedIcon((short)player.ejt);
+				ServerMessenger.GetInstance().RequestCachedIcon((short)player.ClanIconId);
 			}
 		}
 	}
@@ -916,7 +916,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		GameMain.ClearDialog();
 		Toast.Clear();
 		this.ResetSelection();
-		Player.ejc = false;
+		Player.IsShotPending = false;
 		if (GameMain.GameScreenView != null)
 		{
 			GameMain.GameScreenView.ClearTextureRefs();
@@ -931,7 +931,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				PlayerManager.Players[i].State = 0;
 			}
 		}
-		// Outside BossType 7, eoi is cleared for every seated player. In type 7 it is kept.
+		// Outside BossType 7, ShowsFiveGuides is cleared for every seated player. In type 7 it is kept.
 		if (BossRoomScreen.BossType != 7)
 		{
 			for (int j = 0; j < 8; j++)
@@ -939,7 +939,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 				Player player = PlayerManager.Players[j];
 				if (player != null && player.Id != -1)
 				{
-					player.eoi = false;
+					player.ShowsFiveGuides = false;
 				}
 			}
 		}
@@ -1058,7 +1058,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 
 	public void SetOwner(int playerId)
 	{
-		// This only sets euo for the owner and never clears it for others. RefreshOwnerFlags does
+		// This only sets IsRoomReady for the owner and never clears it for others. RefreshOwnerFlags does
 		// both.
 		this.ownerId = playerId;
 		for (int i = 0; i < PlayerManager.Players.Length; i++)
@@ -1066,7 +1066,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			if (player != null && player.Id == this.ownerId)
 			{
-				player.euo = true;
+				player.IsRoomReady = true;
 			}
 		}
 	}
@@ -1110,10 +1110,10 @@ public class BossRoomScreen : Screen2, IActionHandler
 				{
 					player.Id = -1;
 					player.NameText = string.Empty;
-					player.euo = false;
+					player.IsRoomReady = false;
 					player.Hp = 0;
 					player.State = 5;
-					player.enw = false;
+					player.HasTurn = false;
 				}
 				else
 				{
@@ -1132,11 +1132,11 @@ public class BossRoomScreen : Screen2, IActionHandler
 			{
 				if (player.Id == this.ownerId)
 				{
-					player.euo = true;
+					player.IsRoomReady = true;
 				}
 				else
 				{
-					player.euo = false;
+					player.IsRoomReady = false;
 				}
 			}
 		}
@@ -1149,7 +1149,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 			Player player = PlayerManager.Players[i];
 			if (player != null && player.Id == playerId)
 			{
-				player.euo = ready;
+				player.IsRoomReady = ready;
 			}
 		}
 	}
@@ -1161,7 +1161,7 @@ public class BossRoomScreen : Screen2, IActionHandler
 		{
 			if (PlayerManager.Players[i] != null)
 			{
-				PlayerManager.Players[i].euo = false;
+				PlayerManager.Players[i].IsRoomReady = false;
 			}
 		}
 	}
@@ -1249,9 +1249,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 					}
 				}
 			}
-			// A player whose euo flag is set and who is not the owner may not leave for the match
+			// A player whose IsRoomReady flag is set and who is not the owner may not leave for the match
 			// screen from here.
-			if (self != null && self.euo && self.Id != this.ownerId)
+			if (self != null && self.IsRoomReady && self.Id != this.ownerId)
 			{
 				GameMain.ShowMessage(Strings.ReadyWaitForOwner());
 				return;
@@ -1329,9 +1329,9 @@ public class BossRoomScreen : Screen2, IActionHandler
 		if (actionId == 1017)
 		{
 			Player kicked = (Player)data;
-			// A player whose euo flag is set cannot be kicked. The message is shown and no request
+			// A player whose IsRoomReady flag is set cannot be kicked. The message is shown and no request
 			// is sent.
-			if (kicked.euo)
+			if (kicked.IsRoomReady)
 			{
 				GameMain.ShowMessage(Strings.CannotKickReadyPlayer());
 				return;
@@ -1356,13 +1356,13 @@ public class BossRoomScreen : Screen2, IActionHandler
 					return;
 				}
 				ServerMessenger.GetInstance().SendSetMoney(amount);
-				// Changing the bet clears euo for every seated player, the same as SetEntryFee
+				// Changing the bet clears IsRoomReady for every seated player, the same as SetEntryFee
 				// does when the server sends a new fee.
 				for (int j = 0; j < PlayerManager.Players.Length; j++)
 				{
 					if (PlayerManager.Players[j] != null)
 					{
-						PlayerManager.Players[j].euo = false;
+						PlayerManager.Players[j].IsRoomReady = false;
 					}
 				}
 			}

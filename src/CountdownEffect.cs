@@ -1,6 +1,6 @@
 /// <summary>
 /// Counts down in whole seconds. Overlay effects live in MainScene.Overlays and others in
-/// Player.egq. Tick removes each from its list once Minutes goes below zero.
+/// Player.Countdowns. Tick removes each from its list once Minutes goes below zero.
 /// </summary>
 public class CountdownEffect
 {
@@ -74,9 +74,9 @@ public class CountdownEffect
 
 	public static bool IsActive(int id)
 	{
-		for (int i = 0; i < Player.egq.GetCount(); i++)
+		for (int i = 0; i < Player.Countdowns.GetCount(); i++)
 		{
-			if (((CountdownEffect)Player.egq.GetAt(i)).Id == id)
+			if (((CountdownEffect)Player.Countdowns.GetAt(i)).Id == id)
 			{
 				return true;
 			}
@@ -111,9 +111,9 @@ public class CountdownEffect
 
 	public static CountdownEffect FindActive(int id)
 	{
-		for (int i = 0; i < Player.egq.GetCount(); i++)
+		for (int i = 0; i < Player.Countdowns.GetCount(); i++)
 		{
-			CountdownEffect effect = (CountdownEffect)Player.egq.GetAt(i);
+			CountdownEffect effect = (CountdownEffect)Player.Countdowns.GetAt(i);
 			if (effect.Id == id)
 			{
 				return effect;
@@ -208,7 +208,7 @@ public class CountdownEffect
 		}
 		if (Minutes < 0 && !isOverlay)
 		{
-			Player.egq.RemoveItem(this);
+			Player.Countdowns.RemoveItem(this);
 		}
 		if (Minutes < 0 && isOverlay && !isPermanent)
 		{

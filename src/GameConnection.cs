@@ -151,7 +151,7 @@ public class GameConnection : IActionHandler, IConfirmable
 				}
 				break;
 			case 2:
-				if (Player.Current.eun == 0)
+				if (Player.Current.MemberRole == 0)
 				{
 					BattleScene.HasClanNotice = true;
 					bubble.Extra = new string[2]
@@ -648,7 +648,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					sbyte turnIndex = message.GetReader().ReadSByteAlias();
 					int windX = message.GetReader().ReadShort();
 					int windY = message.GetReader().ReadShort();
-					Player.ejc = false;
+					Player.IsShotPending = false;
 					if (PlayerManager.GetCurrentPlayer() != null)
 					{
 						PlayerManager.GetCurrentPlayer().ShotPower = 0f;
@@ -1771,8 +1771,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								if (Player.Current.Id == updated.Id)
 								{
-									Player.Current.eun = updated.Type;
-									GameUtil.Log("server tra ve role= " + Player.Current.eun);
+									Player.Current.MemberRole = updated.Type;
+									GameUtil.Log("server tra ve role= " + Player.Current.MemberRole);
 								}
 								GameMain.Menu.SecondaryList.RemoveItem(existing);
 								GameMain.Menu.SecondaryList.InsertAt(updated, i);
@@ -2421,9 +2421,9 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 							}
 						}
-						for (int i = 0; i < Player.exc.Length; i++)
+						for (int i = 0; i < Player.GemMergeItems.Length; i++)
 						{
-							Player.exc[i] = null;
+							Player.GemMergeItems[i] = null;
 						}
 						DrillClock.LoadClockState(message.GetReader(), Player.Inventory);
 						MainMenuUi.ApplyExpansion(false, bagCount);
@@ -2540,7 +2540,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().ReadBytesRange(ref imageData, 0, (int)imageLength);
 					Texture2 texture = Texture2.CreateImage(imageData, 0, (int)imageLength);
 					Gun.Unregister(new Gun(gunId, texture, bulletType));
-					if (PlayerManager.Players != null && !Player.ejc)
+					if (PlayerManager.Players != null && !Player.IsShotPending)
 					{
 						foreach (Player player in PlayerManager.Players)
 						{
@@ -3006,8 +3006,8 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 							GameMain.GameScreenView.FloatingTexts.Add(block);
 							Haptics.Play(Haptics.lla, 10f);
-							boss.erw = boss.PosY;
-							boss.erv = true;
+							boss.LiftedFromY = boss.PosY;
+							boss.IsLifted = true;
 							boss.SetPosition(boss.PosX, boss.PosY - 108);
 							if (BattleScene.ActorCommands != null)
 							{
@@ -3028,23 +3028,23 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							boss.Mode = message.GetReader().ReadSByteAlias();
 							boss.eph = true;
-							boss.epg = message.GetReader().ReadSByteAlias();
-							if ((int)boss.epg != -1)
+							boss.TeamSourceIndex = message.GetReader().ReadSByteAlias();
+							if ((int)boss.TeamSourceIndex != -1)
 							{
-								if (PlayerManager.Players[(int)boss.epg].epn)
+								if (PlayerManager.Players[(int)boss.TeamSourceIndex].IsDisguised)
 								{
-									if (PlayerManager.GetCurrentPlayer().Team == PlayerManager.Players[(int)boss.epg].Team)
+									if (PlayerManager.GetCurrentPlayer().Team == PlayerManager.Players[(int)boss.TeamSourceIndex].Team)
 									{
-										boss.Team = PlayerManager.Players[(int)boss.epg].Team;
+										boss.Team = PlayerManager.Players[(int)boss.TeamSourceIndex].Team;
 									}
 									else
 									{
-										boss.Team = PlayerManager.Players[(int)boss.epg].PendingSource.Team;
+										boss.Team = PlayerManager.Players[(int)boss.TeamSourceIndex].PendingSource.Team;
 									}
 								}
 								else
 								{
-									boss.Team = PlayerManager.Players[(int)boss.epg].Team;
+									boss.Team = PlayerManager.Players[(int)boss.TeamSourceIndex].Team;
 								}
 								boss.MoveSpeed = 3;
 							}
@@ -3130,10 +3130,10 @@ public class GameConnection : IActionHandler, IConfirmable
 						Player current = PlayerManager.GetCurrentPlayer();
 						if (current != null)
 						{
-							current.elh = ((int)powerAction == 1);
-							current.elj = ((int)powerAction == 2);
-							current.eli = ((int)powerAction == 3);
-							current.elk = ((int)powerAction == 5);
+							current.HasTargetPower = ((int)powerAction == 1);
+							current.HasClonePower = ((int)powerAction == 2);
+							current.HasLightningPower = ((int)powerAction == 3);
+							current.HasDisguisePower = ((int)powerAction == 5);
 						}
 					}
 					else
@@ -3146,7 +3146,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							{
 								Player disguised = PlayerManager.Players[disguisedIndex];
 								Player source = PlayerManager.Players[sourceIndex];
-								disguised.epn = true;
+								disguised.IsDisguised = true;
 								disguised.PendingSource = new Player();
 								disguised.PendingSource.HeadSlot = disguised.HeadSlot;
 								disguised.PendingSource.BodySlot = disguised.BodySlot;
@@ -3184,7 +3184,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if ((int)powerAction == 1)
 						{
-							PlayerManager.Players[(int)BattleScene.LocalSlot].elh = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].HasTargetPower = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
 							buttons.Add(new MenuButton("Chọn mục tiêu", GameMain.GameScreenView, 15002, PlayerManager.Players[(int)BattleScene.LocalSlot]));
@@ -3192,7 +3192,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if ((int)powerAction == 2)
 						{
-							PlayerManager.Players[(int)BattleScene.LocalSlot].elj = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].HasClonePower = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
 							buttons.Add(new MenuButton("Nhân bản", GameMain.GameScreenView, 15004, PlayerManager.Players[(int)BattleScene.LocalSlot]));
@@ -3200,7 +3200,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						if ((int)powerAction == 3)
 						{
-							PlayerManager.Players[(int)BattleScene.LocalSlot].eli = true;
+							PlayerManager.Players[(int)BattleScene.LocalSlot].HasLightningPower = true;
 							ObjectList buttons = new ObjectList(string.Empty);
 							buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
 							buttons.Add(new MenuButton("Sấm sét", GameMain.GameScreenView, 15005, PlayerManager.Players[(int)BattleScene.LocalSlot]));
@@ -3246,7 +3246,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							}
 							if (targetCount != 0)
 							{
-								PlayerManager.Players[(int)BattleScene.LocalSlot].elk = true;
+								PlayerManager.Players[(int)BattleScene.LocalSlot].HasDisguisePower = true;
 								ObjectList buttons = new ObjectList(string.Empty);
 								buttons.Add(new MenuButton("Bắn", GameMain.GameScreenView, 1019, null));
 								buttons.Add(new MenuButton("Giả dạng", GameMain.GameScreenView, 15000, PlayerManager.Players[(int)BattleScene.LocalSlot]));
@@ -3278,7 +3278,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								joined.Id = message.GetReader().ReadInt();
 								ItemSlots.PlaceItem(PlayerManager.Minions, (int)slot, joined);
 								PlayerManager.Minions[(int)slot].NameText = message.GetReader().ReadText();
-								PlayerManager.Minions[(int)slot].ejt = message.GetReader().ReadShort();
+								PlayerManager.Minions[(int)slot].ClanIconId = message.GetReader().ReadShort();
 								PlayerManager.Minions[(int)slot].Experience = message.GetReader().ReadInt();
 								PlayerManager.Minions[(int)slot].RecalcLevel();
 								PlayerManager.Minions[(int)slot].HeadSlot = message.GetReader().ReadShort();
@@ -3291,7 +3291,7 @@ public class GameConnection : IActionHandler, IConfirmable
 								PlayerManager.Minions[(int)slot].Mode = message.GetReader().ReadSByteAlias();
 								if (PlayerManager.Minions[(int)slot].IsAiControlled())
 								{
-									PlayerManager.Minions[(int)slot].esj = true;
+									PlayerManager.Minions[(int)slot].IsWalkingToTarget = true;
 									PlayerManager.Minions[(int)slot].MoveSpeed = 2;
 									PlayerManager.Minions[(int)slot].emd = false;
 								}
@@ -3303,32 +3303,32 @@ public class GameConnection : IActionHandler, IConfirmable
 								if (PlayerManager.Minions[(int)slot].Id == GameBootstrap2.Navigator.Id)
 								{
 									SpriteCache.ClearSlots();
-									PlayerManager.Minions[(int)slot].ess = true;
+									PlayerManager.Minions[(int)slot].IsSelf = true;
 									MainScene.LastItemIndex = slot;
 									GameBootstrap2.Navigator.OwnerSlot = slot;
 									PlayerManager.Minions[(int)slot].ItemCount = GameBootstrap2.Navigator.ItemCount;
 									PlayerManager.Minions[(int)slot].TargetIndex = GameMain.SplashScreen.SelectNearestTarget();
 									MapManager.Territories.ClearAll();
 								}
-								PlayerManager.Minions[(int)slot].euo = (message.GetReader().ReadSByteAlias() == 1);
+								PlayerManager.Minions[(int)slot].IsRoomReady = (message.GetReader().ReadSByteAlias() == 1);
 								MainScene.LastSkillIndex = message.GetReader().ReadSByteAlias();
 								GameUtil.Log("UPDATE CLAND ID ");
 								int clanId = message.GetReader().ReadInt();
 								if (clanId != -1)
 								{
 									PlayerManager.Minions[(int)slot].Clan = new ProfileRecord();
-									PlayerManager.Minions[(int)slot].ejt = clanId;
+									PlayerManager.Minions[(int)slot].ClanIconId = clanId;
 									PlayerManager.Minions[(int)slot].Clan.Kind = message.GetReader().ReadShort();
 								}
-								PlayerManager.Minions[(int)slot].ell = message.GetReader().ReadSByteAlias();
+								PlayerManager.Minions[(int)slot].RoomPoints = message.GetReader().ReadSByteAlias();
 								int spawnX = message.GetReader().ReadShort();
 								int spawnY = message.GetReader().ReadShort();
-								GameMain.BossRoom.HandleChatLine(PlayerManager.Minions[(int)slot].NameText + " vừa vào bàn point = " + PlayerManager.Minions[(int)slot].ell);
-								if (PlayerManager.Minions[(int)slot].ess)
+								GameMain.BossRoom.HandleChatLine(PlayerManager.Minions[(int)slot].NameText + " vừa vào bàn point = " + PlayerManager.Minions[(int)slot].RoomPoints);
+								if (PlayerManager.Minions[(int)slot].IsSelf)
 								{
 									GameMain.SplashScreen.CenterCameraOnPlayer();
 								}
-								PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
+								PlayerManager.Minions[(int)slot].IsRemote = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
 								if (PlayerManager.Minions[(int)slot].IsAiControlled())
 								{
 									PlayerManager.Minions[(int)slot].SetPosition(spawnX, spawnY);
@@ -3352,7 +3352,7 @@ public class GameConnection : IActionHandler, IConfirmable
 									else
 									{
 										PlayerManager.Minions[(int)slot].SetPosition(spawnX, groundY);
-										if (PlayerManager.Minions[(int)slot].ess)
+										if (PlayerManager.Minions[(int)slot].IsSelf)
 										{
 											ServerMessenger.GetInstance().SendTradeOffer(spawnX, groundY);
 										}
@@ -3360,7 +3360,7 @@ public class GameConnection : IActionHandler, IConfirmable
 										PlayerManager.Minions[(int)slot].emd = false;
 									}
 								}
-								if (PlayerManager.Minions[(int)slot].ess)
+								if (PlayerManager.Minions[(int)slot].IsSelf)
 								{
 									BattleScene.LoadTextures();
 									GameMain.SplashScreen.CenterCameraOnPlayer();
@@ -3377,7 +3377,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						sbyte slot = message.GetReader().ReadSByteAlias();
 						if (PlayerManager.Minions != null && slot >= 0 && slot < PlayerManager.Minions.Length && PlayerManager.Minions[(int)slot] != null)
 						{
-							if (PlayerManager.Minions[(int)slot].ess)
+							if (PlayerManager.Minions[(int)slot].IsSelf)
 							{
 								if ((object)GameMain.CurrentScreen == (object)GameMain.SplashScreen)
 								{
@@ -3416,7 +3416,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						if (PlayerManager.Minions != null && slot >= 0 && slot < PlayerManager.Minions.Length)
 						{
 							Player minion = PlayerManager.Minions[(int)slot];
-							if (minion != null && !minion.ess)
+							if (minion != null && !minion.IsSelf)
 							{
 								minion.TargetX = targetX;
 								minion.TargetY = targetY;
@@ -3604,9 +3604,9 @@ public class GameConnection : IActionHandler, IConfirmable
 									Player.Inventory[i].IsRanged = false;
 								}
 							}
-							for (int i = 0; i < Player.exc.Length; i++)
+							for (int i = 0; i < Player.GemMergeItems.Length; i++)
 							{
-								Player.exc[i] = null;
+								Player.GemMergeItems[i] = null;
 							}
 							Toast.Clear();
 							if (GameMain.SubMenu != null)
@@ -3694,11 +3694,11 @@ public class GameConnection : IActionHandler, IConfirmable
 								}
 								GameMain.Scene.Initialize(menu, 0);
 								ChatPopup.Open(npc, npcText, 100000, npc.PosX, npc.PosY - 50);
-								if (!Player.esr)
+								if (!Player.SelectFirstNpcOption)
 								{
 									break;
 								}
-								Player.esr = false;
+								Player.SelectFirstNpcOption = false;
 								GameMain.Scene.SelectedIndex = 0;
 								break;
 							}
@@ -3710,7 +3710,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						sbyte slot = message.GetReader().ReadSByteAlias();
 						if (PlayerManager.Minions[(int)slot] != null)
 						{
-							PlayerManager.Minions[(int)slot].euo = (message.GetReader().ReadSByteAlias() == 1);
+							PlayerManager.Minions[(int)slot].IsRoomReady = (message.GetReader().ReadSByteAlias() == 1);
 						}
 						break;
 					}
@@ -3778,7 +3778,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						}
 						PlayerManager.Minions[(int)slot].Id = message.GetReader().ReadInt();
 						PlayerManager.Minions[(int)slot].NameText = message.GetReader().ReadText();
-						PlayerManager.Minions[(int)slot].ejt = message.GetReader().ReadShort();
+						PlayerManager.Minions[(int)slot].ClanIconId = message.GetReader().ReadShort();
 						PlayerManager.Minions[(int)slot].Experience = message.GetReader().ReadInt();
 						PlayerManager.Minions[(int)slot].RecalcLevel();
 						PlayerManager.Minions[(int)slot].HeadSlot = message.GetReader().ReadShort();
@@ -3791,7 +3791,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						PlayerManager.Minions[(int)slot].Mode = message.GetReader().ReadSByteAlias();
 						if (PlayerManager.Minions[(int)slot].IsAiControlled())
 						{
-							PlayerManager.Minions[(int)slot].esj = true;
+							PlayerManager.Minions[(int)slot].IsWalkingToTarget = true;
 							PlayerManager.Minions[(int)slot].MoveSpeed = 2;
 							PlayerManager.Minions[(int)slot].emd = false;
 						}
@@ -3802,14 +3802,14 @@ public class GameConnection : IActionHandler, IConfirmable
 						GameUtil.Log("joint id= " + PlayerManager.Minions[(int)slot].Id + ", name=" + PlayerManager.Minions[(int)slot].NameText + ", exp=" + PlayerManager.Minions[(int)slot].Experience + " head= " + PlayerManager.Minions[(int)slot].HeadSlot + " leg= " + PlayerManager.Minions[(int)slot].BodySlot + " body=" + PlayerManager.Minions[(int)slot].ArmSlot + " hat= " + PlayerManager.Minions[(int)slot].HatSlot + " wp= " + PlayerManager.Minions[(int)slot].GunSlot + " ??? isAvenger " + PlayerManager.Minions[(int)slot].Mode);
 						if (PlayerManager.Minions[(int)slot].Id == GameBootstrap2.Navigator.Id)
 						{
-							PlayerManager.Minions[(int)slot].ess = true;
+							PlayerManager.Minions[(int)slot].IsSelf = true;
 							MainScene.LastItemIndex = slot;
 							GameBootstrap2.Navigator.OwnerSlot = slot;
 							PlayerManager.Minions[(int)slot].ItemCount = GameBootstrap2.Navigator.ItemCount;
 							PlayerManager.GetSelectedObject().TargetIndex = GameMain.SplashScreen.SelectNearestTarget();
 						}
-						PlayerManager.Minions[(int)slot].ell = message.GetReader().ReadSByteAlias();
-						PlayerManager.Minions[(int)slot].eou = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
+						PlayerManager.Minions[(int)slot].RoomPoints = message.GetReader().ReadSByteAlias();
+						PlayerManager.Minions[(int)slot].IsRemote = (GameBootstrap2.Navigator.Id != PlayerManager.Minions[(int)slot].Id);
 						if (PlayerManager.Minions[(int)slot].IsAiControlled())
 						{
 							PlayerManager.GetSelectedObject().DestY = PlayerManager.GetSelectedObject().PosY;
@@ -3912,7 +3912,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						Player.Current.Clan.Cost = message.GetReader().ReadByte();
 						GameUtil.Log("curr Member= " + Player.Current.Clan.Cost + "--------------------");
 						Player.Current.Clan.Weight = message.GetReader().ReadByte();
-						Player.Current.eun = message.GetReader().ReadSByteAlias();
+						Player.Current.MemberRole = message.GetReader().ReadSByteAlias();
 						GameMain.Menu.SecondaryList = new ObjectList("GameCanvas.panel.myMember ");
 						for (int i = 0; i < (int)Player.Current.Clan.Cost; i++)
 						{
@@ -3963,11 +3963,11 @@ public class GameConnection : IActionHandler, IConfirmable
 					{
 						if (candidate != null && candidate.Id == playerId)
 						{
-							candidate.ejt = clanId;
+							candidate.ClanIconId = clanId;
 							if (clanId < 0)
 							{
 								candidate.Clan = null;
-								candidate.eun = 2;
+								candidate.MemberRole = 2;
 							}
 							else
 							{
@@ -4055,9 +4055,9 @@ public class GameConnection : IActionHandler, IConfirmable
 					if (message.GetReader().ReadSByteAlias() == 1)
 					{
 						int shieldCount = 0;
-						for (int i = 0; i < Player.exc.Length; i++)
+						for (int i = 0; i < Player.GemMergeItems.Length; i++)
 						{
-							Item insured = Player.exc[i];
+							Item insured = Player.GemMergeItems[i];
 							if (insured != null)
 							{
 								if (insured.Template.Category != 12)
@@ -4067,7 +4067,7 @@ public class GameConnection : IActionHandler, IConfirmable
 									if (insured.Enchant <= 0)
 									{
 										GameUtil.Log("vi tri thu " + i + " = null");
-										Player.exc[i] = null;
+										Player.GemMergeItems[i] = null;
 									}
 								}
 								else
@@ -4078,7 +4078,7 @@ public class GameConnection : IActionHandler, IConfirmable
 										insured.Enchant -= 5;
 										if (insured.Enchant <= 0)
 										{
-											Player.exc[i] = null;
+											Player.GemMergeItems[i] = null;
 										}
 									}
 									else
@@ -4086,7 +4086,7 @@ public class GameConnection : IActionHandler, IConfirmable
 										insured.Enchant--;
 										if (insured.Enchant <= 0)
 										{
-											Player.exc[i] = null;
+											Player.GemMergeItems[i] = null;
 										}
 									}
 								}
@@ -4096,18 +4096,18 @@ public class GameConnection : IActionHandler, IConfirmable
 					else
 					{
 						bool hasGuard = false;
-						for (int i = 0; i < Player.exc.Length; i++)
+						for (int i = 0; i < Player.GemMergeItems.Length; i++)
 						{
-							Item insured = Player.exc[i];
+							Item insured = Player.GemMergeItems[i];
 							if (insured != null && insured.Template.Category == 15)
 							{
 								hasGuard = true;
 								break;
 							}
 						}
-						for (int i = 0; i < Player.exc.Length; i++)
+						for (int i = 0; i < Player.GemMergeItems.Length; i++)
 						{
-							Item insured = Player.exc[i];
+							Item insured = Player.GemMergeItems[i];
 							if (insured != null)
 							{
 								if (insured.Template.Category != 12)
@@ -4115,7 +4115,7 @@ public class GameConnection : IActionHandler, IConfirmable
 									insured.Enchant--;
 									if (insured.Enchant == 0)
 									{
-										Player.exc[i] = null;
+										Player.GemMergeItems[i] = null;
 									}
 								}
 								else if (!hasGuard)
@@ -4123,7 +4123,7 @@ public class GameConnection : IActionHandler, IConfirmable
 									insured.Enchant--;
 									if (insured.Enchant == 0)
 									{
-										Player.exc[i] = null;
+										Player.GemMergeItems[i] = null;
 									}
 								}
 							}
@@ -4163,7 +4163,7 @@ public class GameConnection : IActionHandler, IConfirmable
 							Player.Rankings[i][j].Experience = message.GetReader().ReadInt();
 							Player.Rankings[i][j].RecalcLevel();
 							Player.Rankings[i][j].OnlineStatus = message.GetReader().ReadSByteAlias();
-							Player.Rankings[i][j].ejo = message.GetReader().ReadText();
+							Player.Rankings[i][j].RankingValueText = message.GetReader().ReadText();
 							Player.Rankings[i][j].Clan = new ProfileRecord();
 							Player.Rankings[i][j].Clan.Kind = message.GetReader().ReadShort();
 						}
@@ -4214,8 +4214,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					me.Gems = message.GetReader().ReadInt();
 					me.Experience = message.GetReader().ReadInt();
 					me.RecalcLevel();
-					me.evw = message.GetReader().ReadInt();
-					me.ejt = message.GetReader().ReadShort();
+					me.CupCount = message.GetReader().ReadInt();
+					me.ClanIconId = message.GetReader().ReadShort();
 					message.GetReader().ReadInt();
 					message.GetReader().ReadInt();
 					message.GetReader().ReadInt();
@@ -4310,7 +4310,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						joined.Team = (sbyte)team;
 						joined.Id = message.GetReader().ReadInt();
 						joined.NameText = message.GetReader().ReadText();
-						joined.ejt = message.GetReader().ReadShort();
+						joined.ClanIconId = message.GetReader().ReadShort();
 						joined.Experience = message.GetReader().ReadInt();
 						joined.RecalcLevel();
 						joined.HeadSlot = message.GetReader().ReadShort();
@@ -4340,10 +4340,10 @@ public class GameConnection : IActionHandler, IConfirmable
 						if (clanId != -1)
 						{
 							joined.Clan = new ProfileRecord();
-							joined.ejt = clanId;
+							joined.ClanIconId = clanId;
 							joined.Clan.Kind = message.GetReader().ReadShort();
 						}
-						joined.ell = message.GetReader().ReadSByteAlias();
+						joined.RoomPoints = message.GetReader().ReadSByteAlias();
 						GameMain.BossRoom.HandleChatLine(joined.NameText + " vừa vào bàn.");
 					}
 					catch (Exception ex)
@@ -4479,7 +4479,7 @@ public class GameConnection : IActionHandler, IConfirmable
 						if (PlayerManager.Players[shooterIndex] != null)
 						{
 							ActionScheduler.LoadRecords(message.GetReader(), pathX);
-							PlayerManager.Players[shooterIndex].fbt(critical, shooterIndex, startX, startY, bulletType, pathX, pathY, windFlag, extraFlag, power, hitX, hitY, superX, superY);
+							PlayerManager.Players[shooterIndex].LaunchServerShot(critical, shooterIndex, startX, startY, bulletType, pathX, pathY, windFlag, extraFlag, power, hitX, hitY, superX, superY);
 							if ((object)GameMain.CurrentScreen == (object)GameMain.GameScreenView)
 							{
 								BattleScene.RequestRedraw();
@@ -4631,7 +4631,7 @@ public class GameConnection : IActionHandler, IConfirmable
 					message.GetReader().ReadSByteAlias();
 					int cup = message.GetReader().ReadInt();
 					GameUtil.Log("curr CUP= " + cup);
-					GameBootstrap2.Navigator.evw = cup;
+					GameBootstrap2.Navigator.CupCount = cup;
 					break;
 				}
 				case -25:
@@ -4781,13 +4781,13 @@ public class GameConnection : IActionHandler, IConfirmable
 						short back = message.GetReader().ReadShort();
 						short gun = message.GetReader().ReadShort();
 						int exp = message.GetReader().ReadInt();
-						GameBootstrap2.Navigator.ejx = new ModalScreen(modalId, modalName, head, body, arm, hat, back, gun, exp);
+						GameBootstrap2.Navigator.Partner = new ModalScreen(modalId, modalName, head, body, arm, hat, back, gun, exp);
 						break;
 					}
 					case 1:
 						Toast.Clear();
 						new Player();
-						GameBootstrap2.Navigator.ejx.RecalcLevel();
+						GameBootstrap2.Navigator.Partner.RecalcLevel();
 						GameMain.Menu.ShowEventTab();
 						GameMain.Menu.Enter();
 						break;

@@ -8,7 +8,7 @@ public static class GemWorkshop
 	private static readonly List<InventoryEntry> entries = new List<InventoryEntry>();
 
 	/// <summary>
-	/// Seven entries, matching the Player.exc array built for merging.
+	/// Seven entries, matching the Player.GemMergeItems array built for merging.
 	/// </summary>
 	private static readonly Item[] selectedSlots = new Item[7];
 
@@ -581,16 +581,16 @@ public static class GemWorkshop
 			}
 			// Slot 0 is the gem to merge. Slots 1 and 2 are support items, passed on only while
 			// they are still in the inventory.
-			Player.exc = new Item[7];
-			Player.exc[0] = selectedItem;
+			Player.GemMergeItems = new Item[7];
+			Player.GemMergeItems[0] = selectedItem;
 			for (int i = 1; i < 3; i++)
 			{
 				if (IndexOf(selectedSlots[i]) >= 0)
 				{
-					Player.exc[i] = selectedSlots[i];
+					Player.GemMergeItems[i] = selectedSlots[i];
 				}
 			}
-			GemAutoInserter.StartAutoInsert(Player.exc);
+			GemAutoInserter.StartAutoInsert(Player.GemMergeItems);
 			return;
 		}
 		if (mode == 0)

@@ -28,7 +28,7 @@ public class GuideRenderer
         cachedGuides = null;
     }
     /// <summary>
-    /// Acts only for the unit of slot gcf, and emj empties the cache instead. The curve flags are
+    /// Acts only for the unit of slot gcf, and GuideIgnoresItem empties the cache instead. The curve flags are
     /// stored so DrawGuides uses ones that match the cached guides.
     /// </summary>
     public static void RebuildCache(Player a)
@@ -37,9 +37,9 @@ public class GuideRenderer
         {
             return;
         }
-        cachedGuides = ((!a.emj) ? BuildGuides(a.PendingItem, a.PosX, GetAimOriginY(a, a.PendingItem), a.Angle, Mathf.Clamp((int)a.ShotPower, 1, 30), BattleScene.WindX, BattleScene.WindY) : null);
-        cachedShortCurve = ShouldUseShortCurve(a.Mode, a.PendingItem, a.emj);
-        cachedLongCurve = ShouldUseLongCurve(a.Mode, a.PendingItem, a.emj);
+        cachedGuides = ((!a.GuideIgnoresItem) ? BuildGuides(a.PendingItem, a.PosX, GetAimOriginY(a, a.PendingItem), a.Angle, Mathf.Clamp((int)a.ShotPower, 1, 30), BattleScene.WindX, BattleScene.WindY) : null);
+        cachedShortCurve = ShouldUseShortCurve(a.Mode, a.PendingItem, a.GuideIgnoresItem);
+        cachedLongCurve = ShouldUseLongCurve(a.Mode, a.PendingItem, a.GuideIgnoresItem);
     }
     public void DrawGuides(GuiPainter a)
     {
@@ -54,7 +54,7 @@ public class GuideRenderer
         {
             return;
         }
-        int num = ((p.esf || p.emv) && p.ShotPower >= 1f) ? ((int)p.ShotPower) : AimGuide.GetForceCap(false);
+        int num = ((p.IsFireHeld || p.emv) && p.ShotPower >= 1f) ? ((int)p.ShotPower) : AimGuide.GetForceCap(false);
         // num2 is the second force value, used as the branch point index.
         int num2 = (p.emv && p.SecondShotPower >= 1f) ? ((int)p.SecondShotPower) : AimGuide.GetForceCap(true);
         Gun gun = Gun.FindById(p.GunSlot);
@@ -69,17 +69,17 @@ public class GuideRenderer
         {
             num3 = p.Mode + 10;
         }
-        int num4 = p.emj ? -1 : p.PendingItem;
+        int num4 = p.GuideIgnoresItem ? -1 : p.PendingItem;
         int a2 = GetAimOriginY(p, num4);
         List<Guide> list = (cachedGuides != null) ? cachedGuides : BuildGuides(num4, p.PosX, a2, p.Angle, num, BattleScene.WindX, BattleScene.WindY);
         // BuildGuides returns null for items without their own guide. The kind-based set below is
         // then used, and the curve flags fall back to the unit's Mode.
         int a3 = (list == null) ? -1 : num4;
         bool flag = (cachedGuides != null) ? cachedLongCurve : ShouldUseLongCurve(p.Mode, a3, false);
-        bool flag2 = p.eom || ((cachedGuides != null) ? cachedShortCurve : ShouldUseShortCurve(p.Mode, a3, false));
+        bool flag2 = p.GuideIgnoresTerrain || ((cachedGuides != null) ? cachedShortCurve : ShouldUseShortCurve(p.Mode, a3, false));
         if (list == null)
         {
-            list = BuildGuideSet(num3, p.PosX, GetAimOriginY(p, -1), p.Angle, num, num2, BattleScene.WindX, BattleScene.WindY, p.eoi);
+            list = BuildGuideSet(num3, p.PosX, GetAimOriginY(p, -1), p.Angle, num, num2, BattleScene.WindX, BattleScene.WindY, p.ShowsFiveGuides);
         }
         Rect rect = MapZoom.IsScalingActive ? MapZoom.ScaledViewRect : new Rect((float)CursorController.ViewX, (float)CursorController.ViewY, (float)GameMain.ScreenWidth, (float)GameMain.ScreenHeight);
         bool flag3 = true;
@@ -559,7 +559,7 @@ public class GuideRenderer
     /// </summary>
     public static List<Guide> BuildGuides(int a, int b, int c, int e, int f, int g, int m)
     {
-        if (PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().eol)
+        if (PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().GuideIgnoresWind)
         {
             g = (m = 0);
         }
@@ -835,14 +835,14 @@ public class GuideRenderer
         return guide;
     }
     /// <summary>
-    /// Runs at most 180 steps, so a guide has at most 181 points. With eol set on the current unit,
+    /// Runs at most 180 steps, so a guide has at most 181 points. With GuideIgnoresWind set on the current unit,
     /// wind is zeroed.
     /// </summary>
     private static Guide SimulateGuide(int a, int b, int c, int e, int f, int g, int m, int n, int p = 0)
     {
         Guide guide = new Guide();
         guide.Points.Add(new GuidePoint(a, b));
-        if (PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().eol)
+        if (PlayerManager.GetCurrentPlayer() != null && PlayerManager.GetCurrentPlayer().GuideIgnoresWind)
         {
             f = (g = 0);
         }

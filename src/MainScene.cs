@@ -104,7 +104,7 @@ public class MainScene : Screen2 , IActionHandler
             // entries.
             for (int i = 0; i < 100; i++)
             {
-                if (PlayerManager.Minions[i] != null && !PlayerManager.Minions[i].ess && PlayerManager.Minions[i].SelectUnderCursor(GameMain.TouchX + CursorController.ViewX , GameMain.TouchY + CursorController.ViewY))
+                if (PlayerManager.Minions[i] != null && !PlayerManager.Minions[i].IsSelf && PlayerManager.Minions[i].SelectUnderCursor(GameMain.TouchX + CursorController.ViewX , GameMain.TouchY + CursorController.ViewY))
                 {
                     GameMain.IsPointerStill = false;
                     break;
@@ -120,7 +120,7 @@ public class MainScene : Screen2 , IActionHandler
         }
         if(GameMain.IsTouchDevice)
         {
-            if (PlayerManager.GetSelectedObject().IsDraggingAim || PlayerManager.GetSelectedObject().esf)
+            if (PlayerManager.GetSelectedObject().IsDraggingAim || PlayerManager.GetSelectedObject().IsFireHeld)
             {
                 return;
             }
@@ -160,16 +160,16 @@ public class MainScene : Screen2 , IActionHandler
                 }
             }
             // Tap-to-move stores a world-space target in ert and eru. esw starts the marker, which
-            // Update clears after 8 frames. The tap is consumed even when eji blocks the move.
+            // Update clears after 8 frames. The tap is consumed even when IsTapMoveBlocked blocks the move.
             if (PlayerManager.GetSelectedObject().IsAiControlled() && GameMain.IsPointerReleased && GameMain.IsPointerStill)
             {
-                if (!PlayerManager.GetSelectedObject().eji)
+                if (!PlayerManager.GetSelectedObject().IsTapMoveBlocked)
                 {
                     PlayerManager.GetSelectedObject().TargetX = GameMain.TouchX + CursorController.ViewX;
                     PlayerManager.GetSelectedObject().TargetY = GameMain.TouchY + CursorController.ViewY;
                     PlayerManager.GetSelectedObject().ShowMoveMarker = true;
                     PlayerManager.GetSelectedObject().State = 1;
-                    PlayerManager.GetSelectedObject().esj = true;
+                    PlayerManager.GetSelectedObject().IsWalkingToTarget = true;
                     CursorController.TrackUnit();
                 }
                 GameMain.IsPointerReleased = false;
@@ -316,9 +316,9 @@ public class MainScene : Screen2 , IActionHandler
                 }
             }
         }
-        for (int i = 0; i < Player.egq.GetCount(); i++)
+        for (int i = 0; i < Player.Countdowns.GetCount(); i++)
         {
-            ((CountdownEffect)Player.egq.GetAt(i)).Tick();
+            ((CountdownEffect)Player.Countdowns.GetAt(i)).Tick();
         }
         for (int i = 0; i < Overlays.GetCount(); i++)
         {
@@ -1077,9 +1077,9 @@ public class MainScene : Screen2 , IActionHandler
             {
                 DrawCurrencies(g);
             }
-            for (int i = 0; i < Player.egq.GetCount(); i++)
+            for (int i = 0; i < Player.Countdowns.GetCount(); i++)
             {
-                CountdownEffect hw = (CountdownEffect)Player.egq.GetAt(i);
+                CountdownEffect hw = (CountdownEffect)Player.Countdowns.GetAt(i);
                 if (hw != null)
                 {
                     hw.DrawBadge(g, PlayerManager.GetCurrentPlayer().PosX + 32 + i * 24, 55);

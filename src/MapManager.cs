@@ -628,8 +628,8 @@ public class MapManager
                 }
                 // These flags are set even for players that were not hurt.
                 PlayerManager.Players[k].ems = false;
-                PlayerManager.Players[k].emt = true;
-                PlayerManager.Players[k].emu = true;
+                PlayerManager.Players[k].NeedsGroundCheck = true;
+                PlayerManager.Players[k].AimTargetSent = true;
             }
         }
         // Every time bomb is flagged for a blocking recheck, wherever it lies.

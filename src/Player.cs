@@ -15,8 +15,8 @@ public class Player
 	public static int[][][] FrameParts;
 	public static Texture2 ShadowImage;
 	public static Texture2[] FireFrames;
-	public static bool EnableDrag = true, HasStarted, ent, IsAiming, IsAimMode, IsBusy, IsCharging, ejc, elr, els, esr, etf;
-	public static int AimX, AimY, emc = 40;
+	public static bool EnableDrag = true, HasStarted, ent, IsAiming, IsAimMode, IsBusy, IsCharging, IsShotPending, elr, els, SelectFirstNpcOption, IsActionBlocked;
+	public static int AimX, AimY, BodyHeight = 40;
 	public static int ScrollCount, ScrollMax;
 	public static int HeadIndex, ArmIndex, BodyIndex, HatIndex, BackIndex, GunIndex;
 	public static short[] HeadOptions, ArmOptions, BodyOptions, HatOptions, BackOptions, GunOptions;
@@ -24,23 +24,23 @@ public class Player
 	public static int[] LevelExp;
 	public static short[] LevelImageIds;
 	public static int[] ItemIconIds;
-	public static Item[] Items = new Item[0], Equipped, Inventory = new Item[0], StorageItems, exb = new Item[4], exc = new Item[7];
+	public static Item[] Items = new Item[0], Equipped, Inventory = new Item[0], StorageItems, GemSocketItems = new Item[4], GemMergeItems = new Item[7];
 	public static Item[][] ShopTabs;
 	public static ProfileRecord[] PrimaryEntries, SecondaryEntries;
 	public static Player[][] Rankings;
-	public static ObjectList egq = new ObjectList("vCountdown");
+	public static ObjectList Countdowns = new ObjectList("vCountdown");
 	public static Player eks;
 
 	public int Id, AccountId, CharacterId, ClassId, TypeId, OwnerSlot, SourceIndex, TargetIndex = -1, ControlType;
-	public int PosX, PosY, DestX, DestY, MoveX, MoveY, TargetX, TargetY, ScreenX, ScreenY, ppo, ppp, erw;
+	public int PosX, PosY, DestX, DestY, MoveX, MoveY, TargetX, TargetY, ScreenX, ScreenY, TutorialHintX, TutorialHintY, LiftedFromY;
 	public float PreciseX, VelocityX, VelocityY, Scale = 1f;
 	public short SyncX, SyncY;
 	public int State, Frame, Direction, DefaultDirection, Width = 24, Height = 40, MoveSpeed = 3;
 	public int AnimCounter, EffectFrame, HurtFrames, EffectFrames, IdleTicks;
 	public int[] IdleFrames = { 0, 0, 1, 1 }, AimFrames = { 2 }, SwingFrames = { 3, 3, 4, 4 }, WalkFrames = { 5, 5, 6, 6 };
 	public int Hp, MaxHp = 1, PreviousHp, TargetHp, HpBarPercent, DamageTimer, GlowTimer, SmokeCount, SmokeAge;
-	public int FallSpeed, ClimbHeight, ClimbLimit = 20, FlyTime, DisplayMode, MonsterType, eja, eno, eny, enz, eub, eun;
-	public int Angle = 45, GunAngleLimit, GunOffsetX = 14, GunOffsetY = 8, Mode, GunId, PendingItem = -1, Team, eoe, ejt;
+	public int FallSpeed, ClimbHeight, ClimbLimit = 20, FlyTime, DisplayMode, MonsterType, eja, eno, eny, enz, eub, MemberRole;
+	public int Angle = 45, GunAngleLimit, GunOffsetX = 14, GunOffsetY = 8, Mode, GunId, PendingItem = -1, Team, eoe, ClanIconId;
 	public bool Side => Team == 0;
 	public float ShotPower, SecondShotPower, PowerMark, SecondPowerMark, StaminaUsed;
 	public int MaxStamina = 100, SkillEnergy, enm = -1;
@@ -48,21 +48,21 @@ public class Player
 	public long NextItemTime, emi, PlayTime;
 	public short HeadSlot, ArmSlot, BodySlot, BackSlot, HatSlot = -1, GunSlot = -1;
 	public string NameText = string.Empty, DamageText = string.Empty, LevelText = string.Empty, TitleText = string.Empty, BadgeText = string.Empty;
-	public string MoneyText = string.Empty, ScoreText = string.Empty, ejo = string.Empty, eoz, etg, KillAssistCount;
+	public string MoneyText = string.Empty, ScoreText = string.Empty, RankingValueText = string.Empty, ChatName, etg, KillAssistCount;
 	public int Level = 1, LevelProgress, Experience, ExperienceMax, Gold, Gems, Rank, ScoreTotal, ItemCount, Energy;
-	public int PotentialPoints, RankIcon = -1, evw, ewj, ewk, eus, ClanRole = -1;
-	public sbyte OnlineStatus, LeaveState, eut, epg = -1, ers;
+	public int PotentialPoints, RankIcon = -1, CupCount, ewj, ewk, eus, ClanRole = -1;
+	public sbyte OnlineStatus, LeaveState, eut, TeamSourceIndex = -1, MoveMarkerTicks;
 	public bool IsAiControlledFlag, IsClone, IsConcealed, IsHidden, IsNpc, IsOffline, IsReady, IsBlind, IsStunned, IsControlLocked, IsDefaultLook = true;
 	public bool IsFalling, PendingFall, HasFallen, IsFrozen, IsLocked, IsRunning, IsWalking, IsWalkAnim, IsMoving, IsIdle = true, HasMoveTarget, MoveRequested, HoldPosition, LooseMatch;
 	public bool IsGlowing, IsSmoking, ShowDamage, HideHpFromEnemies, IsLoaded = true, ItemUsed, CanAct, CanUseItem = true, WasAttacked, HasMoved, HasSecondPower;
-	public bool IsAimLocked, IsDraggingAim, IsPowerHolding, IsSkillQueued, ShowMoveMarker, IsSpecialSkinA, eul, euo;
-	public sbyte ell;
-	public bool ejf, eji, ejl = true, elh, eli, elj, elk, emd, emh, emj, emr, ems, emt, emu, emv, enu, enw, eoi, eoj, eol, eom, eop, eor, eos, eou, eph, epk, epn, erv, esf, esh, esj, esq, ess;
+	public bool IsAimLocked, IsDraggingAim, IsPowerHolding, IsSkillQueued, ShowMoveMarker, IsSpecialSkinA, eul, IsRoomReady;
+	public sbyte RoomPoints;
+	public bool HasFired, IsTapMoveBlocked, ejl = true, HasTargetPower, HasLightningPower, HasClonePower, HasDisguisePower, emd, emh, GuideIgnoresItem, emr, ems, NeedsGroundCheck, AimTargetSent, emv, enu, HasTurn, ShowsFiveGuides, IsHiddenFromEnemies, GuideIgnoresWind, GuideIgnoresTerrain, eop, eor, eos, IsRemote, eph, epk, IsDisguised, IsLifted, IsFireHeld, IsMoveHeld, IsWalkingToTarget, esq, IsSelf;
 	public int epl, epm;
 	public ProfileRecord Clan;
 	public Inventory Quest;
 	public MatchStatus Status;
-	public Player PendingSource, TargetPlayer, ejx;
+	public Player PendingSource, TargetPlayer, Partner;
 	public Npc TargetNpc;
 	public object LinkedObject, ActiveGuide;
 	public int LinkedIndex = -1;
@@ -504,7 +504,7 @@ public class Player
 				{
 					StaminaUsed += 1f;
 					HasMoved = true;
-					esh = true;
+					IsMoveHeld = true;
 					State = 1;
 				}
 			}
@@ -549,7 +549,7 @@ public class Player
 			Direction = dx < 0 ? 2 : 0;
 		}
 		State = 1;
-		esj = true;
+		IsWalkingToTarget = true;
 	}
 
 	public void HandleArrowButtons()
@@ -564,11 +564,11 @@ public class Player
 		}
 	}
 
-	// Hub, local walker: a tap sets TargetX/TargetY and esj (MainScene); walk there, telling
+	// Hub, local walker: a tap sets TargetX/TargetY and IsWalkingToTarget (MainScene); walk there, telling
 	// the server (S-98/2) every 10 frames and on arrival.
 	public void ProcessInput()
 	{
-		if (!esj)
+		if (!IsWalkingToTarget)
 		{
 			return;
 		}
@@ -576,7 +576,7 @@ public class Player
 		bool arrived = PosX == TargetX && PosY == TargetY;
 		if (arrived)
 		{
-			esj = false;
+			IsWalkingToTarget = false;
 			State = 0;
 		}
 		if (arrived || GameMain.FrameCount % 10 == 0)
@@ -589,7 +589,7 @@ public class Player
 	// turn the gun, 5 held charges and released fires; a tapped target (IsMoving) is walked to while stamina lasts.
 	public void ProcessBattleInput()
 	{
-		if (!BattleScene.MatchModel.IsActivePlayerLocal() || State == 5 || Player.ejc)
+		if (!BattleScene.MatchModel.IsActivePlayerLocal() || State == 5 || Player.IsShotPending)
 		{
 			return;
 		}
@@ -597,7 +597,7 @@ public class Player
 		{
 			OnDirectionInput(GameMain.KeyHeld[4] ? 2 : 0);
 		}
-		else if (esh && !GameMain.IsPointerDown)
+		else if (IsMoveHeld && !GameMain.IsPointerDown)
 		{
 			BattleHud.EndMove(this);
 		}
@@ -609,9 +609,9 @@ public class Player
 		{
 			ChargeShot();
 		}
-		else if (esf)
+		else if (IsFireHeld)
 		{
-			esf = false;
+			IsFireHeld = false;
 			ReleaseShot();
 		}
 		if (IsMoving)
@@ -640,11 +640,11 @@ public class Player
 	// Holding fire raises the first power bar, then the second one for two-force bullets.
 	public void ChargeShot()
 	{
-		if (ItemUsed && PendingItem < 0 || Player.ejc)
+		if (ItemUsed && PendingItem < 0 || Player.IsShotPending)
 		{
 			return;
 		}
-		esf = true;
+		IsFireHeld = true;
 		IsCharging = true;
 		State = 3;
 		if (ShotPower < AimGuide.GetForceCap(false))
@@ -666,7 +666,7 @@ public class Player
 	// Fires: kind 84 from where the turn began, kind 22 with the new position after a move.
 	public void ReleaseShot()
 	{
-		if (Player.ejc || ShotPower <= 0f && !IsAimMode)
+		if (Player.IsShotPending || ShotPower <= 0f && !IsAimMode)
 		{
 			return;
 		}
@@ -685,18 +685,18 @@ public class Player
 		}
 		PowerMark = ShotPower;
 		SecondPowerMark = SecondShotPower;
-		Player.ejc = true;
+		Player.IsShotPending = true;
 		CanAct = false;
 		IsCharging = false;
-		esf = false;
-		ejf = true;
+		IsFireHeld = false;
+		HasFired = true;
 		IsSkillQueued = false;
 		State = 2;
 		AnimCounter = 0;
 	}
 
 	// The server's shot paths (R22/R84): one bullet per path, flown by the projectile list.
-	public void fbt(sbyte critical, int shooterIndex, int startX, int startY, int bulletType, short[][] pathX, short[][] pathY, sbyte windFlag, sbyte extraFlag, int power, short[][] hitX, short[][] hitY, int superX, int superY)
+	public void LaunchServerShot(sbyte critical, int shooterIndex, int startX, int startY, int bulletType, short[][] pathX, short[][] pathY, sbyte windFlag, sbyte extraFlag, int power, short[][] hitX, short[][] hitY, int superX, int superY)
 	{
 		for (int b = 0; b < pathX.Length; b++)
 		{
@@ -816,10 +816,10 @@ public class Player
 		{
 			PlayIdleFrames();
 		}
-		if (ShowMoveMarker && ++ers > 8)
+		if (ShowMoveMarker && ++MoveMarkerTicks > 8)
 		{
 			ShowMoveMarker = false;
-			ers = 0;
+			MoveMarkerTicks = 0;
 		}
 	}
 
@@ -854,10 +854,10 @@ public class Player
 			FallSpeed--;
 			PosY -= FallSpeed;
 		}
-		// MapManager.MakeHole sets emt on bodies inside a new hole: check the ground again.
-		if (emt)
+		// MapManager.MakeHole sets NeedsGroundCheck on bodies inside a new hole: check the ground again.
+		if (NeedsGroundCheck)
 		{
-			emt = false;
+			NeedsGroundCheck = false;
 			IsFalling = true;
 		}
 		if (IsFalling)
@@ -988,7 +988,7 @@ public class Player
 		}
 	}
 
-	public void fdb(GuiPainter painter, int x, int y)
+	public void DrawOnlineStatus(GuiPainter painter, int x, int y)
 	{
 		if (OnlineStatus > 0)
 		{
@@ -1000,7 +1000,7 @@ public class Player
 	{
 		if (Clan != null && Clan.Index >= 0)
 		{
-			SpriteCache.DrawSprite(painter, ejt, x, y, 0, 3, true);
+			SpriteCache.DrawSprite(painter, ClanIconId, x, y, 0, 3, true);
 		}
 	}
 

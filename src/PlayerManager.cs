@@ -364,8 +364,8 @@ public class PlayerManager
         if (ShootingController.IsStopped && !busy)
         {
             ServerMessenger.GetInstance().SendShootResult();
-            Player.ejc = false;
-            PlayerManager.GetActivePlayer().ejf = false;
+            Player.IsShotPending = false;
+            PlayerManager.GetActivePlayer().HasFired = false;
             ShootingController.IsStopped = false;
             ServerMessenger.GetInstance().SendHoleMap(MapManager.TerrainCache);
         }
@@ -577,11 +577,11 @@ public class PlayerManager
         }
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
-            if (PlayerManager.Players[i] != null && !GameMain.GameScreenView.ContainsActor(PlayerManager.Players[i]) && PlayerManager.Players[i].State != 5 && !PlayerManager.Players[i].eoj)
+            if (PlayerManager.Players[i] != null && !GameMain.GameScreenView.ContainsActor(PlayerManager.Players[i]) && PlayerManager.Players[i].State != 5 && !PlayerManager.Players[i].IsHiddenFromEnemies)
             {
                 bool offScreen = true;
                 int markerX = (int)PlayerManager.Players[i].PosX;
-                int markerY = (int)(PlayerManager.Players[i].PosY - Player.emc / 2);
+                int markerY = (int)(PlayerManager.Players[i].PosY - Player.BodyHeight / 2);
                 // The marker is clamped to the view inset by 5 px left, 10 px right, 20 px top and
                 // 30 px bottom. It is drawn only when the fighter falls outside that box. For
                 // example, with ViewX 0 and width 320, a fighter at x 400 gets a marker at x 310.
@@ -628,12 +628,12 @@ public class PlayerManager
     }
 
     /// <summary>
-    /// TurnTimer and etf are set before the early return below, so they change even when no switch
+    /// TurnTimer and IsActionBlocked are set before the early return below, so they change even when no switch
     /// happens.
     /// </summary>
     public void SwitchToPlayer(sbyte slot, int x, int y)
     {
-        Player.etf = false;
+        Player.IsActionBlocked = false;
         this.TurnTimer = 100;
         GameUtil.Log(string.Concat(new string[]
         {
@@ -650,7 +650,7 @@ public class PlayerManager
         {
             return;
         }
-        PlayerManager.Players[(int)slot].enw = true;
+        PlayerManager.Players[(int)slot].HasTurn = true;
         if (PlayerManager.Players[(int)slot].State != 8)
         {
             PlayerManager.Players[(int)slot].State = 0;
@@ -660,7 +660,7 @@ public class PlayerManager
         PlayerManager.Players[(int)slot].PendingItem = -1;
         PlayerManager.Players[(int)slot].emi = 0L;
         PlayerManager.Players[(int)slot].emv = false;
-        PlayerManager.Players[(int)slot].esf = false;
+        PlayerManager.Players[(int)slot].IsFireHeld = false;
         PlayerManager.Players[(int)slot].State = 0;
         PlayerManager.Players[(int)slot].ShotPower = 0f;
         PlayerManager.Players[(int)slot].SecondShotPower = 0f;
@@ -671,11 +671,11 @@ public class PlayerManager
         PlayerManager.Players[(int)slot].SetCharge(PlayerManager.Players[(int)slot].SkillEnergy);
         if (GameMain.IsTouchDevice)
         {
-            PlayerManager.Players[(int)slot].esj = false;
+            PlayerManager.Players[(int)slot].IsWalkingToTarget = false;
         }
         else
         {
-            PlayerManager.Players[(int)slot].esj = true;
+            PlayerManager.Players[(int)slot].IsWalkingToTarget = true;
         }
         if (PlayerManager.Players[BattleScene.LocalSlot] != null)
         {
@@ -685,24 +685,24 @@ public class PlayerManager
         {
             PlayerManager.Players[(int)slot].ItemUsed = false;
         }
-        // Every fighter's ejf is cleared. emr is kept only for fighters in State 5, so only those
+        // Every fighter's HasFired is cleared. emr is kept only for fighters in State 5, so only those
         // stay in the sort buffers.
         for (int i = 0; i < PlayerManager.Players.Length; i++)
         {
             if (PlayerManager.Players[i] != null)
             {
-                PlayerManager.Players[i].ejf = false;
+                PlayerManager.Players[i].HasFired = false;
                 PlayerManager.Players[i].CanAct = i == slot;
                 if (PlayerManager.Players[i].State != 5)
                 {
                     PlayerManager.Players[i].emr = false;
                 }
                 ShootingController.NodeCount = 0;
-                // emu makes the local fighter send its aim target at most once.
-                if (i == BattleScene.LocalSlot && !PlayerManager.Players[i].emu)
+                // AimTargetSent makes the local fighter send its aim target at most once.
+                if (i == BattleScene.LocalSlot && !PlayerManager.Players[i].AimTargetSent)
                 {
                     ServerMessenger.GetInstance().SendAimTarget((short)PlayerManager.Players[i].PosX, (short)PlayerManager.Players[i].PosY);
-                    PlayerManager.Players[i].emu = true;
+                    PlayerManager.Players[i].AimTargetSent = true;
                 }
             }
         }
@@ -734,14 +734,14 @@ public class PlayerManager
             }
         }
         BattleScene.ActorCommands.SelectUnit((int)slot);
-        // gem and the four el flags are reset only when the active player is local.
+        // gem and the four Has...Power flags are reset only when the active player is local.
         if (BattleScene.MatchModel.IsActivePlayerLocal())
         {
             BattleScene.IsItemChoiceVisible = true;
-            PlayerManager.Players[(int)slot].elh = false;
-            PlayerManager.Players[(int)slot].elj = false;
-            PlayerManager.Players[(int)slot].eli = false;
-            PlayerManager.Players[(int)slot].elk = false;
+            PlayerManager.Players[(int)slot].HasTargetPower = false;
+            PlayerManager.Players[(int)slot].HasClonePower = false;
+            PlayerManager.Players[(int)slot].HasLightningPower = false;
+            PlayerManager.Players[(int)slot].HasDisguisePower = false;
         }
         else
         {
@@ -786,7 +786,7 @@ public class PlayerManager
         PlayerManager.Players[p].DestX = px;
         PlayerManager.Players[p].DestY = py;
         PlayerManager.Players[p].IsWalking = true;
-        PlayerManager.Players[p].ers = 0;
+        PlayerManager.Players[p].MoveMarkerTicks = 0;
         // Only the local fighter moves its spawn point.
         if (p == BattleScene.LocalSlot)
         {
@@ -812,7 +812,7 @@ public class PlayerManager
         player.DestX = px;
         player.DestY = py;
         player.IsWalking = true;
-        player.ers = 0;
+        player.MoveMarkerTicks = 0;
         if (p == MainScene.LastItemIndex)
         {
             player.SetSpawnPoint((int)px, (int)py);
@@ -844,7 +844,7 @@ public class PlayerManager
 
     /// <summary>
     /// Only fighters with Hp above 0 are checked. MarkDying runs when eix and isWin both equal eiv,
-    /// or both equal eiw. enw is cleared for every fighter.
+    /// or both equal eiw. HasTurn is cleared for every fighter.
     /// </summary>
     public void ResolveWinners(bool isWin)
     {
@@ -852,7 +852,7 @@ public class PlayerManager
         {
             if (PlayerManager.Players[i] != null)
             {
-                PlayerManager.Players[i].enw = false;
+                PlayerManager.Players[i].HasTurn = false;
                 if (PlayerManager.Players[i].Hp > 0)
                 {
                     if (PlayerManager.Players[i].Side == Player.SideA && isWin == Player.SideA)
@@ -878,7 +878,7 @@ public class PlayerManager
         {
             if (PlayerManager.Players[i] != null)
             {
-                PlayerManager.Players[i].enw = false;
+                PlayerManager.Players[i].HasTurn = false;
                 if (i == BattleScene.LocalSlot)
                 {
                     GameUtil.Log("After Draw");

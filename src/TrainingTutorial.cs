@@ -108,8 +108,8 @@ public class TrainingTutorial : IActionHandler {
                 if (GameMain.IsTouchDevice) {
                     // Converts the player's world position to screen space by subtracting the view
                     // origin.
-                    this.HintX = PlayerManager.GetActivePlayer().ppo - CursorController.ViewX;
-                    this.HintY = PlayerManager.GetActivePlayer().ppp - CursorController.ViewY;
+                    this.HintX = PlayerManager.GetActivePlayer().TutorialHintX - CursorController.ViewX;
+                    this.HintY = PlayerManager.GetActivePlayer().TutorialHintY - CursorController.ViewY;
                 }
                 if (PlayerManager.GetActivePlayer().IsDraggingAim) {
                     this.stepFlags[1] = true;
@@ -134,11 +134,11 @@ public class TrainingTutorial : IActionHandler {
                     this.HintX = GameMain.ScreenWidth - 20;
                     this.HintY = GameMain.ScreenHeight - 17;
                 }
-                if (PlayerManager.GetActivePlayer().esf || GameMain.KeyHeld[5]) {
+                if (PlayerManager.GetActivePlayer().IsFireHeld || GameMain.KeyHeld[5]) {
                     this.stepFlags[0] = true;
                 }
                 if (this.stepFlags[0]) {
-                    if (!PlayerManager.GetActivePlayer().esf || !GameMain.KeyHeld[5]) {
+                    if (!PlayerManager.GetActivePlayer().IsFireHeld || !GameMain.KeyHeld[5]) {
                         this.stepFlags[1] = true;
                     }
                 }

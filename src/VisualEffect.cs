@@ -532,13 +532,13 @@ public class VisualEffect {
             }
             break;
         // Sits 13 px above the target. In modes 4 and 34 it loops frames 0..3 while the target's
-        // eoj flag holds and ends when the flag clears. In mode 3 it ends when eop clears.
+        // IsHiddenFromEnemies flag holds and ends when the flag clears. In mode 3 it ends when eop clears.
         case 4:
             if (PlayerManager.Players[TargetId] != null) {
                 posX = PlayerManager.Players[TargetId].PosX;
                 posY = PlayerManager.Players[TargetId].PosY - 13;
                 if (Mode == 4 || Mode == 34) {
-                    if (!PlayerManager.Players[TargetId].eoj) {
+                    if (!PlayerManager.Players[TargetId].IsHiddenFromEnemies) {
                         BattleScene.EffectList.RemoveItem(this);
                         return;
                     }
@@ -644,7 +644,7 @@ public class VisualEffect {
                         Item.DrawIcon(painter, iconId, posX - 8, posY - 37);
                     }
                 }
-            } else if (!PlayerManager.Players[TargetId].eoj && GameMain.FrameCount % 10 > 2) {
+            } else if (!PlayerManager.Players[TargetId].IsHiddenFromEnemies && GameMain.FrameCount % 10 > 2) {
                 Item.DrawIcon(painter, iconId, posX - 29, posY - 47);
             }
             break;

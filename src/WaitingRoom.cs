@@ -318,14 +318,14 @@ public static class WaitingRoom
         DrawItemSlots(c);
         ChatPanel.DrawChatPanel();
         if (IsOwner(a) || BossRoomScreen.BossType == 7) { DrawSprite(ReadyButtonRect, new Rect(1269, 785, 387, 135)); }
-        else { DrawButton(GetSlotPlayer(BattleScene.LocalSlot) != null && GetSlotPlayer(BattleScene.LocalSlot).euo ? "Hủy sẵn sàng" : "Sẵn sàng", ReadyButtonRect); }
+        else { DrawButton(GetSlotPlayer(BattleScene.LocalSlot) != null && GetSlotPlayer(BattleScene.LocalSlot).IsRoomReady ? "Hủy sẵn sàng" : "Sẵn sàng", ReadyButtonRect); }
         DrawChatBubbles();
         Player selected = GetSelectedPlayer();
         if (selected != null && !menuOpen && !mapPickerOpen && !itemPickerOpen) {
             Rect r = GetPlayerPopupRect(selectedSlot);
             DrawButton("", r);
             DrawText(selected.NameText, new Rect(r.x + 5, r.y + 5, 145, 28), 16);
-            DrawText("Cấp " + selected.Level + " • " + (selected.Id == a.OwnerIdValue ? "Chủ phòng" : selected.euo ? "Đã sẵn sàng" : "Chưa sẵn sàng"), new Rect(r.x, r.y + 34, r.width, 27), 15);
+            DrawText("Cấp " + selected.Level + " • " + (selected.Id == a.OwnerIdValue ? "Chủ phòng" : selected.IsRoomReady ? "Đã sẵn sàng" : "Chưa sẵn sàng"), new Rect(r.x, r.y + 34, r.width, 27), 15);
             DrawAddFriendIcon(GetPopupAddFriendRect(r));
         }
         if (menuOpen) { DrawMenu(a); }
@@ -373,7 +373,7 @@ public static class WaitingRoom
             float x = InterfaceRenderer.GuiOffsetX + p.x * InterfaceRenderer.GuiScale; float y = MapTheme.ApplyBossInset(InterfaceRenderer.GuiOffsetY + p.y * InterfaceRenderer.GuiScale, InterfaceRenderer.GuiScale); Matrix4x4 old = UnityEngine.GUI.matrix; int bct = r.Direction, bcu = r.enm;
             try { UnityEngine.GUIUtility.ScaleAroundPivot(new Vector2(MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale, MapTheme.GetScaleFactor() * InterfaceRenderer.GuiScale), new Vector2(x * GuiPainter.uiScale, y * GuiPainter.uiScale)); r.Direction = (i % 2) == 0 ? 0 : 2; r.enm = -1; r.DrawCharacter(c, (int)x, (int)y); }
             finally { UnityEngine.GUI.matrix = old; r.Direction = bct; r.enm = bcu; }
-            if (r.euo || r.Id == a.OwnerIdValue) { DrawSprite(GetReadyBadgeRect(i), new Rect(291, 334, 54, 54)); }
+            if (r.IsRoomReady || r.Id == a.OwnerIdValue) { DrawSprite(GetReadyBadgeRect(i), new Rect(291, 334, 54, 54)); }
             if (IsOtherPlayer(r)) { DrawTradeIcon(GetTradeBadgeRect(i)); }
         }
         if (r != null) {

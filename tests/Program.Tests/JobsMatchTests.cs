@@ -162,7 +162,7 @@ public class JobsMatchTests
 		Assert.Contains("Chưa đủ người sẵn sàng", Game.Screen);
 		GameMain.ClearDialog();
 		Game.Receive(16, 2002, true);
-		Assert.True(PlayerManager.Players[1].euo);
+		Assert.True(PlayerManager.Players[1].IsRoomReady);
 		Game.Receive(19, (short)0, 500, (sbyte)0);
 		Assert.Contains("500", Game.Screen);
 		Game.Receive(9, 2002, "xin chào");
