@@ -1298,19 +1298,18 @@ public partial class ActionMenu : IActionHandler
                             TextStyle.Alert.DrawString(painter, item.Suffix, textX + textWidth - 22, textY + 7, 1, TextStyle.Normal);
                             painter.DrawIconAt(BadgeTexture, textX + textWidth - 19, textY + 6, 0, true);
                         }
-                        // Same painter rebuild as in DrawTeamItems, reached here only for rows
-                        // that hold an item.
-                        if (row == selectedIndex)
-                        {
-                            DrawHeaderBar(painter, 2 + OffsetX, textY + RowHeight - 1);
-                            painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
-                            painter.AddOffset(-CurrentIndex, 0);
-                            painter.AddOffset(OffsetX, OffsetY);
-                            painter.SetClip(-1000, -1000, 2000, 2000);
-                            painter.SetClip(originX, originY, ContentWidth, ContentHeight);
-                            painter.AddOffset(0, -ScrollOffset);
-                        }
                     }
+                }
+                // Same painter rebuild as in DrawTeamItems.
+                if (row == selectedIndex)
+                {
+                    DrawHeaderBar(painter, 2 + OffsetX, textY + RowHeight - 1);
+                    painter.AddOffset(-painter.GetOffsetX(), -painter.GetOffsetY());
+                    painter.AddOffset(-CurrentIndex, 0);
+                    painter.AddOffset(OffsetX, OffsetY);
+                    painter.SetClip(-1000, -1000, 2000, 2000);
+                    painter.SetClip(originX, originY, ContentWidth, ContentHeight);
+                    painter.AddOffset(0, -ScrollOffset);
                 }
             }
         }
@@ -1318,7 +1317,7 @@ public partial class ActionMenu : IActionHandler
     private void DrawMemberList(GuiPainter painter)
     {
         painter.SetClip(originX, originY, ContentWidth, ContentHeight);
-        painter.AddOffset(-CurrentIndex, -ScrollOffset);
+        painter.AddOffset(0, -ScrollOffset);
         painter.SetColor(0);
         // Shows the empty-state hint when there are no members and no partner, or when the member
         // array is empty.
@@ -1362,9 +1361,8 @@ public partial class ActionMenu : IActionHandler
                     }
                     // Outside partner mode, the player's own clan row gets its own colour and the
                     // first three rows another. Partner mode overrides this with the plain
-                    // two-colour scheme. PartyMembers[row] and Player.Current are read here whenever
-                    // Player.Current.Clan is set.
-                    int rowColor = row == selectedIndex ? 24725 : Player.Current.Clan == null || PartyMembers[row].Index != Player.Current.Clan.Index ? (row >= 3 ? 11657202 : 16759377) : 5373951;
+                    // two-colour scheme, and PartyMembers[row] is read only outside it.
+                    int rowColor = row == selectedIndex ? 24725 : HasPartner || Player.Current.Clan == null || PartyMembers[row].Index != Player.Current.Clan.Index ? (row >= 3 ? 11657202 : 16759377) : 5373951;
                     if (HasPartner)
                         rowColor = row != selectedIndex ? 11657202 : 24725;
                     painter.SetColor(rowColor);

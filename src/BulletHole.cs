@@ -315,6 +315,8 @@ public class BulletHole
 	{
 		if (this.needsRefresh)
 		{
+			// The map's cached land image may be the first texture and stays; one made here is destroyed.
+			Texture2 previous = this.texture;
 			if (GuiPainter.uiScale == 1)
 			{
 				this.texture = Texture2.CreateRGBImage(this.pixelData, this.width, this.height, true);
@@ -327,6 +329,10 @@ public class BulletHole
 			else
 			{
 				this.texture = Texture2.CreateRGBImage(this.pixelData, this.width, this.height, true);
+			}
+			if (previous != null && previous != BattleScene.Map.GetImage(this.landId))
+			{
+				UnityEngine.Object.Destroy(previous.image);
 			}
 			this.scaledPixels = null;
 		}

@@ -24,7 +24,9 @@ public static class CharacterDisplay {
     }
     public static void LoadLevels(ByteReader a) {
         ClearLevels();
-        if (a.Remaining() < 4 || a.ReadUShort() != 21068 || a.ReadByte() != 1) return;
+        // Without the block, the reader goes back to where it was, for the blocks after it.
+        a.Mark(3);
+        if (a.Remaining() < 4 || a.ReadUShort() != 21068 || a.ReadByte() != 1) { a.Reset(); return; }
         int b = a.ReadByte();
         // Entries are 5 bytes each (slot byte, int). A bad count or short buffer leaves the table
         // cleared.

@@ -671,6 +671,8 @@ public class GameConnection : IActionHandler, IConfirmable
 					BattleScene.CameraTarget.SetSeconds(cameraIndex);
 					CharacterDisplay.LoadLevels(message.GetReader());
 					int pendingKey = -1;
+					// Without the key's marker, the reader goes back to where the status block starts.
+					message.GetReader().Mark(2);
 					if (message.GetReader().Remaining() >= 6 && message.GetReader().ReadUShort() == 21586)
 					{
 						int key = message.GetReader().ReadInt();
@@ -678,6 +680,10 @@ public class GameConnection : IActionHandler, IConfirmable
 						{
 							pendingKey = key;
 						}
+					}
+					else
+					{
+						message.GetReader().Reset();
 					}
 					if (GameMain.GameScreenView.IsIntroPlaying)
 					{

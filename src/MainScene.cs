@@ -1165,7 +1165,7 @@ public class MainScene : Screen2 , IActionHandler
         if (!GameMain.Scene.IsOpen && !GameMain.Menu.isActive && num != 10 && GameMain.ActiveDialog == null && CursorController.CurrentMode != 0 && CursorController.CurrentMode != 0 && GameMain.ActiveDialog == null && !BossRoomScreen.IsSystemCode(num))
         {
             GameMain.CardEntry.PrimaryField.IsFocused = true;
-            GameMain.CardEntry.SetupSerialEntry("Chat" , new MenuButton(Strings.Ok() , this , 1 , null) , new MenuButton(Strings.Close() , this , 2 , null), ArtSprite.AnyText, false);
+            GameMain.CardEntry.SetupSerialEntry("Chat" , new MenuButton(Strings.Ok() , this , 1 , null) , new MenuButton(Strings.Close() , this , 4 , null), ArtSprite.AnyText, false);
             GameMain.CardEntry.SwitchToMe();
             GameMain.CardEntry.HandleKeyCode(num);
             if (GameMain.IsTouchDevice && GuiPainter.uiScale > 1)

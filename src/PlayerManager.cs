@@ -120,8 +120,8 @@ public class PlayerManager
                     isCom.ToString(),
                     "-----------------------------------------------------------------------------------"
                 }));
+                this.PlayerCount++;
             }
-            this.PlayerCount++;
         }
         GameUtil.Log("PLAYER COUNT= " + this.PlayerCount.ToString());
         this.TotalPlayers = this.PlayerCount;

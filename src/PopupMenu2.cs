@@ -71,9 +71,9 @@ public class PopupMenu2
                 ((MenuButton)this.Entries.GetAt(this.SelectedIndex)).Execute();
             }
         }
-        if (GameMain.IsPointerStill && GameMain.IsTouchInArea(0, this.TopY, GameMain.ScreenWidth, this.MenuHeight))
+        if (GameMain.IsPointerStill && GameMain.IsTouchInArea(0, this.TopY, GameMain.ScreenWidth, this.MenuHeight - 4))
         {
-            int touchedIndex = (GameMain.TouchY - this.TopY) / 30;
+            int touchedIndex = (GameMain.TouchY - this.TopY) / ((!GameMain.IsTouchDevice) ? 24 : 30);
             // The first tap selects a row; tapping the already selected row runs it.
             if (this.SelectedIndex != touchedIndex)
             {

@@ -95,14 +95,14 @@ public class ScreenHost
 	{
 		x /= GuiPainter.uiScale;
 		y /= GuiPainter.uiScale;
-		game.OnTouchMove(x, y);
+		game.OnTouchDown(x, y);
 	}
 
 	protected void ForwardPointerDrag(int x, int y)
 	{
 		x /= GuiPainter.uiScale;
 		y /= GuiPainter.uiScale;
-		game.OnTouchDown(x, y);
+		game.OnTouchMove(x, y);
 	}
 
 	protected void ForwardPointerUp(int x, int y)

@@ -524,7 +524,9 @@ public class VisualEffect {
             }
             break;
         case 5:
-            posX = PlayerManager.Players[TargetId].PosX;
+            if (PlayerManager.Players[TargetId] != null) {
+                posX = PlayerManager.Players[TargetId].PosX;
+            }
             posY--;
             if (posY < riseLimitY) {
                 BattleScene.EffectList.RemoveItem(this);

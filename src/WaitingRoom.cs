@@ -549,7 +549,7 @@ public static class WaitingRoom
         if (friendListRoom == null || friendListMode == 0) { return false; }
         BossRoomScreen room = friendListRoom; int mode = friendListMode; friendListRoom = null; friendListMode = 0;
         if (GameMain.CurrentScreen != room || GameMain.BossRoom != room || room.WinCount * 256 + room.LossCount != friendListRoomKey || Time.realtimeSinceStartup - friendListTime > 15) { return true; }
-        friendIds.Clear(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { friendIds.Add(p.Id); } } }
+        friendIds.Clear(); if (a != null) { for (int i = 0; i < a.GetCount(); i++) { if (a.GetAt(i) is Player p) { friendIds.Add(p.Id); } } } friendListLoaded = true;
         if (mode == 2) { return true; }
         if (mode == 3) { friendListLoaded = true; return true; }
         GameMain.ClearDialog(); var items = GetInvitableFriends(a); var menu = new ObjectList(); foreach (Player p in items) { menu.Add(new MenuButton(p.NameText, menuHandler, 8, p.Id)); }

@@ -261,6 +261,13 @@ public class JobsBattleTests
 	public void TurnTimerRunningOutSkipsAndSkillAndLeaveAreSent()
 	{
 		StartBattle();
+		// R24's skill status (slot 0, kind 2, shots) is read with no turn key before it, with or without the level block.
+		Turn(1, 30);
+		Game.Server.Push(24, (sbyte)0, (short)200, (short)349, (sbyte)0, (sbyte)30, (short)21068, (byte)1, (byte)0, (short)21323, (byte)1, (byte)1, (byte)0, (sbyte)2, (byte)0, (byte)0, 1);
+		Game.Until(() => Game.Screen.Contains("Còn 1 phát"), 300);
+		Turn(1, 30);
+		Game.Server.Push(24, (sbyte)0, (short)200, (short)349, (sbyte)0, (sbyte)30, (short)21323, (byte)1, (byte)1, (byte)0, (sbyte)2, (byte)0, (byte)0, 2);
+		Game.Until(() => Game.Screen.Contains("Còn 2 phát"), 300);
 		Turn(1, 30);
 		Game.Receive(113, (sbyte)0, (sbyte)100);
 		Turn(0, 1);

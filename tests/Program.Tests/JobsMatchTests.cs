@@ -141,6 +141,18 @@ public class JobsMatchTests
 		InRoom(1);
 		Game.Until(() => GameMain.CurrentScreen == GameMain.BossRoom, 100);
 		Game.ClearSent();
+		// The menu's third row "Kết bạn" loads the friend list (S29/0); a roommate not in it is asked (S29/1).
+		Game.Click(90, 38);
+		Game.Click(128, 179);
+		Assert.Equal(0, Game.Expect(29).ReadSByte());
+		Game.Receive(29, (sbyte)0);
+		Game.Choose("ban");
+		Assert.Contains("Gửi yêu cầu kết bạn với ban?", Game.Screen);
+		Yes();
+		ByteReader friend = Game.Expect(29);
+		Assert.Equal(1, friend.ReadSByte());
+		Assert.Equal(2002, friend.ReadInt());
+		Game.Receive(29, (sbyte)0);
 		// The room's menu button, its second row "Mời thế giới", then the panel's send button.
 		Game.Click(90, 38);
 		Game.Click(128, 135);
